@@ -1,0 +1,20 @@
+public class ReferenceCounted { // refCounter
+    public int RefCount;
+
+    public ReferenceCounted() { }
+
+    public ReferenceCounted Retain() {
+        RefCount++;
+        return this;
+    }
+
+    public void Release() {
+        // Releasing below zero is rejected by the check before the count drops.
+        Assert.bxt(RefCount > 0, string.Empty);
+
+        // OnLastRelease runs once, when the count goes from 1 to 0.
+        if (--RefCount == 0) OnLastRelease();
+    }
+
+    public virtual void OnLastRelease() { }
+}

@@ -1,0 +1,11 @@
+partial class ActionState
+{
+	internal int Index;
+
+	internal void ResetAll()
+	{
+		this.Index = 0;
+		// Both cues are cleared together.
+		this.cvl = (this.cvk = CueId.bmu);
+	}
+}

@@ -1,0 +1,1523 @@
+internal partial class CoachRoster
+{
+	internal int ActiveTourCount;
+
+	internal int CoachNum;
+
+	internal int PendingDrops;
+
+	internal int WeekCounter;
+
+	internal int CountryId;
+
+	internal int ProgressState;
+
+	internal int SessionCount;
+
+	internal float TechniqueWeight;
+
+	internal float FitnessWeight;
+
+	internal float MentalWeight;
+
+	internal float EnduranceWeight;
+
+	internal float ValueCeiling;
+
+	internal float ConsistencyWeight;
+
+	internal float Confidence;
+
+	internal float Fatigue;
+
+	internal int FlagMask;
+
+	internal short ActiveKey;
+
+	internal short FirstWeek;
+
+	internal short ReserveRank;
+
+	internal short RecruitWeeks;
+
+	internal short StartWeek;
+
+	internal short EndWeek;
+
+	internal short LastWeek;
+
+	internal CoachRoster.CoachPlan[] Plans;
+
+	internal short PlanCursor;
+
+	internal int[][] RatingGrid;
+
+	internal CoachRoster.CoachTournament[] Tournaments;
+
+	internal string Title = string.Empty;
+
+	internal TrainingSchedule[] Staff = ArrayFactory.eb(20);
+
+	internal CoachRoster.MemberSlot[] Members = ArrayUtil.bwx<CoachRoster.MemberSlot>(31);
+
+	public CoachRoster()
+	{
+		this.Tournaments = ArrayFactory.dv(9);
+		this.RatingGrid = ArrayUtil.bwy<int>(Draw2.MaxYear2, 6);
+		this.Plans = ArrayFactory.dx(10 * Draw2.MaxYear2);
+		this.Reset(-1, false, true);
+	}
+
+	/// <summary>
+	/// Writes the roster in a fixed order that Load mirrors field by field. Only the first
+	/// ActiveTourCount tournaments are written, so the count must precede them. Returns 3, the
+	/// format version this layout matches.
+	/// </summary>
+	internal int WriteTo(BinaryStream stream)
+	{
+		stream.ddu(this.ActiveTourCount);
+		stream.ddu(this.CoachNum);
+		stream.ddu(this.PendingDrops);
+		stream.ddu(this.WeekCounter);
+		stream.ddu(this.CountryId);
+		stream.ddu(this.ProgressState);
+		stream.ddu(this.SessionCount);
+		stream.ddz((byte)this.Specialty);
+		stream.ddr(this.TechniqueWeight);
+		stream.ddr(this.FitnessWeight);
+		stream.ddr(this.MentalWeight);
+		stream.ddr(this.EnduranceWeight);
+		stream.ddr(this.ValueCeiling);
+		stream.ddr(this.ConsistencyWeight);
+		stream.ddr(this.Confidence);
+		stream.ddr(this.Fatigue);
+		stream.dec(this.Title);
+		stream.ddu(this.FlagMask);
+		stream.dds(this.ActiveKey);
+		stream.dds(this.FirstWeek);
+		stream.dds(this.ReserveRank);
+		stream.dds(this.RecruitWeeks);
+		stream.dds(this.StartWeek);
+		stream.dds(this.EndWeek);
+		stream.dds(this.LastWeek);
+		for (int i = 0; i < this.Plans.Length; i++)
+		{
+			this.Plans[i].Write(stream);
+		}
+		stream.dds(this.PlanCursor);
+		for (int j = 0; j < this.RatingGrid.Length; j++)
+		{
+			for (int k = 0; k < this.RatingGrid[j].Length; k++)
+			{
+				stream.ddu(this.RatingGrid[j][k]);
+			}
+		}
+		for (int l = 0; l < this.Staff.Length; l++)
+		{
+			this.Staff[l].Save(stream);
+		}
+		for (int m = 0; m < this.Members.Length; m++)
+		{
+			this.Members[m].Write(stream);
+		}
+		// Tournaments past ActiveTourCount are not saved, so whatever they hold is lost across a
+		// save.
+		for (int n = 0; n < this.ActiveTourCount; n++)
+		{
+			this.Tournaments[n].WriteTo(stream);
+		}
+		return 3;
+	}
+
+	/// <summary>
+	/// Reads fields in exactly the order WriteTo writes them. Array lengths are not stored, so they
+	/// come from the sizes set in the constructor, and Tournaments must already hold
+	/// ActiveTourCount entries.
+	/// </summary>
+	internal void Load(BinaryStream stream, int version)
+	{
+		this.ActiveTourCount = stream.dde();
+		this.CoachNum = stream.dde();
+		this.PendingDrops = stream.dde();
+		this.WeekCounter = stream.dde();
+		this.CountryId = stream.dde();
+		this.ProgressState = stream.dde();
+		this.SessionCount = stream.dde();
+		this.Specialty = (StatKind)stream.ddj();
+		this.TechniqueWeight = stream.ddb();
+		this.FitnessWeight = stream.ddb();
+		this.MentalWeight = stream.ddb();
+		this.EnduranceWeight = stream.ddb();
+		this.ValueCeiling = stream.ddb();
+		this.ConsistencyWeight = stream.ddb();
+		this.Confidence = stream.ddb();
+		this.Fatigue = stream.ddb();
+		this.Title = stream.ddl();
+		this.FlagMask = stream.dde();
+		this.ActiveKey = stream.ddc();
+		this.FirstWeek = stream.ddc();
+		this.ReserveRank = stream.ddc();
+		this.RecruitWeeks = stream.ddc();
+		this.StartWeek = stream.ddc();
+		this.EndWeek = stream.ddc();
+		this.LastWeek = stream.ddc();
+		for (int i = 0; i < this.Plans.Length; i++)
+		{
+			this.Plans[i].Load(stream, version);
+		}
+		this.PlanCursor = stream.ddc();
+		for (int j = 0; j < this.RatingGrid.Length; j++)
+		{
+			for (int k = 0; k < this.RatingGrid[j].Length; k++)
+			{
+				this.RatingGrid[j][k] = stream.dde();
+			}
+		}
+		for (int l = 0; l < this.Staff.Length; l++)
+		{
+			this.Staff[l].Load(stream, version);
+		}
+		for (int m = 0; m < this.Members.Length; m++)
+		{
+			this.Members[m].Load(stream, version);
+		}
+		for (int n = 0; n < this.ActiveTourCount; n++)
+		{
+			this.Tournaments[n].Load(stream, version);
+		}
+	}
+
+	/// <summary>
+	/// Clears per-session state. keepProfile keeps the title, country, specialty and weights.
+	/// useDefaults avoids the random specialty and the country lookup, as the constructor does.
+	/// With coachNum -1 the roster stays empty: no coach slot and no competitor record changes.
+	/// </summary>
+	internal void Reset(int coachNum = -1, bool keepProfile = false, bool useDefaults = false)
+	{
+		this.ActiveTourCount = 0;
+		this.PendingDrops = 0;
+		this.CoachNum = coachNum;
+		this.SessionCount = 0;
+		// Slot 30 is kept for the coach; its key is cleared even when no coach is set.
+		CoachRoster.MemberSlot coachSlot = this.Members[30];
+		this.ActiveKey = -1;
+		coachSlot.AssignKey = -1;
+		this.ProgressState = -2;
+		this.WeekCounter = 0;
+		this.Confidence = 0f;
+		this.Fatigue = 0f;
+		if (!keepProfile)
+		{
+			this.Title = "Coach";
+			this.CountryId = (useDefaults ? 0 : CGame.dom.uh("Fr", Draw2.SortOrder.bwu));
+			this.Specialty = (StatKind)(useDefaults ? 1 : (Draw2.tj(5) + 1));
+			this.TechniqueWeight = 0.75f;
+			this.FitnessWeight = 0.5f;
+			this.MentalWeight = 0.25f;
+			this.EnduranceWeight = 0.5f;
+			this.ConsistencyWeight = 0.5f;
+		}
+		if (GameUtil.Preferences != null)
+		{
+			// The flag mask holds a single bit; the preference is clamped to 0..13 so the shift
+			// stays in range. The default of 3 gives 8, matching the value used when no
+			// preferences exist.
+			this.FlagMask = 1 << UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi("WT_Intern", "NG_Court", 3, true), 0, 13);
+		}
+		else
+		{
+			this.FlagMask = 8;
+		}
+		this.FirstWeek = this.ReserveRank = this.RecruitWeeks = this.StartWeek = this.EndWeek = this.LastWeek = 0;
+		// Marks all 31 member slots empty; -1 is the empty marker that FindMemberIndex and
+		// SettleMemberWages test.
+		for (int i = 0; i < 31; i++)
+		{
+			this.Members[i].Num = -1;
+		}
+		if (coachNum == -1)
+		{
+			return;
+		}
+		// One week more than the preference's minimum recruiting weeks.
+		this.RecruitWeeks = (short)(GameUtil.Preferences.dgi("Coach", "MinNbWeekRecruit", 5, true) + 1);
+		// Competitor 80 is the coach's own record; the coach draws no wage, so wage settlement
+		// skips him.
+		Competitor coach = CGame.dom.Competitors[80];
+		coach.dkl = StatKind.ddo;
+		coach.dkm[1] = 0f;
+		coach.dkm[2] = 0f;
+		coach.WeeklyWage = 0;
+		coach.Plane = 1;
+		coach.Hotel = 1;
+		CoachRoster.MemberSlot ownSlot = this.Members[30];
+		ownSlot.Num = 80;
+		ownSlot.PayFor = ownSlot.TravelWith = 0;
+		ownSlot.AssignKey = this.ActiveKey;
+		this.PlanCursor = 0;
+		if (!keepProfile)
+		{
+			this.InitCoachRecord();
+		}
+	}
+
+	internal void InitCoachRecord()
+	{
+		Competitor coach = CGame.dom.Competitors[80];
+		coach.Name = Localizer.cri("Coach", true, 0);
+		coach.btz = CGame.dom.uz(coach.Name, 16);
+		coach.bua = CGame.dom.uz(coach.Name, 8);
+		// Derived from the profile weights: endurance 0.5 gives floor(20 + 55.5) = 75; technique
+		// 0.75 gives (int)(9 + 3.5) = 12.
+		this.ValueCeiling = UnityEngine.Mathf.Floor(this.EnduranceWeight * 40f + 55.5f);
+		coach.dkm[0] = (int)(this.TechniqueWeight * 12f + 3.5f);
+		coach.dkk = this.Specialty;
+	}
+
+	internal float GetSkillWeight(EquipmentType kind, int column = 0)
+	{
+		// Percent values in the table are scaled to fractions; rows are indexed from dep, so kind
+		// must not fall below dep.
+		return (float)CoachRoster.SkillWeights[(int)(kind - EquipmentType.dep)][column] * 0.01f;
+	}
+
+	internal bool HasFlag(EquipmentType kind)
+	{
+		return (this.FlagMask & 1 << (int)kind) != 0;
+	}
+
+	/// <summary>
+	/// Ids from 9 upward are shifted by 501 into a separate range, for example 9 becomes 510;
+	/// FromExtendedId undoes this, and ids below 9 pass through both unchanged.
+	/// </summary>
+	internal static int ToExtendedId(int id)
+	{
+		if (id >= 9)
+		{
+			id += 501;
+		}
+		return id;
+	}
+
+	internal static EquipmentType FromExtendedId(int id)
+	{
+		if (id >= 510)
+		{
+			id += -501;
+		}
+		return (EquipmentType)id;
+	}
+
+	/// <summary>
+	/// Returns the lowest set flag, checking dep first. Flags from dem onward come back in the
+	/// extended id range. With no flag set, dep is returned.
+	/// </summary>
+	internal EquipmentType FirstActiveFlag()
+	{
+		if (this.HasFlag(EquipmentType.dep))
+		{
+			return EquipmentType.dep;
+		}
+		for (EquipmentType kind = EquipmentType.dem; kind <= EquipmentType.dfr; kind++)
+		{
+			if (this.HasFlag(kind))
+			{
+				return (EquipmentType)CoachRoster.ToExtendedId((int)kind);
+			}
+		}
+		return EquipmentType.dep;
+	}
+
+	/// <summary>
+	/// Sets up the next free tournament record for a player and makes the coach responsible for
+	/// that player. The record at index ActiveTourCount is reused and reset here; the count rises
+	/// only near the end, after the entry is fully set up.
+	/// </summary>
+	internal void EnterTournament(int playerNum)
+	{
+		// Tournaments holds nine records; entering a tenth player breaks this.
+		Assert.bxt(this.ActiveTourCount < this.Tournaments.Length, string.Empty);
+		CoachRoster.CoachTournament tour = this.Tournaments[this.ActiveTourCount];
+		Player player = CGame.dom.GetPlayer(playerNum);
+		tour.TourNum = playerNum;
+		tour.Stats.Female = CGame.dom.m_WTA;
+		tour.Stats.Soul = PlayerRole.djw;
+		foreach (CoachRoster.CoachTournament.TournamentSlot slot in tour.TournamentSlots)
+		{
+			slot.Tournament = -1;
+		}
+		MatchResult[][] matches = tour.Matches;
+		for (int j = 0; j < matches.Length; j++)
+		{
+			foreach (MatchResult match in matches[j])
+			{
+				match.Seed = -1;
+			}
+		}
+		player.bhd(-1);
+		tour.TourKind = (player.Junior ? TourType.dto : TourType.dtn);
+		tour.PlaneClass = 1;
+		tour.HotelStar = 1;
+		tour.MatchTactic = player.Style;
+		tour.DoQualif = QualifMode.dch;
+		tour.Objective = -1;
+		tour.InjuryNum = tour.Sponsor = -1;
+		tour.InjuryGravity = InjurySeverity.dgc;
+		tour.SponsorNbWeek = 0;
+		tour.SeedRank = -1;
+		tour.LastMatchWeek = -1;
+		tour.DrawIndex = tour.LastMatchWeek;
+		tour.SlotA = (tour.SlotC = (tour.SlotB = (tour.SlotD = (short)CGame.dom.Calendar.btp)));
+		tour.BonusLevel = -1;
+		TournamentEntry entry = CGame.dom.GetEntrant(playerNum);
+		// A player already placed at a tournament takes its location and, if none is set, its
+		// surface; otherwise the player trains at the coach center on the first active surface
+		// flag.
+		if (entry.Seed != -1)
+		{
+			entry.InCoachCenter = false;
+			Draw2.Tournament venue = CGame.dom.Banks[(int)entry.Seed];
+			entry.CurrentLocation = CGame.dom.Countries[(int)venue.Country].Zone;
+			if (entry.TrainingSurface == -1)
+			{
+				entry.TrainingSurface = venue.Ground;
+			}
+		}
+		else
+		{
+			entry.InCoachCenter = true;
+			entry.CurrentLocation = -1;
+			entry.TrainingSurface = (short)this.FirstActiveFlag();
+			tour.TargetSurfaceId = (int)entry.TrainingSurface;
+		}
+		entry.Human = true;
+		entry.CoachNum = this.CoachNum;
+		// Mode stores the index of the player's record in Tournaments, which IsHumanCoached reads
+		// back.
+		entry.Mode = (byte)this.ActiveTourCount;
+		CGame.dom.qv(entry, CGame.dom.bbx(entry.TrainingSurface, null, 2f));
+		tour.TourStake = (tour.ReturnEnergy = CGame.dom.rp(entry));
+		// Start cash is the stake times 10 plus 5000, passed through rf with 3 and 25; for
+		// example, a stake of 100 enters as 6000.
+		tour.Cash = Draw2.rf((int)(tour.TourStake * 10f) + 5000, 3, 25);
+		tour.FormRating = player.Skill[24];
+		tour.ConditionRating = player.Skill[25];
+		tour.RestWeeks = (player.bhe() ? 7 : 8);
+		tour.RecoverWeeks = 0;
+		ArrayUtil.bxh<int>(tour.RoundScores);
+		// Replays up to two past years of results from the week before now, going round the
+		// 52-week ring, to fill the entrant's counts. Results carrying the bkv flag, and those
+		// outside categories of TypeRank 0, are left out.
+		if (CGame.dom.Calendar.Week > 0)
+		{
+			int startWeek = CGame.dom.Calendar.Week - 1;
+			for (int k = 0; k < 2; k++)
+			{
+				for (int l = 0; l < 52; l++)
+				{
+					MatchResult result = player.dmm[k][(startWeek + l) % 52];
+					if (result.Seed != -1 && !result.HasFlag(MatchResult.DrawFlag.bkv))
+					{
+						Draw2.Tournament venue2 = CGame.dom.Banks[(int)result.Seed];
+						Draw2.TournamentCategory category = CGame.dom.Categories[(int)venue2.Category];
+						if (category.TypeRank == 0)
+						{
+							if (result.LostRound == 0)
+							{
+								CGame.dom.se(entry, 6, category.Tour, k);
+							}
+							else
+							{
+								CGame.dom.sd(entry, 6, category.Tour, k);
+							}
+						}
+					}
+				}
+			}
+		}
+		// The four tactic slots each get a fixed style, with the same intensity and placement.
+		for (int m = 0; m < 4; m++)
+		{
+			CoachRoster.CoachTournament.TacticChoice choice = tour.TacticSlots[m];
+			switch (m)
+			{
+			case 0:
+				choice.Style = dz.dfp;
+				break;
+			case 1:
+				choice.Style = dz.dfs;
+				break;
+			case 2:
+				choice.Style = dz.dfi;
+				break;
+			default:
+				choice.Style = dz.dfl;
+				break;
+			}
+			choice.Intensity = eb.dfy;
+			choice.Placement = ea.dfv;
+		}
+		tour.ChanceScore = player.Skill[18];
+		// The count rises before ro is called, so the new record is already active during that
+		// call.
+		this.ActiveTourCount++;
+		CGame.dom.ro(entry, entry.Seed);
+	}
+
+	internal bool IsHumanCoached(int playerNum)
+	{
+		TournamentEntry entry = CGame.dom.GetEntrant(playerNum);
+		// Mode must index a valid tournament record, so check Human and the coach number first;
+		// the && order makes sure of this.
+		return entry.Human && entry.CoachNum == this.CoachNum && this.Tournaments[(int)entry.Mode].GroupKey == this.ActiveKey;
+	}
+
+	internal int FindMemberIndex(int num)
+	{
+		for (int i = 0; i < this.Members.Length; i++)
+		{
+			if ((int)this.Members[i].Num == num)
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// Charges one staff member's weekly wage to the tournaments whose bit is set in PayFor. Bit i
+	/// of PayFor and TravelWith refers to Tournaments[i], so masks hold at most 16 tournaments.
+	/// Empty slots and slot 80, the coach himself, are skipped.
+	/// </summary>
+	internal void SettleMemberWages(int index, bool keepUnpaid = false)
+	{
+		bool shareAll = false;
+		CoachRoster.MemberSlot member = this.Members[index];
+		if (member.Num < 0 || member.Num == 80)
+		{
+			return;
+		}
+		int payers = 0;
+		int droppedTour = -1;
+		int groupTour = -1;
+		for (int i = 0; i < this.ActiveTourCount; i++)
+		{
+			if ((member.PayFor & (short)(1 << i)) != 0)
+			{
+				// A tournament with no cash left stops paying, and its bits are cleared from both
+				// masks.
+				if (this.Tournaments[i].Cash <= 0)
+				{
+					if (member.AssignKey != -1 && (member.TravelWith & (short)(1 << i)) != 0)
+					{
+						droppedTour = i;
+					}
+					member.PayFor &= (short)~(1 << i);
+					member.TravelWith &= (short)~(1 << i);
+				}
+				else
+				{
+					payers++;
+				}
+			}
+			if (member.AssignKey == this.Tournaments[i].GroupKey)
+			{
+				groupTour = i;
+			}
+		}
+		// If no active tournament still has the member's group key, the assignment is dropped.
+		if (member.AssignKey != -1 && groupTour == -1)
+		{
+			member.AssignKey = -1;
+		}
+		// When no tournament still pays, every active tournament shares the wage for this final
+		// week, and the member is then released.
+		if (payers == 0)
+		{
+			payers = this.ActiveTourCount;
+			shareAll = true;
+		}
+		else if (droppedTour != -1)
+		{
+			// The travel mask was cleared above for the broke tournament; the member is expected
+			// to be travelling with only that one.
+			Assert.bxt(member.TravelWith == 0, string.Empty);
+			member.PayFor |= (short)(1 << droppedTour);
+			member.TravelWith |= (short)(1 << droppedTour);
+			payers++;
+		}
+		// Ceiling division so the shares never fall short of the wage; for example, a wage of 100
+		// split over 3 payers gives 34 each, 102 in all.
+		int share = (CGame.dom.Competitors[(int)member.Num].WeeklyWage + payers - 1) / payers;
+		for (int j = 0; j < this.ActiveTourCount; j++)
+		{
+			if ((member.PayFor & (short)(1 << j)) != 0 || shareAll)
+			{
+				CGame.dom.rh(this.Tournaments[j], dw.dcx, share);
+			}
+		}
+		// With keepUnpaid set, a member whom no one pays still receives the shared wage but keeps
+		// the slot.
+		if (shareAll && !keepUnpaid)
+		{
+			// Releasing the member frees the slot and lowers the pending drop count; the release
+			// notice goes out under the first tournament's player.
+			CGame.dom.OpenRaceMenu(Draw2.ChangeKind.SetTimer, -1, -1, this.Tournaments[0].TourNum, (int)member.Num, 0f, false);
+			member.Num = -1;
+			this.PendingDrops--;
+		}
+	}
+
+	internal void SettleAllWages()
+	{
+		for (int i = 0; i < this.Members.Length; i++)
+		{
+			this.SettleMemberWages(i, false);
+		}
+	}
+
+	internal static float[][] SkillWeights = ArrayUtil.bwy<float>(7, 2);
+
+	internal partial class CoachPlan
+	{
+		public CoachPlan()
+		{
+		}
+
+		internal int Write(BinaryStream stream)
+		{
+			stream.dds(this.StartWeekIndex);
+			stream.dds(this.GoalRank);
+			stream.dds(this.DropRank);
+			this.BeginStanding.Write(stream);
+			this.End.Write(stream);
+			stream.ddz(this.PercentForCoach);
+			stream.ddz(this.GoalCompet);
+			stream.ddz(this.GoalType);
+			stream.ddz((byte)this.Result);
+			stream.ddw(this.Junior);
+			return 0;
+		}
+
+		internal void Load(BinaryStream stream, int version)
+		{
+			this.StartWeekIndex = stream.ddc();
+			this.GoalRank = stream.ddc();
+			this.DropRank = stream.ddc();
+			this.BeginStanding.Load(stream, version);
+			this.End.Load(stream, version);
+			this.PercentForCoach = stream.ddj();
+			this.GoalCompet = stream.ddj();
+			this.GoalType = stream.ddj();
+			this.Result = (ei)stream.ddj();
+			this.Junior = stream.ddg();
+		}
+
+		internal short StartWeekIndex;
+
+		internal short GoalRank;
+
+		internal short DropRank;
+
+		internal CoachRoster.CoachPlan.PlanStanding BeginStanding = new CoachRoster.CoachPlan.PlanStanding();
+
+		internal CoachRoster.CoachPlan.PlanStanding End = new CoachRoster.CoachPlan.PlanStanding();
+
+		internal byte PercentForCoach;
+
+		internal byte GoalCompet;
+
+		internal byte GoalType;
+
+		internal bool Junior;
+
+		internal class PlanStanding
+		{
+			public PlanStanding()
+			{
+				this.Rank = new short[2];
+			}
+
+			internal int Write(BinaryStream stream)
+			{
+				stream.ddr(this.Reputation);
+				for (int i = 0; i < this.Rank.Length; i++)
+				{
+					stream.dds(this.Rank[i]);
+				}
+				stream.dds(this.Week);
+				return 0;
+			}
+
+			internal void Load(BinaryStream stream, int version)
+			{
+				this.Reputation = stream.ddb();
+				for (int i = 0; i < this.Rank.Length; i++)
+				{
+					this.Rank[i] = stream.ddc();
+				}
+				this.Week = stream.ddc();
+			}
+
+			internal float Reputation;
+
+			internal short Week;
+
+			internal short[] Rank;
+		}
+	}
+
+	internal class MemberSlot
+	{
+		public MemberSlot()
+		{
+		}
+
+		internal int Write(BinaryStream stream)
+		{
+			stream.dea(this.Num);
+			stream.dds(this.PayFor);
+			stream.dds(this.TravelWith);
+			stream.dds(this.AssignKey);
+			return 0;
+		}
+
+		internal void Load(BinaryStream stream, int version)
+		{
+			this.Num = stream.ddk();
+			this.PayFor = stream.ddc();
+			this.TravelWith = stream.ddc();
+			this.AssignKey = stream.ddc();
+		}
+
+		internal sbyte Num = -1;
+
+		internal short PayFor;
+
+		internal short TravelWith;
+
+		internal short AssignKey;
+	}
+
+	internal partial class CoachTournament
+	{
+		public CoachTournament()
+		{
+			this.HistoryGrid = ArrayUtil.bwz<int>(Draw2.MaxYear2, 2, 8);
+			this.Matches = ArrayFactory.eh(2, 52 * Draw2.MaxYear2);
+		}
+
+		internal void ResetState()
+		{
+			this.InjuryGravity = InjurySeverity.dgc;
+			this.InjuryNum = -1;
+			this.MaxExertion = (this.Exertion = -1f);
+			this.PlayEfficiency = 1f;
+			this.RecoveryLoad = 0f;
+			ArrayUtil.bxh<short>(this.SkillGridA);
+			ArrayUtil.bxh<short>(this.SkillGridB);
+		}
+
+		/// <summary>
+		/// Divides by MaxExertion, which ResetState sets to -1; it must be set to a real maximum
+		/// before use. At full exertion with a load of 1 the factor is 0.
+		/// </summary>
+		internal float GetEnergyFactor()
+		{
+			float value = 1f - this.RecoveryLoad * this.Exertion / this.MaxExertion;
+			return value * 0.75f;
+		}
+
+		/// <summary>
+		/// With an injury, efficiency moves from 1 toward PlayEfficiency as exertion nears its
+		/// maximum.
+		/// </summary>
+		internal float GetInjuryEfficiency()
+		{
+			if (this.InjuryGravity == InjurySeverity.dgc)
+			{
+				return 1f;
+			}
+			return UnityEngine.Mathf.Lerp(1f, this.PlayEfficiency, this.Exertion / this.MaxExertion);
+		}
+
+		internal bool IsInjured()
+		{
+			return this.InjuryGravity != InjurySeverity.dgc;
+		}
+
+		/// <summary>
+		/// A zero maximum means no yearly limit for that tour; index 1 is the second tour.
+		/// </summary>
+		internal bool CanEnterTournament(bool secondTour)
+		{
+			int num = secondTour ? 1 : 0;
+			return this.MaxTournamentThisYear[num] == 0 || this.NbTournamentLeftThisYear[num] > 0;
+		}
+
+		internal int WriteTo(BinaryStream stream)
+		{
+			stream.ddw(this.PartnerChanged);
+			stream.ddz((byte)this.DoQualif);
+			for (int i = 0; i < this.TournamentSlots.Length; i++)
+			{
+				this.TournamentSlots[i].Write(stream);
+			}
+			stream.ddu(this.TourNum);
+			stream.ddr(this.EnergyLevel);
+			stream.dds(this.SeedRank);
+			stream.ddr(this.ReturnEnergy);
+			stream.ddz((byte)this.MatchTactic);
+			stream.dea(this.EnergyMode);
+			stream.ddu(this.Cash);
+			for (int j = 0; j < this.RoundScores.GetLength(0); j++)
+			{
+				for (int k = 0; k < this.RoundScores.GetLength(1); k++)
+				{
+					stream.ddu(this.RoundScores[j, k]);
+				}
+			}
+			stream.ddw(this.OptionA);
+			stream.ddw(this.OptionB);
+			stream.ddw(this.OptionC);
+			stream.ddz(this.PlaneClass);
+			stream.ddz(this.HotelStar);
+			stream.ddz(this.CourtSide);
+			stream.dds(this.GroupKey);
+			stream.dds(this.TeamRank);
+			stream.dds(this.ReserveSeed);
+			stream.dds(this.BracketSlot);
+			stream.dds(this.DrawIndex);
+			stream.ddr(this.FormRating);
+			stream.ddr(this.ConditionRating);
+			stream.ddu(this.TimeoutCount);
+			stream.dea(this.InjuryNum);
+			stream.ddz((byte)this.InjuryGravity);
+			stream.ddr(this.Exertion);
+			stream.ddr(this.MaxExertion);
+			stream.ddr(this.RecoveryLoad);
+			stream.ddr(this.PlayEfficiency);
+			stream.ddw(this.IsLive);
+			stream.ddz((byte)this.Forfeit);
+			stream.dea(this.Sponsor);
+			stream.dea(this.Objective);
+			stream.ddr(this.SponsorValue);
+			stream.ddz(this.NbObjective);
+			stream.ddz(this.NbObjectiveDone);
+			stream.ddz(this.SponsorTaxes);
+			stream.dds(this.SponsorNbWeek);
+			stream.dds(this.SponsorTotalWeek);
+			stream.ddu(this.SponsorWage);
+			stream.ddu(this.ObjectiveWage);
+			stream.ddr(this.TourStake);
+			stream.dds(this.GoalRank);
+			stream.dds(this.DropRank);
+			stream.dds(this.PlayerSeed);
+			stream.ddz(this.PercentForCoach);
+			stream.dds(this.WinStreak);
+			stream.ddz(this.NbWeekUnderDropRank);
+			stream.ddz(this.GoalCompet);
+			stream.ddz((byte)this.GoalTour);
+			stream.ddw(this.GoalDone);
+			stream.dds(this.SlotA);
+			stream.dds(this.SlotB);
+			stream.dds(this.SlotC);
+			stream.dds(this.SlotD);
+			stream.ddr(this.ScoreA);
+			stream.ddr(this.ScoreB);
+			stream.ddr(this.ScoreC);
+			for (int l = 0; l < this.WeekLoads.Length; l++)
+			{
+				stream.ddr(this.WeekLoads[l]);
+			}
+			stream.ddz((byte)this.TourKind);
+			for (int m = 0; m < this.TacticSlots.Length; m++)
+			{
+				this.TacticSlots[m].Write(stream);
+			}
+			stream.ddu(this.VisitCount);
+			stream.ddu(this.ResultCount);
+			stream.ddr(this.ChanceScore);
+			for (int n = 0; n < this.MaxTournamentThisYear.Length; n++)
+			{
+				stream.ddu(this.MaxTournamentThisYear[n]);
+			}
+			for (int num = 0; num < this.NbTournamentLeftThisYear.Length; num++)
+			{
+				stream.ddu(this.NbTournamentLeftThisYear[num]);
+			}
+			stream.ddw(this.IsSeeded);
+			for (int num2 = 0; num2 < this.SkillGridA.GetLength(0); num2++)
+			{
+				for (int num3 = 0; num3 < this.SkillGridA.GetLength(1); num3++)
+				{
+					for (int num4 = 0; num4 < this.SkillGridA.GetLength(2); num4++)
+					{
+						for (int num5 = 0; num5 < this.SkillGridA.GetLength(3); num5++)
+						{
+							stream.dds(this.SkillGridA[num2, num3, num4, num5]);
+						}
+					}
+				}
+			}
+			for (int num6 = 0; num6 < this.SkillGridB.GetLength(0); num6++)
+			{
+				for (int num7 = 0; num7 < this.SkillGridB.GetLength(1); num7++)
+				{
+					for (int num8 = 0; num8 < this.SkillGridB.GetLength(2); num8++)
+					{
+						for (int num9 = 0; num9 < this.SkillGridB.GetLength(3); num9++)
+						{
+							stream.dds(this.SkillGridB[num6, num7, num8, num9]);
+						}
+					}
+				}
+			}
+			for (int num10 = 0; num10 < this.HistoryGrid.Length; num10++)
+			{
+				for (int num11 = 0; num11 < this.HistoryGrid[num10].Length; num11++)
+				{
+					for (int num12 = 0; num12 < this.HistoryGrid[num10][num11].Length; num12++)
+					{
+						stream.ddu(this.HistoryGrid[num10][num11][num12]);
+					}
+				}
+			}
+			for (int num13 = 0; num13 < this.Matches.Length; num13++)
+			{
+				for (int num14 = 0; num14 < this.Matches[num13].Length; num14++)
+				{
+					this.Matches[num13][num14].Save(stream);
+				}
+			}
+			this.Stats.Write(stream);
+			stream.dds(this.LastMatchWeek);
+			stream.ddr(this.TargetScore);
+			stream.ddw(this.HasTravelled);
+			stream.ddw(this.HasRested);
+			stream.ddr(this.Pressure);
+			stream.ddr(this.Momentum);
+			stream.ddw(this.AutoRebook);
+			stream.dea(this.BonusLevel);
+			stream.dea(this.BonusTier);
+			stream.dea(this.BonusStep);
+			stream.ddu(this.TargetSurfaceId);
+			stream.dea((sbyte)this.RestWeeks);
+			stream.dea((sbyte)this.RecoverWeeks);
+			return 3;
+		}
+
+		internal void Load(BinaryStream stream, int version)
+		{
+			this.PartnerChanged = stream.ddg();
+			this.DoQualif = (QualifMode)stream.ddj();
+			for (int i = 0; i < this.TournamentSlots.Length; i++)
+			{
+				this.TournamentSlots[i].Load(stream, version);
+			}
+			this.TourNum = stream.dde();
+			this.EnergyLevel = stream.ddb();
+			this.SeedRank = stream.ddc();
+			this.ReturnEnergy = stream.ddb();
+			this.MatchTactic = (EventFlags)stream.ddj();
+			this.EnergyMode = stream.ddk();
+			this.Cash = stream.dde();
+			for (int j = 0; j < this.RoundScores.GetLength(0); j++)
+			{
+				for (int k = 0; k < this.RoundScores.GetLength(1); k++)
+				{
+					this.RoundScores[j, k] = stream.dde();
+				}
+			}
+			this.OptionA = stream.ddg();
+			this.OptionB = stream.ddg();
+			this.OptionC = stream.ddg();
+			this.PlaneClass = stream.ddj();
+			this.HotelStar = stream.ddj();
+			this.CourtSide = stream.ddj();
+			this.GroupKey = stream.ddc();
+			this.TeamRank = stream.ddc();
+			this.ReserveSeed = stream.ddc();
+			this.BracketSlot = stream.ddc();
+			this.DrawIndex = stream.ddc();
+			this.FormRating = stream.ddb();
+			this.ConditionRating = stream.ddb();
+			this.TimeoutCount = stream.dde();
+			this.InjuryNum = stream.ddk();
+			this.InjuryGravity = (InjurySeverity)stream.ddj();
+			this.Exertion = stream.ddb();
+			this.MaxExertion = stream.ddb();
+			this.RecoveryLoad = stream.ddb();
+			this.PlayEfficiency = stream.ddb();
+			this.IsLive = stream.ddg();
+			this.Forfeit = (ForfeitKind)stream.ddj();
+			this.Sponsor = stream.ddk();
+			this.Objective = stream.ddk();
+			this.SponsorValue = stream.ddb();
+			this.NbObjective = stream.ddj();
+			this.NbObjectiveDone = stream.ddj();
+			this.SponsorTaxes = stream.ddj();
+			this.SponsorNbWeek = stream.ddc();
+			this.SponsorTotalWeek = stream.ddc();
+			this.SponsorWage = stream.dde();
+			this.ObjectiveWage = stream.dde();
+			this.TourStake = stream.ddb();
+			this.GoalRank = stream.ddc();
+			// Version 3 widened WinStreak to a short; older saves stored it as one byte, so the
+			// read width must follow the version or every later field shifts.
+			this.DropRank = stream.ddc();
+			this.PlayerSeed = stream.ddc();
+			this.PercentForCoach = stream.ddj();
+			this.WinStreak = ((version >= 3) ? stream.ddc() : ((short)stream.ddj()));
+			this.NbWeekUnderDropRank = stream.ddj();
+			this.GoalCompet = stream.ddj();
+			this.GoalTour = (TourType)((sbyte)stream.ddj());
+			this.GoalDone = stream.ddg();
+			this.SlotA = stream.ddc();
+			this.SlotB = stream.ddc();
+			this.SlotC = stream.ddc();
+			this.SlotD = stream.ddc();
+			this.ScoreA = stream.ddb();
+			this.ScoreB = stream.ddb();
+			this.ScoreC = stream.ddb();
+			for (int l = 0; l < this.WeekLoads.Length; l++)
+			{
+				this.WeekLoads[l] = stream.ddb();
+			}
+			this.TourKind = (TourType)((sbyte)stream.ddj());
+			for (int m = 0; m < this.TacticSlots.Length; m++)
+			{
+				this.TacticSlots[m].Load(stream, version);
+			}
+			this.VisitCount = stream.dde();
+			this.ResultCount = stream.dde();
+			this.ChanceScore = stream.ddb();
+			for (int n = 0; n < this.MaxTournamentThisYear.Length; n++)
+			{
+				this.MaxTournamentThisYear[n] = stream.dde();
+			}
+			for (int num = 0; num < this.NbTournamentLeftThisYear.Length; num++)
+			{
+				this.NbTournamentLeftThisYear[num] = stream.dde();
+			}
+			this.IsSeeded = stream.ddg();
+			for (int num2 = 0; num2 < this.SkillGridA.GetLength(0); num2++)
+			{
+				for (int num3 = 0; num3 < this.SkillGridA.GetLength(1); num3++)
+				{
+					for (int num4 = 0; num4 < this.SkillGridA.GetLength(2); num4++)
+					{
+						for (int num5 = 0; num5 < this.SkillGridA.GetLength(3); num5++)
+						{
+							this.SkillGridA[num2, num3, num4, num5] = stream.ddc();
+						}
+					}
+				}
+			}
+			for (int num6 = 0; num6 < this.SkillGridB.GetLength(0); num6++)
+			{
+				for (int num7 = 0; num7 < this.SkillGridB.GetLength(1); num7++)
+				{
+					for (int num8 = 0; num8 < this.SkillGridB.GetLength(2); num8++)
+					{
+						for (int num9 = 0; num9 < this.SkillGridB.GetLength(3); num9++)
+						{
+							this.SkillGridB[num6, num7, num8, num9] = stream.ddc();
+						}
+					}
+				}
+			}
+			for (int num10 = 0; num10 < this.HistoryGrid.Length; num10++)
+			{
+				for (int num11 = 0; num11 < this.HistoryGrid[num10].Length; num11++)
+				{
+					for (int num12 = 0; num12 < this.HistoryGrid[num10][num11].Length; num12++)
+					{
+						this.HistoryGrid[num10][num11][num12] = stream.dde();
+					}
+				}
+			}
+			for (int num13 = 0; num13 < this.Matches.Length; num13++)
+			{
+				for (int num14 = 0; num14 < this.Matches[num13].Length; num14++)
+				{
+					this.Matches[num13][num14].Load(stream, version);
+				}
+			}
+			this.Stats.Load(stream, version);
+			this.LastMatchWeek = stream.ddc();
+			this.TargetScore = stream.ddb();
+			this.HasTravelled = stream.ddg();
+			this.HasRested = stream.ddg();
+			this.Pressure = stream.ddb();
+			this.Momentum = stream.ddb();
+			this.AutoRebook = stream.ddg();
+			this.BonusLevel = stream.ddk();
+			this.BonusTier = stream.ddk();
+			this.BonusStep = stream.ddk();
+			this.TargetSurfaceId = stream.dde();
+			// RestWeeks and RecoverWeeks exist only from version 2; older saves fall back to 8
+			// rest weeks and none to recover, and nothing further is read.
+			if (version >= 2)
+			{
+				this.RestWeeks = stream.ddk();
+				this.RecoverWeeks = stream.ddk();
+				return;
+			}
+			this.RestWeeks = 8;
+			this.RecoverWeeks = 0;
+		}
+
+		internal bool PartnerChanged;
+
+		internal int TourNum;
+
+		internal float EnergyLevel;
+
+		internal float ReturnEnergy;
+
+		internal short SeedRank;
+
+		internal sbyte EnergyMode;
+
+		internal int Cash;
+
+		internal bool OptionA;
+
+		internal bool OptionB;
+
+		internal bool OptionC;
+
+		internal byte PlaneClass;
+
+		internal byte HotelStar;
+
+		internal byte CourtSide;
+
+		internal short GroupKey;
+
+		internal short TeamRank;
+
+		internal short ReserveSeed;
+
+		internal short BracketSlot;
+
+		internal short DrawIndex;
+
+		internal float FormRating;
+
+		internal float ConditionRating;
+
+		internal int TimeoutCount;
+
+		internal sbyte InjuryNum;
+
+		internal float Exertion;
+
+		internal float MaxExertion;
+
+		internal float RecoveryLoad;
+
+		internal float PlayEfficiency;
+
+		internal bool IsLive;
+
+		internal sbyte Sponsor;
+
+		internal sbyte Objective;
+
+		internal float SponsorValue;
+
+		internal byte NbObjective;
+
+		internal byte NbObjectiveDone;
+
+		internal byte SponsorTaxes;
+
+		internal short SponsorNbWeek;
+
+		internal short SponsorTotalWeek;
+
+		internal int SponsorWage;
+
+		internal int ObjectiveWage;
+
+		internal float TourStake;
+
+		internal short GoalRank;
+
+		internal short DropRank;
+
+		internal short PlayerSeed;
+
+		internal short WinStreak;
+
+		internal byte PercentForCoach;
+
+		internal byte NbWeekUnderDropRank;
+
+		internal byte GoalCompet;
+
+		internal bool GoalDone;
+
+		internal short SlotA;
+
+		internal short SlotB;
+
+		internal short SlotC;
+
+		internal short SlotD;
+
+		internal float ScoreA;
+
+		internal float ScoreB;
+
+		internal float ScoreC;
+
+		internal int VisitCount;
+
+		internal int ResultCount;
+
+		internal float ChanceScore;
+
+		internal bool IsSeeded;
+
+		internal int[][][] HistoryGrid;
+
+		internal MatchResult[][] Matches;
+
+		internal short LastMatchWeek;
+
+		internal float TargetScore;
+
+		internal bool HasTravelled;
+
+		internal bool HasRested;
+
+		internal float Pressure;
+
+		internal float Momentum;
+
+		internal bool AutoRebook;
+
+		internal sbyte BonusLevel;
+
+		internal sbyte BonusTier;
+
+		internal sbyte BonusStep;
+
+		internal int TargetSurfaceId;
+
+		internal int RestWeeks;
+
+		internal int RecoverWeeks;
+
+		internal CoachRoster.CoachTournament.TournamentSlot[] TournamentSlots = ArrayFactory.dw(53);
+
+		internal int[,] RoundScores = new int[3 + Draw2.MaxYear2, 13];
+
+		internal float[] WeekLoads = new float[42];
+
+		internal CoachRoster.CoachTournament.TacticChoice[] TacticSlots = ArrayUtil.bwx<CoachRoster.CoachTournament.TacticChoice>(4);
+
+		internal int[] MaxTournamentThisYear = new int[2];
+
+		internal int[] NbTournamentLeftThisYear = new int[2];
+
+		internal short[,,,] SkillGridA = new short[2, 2, 3, 24];
+
+		internal short[,,,] SkillGridB = new short[2, 2, 11, 7];
+
+		internal CoachRoster.CoachTournament.MatchStatistics Stats = new CoachRoster.CoachTournament.MatchStatistics();
+
+		internal class TournamentSlot
+		{
+			public TournamentSlot()
+			{
+			}
+
+			internal int Write(BinaryStream stream)
+			{
+				stream.dds(this.Tournament);
+				stream.ddw(this.IsWithdrawn);
+				stream.ddw(this.IsPaid);
+				return 0;
+			}
+
+			internal void Load(BinaryStream stream, int version)
+			{
+				this.Tournament = stream.ddc();
+				this.IsWithdrawn = stream.ddg();
+				this.IsPaid = stream.ddg();
+			}
+
+			internal void Reset()
+			{
+				this.Tournament = -1;
+				this.IsWithdrawn = (this.IsPaid = false);
+			}
+
+			internal void CopyFrom(CoachRoster.CoachTournament.TournamentSlot source)
+			{
+				this.Tournament = source.Tournament;
+				this.IsWithdrawn = source.IsWithdrawn;
+				this.IsPaid = source.IsPaid;
+			}
+
+			internal short Tournament;
+
+			internal bool IsWithdrawn;
+
+			internal bool IsPaid;
+		}
+
+		internal class TrainingProfile
+		{
+			public TrainingProfile()
+			{
+			}
+
+			internal sbyte Level;
+
+			internal byte Tiredness;
+
+			internal bool Female;
+		}
+
+		internal partial class MatchStatistics : CoachRoster.CoachTournament.TrainingProfile
+		{
+			public MatchStatistics()
+			{
+				this.StatTable = ArrayUtil.bwy<int>(7, 6);
+				this.Dist = new int[2];
+				this.Ace = new int[2];
+			}
+
+			internal int Write(BinaryStream stream)
+			{
+				for (int i = 0; i < this.StatTable.Length; i++)
+				{
+					for (int j = 0; j < this.StatTable[i].Length; j++)
+					{
+						stream.ddu(this.StatTable[i][j]);
+					}
+				}
+				for (int k = 0; k < this.Dist.Length; k++)
+				{
+					stream.ddu(this.Dist[k]);
+				}
+				for (int l = 0; l < this.Ace.Length; l++)
+				{
+					stream.ddu(this.Ace[l]);
+				}
+				stream.ddr(this.BallDiffScale);
+				stream.ddr(this.PrecisionScale);
+				stream.ddu(this.RallyCount);
+				stream.ddw(this.UseTiredness);
+				stream.dea(this.Level);
+				stream.ddz(this.Tiredness);
+				stream.ddz((byte)this.Soul);
+				stream.ddw(this.Female);
+				stream.ddz((byte)this.AutoPos);
+				return 1;
+			}
+
+			internal void Load(BinaryStream stream, int version)
+			{
+				for (int i = 0; i < this.StatTable.Length; i++)
+				{
+					for (int j = 0; j < this.StatTable[i].Length; j++)
+					{
+						this.StatTable[i][j] = stream.dde();
+					}
+				}
+				for (int k = 0; k < this.Dist.Length; k++)
+				{
+					this.Dist[k] = stream.dde();
+				}
+				for (int l = 0; l < this.Ace.Length; l++)
+				{
+					this.Ace[l] = stream.dde();
+				}
+				this.BallDiffScale = stream.ddb();
+				this.PrecisionScale = stream.ddb();
+				this.RallyCount = stream.dde();
+				this.UseTiredness = stream.ddg();
+				// Level, Tiredness, Soul, Female and AutoPos were added in version 1; for older
+				// saves they take defaults, with Female taken from the current game's tour.
+				if (version >= 1)
+				{
+					this.Level = stream.ddk();
+					this.Tiredness = stream.ddj();
+					this.Soul = (PlayerRole)stream.ddj();
+					this.Female = stream.ddg();
+					this.AutoPos = (AutoPosKind)stream.ddj();
+					return;
+				}
+				this.Level = 2;
+				this.Tiredness = 0;
+				this.Soul = PlayerRole.djw;
+				this.Female = CGame.dom.m_WTA;
+				this.AutoPos = AutoPosKind.djs;
+			}
+
+			/// <summary>
+			/// Loads stats from a settings section. Soul is clamped to 1..2; players at djw or
+			/// below read Preview plus 1 as their level, others read Level and a sub-level. Level
+			/// is then clamped to 0..5 either way, and both scales are held at 0.01 or more.
+			/// </summary>
+			internal void Load(string section)
+			{
+				for (int i = 0; i < Player.ehm.Length; i++)
+				{
+					string str = "ST_" + Player.ehm[i];
+					string name = str + "Out";
+					string name2 = str + "Wr";
+					this.StatTable[i][1] = GameUtil.Preferences.dgi(section, str, 0, true);
+					this.StatTable[i][3] = GameUtil.Preferences.dgi(section, name, 0, true);
+					this.StatTable[i][5] = GameUtil.Preferences.dgi(section, name2, 0, true);
+				}
+				this.Dist[1] = (int)(GameUtil.Preferences.dgl(section, "ST_Dist", 0f) * 100f);
+				this.Ace[1] = GameUtil.Preferences.dgi(section, "ST_Ace", 0, true);
+				this.Soul = (PlayerRole)((byte)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "Soul", 2, true), 1, 2));
+				if (this.Soul <= PlayerRole.djw)
+				{
+					this.Level = (sbyte)(GameUtil.Preferences.dgi(section, "Preview", 1, true) + 1);
+					this.Tiredness = 0;
+					this.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "AutoPos", 2, true), 0, 2);
+				}
+				else
+				{
+					this.Level = (sbyte)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "Level", 4, true), 0, 5);
+					this.SetSubLevel(GameUtil.Preferences.dgl(section, "SubLevel", 10f));
+				}
+				this.UseTiredness = GameUtil.Preferences.dgh(section, "Tiredness", true);
+				this.BallDiffScale = UnityEngine.Mathf.Max(0.01f, (float)GameUtil.Preferences.dgk(section, "BallDiffScale", 1.0, true));
+				this.PrecisionScale = UnityEngine.Mathf.Max(0.01f, (float)GameUtil.Preferences.dgk(section, "PrecisionScale", 1.0, true));
+				this.Level = (sbyte)UnityEngine.Mathf.Clamp((int)this.Level, 0, 5);
+				this.Female = GameUtil.Preferences.dgh(section, "Female", false);
+			}
+
+			/// <summary>
+			/// Maps sub-level 0..10 onto tiredness 250..0, rounded; for example, 10 gives 0 and 5
+			/// gives 125. GetSubLevel reverses this with integer division.
+			/// </summary>
+			internal void SetSubLevel(float subLevel)
+			{
+				this.Tiredness = (byte)(250f * (1f - 0.1f * UnityEngine.Mathf.Clamp(subLevel, 0f, 10f)) + 0.5f);
+			}
+
+			internal int GetSubLevel()
+			{
+				return 10 - (int)this.Tiredness * 10 / 250;
+			}
+
+			/// <summary>
+			/// Writes one side's stats to a settings section. StatTable columns hold the count at
+			/// side, the errors at side + 2 and the winners at side + 4. Totals is shared static
+			/// scratch, cleared on each call, so calls must not overlap.
+			/// </summary>
+			internal void SaveStats(string section, ed side, bool statsOnly = false)
+			{
+				ArrayUtil.bxh<int>(CoachRoster.CoachTournament.MatchStatistics.Totals);
+				for (int i = 0; i < Player.ehm.Length; i++)
+				{
+					if (side != ed.bas)
+					{
+						string str = "ST_" + Player.ehm[i];
+						string name = str + "Out";
+						string name2 = str + "%";
+						string name3 = str + "Wr";
+						GameUtil.Preferences.dgp(section, AssetLoader.cqz(str), (double)this.StatTable[i][(int)side]);
+						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name), (double)this.StatTable[i][(int)side + 2]);
+						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name3), (double)this.StatTable[i][(int)side + 4]);
+						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
+						CoachRoster.CoachTournament.MatchStatistics.Totals[1] += this.StatTable[i][(int)side];
+						// Row 5 is left out of the error total.
+						if (i != 5)
+						{
+							CoachRoster.CoachTournament.MatchStatistics.Totals[2] += this.StatTable[i][(int)side + 2];
+						}
+						CoachRoster.CoachTournament.MatchStatistics.Totals[3] += this.StatTable[i][(int)side + 4];
+					}
+				}
+				if (side != ed.bas)
+				{
+					GameUtil.Preferences.dgp(section, "ST_Total", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[1]);
+					GameUtil.Preferences.dgp(section, "ST_TotalOut", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[2]);
+					GameUtil.Preferences.dgp(section, "ST_Total%", (double)Player.bgh(CoachRoster.CoachTournament.MatchStatistics.Totals[1] - CoachRoster.CoachTournament.MatchStatistics.Totals[2], CoachRoster.CoachTournament.MatchStatistics.Totals[1]));
+					GameUtil.Preferences.dgp(section, "ST_TotalWr", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[3]);
+					GameUtil.Preferences.dgp(section, "ST_Dist", (double)((float)this.Dist[(int)side] / 100f));
+					GameUtil.Preferences.dgp(section, "ST_Ace", (double)this.Ace[(int)side]);
+					GameUtil.Preferences.dgp(section, "ST_DoubleFault", (double)this.StatTable[6][(int)side + 2]);
+				}
+				if (!statsOnly)
+				{
+					GameUtil.Preferences.dgp(section, "Soul", (double)((byte)this.Soul));
+					GameUtil.Preferences.dgn(section, "Female", this.Female);
+					if (this.Soul <= PlayerRole.djw)
+					{
+						GameUtil.Preferences.dgp(section, "Preview", (double)(this.Level - 1));
+						GameUtil.Preferences.dgp(section, "Level", (double)GameUtil.Preferences.dgi("WT_Sav", "Diff", 3, true));
+						GameUtil.Preferences.dgp(section, "SubLevel", (double)GameUtil.Preferences.dgi("WT_Sav", "SubDiff", 10, true));
+						GameUtil.Preferences.dgp(section, "BallDiffScale", (double)this.BallDiffScale);
+						GameUtil.Preferences.dgp(section, "PrecisionScale", (double)this.PrecisionScale);
+					}
+					else
+					{
+						GameUtil.Preferences.dgp(section, "Level", (double)this.Level);
+						GameUtil.Preferences.dgp(section, "SubLevel", (double)((1f - (float)this.Tiredness / 250f) * 10f));
+						GameUtil.Preferences.dgp(section, "BallDiffScale", (double)((this.BallDiffScale != 0f) ? this.BallDiffScale : 1f));
+						GameUtil.Preferences.dgp(section, "PrecisionScale", (double)((this.PrecisionScale != 0f) ? this.PrecisionScale : 1f));
+					}
+					GameUtil.Preferences.dgp(section, "AutoPos", (double)this.AutoPos);
+					GameUtil.Preferences.dgn(section, "Tiredness", this.UseTiredness);
+				}
+				if (side != ed.bas)
+				{
+					// The distance is stored in hundredths and also written in a second unit at a
+					// factor of 1.09.
+					GameUtil.Preferences.dgp(section, "ST_DistUS", (double)((float)this.Dist[(int)side] * 1.09f / 100f));
+				}
+			}
+
+			internal float BallDiffScale;
+
+			internal float PrecisionScale;
+
+			internal int RallyCount;
+
+			internal bool UseTiredness;
+
+			internal int[][] StatTable;
+
+			internal int[] Dist;
+
+			internal int[] Ace;
+
+			private static readonly int[] Totals = new int[4];
+		}
+
+		internal partial class TacticChoice
+		{
+			public TacticChoice()
+			{
+			}
+
+			internal int Write(BinaryStream stream)
+			{
+				stream.ddz((byte)this.Style);
+				stream.ddz((byte)this.Placement);
+				stream.ddz((byte)this.Intensity);
+				return 0;
+			}
+
+			internal void Load(BinaryStream stream, int version)
+			{
+				this.Style = (dz)stream.ddj();
+				this.Placement = (ea)stream.ddj();
+				this.Intensity = (eb)stream.ddj();
+			}
+		}
+	}
+}

@@ -1,0 +1,123 @@
+using UnityEngine;
+using System;
+
+internal partial class MotionState
+{
+	internal bool QueuedBlend;
+
+	internal Scalar Progress;
+
+	internal Scalar BaseOffset;
+
+	internal float SavedTime;
+
+	internal BoundsRect Events = new BoundsRect();
+
+	internal PendingTransition Transition = new PendingTransition();
+
+	public MotionState()
+	{
+		this.Initialize();
+	}
+
+	/// <summary>
+	/// Clamps ids below am to slot 0.
+	/// </summary>
+	internal static int ToSlot(ActionId a)
+	{
+		return Mathf.Max(0, (int)(a - ActionId.am));
+	}
+
+	internal void CopyFrom(MotionState a)
+	{
+		this.ctu = a.ctu;
+		this.ctx = a.ctx;
+		this.cty = a.cty;
+		this.ctz = a.ctz;
+		this.QueuedBlend = a.QueuedBlend;
+		this.Progress = a.Progress;
+		this.BaseOffset = a.BaseOffset;
+		this.Events.cyz(a.Events);
+		this.SavedTime = a.SavedTime;
+		this.Transition.CopyFrom(a.Transition);
+	}
+
+	internal void Initialize()
+	{
+		this.ctx = ActionId.yc;
+		this.Events.cza();
+		this.cty = ActionId.tz;
+		this.QueuedBlend = false;
+		this.ctu = ActionId.tz;
+		this.BaseOffset = (Scalar)0;
+		this.Progress = (Scalar)0;
+		this.Transition.ResetState();
+	}
+
+	internal void Reset()
+	{
+		this.cty = ActionId.tz;
+		this.ctx = (this.ctu = (ActionId)(-1));
+		this.Progress = (Scalar)0;
+	}
+
+	/// <summary>
+	/// Advances progress by scaled speed times the fixed step. At Reach plus BaseOffset, a queued
+	/// move starts just short of the end, keeping the speed's sign, and ctt is returned; with none
+	/// queued cts is returned.
+	/// </summary>
+	internal ActionResult Step(AnimationInfo[] a)
+	{
+		return this.StepWith(a, Tuning.gwd, ActionId.xf);
+	}
+
+	internal ActionResult StepWith(AnimationInfo[] a, Scalar b, ActionId c = ActionId.xf)
+	{
+		AnimationInfo info = a[(int)(this.ctu - c)];
+		b *= info.Speed;
+		this.Transition.Speed = b.cmm();
+		b *= CGameTe.FallbackTimeStep;
+		this.Progress += b;
+		if (MathUtil.cld(this.Progress) >= info.Reach + this.BaseOffset)
+		{
+			this.ctx = this.ctu;
+			if (this.cty != ActionId.tz)
+			{
+				if (info.Speed >= 0)
+				{
+					this.Progress = info.Reach - Tuning.gwi;
+				}
+				else
+				{
+					this.Progress = -(info.Reach - Tuning.gwi);
+				}
+				this.BeginTransition(this.cty, this.QueuedBlend, default(Scalar));
+				this.cty = ActionId.tz;
+				this.QueuedBlend = false;
+				return ActionResult.ctt;
+			}
+			return ActionResult.cts;
+		}
+		return ActionResult.ctr;
+	}
+
+	/// <summary>
+	/// A positive c delays the start: progress and delay both begin at -c.
+	/// </summary>
+	internal void BeginTransition(ActionId a, bool b = true, Scalar c = default(Scalar))
+	{
+		this.ctx = this.ctu;
+		this.ctu = a;
+		this.Progress = -c;
+		this.Transition.ctu = this.ctu;
+		this.Transition.Delay = -c.cmm();
+		this.Transition.Crossfade = b;
+		this.Transition.Offset = CGameTe.GameClock;
+	}
+
+	internal void SaveTime()
+	{
+		this.ctz = this.ctu;
+		this.SavedTime = this.Progress.cmm();
+	}
+}

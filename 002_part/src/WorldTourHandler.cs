@@ -1,0 +1,1171 @@
+using UnityEngine;
+
+internal partial class WorldTourHandler : AssetLoader {
+    internal ShaderIds LastPanel;
+    internal LayoutItem LastTextureOwner;
+    /// <summary>
+    /// A single cache shared by all instances; see ReleaseResources.
+    /// </summary>
+    private static TextureCache flagCache;
+
+    internal WorldTourHandler() {
+        LastPanel = null;
+        LastTextureOwner = null;
+    }
+    public override bool HandleCommand(CommandContext context, CommandContext.CommandEntry entry, string keyword, string line, ref int pos, ColorParser parser) {
+        int paramCount = 0;    // Number of parameters to read from the script, to check that these are well present.
+        int optionalCount = 0;    // Number of parameters to allow failure on.
+        bool handled = true;
+        // Reset first so that a parse failure from an earlier command does not trigger this
+        // command's warning.
+        ParseState.Succeeded = true;
+        if (keyword == "updatecharsheet") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.UpdateCharSheet;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+        }
+        else if (keyword == "startnewworldtour") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.StartNewWorldTour;
+        }
+        else if (keyword == "loadplayered") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.LoadPlayerEd;
+            paramCount = 3;
+        }
+        else if (keyword == "getnbplayerfromcountry") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPlayerFromCountry;
+            entry.Args = CommandContext.CreateArgs(0);
+            pos = context.ParseFirst(entry.Args, line, pos, parser);
+            pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
+            pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
+        }
+        else if (keyword == "exportworldtour" || keyword == "importworldtour") {
+            if (keyword == "exportworldtour") {
+                entry.Id = (CommandContext.CommandId)WorldTourAction.ExportWorldTour;
+            }
+            else {
+                entry.Id = (CommandContext.CommandId)WorldTourAction.ImportWorldTour;
+            }
+        }
+        else if (keyword == "getplayerrankinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerRankInfo;
+            paramCount = 10;
+            optionalCount = 5;
+        }
+        else if (keyword == "get1sthumanrankpage") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetFirstHumanRankPage;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 5, 0);
+        }
+        else if (keyword == "getplayeractivity") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerActivity;
+            paramCount = 7;
+        }
+        else if (keyword == "getplayerreview") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerReview;
+            paramCount = 6;
+        }
+        else if (keyword == "playnextmatch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.PlayNextMatch;
+        }
+        else if (keyword == "sliderankedplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SlideRankedPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.Slider, 4, 0);
+        }
+        else if (keyword == "getnbteamracepage") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTeamRacePage;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+        }
+        else if (keyword == "getnbtournament") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTournament;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+        }
+        else if (keyword == "getdrawindex") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawIndex;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 5, 0);
+        }
+        else if (keyword == "getnbretiredplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbRetiredPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+        }
+        else if (keyword == "getdrawinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawInfo;
+            paramCount = 11;
+        }
+        else if (keyword == "getdrawslotinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawSlotInfo;
+            paramCount = 2;
+        }
+        else if (keyword == "getrallyforce") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetRallyForce;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 9, 0);
+        }
+        else if (keyword == "getheadtohead") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetHeadToHead;
+            paramCount = 6;
+        }
+        else if (keyword == "setdrawofplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetDrawOfPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 0);
+        }
+        else if (keyword == "slidecountry") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SlideCountry;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.Slider, 0, 0);
+        }
+        else if (keyword == "gettournamentforweek") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTournamentForWeek;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 3);
+        }
+        else if (keyword == "getweektournamentinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeekTournamentInfo;
+            paramCount = 3;
+        }
+        else if (keyword == "getweektournamentinfobyslot") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeekTournamentInfoBySlot;
+            paramCount = 8;
+            optionalCount = 2;
+        }
+        else if (keyword == "getdoublepartner") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDoublePartner;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+        }
+        else if (keyword == "canentersingle") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.CanEnterSingle;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+        }
+        else if (keyword == "gettoursavinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTourSavInfo;
+            paramCount = 3;
+        }
+        else if (keyword == "loadtour") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.LoadTour;
+            paramCount = 1;
+        }
+        else if (keyword == "savetour") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SaveTour;
+            paramCount = 1;
+        }
+        else if (keyword == "deletetour") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.DeleteTour;
+            paramCount = 2;
+        }
+        else if (keyword == "getskillname") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSkillName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "getcoachingvaluename") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCoachingValueName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "trainskill") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainSkill;
+            paramCount = 3;
+        }
+        else if (keyword == "trainbody") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainBody;
+            paramCount = 3;
+        }
+        else if (keyword == "trainmental") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainMental;
+            paramCount = 3;
+        }
+        else if (keyword == "trainpractice") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainPractice;
+            paramCount = 3;
+        }
+        else if (keyword == "trainbundle") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainBundle;
+            paramCount = 3;
+        }
+        else if (keyword == "gettrainpartner") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainPartner;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+        }
+        else if (keyword == "getpotential") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPotential;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+        }
+        else if (keyword == "toggleplanning") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TogglePlanning;
+            paramCount = 8;
+        }
+        else if (keyword == "getsponsorinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSponsorInfo;
+            paramCount = 2;
+        }
+        else if (keyword == "signsponsor") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SignSponsor;
+            paramCount = 1;
+        }
+        else if (keyword == "getaccountinginfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetAccountingInfo;
+            paramCount = 5;
+        }
+        else if (keyword == "gopro") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GoPro;
+            paramCount = 1;
+        }
+        else if (keyword == "getnbtrainer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTrainer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "gettrainerinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainerInfo;
+            paramCount = 4;
+            optionalCount = 1;
+        }
+        else if (keyword == "hirefire") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.HireFire;
+            paramCount = 2;
+        }
+        else if (keyword == "toogleteamwagetravel") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ToggleTeamWageTravel;
+            paramCount = 3;
+        }
+        else if (keyword == "gettrainingbonus") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainingBonus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+        }
+        else if (keyword == "getvolleystyletrainingbonus") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetVolleyStyleTrainingBonus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "getteamcost") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTeamCost;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "gettacticmalus") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTacticMalus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+        }
+        else if (keyword == "getenergymode") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEnergyMode;
+            paramCount = 3;
+        }
+        else if (keyword == "gethumantournum") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetHumanTourNum;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "traineravailable") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainerAvailable;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+        }
+        else if (keyword == "getcoachinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCoachInfo;
+            paramCount = 1;
+        }
+        else if (keyword == "getnbplayerlookingforcoach") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPlayerLookingForCoach;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+        }
+        else if (keyword == "recruitplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.RecruitPlayer;
+            paramCount = 2;
+        }
+        else if (keyword == "releaseplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ReleasePlayer;
+            paramCount = 2;
+        }
+        else if (keyword == "buyequipment") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.BuyEquipment;
+            paramCount = 2;
+        }
+        else if (keyword == "getendofgamerankings") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEndOfGameRankings;
+            paramCount = 3;
+        }
+        else if (keyword == "getendofgameentry") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEndOfGameEntry;
+            paramCount = 4;
+        }
+        else if (keyword == "getstreakstats") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetStreakStats;
+            paramCount = 5;
+        }
+        else if (keyword == "getplayertalent") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerTalent;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+        }
+        else if (keyword == "setcoachquality") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetCoachQuality;
+            paramCount = 2;
+        }
+        else if (keyword == "setdatafornewgame") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetDataForNewGame;
+            paramCount = 0;
+        }
+        else if (keyword == "setplayertalent") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerTalent;
+            paramCount = 3;
+        }
+        else if (keyword == "setplayerstartage") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerStartAge;
+            paramCount = 2;
+        }
+        else if (keyword == "setplayercountry") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerCountry;
+            paramCount = 2;
+        }
+        else if (keyword == "setplayername") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerName;
+            paramCount = 2;
+        }
+        else if (keyword == "getmaxdayinmonth") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetMaxDayInMonth;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "exportranktocsv") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportRankToCsv;
+            paramCount = 5;
+            optionalCount = 1;
+        }
+        else if (keyword == "exportcharsheettocsv") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportCharSheetToCsv;
+            paramCount = 1;
+        }
+        else if (keyword == "exportyearlystattocsv") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportYearlyStatToCsv;
+            paramCount = 3;
+        }
+        else if (keyword == "getweeklystat") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeeklyStat;
+            paramCount = 5;
+        }
+        else if (keyword == "getplayeryearstat") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerYearStat;
+            paramCount = 5;
+        }
+        else if (keyword == "getpalmares") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPalmares;
+            paramCount = 3;
+        }
+        else if (keyword == "viewallmatch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewAllMatch;
+        }
+        else if (keyword == "viewnomatch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewNoMatch;
+        }
+        else if (keyword == "viewtogglematch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewToggleMatch;
+        }
+        else if (keyword == "toggleviewmatch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.ToggleViewMatch;
+            paramCount = 2;
+        }
+        else if (keyword == "entermatchscore") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.EnterMatchScore;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+        }
+        else if (keyword == "getcacheheadtohead") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCacheHeadToHead;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+        }
+        else if (keyword == "getnbfilteredplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbFilteredPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 0);
+        }
+        else if (keyword == "geth2hdetail") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetH2HDetail;
+            paramCount = 4;
+        }
+        else if (keyword == "geth2hmatch") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetH2HMatch;
+            paramCount = 3;
+        }
+        else if (keyword == "getcareeryears") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCareerYears;
+            paramCount = 3;
+        }
+        else if (keyword == "getnboverallcontract") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbOverallContract;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+        }
+        else if (keyword == "getcontractinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetContractInfo;
+            paramCount = 2;
+        }
+        else if (keyword == "swapplayerorder") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SwapPlayerOrder;
+            paramCount = 2;
+        }
+        else if (keyword == "getotherqualies") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetOtherQualies;
+            paramCount = 3;
+        }
+        else if (keyword == "selecttournament") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SelectTournament;
+            paramCount = 3;
+        }
+        else if (keyword == "getnbpastchampions") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPastChampions;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+        }
+        else if (keyword == "setactivepickplayer") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.SetActivePickPlayer;
+            paramCount = 1;
+        }
+        else if (keyword == "getrankperyear") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetRankPerYear;
+            paramCount = 6;
+        }
+        else if (keyword == "getseasonendinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSeasonEndInfo;
+            paramCount = 4;
+        }
+        else if (keyword == "unlock") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.Unlock;
+        }
+        else if (keyword == "gettour1styear") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTour1stYear;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else if (keyword == "getsortedcountry") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSortedCountry;
+            paramCount = 2;
+        }
+        else if (keyword == "startschedulerecording") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.StartScheduleRecording;
+            // Both counts are 1, so the single argument may be left out. StartScheduleRecording
+            // then sees Args.Count == 0 and clears the edited schedule.
+            paramCount = optionalCount = 1;
+        }
+        else if (keyword == "gettrainingscheduleinfo") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainingScheduleInfo;
+            paramCount = 2;
+        }
+        else if (keyword == "stopschedulerecording") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.StopScheduleRecording;
+            paramCount = 2;
+            optionalCount = 1;
+        }
+        else if (keyword == "renameschedulerecording") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.RenameScheduleRecording;
+            paramCount = 2;
+        }
+        else if (keyword == "trainschedule") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainSchedule;
+            paramCount = 3;
+            optionalCount = 1;
+        }
+        else if (keyword == "getequipment3dobjectname") {
+            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEquipment3DObjectName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+        }
+        else {
+            handled = false;
+        }
+        // Branches that call ParseArgs or ParseNext themselves leave paramCount at 0, so their
+        // arguments are not parsed a second time here.
+        if (paramCount != 0) {
+            entry.Args = CommandContext.CreateArgs(0);
+            int j;
+            for (j = 0; j < paramCount; j++) {
+                pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
+                if (!ParseState.Succeeded) break;
+            }
+            // The loop stops at the first parameter that fails to parse, so j is how many were
+            // read. A failure is forgiven when at least paramCount - optionalCount were read. For
+            // getplayerrankinfo (10 parameters, 5 optional), a failure on the sixth leaves j = 5,
+            // which passes; a failure on the fourth leaves j = 3 and keeps the warning.
+            if (j >= paramCount - optionalCount) ParseState.Succeeded = true;
+        }
+        // The warning is only a log line; the entry is still kept and true is still returned for
+        // handled keywords.
+        if (!ParseState.Succeeded) Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", keyword, parser.Name, parser.Line + 1, context.Item.Name);
+        // Unknown keywords fall through to the base handler, which does its own parsing.
+        if (!handled) return base.HandleCommand(context, entry, keyword, line, ref pos, parser);
+        return true;
+    }
+    public override bool RewriteCommand(CommandContext context, ref string keyword, string line, ref int pos, ColorParser parser, ref int first, ref int second, ref bool flag) {
+        bool handled = true;
+        // The command is rewritten to the base "image" command so the base class parses its
+        // arguments. Mode records that the texture must be resolved as a flag later, in
+        // LayoutItemTexture.
+        if (keyword == "imageflag") {
+            context.Mode = CommandContext.ConsoleMode.ImageFlag;
+            keyword = "image";
+            handled = false;
+        }
+        else if (keyword == "drawlines") {
+            context.Mode = CommandContext.ConsoleMode.DrawLines;
+            // drawlines always takes exactly three parameters, parsed into Params.
+            context.Params.Resize(3);
+            pos = context.Params.ParseNext(line, pos, context, parser, 3, false);
+        }
+        else {
+            handled = false;
+        }
+        if (!handled) return base.RewriteCommand(context, ref keyword, line, ref pos, parser, ref first, ref second, ref flag);
+        return true;
+    }
+    public override bool LayoutItemTexture(CommandContext context, Vector2 origin, ref LayoutItem.LayoutItemFlag flags, bool refresh, ColorParser parser) {
+        switch (context.Mode) {
+        case CommandContext.ConsoleMode.ImageFlag:
+            context.Params.Evaluate();
+            // The value is clamped to a valid country index. A result of 0 may also mean the
+            // argument was a country code rather than a number, so the text is checked next.
+            int countryIndex = Mathf.Clamp(context.Params.Source.ToInt(false), 0, CGame.Data.EntryCount - 1);
+            if (countryIndex == 0) {
+                string code = context.Params.Source.ToText(string.Empty, false);
+                // The text "0" is treated as index 0 and is not looked up as a code.
+                if (code != null && code != "0") {
+                    countryIndex = CGame.Data.FindCountry(code, Draw2.SortOrder.ByCode);
+                }
+            }
+            Draw2.CountryInfo country = CGame.Data.Countries[countryIndex];
+            CGame.CountryRef.SetCountry(country.Notes);
+
+            // Display the flag if available.
+            if (context.Item.Shaders != null) {
+                float scale = 1f;
+                ShaderIds.Slot slot = context.Item.Shaders.Slots[0];
+                if (slot.Texture != null) {
+                    // Unload textures if we're switching to another flag so that the GC can collect them.
+                    if (!slot.Texture.name.EndsWith(country.Title, System.StringComparison.OrdinalIgnoreCase) || (LastTextureOwner != null && LastTextureOwner != context.Item))
+                    {
+                        // The old texture width is kept so the item's width can be turned back
+                        // into a scale factor. Max keeps the divisor above zero.
+                        scale = Mathf.Max(slot.Texture.width, 0.001f);
+                        if (slot.Texture != null) {
+                            slot.Texture = null;
+                        }
+                    }
+                }
+                if (context.Item.Bounds.width != 0f) {
+                    if (LastTextureOwner != context.Item) {
+                        if (LastTextureOwner != null) {
+                            // Restore the size.
+                            scale = LastTextureOwner.Bounds.width/scale;
+                            LastTextureOwner.Bounds.width = scale;
+                            LastTextureOwner.Bounds.height = scale;
+                        }
+                        // The new owner starts from a scale of 1, so its own bounds width becomes
+                        // the scale base below.
+                        scale = 1f;
+                        if (slot.Texture != null) {
+                            slot.Texture = null;
+                        }
+                    }
+                    // Ownership is tracked only for items with a nonzero width; zero-width items
+                    // never become LastTextureOwner.
+                    LastTextureOwner = context.Item;
+                }
+                if (slot.Texture == null) {
+                    if (flagCache == null) {
+                        // One static cache of six flag textures is shared by every handler
+                        // instance. ReleaseResources clears it and sets it to null.
+                        flagCache = new TextureCache(6);
+                    }
+                    // Path example: folder "Flags/" and title "FRA" give "Menu/Art/Flags/FRA".
+                    slot.Texture = flagCache.Load("Menu/Art/" + slot.Folder + country.Title, true);
+                    if (slot.Texture == null) {
+                        // If the load fails, a white texture is used so the size calculation below
+                        // still has a width and height.
+                        slot.Texture = Texture2D.whiteTexture;
+                    }
+                    // Zero-width items keep their layout as it is; only a texture is assigned.
+                    if (context.Item.Bounds.width == 0f) return true;
+                    // The offset is folded into the position so the resize below starts from a
+                    // zeroed offset.
+                    context.Item.Position += context.Item.Offset;
+                    context.Item.Offset = Vector2.zero;
+                    context.Item.Bounds.size -= context.Item.Bounds.position;
+                    // The item width divided by the old texture width gives the scale. The new
+                    // size is the texture size times that scale. Example: width 64 over an old
+                    // texture width of 32 gives a scale of 2, and a 40x30 flag becomes 80x60.
+                    scale = context.Item.Bounds.width/scale;
+                    context.Item.Bounds.width = slot.Texture.width*scale;
+                    context.Item.Bounds.height = slot.Texture.height*scale;
+                    // Tells the caller the item's size changed so layout can run again.
+                    flags |= LayoutItem.LayoutItemFlag.SizeChanged;
+                }
+            }
+            // Returning true for zero-width items and false otherwise is what the caller receives
+            // for flag images.
+            if (context.Item.Bounds.width == 0f) return true;
+            return false;
+        case CommandContext.ConsoleMode.DrawLines:
+            CGame.Data.DrawLines(context, origin, parser);
+            return true;
+        default:
+            return base.LayoutItemTexture(context, origin, ref flags, refresh, parser);
+        }
+    }
+    internal AssetLoader.SyncResult SyncCurrentTour(bool skipSave = false) {
+        // The current tour is saved before syncing, and reloaded after a sync reports Reloaded, so
+        // synced data replaces the in-memory state. In trial mode, neither step runs unless
+        // AppConstants.IsEnabled is set.
+        if (!skipSave) {
+            if (AppConstants.IsEnabled || !CGameSys.m_Trial) {
+                CGame.Data.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
+            }
+        }
+        AssetLoader.SyncResult result = base.Sync(false);
+        if (result == AssetLoader.SyncResult.Reloaded) {
+            if (AppConstants.IsEnabled || !CGameSys.m_Trial) {
+                CGame.Data.Load("WT_Current.Sav", false);
+            }
+        }
+        return result;
+    }
+    internal void Shutdown() {
+        // Resources are released before the base is closed.
+        ReleaseResources();
+        base.Close();
+    }
+    internal void ReleaseResources() {
+        // Clears the shared flag cache as well, so the next flag display creates a new cache.
+        LastPanel = null;
+        if (flagCache != null) {
+            flagCache.Clear();
+            flagCache = null;
+        }
+        base.Release();
+    }
+    // Executes a specific command defined in this scriptset.
+    public override bool ExecuteAction(CommandContext context, ref int index, int current, ref bool blocked, ref int wait, CommandContext caller = null) {
+        CommandContext.CommandEntry command = context.Entries[index];
+        int n;
+        switch ((WorldTourAction)command.Id) {
+        case WorldTourAction.StartNewWorldTour:
+            CGame.Data.StartNewTour(Draw2.MenuScreen.CharSheet);
+            break;
+        case WorldTourAction.LoadPlayerEd:
+            n = command.Args.GetInt(0);
+            Player player = CGame.Data.GetPlayer(n);
+            TournamentEntry playerEntry = CGame.Data.GetEntrant(n);
+            string playerName = command.Args.GetString(1);
+            Draw2.PlayerSex sex = (Draw2.PlayerSex)command.Args.GetInt(2);
+            // The name is cleaned before it is used as the key for the profile and the preferences
+            // section.
+            playerName = AssetLoader.CleanName(playerName);
+            player.LoadEdited(playerName, sex == Draw2.PlayerSex.Female ? Player.PlayerFlag.Female : Player.PlayerFlag.Male, false);
+            player.LoadProfile(playerName, true);
+            // The entrant's human flag is stored under the player's name in the preferences.
+            GameUtil.Preferences.SetBool(playerName, "Human", playerEntry.Human);
+            break;
+        case WorldTourAction.GetNbPlayerFromCountry:
+            int countryId = CGame.Data.FindCountry(command.Args.GetString(0), Draw2.SortOrder.ByCode);
+            int playerCount = CGame.Data.CountCountryPlayers(countryId, true, false);
+            n = command.Args.GetInt(1);
+            // The given player is added to the count when they are not already from that country.
+            if (CGame.Data.GetPlayer(n).Country != countryId) {
+                playerCount++;
+            }
+            command.Args.SetNumber((double)playerCount, -1);
+            break;
+        case WorldTourAction.ExportWorldTour:
+            CGame.Data.ExportTour(false, "WorldTour");
+            break;
+        case WorldTourAction.ImportWorldTour:
+            CGame.Data.ImportTour("WorldTour", true, -1);
+            break;
+        case WorldTourAction.GetPlayerRankInfo:
+            CGame.Data.GetPlayerRankInfo(command);
+            break;
+        case WorldTourAction.GetFirstHumanRankPage:
+            CGame.Data.GetFirstHumanRankPage(command);
+            break;
+        case WorldTourAction.GetPlayerActivity:
+            CGame.Data.GetPlayerActivity(command);
+            break;
+        case WorldTourAction.GetPlayerReview:
+            CGame.Data.GetPlayerReview(command);
+            break;
+        case WorldTourAction.PlayNextMatch:
+            // Playing the next match only marks the save check as done here.
+            CGame.SaveCheckDone = true;
+            break;
+        case WorldTourAction.SlideRankedPlayer:
+            CGame.Data.SlideRankedPlayer(context, ref index, current, ref blocked, ref wait);
+            break;
+        case WorldTourAction.GetNbTeamRacePage:
+            bool displayedOnly = command.Args.GetNumber(1) != 0d;
+            // Race type is clamped to 0 or 1 so it always indexes one of the two pairing arrays.
+            TourType raceType = (TourType)Mathf.Clamp(command.Args.GetInt(2), 0, 1);
+            int pageCount = 0;
+            int pairingCount = CGame.Data.Pairings[(int)raceType].Length;
+            for (n = 0; n < pairingCount; n++) {
+                int pairedEntrant = CGame.Data.Pairings[(int)raceType][n].EntrantId;
+                // Unpaired slots (entrant -1) are never counted. When the second argument is
+                // nonzero, entrants whose first competition is not displayed are also skipped.
+                if (pairedEntrant == -1) {
+                    continue;
+                }
+                if (displayedOnly && !CGame.Data.GetEntrant(pairedEntrant).Compet[0].DisplayFlag) {
+                    continue;
+                }
+                pageCount++;
+            }
+            command.Args.SetNumber((double)pageCount, -1);
+            break;
+        case WorldTourAction.GetNbTournament:
+            CGame.Data.GetTournamentCount(command);
+            break;
+        case WorldTourAction.GetDrawIndex:
+            CGame.Data.GetDrawIndex(command);
+            break;
+        case WorldTourAction.GetNbRetiredPlayer:
+            command.Args.SetNumber((double)CGame.Data.GetRetiredPlayerCount(), -1);
+            break;
+        case WorldTourAction.GetDrawInfo:
+            CGame.Data.LoadView(command);
+            break;
+        case WorldTourAction.GetDrawSlotInfo:
+            CGame.Data.GetDrawSlotInfo(command);
+            break;
+        case WorldTourAction.GetRallyForce:
+            CGame.Data.GetRallyForce(command);
+            break;
+        case WorldTourAction.GetHeadToHead:
+            string h2hName = command.Args.GetString(0);
+            int h2hFirst = command.Args.GetInt(1);
+            int h2hSecond = command.Args.GetInt(2);
+            TourType h2hType = (TourType)Mathf.Clamp(command.Args.GetInt(3), -1, 1);
+            Draw2.ScheduleKind h2hKind = Draw2.ScheduleKind.Default;
+            // A second id of -2 means all schedule kinds; it is passed on as -1 together with
+            // ScheduleKind.All.
+            if (h2hSecond == -2) {
+                h2hKind = Draw2.ScheduleKind.All;
+                h2hSecond = -1;
+            }
+            CGame.Data.GetHeadToHead(h2hName, h2hFirst, h2hSecond, h2hType, h2hKind, command);
+            break;
+        case WorldTourAction.SetDrawOfPlayer:
+            CGame.Data.SetDrawOfPlayer(command);
+            break;
+        case WorldTourAction.SlideCountry:
+            CGame.Data.SelectByName(context, ref index, current, ref blocked, ref wait);
+            break;
+        case WorldTourAction.GetTournamentForWeek:
+            int week = command.Args.GetInt(0);
+            bool qualifiedOnly = command.Args.GetBool(1);
+            // The entrant is clamped to -1 up to EntrantCount - 1, so -1 stays available.
+            int weekEntrant = Mathf.Clamp(command.Args.GetInt(2), -1, CGame.Data.EntrantCount - 1);
+            int weekStart = command.Args.GetInt(4);
+            // When the sixth argument is absent, the limit is -1.
+            int weekLimit = command.Args.Count > 5 ? command.Args.GetInt(5) : -1;
+            int weekFilter = command.Args.GetInt(6);
+            TourType weekType = (TourType)Mathf.Clamp(command.Args.GetInt(3), -1, 1);
+            int qualifiedCount = CGame.Data.BuildQualifiedList(week, qualifiedOnly, weekEntrant, weekType, weekStart, weekLimit, weekFilter);
+            command.Args.SetNumber((double)qualifiedCount, -1);
+            Binding weekBinding = command.Args.GetBinding(0);
+            // The week is written back into the binding of the first argument after the list is
+            // built.
+            weekBinding.SetValue((float)week);
+            break;
+        case WorldTourAction.GetWeekTournamentInfo:
+            CGame.Data.ApplyBankSlot(command);
+            break;
+        case WorldTourAction.GetWeekTournamentInfoBySlot:
+            int slotTour = command.Args.GetInt(0);
+            int slotWeek = command.Args.GetInt(1);
+            int slotIndex = command.Args.GetInt(2);
+            // When the seventh argument is absent, the limit is -1.
+            int slotLimit = command.Args.Count > 6 ? command.Args.GetInt(6) : -1;
+            int slotFilter = command.Args.GetInt(7);
+            string slotSection = command.Args.GetString(3);
+            bool byCountry = command.Args.GetNumber(4) != 0d;
+            TourType slotType = (TourType)Mathf.Clamp(command.Args.GetInt(5), -1, 1);
+            // slotWeek is passed by ref and may change; the value returned is the one stored as
+            // CurrentWeek.
+            int firstSlot = CGame.Data.FindWeekTournament(slotTour, ref slotWeek, slotIndex, true, slotType, slotLimit, slotFilter);
+            // A first slot of 0 marks the first tournament of the week. The value is also used as
+            // the index into SelectedIds2.
+            GameUtil.Preferences.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
+            // Assign the week as well.
+            GameUtil.Preferences.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
+            CGame.Data.StoreWeekInfo(CGame.Data.SelectedIds2[firstSlot], slotTour, slotSection, byCountry);
+            break;
+        case WorldTourAction.GetDoublePartner:
+            CGame.Data.GetDoublePartner(command, 0);
+            break;
+        case WorldTourAction.GetTrainPartner:
+            CGame.Data.GetTrainPartner(command, false);
+            break;
+        case WorldTourAction.CanEnterSingle:
+            int singlePlayer = command.Args.GetInt(0);
+            int bank = command.Args.GetInt(1);
+            bool entered;
+            // A winning placement is only checked when the season has started and the bank's week
+            // is the current calendar week; otherwise the player counts as not entered.
+            if (CGame.Data.SeasonStarted && CGame.Data.Banks[bank].Week == CGame.Data.Calendar.Week) {
+                entered = CGame.Data.HasWinningPlacement(bank, CGame.Data.GetTournamentNumber(singlePlayer, -1), 0);
+            }
+            else {
+                entered = false;
+            }
+            // The result is inverted: true means the player can still enter the singles.
+            command.Args.SetBool(!entered, -1);
+            break;
+        case WorldTourAction.GetTourSavInfo:
+            CGame.Data.GetTourSaveInfo(command);
+            break;
+        case WorldTourAction.LoadTour:
+        case WorldTourAction.SaveTour:
+            int tourSlot = command.Args.GetInt(0);
+            // Slot -1 is the current save. Other slots use two digits, so slot 3 gives
+            // "Tour03.sav".
+            string tourFile = tourSlot == -1 ? "WT_Current.Sav" : "Tour" + tourSlot.ToString("D2") + ".sav";
+            if ((WorldTourAction)command.Id == WorldTourAction.LoadTour) {
+                CGame.Data.Load(tourFile, false);
+            } else {
+                CGame.Data.Save(tourFile, Draw2.SaveSlot.Current);
+            }
+            break;
+        case WorldTourAction.DeleteTour:
+            bool womensTour = command.Args.GetNumber(1) != 0d;
+            int deleteSlot = command.Args.GetInt(0);
+            // The .match, .sav and .ini files with the same base name are deleted in turn. The
+            // women's tour passes "WTA" to the save path, and the men's tour passes null.
+            string deleteFile = deleteSlot == -1 ? "WT_Current.Sav" : "Tour" + deleteSlot.ToString("D2") + ".match";
+            string deletePath = CGameSys.GetSavePath(deleteFile, womensTour ? "WTA" : null);
+            BinaryStream.Delete(deletePath);
+            deletePath = BinaryStream.ChangeExtension(deletePath, ".sav");
+            BinaryStream.Delete(deletePath);
+            deletePath = BinaryStream.ChangeExtension(deletePath, ".ini");
+            BinaryStream.Delete(deletePath);
+            // After a delete, the space flag in the preferences is set to 1.
+            GameUtil.Preferences.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
+            break;
+        case WorldTourAction.GetSkillName:
+            // The skill index is clamped to 0 through 51.
+            n = Mathf.Clamp((int)command.Args.GetNumber(0), 0, 51);
+            // With no screen, the text is set and refreshed on the source directly instead of
+            // going through the argument result.
+            if (command.Args.Source.Screen == null) {
+                // It means that we are not on a screen, so store the text ourselves.
+                string skillName = Player.SkillNames[n];
+                command.Args.Source.SetText(skillName);
+                AssetLoader.UpdateText(command.Args.Source, command.Args.Source.Text, 0f);
+            } else {
+                command.Args.SetString(Player.SkillNames[n], -1, false);
+            }
+            break;
+        case WorldTourAction.GetCoachingValueName:
+            break;
+        case WorldTourAction.TrainSkill:
+        case WorldTourAction.TrainBody:
+        case WorldTourAction.TrainMental:
+        case WorldTourAction.TrainPractice:
+        case WorldTourAction.TrainBundle:
+            int trainValue = command.Args.GetInt(0);
+            int trainPlayer = command.Args.GetInt(1);
+            int trainAmount = command.Args.GetInt(2);
+            // The skill kind is the action's offset from TrainSkill, so TrainSkill maps to 0,
+            // TrainBody to 1 and so on. The action enum order must match SkillKind.
+            CGame.Data.RecordTraining((SkillKind)((int)command.Id - (int)WorldTourAction.TrainSkill), trainValue, trainAmount);
+            if ((WorldTourAction)command.Id == WorldTourAction.TrainSkill) {
+                // The first argument is reinterpreted per action: a clip for skill and mental
+                // training, an event kind for body and bundle training, and a raw int for
+                // practice.
+                CGame.Data.TrainSkill(trainPlayer, (AnimationClip2)trainValue, trainAmount, 1f, Draw2.TrainingFocus.None);
+            } else if ((WorldTourAction)command.Id == WorldTourAction.TrainBody) {
+                CGame.Data.TrainBody(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
+            } else if ((WorldTourAction)command.Id == WorldTourAction.TrainMental) {
+                CGame.Data.TrainMental(trainPlayer, (AnimationClip2)trainValue, trainAmount);
+            } else if ((WorldTourAction)command.Id == WorldTourAction.TrainPractice) {
+                CGame.Data.TrainPractice(trainPlayer, trainValue, trainAmount);
+            } else if ((WorldTourAction)command.Id == WorldTourAction.TrainBundle) {
+                CGame.Data.TrainBundle(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
+            }
+            break;
+        case WorldTourAction.GetPotential:
+            CGame.Data.GetPotential(command);
+            break;
+        case WorldTourAction.TogglePlanning:
+            CGame.Data.TogglePlanning(command);
+            break;
+        case WorldTourAction.GetSponsorInfo:
+            CGame.Data.GetSponsorInfo(command);
+            break;
+        case WorldTourAction.SignSponsor:
+            CGame.Data.SignSponsor(CGame.Data.GetTournamentNumber(command.Args.GetInt(0), -1));
+            break;
+        case WorldTourAction.GetAccountingInfo:
+            CGame.Data.GetAccountingInfo(command);
+            break;
+        case WorldTourAction.GoPro:
+            CGame.Data.GoPro(command);
+            break;
+        case WorldTourAction.GetNbTrainer:
+            CGame.Data.GetTrainerCount(command);
+            break;
+        case WorldTourAction.GetTrainerInfo:
+            CGame.Data.GetTrainerInfo(command);
+            break;
+        case WorldTourAction.HireFire:
+            CGame.Data.HireFire(command);
+            break;
+        case WorldTourAction.ToggleTeamWageTravel:
+            CGame.Data.ToggleTeamWageTravel(command);
+            break;
+        case WorldTourAction.GetTrainingBonus:
+            int bonusIndex = command.Args.GetInt(0);
+            StatKind bonusStat = (StatKind)command.Args.GetInt(1);
+            Player bonusPlayer = CGame.Data.GetPlayerAt(bonusIndex, -1);
+            // The "g" format gives the shortest general form, such as 1.5 rather than 1.50.
+            float bonus = CGame.Data.GetStatValue(bonusPlayer, bonusStat, Draw2.ValueKind.Displayed);
+            command.Args.SetString(bonus.ToString("g"), -1, false);
+            // We also want to trace the aging year.
+            if (bonusStat == StatKind.Aging) {
+                TournamentEntry bonusEntry = CGame.Data.GetEntrantAt(bonusIndex, -1);
+                CoachRoster.CoachTournament coachSlot = CGame.Data.GetCoachSlot(bonusEntry);
+                // Coefficient = round(momentum + talent[13] * 0.3). Example: a momentum of 10 with
+                // a talent of 20 gives 16.
+                GameUtil.Preferences.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
+                GameUtil.Preferences.SetString("WT_Intern", "NbCounterAgingYear", coachSlot.Pressure.ToString("0.#"));
+            }
+            break;
+        case WorldTourAction.GetVolleyStyleTrainingBonus:
+            // The style is clamped to 0 through 9. The bonus is shown as a percentage, so 0.15
+            // becomes 15.
+            int volleyStyle = Mathf.Clamp(command.Args.GetInt(0), 0, 9);
+            command.Args.SetNumber((double)Mathf.Round(Draw2.VolleyStyleBonus[volleyStyle] * 100f), -1);
+            break;
+        case WorldTourAction.GetTeamCost:
+            command.Args.SetNumber(0d, -1);
+            break;
+        case WorldTourAction.GetTacticMalus:
+            int tactic = command.Args.GetInt(0);
+            int opponentTactic = command.Args.GetInt(1);
+            Assert.Check(false, string.Empty);
+            // The malus is shown as the percentage that remains, so a malus of 0.2 gives 80.
+            command.Args.SetNumber((double)(100f - Draw2.TacticMalus[tactic, opponentTactic] * 100f), -1);
+            break;
+        case WorldTourAction.GetEnergyMode:
+            int energyMode = command.Args.GetInt(0);
+            Binding firstBinding = command.Args.GetBinding(1);
+            Binding secondBinding = command.Args.GetBinding(2);
+            UiWidgets.SliderBinding slider = firstBinding.Widget as UiWidgets.SliderBinding;
+            if (slider != null) {
+                // Mode 0 means a ratio of 1. Other modes read column mode - 1, row 1 for the first
+                // slider. Floor(x + 0.5) rounds halves up, so 0.745 gives 75.
+                float firstRatio = energyMode != 0 ? Draw2.EnergyModeRatio[1, energyMode - 1] : 1f;
+                slider.Value.SetNumber((double)Mathf.Floor(firstRatio * 100f + 0.5f), -1);
+            }
+            slider = secondBinding.Widget as UiWidgets.SliderBinding;
+            if (slider != null) {
+                float secondRatio = energyMode != 0 ? Draw2.EnergyModeRatio[0, energyMode - 1] : 1f;
+                // The second slider shows the complement of row 0, so a ratio of 0.7 shows 30.
+                slider.Value.SetNumber((double)Mathf.Floor((1f - secondRatio) * 100f + 0.5f), -1);
+            }
+            break;
+        case WorldTourAction.GetHumanTourNum:
+            int humanIndex = command.Args.GetInt(0);
+            command.Args.SetNumber((double)CGame.Data.GetTournamentNumber(humanIndex, -1), -1);
+            break;
+        case WorldTourAction.TrainerAvailable:
+            int trainer = command.Args.GetInt(0);
+            int trainerWeek = command.Args.GetInt(2);
+            SkillKind trainerSkill = (SkillKind)command.Args.GetInt(1);
+            command.Args.SetBool(CGame.Data.IsTrainerAvailable(trainer, trainerSkill, trainerWeek), -1);
+            break;
+        case WorldTourAction.GetCoachInfo:
+            CGame.Data.GetCoachInfo(command);
+            break;
+        case WorldTourAction.GetNbPlayerLookingForCoach:
+            CGame.Data.GetPlayersLookingForCoach(command);
+            break;
+        case WorldTourAction.RecruitPlayer:
+            CGame.Data.RecruitPlayer(command);
+            break;
+        case WorldTourAction.ReleasePlayer:
+            CGame.Data.ReleasePlayer(command);
+            break;
+        case WorldTourAction.BuyEquipment:
+            CGame.Data.BuyEquipment(command);
+            break;
+        case WorldTourAction.GetEndOfGameRankings:
+            CGame.Data.GetEndOfGameRankings(command);
+            break;
+        case WorldTourAction.GetEndOfGameEntry:
+            CGame.Data.GetEndOfGameEntry(command);
+            break;
+        case WorldTourAction.GetStreakStats:
+            CGame.Data.GetStreakStats(command);
+            break;
+        case WorldTourAction.GetPlayerTalent:
+            CGame.Data.GetPlayerTalent(command);
+            break;
+        case WorldTourAction.SetCoachQuality:
+            CGame.Data.SetCoachQuality(command);
+            break;
+        case WorldTourAction.SetDataForNewGame:
+            CGame.Data.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
+            break;
+        case WorldTourAction.SetPlayerTalent:
+            CGame.Data.SetPlayerTalent(command);
+            break;
+        case WorldTourAction.SetPlayerStartAge:
+            CGame.Data.SetPlayerStartAge(command);
+            break;
+        case WorldTourAction.SetPlayerCountry:
+            CGame.Data.SetPlayerCountry(command);
+            break;
+        case WorldTourAction.SetPlayerName:
+            CGame.Data.SetPlayerName(command);
+            break;
+        case WorldTourAction.GetMaxDayInMonth:
+            CGame.Data.GetMaxDayInMonth(command);
+            break;
+        case WorldTourAction.ExportRankToCsv:
+            CGame.Data.ExportRankToCsv(command);
+            break;
+        case WorldTourAction.ExportCharSheetToCsv:
+            CGame.Data.ExportCharSheetToCsv(command);
+            break;
+        case WorldTourAction.ExportYearlyStatToCsv:
+            CGame.Data.ExportYearlyStatToCsv(command);
+            break;
+        case WorldTourAction.GetWeeklyStat:
+            CGame.Data.GetWeeklyStat(command);
+            break;
+        case WorldTourAction.GetPlayerYearStat:
+            CGame.Data.GetPlayerYearStat(command);
+            break;
+        case WorldTourAction.GetPalmares:
+            CGame.Data.GetPalmares(command);
+            break;
+        case WorldTourAction.ViewAllMatch:
+            CGame.Data.SetMatchView(Draw2.ListKind.All, null);
+            break;
+        case WorldTourAction.ViewNoMatch:
+            CGame.Data.SetMatchView(Draw2.ListKind.None, null);
+            break;
+        case WorldTourAction.ViewToggleMatch:
+            CGame.Data.SetMatchView(Draw2.ListKind.Toggle, null);
+            break;
+        case WorldTourAction.ToggleViewMatch:
+            CGame.Data.ToggleViewMatch(command);
+            break;
+        case WorldTourAction.EnterMatchScore:
+            CGame.Data.EnterMatchScore(command);
+            break;
+        case WorldTourAction.GetCacheHeadToHead:
+            CGame.Data.GetCachedHeadToHead(command);
+            break;
+        case WorldTourAction.GetH2HDetail:
+            CGame.Data.GetH2HDetail(command);
+            break;
+        case WorldTourAction.GetH2HMatch:
+            CGame.Data.GetH2HMatch(command);
+            break;
+        case WorldTourAction.GetCareerYears:
+            CGame.Data.GetCareerYears(command);
+            break;
+        case WorldTourAction.GetNbOverallContract:
+            CGame.Data.GetOverallContractCount(command);
+            break;
+        case WorldTourAction.GetContractInfo:
+            CGame.Data.GetContractInfo(command);
+            break;
+        case WorldTourAction.SwapPlayerOrder:
+            CGame.Data.SwapPlayerOrder(command);
+            break;
+        case WorldTourAction.GetOtherQualies:
+            CGame.Data.ApplyPlannedSlot(command);
+            break;
+        case WorldTourAction.SelectTournament:
+            CGame.Data.ApplyPlannedRace(command);
+            break;
+        case WorldTourAction.GetNbPastChampions:
+            CGame.Data.GetPastChampionCount(command);
+            break;
+        case WorldTourAction.SetActivePickPlayer:
+            int pickTimeout = command.Args.GetInt(0);
+            if (pickTimeout == 0) {
+                // A timeout of 0 means the default of 60 seconds.
+                pickTimeout = 60;
+            }
+            CGame.Data.SetPickTimeout(Draw2.TimeUnit.Seconds, pickTimeout);
+            break;
+        case WorldTourAction.GetRankPerYear:
+            CGame.Data.GetRankPerYear(command);
+            break;
+        case WorldTourAction.GetSeasonEndInfo:
+            CGame.Data.GetSeasonEndInfo(command);
+            break;
+        case WorldTourAction.Unlock:
+            // Unlock does nothing unless AssetLoader allows it.
+            if (AssetLoader.UnlockAllowed) {
+                CGame.Data.Unlock(false);
+            }
+            break;
+        case WorldTourAction.GetTour1stYear:
+            // The tour index is clamped to 0 or 1. If that tour's players were never loaded, the
+            // tours are reset and reloaded before the first year is read.
+            int tourIndex = Mathf.Clamp(command.Args.GetInt(0), 0, 1);
+            if (CGame.Data.TourPlayers[tourIndex] == null) {
+                CGame.Data.ResetTours();
+                CGame.Data.LoadIni(GameUtil.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
+                CGame.Data.ApplyTour(!GameUtil.IsWomensTour(tourIndex), false, true);
+            }
+            command.Args.SetNumber((double)CGame.Data.FirstYears[tourIndex], -1);
+            break;
+        case WorldTourAction.GetSortedCountry:
+            CGame.Data.GetSortedCountry(command);
+            break;
+        case WorldTourAction.GetNbFilteredPlayer:
+            CGame.Data.GetFilteredPlayerCount(command);
+            break;
+        case WorldTourAction.StartScheduleRecording:
+            CGame.Data.Panel = Draw2.PanelMode.Recording;
+            if (command.Args.Count == 0) {
+                CGame.Data.EditedSchedule.EntryCount = 0;
+            }
+            break;
+        case WorldTourAction.GetTrainingScheduleInfo:
+            ColorScheme.ConfigSection infoSection = GameUtil.Preferences.GetSection(command.Args.GetString(0), true, true);
+            // The index is capped at 19. Negative values select the schedule being edited instead
+            // of a stored one.
+            int infoIndex = Mathf.Min(19, command.Args.GetInt(1));
+            int totalHour;
+            int totalXp;
+            Draw2 infoData = CGame.Data;
+            TrainingSchedule infoSchedule = infoIndex < 0 ? infoData.EditedSchedule : infoData.Coaches[0].Staff[infoIndex];
+            infoSection.SetString("Name", infoSchedule.Label, GameUtil.Preferences);
+            infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, GameUtil.Preferences);
+            infoSection.SetString("HelpText", infoSchedule.BuildSummary(out totalHour, out totalXp), GameUtil.Preferences);
+            infoSection.SetNumber("TotalHour", (double)totalHour, GameUtil.Preferences);
+            infoSection.SetNumber("TotalXP", (double)totalXp, GameUtil.Preferences);
+            break;
+        case WorldTourAction.StopScheduleRecording:
+            Draw2 stopData = CGame.Data;
+            // A negative index stores nothing; the panel still returns to Idle.
+            int stopIndex = Mathf.Min(19, command.Args.GetInt(0));
+            // When no label is given, the stored schedule is labelled "---".
+            string stopLabel = command.Args.Count > 1 ? command.Args.GetString(1) : "---";
+            if (stopIndex >= 0) {
+                TrainingSchedule stopSchedule = stopData.Coaches[0].Staff[stopIndex];
+                // The edited schedule is copied into the stored slot, so further edits do not
+                // change it.
+                stopSchedule.CopyFrom(stopData.EditedSchedule);
+                stopSchedule.Label = stopLabel;
+            }
+            CGame.Data.Panel = Draw2.PanelMode.Idle;
+            break;
+        case WorldTourAction.RenameScheduleRecording:
+            Draw2 renameData = CGame.Data;
+            int renameIndex = Mathf.Min(19, command.Args.GetInt(0));
+            // A negative index renames the schedule being edited.
+            TrainingSchedule renameSchedule = renameIndex < 0 ? renameData.EditedSchedule : renameData.Coaches[0].Staff[renameIndex];
+            renameSchedule.Label = command.Args.GetString(1);
+            break;
+        case WorldTourAction.TrainSchedule:
+            int scheduleIndex = Mathf.Min(19, command.Args.GetInt(0));
+            int schedulePlayer = command.Args.GetInt(1);
+            // The presence of a third argument is passed as a flag; its value is not read.
+            CGame.Data.TrainSchedule(schedulePlayer, scheduleIndex, (command.Args.Count > 2));
+            break;
+        case WorldTourAction.GetEquipment3DObjectName:
+            // The index is clamped to 0 through 20. "<null>" is returned when there is no coach
+            // center or no object for that slot.
+            int equipmentIndex = Mathf.Clamp(command.Args.GetInt(0), 0, 20);
+            CCoachCenter coachCenter = CGame.CoachCenter;
+            command.Args.SetString((coachCenter != null && coachCenter.m_Equipment[equipmentIndex].m_On != null) ? coachCenter.m_Equipment[equipmentIndex].m_On.name : "<null>", -1, false);
+            break;
+        default:
+            return base.ExecuteAction(context, ref index, current, ref blocked, ref wait, caller);
+        }
+        // Actions handled here return false; only unknown ids reach the base class.
+        return false;
+    }
+}
