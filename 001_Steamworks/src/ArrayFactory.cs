@@ -39,7 +39,7 @@ public static class ArrayFactory
     }
 
     // 1 dimension
-    public static T[] CreateInstances<T>(int aW) where T : new()
+    public static T[] bwx<T>(int aW) where T : new()
     {
         var lNewArray = new T[aW];
         for (int i = 0; i < aW; ++i)
@@ -49,7 +49,7 @@ public static class ArrayFactory
 
     // Jagged
     // 2 dimensions: T[aW][aH]
-    public static T[][] CreateJagged2D<T>(int aW, int aH) where T : new()
+    public static T[][] bwy<T>(int aW, int aH) where T : new()
     {
         // Only the row arrays are built; leaves hold default(T) despite the new() constraint. For
         // example, (2, 3) gives two rows of three defaults.
@@ -166,7 +166,7 @@ public static class ArrayFactory
             Fill(aArray[i], aValue);
     }
 
-    public static void Clear<T>(this T[] aArray)
+    public static void bxh<T>(this T[] aArray)
     {
         // Sets every element to default(T).
         Array.Clear(aArray, 0, aArray.Length);
@@ -202,12 +202,12 @@ public static class ArrayFactory
     }
 
     // Copies aSrc into aDst, starting at aIdx in aDst. Array size must be equal or bigger than aSrc (array size + aIdx).
-    public static void CopyFrom<T>(this T[] aDst, T[] aSrc, int aIdx = 0)
+    public static void bxm<T>(this T[] aDst, T[] aSrc, int aIdx = 0)
     {
         aSrc.CopyTo(aDst, aIdx);
     }
 
-    public static void CopyFrom<T>(this T[][] aDst, T[][] aSrc, int aIdx = 0)
+    public static void bxm<T>(this T[][] aDst, T[][] aSrc, int aIdx = 0)
     {
         // Rows are taken from aDst's length, so aSrc needs at least as many rows, and each aDst
         // row needs aIdx plus the matching source row length.

@@ -55,7 +55,7 @@ public class C3dMenuObject : MonoBehaviour
     public void CacheRenderers()
     {
         Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>();
-        m_Renderer = ArrayFactory.CreateInstances<RendererState>(componentsInChildren.Length);
+        m_Renderer = ArrayFactory.bwx<RendererState>(componentsInChildren.Length);
         for (int i = 0; i < m_Renderer.Length; i++)
         {
             RendererState cObjectRenderer = m_Renderer[i];

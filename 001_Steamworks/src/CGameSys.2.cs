@@ -5,8 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Menu object that stays active only while Activate is called every frame. Each Update consumes
-/// the visible flag; a frame without a fresh Activate deactivates the object.
+/// Menu object that stays active only while crd (activate) is called every frame. Each Update consumes
+/// the visible flag; a frame without a fresh crd deactivates the object.
 /// </summary>
 public class CMenuObject3d : MonoBehaviour
 {
@@ -16,7 +16,7 @@ public class CMenuObject3d : MonoBehaviour
 	/// Returns true only when this call switched the component back on; an already enabled object
 	/// just has its visible flag refreshed.
 	/// </summary>
-	public bool Activate()
+	public bool crd()
 	{
 		this.m_Visible = true;
 		bool flag = !base.enabled;
@@ -129,7 +129,7 @@ public class ExprNode : ChainNode
             }
             else
             {
-                node.bxv(a.RootNode);
+                node.AttachToTail(a.RootNode);
             }
             a.NodeCount++;
         }
@@ -287,7 +287,7 @@ public class EvalContext : ChainNode
         ExprNode node = this.RootNode;
         while (a != 0)
         {
-            node = (node.PreviousItem as ExprNode);
+            node = (node.Next as ExprNode);
             a--;
         }
         return node;
@@ -373,7 +373,7 @@ public class EvalContext : ChainNode
         {
             return;
         }
-        string text = (this.LeftVar != null) ? this.LeftVar.Value : this.Current.Section.Key;
+        string text = (this.LeftVar != null) ? this.LeftVar.Value : this.Current.Section.Name;
         string text2 = (this.RightVar != null) ? this.RightVar.Value : this.Current.Key;
         Assert.bxt(text != null, string.Empty);
         Assert.bxt(text2 != null, string.Empty);
@@ -687,6 +687,17 @@ public class EvalContext : ChainNode
 	/// after the call it refers to.
 	/// </summary>
 	public static bool ParseOk = false;
+
+	/// <summary>Set by MenuItem.ParseCondition for the ShowIf / SelectableIf chains of an item.</summary>
+	public EvalContext.ConditionKind Kind;
+
+	public EvalContext.ConditionFlags Flags;
+
+	public enum ConditionKind { None, ShowIf, SelectableIf }
+
+	/// <summary>Or: combined with OR instead of AND; Not: result inverted (ShowIfNot...).</summary>
+	[System.Flags]
+	public enum ConditionFlags { Or = 1, Not = 2 }
 }
 
 public class TextSettings : TextStyle
@@ -717,7 +728,7 @@ public class TextSettings : TextStyle
     {
         if (this.Renderer != null)
         {
-            this.Renderer.cia();
+            this.Renderer.Release();
             this.Renderer = null;
         }
     }
@@ -761,7 +772,7 @@ public partial class TextStyle : ChainNode
     public void CopyFrom(TextStyle a)
     {
         this.gkt = a.gkt;
-        this.FontSize = a.FontSize;
+        this.ico = a.ico;
         this.BaseSize = a.BaseSize;
         this.LineHeight = a.LineHeight;
         this.Spacing = a.Spacing;
@@ -798,7 +809,7 @@ public partial class TextStyle : ChainNode
         this.MaxWidth = 99999f;
     }
 
-    public float FontSize;
+    public float ico;	// font width (BaseSize is the height)
 
     public float BaseSize;
 
@@ -835,7 +846,7 @@ public class StyledText : TextStyle
         this.gkt = TextStyle.TextAlignment.ice;
         this.icv = CustomGui.TextAlign.zs;
         this.icw = CustomGui.TextAlign.zs;
-        this.FontSize = (float)32;
+        this.ico = (float)32;
         this.BaseSize = (float)32;
         // Line height starts at 1.05 times the base size, which is 33.6 for the base size of 32.
         this.LineHeight = this.BaseSize * 1.05f;
@@ -878,7 +889,7 @@ public class BigText : StyledText
     {
         if (this.Renderer != null)
         {
-            this.Renderer.cia();
+            this.Renderer.Release();
             this.Renderer = null;
         }
     }
@@ -1041,7 +1052,7 @@ public class Localization
             while (entry != null)
             {
                 entry.ResolveReferences();
-                entry = (entry.PreviousItem as LanguageEntry);
+                entry = (entry.Next as LanguageEntry);
             }
         }
         Localization.CurrentAlternate = c;
@@ -1086,7 +1097,7 @@ public class Localization
                     while (entry != null)
                     {
                         entry.Reset();
-                        entry = (entry.PreviousItem as LanguageEntry);
+                        entry = (entry.Next as LanguageEntry);
                     }
                 }
                 return;
@@ -1129,7 +1140,7 @@ public class Localization
             }
             if (!flag)
             {
-                Localization.Codes = ArrayFactory.bxo(j);
+                Localization.Codes = ArrayFactory.CreateJlArray(j);
                 for (int l = 0; l < j; l++)
                 {
                     Localization.Codes[l].AllocateTexts();
@@ -1153,7 +1164,7 @@ public class Localization
                 while (entry2 != null)
                 {
                     entry2.Reset();
-                    entry2 = (entry2.PreviousItem as LanguageEntry);
+                    entry2 = (entry2.Next as LanguageEntry);
                 }
             }
         }
@@ -1224,7 +1235,7 @@ public class Localization
                         entry3.AllocateTexts();
                         entry3.Code = text4;
                         Localization.CodeIndex.Add(entry3.Code, entry3);
-                        Localization.ModCodes.byc(entry3);
+                        Localization.ModCodes.Add(entry3);
                     }
                 }
                 else
@@ -1381,7 +1392,7 @@ public class Localization
                     {
                         UnityEngine.Debug.Log("Info: Modded TextCode '"+ entry4.Code + "' is only in EnglishText\n");
                     }
-                    entry4 = (entry4.PreviousItem as LanguageEntry);
+                    entry4 = (entry4.Next as LanguageEntry);
                 }
             }
         }
@@ -1392,7 +1403,7 @@ public class Localization
             b += "_Mod";
             string text8 = a + "/lang_" + b + ".Txt";
 
-			WorkshopItem2 item = DataFile.ModFolderList.byj() as WorkshopItem2;
+			WorkshopItem2 item = DataFile.ModFolderList.GetLast() as WorkshopItem2;
             while (item != null)
             {
 				string fullPath = item.Path + text8;

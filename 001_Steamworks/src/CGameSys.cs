@@ -16,8 +16,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public static TextStyle m_DefaultFontParam;
     public static UnityEngine.Mesh m_Quad;
     public static CMenuObject3d m_VisibilityCameraMenu3D;
-    public static gw m_Fps;
-    public static gx m_SmoothFps;
+    public static FrequencyMeter m_Fps;
+    public static RateBuffer m_SmoothFps;
     public static TausRandom m_Random;
     public static int m_NbPlayer;
     public static int m_NbFrame;
@@ -45,6 +45,12 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public static string[] m_pKeyIniString;
     public const string m_DefaultIni = "MyGame.ini";
     public static MenuSystem m_pMenuManager;
+    public static je[] m_pAttachedInput;
+    public static je[] m_pInput;
+    public static hb m_Menu;
+    public static DemoMode m_DemoMode;
+    public static MusicId m_CurrentMusic;
+    public static SoundEffect m_BufferedSound;
     public UnityEngine.GUISkin m_MyGuiSkin;
     public static Steamworks.AppId_t m_SteamAppID;
     public static string m_TrialRegKey;
@@ -220,7 +226,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         } else {
             initStartTime = Helpers.hld.cyw();
         }
-        Helpers.hqw = this;
+        Helpers.m_pCurrent = this;
         m_Random.Initialize((uint)Helpers.cvw(4.2949673E+09f), 613566701u, 858993401u);
         m_Random.SaveState();
         Helpers.cmj.Initialize((uint)Helpers.cwe(), 613566701u, 858993401u);
@@ -304,8 +310,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             m_pMusicMask = g_pDefaultMusicFolder;
         }
         InitSound();
-        m_SmoothFps.byx(10);
-        m_Fps = new gw(0.5f);
+        m_SmoothFps.Allocate(10);
+        m_Fps = new FrequencyMeter(0.5f);
         m_ProcessFps = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat("Game", "FrameBySecond", 30f), 10f, 2000f);
         UnityEngine.Time.fixedDeltaTime = 1f / m_ProcessFps;
         UnityEngine.Application.targetFrameRate = UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("3dEngine", "MaxFps", 144, true), 5, 2000);
@@ -321,9 +327,9 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         m_Active = false;
         if (m_GameNameNoVersion.Length == 0) {
             InitMenu(initStartTime, true);
-            m_Menu = MenuState.djq;
+            m_Menu = hb.hhc;
         } else {
-            m_Menu = (MenuState)(menuReady ? - 1 : - 2);
+            m_Menu = (hb)(menuReady ? - 1 : - 2);
         }
         Helpers.feb.SetString("Intern", "OsTag", Helpers.cwl());
         Helpers.feb.SetDouble("Intern", "OsNum", Helpers.cwm());
@@ -662,7 +668,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         return m_pMusicFile[music].Length;
     }
     public virtual bool IsFirstPlayerActive(int player = 0) {
-        if (m_DemoMode == gy.fvb) {
+        if (m_DemoMode == DemoMode.Playback) {
             return false;
         }
         for (int i = 0; i < m_NbPlayer; i++) {
@@ -673,12 +679,12 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         return false;
     }
     public static bool ShowMenuPage(string menuName = "InGame") {
-        if (m_Menu == MenuState.fvl) {
+        if (m_Menu == hb.fvl) {
             InitMenu(0, false);
         }
         Menu page = MenuSystem.FindMenu(menuName);
         if (page != null) {
-            m_Menu = MenuState.djq;
+            m_Menu = hb.hhc;
             if (!m_Pause) {
                 m_Random.SaveState();
             }
@@ -747,7 +753,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         });
     }
     public static void InitMenu(double startTime = 0, bool openMainMenu = true) {
-        m_Menu = MenuState.fvl;
+        m_Menu = hb.fvl;
         Helpers.feb.SetString("Intern", "GameVersion", m_GameVersion);
         Helpers.feb.SetString("Intern", "GameUnityName", m_GameUnityName);
         string build = GetVersionString();
@@ -761,8 +767,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         CustomGui.SetFont(m_pBigFont);
         if (m_pMenuManager.Initialize(m_pCurrent.m_MenuPath, "None")) {
             if (openMainMenu) {
-                m_DemoMode = gy.fuz;
-                m_Menu = MenuState.djq;
+                m_DemoMode = DemoMode.bci;
+                m_Menu = hb.hhc;
                 MenuSystem.ProcessMenus();
                 m_Active = true;
                 bool showProfile = Helpers.feb.GetBool("Game", "ProfileStartUp", false);
@@ -790,7 +796,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 }
             } else {
                 Menu mainMenu = MenuSystem.FindMenu(MenuSystem.MainMenuName);
-                m_Menu = MenuState.fvm;
+                m_Menu = hb.hha;
                 if (mainMenu != null) {
                     mainMenu.OnEnter(false);
                 }
@@ -842,20 +848,20 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             return;
         }
         if (m_Fps.Update(UnityEngine.Time.unscaledDeltaTime)) {
-            m_FpsEntry.SetString(m_Fps.byv().ToString("f1"));
+            m_FpsEntry.SetString(m_Fps.GetFrequency().ToString("f1"));
         }
         ProcessFrameInput();
         Helpers.cwd(m_Active);
-        if (m_Menu == MenuState.djq && !MenuSystem.ProcessMenus()) {
-            m_Menu = MenuState.fvm;
+        if (m_Menu == hb.hhc && !MenuSystem.ProcessMenus()) {
+            m_Menu = hb.hha;
         }
     }
     public virtual void OnPreRender() {
         CustomGui.OnPreRender();
     }
     public void OnGUI() {
-        if (m_Menu == MenuState.djq && !m_pMenuManager.RenderMenus()) {
-            m_Menu = MenuState.fvm;
+        if (m_Menu == hb.hhc && !m_pMenuManager.RenderMenus()) {
+            m_Menu = hb.hha;
         }
     }
     public virtual void OnApplicationFocus(bool focused) {
@@ -1020,7 +1026,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         CGameSys.SettingHandle handle = new CGameSys.SettingHandle() {
             Setting = GetOrCreateIniEntry(section, key, defaultValue), ItemSection = section, ItemEntry = key
         };
-        m_pTrackEntryStack.byc(handle);
+        m_pTrackEntryStack.Add(handle);
         return handle;
     }
     public static void UpdateTrialCounter(bool increment = false) {
@@ -1202,7 +1208,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         m_NbPlayer = 1;
         m_NbFrame = 0;
         m_pAttachedInput = new je[7];
-        m_DemoMode = gy.fuz;
+        m_DemoMode = DemoMode.bci;
         m_Trial = true;
         m_ForcedTrial = false;
         m_LoadingScreen43 = true;
@@ -1309,6 +1315,11 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             "Courts/"
         };
     }
+    // Where LoadModel looks for a model: an index into s_ModelFolders ("", "Menu/", "Courts/").
+    public enum ModelLocation {
+        Default,
+        fvu
+    }
     public class ConfigRule {
         public int Level;
         public string Section;
@@ -1368,6 +1379,26 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 Setting.SetValue(value);
             }
         }
+        // The same accessors under the names their callers use.
+        public IniFile.IniEntry fvq => Setting;
+        public float bza() => GetFloat();
+        public int bzb() => GetInt();
+        public bool bzc() => GetBool();
+        public bool IsEnabled() => GetBool();
+        public bool IsOn() => GetBool();
+        public bool DevModeEnabled() => GetBool();
+        public double GetValue() => GetDouble();
+        public double GetLevel() => GetDouble();
+        public double Get() => GetDouble();
+        public double byz() => GetDouble();
+        public void bze(double value) => SetDouble(value);
+        public void SetValue(double value) => SetDouble(value);
+        public void Set(double value) => SetDouble(value);
+        public void Restart(double value) => SetDouble(value);
+        public void Trigger(double value) => SetDouble(value);
+        public void bzf(bool value) => SetBool(value);
+        public void bzg(string value) => SetString(value);
+        public void SetCountry(string value) => SetString(value);
     }
     struct LanguageEntry {
         public UnityEngine.SystemLanguage Language;

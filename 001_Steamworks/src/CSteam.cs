@@ -268,7 +268,7 @@ public class CSteam : MonoBehaviour
 			if( _DLName == null )
 				_DLName	= m_WorkshopItem[ iItem ].ItemName;
 			_Byte		+= iCurrent;
-			_ByteRemain	+= iCurrent;
+			_ByteRemain	+= iMax - iCurrent;
 		}
 		return iCount;
 	}

@@ -287,7 +287,7 @@ public partial class CustomGui : MonoBehaviour {
 	private static float m_FontScale = 1.0f;
 	public const float es_DefaultFontSize = 12.0f;
 
-	public static readonly ScreenConfig[] m_ScreenConfig = ArrayFactory.bxs(3);
+	public static readonly ScreenConfig[] m_ScreenConfig = ArrayFactory.CreateHArray(3);
 	public static ScreenConfig m_CurrentScreen = null;
 	public static Matrix4x4 m_TextMatBak;
 
@@ -1735,7 +1735,7 @@ public partial class CustomGui : MonoBehaviour {
 				UpdateFontSizes();
 				if (MenuSystem.CurrentMenu != null)
 				{
-					MenuSystem.CurrentMenu.djo(0, true);
+					MenuSystem.CurrentMenu.Update3DBackground(0, true);
 				}
 				CGameSys.m_pCurrent.OnGameReady();
 			}

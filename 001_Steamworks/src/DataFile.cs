@@ -97,7 +97,7 @@ public class DataFile
 			string[] folders = GetSubDirectories (basePath, "*.*", false);
 			if ((folders != null && folders.Length > 0) || itemCount > 0) {
 				int folderCount = folders != null ? folders.Length : 0;
-				// Local folders fill the first folderCount slots. Subscribed items in state hpe
+				// Local folders fill the first folderCount slots. Subscribed items in state Agree
 				// follow in m_WorkshopItem order, each keeping its item as Parent.
 				OrderedFolders = new WorkshopItem2 [itemCount + folderCount];
 				if (folders != null) {
@@ -108,7 +108,7 @@ public class DataFile
 					int slot = folderCount;
 					for (int index = 0; index < CSteam.m_WorkshopItem.Length; index++) {
 						WorkshopItem subscribed = CSteam.m_WorkshopItem [index];
-						if (subscribed.hpi == WorkshopItem.WorkshopItemState.hpe) {
+						if (subscribed.m_DescOk == WorkshopItem.WorkshopItemState.Agree) {
 							OrderedFolders [slot] = new WorkshopItem2 (subscribed.Tag + "/");
 							OrderedFolders [slot++].Parent = subscribed;
 						}
@@ -125,21 +125,21 @@ public class DataFile
 					if (string.Compare (entry, "<None>") != 0) {
 						if (string.Compare (entry, "<All>", true) == 0) {
 							// These folders already hold full paths, so no basePath is passed.
-							// Workshop items in state hpf are left out.
+							// Workshop items in state NoFile are left out.
 							if (folders != null) {
 								for (int index = 0; index < folders.Length; index++)
 									ImportModPath (folders [index]);
 							}
 							if (CSteam.m_WorkshopItem != null) {
 								for (int index = 0; index < CSteam.m_WorkshopItem.Length; index++) {
-									if (CSteam.m_WorkshopItem [index].hpi != WorkshopItem.WorkshopItemState.hpf)
+									if (CSteam.m_WorkshopItem [index].m_DescOk != WorkshopItem.WorkshopItemState.NoFile)
 										ImportWorkshopItem (CSteam.m_WorkshopItem [index]);
 								}
 							}
 						} else if (Helpers.cxs (entry, steamPrefix)) {
 							WorkshopItem found = CSteam.FindWorkshopItem (entry.Substring (steamPrefix.Length));
 							if (found != null) {
-								if (found.hpi != WorkshopItem.WorkshopItemState.hpf)
+								if (found.m_DescOk != WorkshopItem.WorkshopItemState.NoFile)
 									ImportWorkshopItem(found, true);
 								else
 									UnityEngine.Debug.LogWarning ("CSteam.Item " + found.FileId + " isn't a Mod");
@@ -184,11 +184,11 @@ public class DataFile
 		}
 		if (folder == null) {
 			folder = new WorkshopItem2 (fullPath);
-			ModFolderList.byc (folder);
+			ModFolderList.Add (folder);
 		} else {
 			if (moveToEnd && folder.ftc != null) {
-				ModFolderList.byf (folder);
-				ModFolderList.byc (folder);
+				ModFolderList.Remove (folder);
+				ModFolderList.Add (folder);
 			}
 		}
 
@@ -272,7 +272,7 @@ public class DataFile
 							cached.Texture = DataFile.CreateBlankTexture ();
 							cached.Texture.LoadImage (textureFile.ReadRemainingBytes ());
 							cached.Texture.name = name;
-							ModTextures.byc (cached);
+							ModTextures.Add (cached);
 							textureFile.Close ();
 						}
 					}
@@ -300,7 +300,7 @@ public class DataFile
 				textures [position++] = cached.Texture;
 				cached = cached.ftd as DataFile.CachedTexture;
 			}
-			ModTextures.byk ();
+			ModTextures.Clear ();
 		}
 		return textures;
 	}
@@ -357,7 +357,7 @@ public class DataFile
 	}
 
 	// Direct Mod access
-	public static UnityEngine.Texture2D LoadTextureReportingSource(string path, out bool fromResources, bool required=false, bool mipChain=false, bool markNonReadable=true, bool linear=false)
+	public static UnityEngine.Texture2D LoadTexture(string path, ref bool fromResources, bool required=false, bool mipChain=false, bool markNonReadable=true, bool linear=false)
 	{
 		UnityEngine.Texture2D texture = DataFile.LoadTexture (path, required, mipChain, markNonReadable, linear);
 		fromResources = DataFile.LoadedFromResources;
@@ -1372,17 +1372,17 @@ public class DataFile
 		WriteFloat (value.z);
 	}
 
-	public EntityId[] ReadIds(int count)
+	public Scalar[] ReadIds(int count)
 	{
 		// No count is stored, so reader and writer must agree on it. Each id takes 8 bytes.
-		EntityId[] ids = new EntityId[count];
+		Scalar[] ids = new Scalar[count];
 		for (int index = 0; index < count; index++) {
-			ids [index] = (EntityId)this.Reader.ReadInt64 ();
+			ids [index] = (Scalar)this.Reader.ReadInt64 ();
 		}
 		return ids;
 	}
 
-	public void WriteIds(EntityId[] ids)
+	public void WriteIds(Scalar[] ids)
 	{
 		int count = ids.Length;
 		for (int index = 0; index < count; index++) {
@@ -1488,5 +1488,58 @@ public class DataFile
 	public int ReadChunkLimited(ref ushort id, ref int size, byte[] buffer, int limit)
 	{
 		return 0;
+	}
+
+	// Other names the callers use for the members above.
+	public static bool htc { get { return LoadedFromResources; } }
+	public static UnityEngine.Texture2D daz(string path, bool required=false, bool mipChain=false, bool markNonReadable=true, bool linear=false) { return LoadTexture (path, required, mipChain, markNonReadable, linear); }
+	public static DataFile dbc(string path, System.IO.FileAccess access=FileAccess.Read, bool searchMods=true) { return OpenFile (path, access, searchMods); }
+	public static string dbf(string path, int maxCount=9999) { return GetUniqueFileName (path, maxCount); }
+	public static byte[] dbv(string path, bool resolve = true, int sizeKB = 1024) { return CompressToBytes (path, resolve, sizeKB); }
+	public static bool dbz(string path, bool resolve=true) { return FileExists (path, resolve); }
+	public static void dca(string path) { DeleteFile (path); }
+	public static void Delete(string path) { DeleteFile (path); }
+	public static string dcg(string path, string extension) { return EnsureExtension (path, extension); }
+	public static string ChangeExtension(string path, string extension) { return EnsureExtension (path, extension); }
+	public static string dch(string path, string fileName) { return ReplaceFileName (path, fileName); }
+	public static string dci(string path) { return GetFileName (path); }
+	public float ddb() { return ReadFloat (); }
+	public short ddc() { return ReadShort (); }
+	public short ReadInt16() { return ReadShort (); }
+	public ushort ddd() { return ReadUShort (); }
+	public ushort ReadUInt16() { return ReadUShort (); }
+	public int dde() { return ReadInt (); }
+	public int ReadInt32() { return ReadInt (); }
+	public uint ddf() { return ReadUInt (); }
+	public uint ReadUInt32() { return ReadUInt (); }
+	public bool ddg() { return ReadBool (); }
+	public long ddh() { return ReadLong (); }
+	public byte ddj() { return ReadByte (); }
+	public sbyte ddk() { return ReadSByte (); }
+	public string ddl() { return ReadString (); }
+	public void ddr(float value) { WriteFloat (value); }
+	public void dds(short value) { WriteShort (value); }
+	public void WriteInt16(short value) { WriteShort (value); }
+	public void ddt(ushort value) { WriteUShort (value); }
+	public void WriteUInt16(ushort value) { WriteUShort (value); }
+	public void ddu(int value) { WriteInt (value); }
+	public void WriteInt32(int value) { WriteInt (value); }
+	public void ddv(uint value) { WriteUInt (value); }
+	public void WriteUInt32(uint value) { WriteUInt (value); }
+	public void ddw(bool value) { WriteBool (value); }
+	public void ddx(long value) { WriteLong (value); }
+	public void ddz(byte value) { WriteByte (value); }
+	public void dea(sbyte value) { WriteSByte (value); }
+	public void dec(string value) { WriteString (value); }
+	public Scalar[] deg(int count) { return ReadIds (count); }
+	public void deh(Scalar[] ids) { WriteIds (ids); }
+	public int[] ReadIntArray(int[] values) { return ReadIntArrayInto (values); }
+	public int[][] ReadIntJagged(int[][] values) { return ReadJaggedInts (values); }
+	public void WriteIntJagged(int[][] values) { WriteJaggedInts (values); }
+
+	// Trims the blanks around a name, e.g. a section name read from "[ Shoes ]".
+	public static string TrimName(string name)
+	{
+		return name.Trim ();
 	}
 }

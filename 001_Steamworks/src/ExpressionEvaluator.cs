@@ -43,6 +43,12 @@ public partial class ExpressionEvaluator
     /// For Pemdas, the order need to be: ^ / * - +
     /// </summary>
     static string[] symbolsOrder = new[] {":", ">=", "<=", ">", "<", "+", "-", "*", "/", "^" };
+
+    /// <summary>An operator as its index in symbolsOrder.</summary>
+    public enum OperatorKind { Concat, GreaterOrEqual, LessOrEqual, GreaterThan, LessThan, Add, Subtract, Multiply, Divide, Power }
+
+    /// <summary>What a node is; hlv is an empty ExprNode (no data).</summary>
+    public enum ResultKind { hlv, Constant, Symbol, Table, Binary, Function }
 	
 	/// <summary>
 	/// One-element separator array reused for string.Split so no array is allocated per split. Each

@@ -95,6 +95,18 @@ public partial class IniFile {
     public bool SetBool(string key, bool value, IniFile ini) {
       return SetDouble(key, value ? 1 : 0, ini);
     } //SetBool
+
+    // Other names the callers use for the members above.
+    public string fx { get { return Name; } }
+    public string dfh(string key, string defaultValue, bool useDefaultIfEmpty = true) { return GetString(key, defaultValue, useDefaultIfEmpty); }
+    public bool dfj(string key, bool defaultValue = false) { return GetBool(key, defaultValue); }
+    public int dfk(string key, int defaultValue, bool warn = true) { return GetInt(key, defaultValue, warn); }
+    public float dfl(string key, float defaultValue, bool warn = true) { return GetFloat(key, defaultValue, warn); }
+    public bool dfn(string key, string value, IniFile ini) { return SetString(key, value, ini); }
+    public bool SetText(string key, string value, IniFile ini) { return SetString(key, value, ini); }
+    public bool dfo(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
+    public bool SetNumber(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
+    public bool SetValue(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
   } //IniSection
 
   // ============================================================
@@ -113,6 +125,9 @@ public partial class IniFile {
     public IniSection Section; // Section.
     public int KeyStart = -1; // Position in file of key, or -1 if not read from file.
     public int ValueStart; // Position in file of value.
+    public ao fw; // Parse state of Value: htm not parsed yet, htn parsed from the string (NumberValue cached), dtj set as a number.
+    public enum ao { htm, htn, dtj }
+    public string Name { get { return Key; } }
 
     public override string ToString() {
       return Key;
@@ -243,7 +258,7 @@ public partial class IniFile {
       if (DataFile.ModFolderList != null) {
         // Look if there's a modded version of this file.
         var variantName = DataFile.GetModVariantName(path);
-        var mod = DataFile.ModFolderList.byj() as WorkshopItem2;
+        var mod = DataFile.ModFolderList.GetLast() as WorkshopItem2;
         while (mod != null) {
           var modPath = mod.Path + variantName;
           if (DataFile.FileExists(modPath, false)) {
@@ -280,7 +295,7 @@ public partial class IniFile {
       // C start comment.
       var end = fileText.IndexOf("*/", pos + 1);
       if (end >= 0) {
-        pos = end; // ReadChar will increment it to end+2
+        pos = end + 2; // ReadChar goes on just after the "*/"
         return ReadChar(ref pos);
       }
     }
@@ -420,7 +435,7 @@ public partial class IniFile {
     section.ParentSection = null;
     // Index is the list count before appending, so it is the section's place in the list.
     section.Index = Sections.ftf;
-    Sections.byc(section);
+    Sections.Add(section);
     IniSection existing;
     // A duplicate name keeps the first section in the lookup; the second is still in the list.
     if (SectionsByName.TryGetValue(section.Name, out existing)) {
@@ -449,7 +464,7 @@ public partial class IniFile {
     // sort.
     if (addFirst || section.IsDeleted) { // Put it first.
       if (section.FirstEntry != null) {
-        entry.bxw(section.FirstEntry);
+        entry.InsertBefore(section.FirstEntry);
       }
 
       section.FirstEntry = entry;
@@ -461,12 +476,12 @@ public partial class IniFile {
         // Ordinal order, so case matters: "B" sorts before "a".
         while (string.CompareOrdinal(entry.Key, current.Key) > 0) {
           if (current.ftd == null) {
-            entry.bxu(current);
+            entry.InsertAfter(current);
             return;
           } //if
           current = current.ftd as IniEntry;
         } //while
-        entry.bxw(current);
+        entry.InsertBefore(current);
         if (current == section.FirstEntry) {
           section.FirstEntry = entry;
         }
@@ -478,7 +493,7 @@ public partial class IniFile {
   public void RemoveSection(IniSection section) {
     Assert.bxt(section != null, "");
     Assert.bxt(section.EntryCount == 0, "");
-    Sections.byf(section);
+    Sections.Remove(section);
     SectionsByName.Remove(section.Name); // Remove key, then discard Entry.
   } //RemoveSection
 
@@ -500,7 +515,7 @@ public partial class IniFile {
       Assert.bxt(entry.Section.EntryCount >= 0, "");
     }
 
-    entry.bxx();
+    entry.Unlink();
   } //RemoveEntry
 
   public int GetSectionCount() {
@@ -569,7 +584,7 @@ public partial class IniFile {
   }
   // Get last section
   public IniSection GetFirstSection() {
-    return Sections.byj() as IniSection;
+    return Sections.GetLast() as IniSection;
   }
 
   private bool HasContent() {
@@ -848,14 +863,14 @@ public partial class IniFile {
   } //Save
 
   // Get/Set functions
-  public string GetString(string sectionName, string key, string defaultValue) {
+  public string GetString(string sectionName, string key, string defaultValue = null) {
     var entry = GetEntry(sectionName, key);
     if (entry == null) {
       return Parent != null ? Parent.GetString(sectionName, key, defaultValue) : defaultValue;
     }
     return entry.AsString(defaultValue);
   } //GetString
-  public bool GetBool(string sectionName, string key, bool defaultValue) {
+  public bool GetBool(string sectionName, string key, bool defaultValue = false) {
     return GetInt(sectionName, key, defaultValue ? 1 : 0) != 0;
   }
   public int GetInt(string sectionName, string key, int defaultValue = 0, bool warn = true) {
@@ -917,6 +932,27 @@ public partial class IniFile {
     entry.SetNumber(value);
     return true;
   } //SetDouble
+
+  // Other names the callers use for the members above.
+  public string gkf { get { return FilePath; } }
+  public IniSection dfy(string name, bool create = false, bool ignoreParent = false) { return GetSection(name, create, ignoreParent); }
+  public IniSection FindSection(string name, bool create = false, bool ignoreParent = false) { return GetSection(name, create, ignoreParent); }
+  public string dgg(string sectionName, string key, string defaultValue) { return GetString(sectionName, key, defaultValue); }
+  public bool dgh(string sectionName, string key, bool defaultValue) { return GetBool(sectionName, key, defaultValue); }
+  public int dgi(string sectionName, string key, int defaultValue = 0, bool warn = true) { return GetInt(sectionName, key, defaultValue, warn); }
+  public double dgk(string sectionName, string key, double defaultValue, bool warn = true) { return GetDouble(sectionName, key, defaultValue, warn); }
+  public float dgl(string sectionName, string key, float defaultValue) { return GetFloat(sectionName, key, defaultValue); }
+  public bool dgm(string sectionName, string key, string value) { return SetString(sectionName, key, value); }
+  public bool dgn(string sectionName, string key, bool value) { return SetBool(sectionName, key, value); }
+  public bool WriteBool(string sectionName, string key, bool value) { return SetBool(sectionName, key, value); }
+  public bool SetUInt(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }
+  public bool SetUnsigned(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }
+  public bool dgp(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
+  public bool SetNumber(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
+  public bool SetFloat(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
+  public bool SetValue(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
+  public bool WriteFloat(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
+  public bool WriteToAndCloseFile(string path = null) { return Save(path); }
 
   // Flag a section as deleted (or not), creating it if needed.
   public IniSection SetSectionFlag(string sectionName, bool deleted = true, bool create = true) {

@@ -8,6 +8,8 @@ public class ChainNode
 {
     public ChainNode Previous;
     public ChainNode Next;
+    public ChainNode ftc { get { return Previous; } set { Previous = value; } }
+    public ChainNode ftd { get { return Next; } set { Next = value; } }
 
     public ChainNode()
     {
@@ -106,6 +108,8 @@ public class ModList : IEnumerable
 {
     public ChainNode First;          // Head of the list
     public int NodeCount;          // Number of elements
+    public ChainNode fte { get { return First; } }
+    public int ftf { get { return NodeCount; } }
 
     /// <summary>
     /// Both lists share the same nodes but keep separate counts.

@@ -3,6 +3,13 @@ using UnityEngine;
 
 public static partial class LoopTracker {
 	/// <summary>
+	/// Loop phase: Enter while loops run normally; any other phase follows a crash.
+	/// </summary>
+	public enum LoopPhase { Enter, Exit }
+	public	static LoopPhase										currentPhase;
+	// The loop that was re-entered last.
+	public	static @in												pendingLoop;
+	/// <summary>
 	/// Names are indexed by ELoop value; all arrays hold 5 entries, one per loop kind.
 	/// </summary>
 	static private readonly String[]								m_Descr		= new String[]
@@ -16,32 +23,32 @@ public static partial class LoopTracker {
 	public	static double											LastLoopTime	= -99999;
 	public	static bool												PendingPhaseChange		= true;
 	
-	public static void Enter( ELoop _Value )
+	public static void Enter( @in _Value )
 	{
 		// Enter always ends marked as inside, even after a reentry was reported.
 		if( !TryEnter( _Value ) )
 			Debug.LogError( "CLoop.Enter() called while still in loop ! Forgot to call CLoop.Exit() ?" );
 		m_In[(int)_Value]	= true;
 	}
-	public static void Exit( ELoop _Value )
+	public static void Exit( @in _Value )
 	{
 		Assert.IsTrue( m_In[(int)_Value], "");
 		m_In[(int)_Value]	= false;
 	}
 	
-	public static bool TryEnter( ELoop _Value )
+	public static bool TryEnter( @in _Value )
 	{
 		int												iID			= (int)_Value;
 		if( m_In[iID] )
 		{
 			// A reentry records time and count for stats, clears the flag, and triggers the phase
 			// change only once, on the first reentry while PendingPhaseChange is set.
-			LastLoopTime = m_Time[ iID ] = Helpers.m_Time;
+			LastLoopTime = m_Time[ iID ] = Helpers.cb;
 			m_Count[iID]++;
 			if( Helpers.m_pStats!=null )
 			{
-				Helpers.m_pStats.Set( "Intern", m_Descr[iID], m_Count[iID] );
-				Helpers.m_pStats.Set( "Intern", m_Descr[iID]+"Time", m_Time[iID] );
+				Helpers.m_pStats.SetDouble( "Intern", m_Descr[iID], m_Count[iID] );
+				Helpers.m_pStats.SetDouble( "Intern", m_Descr[iID]+"Time", m_Time[iID] );
 			}
 			m_In[(int)_Value]	= false;
 			if( PendingPhaseChange )

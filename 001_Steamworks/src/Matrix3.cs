@@ -168,15 +168,15 @@ public class Matrix3
 	public void SetAxisRotation(PositionF axis, float sin, float cos)
 	{
 		float t = 1f - cos;
-		elements[0][0] = t * axis.x * 2f + cos;
-		elements[0][1] = t * axis.x * axis.x - sin * axis.Z;
-		elements[0][2] = t * axis.x * axis.Z + sin * axis.x;
-		elements[1][0] = t * axis.x * axis.x + sin * axis.Z;
-		elements[1][1] = t * axis.x * 2f + cos;
-		elements[1][2] = t * axis.x * axis.Z - sin * axis.x;
-		elements[2][0] = t * axis.x * axis.Z - sin * axis.x;
-		elements[2][1] = t * axis.x * axis.Z + sin * axis.x;
-		elements[2][2] = t * axis.Z * 2f + cos;
+		elements[0][0] = t * axis.x * axis.x + cos;
+		elements[0][1] = t * axis.x * axis.y - sin * axis.Z;
+		elements[0][2] = t * axis.x * axis.Z + sin * axis.y;
+		elements[1][0] = t * axis.x * axis.y + sin * axis.Z;
+		elements[1][1] = t * axis.y * axis.y + cos;
+		elements[1][2] = t * axis.y * axis.Z - sin * axis.x;
+		elements[2][0] = t * axis.x * axis.Z - sin * axis.y;
+		elements[2][1] = t * axis.y * axis.Z + sin * axis.x;
+		elements[2][2] = t * axis.Z * axis.Z + cos;
 	}
 
 	/// <summary>

@@ -53,6 +53,44 @@ public partial class Menu : ChainNode
     public bool HideBackground;
     public bool ForceRedraw;
     public Rect BackgroundRect;
+    public MenuFlags gep;
+    public MusicId ian = MusicId.ht;   // ForceMusic; ht = none of its own
+    public MenuFlags Flags { get { return gep; } set { gep = value; } }
+
+    /// <summary>Menu flags; most are set by the global keywords of the menu script.</summary>
+    [Flags]
+    public enum MenuFlags
+    {
+        hyy = 1,            // BlockRant
+        hyz = 2,            // root of a menu group (opened with no menu open); in-game menu
+        hza = 4,            // AllowPreview
+        hzb = 8,            // RantPrevious: takes hyy from the parent once
+        hzc = 16,           // CamNoRotation
+        hzd = 32,           // no GetFullVersion prompt (NoGetFullVersion, some Background forms)
+        hze = 64,           // SubMenuBack: the back item comes from a sub-menu
+        hzf = 128,          // rounded background
+        hzg = 256,          // background fills the screen
+        hzh = 512,          // RunGame
+        hzi = 1024,         // OnlyInputFromMouse
+        hzj = 2048,         // running OnEnter
+        hzk = 4096,         // SilentMode
+        hzl = 8192,         // AlwaysEnter
+        hzm = 16384,        // WideScreen
+        hzn = 32768,        // FitScreen
+        hzo = 65536,        // locked script (trial)
+        hzp = 131072,       // 3D background
+        hzq = 262144,       // background image set
+        AlwaysEnter = hzl,
+        SubMenuBack = hze
+    }
+
+    /// <summary>LoadMenu options: hyu reload by Name, hyv keep the items in place, hyw reload sub-menus first, hyx only when the file changed.</summary>
+    [Flags]
+    public enum LoadFlags
+    {
+        hyu = 1, hyv = 2, hyw = 4, hyx = 8,
+        git = hyu | hyw | hyx
+    }
     public Menu()
     {
         BackgroundImage = (BackgroundImageAlt = null); DefaultItem = null; ShrinkLeft = 0f; ShrinkRight = 1280f; SelectSymbolScale = 1f; LoadedGeneration = 0;
@@ -1213,7 +1251,7 @@ public partial class Menu : ChainNode
                             keyword = Helpers.cxf(source, ref pos);
                             if (keyword.Length > 0)
                             {
-                                this.MenuEnterParam = Helpers.cxo(keyword, 0);
+                                this.MenuEnterParam = Helpers.cxd(keyword, 0);
                                 continue;
                             }
                             Debug.LogWarningFormat("Warning: no number specified after keyword 'MenuEnterParam' in menu '{0}'\n", Name);
@@ -1240,7 +1278,7 @@ public partial class Menu : ChainNode
                         else if (keyword == "forcemusic")
                         {
                             keyword = Helpers.cxf(source, ref pos);
-                            this.ian = (MusicId)Helpers.cxo(keyword, 0);
+                            this.ian = (MusicId)Helpers.cxd(keyword, 0);
                             continue;
                         }
                         Debug.LogWarningFormat("Warning: Unknown global keyword '{0}' in menu '{1}'\n", keyword, Name);
@@ -1402,7 +1440,7 @@ public partial class Menu : ChainNode
         }
         else
         {
-            Menu.Fonts = ArrayFactory.bxq(MaxFonts);
+            Menu.Fonts = ArrayFactory.CreateJoArray(MaxFonts);
         }
         TextSettings[] fonts = Menu.Fonts;
         fonts[0].Text = "Default";
@@ -1808,7 +1846,7 @@ public partial class Menu : ChainNode
                     {
                         if (entry.Text.Length > 0) hasText = true;
                     }
-                    else if (entry.TextSource != null && (entry.TextSource.idd != null || (entry.TextSource.ide[0] != null && entry.TextSource.ide[0].Length > 0)))
+                    else if (entry.TextSource != null && (entry.TextSource.Code != null || (entry.TextSource.Texts[0] != null && entry.TextSource.Texts[0].Length > 0)))
                     {
                         hasText = true;
                     }
@@ -1908,7 +1946,7 @@ public partial class Menu : ChainNode
             }
             if (this.ActiveItems[1].gkt == MenuItem.ItemKind.hbr)
             {
-                this.ActiveItems[1].ActionChain.dkp(0.0, 3);
+                this.ActiveItems[1].ActionChain.SetDouble(0.0, 3);
             }
             this.ActiveItems[1].UpdateVisibility();
         }

@@ -889,7 +889,7 @@ public partial class MenuEntry
 	{
 		MenuSystem.PreviousItem = null;
 		MenuEntry stepEntry = null;
-		if (item != null && item.heh == MenuItem.SlideKind.hca)
+		if (item != null && item.SlideType == MenuItem.SlideKind.hca)
 		{
 			float current = (float) item.ActionChain.GetDouble(-1);
 			float ratio = (current - (float) item.ActionChain.GetDouble(0)) / ((float) item.ActionChain.GetDouble(1) - (float) item.ActionChain.GetDouble(0));
@@ -1058,6 +1058,33 @@ public partial class MenuEntry
 
 	public ExpressionEvaluator.ExpressionNode Binding;
 
+	public MenuEntry.DisplayFlags Flags;
+
+	public MenuEntry.DisplayFlags gep { get { return Flags; } set { Flags = value; } }
+
+	public Drawable gen { get { return Image; } set { Image = value; } }
+
+	/// <summary>
+	/// Persistent display flags of an entry, and the state flags passed to DrawItem. The low three
+	/// bits are selection state (arrows drop them); literal text sets 4096 shifted by the
+	/// MenuItem.TextKind; a frame host is drawn with gdg (524288).
+	/// </summary>
+	[Flags]
+	public enum DisplayFlags
+	{
+		Selected = 1, gdb = 2, SelectedSlide = Selected | gdb, Selectable = 4, DrawFrame = 8, gck = 16,
+		NoChange = 32, NoSizeChange = 64, OnlyBgChange = 128, Rounded = 256, NoImageSelected = 512,
+		ShowIfUnselectable = 1024, gcv = 8192, gcw = 16384, TimeAlpha = 32768, NoSymbol = 65536,
+		Vertical = 131072, Uppercase = 262144, gdg = 524288, NoRenderPosUpdate = 1 << 20,
+		ArrowLeft = 1 << 21, ArrowRight = 1 << 22, gdf = ArrowLeft | ArrowRight, gdh = 1 << 23,
+		AutoFormat = 1 << 24, CopyStyle = 1 << 25, PercentWidth = 1 << 26, PercentHeight = 1 << 27,
+		SelectableIf = 1 << 28,
+		gdk = Selected, gcr = Selectable, gcl = DrawFrame, gcm = NoChange, gcn = NoSizeChange,
+		gco = OnlyBgChange, gcp = Rounded, gcq = NoImageSelected, gcu = ShowIfUnselectable,
+		gcx = TimeAlpha, gcy = NoSymbol, gcz = Vertical, gda = Uppercase, gdc = NoRenderPosUpdate,
+		gdd = ArrowLeft, gde = ArrowRight
+	}
+
 	private string[] formatCache;
 
 	private static readonly string[] formatArgs = new string[3];
@@ -1077,5 +1104,9 @@ public partial class MenuEntry
 		public Vector2 Padding;
 
 		public Vector2 Extent;
+
+		public Vector2 gdm { get { return Padding; } set { Padding = value; } }
+
+		public Vector2 gdn { get { return Extent; } set { Extent = value; } }
 	}
 }

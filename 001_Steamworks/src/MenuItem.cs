@@ -5,7 +5,82 @@ public partial class MenuItem {
     public partial class ActionEntry {
         public MenuItem.ActionEntry Next = null;
         public EvalContext Parameters = null;
+        public MenuItem.ActionKind Kind;
+        public MenuItem.ItemFlags Flags;
+        public MenuItem.ActionKind hdm { get { return Kind; } set { Kind = value; } }
+        public MenuItem.ItemFlags bsc { get { return Flags; } set { Flags = value; } }
     }
+
+    /// <summary>
+    /// Action numbers are fixed by MenuSystem.RunItemAction, where case n runs kind n + 1. Kinds
+    /// without a case there (23, 36, 98, 111) only log an unknown action; 112 is unused.
+    /// </summary>
+    public enum ActionKind {
+        None, Menu, StartGame, RestartGame, StopGame, Exit, ConfirmBox, MenuBack, MenuExit,
+        RestoreCfg, SaveCfg, Apply, RestartSound, UpdateFxVolume, UpdateMusicVolume, UpdateVideo,
+        UpdateDisplay, UpdateRenderState, UpdateControllers, UpdateMouse, UpdateCursor, UpdateProfile,
+        FindBestModeCfg, UpdateLastHiscore, OnActionIf, RestartLevel, UpdateCfg, CatCfg, ToggleCfg,
+        SlideCfg, BoundCfg, NumberCfg, StringCfg, TextCfg, EditCfg, FilenameCfg, SetLangCfg,
+        CycleProfile, AnyKeyCfg, KeyCfg, SetKeyCfg, JoyCfg, SetJoyCfg, MulAddMulCfg, DivCfg,
+        SelectNext, SelectNextVisible, Select, SaveIni, RestoreIni, MenuSave, MenuRestore,
+        SaveIniSection, LoadIniSection, LoadAllIniSectionFromRoot, SaveAllIniSectionFromRoot,
+        GetIniInfo, EmitVideoMode, EmitVideoDevice, ResetHelpText, ResetSubMenus, Function,
+        DoNotSaveSection, ResetTime, SysOpen, DeleteProfile, Render, CloseSession,
+        GetNbNetworkProvider, HostSession, GetSessionStatus, GetNbHostedGame, GetPings, GetServerList,
+        PingServerList, ConnectionTest, GiveReputation, CheckNewBuild, Register, CheckTrial,
+        SetNetworkPort, SetNetworkLag, JoinSession, GetHostInfo, GetServerInfo, BanClient, StopAction,
+        ClearCfg, SetMaxChatLine, AddChatMessage, Pause, SetColor, SetColorBg, SetColorImg, SetImage,
+        GetStringLang, SetStringFormat, Print, SetCdkeyCfg, BuzzSound, PlaySound, SlideVideoHertz,
+        SlideVideoSize, NamedUsedCfg, InstantRepeat, SetAltLanguage, Break, Crash, Log, GiveUp,
+        HideMouseThisFrame, ReselectToCenter,
+        Decrypt = 113, Encrypt, GetShortcutInfo, SetLangCfgRt, SetDefaultShortcuts, OpenDataPrivacyUrl,
+        UpdateAnalytics,
+        // The reference action of "ActivatedByPreviousItem" runs like Function: node 0 holds the
+        // item whose actions are called.
+        ItemReferenceData = Function,
+        gyf = EditCfg, gyk = KeyCfg, gyr = SelectNextVisible, gyy = LoadIniSection,
+        gyz = LoadAllIniSectionFromRoot, hbf = Decrypt
+    }
+
+    /// <summary>
+    /// Flags of an item and of its actions. Bit 27 (OnRender) must match between an action and
+    /// the filter of MenuSystem.ExecuteItems.
+    /// </summary>
+    [Flags]
+    public enum ItemFlags : uint {
+        Selectable = 1u << 0, Apply = 1u << 1, Slide = 1u << 2, OnEnter = 1u << 3, Invisible = 1u << 4,
+        Unselectable = 1u << 5, HasCfg = 1u << 6, Update = 1u << 7, Cycle = 1u << 8, Help = 1u << 9,
+        Life = 1u << 10, HelpBox = 1u << 11, DefaultHelpMessage = 1u << 12, NoFontCopy = 1u << 13,
+        Negative = 1u << 14, Positive = 1u << 15, AbsoluteValue = 1u << 16, AbsDelta = 1u << 17,
+        Execute = 1u << 18, RealEnter = 1u << 19, OnExit = 1u << 20, RealExit = 1u << 21,
+        NoSubMenuReset = 1u << 22, AlwaysEnter = 1u << 23, ActivatedByItem = 1u << 24, NoMod = 1u << 25,
+        SelectedFromPrevious = 1u << 26, OnRender = 1u << 27, ScrollDown = 1u << 28, ScrollUp = 1u << 29,
+        Floor = 1u << 30, HasButtonArea = 1u << 31,
+        hce = Selectable, hcf = Apply, hcg = Slide, hch = OnEnter, hci = Invisible, hcj = Unselectable,
+        hck = HasCfg, hcl = Update, hcm = Cycle, hcn = Help, hco = Life, hcp = HelpBox,
+        hcq = DefaultHelpMessage, hcr = NoFontCopy, hcs = Negative, hct = Positive, hcu = AbsoluteValue,
+        hcv = AbsDelta, hcy = Execute, hcz = RealEnter, hda = OnExit, hdb = RealExit, hdc = NoSubMenuReset,
+        hdd = AlwaysEnter, hde = ActivatedByItem, hdf = NoMod, hdg = SelectedFromPrevious, hdh = OnRender,
+        hdi = ScrollDown, hdj = ScrollUp, hdk = Floor, hdl = HasButtonArea
+    }
+
+    public enum ItemKind { None, Button, CheckButton, SlideButton, PressButton, SubMenu, hbr = SubMenu }
+
+    /// <summary>How a slide, cycle or press button shows its value (MenuSystem.ParseItemType).</summary>
+    public enum SlideKind {
+        None, Percent, Text, FormattedText, Raw, ImageGi, Table, NoValue,
+        hbv = None, hbw = Percent, hbx = Text, hbz = Raw, hca = ImageGi, hcb = Table, hcc = NoValue
+    }
+
+    /// <summary>Order matters: kind >= Text reads a text code, and 4096 << kind marks literal text.</summary>
+    public enum TextKind { Arguments, Text, HelpText }
+
+    public MenuItem.ItemKind Kind;
+    public MenuItem.ItemKind BaseKind;
+    public MenuItem.ItemFlags Flags;
+    public MenuItem.SlideKind SlideType;
+    public MenuItem.ItemKind gkt { get { return Kind; } set { Kind = value; } }
+    public MenuItem.ItemFlags gep { get { return Flags; } set { Flags = value; } }
 
     public static int TotalActionCount;
     public EvalContext ActionChain;
@@ -76,7 +151,7 @@ public partial class MenuItem {
         if (this.ActionChain == null) {
             this.ActionChain = context;
         } else {
-            context.AppendTo(this.ActionChain);
+            context.AttachToTail(this.ActionChain);
         }
 
         this.ChainLength++;
@@ -187,7 +262,7 @@ public partial class MenuItem {
         // A coordinate starting with '/', '$' or '{' is a live expression. Both expressions are
         // kept in MinBounds and evaluated now for the initial offset. This only happens when both
         // x and y were read.
-        if (yText != null && (Helpers.CharAt(xText, 0) == '/' || Helpers.CharAt(xText, 0) == '$' || Helpers.CharAt(xText, 0) == '{' || Helpers.CharAt(yText, 0) == '/' || Helpers.CharAt(yText, 0) == '$' || Helpers.CharAt(yText, 0) == '{')) {
+        if (yText != null && (Helpers.cwz(xText, 0) == '/' || Helpers.cwz(xText, 0) == '$' || Helpers.cwz(xText, 0) == '{' || Helpers.cwz(yText, 0) == '/' || Helpers.cwz(yText, 0) == '$' || Helpers.cwz(yText, 0) == '{')) {
             this.Display.MinBounds = new ExprNode[] {
                  ExprNode.Create(null),
                  ExprNode.Create(null)
@@ -640,8 +715,8 @@ public partial class MenuItem {
             string sectionName = entry.Parameters.GetString(0);
             // The section is flagged not to be saved when no name argument follows it, or when the
             // section already exists in the ini.
-            if (entry.Parameters.NodeCount <= 1 || Helpers.Ini.GetSection(sectionName, false, false) != null) {
-                Helpers.Ini.SetSectionFlag(MenuSystem.Identity(sectionName), true, true);
+            if (entry.Parameters.NodeCount <= 1 || Helpers.feb.GetSection(sectionName, false, false) != null) {
+                Helpers.feb.SetSectionFlag(MenuSystem.Identity(sectionName), true, true);
             }
         }
 
@@ -659,17 +734,17 @@ public partial class MenuItem {
     public int ParseOnAction(string script, int pos, Menu menu) {
         // The block is searched for from the line after the keyword. Each line up to the closing
         // '}' line is one action.
-        int next = Helpers.FindOpeningBracket(script, Helpers.NextLine(script, pos));
+        int next = Helpers.FindOpeningBracket(script, Helpers.cxb(script, pos));
         if (next < 0) {
             Debug.LogWarningFormat("Warning: no opening bracket for OnAction {0}\n", new object[] {
                  MenuItem.DescribeCurrentItem() });
             return pos;
         }
 
-        next = Helpers.NextLine(script, next);
+        next = Helpers.cxb(script, next);
         while (true) {
             pos = next;
-            next = Helpers.NextLine(script, pos);
+            next = Helpers.cxb(script, pos);
             // A negative position means the script ended. It is returned as is, so the caller also
             // sees the end of input.
             if (pos < 0) {
@@ -701,7 +776,7 @@ public partial class MenuItem {
         string token = Helpers.ReadToken(script, ref pos, true, false);
         // A first token starting with '!' means no state names are given. The on state then comes
         // from a global lookup of onName, and the token is not put back.
-        if (Helpers.CharAt(token, 0) != '!') {
+        if (Helpers.cwz(token, 0) != '!') {
             // ItemTotal is raised for the duration of the explicit lookups and lowered afterwards,
             // so the net count is unchanged.
             menu.ItemTotal++;
@@ -711,7 +786,7 @@ public partial class MenuItem {
             }
 
             token = Helpers.ReadToken(script, ref pos, true, false);
-            if (Helpers.CharAt(token, 0) != '!') {
+            if (Helpers.cwz(token, 0) != '!') {
                 this.ButtonStates[1] = Menu.FindGraphItem(token, menu, null);
                 if (this.ButtonStates[1] == null) {
                     this.ButtonStates[1] = Menu.FindGraphItem(offName, menu, this);
@@ -752,7 +827,7 @@ public partial class MenuItem {
             char first = token[0];
             // "/Section/Entry" is split on '/', and "{...}" is split by brace groups. Anything
             // else is a single name. Only one or two parts are accepted.
-            string[] parts = (first == '/') ? Helpers.Split(token.Substring(1), '/') : ((first == '{') ? Helpers.SplitBraces(token) : new string[] {
+            string[] parts = (first == '/') ? Helpers.cxh(token.Substring(1), '/') : ((first == '{') ? IniFile.SplitKey(token) : new string[] {
                      token
                  });
             if (parts == null || parts.Length < 1 || parts.Length > 2) {
@@ -870,11 +945,11 @@ public partial class MenuItem {
         if (kind == MenuItem.ActionKind.UpdateCfg || kind == MenuItem.ActionKind.CatCfg || kind == MenuItem.ActionKind.SetKeyCfg || kind == MenuItem.ActionKind.SetJoyCfg) {
             bool parsed = false;
             if (kind == MenuItem.ActionKind.CatCfg) {
-                pos = Helpers.SkipSpaces(script, pos);
+                pos = Helpers.cxa(script, pos);
                 // A CatCfg value written as "$ $..." becomes the expression '" " : (...)', with
                 // the first two characters of the token dropped, so a space is concatenated before
                 // the rest.
-                if (Helpers.MatchesAt(script, "\"$ $", pos)) {
+                if (Helpers.cxs(script, "\"$ $", pos)) {
                     string expression = "\" \" : (" + Helpers.ReadToken(script, ref pos, true, false).Substring(2) + ")";
                     entry.Parameters.EvaluateWith(expression, this, menu, -2);
                     parsed = true;
@@ -1008,8 +1083,8 @@ public partial class MenuItem {
         if (paramCount != 0) {
             int parsedCount = 0;
             for (; parsedCount < paramCount; ++parsedCount) {
-                pos = Helpers.SkipSpaces(script, pos);
-                if (Helpers.CharAt(script, pos) == '!') {
+                pos = Helpers.cxa(script, pos);
+                if (Helpers.cwz(script, pos) == '!') {
                     break;
                 }
 
@@ -1158,10 +1233,10 @@ public partial class MenuItem {
             }
 
             token = Helpers.ReadToken(script, ref pos, true, false);
-            char first = Helpers.CharAt(token, 0);
+            char first = Helpers.cwz(token, 0);
             // A "#{...}" token is literal text. Its kind-specific flag bit is 4096 shifted by the
             // text kind, and no language lookup is done.
-            if (first == '#' && Helpers.CharAt(token, 1) == '{') {
+            if (first == '#' && Helpers.cwz(token, 1) == '{') {
                 this.Display.Flags |= (MenuEntry.DisplayFlags)(4096 << (int)kind);
                 text = MenuSystem.Identity(token.Substring(1));
                 source = null;
@@ -1315,7 +1390,7 @@ public partial class MenuItem {
                     }
 
                     this.Display.Flags |= MenuEntry.DisplayFlags.Rounded;
-                } else if (Helpers.HasPrefix(token, "s-")) {
+                } else if (Helpers.cxw(token, "s-")) {
                     // "s-" alone reuses the main image as the hover image, and "s-name" loads
                     // another one.
                     this.Display.HoverImage = ((token.Length > 2) ? Drawable.Load(token.Substring(2), true, false) : Drawable.Load(imageName, true, false));
@@ -1338,8 +1413,8 @@ public partial class MenuItem {
             this.Display.Flags |= MenuEntry.DisplayFlags.Rounded;
         }
 
-        char widthFirst = Helpers.CharAt(widthText, 0);
-        char heightFirst = Helpers.CharAt(heightText, 0);
+        char widthFirst = Helpers.cwz(widthText, 0);
+        char heightFirst = Helpers.cwz(heightText, 0);
         // A size given as a variable is kept as live expressions in MaxBounds and evaluated now.
         if (widthFirst == '/' || widthFirst == '$' || heightFirst == '/' || heightFirst == '$') {
             this.Display.MaxBounds = new ExprNode[] {
@@ -1412,8 +1487,8 @@ public partial class MenuItem {
                  MenuItem.DescribeCurrentItem() });
         }
 
-        char widthFirst = Helpers.CharAt(widthText, 0);
-        char heightFirst = Helpers.CharAt(heightText, 0);
+        char widthFirst = Helpers.cwz(widthText, 0);
+        char heightFirst = Helpers.cwz(heightText, 0);
         if (widthFirst == '/' || widthFirst == '$' || heightFirst == '/' || heightFirst == '$') {
             this.Display.MaxBounds = new ExprNode[] {
                  ExprNode.Create(null),
@@ -1606,7 +1681,7 @@ public partial class MenuItem {
     /// it.
     /// </summary>
     public int ParseItem(string script, int pos, Menu menu) {
-        int next = Helpers.FindOpeningBracket(script, Helpers.NextLine(script, pos));
+        int next = Helpers.FindOpeningBracket(script, Helpers.cxb(script, pos));
         bool hasAlign = false;
         bool applyLayout = true;
         bool onEnter = false;
@@ -1623,10 +1698,10 @@ public partial class MenuItem {
             return pos;
         }
 
-        next = Helpers.NextLine(script, next);
+        next = Helpers.cxb(script, next);
         while (true) {
             pos = next;
-            next = Helpers.NextLine(script, pos);
+            next = Helpers.cxb(script, pos);
             if (pos < 0) {
                 Debug.LogWarningFormat("Warning: End of file before end in item '{0}/{1}'\n", new object[] {
                      menu.Name,
@@ -1668,8 +1743,8 @@ public partial class MenuItem {
                     entry.Flags |= MenuItem.ItemFlags.Slide;
                 }
 
-                pos = Helpers.SkipSpaces(script, pos);
-                char quote = Helpers.CharAt(script, pos);
+                pos = Helpers.cxa(script, pos);
+                char quote = Helpers.cwz(script, pos);
                 keyword = Helpers.ReadToken(script, ref pos, false, false);
                 if (keyword.Length > 0 || quote == '"') {
                     entry.Parameters.EvaluateWith(keyword, this, menu, -2);
@@ -1896,7 +1971,7 @@ public partial class MenuItem {
                 pos = this.ParseCheckButton(script, pos, "On", "Off", menu, true);
                 keyword = Helpers.ReadToken(script, ref pos, true, false);
                 if (keyword.Length > 0 && keyword[0] != '!') {
-                    if (Helpers.HasPrefix(keyword, "#Action")) {
+                    if (Helpers.cxw(keyword, "#Action")) {
                         // "#ActionN" picks the N-th action, counted from the oldest starting at 0,
                         // as the one the button mirrors. A section name instead binds the button
                         // straight to an ini entry and cancels the copy.
@@ -1959,9 +2034,9 @@ public partial class MenuItem {
                             break;
                         }
 
-                        if (Helpers.HasPrefix(keyword, "#Action")) {
+                        if (Helpers.cxw(keyword, "#Action")) {
                             copyActionIndex = int.Parse(keyword.Substring(7));
-                        } else if (Helpers.HasPrefix(keyword, "!AbsoluteValue")) {
+                        } else if (Helpers.cxw(keyword, "!AbsoluteValue")) {
                             this.Flags |= MenuItem.ItemFlags.AbsoluteValue;
                         }
                     }
@@ -2150,7 +2225,7 @@ public partial class MenuItem {
                          MenuItem.DescribeCurrentItem() });
                 }
             } else if (keyword == "connectto3dobject") {
-                this.ConnectedObject = ExpressionEvaluator.CompileExpression(Helpers.ReadUntil(script, ref pos, true, char.MaxValue), null);
+                this.ConnectedObject = ExpressionEvaluator.CompileExpression(Helpers.cxg(script, ref pos, true, char.MaxValue), null);
             } else {
                 Debug.LogWarningFormat("Warning: '{0}' is not a recognized keyword {1}\n", new object[] {
                      keyword,
@@ -2518,7 +2593,7 @@ public partial class MenuItem {
                     // The layout is only swapped when the sub-menu uses a different screen mode.
                     // It is swapped back right after drawing, so this menu's layout stays in force
                     // for the items that follow.
-                    bool switchLayout = visible && !(MenuSystem.ScreenMode == this.SubMenu.GetScreenMode());
+                    bool switchLayout = visible && !(MenuSystem.hie == this.SubMenu.GetScreenMode());
                     if (switchLayout) {
                         MenuSystem.UpdateMenuLayout(this.SubMenu, false);
                     }
@@ -2580,7 +2655,7 @@ public partial class MenuItem {
 
         if ((this.Flags & MenuItem.ItemFlags.Life) != 0) {
             // Once its life time has passed since the last tick, the item hides itself.
-            if (Helpers.Time > MenuSystem.LastTimeTick + this.LifeMilliseconds * 0.001f) {
+            if (Helpers.cb > MenuSystem.LastTimeTick + this.LifeMilliseconds * 0.001f) {
                 this.Flags |= MenuItem.ItemFlags.Invisible;
                 return true;
             }
@@ -2837,7 +2912,7 @@ public partial class MenuItem {
                                 MenuItem.KeyBuilder.Builder[digit] = (char)(MenuItem.KeyBuilder.Builder[digit] + (ushort)(index % 10));
                             }
 
-                            IniFile.IniEntry found = Helpers.Ini.GetEntry(lookup.Current.Section.Name, MenuItem.KeyBuilder.ToString(), false);
+                            IniFile.IniEntry found = Helpers.feb.GetEntry(lookup.Current.Section.Name, MenuItem.KeyBuilder.ToString(), false);
                             if (found == null) {
                                 if (valueText != null) {
                                     valueText += Helpers.FormatNumber(sliderValue);

@@ -154,6 +154,56 @@ public partial class MenuSystem
     private static int CallDepth = 0;               // prevents infinite recursive calls
     public static readonly string[] FormatArgs = new string[15];
     public static ir LoadTimer = new ir();
+    public static MenuLayer hie;                    // screen layer last set by UpdateMenuLayout
+    public static CursorMode hja;                   // current cursor mode
+    public static bool hit;                         // NeverGetFullVersion seen: no trial prompt
+
+    /// <summary>OpenMenu options; hfg, the default, plays the sound, resets the edit slots and exits the current menu.</summary>
+    [Flags]
+    public enum MenuOpenFlags
+    {
+        hfb = 1,            // play the enter sound
+        hfc = 2,            // reset the edit slots of the new menu
+        hfd = 4,            // run OnExit of the current menu
+        hfe = 8,            // silent
+        hff = 16,           // the new menu becomes a group root (hyz)
+        hfg = hfb | hfc | hfd
+    }
+
+    /// <summary>Cursor modes; 0 locks the cursor.</summary>
+    public enum CursorMode
+    {
+        hfm = 1,            // menu cursor (OS cursor only with UseHardwareCursor)
+        hfo = 3             // free OS cursor (visible when windowed)
+    }
+
+    /// <summary>Result of SwitchProfile.</summary>
+    public enum b
+    {
+        hey,                // profile unchanged
+        hez,                // new profile file created
+        hfa                 // switched and reloaded
+    }
+
+    /// <summary>CheckNewBuild modes: hfp checks at most every 3 days, hfr every 7, hfq always.</summary>
+    public enum VersionCheckMode { hfp, hfq, hfr }
+
+    /// <summary>CheckNewBuild status: 0 latest build, 1 a newer build exists.</summary>
+    public enum VersionResult
+    {
+        hfs = -2,           // server refused (modes hfq and hfr)
+        hft = -1,           // incomplete reply
+        hfu = 0,            // latest build
+        hfv = 2             // server refused (mode hfp)
+    }
+
+    /// <summary>RequestKey status, in the same numbers as KeyRequestCoroutine's (1 invalid, 3 bad reply, 4 waiting).</summary>
+    public enum KeyResult
+    {
+        hfw = -1,           // no key file
+        hfx = 0,            // key accepted, locked menus reloaded
+        hfz = 2             // key refused
+    }
 
     public class EditSlot
     {
@@ -165,6 +215,8 @@ public partial class MenuSystem
 
     private partial class PendingCall
     {
+        public ActivationSlot hfj;
+        public ItemFlags gep;
         public MenuItem Item;
         public MenuItem Origin;
         public int Direction;
@@ -184,7 +236,7 @@ public partial class MenuSystem
     public struct CursorInfo
     {
         public Vector2 Pos;
-        public string Caption;
+        public string fyc;          // the glyph drawn at Pos
     }
 
     public MenuSystem()
@@ -434,7 +486,7 @@ public partial class MenuSystem
             Menu child = (Menu)CurrentMenu.ftc;
             if (parent != null) parent.ftc = child;
             if (child != null) child.ftd = parent;
-            CurrentMenu.bxx();
+            CurrentMenu.Unlink();
             CurrentMenu.OnExit(true);
             CurrentMenu = parent;
             OpenMenu(parent, (MenuOpenFlags)(withSound ? 2 : 0));
@@ -628,10 +680,10 @@ public partial class MenuSystem
                 flags |= MenuOpenFlags.hfe;
             CurrentMenu.OnExit(true);
             CurrentMenu = CurrentMenu.ftd as Menu;
-            CurrentMenu.ftc.bxx();
+            CurrentMenu.ftc.Unlink();
         }
         CurrentMenu.OnExit(true);
-        CurrentMenu.bxx();
+        CurrentMenu.Unlink();
         OpenMenu(null, flags);
     }
 
@@ -772,13 +824,13 @@ public partial class MenuSystem
         {
             Assert.bxt(menu != CurrentMenu, string.Empty);
 
-            menu.bxx();
+            menu.Unlink();
             if (CurrentMenu != null)
             {
                 if (menu.ftc == null)
                 {
                     Assert.bxt(menu.ftd == null, string.Empty);
-                    menu.bxw(CurrentMenu);
+                    menu.InsertBefore(CurrentMenu);
                 }
 
                 // hzb is consumed once: the new menu inherits the hyy bit from its parent.
@@ -835,7 +887,7 @@ public partial class MenuSystem
             Helpers.feb.SetBool("Menu", "InGame", menu == null || (menu.gep & MenuFlags.hyz) != 0);
             SkipFrame = false;
 
-            CGameSys.m_Menu = MenuState.djq;
+            CGameSys.m_Menu = hb.hhc;
 
             LastInputTime = Helpers.hrh + 0.5;                    // delay key scan
 
@@ -846,10 +898,10 @@ public partial class MenuSystem
         // below only when closing or in a blocking menu, which keeps a prior pause.
         if (CurrentMenu == null || IsBlocked())
         {
-            if (CGameSys.get_m_TimeScale() != 0f)
+            if (CGameSys.m_TimeScale != 0f)
             {
-                SavedTimeScale = CGameSys.get_m_TimeScale();
-                CGameSys.set_m_TimeScale(0f);
+                SavedTimeScale = CGameSys.m_TimeScale;
+                CGameSys.m_TimeScale = 0f;
             }
         }
 
@@ -873,7 +925,7 @@ public partial class MenuSystem
         {
             PauseFrames = 0;
 
-            CGameSys.set_m_TimeScale(CGameSys.m_Pause ? 0f : SavedTimeScale);
+            CGameSys.m_TimeScale = CGameSys.m_Pause ? 0f : SavedTimeScale;
         }
 
         if (CurrentMenu == null)
@@ -1528,17 +1580,17 @@ public partial class MenuSystem
                 section = section.ftd as IniSection;
             }
 
-            for (ActionContext context = MenuItem.ItemContext; context != null; context = context.ftd)
+            for (ActionContext context = MenuItem.ItemContext; context != null; context = context.Next)
             {
-                EvalContext eval = context.ctq as EvalContext;
+                EvalContext eval = context.Value as EvalContext;
 
                 if (eval.Current != null && eval.Current.Section != null)
                     eval.Current = CGameSys.GetOrCreateIniEntry(eval.Current.Section.Name, eval.Current.Key, eval.GetDouble(-1));
             }
 
-            for (ActionContext context = MenuItem.FallbackContext; context != null; context = context.ftd)
+            for (ActionContext context = MenuItem.FallbackContext; context != null; context = context.Next)
             {
-                ExprNode node = context.ctq as ExprNode;
+                ExprNode node = context.Value as ExprNode;
                 if (node.Data != null)
                     node.Data.Refresh();
             }
@@ -1575,7 +1627,7 @@ public partial class MenuSystem
             string text = GetLocalized(key, false, false);
             if (text != null) return text;
         }
-        return Helpers.cwn(value);
+        return Helpers.FormatNumber(value);
     }
 
     public static MenuItem FindItemByName(string name)
@@ -2282,10 +2334,10 @@ public partial class MenuSystem
                 break;
 
             case 2:                 // end game
-                if (CGameSys.m_DemoMode == gy.fva)
+                if (CGameSys.m_DemoMode == DemoMode.bcj)
                 {
                     CGameSys.m_pCurrent.OnCustomInit();
-                    CGameSys.m_DemoMode = gy.fuz;
+                    CGameSys.m_DemoMode = DemoMode.bci;
                 }
                 CloseAllMenus();
 
@@ -3679,7 +3731,7 @@ public partial class MenuSystem
         {
             if (i == 0)
             {
-                menuFiles[i] = Helpers.cxi(DataFile.ReadAllText(MenuFolder + "MenuList", true), new char[] { '\n' });
+                menuFiles[i] = Helpers.cxh(DataFile.ReadAllText(MenuFolder + "MenuList", true), new char[] { '\n' });
                 menuFiles[i] = DataFile.SearchFiles(MenuFolder, "*.menu", true, false, menuFiles[i]);
             }
             else if (ExtraMenuFolder != null)
@@ -3693,7 +3745,7 @@ public partial class MenuSystem
         {
             // The extra slot is Menus[0], which holds the global definitions.
             MenuCount++;
-            Menus = ArrayFactory.bxp(MenuCount);
+            Menus = ArrayFactory.CreateJfArray(MenuCount);
             for (i = 0; i < 5; i++)
             {
                 string definition = string.Format("${0} 0", (char)('1' + i));
@@ -3815,12 +3867,12 @@ public partial class MenuSystem
 
         if (MenuItem.ItemContext != null)
         {
-            MenuItem.ItemContext.bym();
+            MenuItem.ItemContext.ReleaseAll();
             MenuItem.ItemContext = null;
         }
         if (MenuItem.FallbackContext != null)
         {
-            MenuItem.FallbackContext.bym();
+            MenuItem.FallbackContext.ReleaseAll();
             MenuItem.FallbackContext = null;
         }
     }

@@ -7,6 +7,11 @@ public class FloatRect {
   public float Right = 0;
   public float Bottom = 0;
   
+  public float hrq { get => this.Left; set => this.Left = value; }
+  public float hrr { get => this.Top; set => this.Top = value; }
+  public float hrs { get => this.Right; set => this.Right = value; }
+  public float hrt { get => this.Bottom; set => this.Bottom = value; }
+  
   public FloatRect() {}
   
   public FloatRect(float left, float top = 0, float right = 0, float bottom = 0) {
@@ -130,14 +135,14 @@ public class FloatRect {
 } // FloatRect
 
 public class FixedRect {
-  public EntityId Left;
-  public EntityId Top;
-  public EntityId Right;
-  public EntityId Bottom;
+  public Scalar Left;
+  public Scalar Top;
+  public Scalar Right;
+  public Scalar Bottom;
   
   public FixedRect() {}
   
-  public FixedRect(EntityId left, EntityId top, EntityId right, EntityId bottom) {
+  public FixedRect(Scalar left, Scalar top, Scalar right, Scalar bottom) {
     this.Left = left;
     this.Top = top;
     this.Right = right;
@@ -154,11 +159,11 @@ public class FixedRect {
   }
   
   public void Clear() {
-    this.Left = this.Top = this.Right = this.Bottom = (EntityId)0;
+    this.Left = this.Top = this.Right = this.Bottom = (Scalar)0;
   }
   
   public bool Contains(float x, float y) {
-    // EntityId values are compared as long against float coordinates.
+    // Scalar values are compared as long against float coordinates.
     return (x >= (long)this.Left) && (x < (long)this.Right) && (y >= (long)this.Top) && (y < (long)this.Bottom);
   }
   
@@ -178,7 +183,7 @@ public class FixedRect {
     return this;
   }
   
-  public EntityId this[int index] {
+  public Scalar this[int index] {
     get {
       switch (index) {
       case 0: return this.Left;
@@ -206,7 +211,7 @@ public class FixedRect {
   public float Width() => (long)(this.Right - this.Left);
   public float Height() => (long)(this.Bottom - this.Top);
   
-  public void Move(EntityId x, EntityId y) {
+  public void Move(Scalar x, Scalar y) {
     this.Left += x;
     this.Right += x;
     this.Top += y;
@@ -421,6 +426,11 @@ public class TausRandom {
     return;
   }
   
+  /// <summary>
+  /// New seed from the clock for the first word; the other two keep the usual constants.
+  /// </summary>
+  public void Reseed() => this.Initialize((uint)System.DateTime.Now.Ticks, 613566701, 858993401);
+  
   public void RestoreState() {
 	  this.State1 = this.SavedState1;
 	  this.State2 = this.SavedState2;
@@ -562,7 +572,7 @@ public class WorkshopItem2: ChainNode {
       if (this.Parent == null) {
         CachedPath = DataFile.GetFileName(this.Path);
         // A trailing slash is dropped so the cached name ends without a separator.
-        if (Helpers.EndsWith(CachedPath, "/")) {
+        if (Helpers.cxr(CachedPath, "/")) {
           CachedPath = CachedPath.Substring(0, CachedPath.Length - 1);
         }
       } else {

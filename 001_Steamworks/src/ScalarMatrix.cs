@@ -1,17 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// Fixed-point counterpart of Matrix3, with EntityId elements and MathUtil2 trig.
+/// Fixed-point counterpart of Matrix3, with Scalar elements and Tuning trig.
 /// </summary>
 public class ScalarMatrix
 {
-	public EntityId[][] elements = new EntityId[3][];
+	public Scalar[][] elements = new Scalar[3][];
 
 	public ScalarMatrix()
 	{
 		for (int i = 0; i < 3; i++)
 		{
-			elements[i] = new EntityId[3];
+			elements[i] = new Scalar[3];
 		}
 	}
 
@@ -27,7 +27,7 @@ public class ScalarMatrix
 		}
 	}
 
-	public EntityId[] this[int row]
+	public Scalar[] this[int row]
 	{
 		get
 		{
@@ -88,7 +88,7 @@ public class ScalarMatrix
 		return this;
 	}
 
-	public ScalarMatrix ScaleByScalar(EntityId factor)
+	public ScalarMatrix ScaleByScalar(Scalar factor)
 	{
 		for (int i = 0; i < 3; i++)
 		{
@@ -103,7 +103,7 @@ public class ScalarMatrix
 	/// <summary>
 	/// Adds the amount to all nine entries.
 	/// </summary>
-	public ScalarMatrix AddScalarValue(EntityId amount)
+	public ScalarMatrix AddScalarValue(Scalar amount)
 	{
 		for (int i = 0; i < 3; i++)
 		{
@@ -115,7 +115,7 @@ public class ScalarMatrix
 		return this;
 	}
 
-	public ScalarMatrix ScaleInPlaceScalar(EntityId factor)
+	public ScalarMatrix ScaleInPlaceScalar(Scalar factor)
 	{
 		for (int i = 0; i < 3; i++)
 		{
@@ -133,7 +133,7 @@ public class ScalarMatrix
 		{
 			for (int j = 0; j < 3; j++)
 			{
-				elements[i][j] = ((i == j) ? MathUtil2.One : MathUtil2.Zero);
+				elements[i][j] = ((i == j) ? Tuning.One : Tuning.Zero);
 			}
 		}
 		return this;
@@ -142,37 +142,37 @@ public class ScalarMatrix
 	/// <summary>
 	/// Negated angle, matching the float SetAxisAngleIndex.
 	/// </summary>
-	public void SetScalarAxisAngleIndex(PositionVector axis, int angle)
+	public void SetScalarAxisAngleIndex(FixedVector axis, int angle)
 	{
-		SetScalarAxisRotation(axis, MathUtil2.Sin(-angle), MathUtil2.Cos(-angle));
+		SetScalarAxisRotation(axis, Tuning.Sin(-angle), Tuning.Cos(-angle));
 	}
 
-	public void SetScalarAxisRotation(PositionVector axis, EntityId sin, EntityId cos)
+	public void SetScalarAxisRotation(FixedVector axis, Scalar sin, Scalar cos)
 	{
-		EntityId t = MathUtil2.One - cos;
-		elements[0][0] = t * axis.x * 2 + cos;
-		elements[0][1] = t * axis.x * axis.x - sin * axis.Z;
-		elements[0][2] = t * axis.x * axis.Z + sin * axis.x;
-		elements[1][0] = t * axis.x * axis.x + sin * axis.Z;
-		elements[1][1] = t * axis.x * 2 + cos;
-		elements[1][2] = t * axis.x * axis.Z - sin * axis.x;
-		elements[2][0] = t * axis.x * axis.Z - sin * axis.x;
-		elements[2][1] = t * axis.x * axis.Z + sin * axis.x;
-		elements[2][2] = t * axis.Z * 2 + cos;
+		Scalar t = Tuning.One - cos;
+		elements[0][0] = t * axis.x * axis.x + cos;
+		elements[0][1] = t * axis.x * axis.y - sin * axis.Z;
+		elements[0][2] = t * axis.x * axis.Z + sin * axis.y;
+		elements[1][0] = t * axis.x * axis.y + sin * axis.Z;
+		elements[1][1] = t * axis.y * axis.y + cos;
+		elements[1][2] = t * axis.y * axis.Z - sin * axis.x;
+		elements[2][0] = t * axis.x * axis.Z - sin * axis.y;
+		elements[2][1] = t * axis.y * axis.Z + sin * axis.x;
+		elements[2][2] = t * axis.Z * axis.Z + cos;
 	}
 
 	/// <summary>
 	/// Unlike Matrix3.SetEulerIndices these angles are not masked here before being passed to
-	/// MathUtil2.
+	/// Tuning.
 	/// </summary>
 	public ScalarMatrix SetScalarEulerAngles(int angleX, int angleY, int angleZ)
 	{
-		EntityId sinX = MathUtil2.Sin(angleX);
-		EntityId cosX = MathUtil2.Cos(angleX);
-		EntityId sinY = MathUtil2.Sin(angleY);
-		EntityId cosY = MathUtil2.Cos(angleY);
-		EntityId sinZ = MathUtil2.Sin(angleZ);
-		EntityId cosZ = MathUtil2.Cos(angleZ);
+		Scalar sinX = Tuning.Sin(angleX);
+		Scalar cosX = Tuning.Cos(angleX);
+		Scalar sinY = Tuning.Sin(angleY);
+		Scalar cosY = Tuning.Cos(angleY);
+		Scalar sinZ = Tuning.Sin(angleZ);
+		Scalar cosZ = Tuning.Cos(angleZ);
 		elements[0][0] = cosZ * cosY;
 		elements[0][1] = -cosY * sinZ;
 		elements[0][2] = sinY;
@@ -187,12 +187,12 @@ public class ScalarMatrix
 
 	public ScalarMatrix SetScalarInverseEulerAngles(int angleX, int angleY, int angleZ)
 	{
-		EntityId sinX = MathUtil2.Sin(angleX);
-		EntityId cosX = MathUtil2.Cos(angleX);
-		EntityId sinY = MathUtil2.Sin(angleY);
-		EntityId cosY = MathUtil2.Cos(angleY);
-		EntityId sinZ = MathUtil2.Sin(angleZ);
-		EntityId cosZ = MathUtil2.Cos(angleZ);
+		Scalar sinX = Tuning.Sin(angleX);
+		Scalar cosX = Tuning.Cos(angleX);
+		Scalar sinY = Tuning.Sin(angleY);
+		Scalar cosY = Tuning.Cos(angleY);
+		Scalar sinZ = Tuning.Sin(angleZ);
+		Scalar cosZ = Tuning.Cos(angleZ);
 		elements[0][0] = cosY * cosZ - sinX * sinY * sinZ;
 		elements[0][1] = -cosX * sinZ;
 		elements[0][2] = -sinX * cosY * sinZ - sinY * cosZ;
@@ -208,18 +208,18 @@ public class ScalarMatrix
 	/// <summary>
 	/// Same row layout as the other overload; operand order does not change the result.
 	/// </summary>
-	public static PositionVector operator *(PositionVector a, ScalarMatrix b)
+	public static FixedVector operator *(FixedVector a, ScalarMatrix b)
 	{
-		PositionVector result = new PositionVector();
+		FixedVector result = new FixedVector();
 		result.x = a.x * b[0][0] + a.y * b[0][1] + a.Z * b[0][2];
 		result.y = a.x * b[1][0] + a.y * b[1][1] + a.Z * b[1][2];
 		result.Z = a.x * b[2][0] + a.y * b[2][1] + a.Z * b[2][2];
 		return result;
 	}
 
-	public static PositionVector operator *(ScalarMatrix a, PositionVector b)
+	public static FixedVector operator *(ScalarMatrix a, FixedVector b)
 	{
-		PositionVector result = new PositionVector();
+		FixedVector result = new FixedVector();
 		result.x = b.x * a[0][0] + b.y * a[0][1] + b.Z * a[0][2];
 		result.y = b.x * a[1][0] + b.y * a[1][1] + b.Z * a[1][2];
 		result.Z = b.x * a[2][0] + b.y * a[2][1] + b.Z * a[2][2];

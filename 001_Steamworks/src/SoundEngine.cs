@@ -83,6 +83,19 @@ public static partial class SoundEngine
     /// All known file extensions in which an AudioClip could be stored in
     /// </summary>
     private static readonly string[] ClipExtensions = new string[] { ".ogg", ".wav", ".mp3" };
+    /// <summary>
+    /// Why the music channel plays: music at MusicVolume (hnu), or ambience at the scaled ambience volume
+    /// </summary>
+    public enum MixMode { hnu, hnv }
+    /// <summary>
+    /// What Play does when the emitter already plays: 0 skips a clip already active, hnx always takes a
+    /// free channel, hny takes over the emitter's exclusive channel
+    /// </summary>
+    public enum PlayMode { hnx = 1, hny }
+    /// <summary>
+    /// Mix mode of the last PlayMusic request
+    /// </summary>
+    public static MixMode hox;
 
     /// <summary>
     /// The weighted variants of one sound, parsed from an INI value such as "a, b 0.5, c . 2".

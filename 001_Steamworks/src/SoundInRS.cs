@@ -134,7 +134,7 @@ public static partial class SoundEngine
                     // tries to load clip from disk
                     if (clipname.Length > 0)
                     {
-                        channel.Source.clip = LoadClip(DataFile.GetFileName(clipname), false);
+                        channel.Source.clip = LoadClip(System.IO.Path.ChangeExtension(DataFile.GetFileName(clipname), null), false);
                     }
                     else
                     {
@@ -1148,6 +1148,8 @@ public static partial class SoundEngine
 
 public partial class Emitter
 {
+    public enum EmitterGroup { bas }
+    public EmitterGroup gkt;
     public static Emitter Shared = null;
     public GameObject Owner = null;
 
@@ -1201,6 +1203,11 @@ public class WorkshopItem
     public string Description = null;
 
     public string Tag = null;
+    /// <summary>
+    /// Agree: installed with a Desc.ini (a mod); NoFile: installed without one; NoItem: not installed
+    /// </summary>
+    public enum WorkshopItemState { Agree, NoFile, NoItem }
+    public WorkshopItemState m_DescOk;
 
     /// <summary>
     /// This is a unique index associated with each mod

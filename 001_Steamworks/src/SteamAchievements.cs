@@ -23,6 +23,7 @@ public static partial class SteamAchievements
 	private partial class StatEntry
 	{
 		public string						StatName;
+		public StatType						m_StatType;
 		public int							IntValue;
 		public float						FloatValue;
 		public float						AverageCount	;

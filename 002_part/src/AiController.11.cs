@@ -12,10 +12,10 @@ internal partial class AiController : BoneChain {
 		Scalar skill = Stats[18] * global::Tuning.Hundredth;
 		// Depth is the distance from the net in units of 1189, so 1.0 means the contact point is
 		// on the baseline. A contact at y = -594.5 gives depth 0.5.
-		Scalar depth = global::MathUtil.Abs(shot.Pos.y) / 1189;
+		Scalar depth = global::MathUtil.cld(shot.Pos.y) / 1189;
 		// Overrun is how far behind the baseline the ball is taken, normalized by 611 and zero
 		// inside the court. At |y| = 1800 it is (1800 - 1189) / 611 = 1.0.
-		Scalar overrun = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1189) / 611;
+		Scalar overrun = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1189) / 611;
 		// Upper cap for stamina-like height values. The fast-surface boost below can raise it, and
 		// several later clamps scale against it.
 		Scalar heightCap = (Scalar)90;
@@ -76,7 +76,7 @@ internal partial class AiController : BoneChain {
 		}
 		// Player movement degrades precision. Heavier actions lose more, up to 22% (25.3% in phase
 		// 3) at full speed.
-		if ((bool)shot.Velocity.Length) {
+		if ((bool)shot.Velocity.Length()) {
 			if (shot.Action == ActionId.Heavy) {
 				factor = global::Tuning.Percent(22);
 			} else if (shot.Action == ActionId.Medium) {
@@ -89,7 +89,7 @@ internal partial class AiController : BoneChain {
 			}
 			// Velocity is clamped at PresetSlotCount, so moving faster than that gives no extra
 			// penalty.
-			factor = 1 - factor * global::MathUtil.Min(global::Tuning.One, global::MathUtil.Abs(shot.Velocity.Length) / PresetSlotCount);
+			factor = 1 - factor * global::MathUtil.Min(global::Tuning.One, global::MathUtil.cld(shot.Velocity.Length()) / PresetSlotCount);
 			shot.Precision *= factor;
 			shot.Drop *= factor;
 		}
@@ -189,13 +189,13 @@ internal partial class AiController : BoneChain {
 					// Speed rises with power, loses some as stamina exceeds HandIndex, and shifts
 					// by up to ±7.5 with the height-power gap clamped to ±20%.
 					shot.Speed = 90 + shot.Power * (40 - 5 * global::MathUtil.Max(shot.Stamina - HandIndex, global::Tuning.Zero) / 60) + global::Tuning.Percent(750) * global::MathUtil.Clamp(shot.Height - shot.Power, global::Tuning.Percent(-20), global::Tuning.Percent(20)) / global::Tuning.Percent(20) + shot.Accuracy * 5;
-					factor = IsStyle(EventFlags.Flat) ? global::Tuning.Percent(5) : global::Tuning.PerMille(25);
+					factor = IsStyle(EventFlags.Flat) ? global::Tuning.Percent(5) : global::Tuning.cmr(25);
 					// Slice beyond a quarter of accuracy slows the shot by a square-root term.
 					// Flat style gets twice the slowdown rate of 2.5%.
 					shot.Speed *= 1 - factor * global::MathUtil.Sqrt(global::MathUtil.Max(global::Tuning.Zero, shot.Slice - global::Tuning.Percent(25) * shot.Accuracy));
 					// Only contacts more than 250 units behind the baseline (|y| > 1439) get the
 					// extra speed.
-					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1439) / 611;
+					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1439) / 611;
 					shot.Speed += DampingFactor * shot.Height * factor;
 					cost += ComputeBoost(shot);
 				}
@@ -215,7 +215,7 @@ internal partial class AiController : BoneChain {
 				}
 				// Serve adds slice quadratically, so (serve + 1)^2 - 1 grows faster than serve
 				// alone.
-				shot.Slice += (global::MathUtil.Square(shot.Serve + 1) - 1) * shot.Fatigue;
+				shot.Slice += (global::MathUtil.clh(shot.Serve + 1) - 1) * shot.Fatigue;
 			} else {
 				ShotKind = ActionKind.Baseline;
 				cost = 200;
@@ -224,8 +224,8 @@ internal partial class AiController : BoneChain {
 				Scalar nearTarget = (Scalar)(-640 * Direction);
 				// The far target shrinks as contact moves back. At |y| = 640 factor is 95%; at |y|
 				// of 1439 or more it is 40%.
-				factor = global::Tuning.Percent(40) + global::Tuning.Percent(55) * global::MathUtil.Clamp((1439 - global::MathUtil.Abs(shot.Pos.y)) / 799, global::Tuning.Zero, global::Tuning.One);
-				Scalar farTarget = -global::MathUtil.Lerp(global::Tuning.FromInt(640), global::Tuning.FromInt(1189), factor) * Direction;
+				factor = global::Tuning.Percent(40) + global::Tuning.Percent(55) * global::MathUtil.Clamp((1439 - global::MathUtil.cld(shot.Pos.y)) / 799, global::Tuning.Zero, global::Tuning.One);
+				Scalar farTarget = -global::MathUtil.Lerp(global::Tuning.cmn(640), global::Tuning.cmn(1189), factor) * Direction;
 				switch (shot.Arc) {
 				case ArcMode.Chop:
 				case ArcMode.Block:
@@ -277,7 +277,7 @@ internal partial class AiController : BoneChain {
 						shot.Stamina = skill * 40 + DampingFactor + 25 * shot.Power;
 						shot.Speed = 100 + shot.Power * (60 - skill * SmallStep);
 						// This term is (power * 50 + 40) * 2, so power 0.5 adds 130 to the cost.
-						cost += global::MathUtil.Max(global::Tuning.Zero, (shot.Power * 50 + 110 - 70) * 2).ToInt();
+						cost += global::MathUtil.Max(global::Tuning.Zero, (shot.Power * 50 + 110 - 70) * 2).cly();
 					}
 					factor = shot.Topspin / global::Tuning.Percent(20);
 					if (factor > 0) {
@@ -303,7 +303,7 @@ internal partial class AiController : BoneChain {
 					if (shot.Precision > global::Tuning.Percent(75)) {
 						// Precision above 75% is compressed so that it approaches 1 without
 						// reaching it. At 1.5 it becomes 1 - 0.25 / 4 = 0.9375.
-						shot.Precision = 1 - global::Tuning.Percent(25) / global::MathUtil.Square(shot.Precision / global::Tuning.Percent(75));
+						shot.Precision = 1 - global::Tuning.Percent(25) / global::MathUtil.clh(shot.Precision / global::Tuning.Percent(75));
 					}
 				}
 				if (shot.Arc != ArcMode.Chop) {
@@ -321,7 +321,7 @@ internal partial class AiController : BoneChain {
 				Scalar innerTarget = -(440 - skill * 50 + shot.Power * 100) * Direction;
 				Scalar outerTarget = (Scalar)(-665 * Direction);
 				// For drive arcs only, low power adds up to 25% to the depth factor.
-				factor = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.Square(1 - shot.Power) * global::Tuning.Percent(25);
+				factor = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.clh(1 - shot.Power) * global::Tuning.Percent(25);
 				factor = global::MathUtil.Clamp(shot.Precision - shot.Serve + factor, global::Tuning.Zero, global::Tuning.One);
 				shot.Luck = global::MathUtil.Lerp(outerTarget, innerTarget, factor);
 				// Slice above half of fatigue shortens the target by as much as 150 units, since
@@ -349,7 +349,7 @@ internal partial class AiController : BoneChain {
 					factor = global::MathUtil.Clamp(shot.Height - shot.Power, global::Tuning.Percent(-20), global::Tuning.Percent(20)) / global::Tuning.Percent(20);
 					shot.Speed = 80 + shot.Power * 14 + shot.Accuracy * 16 + factor * SmallStep + shot.Anticipation * global::Tuning.Percent(LargeStep);
 					shot.Speed -= skill * global::MathUtil.Clamp(shot.Power + factor, global::Tuning.Zero, (Scalar)2) * 4;
-					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1439) / 611;
+					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1439) / 611;
 					shot.Speed += SmallStep * shot.Height * factor;
 					shot.Speed *= 1 - global::MathUtil.Sqrt(shot.Serve) * global::Tuning.Percent(5);
 					shot.Slice += shot.Serve * shot.Fatigue * global::Tuning.Percent(50);
@@ -390,8 +390,8 @@ internal partial class AiController : BoneChain {
 				}
 				// Far target depth falls linearly from |y| = 790 to |y| = 1489. Flat drives trade
 				// range for a higher base factor.
-				factor += range * global::MathUtil.Clamp((1489 - global::MathUtil.Abs(shot.Pos.y)) / 699, global::Tuning.Zero, global::Tuning.One);
-				farTarget = -global::MathUtil.Lerp(global::Tuning.FromInt(640), global::Tuning.FromInt(1189), factor) * Direction;
+				factor += range * global::MathUtil.Clamp((1489 - global::MathUtil.cld(shot.Pos.y)) / 699, global::Tuning.Zero, global::Tuning.One);
+				farTarget = -global::MathUtil.Lerp(global::Tuning.cmn(640), global::Tuning.cmn(1189), factor) * Direction;
 				switch (shot.Arc) {
 				case ArcMode.Chop:
 				case ArcMode.Block:
@@ -403,7 +403,7 @@ internal partial class AiController : BoneChain {
 					break;
 				}
 				// Low-power drives lose depth quadratically, with at most 50% lost at zero power.
-				Scalar penalty = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.Square(1 - shot.Power) * global::Tuning.Percent(50);
+				Scalar penalty = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.clh(1 - shot.Power) * global::Tuning.Percent(50);
 				if (shot.Accuracy > shot.Control) {
 					// Accuracy above Control is pulled down toward Control as stamina rises from
 					// spread to 90.
@@ -414,10 +414,10 @@ internal partial class AiController : BoneChain {
 				case ArcMode.Chop:
 				case ArcMode.Block:
 					factor += global::MathUtil.Min(global::Tuning.One, global::MathUtil.Sqrt(shot.Precision)) * global::Tuning.Percent(20);
-					if (shot.Target.Length < CourtScene.SpeedSumB) {
+					if (shot.Target.Length() < CourtScene.SpeedSumB) {
 						// Short targets add up to 25% extra depth for chop and block. The result
 						// is capped at 75% on the next line.
-						factor += global::MathUtil.Lerp(global::Tuning.One, global::Tuning.Zero, global::MathUtil.Max(global::Tuning.Zero, shot.Target.Length / CourtScene.SpeedSumB - global::Tuning.Percent(50) << 1)) * global::Tuning.Percent(25) * global::MathUtil.Max(global::Tuning.Zero, 1 - shot.Serve * global::Tuning.Percent(50)) * global::MathUtil.Clamp(shot.Drop << 1, global::Tuning.Percent(25), global::Tuning.One) * global::MathUtil.Min(global::Tuning.One, (shot.Accuracy + shot.Precision) / global::Tuning.Percent(160));
+						factor += global::MathUtil.Lerp(global::Tuning.One, global::Tuning.Zero, global::MathUtil.Max(global::Tuning.Zero, shot.Target.Length() / CourtScene.SpeedSumB - global::Tuning.Percent(50) << 1)) * global::Tuning.Percent(25) * global::MathUtil.Max(global::Tuning.Zero, 1 - shot.Serve * global::Tuning.Percent(50)) * global::MathUtil.Clamp(shot.Drop << 1, global::Tuning.Percent(25), global::Tuning.One) * global::MathUtil.Min(global::Tuning.One, (shot.Accuracy + shot.Precision) / global::Tuning.Percent(160));
 						factor = global::MathUtil.Min(factor, global::Tuning.Percent(75));
 					}
 					break;
@@ -466,16 +466,16 @@ internal partial class AiController : BoneChain {
 						shot.Luck += 200 * ((shot.Wind >> 1) / 50 + global::Tuning.Percent(50)) * ((shot.Stamina >> 1) / 90 + global::Tuning.Percent(50)) * Direction;
 					}
 					// Off-center landing whose |x| + |y| exceeds 2 costs up to 60% of stamina.
-					shot.Stamina *= 1 - global::Tuning.Percent(60) * global::MathUtil.Clamp((global::MathUtil.Abs(shot.Landing.x) + global::MathUtil.Abs(shot.Landing.y) - global::Tuning.Percent(200)) * global::Tuning.Percent(SmallStep), global::Tuning.Zero, global::Tuning.One);
+					shot.Stamina *= 1 - global::Tuning.Percent(60) * global::MathUtil.Clamp((global::MathUtil.cld(shot.Landing.x) + global::MathUtil.cld(shot.Landing.y) - global::Tuning.Percent(200)) * global::Tuning.Percent(SmallStep), global::Tuning.Zero, global::Tuning.One);
 					Scalar spacing = GetSpacing(5);
-					if (shot.Target.Length > spacing) {
+					if (shot.Target.Length() > spacing) {
 						// Targets beyond GetSpacing(5) lower the stamina cap. Halfway to AdjustC
 						// from the spacing, the cap reaches the HandIndex percent.
-						factor = global::MathUtil.Lerp(global::Tuning.One, global::Tuning.Percent(HandIndex), global::MathUtil.Min(global::Tuning.One, 2 * (shot.Target.Length - spacing) / (AdjustC - spacing)));
+						factor = global::MathUtil.Lerp(global::Tuning.One, global::Tuning.Percent(HandIndex), global::MathUtil.Min(global::Tuning.One, 2 * (shot.Target.Length() - spacing) / (AdjustC - spacing)));
 						shot.Stamina = global::MathUtil.Min(shot.Stamina, heightCap * factor);
 					}
-					if (shot.Origin.Length > 0) {
-						factor = global::MathUtil.Min(global::Tuning.One, shot.Origin.Length * global::Tuning.PerMille(7));
+					if (shot.Origin.Length() > 0) {
+						factor = global::MathUtil.Min(global::Tuning.One, shot.Origin.Length() * global::Tuning.cmr(7));
 						Scalar limit = global::MathUtil.Lerp(heightCap, heightCap / 2 + skill * global::Tuning.Percent(SmallStep), factor);
 						shot.Stamina = global::MathUtil.Min(shot.Stamina, limit);
 					}
@@ -498,12 +498,12 @@ internal partial class AiController : BoneChain {
 					// Heavier effective stamina lowers the base speed from 87 to 85 and blends the
 					// power gain from 35 toward HandIndex.
 					shot.Speed = global::MathUtil.Lerp((Scalar)87, (Scalar)85, blend) + shot.Power * global::MathUtil.Lerp((Scalar)35, (Scalar)HandIndex, blend);
-					shot.Speed *= 1 - global::MathUtil.Sqrt(global::MathUtil.Max(global::Tuning.Zero, shot.Slice + shot.Serve * SmallStep - 1)) * global::Tuning.PerMille(21);
+					shot.Speed *= 1 - global::MathUtil.Sqrt(global::MathUtil.Max(global::Tuning.Zero, shot.Slice + shot.Serve * SmallStep - 1)) * global::Tuning.cmr(21);
 					shot.Speed += shot.Anticipation * 5 + (1 - skill) * global::Tuning.Percent(LargeStep);
-					if (shot.Target.Length < 80) {
+					if (shot.Target.Length() < 80) {
 						// Targets closer than 80 units slow the shot by up to 15%, and low
 						// precision makes this slowdown stronger.
-						factor = global::MathUtil.Max(global::Tuning.Zero, (80 - shot.Target.Length) / 50);
+						factor = global::MathUtil.Max(global::Tuning.Zero, (80 - shot.Target.Length()) / 50);
 						factor *= 1 + global::MathUtil.Max(global::Tuning.Zero, (global::Tuning.Percent(75) - shot.Precision) / global::Tuning.Percent(50));
 						shot.Speed *= global::MathUtil.Lerp(global::Tuning.One, global::Tuning.Percent(85), global::MathUtil.Min(global::Tuning.One, factor));
 					}
@@ -562,7 +562,7 @@ internal partial class AiController : BoneChain {
 				if (depth > global::Tuning.Percent(110)) {
 					// Volleys taken deeper than 110% of the baseline distance lose precision
 					// quadratically.
-					shot.Precision /= global::MathUtil.Square(depth - global::Tuning.Percent(SmallStep));
+					shot.Precision /= global::MathUtil.clh(depth - global::Tuning.Percent(SmallStep));
 				}
 				shot.Stamina = (Scalar)0;
 				shot.Wind = global::MathUtil.Min(shot.Accuracy + shot.Precision, (Scalar)2) * 20 + 20;
@@ -587,14 +587,14 @@ internal partial class AiController : BoneChain {
 				} else {
 					shot.Nerves = global::Tuning.Percent(83);
 					shot.Serve *= global::Tuning.Percent(125);
-					shot.Slice += global::MathUtil.Max(global::Tuning.Zero, (shot.Origin.Length * global::Tuning.Hundredth - global::MathUtil.Max(global::Tuning.Percent(35), (70 - shot.Target.Length) * global::Tuning.Hundredth * SmallStep)) * global::Tuning.Percent(75));
+					shot.Slice += global::MathUtil.Max(global::Tuning.Zero, (shot.Origin.Length() * global::Tuning.Hundredth - global::MathUtil.Max(global::Tuning.Percent(35), (70 - shot.Target.Length()) * global::Tuning.Hundredth * SmallStep)) * global::Tuning.Percent(75));
 				}
 				shot.Speed = HandIndex + depth * DampingFactor + (1 - factor) * SmallStep;
 				shot.Slice <<= 1;
 				shot.Slice += shot.Serve * shot.Fatigue * global::Tuning.Percent(75);
 				// Landing-point error beyond grip's tolerance adds slice. Values above 1 are
 				// square-rooted to soften large errors.
-				factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Landing.x) + global::MathUtil.Abs(shot.Landing.y) - grip * global::Tuning.Percent(BaseHeight)) * (depth + 1) >> 1;
+				factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Landing.x) + global::MathUtil.cld(shot.Landing.y) - grip * global::Tuning.Percent(BaseHeight)) * (depth + 1) >> 1;
 				if (factor > 1) {
 					factor = global::MathUtil.Sqrt(factor);
 				}
@@ -645,7 +645,7 @@ internal partial class AiController : BoneChain {
 				}
 				shot.Stamina = (Scalar)0;
 				// Wind is held between a floor set by accuracy plus precision and 50.
-				shot.Wind = global::MathUtil.Clamp(shot.Wind * (1 + toggle), global::MathUtil.Min(shot.Accuracy + shot.Precision, (Scalar)2) * DampingFactor, global::Tuning.FromInt(50));
+				shot.Wind = global::MathUtil.Clamp(shot.Wind * (1 + toggle), global::MathUtil.Min(shot.Accuracy + shot.Precision, (Scalar)2) * DampingFactor, global::Tuning.cmn(50));
 				if (Finished && PendingKind == KindFlag.Wide) {
 					int offset = 0;
 					if (shot.Surface == SurfaceKind.Hard && !(bool)Toggles[32]) {
@@ -707,7 +707,7 @@ internal partial class AiController : BoneChain {
 					shot.Stamina = factor * DampingFactor;
 				}
 				// Blocks taken close to the net slow down, to as little as half speed at depth 0.
-				shot.Speed = (70 + shot.Power * 20 + factor * 5) * global::MathUtil.Lerp(global::Tuning.Percent(50), global::Tuning.Percent(100), global::MathUtil.Min(global::MathUtil.Square(depth), (Scalar)1));
+				shot.Speed = (70 + shot.Power * 20 + factor * 5) * global::MathUtil.Lerp(global::Tuning.Percent(50), global::Tuning.Percent(100), global::MathUtil.Min(global::MathUtil.clh(depth), (Scalar)1));
 				if (shot.Wind > 0) {
 					factor = global::MathUtil.Clamp((depth - global::Tuning.Percent(50)) * 3, global::Tuning.Zero, global::Tuning.One);
 					shot.Speed -= 5 * factor;
@@ -745,26 +745,26 @@ internal partial class AiController : BoneChain {
 				shot.Wind *= global::Tuning.Percent(-40);
 			}
 			Scalar lowerBound = GetLowerBound();
-			if (shot.Target.Length < lowerBound) {
+			if (shot.Target.Length() < lowerBound) {
 				// Targets shorter than the lower bound cap stamina proportionally, and high
 				// accuracy relaxes this cap.
-				factor = global::MathUtil.Lerp(shot.Target.Length / lowerBound, global::Tuning.One, shot.Accuracy >> 1);
+				factor = global::MathUtil.Lerp(shot.Target.Length() / lowerBound, global::Tuning.One, shot.Accuracy >> 1);
 				shot.Stamina = global::MathUtil.Min(shot.Stamina, heightCap * factor);
 			}
 		}
 		Scalar nearRange = 100 * Unit;
-		if (shot.Target.Length < nearRange) {
+		if (shot.Target.Length() < nearRange) {
 			factor = global::MathUtil.Max(global::Tuning.Zero, shot.Control - global::Tuning.Percent(50)) / global::Tuning.Percent(50);
 			// Targets within 100 units have a speed cap that rises from about 70 to about 140 with
 			// distance. Control above 50% raises both ends.
-			Scalar speedCap = global::MathUtil.Lerp(70 + SmallStep * factor, 140 + DampingFactor * factor, global::MathUtil.Pow(shot.Target.Length / nearRange, global::Tuning.Percent(HandIndex)));
+			Scalar speedCap = global::MathUtil.Lerp(70 + SmallStep * factor, 140 + DampingFactor * factor, global::MathUtil.Pow(shot.Target.Length() / nearRange, global::Tuning.Percent(HandIndex)));
 			if ((bool)Brake) {
 				speedCap *= ComputeSlip(1 - Brake * global::Tuning.Percent(HandIndex), shot.Control);
 			}
 			shot.Speed = global::MathUtil.Min(shot.Speed, speedCap);
 		}
 		// shot.Spin is used here as a player index.
-		Scalar playerDepth = global::MathUtil.Abs(Game.Players[shot.Spin].y);
+		Scalar playerDepth = global::MathUtil.cld(Game.Players[shot.Spin].y);
 		if (shot.Contact == ContactKind.Lob || shot.Contact == ContactKind.HighLob) {
 			Scalar margin = 1 + shot.Accuracy;
 			if (shot.Landing.y * Direction < -margin) {

@@ -17,7 +17,7 @@ internal partial class AiController : BoneChain
 		toTarget.x -= settings.Target.x;
 		toTarget.y -= settings.Target.y;
 		// Converts the aim direction to the game's angle units, where 2048 units correspond to π.
-		settings.Pressure = -MathUtil.Atan2(toTarget.x, toTarget.y) * (2048 / Tuning.Pi);
+		settings.Pressure = -MathUtil.Atan2(toTarget.x, toTarget.y) * (2048 / Tuning.gwh);
 		var ball = AiController.Game.Ball;
 		FixedVector velocity;
 		SolveContact(settings.Target, out velocity, ref settings.Confidence, ref settings.Luck, settings.Speed, ref stamina, ref wind, settings.Surface, settings.Precision, settings.Contact, settings.IsServing, settings.Grip != 0);
@@ -45,7 +45,7 @@ internal partial class AiController : BoneChain
 			Scalar lateral = offset * side;
 			Scalar along = offset * forward;
 			Scalar height = landing.z;
-			output.Lateral += MathUtil.Abs(lateral) / 2;
+			output.Lateral += MathUtil.cld(lateral) / 2;
 			if (pass == 0)
 			{
 				output.Backward = MathUtil.Min((Scalar)(-20), along);
@@ -250,9 +250,9 @@ internal partial class AiController : BoneChain
 		// While sidestepping with the heading within a quarter-turn band around ±1024, the reach
 		// on the leading side grows by up to 15 units. The growth tapers linearly to zero at the
 		// band edge.
-		if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.Abs(this.Heading - 1024) < 256)
+		if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.cld(this.Heading - 1024) < 256)
 		{
-			var extra = 15 * this.Unit * (1 - MathUtil.Abs(this.Heading - 1024) / 256);
+			var extra = 15 * this.Unit * (1 - MathUtil.cld(this.Heading - 1024) / 256);
 			if (this.Direction > 0)
 			{
 				right = right + extra;
@@ -262,9 +262,9 @@ internal partial class AiController : BoneChain
 				left = left + extra;
 			}
 		}
-		else if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.Abs(this.Heading + 1024) < 256)
+		else if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.cld(this.Heading + 1024) < 256)
 		{
-			var extra = 15 * this.Unit * (1 - MathUtil.Abs(this.Heading + 1024) / 256);
+			var extra = 15 * this.Unit * (1 - MathUtil.cld(this.Heading + 1024) / 256);
 			if (this.Direction < 0)
 			{
 				right = right + extra;
@@ -481,7 +481,7 @@ internal partial class AiController : BoneChain
 							wind = wind * scale;
 							var drop = (originalWind - wind) / 50;
 							var tilt = 91 * drop;
-							SetAxisRotation(AiController.MatchRules, ref sideAxis, tilt);
+							AiController.MatchRules.SetScalarAxisAngleIndex(sideAxis, tilt.RoundToInt());
 							velocity = AiController.MatchRules * velocity;
 							velocity = velocity * MathUtil.Lerp(Tuning.Percent(90), Tuning.One, scale);
 							break;
@@ -500,7 +500,7 @@ internal partial class AiController : BoneChain
 			if (speed > 0)
 			{
 				var threshold = settings.Grip != 0 ? Tuning.Percent(300) : Tuning.Percent(150);
-				var alignment = MathUtil.Abs(flatDirection * flatIncoming);
+				var alignment = MathUtil.cld(flatDirection * flatIncoming);
 				// Excess measures how far the outgoing speed exceeds a multiple (150%, or 300%
 				// with grip) of the incoming speed, in steps of 1111. Each step halves the extra
 				// yaw for shots that change the ball's direction.
@@ -515,7 +515,7 @@ internal partial class AiController : BoneChain
 				}
 				// Extra yaw grows as the outgoing direction turns away from the incoming one, up
 				// to 1 + 4×weight at right angles.
-				yawSpread = yawSpread * (1 + MathUtil.Min((1 - MathUtil.Square(alignment)) * 6 * weight, 4 * weight));
+				yawSpread = yawSpread * (1 + MathUtil.Min((1 - MathUtil.clh(alignment)) * 6 * weight, 4 * weight));
 			}
 		}
 		Scalar yawAngle;
@@ -546,7 +546,7 @@ internal partial class AiController : BoneChain
 		{
 			// The random yaw and pitch are scaled by their combined normalised length, so draws
 			// near both extremes are pushed further out than draws near the centre.
-			var norm = MathUtil.Sqrt(MathUtil.Square(yawAngle / yawSpread) + MathUtil.Square(pitchAngle / pitchSpread));
+			var norm = MathUtil.Sqrt(MathUtil.clh(yawAngle / yawSpread) + MathUtil.clh(pitchAngle / pitchSpread));
 			yawAngle = yawAngle * norm;
 			pitchAngle = pitchAngle * norm;
 		}
@@ -557,13 +557,13 @@ internal partial class AiController : BoneChain
 			boost = control <= 0 ? boost * (1 / (1 - control)) : boost * (1 + control / 2);
 			// Fast shots lose up to 25% speed as yaw grows beyond 11; sqrt(max(1, |yaw|−11)/512)
 			// gives full loss near |yaw| ≈ 523.
-			velocity = velocity * (1 - Tuning.Percent(25) * MathUtil.Sqrt(MathUtil.Max(Tuning.One, MathUtil.Abs(yawAngle) - 11) / 512));
+			velocity = velocity * (1 - Tuning.Percent(25) * MathUtil.Sqrt(MathUtil.Max(Tuning.One, MathUtil.cld(yawAngle) - 11) / 512));
 		}
 		// Pitch is applied about the side axis before yaw about vertical; swapping the order
 		// changes the result.
-		SetAxisRotation(AiController.MatchRules, ref sideAxis, pitchAngle);
+		AiController.MatchRules.SetScalarAxisAngleIndex(sideAxis, pitchAngle.RoundToInt());
 		velocity = AiController.MatchRules * velocity;
-		SetAxisRotation(AiController.MatchRules, ref up, yawAngle);
+		AiController.MatchRules.SetScalarAxisAngleIndex(up, yawAngle.RoundToInt());
 		velocity = AiController.MatchRules * velocity;
 		if (settings.Contact == ContactKind.Serve)
 		{
@@ -613,15 +613,15 @@ internal partial class AiController : BoneChain
 	{
 		Scalar factor;
 		Scalar grip;
-		var reach = MathUtil.Sqrt(MathUtil.Square(settings.Origin.x) + MathUtil.Square(settings.Origin.y));
+		var reach = MathUtil.Sqrt(MathUtil.clh(settings.Origin.x) + MathUtil.clh(settings.Origin.y));
 		if (settings.Grip != 0)
 		{
-			grip = MathUtil.Max(Tuning.Zero, MathUtil.Abs(settings.Origin.z + 50) / 100 - 1 - this.Toggles[0] * Tuning.Permille(5));
+			grip = MathUtil.Max(Tuning.Zero, MathUtil.cld(settings.Origin.z + 50) / 100 - 1 - this.Toggles[0] * Tuning.cmr(5));
 		}
 		else
 		{
-			factor = MathUtil.Lerp(Tuning.Permille(2), Tuning.Permille(5), MathUtil.Clamp((reach - 1500) / 2000, Tuning.Zero, Tuning.One));
-			grip = MathUtil.Max(Tuning.Zero, MathUtil.Abs(settings.Origin.z) * factor - 1);
+			factor = MathUtil.Lerp(Tuning.cmr(2), Tuning.cmr(5), MathUtil.Clamp((reach - 1500) / 2000, Tuning.Zero, Tuning.One));
+			grip = MathUtil.Max(Tuning.Zero, MathUtil.cld(settings.Origin.z) * factor - 1);
 			if (settings.Target.z < this.AdjustC)
 			{
 				var limit = -reach / 2;
@@ -641,7 +641,7 @@ internal partial class AiController : BoneChain
 			{
 				factor = Tuning.Percent(23);
 			}
-			factor -= (factor - Tuning.Percent(10)) * this.Toggles[0] * Tuning.Permille(3);
+			factor -= (factor - Tuning.Percent(10)) * this.Toggles[0] * Tuning.cmr(3);
 		}
 		else
 		{
@@ -662,7 +662,7 @@ internal partial class AiController : BoneChain
 			{
 				factor = Tuning.Percent(40);
 			}
-			factor -= (factor - Tuning.Percent(15)) * this.Toggles[0] * Tuning.Permille(2);
+			factor -= (factor - Tuning.Percent(15)) * this.Toggles[0] * Tuning.cmr(2);
 		}
 		else
 		{
@@ -670,7 +670,7 @@ internal partial class AiController : BoneChain
 		}
 		if (factor > balance)
 		{
-			grip = MathUtil.Max(grip, MathUtil.Square((factor - balance) * Tuning.Percent(550)));
+			grip = MathUtil.Max(grip, MathUtil.clh((factor - balance) * Tuning.Percent(550)));
 		}
 		factor = reach / 1250;
 		if (settings.Grip != 0)
@@ -697,7 +697,7 @@ internal partial class AiController : BoneChain
 		AiController.LastLongitudinalForce = -1f;
 		if (settings.Target.z < this.AdjustC)
 		{
-			factor = MathUtil.Max(Tuning.Zero, MathUtil.Abs(this.AdjustC * Tuning.Percent(50) - settings.Target.z) - 30 * this.Unit) / (this.AdjustC * Tuning.Percent(50) - 30 * this.Unit);
+			factor = MathUtil.Max(Tuning.Zero, MathUtil.cld(this.AdjustC * Tuning.Percent(50) - settings.Target.z) - 30 * this.Unit) / (this.AdjustC * Tuning.Percent(50) - 30 * this.Unit);
 			var above = settings.Target.z - this.AdjustC * Tuning.Percent(50) > 0;
 			grip += MathUtil.Sqrt(factor) * (stretched ^ above ? Tuning.Percent(110) : (Scalar)1);
 			if (settings.Origin.z > 0 && settings.Grip > 0)
@@ -767,7 +767,7 @@ internal partial class AiController : BoneChain
 					}
 					else
 					{
-						balance = Tuning.Permille(975);
+						balance = Tuning.cmr(975);
 					}
 					break;
 				}
@@ -821,7 +821,7 @@ internal partial class AiController : BoneChain
 		{
 			if (surface != SurfaceKind.Volley)
 			{
-				settings.Power *= Tuning.Permille(1075);
+				settings.Power *= Tuning.cmr(1075);
 			}
 			ApplyDecay(ref settings.Power);
 			ApplyDecay(ref settings.Accuracy);
@@ -857,7 +857,7 @@ internal partial class AiController : BoneChain
 			}
 			else
 			{
-				result.Scale = result.Damping = Tuning.FromInt(-1);
+				result.Scale = result.Damping = Tuning.cmn(-1);
 			}
 		}
 		else if (to.Scale == -1)
@@ -875,7 +875,7 @@ internal partial class AiController : BoneChain
 			}
 			else
 			{
-				result.Scale = result.Damping = Tuning.FromInt(-1);
+				result.Scale = result.Damping = Tuning.cmn(-1);
 			}
 		}
 		else
@@ -910,7 +910,7 @@ internal partial class AiController : BoneChain
 		AiController.DebugPrecision = settings.Precision.ToFloat();
 		DebugSurface = settings.Surface;
 		DebugContact = contact;
-		AiController.LastProbe = Tuning.Probe(ref ball.LastBouncePoint);
+		AiController.LastProbe = Tuning.cmw(ref ball.LastBouncePoint);
 		// Solves the contact into the ball's stored velocity, then applies random aim error, then
 		// launches; the launch reads the perturbed values.
 		var cell = SolveContact(ball.LastBouncePoint, out ball.LastVelocity, ref settings.Confidence, ref settings.Luck, speed, ref stamina, ref wind, settings.Surface, settings.Precision, contact, settings.IsServing, ball.BounceState != 0);

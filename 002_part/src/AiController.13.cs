@@ -35,7 +35,7 @@ internal partial class AiController : BoneChain
                     }
                     else if (Heading2 * Direction < 0)
                     {
-                        Scalar                                     spreadStat                    = Stats[18] * Tuning.StatScale;
+                        Scalar                                     spreadStat                    = Stats[18] * Tuning.Hundredth;
                         BaseFrontCode = MathUtil.Max(BaseFrontCode + ComputeOffset(spreadStat, CGameTe.FallbackTimeStep * Frames), ComputeSpread(spreadStat));
                     }
                 }
@@ -57,7 +57,7 @@ internal partial class AiController : BoneChain
                     margin = Tuning.Percent(4);
                 }
                 BaseFrontCode *= Tuning.Percent(75);
-                maxAngle -= 5 + Stats[6] * (Tuning.StatScale * 5);
+                maxAngle -= 5 + Stats[6] * (Tuning.Hundredth * 5);
                 break;
             default:
                 CurrentAction = ActionKind.FlatServe;
@@ -65,13 +65,13 @@ internal partial class AiController : BoneChain
                 {
                     // Computer servers get a flat-serve risk of 93% plus up to 5% from stat 7, so
                     // at full stat the risk is 98%.
-                    risk = Tuning.Percent(93) + Tuning.Percent(5) * Stats[7] * Tuning.StatScale;
+                    risk = Tuning.Percent(93) + Tuning.Percent(5) * Stats[7] * Tuning.Hundredth;
                 }
                 else
                 {
                     risk = (Scalar)1;
                 }
-                Scalar                             spreadStat2                   = Stats[18] * Tuning.StatScale;
+                Scalar                             spreadStat2                   = Stats[18] * Tuning.Hundredth;
                 Scalar                             frontScale                    = Tuning.Percent(140) - spreadStat2 * Tuning.Percent(50);
                 if ((bool)BaseRightCode)
                 {
@@ -91,7 +91,7 @@ internal partial class AiController : BoneChain
                     margin = Tuning.Percent(6);
                 }
                 BaseFrontCode *= Tuning.Percent(60);
-                maxAngle -= DampingFactor + Stats[6] * (Tuning.StatScale * SmallStep);
+                maxAngle -= DampingFactor + Stats[6] * (Tuning.Hundredth * SmallStep);
                 break;
             }
             Game.State = PlayState.Struck;
@@ -159,23 +159,23 @@ internal partial class AiController : BoneChain
             // cap is 75 to 100 percent, rising with toggle 5.
             if ((bool)BaseRightCode)
             {
-                maxAngle *= MathUtil.Lerp(Tuning.Percent(50), Tuning.Percent(70), Toggles[6] * Tuning.StatScale);
+                maxAngle *= MathUtil.Lerp(Tuning.Percent(50), Tuning.Percent(70), Toggles[6] * Tuning.Hundredth);
             }
             else
             {
-                maxAngle *= MathUtil.Lerp(Tuning.Percent(75), Tuning.One, Toggles[5] * Tuning.StatScale);
+                maxAngle *= MathUtil.Lerp(Tuning.Percent(75), Tuning.One, Toggles[5] * Tuning.Hundredth);
             }
             BaseFrontCode = MathUtil.Min(BaseFrontCode, maxAngle);
             // frontExcess reaches 7 percent when BaseFrontCode hits maxAngle, and is zero at 20 or
             // below; the lines after this one shave power by the front and right shares.
             Scalar                         frontExcess                    = MathUtil.Max(Tuning.Zero, BaseFrontCode - 20) * Tuning.Percent(7) / (maxAngle - 20);
-            Scalar                         frontShare                     = MathUtil.Min(BaseFrontCode, Tuning.FromInt(90) >> 1) * Tuning.Percent(3) / maxAngle;
-            Scalar                         rightShare                     = MathUtil.Min(BaseRightCode, Tuning.FromInt(50)) * Tuning.Percent(10) / 50;
+            Scalar                         frontShare                     = MathUtil.Min(BaseFrontCode, Tuning.cmn(90) >> 1) * Tuning.Percent(3) / maxAngle;
+            Scalar                         rightShare                     = MathUtil.Min(BaseRightCode, Tuning.cmn(50)) * Tuning.Percent(10) / 50;
             power *= 1 - frontExcess * Tuning.Percent(70) - rightShare * Tuning.Percent(70) - DampingFactor * frontShare * rightShare;
             // The right limit shrinks as power rises above 100; at power 200 it halves from 50 to
             // 25 before the toggle scaling.
-            Scalar                         rightLimit                     = Tuning.FromInt(50) / MathUtil.Max(Tuning.One, power / 100);
-            rightLimit *= MathUtil.Lerp(Tuning.Percent(70), Tuning.Percent(85), Toggles[(bool)BaseFrontCode ? 6 : 4] * Tuning.StatScale);
+            Scalar                         rightLimit                     = Tuning.cmn(50) / MathUtil.Max(Tuning.One, power / 100);
+            rightLimit *= MathUtil.Lerp(Tuning.Percent(70), Tuning.Percent(85), Toggles[(bool)BaseFrontCode ? 6 : 4] * Tuning.Hundredth);
             BaseRightCode = MathUtil.Min(BaseRightCode, rightLimit);
             // Front is pulled under maxAngle by up to a third of the right value, growing as power
             // climbs from 120 by HandIndex.
@@ -189,7 +189,7 @@ internal partial class AiController : BoneChain
             {
                 args.Precision = (Scalar)2;
                 SimulateStep(args, power, BaseFrontCode, BaseRightCode, ContactKind.NetCord);
-                ball.LastVelocity.Z -= (Tuning.Percent(2600) + CGameTe.RandomStep((Scalar)DampingFactor, (Scalar)6)) * MathUtil.Abs(ball.LastVelocity.Y) / 4000;
+                ball.LastVelocity.Z -= (Tuning.Percent(2600) + CGameTe.RandomStep((Scalar)DampingFactor, (Scalar)6)) * MathUtil.cld(ball.LastVelocity.Y) / 4000;
                 AnimState = 0f;
             }
             else
@@ -310,8 +310,8 @@ internal partial class AiController : BoneChain
             ShotPhase = PhaseKind.FollowThrough;
             // The follow-through speed is the square root of each velocity part, scaled down, with
             // the sign of that part kept.
-            Velocity2.Y = MathUtil.Sqrt(MathUtil.Abs(ball.LastVelocity.Y)) / 35;
-            Velocity2.X = MathUtil.Sqrt(MathUtil.Abs(ball.LastVelocity.X)) / 55;
+            Velocity2.Y = MathUtil.Sqrt(MathUtil.cld(ball.LastVelocity.Y)) / 35;
+            Velocity2.X = MathUtil.Sqrt(MathUtil.cld(ball.LastVelocity.X)) / 55;
             if (ball.LastVelocity.Y < 0)
             {
                 Velocity2.Y *= -1;
@@ -368,7 +368,7 @@ internal partial class AiController : BoneChain
                 // With no racket bone, a fixed launch scaled by Unit and handedness is used in
                 // place of aiming at the serve contact point.
                 ball.LastVelocity.Z = 455 * MathUtil.Sqrt(Unit);
-                ball.LastVelocity.X = 100 * Direction * Toggles[HandIndex] * MathUtil.Square(Unit);
+                ball.LastVelocity.X = 100 * Direction * Toggles[HandIndex] * MathUtil.clh(Unit);
                 ball.LastVelocity.Y = (Scalar)0;
             }
             ball.ResetState(true);
@@ -467,7 +467,7 @@ internal partial class AiController : BoneChain
                 Scalar                             drag                           = 1 * ball.ServeLine * CourtScene.NetFrameA;
                 drag /= flightTime * Tuning.Percent(BaseHeight) + 1;
                 flightTime /= 1 + 1 / ball.Cushion;
-                ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.Square(flightTime) - Velocity.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square(flightTime));
+                ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.clh(flightTime) - Velocity.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh(flightTime));
                 ball.LastVelocity.Z *= Tuning.Percent(275) - ball.Cushion;
                 ball.LaunchBall((Scalar)0, (Scalar)0, true, ShotType.Toss);
                 ball.ResetState(true);
@@ -513,7 +513,7 @@ internal partial class AiController : BoneChain
         spin = WheelGrip(AnimationClip2.ServeSpin, true);
         Scalar                         basePower                      = 100 + 106 * strength;
         Scalar                         safety;
-        Scalar                         curve                          = Tuning.Permille(631);
+        Scalar                         curve                          = Tuning.cmr(631);
         if (control >= strength)
         {
             // When control is at least strength, safety climbs from 70 percent toward 100; when
@@ -523,7 +523,7 @@ internal partial class AiController : BoneChain
         }
         else
         {
-            safety = Tuning.Percent(70) * MathUtil.Pow(Tuning.Permille(875), (strength - control) * 10);
+            safety = Tuning.Percent(70) * MathUtil.Pow(Tuning.cmr(875), (strength - control) * 10);
         }
         if (risk < 0)
         {
@@ -600,8 +600,8 @@ internal partial class AiController : BoneChain
             }
             // Target depth is clamped between the nearest allowed point, pushed further on replay
             // frames, and 1800.
-            ArcTarget.Y = (Scalar)UnityEngine.Mathf.Clamp((int)(ArcTarget.Y + 450 * gap - Game.ScratchX * 50 + Tuning.Half), nearest, 1800);
-            ArcTarget.Y = MathUtil.LerpClamp( ArcTarget.Y,  Tuning.FromInt( 1039 - Game.ReplayFrame * 100),  Tuning.FromInt( 1800 - Game.ReplayFrame * 150),  Limits[6] * Tuning.StatScale);
+            ArcTarget.Y = (Scalar)UnityEngine.Mathf.Clamp((int)(ArcTarget.Y + 450 * gap - Game.ScratchX * 50 + Tuning.gwg), nearest, 1800);
+            ArcTarget.Y = MathUtil.clq( ArcTarget.Y,  Tuning.cmn( 1039 - Game.ReplayFrame * 100),  Tuning.cmn( 1800 - Game.ReplayFrame * 150),  Limits[6] * Tuning.Hundredth);
         }
         ArcTarget.Y *= Direction;
         return ArcTarget.Y;
@@ -635,7 +635,7 @@ internal partial class AiController : BoneChain
         cameraX *= Tuning.Percent(99);
         // With smoothing on, the camera moves only when the change is over 4 units, which stops
         // small jitter.
-        if (!smooth || MathUtil.Abs(ArcTarget.X - cameraX) > 4)
+        if (!smooth || MathUtil.cld(ArcTarget.X - cameraX) > 4)
         {
             ArcTarget.X = cameraX;
         }
@@ -650,11 +650,11 @@ internal partial class AiController : BoneChain
         Scalar                         flightTime                     = MathUtil.Floor( 1 + delay * CGameTe.PendingMenuAction) * CGameTe.FallbackTimeStep;
         Scalar                         drag                           = (Scalar)(1 * ball.ServeLine * CourtScene.NetFrameA);
         drag /= flightTime * 5 + 1;
-        ball.LastVelocity.X = target.X / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
-        ball.LastVelocity.Y = target.Y / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
+        ball.LastVelocity.X = target.X / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
+        ball.LastVelocity.Y = target.Y / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
         drag = (Scalar)(1 * ball.ServeLine * CourtScene.NetFrameA);
         drag /= flightTime * Tuning.Percent(125) + 1;
-        ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.Square( flightTime) + target.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
+        ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.clh( flightTime) + target.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
     }
     internal void                 SpawnEffect             ( int  contactId, ref FixedVector pos, ShotSnapshot.ShotResult result, bool  replaceLast = false )
     {
@@ -679,7 +679,7 @@ internal partial class AiController : BoneChain
             if (result == ShotSnapshot.ShotResult.Net)
             {
                 // Net results are drawn 5 units to the near side of the net.
-                snapshot.Location.Y = MathUtil.Sign( snapshot.Location.Y) * -5;
+                snapshot.Location.Y = MathUtil.clo( snapshot.Location.Y) * -5;
             }
         }
         snapshot.Result = result;

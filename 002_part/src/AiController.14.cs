@@ -12,18 +12,18 @@ internal partial class AiController : BoneChain {
         // Entries in tables of the same length line up by index.
         BaseCosts = new int[]{LargeStep, LargeStep, BaseHeight, 100, 50, 50, 200, 125, 225};
         CostScales = new int[]{200, 175, BaseHeight, 100, 50, LargeStep, 200, 125, 200};
-        ForehandPower = Tuning.cmp(LargeStep);
-        SweetSpotGain = Tuning.cmp(5);
-        ServePower = Tuning.cmp(100);
-        ReferenceSpeed = Tuning.cmp(100);
-        Guard = Tuning.cmp(85);
+        ForehandPower = Tuning.Percent(LargeStep);
+        SweetSpotGain = Tuning.Percent(5);
+        ServePower = Tuning.Percent(100);
+        ReferenceSpeed = Tuning.Percent(100);
+        Guard = Tuning.Percent(85);
         RecentShots = new Scalar[SmallStep];
         // AnimationWeights has 43 entries, while the stroke masks have 42 (14 rows of 3).
         AnimationWeights = new Scalar[43];
         ForehandStrokeMask = new Scalar[]{
-            Tuning.cmp(HandIndex), (Scalar)1, (Scalar)1,
-            Tuning.cmp(HandIndex), (Scalar)1, (Scalar)1,
-            Tuning.cmp(HandIndex), (Scalar)1, (Scalar)1,
+            Tuning.Percent(HandIndex), (Scalar)1, (Scalar)1,
+            Tuning.Percent(HandIndex), (Scalar)1, (Scalar)1,
+            Tuning.Percent(HandIndex), (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
@@ -36,23 +36,23 @@ internal partial class AiController : BoneChain {
             (Scalar)0, (Scalar)0, (Scalar)0,
             (Scalar)0, (Scalar)0, (Scalar)0};
         BackhandStrokeMask = new Scalar[]{
-            Tuning.cmp(50), (Scalar)1, (Scalar)1,
-            Tuning.cmp(50), (Scalar)1, (Scalar)1,
+            Tuning.Percent(50), (Scalar)1, (Scalar)1,
+            Tuning.Percent(50), (Scalar)1, (Scalar)1,
             (Scalar)0, (Scalar)0, (Scalar)0,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
-            (Scalar)0, Tuning.cmp(50), (Scalar)0,
-            Tuning.cmp(50), Tuning.cmp(50), (Scalar)1,
+            (Scalar)0, Tuning.Percent(50), (Scalar)0,
+            Tuning.Percent(50), Tuning.Percent(50), (Scalar)1,
             (Scalar)0, (Scalar)0, (Scalar)0,
-            Tuning.cmp(50), (Scalar)0, (Scalar)0,
-            Tuning.cmp(50), Tuning.cmp(50), Tuning.cmp(50),
-            Tuning.cmp(50), Tuning.cmp(50), (Scalar)0,
+            Tuning.Percent(50), (Scalar)0, (Scalar)0,
+            Tuning.Percent(50), Tuning.Percent(50), Tuning.Percent(50),
+            Tuning.Percent(50), Tuning.Percent(50), (Scalar)0,
             (Scalar)0, (Scalar)0, (Scalar)0,
             (Scalar)0, (Scalar)0, (Scalar)0};
         VolleyStrokeMask = new Scalar[]{
-            Tuning.cmp(50), (Scalar)1, (Scalar)1,
-            Tuning.cmp(50), (Scalar)1, (Scalar)1,
+            Tuning.Percent(50), (Scalar)1, (Scalar)1,
+            Tuning.Percent(50), (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
             (Scalar)1, (Scalar)1, (Scalar)1,
@@ -223,56 +223,56 @@ internal partial class AiController : BoneChain {
             new AnimationClip2[]{AnimationClip2.xl, AnimationClip2.dyf},
             new AnimationClip2[]{AnimationClip2.dyh, AnimationClip2.dyj, AnimationClip2.dyi}};
         fps = new float[]{3f, 3f, 1.5f, 1.5f, 3f, 1.5f, 1.5f};
-        MinSpeed = Tuning.cmp(5);
+        MinSpeed = Tuning.Percent(5);
         // SpeedRange is the span above MinSpeed, so speeds from 5 to 25 map onto a range of width
         // 20.
-        SpeedRange = Tuning.cmp(25) - MinSpeed;
-        ForehandSpeedCurve = new Scalar[]{Tuning.cmp(120), Tuning.cmp(100), Tuning.cmp(100), Tuning.cmp(75), Tuning.cmp(50), Tuning.cmp(33), Tuning.cmp(25)};
-        BackhandSpeedCurve = new Scalar[]{Tuning.cmp(DampingFactor), Tuning.cmp(35), Tuning.cmp(50), Tuning.cmp(100), Tuning.cmp(BaseHeight), Tuning.cmp(200), Tuning.cmp(300)};
-        SmashSpeedCurve = new Scalar[]{Tuning.cmp(140), Tuning.cmp(90), Tuning.cmp(75), Tuning.cmp(70), Tuning.cmp(75), Tuning.cmp(80), Tuning.cmp(85)};
-        StepsD = new Scalar[]{Tuning.cmp(120), Tuning.cmp(175), Tuning.cmp(180), Tuning.cmp(BaseHeight), Tuning.cmp(125), Tuning.cmp(115), Tuning.cmp(105)};
+        SpeedRange = Tuning.Percent(25) - MinSpeed;
+        ForehandSpeedCurve = new Scalar[]{Tuning.Percent(120), Tuning.Percent(100), Tuning.Percent(100), Tuning.Percent(75), Tuning.Percent(50), Tuning.Percent(33), Tuning.Percent(25)};
+        BackhandSpeedCurve = new Scalar[]{Tuning.Percent(DampingFactor), Tuning.Percent(35), Tuning.Percent(50), Tuning.Percent(100), Tuning.Percent(BaseHeight), Tuning.Percent(200), Tuning.Percent(300)};
+        SmashSpeedCurve = new Scalar[]{Tuning.Percent(140), Tuning.Percent(90), Tuning.Percent(75), Tuning.Percent(70), Tuning.Percent(75), Tuning.Percent(80), Tuning.Percent(85)};
+        StepsD = new Scalar[]{Tuning.Percent(120), Tuning.Percent(175), Tuning.Percent(180), Tuning.Percent(BaseHeight), Tuning.Percent(125), Tuning.Percent(115), Tuning.Percent(105)};
         AimCurves = new Scalar[][]{
-            new Scalar[]{Tuning.cmp(35), Tuning.cmp(70), Tuning.cmp(50), Tuning.cmn(1) / 3000},
+            new Scalar[]{Tuning.Percent(35), Tuning.Percent(70), Tuning.Percent(50), Tuning.cmn(1) / 3000},
             new Scalar[]{Tuning.cmr(17), Tuning.cmr(100), Tuning.cmr(50), Tuning.cmr(0)}};
-        DefaultHeight = Tuning.cmp(-10);
+        DefaultHeight = Tuning.Percent(-10);
         DefaultPlan = new MotionState();
         UpDirection = new UnityEngine.Vector3(0f, 1f, 0f);
         ShotFrames = new int[]{8, 8, 6, 5, 2, 8, 8, 6, 8};
         ShotRecoveries = new int[]{2, 2, 4, 5, 8, 8, 2, 4, 2};
         ShotTargetDistances = new int[]{225, 175, 160, BaseHeight, 140, BaseHeight, 200, 170, 225};
         ShotClips = new AnimationClip2[]{AnimationClip2.dxp, AnimationClip2.dxs, AnimationClip2.dyh, AnimationClip2.dyj, AnimationClip2.dxr, AnimationClip2.dxu};
-        ShotDelays = new Scalar[]{(Scalar)1, (Scalar)1, (Scalar)1, (Scalar)1, Tuning.cmp(50), Tuning.cmp(50), Tuning.cmp(50)};
-        PreShotDelay = Tuning.cmp(20);
-        PostShotDelay = Tuning.cmp(20);
+        ShotDelays = new Scalar[]{(Scalar)1, (Scalar)1, (Scalar)1, (Scalar)1, Tuning.Percent(50), Tuning.Percent(50), Tuning.Percent(50)};
+        PreShotDelay = Tuning.Percent(20);
+        PostShotDelay = Tuning.Percent(20);
         ReactionTimers = new int[SmallStep];
         ShotChances = new int[]{5, 140, 90, 80, 60, HandIndex, 95, 70, 20};
         ApproachSpeeds = new Scalar[]{Tuning.cmr(0), Tuning.cmr(100), Tuning.cmr(175), Tuning.cmr(175), Tuning.cmr(200), Tuning.cmr(225), Tuning.cmr(LargeStep)};
         ShotPriorities = new int[]{1, 1, 2, 2, 3, 2, 1, 2, 1};
-        CachedSpeed = Tuning.cmp(90);
+        CachedSpeed = Tuning.Percent(90);
         BoostTable = new int[]{SmallStep, SmallStep, 8, 6, 4, 4, SmallStep, 6, SmallStep};
         ShotStaminaCosts = new int[]{2, 2, 4, 4, 8, 8, 2, 6, 2};
-        DefaultFatigue = Tuning.cmp(25);
-        Bias = Tuning.cmp(560);
+        DefaultFatigue = Tuning.Percent(25);
+        Bias = Tuning.Percent(560);
         // These tables have 10 entries, in step with ButtonAxisMappings. The direction offset
         // copies each mapping's Axe for the first nine entries.
         CourtDirectionOffsets = new int[]{-1, 0, 1, -1, 0, 1, -1, 0, 1, 0};
         Costs = new byte[]{1, 1, 1, 3, 3, 3, 2, 2, 2, 0};
         fqw = new ActionKind[]{ActionKind.cuk, ActionKind.cuq, ActionKind.cuk, ActionKind.cun, ActionKind.cuk, ActionKind.cur, ActionKind.cuq, ActionKind.cus, ActionKind.cuu, ActionKind.cuu};
         Reach = new int[]{1, 3, 2, 2, 2, 1, 3, 2, 1};
-        Recoil = new Scalar[]{Tuning.cmp(LargeStep), Tuning.cmp(300), Tuning.cmp(500), Tuning.cmp(600), Tuning.cmp(800), Tuning.cmp(500), Tuning.cmp(300), Tuning.cmp(550), Tuning.cmp(275)};
+        Recoil = new Scalar[]{Tuning.Percent(LargeStep), Tuning.Percent(300), Tuning.Percent(500), Tuning.Percent(600), Tuning.Percent(800), Tuning.Percent(500), Tuning.Percent(300), Tuning.Percent(550), Tuning.Percent(275)};
         Sweeps = new Scalar[][]{
-            new Scalar[]{Tuning.cmp(-10), Tuning.cmp(SmallStep), Tuning.cmp(20), Tuning.cmp(25), Tuning.cmp(25), Tuning.cmp(20), Tuning.cmp(DampingFactor)},
-            new Scalar[]{Tuning.cmp(SmallStep), Tuning.cmp(20), Tuning.cmp(HandIndex), Tuning.cmp(35), Tuning.cmp(35), Tuning.cmp(40), Tuning.cmp(45)},
-            new Scalar[]{Tuning.cmp(-10), Tuning.cmp(0), Tuning.cmp(DampingFactor), Tuning.cmp(HandIndex), Tuning.cmp(50), Tuning.cmp(55), Tuning.cmp(60)},
-            new Scalar[]{Tuning.cmp(0), Tuning.cmp(SmallStep), Tuning.cmp(DampingFactor), Tuning.cmp(DampingFactor), Tuning.cmp(20), Tuning.cmp(DampingFactor), Tuning.cmp(SmallStep)}};
+            new Scalar[]{Tuning.Percent(-10), Tuning.Percent(SmallStep), Tuning.Percent(20), Tuning.Percent(25), Tuning.Percent(25), Tuning.Percent(20), Tuning.Percent(DampingFactor)},
+            new Scalar[]{Tuning.Percent(SmallStep), Tuning.Percent(20), Tuning.Percent(HandIndex), Tuning.Percent(35), Tuning.Percent(35), Tuning.Percent(40), Tuning.Percent(45)},
+            new Scalar[]{Tuning.Percent(-10), Tuning.Percent(0), Tuning.Percent(DampingFactor), Tuning.Percent(HandIndex), Tuning.Percent(50), Tuning.Percent(55), Tuning.Percent(60)},
+            new Scalar[]{Tuning.Percent(0), Tuning.Percent(SmallStep), Tuning.Percent(DampingFactor), Tuning.Percent(DampingFactor), Tuning.Percent(20), Tuning.Percent(DampingFactor), Tuning.Percent(SmallStep)}};
         Multipliers = new int[]{7, 9, 7, 6, 5, 4, 8, 8, 8};
         BaseCounts = new int[]{-4, 0, 0, -2, -1, 0, -2, -1, -3};
         Caps = new int[]{50, 60, 50, 40, HandIndex, 20, 50, 50, 75};
         ShotSpins = new int[]{-1, 3, 2, 1, 0, 0, 2, 1, 1};
         DefaultShotSettings = new ShotSettings();
-        PowerThresholds = new Scalar[]{Tuning.cmp(90), Tuning.cmp(110), Tuning.cmp(120), Tuning.cmp(160), Tuning.cmp(200), Tuning.cmp(BaseHeight), Tuning.cmp(105), Tuning.cmp(140), Tuning.cmp(100)};
-        AccuracyThresholds = new Scalar[]{Tuning.cmp(35), Tuning.cmp(50), Tuning.cmp(75), Tuning.cmp(90), Tuning.cmp(120), Tuning.cmp(85), Tuning.cmp(45), Tuning.cmp(80), Tuning.cmp(40)};
-        Baseline = Tuning.cmp(65);
+        PowerThresholds = new Scalar[]{Tuning.Percent(90), Tuning.Percent(110), Tuning.Percent(120), Tuning.Percent(160), Tuning.Percent(200), Tuning.Percent(BaseHeight), Tuning.Percent(105), Tuning.Percent(140), Tuning.Percent(100)};
+        AccuracyThresholds = new Scalar[]{Tuning.Percent(35), Tuning.Percent(50), Tuning.Percent(75), Tuning.Percent(90), Tuning.Percent(120), Tuning.Percent(85), Tuning.Percent(45), Tuning.Percent(80), Tuning.Percent(40)};
+        Baseline = Tuning.Percent(65);
         LowCurves = new Scalar[][]{
             new Scalar[]{Tuning.cmr(0), Tuning.cmr(0), Tuning.cmr(20)},
             new Scalar[]{Tuning.cmr(0), Tuning.cmr(SmallStep), Tuning.cmr(50)},
@@ -294,16 +294,16 @@ internal partial class AiController : BoneChain {
             new Scalar[]{Tuning.cmr(35), Tuning.cmr(BaseHeight), Tuning.cmr(300)},
             new Scalar[]{Tuning.cmr(0), Tuning.cmr(SmallStep), Tuning.cmr(60)}};
         Gains2 = new Scalar[][]{
-            new Scalar[]{Tuning.cmp(5), Tuning.cmp(20), Tuning.cmp(35), Tuning.cmp(100), Tuning.cmp(200), Tuning.cmp(300), Tuning.cmp(400)},
-            new Scalar[]{Tuning.cmp(SmallStep), Tuning.cmp(HandIndex), Tuning.cmp(45), Tuning.cmp(BaseHeight), Tuning.cmp(LargeStep), Tuning.cmp(350), Tuning.cmp(500)}};
-        SpinCurve = new Scalar[]{Tuning.cmp(0), Tuning.cmp(0), Tuning.cmp(55), Tuning.cmp(80), Tuning.cmp(100), Tuning.cmp(65), Tuning.cmp(0), Tuning.cmp(60), Tuning.cmp(0)};
-        Lookahead = new Scalar[]{Tuning.cmp(140), Tuning.cmp(180), Tuning.cmp(220)};
-        Damping = new Scalar[]{Tuning.cmp(90), Tuning.cmp(130), Tuning.cmp(170)};
+            new Scalar[]{Tuning.Percent(5), Tuning.Percent(20), Tuning.Percent(35), Tuning.Percent(100), Tuning.Percent(200), Tuning.Percent(300), Tuning.Percent(400)},
+            new Scalar[]{Tuning.Percent(SmallStep), Tuning.Percent(HandIndex), Tuning.Percent(45), Tuning.Percent(BaseHeight), Tuning.Percent(LargeStep), Tuning.Percent(350), Tuning.Percent(500)}};
+        SpinCurve = new Scalar[]{Tuning.Percent(0), Tuning.Percent(0), Tuning.Percent(55), Tuning.Percent(80), Tuning.Percent(100), Tuning.Percent(65), Tuning.Percent(0), Tuning.Percent(60), Tuning.Percent(0)};
+        Lookahead = new Scalar[]{Tuning.Percent(140), Tuning.Percent(180), Tuning.Percent(220)};
+        Damping = new Scalar[]{Tuning.Percent(90), Tuning.Percent(130), Tuning.Percent(170)};
         MoveSteps = new MoveStep[][]{
             new MoveStep[]{new MoveStep(){StepX = 1, StepY = 0}, new MoveStep(){StepX = 1, StepY = 1}, new MoveStep(){StepX = 1, StepY = -1}},
             new MoveStep[]{new MoveStep(){StepX = 2, StepY = 0}, new MoveStep(){StepX = 2, StepY = 1}, new MoveStep(){StepX = 2, StepY = 0}},
             new MoveStep[]{new MoveStep(){StepX = 2, StepY = 0}, new MoveStep(){StepX = 2, StepY = -1}, new MoveStep(){StepX = 2, StepY = 0}}};
-        BaseDistance = Tuning.cmp(60);
+        BaseDistance = Tuning.Percent(60);
         // With BaseDistance 60 these give MinRange 60/DampingFactor, MaxDistance 120 and
         // MinDistance 120 - MinRange.
         MinRange = BaseDistance / DampingFactor;
@@ -315,22 +315,22 @@ internal partial class AiController : BoneChain {
             new float[]{0f, 1f, 0f},
             new float[]{1f, 0.627451f, 0f},
             new float[]{1f, 0f, 0f}};
-        ShotScores = new Scalar[]{Tuning.cmp(125), Tuning.cmp(0), Tuning.cmp(0), Tuning.cmp(25), Tuning.cmp(50), Tuning.cmp(BaseHeight), Tuning.cmp(50), Tuning.cmp(25), Tuning.cmp(125)};
-        HitWindow = Tuning.cmp(20);
-        MissWindow = Tuning.cmp(33);
+        ShotScores = new Scalar[]{Tuning.Percent(125), Tuning.Percent(0), Tuning.Percent(0), Tuning.Percent(25), Tuning.Percent(50), Tuning.Percent(BaseHeight), Tuning.Percent(50), Tuning.Percent(25), Tuning.Percent(125)};
+        HitWindow = Tuning.Percent(20);
+        MissWindow = Tuning.Percent(33);
         BallStartPositions = new FixedVector[4];
         BallEndPositions = new FixedVector[4];
         BallBouncePositions = new FixedVector[2];
         SeparatingMasks = new int[2];
         ClipDots = new Scalar[2];
-        MatchRules = new MatchRuleSet();
+        MatchRules = new ScalarMatrix();
         ShotBlendsA = ArrayUtil.bwx<BallController.CourtCell>(2);
         ShotBlendsB = ArrayUtil.bwx<BallController.CourtCell>(2);
         ShotBlendsC = ArrayUtil.bwx<BallController.CourtCell>(2);
         ForehandBlend = new BallController.CourtCell();
         BackhandBlend = new BallController.CourtCell();
         VolleyBlend = new BallController.CourtCell();
-        ServeDuration = Tuning.cmp(25);
+        ServeDuration = Tuning.Percent(25);
     }
 
     internal class BallTrajectory {
@@ -394,7 +394,7 @@ internal partial class AiController : BoneChain {
             SpeedRatio = (bool)gained ? EndVelocity / gained : (Scalar)1;
             // A Velocity smaller than SmallStep in magnitude is set to zero, which sends the
             // solver down the quadratic or linear path in FindTimeForDistance.
-            if (MathUtil.cld(Velocity) < Tuning.cmp(SmallStep)) {
+            if (MathUtil.cld(Velocity) < Tuning.Percent(SmallStep)) {
                 Velocity = (Scalar)0;
             }
 
@@ -408,9 +408,9 @@ internal partial class AiController : BoneChain {
             Scalar reached = DistanceAt(Time);
             // Both assertions require the fitted curves to reach Dist and StartVelocity +
             // EndVelocity at Time, within one unit.
-            Assert.bxt(MathUtil.cld(Dist - reached) < Tuning.cmp(1), string.Empty);
+            Assert.bxt(MathUtil.cld(Dist - reached) < Tuning.Percent(1), string.Empty);
             Scalar endPosition = PositionAt(Time);
-            Assert.bxt(MathUtil.cld(StartVelocity + EndVelocity - endPosition) < Tuning.cmp(1), string.Empty);
+            Assert.bxt(MathUtil.cld(StartVelocity + EndVelocity - endPosition) < Tuning.Percent(1), string.Empty);
 
             // With no cubic term the depressed-cubic fields are unused. FindTimeForDistance takes
             // its non-cubic branch whenever CubicCoefficient is zero.
@@ -448,7 +448,7 @@ internal partial class AiController : BoneChain {
                 if (discriminant < 0) {
                     return (Scalar)0;
                 }
-                discriminant = MathUtil.cll(discriminant);
+                discriminant = MathUtil.Sqrt(discriminant);
                 Scalar lowRoot = (-StartVelocity - discriminant) / InitialVelocity;
                 Scalar highRoot = (-StartVelocity + discriminant) / InitialVelocity;
                 // If a non-negative root exists, the smallest one is returned. When both roots are
@@ -464,7 +464,7 @@ internal partial class AiController : BoneChain {
             Scalar shifted = CubicTerm + distance / CubicCoefficient;
             discriminant = MathUtil.clh(shifted) / 4 + MathUtil.clh(ReducedP) * ReducedP / 27;
             if (discriminant > 0) {
-                Scalar root = MathUtil.cll(discriminant);
+                Scalar root = MathUtil.Sqrt(discriminant);
                 return CubicRoot(shifted, (Scalar)1, root) + CubicRoot(shifted, (Scalar)(-1), root) + Offset;
             }
 
@@ -473,9 +473,9 @@ internal partial class AiController : BoneChain {
             Scalar radius;
             Scalar angle;
             if (ReducedP != 0) {
-                Scalar cosine = -shifted / (2 * MathUtil.cll(-MathUtil.clh(ReducedP) * ReducedP / 27));
+                Scalar cosine = -shifted / (2 * MathUtil.Sqrt(-MathUtil.clh(ReducedP) * ReducedP / 27));
                 angle = MathUtil.cls(cosine);
-                radius = MathUtil.cll(-ReducedP / 3);
+                radius = MathUtil.Sqrt(-ReducedP / 3);
             } else {
                 angle = (Scalar)1024;
                 radius = (Scalar)0;
@@ -484,11 +484,11 @@ internal partial class AiController : BoneChain {
             // failing that, the first inside the slack window, clamped into range.
             for (int branch = 2; branch >= 0; branch--) {
                 Scalar candidate = 2 * radius * MathUtil.clu((angle + 2 * branch * 2048) / 3) + Offset;
-                if (candidate >= Tuning.gwc && candidate <= Time) {
+                if (candidate >= Tuning.Zero && candidate <= Time) {
                     return candidate;
                 }
                 if (candidate >= LowerBound && candidate <= UpperBound) {
-                    return MathUtil.cle(candidate, Tuning.gwc, Time);
+                    return MathUtil.Clamp(candidate, Tuning.Zero, Time);
                 }
             }
             // If no root fits, the midpoint of the run is returned.
@@ -499,7 +499,7 @@ internal partial class AiController : BoneChain {
             Scalar value = -shifted / 2 + sign * root;
             // Taking the sign apart and raising the absolute value to a third gives a real cube
             // root of a negative value too.
-            return MathUtil.clo(value) * MathUtil.clk(MathUtil.cld(value), Tuning.gwd / 3);
+            return MathUtil.clo(value) * MathUtil.Pow(MathUtil.cld(value), Tuning.One / 3);
         }
 
         internal Scalar PositionAt(Scalar time) {
@@ -516,7 +516,7 @@ internal partial class AiController : BoneChain {
         }
 
         internal void Print(string label) {
-            UnityEngine.Debug.LogFormat("SRun '{0}' : Time = {1:f} ; Dist = {2:f} ; Acc = {3:f}\n", new object[]{label, Time.cmm(), Dist.cmm(), Acceleration.cmm()});
+            UnityEngine.Debug.LogFormat("SRun '{0}' : Time = {1:f} ; Dist = {2:f} ; Acc = {3:f}\n", new object[]{label, Time.ToFloat(), Dist.ToFloat(), Acceleration.ToFloat()});
         }
     }
 

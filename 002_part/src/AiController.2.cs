@@ -248,7 +248,7 @@ internal partial class AiController : BoneChain {
                     // with height above BaseHeight and with days played, reaching full strength at
                     // 1460 days.
                     Scalar youth = MathUtil.Lerp(Tuning.Percent(50), Tuning.Percent(100), MathUtil.Clamp((Toggles[33] - BaseHeight) / 100, Tuning.Zero, Tuning.One));
-                    headFactor = MathUtil.Lerp(Tuning.Percent(20), Tuning.Percent(-10), youth * MathUtil.Min(Tuning.One, Tuning.FromInt(Style.JuniorNbDay) / 1460));
+                    headFactor = MathUtil.Lerp(Tuning.Percent(20), Tuning.Percent(-10), youth * MathUtil.Min(Tuning.One, Tuning.cmn(Style.JuniorNbDay) / 1460));
                 }
                 if (headHeight <= 0) {
                     // Without a HeadHeight entry, the head is taken as one ninth of the model
@@ -418,7 +418,7 @@ internal partial class AiController : BoneChain {
                     UnityEngine.Debug.LogFormat("Warning: can't find DependOf Section from '{0}' in '{1}'\n", new object[]
 					{
 						sectionModel.Name,
-						dbRoot.Path
+						dbRoot.FilePath
 					});
                 }
             }

@@ -25,7 +25,7 @@ internal partial class AiController : BoneChain
 			if (i == 14) return false;
 		}
 		fht = Game.md;
-		BoundsRect Scre = new BoundsRect ();
+		FloatRect Scre = new FloatRect ();
 		// The shoe-colour clash check below applies only to players whose Index has bit 2 set, and
 		// only under these game settings.
 		bool DoubleOutfit = Game.lv && Game.kq != MatchPhase.we && (Index & 2) != 0;
@@ -51,7 +51,7 @@ internal partial class AiController : BoneChain
 				if (!fox.TryGetValue (Tex.name, out Inf)) {
 					string str2 = "Models/Textures/" + BinaryStream.dcg (Tex.name, ".ini");
 					ColorScheme Fil = new ColorScheme (str2, true);
-					if (Fil.hts.ftf != 0) {
+					if (Fil.Sections.ftf != 0) {
 						Inf = new SkinSet () {
 							Portrait = new Texture2D (Tex.width, Tex.height, TextureFormat.RGBA32, true),
 							Thumbnail = new Texture2D (Tex.width, Tex.height, TextureFormat.RGBA32, true),
@@ -98,7 +98,7 @@ internal partial class AiController : BoneChain
 			Texture2D Tex = inf.Portrait;
 			Texture2D EmpTex2 = inf.Thumbnail;
 			ColorScheme ini = inf.ColorSet;
-			ColorScheme.ConfigSection sec0 = ini.dgc ();
+			ColorScheme.ConfigSection sec0 = ini.GetFirstSection ();
 			inf.IsUnlocked = false;
 
 			// Config sections are walked as a linked list. cntSect counts them and is matched
@@ -162,7 +162,7 @@ internal partial class AiController : BoneChain
 				// its variant number or if their position falls inside the rectangle already
 				// recorded for it.
 				if (a != -1 && cntSect != a &&
-						TmpCol1.Num != a && !Scre.czb (x, y))
+						TmpCol1.Num != a && !Scre.Contains (x, y))
 					continue;
 				// Unchanged sections are skipped unless their alpha-other section changed, or a
 				// section named by DependOf changed.
@@ -352,7 +352,7 @@ internal partial class AiController : BoneChain
 
 	internal Scalar GetEnergyLimit ()
 	{
-		Scalar MaxFat = MathUtil.Max (Tuning.gwc, WheelGrip (AnimationClip2.dym));
+		Scalar MaxFat = MathUtil.Max (Tuning.Zero, WheelGrip (AnimationClip2.dym));
 		if (MaxFat >= fhp)
 			return (Scalar)1;
 		// The result averages an absolute drop and a relative drop in the limit. For example, fhp
@@ -414,11 +414,11 @@ internal partial class AiController : BoneChain
 		if ((bool)mulsp)
 		{
 			int h6 = mulsp < 0 ? -1 : 1;
-			h5 = MathUtil.clp (h5, Stats[Game.ow + h6], MathUtil.cld (mulsp));
+			h5 = MathUtil.Lerp (h5, Stats[Game.ow + h6], MathUtil.cld (mulsp));
 		}
 
 		h5 = 1 - MathUtil.Min ((Scalar)100, h5) / 100;
-		h5 = MathUtil.clk (h5, Tuning.cmp (BaseHeight)) * cnv;
+		h5 = MathUtil.Pow (h5, Tuning.Percent (BaseHeight)) * cnv;
 		for (var y = 0; y < 42; y++)
 		{
 			if (Draw2.chf[y])
@@ -432,7 +432,7 @@ internal partial class AiController : BoneChain
 		// before the match data exists.
 		if (!b)
 		{
-			Scalar h8 = MathUtil.cle (fnb * Tuning.gwe, Tuning.gwc, Tuning.cmp (DampingFactor));
+			Scalar h8 = MathUtil.Clamp (fnb * Tuning.Hundredth, Tuning.Zero, Tuning.Percent (DampingFactor));
 			Scalar h9 = h8 / 2;
 			for (var z = 0; z < 42; z++)
 			{
@@ -446,12 +446,12 @@ internal partial class AiController : BoneChain
 			ApplyRecovery ();
 		}
 
-		fhp = MathUtil.clp (Tuning.cmp (80), Tuning.cmp (HandIndex), WheelGrip (AnimationClip2.dyi));
+		fhp = MathUtil.Lerp (Tuning.Percent (80), Tuning.Percent (HandIndex), WheelGrip (AnimationClip2.dyi));
 		// Boost and Fatigue are capped after fhp changes, so they never exceed the new limits.
 		Boost = MathUtil.Min (Boost, GetEnergyLimit ());
 		Fatigue = MathUtil.Min (Fatigue, GetMaxBoost ());
 		if (!b)
-			foz.dfo ("MaxEnergyLimit", fhp.cmm (), GameUtil.Preferences);
+			foz.dfo ("MaxEnergyLimit", fhp.ToFloat (), GameUtil.Preferences);
 		if (a)
 			SimulateRun ();
 	}
@@ -486,24 +486,24 @@ internal partial class AiController : BoneChain
 
 		for (int i = 0; i < 42; i++)
 		{
-			Gains[i] = Stats[i] = Scalar.cmf (Style.Skill[i]);
+			Gains[i] = Stats[i] = Scalar.FromFloat (Style.Skill[i]);
 		}
 
-		fhq = Tuning.gwd;
+		fhq = Tuning.One;
 		fnh = false;
-		fnc = -5 * (1 + Toggles[9] * Tuning.gwe);
+		fnc = -5 * (1 + Toggles[9] * Tuning.Hundredth);
 
 		if (Style.TourNum != -1)
 		{
 			Player Dom = CGame.dom.GetPlayer (Style.TourNum);
 			ArrayUtil.bxm<short> (Style.eib, Dom.eib, 0);
 			Style.RankPerYear = Dom.RankPerYear;
-			Stats[34] = Gains[34] = Scalar.cmf (CGame.dom.vn (Dom.TourNum));
+			Stats[34] = Gains[34] = Scalar.FromFloat (CGame.dom.vn (Dom.TourNum));
 			TournamentEntry OP = CGame.dom.GetEntrant (Style.TourNum);
 			if (OP.Human)
 			{
 				CoachRoster.CoachTournament coachSlot = CGame.dom.GetCoachSlot (OP);
-				fhq = Scalar.cmf (coachSlot.GetInjuryEfficiency ());
+				fhq = Scalar.FromFloat (coachSlot.GetInjuryEfficiency ());
 				fnh = true;
 				CoachRoster Coa = CGame.dom.Coaches [OP.get_CoachNum ()];
 				if (!Coa.IsHumanCoached (Style.TourNum))
@@ -511,17 +511,17 @@ internal partial class AiController : BoneChain
 					float Pts = CGame.dom.ql (Dom, StatKind.ddx, Draw2.ValueKind.bka);
 					// Double negation: fnc drops by 5 × (25 − Pts) × 0.04. For example, Pts 20
 					// gives a further −1.
-					fnc -= -5 * Scalar.cmf ((25f - Pts) * 4f * 0.01f);
+					fnc -= -5 * Scalar.FromFloat ((25f - Pts) * 4f * 0.01f);
 				}
 			}
 		}
 		RefreshLevelPhase ();
 
-		for (int i = 0; i < 35; i++) Toggles[i] = Scalar.cmf (Style.Talent[i]);
+		for (int i = 0; i < 35; i++) Toggles[i] = Scalar.FromFloat (Style.Talent[i]);
 
 		LevelBonus = new Scalar ((int)Profile.dkr) / LargeStep;
-		Drag = Scalar.cmf (Profile.dks);
-		Mass = Scalar.cmf (Profile.PrecisionScale);
+		Drag = Scalar.FromFloat (Profile.dks);
+		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
 		ForceReload = GameUtil.Preferences.dgh (a, "NoAltAcc", false);
 
@@ -539,19 +539,19 @@ internal partial class AiController : BoneChain
 			Scalar max = new Scalar (GameUtil.Preferences.dgg ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
 			Scalar av = new Scalar (GameUtil.Preferences.dgg ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
 			// A zero max falls back to SmallStep as the spread.
-			Scalar gauss = CGameTe.RandomStep ((bool)max ? max : Tuning.cmp (SmallStep), av);
-			bzn = MathUtil.clp (bzn, 1 + gauss, blend);
+			Scalar gauss = CGameTe.RandomStep ((bool)max ? max : Tuning.Percent (SmallStep), av);
+			bzn = MathUtil.Lerp (bzn, 1 + gauss, blend);
 		}
 		else bzn = (Scalar)(-1);
 
 		Velocity2.x = Velocity2.y = (Scalar)0;
 		Heading = (Scalar)0;
 		fjt = fju = 0f;
-		MaxFatigue = Tuning.cmp (25);
+		MaxFatigue = Tuning.Percent (25);
 		// The fatigue cap starts at 25, shifts with the average of skills 19 and 21 compared to
 		// skill 34, and never drops below 1.
-		MaxFatigue = MathUtil.Max (Tuning.cmp (1), MaxFatigue + ((Stats[19] + Stats[21]) / 2 - Stats[34])
-			* Tuning.cmp (SmallStep) / 20);
+		MaxFatigue = MathUtil.Max (Tuning.Percent (1), MaxFatigue + ((Stats[19] + Stats[21]) / 2 - Stats[34])
+			* Tuning.Percent (SmallStep) / 20);
 
 		for (int i = 0; i < SmallStep; i++) Limits[i] = 0;
 		Limits[0] = 100;
@@ -576,7 +576,7 @@ internal partial class AiController : BoneChain
 	{
 		string str = string.Format ("InGame_p{0:D}", (Index + 1));
 		foz = GameUtil.Preferences.dfy (AssetLoader.cqz (str), true);
-		foz.htz = true;
+		foz.IsDeleted = true;
 		foz.dfo ("InjuryNum", -1, GameUtil.Preferences);
 		foz.dfn ("NameS", Style.btz, GameUtil.Preferences);
 		foz.dfn ("NameVS", Style.bua, GameUtil.Preferences);
@@ -585,14 +585,14 @@ internal partial class AiController : BoneChain
 		Boost = (Scalar)1;
 		Bonus2 = (Scalar)0;
 		SecondLearnScale = (Scalar)0;
-		Brake = Feminize () && Profile.Female ? Tuning.cmp (25) : Tuning.gwc;
+		Brake = Feminize () && Profile.Female ? Tuning.Percent (25) : Tuning.Zero;
 		fne = (Scalar)NoTarget;
 		fnf = ex.duy;
 		fng = false;
 		fnd = (Scalar)0;
 		fnb = fnc;
-		foz.dfo ("XpBoostBonus", fna.cmm (), GameUtil.Preferences);
-		foz.dfo ("CoachingMalusStart", fnc.cmm (), GameUtil.Preferences);
+		foz.dfo ("XpBoostBonus", fna.ToFloat (), GameUtil.Preferences);
+		foz.dfo ("CoachingMalusStart", fnc.ToFloat (), GameUtil.Preferences);
 	}
 
 	internal void CheckPartnerLevels ()
@@ -628,7 +628,7 @@ internal partial class AiController : BoneChain
 			Effects.SetPrefix (Index, null);
 		}
 		Scalar bb = bzw * fna;
-		foz.dfo ("XpBoostChoice", Mathf.Round (bb.cmm ()), GameUtil.Preferences);
+		foz.dfo ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), GameUtil.Preferences);
 		for (int i = 0; i < SmallStep; i++)
 		{
 			if (fmy[i] == null)
@@ -649,7 +649,7 @@ internal partial class AiController : BoneChain
 		}
 		if (fmz == null)
 			fmz = CGameSys.cat (foz.fx, "CoachingMalus");
-		fmz.bze (fnb.cmm ());
+		fmz.bze (fnb.ToFloat ());
 	}
 
 	internal void SaveSkillsToTour ()
@@ -659,7 +659,7 @@ internal partial class AiController : BoneChain
 		for (int i = 0; i < Draw2.che.Length; i++)
 		{
 			int j = (int)Draw2.che[i];
-			Dom.Skill[j] = Mathf.Max (0f, Stats[j].cmm ());
+			Dom.Skill[j] = Mathf.Max (0f, Stats[j].ToFloat ());
 		}
 	}
 
@@ -686,8 +686,8 @@ internal partial class AiController : BoneChain
 			}
 		}
 		GameUtil.Preferences.dgp (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
-		GameUtil.Preferences.dgo (a, "Skill_Crc", ComputeSkillChecksum ());
-		string str2 = (bzn.cmm () * PercentScale).ToString ("0.0");
+		GameUtil.Preferences.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
+		string str2 = (bzn.ToFloat () * PercentScale).ToString ("0.0");
 		GameUtil.Preferences.dgm (a, "FormOfDay", str2);
 		GameUtil.Preferences.dgm (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
 	}
@@ -712,7 +712,7 @@ internal partial class AiController : BoneChain
 				switch (i - 42)
 				{
 					case 0:
-						h0 = (uint)Mathf.RoundToInt (Toggles[33].cmm ());
+						h0 = (uint)Mathf.RoundToInt (Toggles[33].ToFloat ());
 						break;
 					case 1:
 						h0 = (byte)(Style.Style); // Style
@@ -765,22 +765,22 @@ internal partial class AiController : BoneChain
 	{
 		if (Profile.dku && (bool)Bonus2)
 		{
-			Scalar b = Bonus2 * Tuning.cmp (16);
-			b += MathUtil.Max (Tuning.gwc, Tuning.cmp (SmallStep) * (Tuning.gwg - Boost) << 1);
-			return Pace * (Tuning.gwd - MathUtil.Min (b, Tuning.gwg));
+			Scalar b = Bonus2 * Tuning.Percent (16);
+			b += MathUtil.Max (Tuning.Zero, Tuning.Percent (SmallStep) * (Tuning.gwg - Boost) << 1);
+			return Pace * (Tuning.One - MathUtil.Min (b, Tuning.gwg));
 		}
 		return Pace;
 	}
 
 	internal Scalar GetStaminaCost (Scalar a)
 	{
-		return Tuning.cmp (BaseHeight) + a * Tuning.cmp (75);
+		return Tuning.Percent (BaseHeight) + a * Tuning.Percent (75);
 	}
 
 	internal void ComputeRanges (Scalar a, out Scalar b, out Scalar c)
 	{
-		b = a * Tuning.cmp (100) + 9;
-		c = a * Tuning.cmp (120) + 9;
+		b = a * Tuning.Percent (100) + 9;
+		c = a * Tuning.Percent (120) + 9;
 		c = MathUtil.Max (new Scalar (9), c * Game.pj);
 	}
 
@@ -845,7 +845,7 @@ internal partial class AiController : BoneChain
 			Velocity2.x = Velocity2.y = (Scalar)0;
 			Timeline.BeginTransition (ActionId.Wait, false, new Scalar ());
 			HeadingBase = Heading = (Scalar)0;
-			ArcTarget.bl = (Scalar)0;
+			ArcTarget.z = (Scalar)0;
 			Cooldown = 0;
 
 			Timeline.ctx = ActionId.tz;
@@ -879,7 +879,7 @@ internal partial class AiController : BoneChain
 		}
 
 		UpdateSkillLevels (!a, false);
-		foz.dfo ("Experience", Stats[35].cmm (), GameUtil.Preferences);
+		foz.dfo ("Experience", Stats[35].ToFloat (), GameUtil.Preferences);
 		ApplyManeuver (EffectKind.cvw);
 		bsj (true);
 	}
@@ -890,18 +890,18 @@ internal partial class AiController : BoneChain
 		so = ComputeScore (id ? 1 : 0, AnimationWeights,
 			(Scalar)0, Game.qz[id ? Index ^ 1 : (Index & 1) + 1 & 1], true);
 		Scalar grip = WheelGrip (AnimationClip2.dyr);
-		bzs = Tuning.cmp (BaseHeight) - grip * Tuning.cmp (75);
-		fhm = MathUtil.clp (Tuning.gwc, Tuning.cmp (SmallStep), (grip
-			- Tuning.cmp (50)) * 2);
+		bzs = Tuning.Percent (BaseHeight) - grip * Tuning.Percent (75);
+		fhm = MathUtil.Lerp (Tuning.Zero, Tuning.Percent (SmallStep), (grip
+			- Tuning.Percent (50)) * 2);
 		LearnScale = (Scalar)0;
 		// Form below 1 raises bzl, and the effect is damped by skill 29. For example, form 0.8
 		// with skill 50 gives 0.2 × 50 / 100 × 5 = 0.5.
-		bzl = (1f - bzn.cmm ()) * 50f / (Style.Skill[29] + 50f) * 5f;
+		bzl = (1f - bzn.ToFloat ()) * 50f / (Style.Skill[29] + 50f) * 5f;
 		if (Gains[29] < Game.pl)
 		{
-			LearnScale = MathUtil.Min (SpeedRange, (Game.pl - Gains[29]) * Tuning.gwe);
+			LearnScale = MathUtil.Min (SpeedRange, (Game.pl - Gains[29]) * Tuning.Hundredth);
 			LearnScale += MinSpeed;
-			bzl += LearnScale.cmm () * PercentScale;
+			bzl += LearnScale.ToFloat () * PercentScale;
 			// The boost is halved while this side trails in oj.
 			if (Game.oj[Index & 1] < Game.oj[((Index & 1) + 1) & 1])
 				LearnScale >>= 1;

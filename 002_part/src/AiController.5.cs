@@ -19,7 +19,7 @@ internal partial class AiController : BoneChain
 			Scalar unusedRange;
 			this.ComputeRanges(range, out unusedRange, out deceleration);
 			// The player counts as stopped once speed falls to this threshold, not to zero.
-			threshold = 1 + reach * Tuning.cmp(50);
+			threshold = 1 + reach * Tuning.Percent(50);
 		}
 		else
 		{
@@ -33,10 +33,10 @@ internal partial class AiController : BoneChain
 		deceleration *= CGameTe.FallbackTimeStep;
 		int limitSteps = (timeLimit / CGameTe.FallbackTimeStep).cly();
 		FixedVector velocity = this.Velocity2;
-		Scalar speed = velocity.cda();
+		Scalar speed = velocity.Normalize();
 		// Number of steps needed to shed the speed above the threshold at the per-step
 		// deceleration.
-		int stopSteps = MathUtil.cln(MathUtil.Max(Tuning.gwc, speed - threshold) / deceleration);
+		int stopSteps = MathUtil.Floor(MathUtil.Max(Tuning.Zero, speed - threshold) / deceleration);
 		Scalar stopTime = stopSteps * CGameTe.FallbackTimeStep;
 		int steps;
 		// -1000 is the "no limit" sentinel, which is what CheckSafeStep passes when AimTimer is
@@ -60,7 +60,7 @@ internal partial class AiController : BoneChain
 		// Distance is steps * speed minus deceleration * sum, clamped so braking never moves the
 		// target backwards. With steps 3, speed 5 and deceleration 1 this gives 15 - 6 = 9 units
 		// before scaling.
-		target += velocity * MathUtil.Max(Tuning.gwc, steps * speed - deceleration * sum) * CGameTe.FallbackTimeStep * (Scalar)100;
+		target += velocity * MathUtil.Max(Tuning.Zero, steps * speed - deceleration * sum) * CGameTe.FallbackTimeStep * (Scalar)100;
 		// The speed left at the threshold still needs one more step to settle.
 		if (speed > threshold)
 		{
@@ -94,34 +94,34 @@ internal partial class AiController : BoneChain
 			}
 			break;
 		case EffectKind.cvy:
-			scale = Tuning.cmp(50);
+			scale = Tuning.Percent(50);
 			break;
 		case EffectKind.cvx:
-			scale = Tuning.cmp(75);
+			scale = Tuning.Percent(75);
 			delay = Tuning.cmr(-25);
 			break;
 		case EffectKind.cvz:
-			scale = Tuning.cmp(125);
+			scale = Tuning.Percent(125);
 			break;
 		case EffectKind.cwa:
 		{
-			scale = Tuning.cmp(50);
+			scale = Tuning.Percent(50);
 			Scalar grip = this.ComputeGrip(AnimationClip2.dxy, false);
-			Scalar bias = (grip - Tuning.cmp(50)) * 2;
+			Scalar bias = (grip - Tuning.Percent(50)) * 2;
 			// The mapping is continuous at zero: 4 / (4 + 0) and 1 - 0 both give 1. Negative bias
 			// grows the exponent and positive bias shrinks it.
-			bias = ((bias < 0) ? (Scalar)(4 / (4 + bias * Tuning.cmp(250))) : (1 - bias * Tuning.cmp(75)));
-			delay += MathUtil.clp(Tuning.cmr(-60), Tuning.cmr(0), MathUtil.clk(CGameTe.RandomFixedValue(), bias)) - Tuning.cmr(150) + grip * Tuning.cmr(30);
+			bias = ((bias < 0) ? (Scalar)(4 / (4 + bias * Tuning.Percent(250))) : (1 - bias * Tuning.Percent(75)));
+			delay += MathUtil.Lerp(Tuning.cmr(-60), Tuning.cmr(0), MathUtil.Pow(CGameTe.RandomFixedValue(), bias)) - Tuning.cmr(150) + grip * Tuning.cmr(30);
 			delay += AiController.BaseAcceleration;
 			break;
 		}
 		case EffectKind.cwb:
-			scale = Tuning.cmp(50);
+			scale = Tuning.Percent(50);
 			break;
 		}
 		this.ManeuverTimer = this.bth(AiController.ApproachSpeeds) * scale;
 		this.ManeuverTimer -= delay;
-		this.ManeuverTimer += ((1 - this.Stats[22] * Tuning.gwe) * Tuning.cmp(5) + CGameTe.FallbackTimeStep * Tuning.cmp(50)) * scale;
+		this.ManeuverTimer += ((1 - this.Stats[22] * Tuning.Hundredth) * Tuning.Percent(5) + CGameTe.FallbackTimeStep * Tuning.Percent(50)) * scale;
 		// A new maneuver cancels any braking still in progress.
 		this.BrakeTime = (Scalar)0;
 	}
@@ -158,9 +158,9 @@ internal partial class AiController : BoneChain
 		if (distance < tolerance)
 		{
 			// Close and slow means arrived (tz). Close but still fast is the cyp mode.
-			this.fnn = ((speed <= AiController.CachedSpeed * Tuning.cmp(150)) ? AiMode.tz : AiMode.cyp);
+			this.fnn = ((speed <= AiController.CachedSpeed * Tuning.Percent(150)) ? AiMode.tz : AiMode.cyp);
 		}
-		else if (this.fnn != AiMode.tz || distance >= 10 * Tuning.cmp(250))
+		else if (this.fnn != AiMode.tz || distance >= 10 * Tuning.Percent(250))
 		{
 			this.fnn = AiMode.cyo;
 			// A negative dot product means the predicted stop lies past the target as seen from
@@ -172,25 +172,25 @@ internal partial class AiController : BoneChain
 		}
 		// Minimum time between brakes during phase cyb. It is compared against GameClock scaled by
 		// 1000.
-		Scalar wait = Tuning.cmp(30);
+		Scalar wait = Tuning.Percent(30);
 		if (this.Timeline.ctu == ActionId.xn)
 		{
-			wait = ((MathUtil.cld(this.ArcTarget.y) >= 1189) ? Tuning.cmp(20) : Tuning.cmp(5));
+			wait = ((MathUtil.cld(this.ArcTarget.y) >= 1189) ? Tuning.Percent(20) : Tuning.Percent(5));
 		}
 		else if (MathUtil.cld(target.y - stop.y) > 350)
 		{
 			if (this.Timeline.ctu == ActionId.xh || this.Timeline.ctu == ActionId.xk)
 			{
-				wait = Tuning.cmp(7);
+				wait = Tuning.Percent(7);
 			}
 			else
 			{
-				wait = Tuning.cmp(15);
+				wait = Tuning.Percent(15);
 			}
 		}
 		else if (MathUtil.cld(target.y) < 600)
 		{
-			wait = Tuning.cmp(25);
+			wait = Tuning.Percent(25);
 		}
 		if (this.fnn != AiMode.tz && this.fnn != AiMode.cyp && (force || this.fkr != PhaseKind.cyb || CGameTe.GameClock - this.LastBrakeTick > wait * 1000))
 		{
@@ -209,7 +209,7 @@ internal partial class AiController : BoneChain
 				{
 					// When braking runs out, it is re-armed with a short time unless a target was
 					// found.
-					this.BrakeTime = (this.TryFindTarget() ? Tuning.gwc : Tuning.cmr(1));
+					this.BrakeTime = (this.TryFindTarget() ? Tuning.Zero : Tuning.cmr(1));
 				}
 			}
 			this.Input = target.x - stop.x;
@@ -229,7 +229,7 @@ internal partial class AiController : BoneChain
 			if ((bool)this.Input || (bool)this.Heading2)
 			{
 				// Length is half the magnitude, so the normalized input has magnitude 2, not 1.
-				Scalar length = MathUtil.cll(MathUtil.clh(this.Input) + MathUtil.clh(this.Heading2)) >> 1;
+				Scalar length = MathUtil.Sqrt(MathUtil.clh(this.Input) + MathUtil.clh(this.Heading2)) >> 1;
 				this.Input /= length;
 				this.Heading2 /= length;
 			}
@@ -250,7 +250,7 @@ internal partial class AiController : BoneChain
 		// Not currently in the cyd state.
 		if ((this.flh & StateFlags.cye) == StateFlags.tz)
 		{
-			if (this.CheckSafeStep(new FixedVector(this.ArcTarget.x, this.ArcTarget.y, Tuning.gwc), false))
+			if (this.CheckSafeStep(new FixedVector(this.ArcTarget.x, this.ArcTarget.y, Tuning.Zero), false))
 			{
 				if ((this.flh & StateFlags.cyd) != StateFlags.tz)
 				{
@@ -261,15 +261,15 @@ internal partial class AiController : BoneChain
 					movement = ActionKind2.cyi;
 				}
 			}
-			else if (Mathf.Abs((int)this.PosY) > 1114 && this.fnn != AiMode.cyq && !AiController.Game.Flags2[this.Index + 1 & 1] && (MathUtil.cld(this.PosX) < CourtScene.BaseDelay * Tuning.cmp(75) || (this.Velocity2.ccy() > this.Pace >> 1 && MathUtil.clg(this.PosX, this.Velocity2.x))))
+			else if (Mathf.Abs((int)this.PosY) > 1114 && this.fnn != AiMode.cyq && !AiController.Game.Flags2[this.Index + 1 & 1] && (MathUtil.cld(this.PosX) < CourtScene.BaseDelay * Tuning.Percent(75) || (this.Velocity2.ccy() > this.Pace >> 1 && MathUtil.clg(this.PosX, this.Velocity2.x))))
 			{
-				if (this.Direction * ball.Side < Tuning.gwc)
+				if (this.Direction * ball.Side < Tuning.Zero)
 				{
 					// Index + 1 & 1 parses as (Index + 1) & 1, which selects a player on the other
 					// team.
 					AiController opponent = AiController.Game.Players[this.Index + 1 & 1];
-					Scalar reactionTime = Tuning.cmp(20);
-					reactionTime += (Tuning.cmp(65) - AiController.Game.BottomFrame) * Tuning.cmp(25) + (Tuning.cmp(50) - AiController.Game.CounterBalance) * Tuning.cmp(50);
+					Scalar reactionTime = Tuning.Percent(20);
+					reactionTime += (Tuning.Percent(65) - AiController.Game.BottomFrame) * Tuning.Percent(25) + (Tuning.Percent(50) - AiController.Game.CounterBalance) * Tuning.Percent(50);
 					// If the opponent will strike before this player could react, the player
 					// freezes instead of moving.
 					if (opponent.AimTimer != -1000 && opponent.AimTimer * CGameTe.FallbackTimeStep < reactionTime)
@@ -284,7 +284,7 @@ internal partial class AiController : BoneChain
 				}
 			}
 		}
-		else if (AiController.Game.Flags2[this.Index & 1] && this.Velocity2.ccy() <= Tuning.cmp(90) && this.fkr != PhaseKind.cyb && (ball.Y * this.Direction > this.PosY * this.Direction + 150 || this.Direction * ball.Side < Tuning.gwc))
+		else if (AiController.Game.Flags2[this.Index & 1] && this.Velocity2.ccy() <= Tuning.Percent(90) && this.fkr != PhaseKind.cyb && (ball.Y * this.Direction > this.PosY * this.Direction + 150 || this.Direction * ball.Side < Tuning.Zero))
 		{
 			// Index ^ 2 is the partner on the same team.
 			AiController partner = AiController.Game.Players[this.Index ^ 2];
@@ -292,19 +292,19 @@ internal partial class AiController : BoneChain
 			this.btj(out guess, false);
 			// Covers the half of the court opposite the partner's aim. If the partner is already
 			// on the guessed side, the offset is halved.
-			this.ArcTarget.x = (Scalar)((partner.ArcTarget.x < Tuning.gwc) ? 256 : -256);
-			if (guess.x * partner.PosX >= Tuning.gwc)
+			this.ArcTarget.x = (Scalar)((partner.ArcTarget.x < Tuning.Zero) ? 256 : -256);
+			if (guess.x * partner.PosX >= Tuning.Zero)
 			{
 				this.ArcTarget.x >>= 1;
 			}
 			this.flh &= ~StateFlags.cyd;
-			if (this.Direction * ball.Side < Tuning.gwc)
+			if (this.Direction * ball.Side < Tuning.Zero)
 			{
 				this.flh |= StateFlags.cyd;
 			}
 			else
 			{
-				if (guess.x * partner.PosX < Tuning.gwc)
+				if (guess.x * partner.PosX < Tuning.Zero)
 				{
 					this.ArcTarget.x = this.PosX;
 					this.ArcTarget.y = this.PosY;
@@ -313,7 +313,7 @@ internal partial class AiController : BoneChain
 			}
 		}
 		this.ComputeMovement(movement, movement == ActionKind2.cyi, false);
-		if (ball.Side * this.Direction < Tuning.gwc)
+		if (ball.Side * this.Direction < Tuning.Zero)
 		{
 			if ((this.flh & StateFlags.cyd) == StateFlags.tz)
 			{
@@ -325,7 +325,7 @@ internal partial class AiController : BoneChain
 			else if (this.foq == ActionKind.cup && ball.HitSide == 0)
 			{
 				Scalar baseline = (Scalar)989;
-				if (MathUtil.cld(this.ArcTarget.y) > baseline && ball.BounceState > 0 && ball.PreviousVelocity.bl < Tuning.gwc)
+				if (MathUtil.cld(this.ArcTarget.y) > baseline && ball.BounceState > 0 && ball.PreviousVelocity.z < Tuning.Zero)
 				{
 					int index;
 					// Checks both opponents (Index ^ 1 and Index ^ 1 + 2). The loop ends with
@@ -352,11 +352,11 @@ internal partial class AiController : BoneChain
 			this.ManeuverTimer -= CGameTe.FallbackTimeStep;
 			// A fraction of a step left on the timer fires now with probability 1 - timer / step.
 			// This keeps average timing exact.
-			if (this.ManeuverTimer > Tuning.gwc && this.ManeuverTimer < CGameTe.FallbackTimeStep && CGameTe.RandomFixedValue() > this.ManeuverTimer / CGameTe.FallbackTimeStep)
+			if (this.ManeuverTimer > Tuning.Zero && this.ManeuverTimer < CGameTe.FallbackTimeStep && CGameTe.RandomFixedValue() > this.ManeuverTimer / CGameTe.FallbackTimeStep)
 			{
-				this.ManeuverTimer = Tuning.gwc;
+				this.ManeuverTimer = Tuning.Zero;
 			}
-			if (this.ManeuverTimer <= Tuning.gwc)
+			if (this.ManeuverTimer <= Tuning.Zero)
 			{
 				if (MathUtil.cld(this.PosY) > 640)
 				{
@@ -369,33 +369,33 @@ internal partial class AiController : BoneChain
 				this.PreviousPos = this.ArcTarget;
 				if (this.TryFindTarget() && (this.flh & StateFlags.cyd) == StateFlags.tz)
 				{
-					this.ActionTimer = Tuning.gwc;
+					this.ActionTimer = Tuning.Zero;
 					this.flh |= StateFlags.cyd;
 					// Players with low LastScore deep in the court pick a fresh target, sometimes
 					// shifted toward the ball.
-					Scalar scoreLimit = MathUtil.clp(Tuning.cmp(-15), Tuning.gwc, 2 * (1 - this.Limits[0] * Tuning.gwe));
+					Scalar scoreLimit = MathUtil.Lerp(Tuning.Percent(-15), Tuning.Zero, 2 * (1 - this.Limits[0] * Tuning.Hundredth));
 					if (this.LastScore < scoreLimit && MathUtil.cld(this.PosY) > 939 && MathUtil.cld(this.ArcTarget.y) > 939)
 					{
 						this.bsz();
 						this.btj(out this.ArcTarget, true);
-						if (CGameTe.RandomFixedValue() < Tuning.cmp(75))
+						if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
 						{
 							Scalar shift = AiController.Game.Ball.Anchor4.x - this.ArcTarget.x;
 							// The shift toward the ball covers only the part beyond 100 of
 							// distance, clamped to 125, times a random factor. Shifts under 40 are
 							// dropped.
-							shift = MathUtil.clo(shift) * MathUtil.cle(MathUtil.cld(shift) - 100, Tuning.gwc, (Scalar)125) * CGameTe.RandomFixedValue();
+							shift = MathUtil.clo(shift) * MathUtil.Clamp(MathUtil.cld(shift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
 							if (MathUtil.cld(shift) >= 40)
 							{
 								this.ArcTarget.x += shift;
 							}
 						}
 					}
-					if (this.ArcTarget.bl < this.AdjustC)
+					if (this.ArcTarget.z < this.AdjustC)
 					{
-						Scalar skill = (this.Stats[27] + this.Stats[31] + this.Stats[32] + this.Stats[22]) / 4 * Tuning.gwe * Tuning.cmp(100);
-						this.BrakeTime = 1 / (Tuning.cmp(225) + skill);
-						this.BrakeTime *= MathUtil.clp(Tuning.gwd, Tuning.cmp(70), MathUtil.Max(Tuning.gwc, MathUtil.cld(ball.SpinVector.x) - 35) / 55);
+						Scalar skill = (this.Stats[27] + this.Stats[31] + this.Stats[32] + this.Stats[22]) / 4 * Tuning.Hundredth * Tuning.Percent(100);
+						this.BrakeTime = 1 / (Tuning.Percent(225) + skill);
+						this.BrakeTime *= MathUtil.Lerp(Tuning.One, Tuning.Percent(70), MathUtil.Max(Tuning.Zero, MathUtil.cld(ball.SpinVector.x) - 35) / 55);
 						// Both depths are clamped to 1189, so dividing their sum by 2378 (2 *
 						// 1189) gives a factor no greater than 1.
 						this.BrakeTime *= (MathUtil.Min(Tuning.cmn(1189), MathUtil.cld(ball.LastBouncePoint.y)) + MathUtil.Min(Tuning.cmn(1189), MathUtil.cld(this.PosY))) / 2378;
@@ -403,7 +403,7 @@ internal partial class AiController : BoneChain
 						if (this.AimTimer != -1000)
 						{
 							// Braking must end before 80% of the remaining aim time.
-							this.BrakeTime = MathUtil.Min(this.BrakeTime, this.AimTimer * CGameTe.FallbackTimeStep * Tuning.cmp(80));
+							this.BrakeTime = MathUtil.Min(this.BrakeTime, this.AimTimer * CGameTe.FallbackTimeStep * Tuning.Percent(80));
 						}
 					}
 					this.fnn = AiMode.cyo;
@@ -413,7 +413,7 @@ internal partial class AiController : BoneChain
 		}
 		// The cyf flag makes the out-call evaluation happen once. It requires the ball in the air,
 		// heading to this side, and no less than 4 in Game.no.
-		if ((this.flh & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.gwc && ball.Side * this.Direction > Tuning.gwc && AiController.Game.no >= 4)
+		if ((this.flh & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.Zero && ball.Side * this.Direction > Tuning.Zero && AiController.Game.no >= 4)
 		{
 			this.flh |= StateFlags.cyf;
 			Scalar margin;
@@ -432,15 +432,15 @@ internal partial class AiController : BoneChain
 			Scalar bias;
 			if (this.PosY * this.Direction > ball.Anchor4.y * this.Direction)
 			{
-				bias = AiController.BoostTable[(int)this.Style.Style] * Tuning.cmp(50) - 2;
+				bias = AiController.BoostTable[(int)this.Style.Style] * Tuning.Percent(50) - 2;
 			}
 			else
 			{
-				bias = AiController.ShotStaminaCosts[(int)this.Style.Style] * Tuning.cmp(75);
+				bias = AiController.ShotStaminaCosts[(int)this.Style.Style] * Tuning.Percent(75);
 			}
 			// The style bias is added on whichever side of the line the ball is, moving the value
 			// further from the line.
-			if (sideOut > Tuning.gwc)
+			if (sideOut > Tuning.Zero)
 			{
 				sideOut += bias;
 			}
@@ -448,7 +448,7 @@ internal partial class AiController : BoneChain
 			{
 				sideOut -= bias;
 			}
-			if (longOut > Tuning.gwc)
+			if (longOut > Tuning.Zero)
 			{
 				longOut += bias;
 			}
@@ -458,7 +458,7 @@ internal partial class AiController : BoneChain
 			}
 			// The chance grows with the distance past each line. A ball inside by 12 or more is
 			// never called out.
-			if ((sideOut > -12 && CGameTe.RandomFixedValue() < Tuning.cmp(50) + sideOut * Tuning.cmp(4)) || (longOut > -12 && CGameTe.RandomFixedValue() < Tuning.cmp(50) + longOut * Tuning.cmp(2)))
+			if ((sideOut > -12 && CGameTe.RandomFixedValue() < Tuning.Percent(50) + sideOut * Tuning.Percent(4)) || (longOut > -12 && CGameTe.RandomFixedValue() < Tuning.Percent(50) + longOut * Tuning.Percent(2)))
 			{
 				AiController.Game.Ball.HitSide = 1;
 				this.IsCharging = true;
@@ -467,10 +467,10 @@ internal partial class AiController : BoneChain
 					this.bsz();
 					this.ArcTarget.x = this.PosX;
 					this.ArcTarget.y = this.PosY;
-					if (CGameTe.RandomFixedValue() < Tuning.cmp(75))
+					if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
 					{
 						Scalar drift = AiController.Game.Ball.Anchor4.x - this.ArcTarget.x;
-						drift = MathUtil.clo(drift) * MathUtil.cle(MathUtil.cld(drift) - 100, Tuning.gwc, (Scalar)125) * CGameTe.RandomFixedValue();
+						drift = MathUtil.clo(drift) * MathUtil.Clamp(MathUtil.cld(drift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
 						if (MathUtil.cld(drift) >= 40)
 						{
 							this.ArcTarget.x += drift;
@@ -496,9 +496,9 @@ internal partial class AiController : BoneChain
 		int stageIndex;
 		FixedVector toOrigin = origin - this.Anchor5;
 		FixedVector direction = target - this.Anchor5;
-		direction.bl = (Scalar)0;
+		direction.z = (Scalar)0;
 		arrivalSpeed = (Scalar)0;
-		Scalar distance = direction.cda();
+		Scalar distance = direction.Normalize();
 		Scalar projection = toOrigin * direction;
 		FixedVector projected = direction * projection;
 		Scalar elapsed = (Scalar)0;
@@ -509,25 +509,25 @@ internal partial class AiController : BoneChain
 		Scalar minSpeed = this.GetStaminaCost(reach);
 		if (this.Profile.UseTiredness)
 		{
-			timeScale += Tuning.cmp(10) * (this.Bonus2 - this.LeanTarget);
+			timeScale += Tuning.Percent(10) * (this.Bonus2 - this.LeanTarget);
 		}
 		// If origin is behind the anchor along the path, time is added to cover the offset at the
 		// segment's acceleration.
 		if (projection <= 0)
 		{
 			direction = target - origin;
-			direction.bl = (Scalar)0;
+			direction.z = (Scalar)0;
 			Scalar offset = projected.ccy();
-			elapsed = MathUtil.cll(2 * offset / (100 * this.CurrentSegment.Acceleration)) * timeScale;
-			distance = direction.cda();
+			elapsed = MathUtil.Sqrt(2 * offset / (100 * this.CurrentSegment.Acceleration)) * timeScale;
+			distance = direction.Normalize();
 		}
 		else
 		{
 			Scalar lateralSpeed = (direction * (this.Velocity2 * direction)).ccy();
 			FixedVector lateral = toOrigin - projected;
 			direction = target - (this.Anchor5 + lateral);
-			direction.bl = (Scalar)0;
-			distance = direction.cda();
+			direction.z = (Scalar)0;
+			distance = direction.Normalize();
 			Scalar skipped = (Scalar)0;
 			// Stages whose end speed is already exceeded are treated as passed. Their time is
 			// subtracted and their distance added back.
@@ -549,7 +549,7 @@ internal partial class AiController : BoneChain
 				// last stage (6) may have no real root.
 				Scalar discriminant = MathUtil.clh(current.InitialVelocity) + 2 * current.Velocity * lateralSpeed;
 				Assert.bxt(discriminant > 0 || stageIndex == 6, string.Empty);
-				Scalar partTime = (-current.InitialVelocity + MathUtil.cll(MathUtil.Max(Tuning.gwc, discriminant))) / current.Velocity;
+				Scalar partTime = (-current.InitialVelocity + MathUtil.Sqrt(MathUtil.Max(Tuning.Zero, discriminant))) / current.Velocity;
 				Assert.bxt((partTime >= 0 && partTime <= current.Time) || stageIndex == 6, string.Empty);
 				skipped += partTime;
 				distance += current.DistanceAt(partTime);
@@ -570,14 +570,14 @@ internal partial class AiController : BoneChain
 		{
 			int angle = 1024 * (1 + this.Direction.Sign) + (int)this.Heading;
 			Scalar headingX = -Tuning.Sin(angle);
-			Scalar headingY = Tuning.cmo(angle);
+			Scalar headingY = Tuning.Cos(angle);
 			Scalar misalignment = 1 - (headingX * direction.x + headingY * direction.y);
 			Scalar turnWeight = MathUtil.Min(1 - alongSpeed / turnLimit, distance / 250);
 			Scalar curve = MathUtil.clh(misalignment) * misalignment;
 			speedLoss = curve * turnWeight * minSpeed;
 			curve *= misalignment;
 			curve = (curve - 1) / 15;
-			turnPenalty = Tuning.cmp(15) * curve * turnWeight;
+			turnPenalty = Tuning.Percent(15) * curve * turnWeight;
 			elapsed += turnPenalty;
 		}
 		bool found = false;
@@ -645,7 +645,7 @@ internal partial class AiController : BoneChain
 					{
 						Scalar lowTime = stepTime;
 						Scalar highTime = budget - elapsed;
-						Scalar gap = Tuning.gwc;
+						Scalar gap = Tuning.Zero;
 						AiController.BallTrajectory nextStage = (stageIndex < 6) ? this.Sections[stageIndex + 1] : null;
 						bool search = true;
 						// If the budget reaches into the next stage, the player arrives there
@@ -678,7 +678,7 @@ internal partial class AiController : BoneChain
 									distance = distanceBefore - stage.DistanceAt(stepTime);
 									arrivalSpeed = stage.PositionAt(stepTime);
 								}
-								Scalar remainingTime = MathUtil.Max(Tuning.gwc, budget - (elapsed + stepTime * timeScale));
+								Scalar remainingTime = MathUtil.Max(Tuning.Zero, budget - (elapsed + stepTime * timeScale));
 								// The gap is distance left minus the distance covered decelerating
 								// at 7 over the remaining budget.
 								gap = distance - 100 * (arrivalSpeed * remainingTime - 7 * MathUtil.clh(remainingTime) / 2);
@@ -726,7 +726,7 @@ internal partial class AiController : BoneChain
 								stepTime = (lowBound + highBound) >> 1;
 								distance = distanceBefore + 10 - stage.DistanceAt(stepTime);
 								arrivalSpeed = stage.PositionAt(stepTime);
-								Scalar mismatch = 100 * MathUtil.clh(MathUtil.Max(Tuning.gwc, arrivalSpeed - 1)) / (2 * deceleration) - distance;
+								Scalar mismatch = 100 * MathUtil.clh(MathUtil.Max(Tuning.Zero, arrivalSpeed - 1)) / (2 * deceleration) - distance;
 								if (mismatch > 5)
 								{
 									highBound = stepTime;
@@ -747,10 +747,10 @@ internal partial class AiController : BoneChain
 							{
 								Scalar probeTime = stepTime + adjustedLead;
 								arrivalSpeed = stage.PositionAt(probeTime);
-								if (arrivalSpeed > 1 && elapsed < Tuning.cmp(-4))
+								if (arrivalSpeed > 1 && elapsed < Tuning.Percent(-4))
 								{
 									stepTime += decelTime;
-									stepTime += (decelTime - elapsed) * Tuning.cmp(50);
+									stepTime += (decelTime - elapsed) * Tuning.Percent(50);
 								}
 								else
 								{
@@ -766,7 +766,7 @@ internal partial class AiController : BoneChain
 							{
 								// Arriving slower than the minimum speed shortens the estimate, by
 								// at most 10% or half the budget.
-								stepTime -= MathUtil.Min(budget / 2, Tuning.cmp(10)) * (1 - MathUtil.cld(arrivalSpeed - minSpeed / 2) / (minSpeed / 2));
+								stepTime -= MathUtil.Min(budget / 2, Tuning.Percent(10)) * (1 - MathUtil.cld(arrivalSpeed - minSpeed / 2) / (minSpeed / 2));
 							}
 						}
 						else
@@ -815,7 +815,7 @@ internal partial class AiController : BoneChain
 				{
 					if (arrivalSpeed > 1)
 					{
-						elapsed -= timeScale * Tuning.cmp(10);
+						elapsed -= timeScale * Tuning.Percent(10);
 					}
 					arrivalSpeed = (Scalar)0;
 				}
@@ -845,11 +845,11 @@ internal partial class AiController : BoneChain
 			}
 		}
 		Scalar sideDrift = (this.Velocity2 - alongVelocity).ccy();
-		Scalar correction = MathUtil.Max(Tuning.gwc, (sideDrift - 1) / (2 * deceleration));
+		Scalar correction = MathUtil.Max(Tuning.Zero, (sideDrift - 1) / (2 * deceleration));
 		// Sideways velocity must be cancelled first. Elapsed time is at least three times that
 		// correction.
 		elapsed = MathUtil.Max(elapsed, correction * 3);
-		arrivalSpeed = MathUtil.Max(Tuning.gwc, arrivalSpeed - speedLoss);
+		arrivalSpeed = MathUtil.Max(Tuning.Zero, arrivalSpeed - speedLoss);
 		return budget - elapsed;
 	}
 
@@ -877,7 +877,7 @@ internal partial class AiController : BoneChain
 			FixedVector pos = ball.GetTrajectoryPoint(i, false).Pos;
 			if (early)
 			{
-				if (firstLow == -1 && pos.bl <= this.AdjustC)
+				if (firstLow == -1 && pos.z <= this.AdjustC)
 				{
 					firstLow = i;
 				}
@@ -889,12 +889,12 @@ internal partial class AiController : BoneChain
 					}
 					return i;
 				}
-				else if (pos.bl <= limit)
+				else if (pos.z <= limit)
 				{
 					return i;
 				}
 			}
-			else if (pos.bl <= limit)
+			else if (pos.z <= limit)
 			{
 				return i;
 			}
@@ -920,34 +920,34 @@ internal partial class AiController : BoneChain
 		bool incoming = ball.BounceState != 0 || (ball.BounceSteps[0] != -1 && MathUtil.cld(this.PosY) > MathUtil.cld(ball.Anchor4.y));
 		if (!retry)
 		{
-			if (incoming && (this.LastScore > Tuning.cmp(25) || MathUtil.cld(this.Cursor.Pos.y) < 700))
+			if (incoming && (this.LastScore > Tuning.Percent(25) || MathUtil.cld(this.Cursor.Pos.y) < 700))
 			{
 				Scalar ballSpeed = this.Cursor.Speed.ccy() * CourtScene.NetFrameA;
-				Scalar netGap = MathUtil.Max(Tuning.gwc, 1189 - MathUtil.cld(this.Cursor.Pos.y));
-				Scalar advantage = (this.Stats[12] - opponent.Stats[19] * Tuning.cmp(75) - opponent.Stats[21] * Tuning.cmp(25)) * Tuning.cmr(1);
-				Scalar rally = MathUtil.cle(new Scalar(ball.TouchCount) / 2 - 5, Tuning.gwc, (Scalar)10) / 10;
-				Scalar odds = 1 + ballSpeed / 5 + 4 * MathUtil.Max(Tuning.gwc, 1689 - MathUtil.cld(opponentTarget.y)) / 250 + 1 * advantage;
-				Scalar bias = this.Limits[8] * Tuning.gwe;
-				advantage += MathUtil.clq(Tuning.gwc, -Tuning.cmp(10), Tuning.cmp(10), bias * MathUtil.cld(bias));
-				odds *= MathUtil.clq(Tuning.gwd, (Scalar)10, Tuning.cmp(10), bias * MathUtil.cld(bias));
+				Scalar netGap = MathUtil.Max(Tuning.Zero, 1189 - MathUtil.cld(this.Cursor.Pos.y));
+				Scalar advantage = (this.Stats[12] - opponent.Stats[19] * Tuning.Percent(75) - opponent.Stats[21] * Tuning.Percent(25)) * Tuning.cmr(1);
+				Scalar rally = MathUtil.Clamp(new Scalar(ball.TouchCount) / 2 - 5, Tuning.Zero, (Scalar)10) / 10;
+				Scalar odds = 1 + ballSpeed / 5 + 4 * MathUtil.Max(Tuning.Zero, 1689 - MathUtil.cld(opponentTarget.y)) / 250 + 1 * advantage;
+				Scalar bias = this.Limits[8] * Tuning.Hundredth;
+				advantage += MathUtil.clq(Tuning.Zero, -Tuning.Percent(10), Tuning.Percent(10), bias * MathUtil.cld(bias));
+				odds *= MathUtil.clq(Tuning.One, (Scalar)10, Tuning.Percent(10), bias * MathUtil.cld(bias));
 				// A drop or net shot is chosen when the opponent is deep enough, the ball is slow,
 				// and a random roll against the odds succeeds.
-				if (this.ArcTarget.bl <= upper && MathUtil.cld(opponent.PosY + opponent.Velocity2.y * MathUtil.cld(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.cmp(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.gwe && CGameTe.RandomFixedValue() * odds < 1)
+				if (this.ArcTarget.z <= upper && MathUtil.cld(opponent.PosY + opponent.Velocity2.y * MathUtil.cld(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)
 				{
 					this.fop = ActionKind.cup;
 					return (this.bpg(this.fic) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 				}
 			}
-			if (this.LastScore > Tuning.cmp(-5) + Tuning.cmp(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.bpg(this.fic) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.cmp(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.bl <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.cmp(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.gwc, this.ArcTarget.bl - this.AdjustC * Tuning.cmp(50)) / (this.AdjustC >> 1))
+			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.bpg(this.fic) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
 			{
 				Scalar offset = MathUtil.cld(this.ArcTarget.x) - 50;
-				offset *= this.Stats[17] * Tuning.gwe * Tuning.cmp(50) * (1 + level / 7);
-				this.BaseLeftCode = MathUtil.clk(CGameTe.RandomFixedValue(), this.Reserve) * (laneWidth - offset) + offset;
-				if (this.ArcTarget.x < Tuning.gwc)
+				offset *= this.Stats[17] * Tuning.Hundredth * Tuning.Percent(50) * (1 + level / 7);
+				this.BaseLeftCode = MathUtil.Pow(CGameTe.RandomFixedValue(), this.Reserve) * (laneWidth - offset) + offset;
+				if (this.ArcTarget.x < Tuning.Zero)
 				{
 					this.BaseLeftCode *= -1;
 				}
-				if (CGameTe.RandomFixedValue() < Tuning.cmp(30))
+				if (CGameTe.RandomFixedValue() < Tuning.Percent(30))
 				{
 					this.BaseLeftCode *= -1;
 				}
@@ -964,7 +964,7 @@ internal partial class AiController : BoneChain
 			return this.fic;
 		}
 		Scalar power = -this.Stats[3];
-		power *= ((bool)this.Toggles[31] ? Tuning.cmp(90) : Tuning.cmr(975));
+		power *= ((bool)this.Toggles[31] ? Tuning.Percent(90) : Tuning.cmr(975));
 		power += this.Stats[0];
 		bool backhand = false;
 		if (this.Limits[7] < 0)
@@ -976,47 +976,47 @@ internal partial class AiController : BoneChain
 		Scalar aimX = this.ArcTarget.x;
 		aimX += this.bsc(this.fic).x * this.Direction;
 		aimX -= this.bsc(fallback).x * this.Direction;
-		Scalar reachDistance = MathUtil.cll(MathUtil.clh(aimX - this.PosX) + MathUtil.clh(this.ArcTarget.y - this.PosY));
+		Scalar reachDistance = MathUtil.Sqrt(MathUtil.clh(aimX - this.PosX) + MathUtil.clh(this.ArcTarget.y - this.PosY));
 		// Power is clamped between 250 and the magnitude of Limits[7]. A negative Limits[7] means
 		// the backhand.
-		power = MathUtil.clp(power, (Scalar)250, Mathf.Abs(this.Limits[7]) * Tuning.gwe);
-		if (incoming && this.Profile.Level < 5 && this.bpg(this.fic) == SurfaceKind.wi && power >= 5 && this.ArcTarget.bl <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.cmp(110) - MathUtil.Min(Tuning.cmp(25), power * Tuning.gwe) - reach * Tuning.cmp(10) - Tuning.cmp(40) * MathUtil.Max(Tuning.gwc, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.cmp(15) * (Tuning.cmp(150) - this.Stats[32] * Tuning.gwe))
+		power = MathUtil.Lerp(power, (Scalar)250, Mathf.Abs(this.Limits[7]) * Tuning.Hundredth);
+		if (incoming && this.Profile.Level < 5 && this.bpg(this.fic) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
 		{
 			Scalar chance = this.btd() + 150 - level * 10;
 			Scalar depth = (MathUtil.cld(this.PosY) - 1189) / 611;
-			chance -= 100 * (depth - Tuning.cmp(10));
+			chance -= 100 * (depth - Tuning.Percent(10));
 			if (this.Profile.UseTiredness)
 			{
 				if ((bool)this.Bonus2)
 				{
-					chance /= 1 + Tuning.cmp(25) * this.Bonus2;
+					chance /= 1 + Tuning.Percent(25) * this.Bonus2;
 				}
 				if (this.Boost < AiController.DefaultFatigue)
 				{
 					Scalar fatigue = (AiController.DefaultFatigue - this.Boost) / AiController.DefaultFatigue;
-					chance /= 1 + Tuning.cmp(50) * fatigue;
+					chance /= 1 + Tuning.Percent(50) * fatigue;
 				}
 			}
 			else if (this.Countdown < 1)
 			{
-				chance /= 1 + Tuning.cmp(25) * (1 - this.Countdown);
+				chance /= 1 + Tuning.Percent(25) * (1 - this.Countdown);
 			}
 			// The special-shot chance falls with level, court depth and fatigue. It is rolled
 			// against 300.
 			if (CGameTe.RandomIntBelow(300) < chance)
 			{
 				this.BaseLeftCode = CGameTe.RandomFixedValue();
-				if (this.BaseLeftCode >= Tuning.cmp(50))
+				if (this.BaseLeftCode >= Tuning.Percent(50))
 				{
-					this.BaseLeftCode = MathUtil.clk(this.BaseLeftCode, this.Reserve);
+					this.BaseLeftCode = MathUtil.Pow(this.BaseLeftCode, this.Reserve);
 				}
 				else
 				{
-					this.BaseLeftCode = -MathUtil.clk(this.BaseLeftCode + Tuning.cmp(50), this.Reserve);
+					this.BaseLeftCode = -MathUtil.Pow(this.BaseLeftCode + Tuning.Percent(50), this.Reserve);
 				}
 				this.BaseLeftCode *= laneWidth * this.Direction;
 				this.Dashing = true;
-				if (aimX * this.BaseLeftCode < Tuning.gwc && MathUtil.cld(opponentTarget.y) >= 1289 && this.ArcTarget.bl >= 95 * this.Unit && CGameTe.RandomFixedValue() < Tuning.cmp(30))
+				if (aimX * this.BaseLeftCode < Tuning.Zero && MathUtil.cld(opponentTarget.y) >= 1289 && this.ArcTarget.z >= 95 * this.Unit && CGameTe.RandomFixedValue() < Tuning.Percent(30))
 				{
 					this.fop = ActionKind.cum;
 				}

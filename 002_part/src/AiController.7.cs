@@ -12,29 +12,29 @@ internal partial class AiController : BoneChain {
         Scalar height = Profile.Level + LevelBonus;
         if (a.Timing == 1) {
             Scalar speedAdjust = ComputeGrip(AnimationClip2.dxy, false);
-            a.Precision *= Tuning.cmp(70) + Tuning.cmp(35) * speedAdjust;
-            a.Height -= Tuning.cmp(DampingFactor) * (1 - speedAdjust);
-        } else if (MathUtil.cld(a.Velocity.bl) < Tuning.cmp(SmallStep)) {
+            a.Precision *= Tuning.Percent(70) + Tuning.Percent(35) * speedAdjust;
+            a.Height -= Tuning.Percent(DampingFactor) * (1 - speedAdjust);
+        } else if (MathUtil.cld(a.Velocity.z) < Tuning.Percent(SmallStep)) {
             Scalar ch = MathUtil.cld(MathUtil.cld(a.Pos.y) - 1114);
             if (ch < 125) {
-                Scalar precisionMove = MathUtil.Min(Tuning.gwd, 1 - ch / 125 << 1);
-                a.Precision += Tuning.cmp(DampingFactor) * precisionMove;
+                Scalar precisionMove = MathUtil.Min(Tuning.One, 1 - ch / 125 << 1);
+                a.Precision += Tuning.Percent(DampingFactor) * precisionMove;
             }
         }
         ShotSettings dummy = a;
         dummy.Wind = dummy.Stamina = (Scalar)0;
         // cj is a random value spread symmetrically around zero from a random fixed value centred
-        // on Tuning.cmp(50), then limited to Reserve with its sign kept, so aim can go either
+        // on Tuning.Percent(50), then limited to Reserve with its sign kept, so aim can go either
         // side.
-        Scalar cj = (CGameTe.RandomFixedValue() - Tuning.cmp(50)) * 2;
+        Scalar cj = (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 2;
         if (cj < 0) {
-            a.Confidence = -MathUtil.clk(-cj, Reserve);
+            a.Confidence = -MathUtil.Pow(-cj, Reserve);
         } else {
-            a.Confidence = MathUtil.clk(cj, Reserve);
+            a.Confidence = MathUtil.Pow(cj, Reserve);
         }
-        defWid += HandIndex - 40 * MathUtil.Min(Tuning.gwd, a.Accuracy + a.Precision * Tuning.cmp(50));
+        defWid += HandIndex - 40 * MathUtil.Min(Tuning.One, a.Accuracy + a.Precision * Tuning.Percent(50));
         if (Limits[5] < 0) {
-            defWid += Limits[5] * Tuning.cmp(50);
+            defWid += Limits[5] * Tuning.Percent(50);
         }
         a.Confidence *= defWid;
         AiController d = Game.Players[a.Spin];
@@ -46,7 +46,7 @@ internal partial class AiController : BoneChain {
         bool avoid = false;
         // j is the fraction of the way from the ball target to the far baseline at which the
         // opponent stands, and l is the aim line's lateral position at that depth.
-        Scalar j = (landDown.y - a.Target.y) / (-1829 * Tuning.cmp(50) * Direction - a.Target.y);
+        Scalar j = (landDown.y - a.Target.y) / (-1829 * Tuning.Percent(50) * Direction - a.Target.y);
         Scalar l = (a.Confidence - a.Target.x) * j + a.Target.x;
         // A preset action skips the choice tree and the position threshold, so the retry loop
         // accepts its first simulation.
@@ -56,9 +56,9 @@ internal partial class AiController : BoneChain {
             if ((bool)BaseLeftCode) a.Confidence = BaseLeftCode;
         } else {
             bool m = true;
-            Scalar n = (a.Power + a.Accuracy + MathUtil.Max(Tuning.cmp(BaseHeight), MathUtil.cll(a.Precision))) * 33;
-            Scalar o = Stats[18] * Tuning.gwe;
-            Scalar p = Stats[11] * Tuning.gwe;
+            Scalar n = (a.Power + a.Accuracy + MathUtil.Max(Tuning.Percent(BaseHeight), MathUtil.Sqrt(a.Precision))) * 33;
+            Scalar o = Stats[18] * Tuning.Hundredth;
+            Scalar p = Stats[11] * Tuning.Hundredth;
             Scalar q = btd();
             Scalar t = (MathUtil.cld(a.Pos.y) - 1189) / 611;
             Scalar u = MathUtil.cld(landDown.y);
@@ -70,29 +70,29 @@ internal partial class AiController : BoneChain {
                     q += a.Reach * 3;
                 } else {
                     // Deeper positions (larger t) lower q by 100 per unit of t past
-                    // Tuning.cmp(110).
-                    q -= 100 * (t - Tuning.cmp(110));
+                    // Tuning.Percent(110).
+                    q -= 100 * (t - Tuning.Percent(110));
                     if (Profile.UseTiredness) {
                         if ((bool)Bonus2) {
-                            q /= 2 + Tuning.cmp(50) * Bonus2;
+                            q /= 2 + Tuning.Percent(50) * Bonus2;
                         }
                         if (Boost < DefaultFatigue) {
                             Scalar cd = (DefaultFatigue - Boost) / DefaultFatigue;
-                            q /= 1 + Tuning.cmp(50) * cd;
+                            q /= 1 + Tuning.Percent(50) * cd;
                         }
                     } else {
                         if (Countdown < 1) {
-                            q /= 2 + Tuning.cmp(50) * (1 - Countdown);
+                            q /= 2 + Tuning.Percent(50) * (1 - Countdown);
                         }
                     }
                     if (IsStyle(EventFlags.ebm)) {
-                        if (MathUtil.cld(cj) >= Tuning.cmp(80)) q += 40;
+                        if (MathUtil.cld(cj) >= Tuning.Percent(80)) q += 40;
                         else q -= 80;
                     } else if (IsStyle(EventFlags.ebu)) {
-                        if (MathUtil.cld(cj) >= Tuning.cmp(75)) q += 33;
+                        if (MathUtil.cld(cj) >= Tuning.Percent(75)) q += 33;
                         else q -= 75;
                     } else if (MathUtil.cld(landDown.y) > 500 && Countdown < 2) {
-                        if (MathUtil.cld(cj) >= Tuning.cmp(75)) q += 25;
+                        if (MathUtil.cld(cj) >= Tuning.Percent(75)) q += 25;
                         else q -= 50;
                     }
                 }
@@ -101,18 +101,18 @@ internal partial class AiController : BoneChain {
             }
             if (foq == ActionKind.specialSpeed || foq == ActionKind.specialWall) q += 50;
             // The touch count adds a per-style bonus, clamped between 0 and the style's cap.
-            q += MathUtil.cle((Scalar)((Game.Ball.TouchCount + BaseCounts[(int)Style.Style]) * Multipliers[(int)Style.Style]), (Scalar)0, (Scalar)Caps[(int)Style.Style]);
+            q += MathUtil.Clamp((Scalar)((Game.Ball.TouchCount + BaseCounts[(int)Style.Style]) * Multipliers[(int)Style.Style]), (Scalar)0, (Scalar)Caps[(int)Style.Style]);
             bool shotChosen = false;
             // A net shot needs the opponent close, the aim near the ball's lateral bound, low
             // reach and three random checks, the last a 1 in (2 + Reach) draw.
             if (u < 450 + MathUtil.Max((Scalar)350, MathUtil.cld(a.Pos.x) - (defWid - 200))
                 && MathUtil.cld(l - a.Bounds.x) < 300
                 && a.Reach < 50 + a.Accuracy * DampingFactor
-                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.gwc, MathUtil.cld(a.Pos.x) - (defWid - 200)))
+                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.cld(a.Pos.x) - (defWid - 200)))
                 && CGameTe.RandomFixedValue() < (MathUtil.cld(a.Pos.y) - 950) / 339
                 && CGameTe.RandomIntBelow(2 + Reach[(int)Style.Style]) == 0) {
-                if (MathUtil.cld(a.Pos.y) > 640 || MathUtil.cld(landDown.y) < 180 || CGameTe.RandomFixedValue() < Tuning.cmp(50)) {
-                    a.Confidence *= Tuning.cmp(90);
+                if (MathUtil.cld(a.Pos.y) > 640 || MathUtil.cld(landDown.y) < 180 || CGameTe.RandomFixedValue() < Tuning.Percent(50)) {
+                    a.Confidence *= Tuning.Percent(90);
                     SetAction(a, ActionKind.rBasA, 0);
                     shotChosen = true;
                 }
@@ -120,10 +120,10 @@ internal partial class AiController : BoneChain {
             if (!shotChosen) {
                 if (MathUtil.cld(a.Pos.y) > 800 && a.Grip != 0 && !steepSlope) {
                     // ei maps Timing to 0..1: Timing 10 gives 0 and Timing 20 gives 1.
-                    Scalar ei = MathUtil.cle(new Scalar(a.Timing) / 2 - 5, Tuning.gwc, (Scalar)5) / 5;
+                    Scalar ei = MathUtil.Clamp(new Scalar(a.Timing) / 2 - 5, Tuning.Zero, (Scalar)5) / 5;
                     Scalar ej = 1339 - ei * 50;
-                    if (Countdown < 2 && (bool)Armed && MathUtil.cld(cj) >= Tuning.cmp(50)) ej -= 100 * (2 - Countdown);
-                    if (MathUtil.clg(a.Confidence, a.Pos.x) && MathUtil.cld(cj) >= Tuning.cmp(50)) {
+                    if (Countdown < 2 && (bool)Armed && MathUtil.cld(cj) >= Tuning.Percent(50)) ej -= 100 * (2 - Countdown);
+                    if (MathUtil.clg(a.Confidence, a.Pos.x) && MathUtil.cld(cj) >= Tuning.Percent(50)) {
                         ej -= 100;
                     } else {
                         ej += 100;
@@ -140,13 +140,13 @@ internal partial class AiController : BoneChain {
                             decided = true;
                         }
                     }
-                    if (!decided && MathUtil.cld(cj) >= Tuning.cmp(50)) {
+                    if (!decided && MathUtil.cld(cj) >= Tuning.Percent(50)) {
                         // The random term grows with lateral landing spread, so wide balls need a
                         // larger n + q score to allow an attacking shot.
                         if (CGameTe.RandomIntBelow(MathUtil.cld(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                             bool wallJump = false;
                             if (a.Slice < a.Fatigue * 2 && Countdown >= 1) {
-                                if (MathUtil.cld(landDown.y) < 500 || MathUtil.cld(a.Pos.y) < 1239 && MathUtil.cld(a.Pos.x) > defWid * Tuning.cmp(40) && a.Target.bl > CourtScene.SpeedSumA + SmallStep && MathUtil.clg(a.Pos.x, a.Confidence) && CGameTe.RandomFixedValue() < Tuning.cmp(HandIndex) + Tuning.cmp(50) * p) {
+                                if (MathUtil.cld(landDown.y) < 500 || MathUtil.cld(a.Pos.y) < 1239 && MathUtil.cld(a.Pos.x) > defWid * Tuning.Percent(40) && a.Target.z > CourtScene.SpeedSumA + SmallStep && MathUtil.clg(a.Pos.x, a.Confidence) && CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex) + Tuning.Percent(50) * p) {
                                     if (height < 3 && MathUtil.cld(landDown.y) < 500 && MathUtil.clf(a.Bounds.x, a.Confidence)) {
                                         if (height <= 2 || CGameTe.RandomFixedValue() < (3 - height)) {
                                             // Low-skill players sometimes mirror the aim to the
@@ -161,10 +161,10 @@ internal partial class AiController : BoneChain {
                             if (!wallJump) {
                                 if (MathUtil.cld(landDown.y) > 1289
                                     && a.Slice < a.Fatigue * 2 && Countdown >= 1
-                                    && MathUtil.cld(a.Confidence) >= defWid * Tuning.cmp(50)
-                                    && MathUtil.cld(a.Confidence - a.Pos.x) >= defWid * Tuning.cmp(50) + 50
-                                    && MathUtil.cld(a.Confidence - landDown.x) >= defWid * Tuning.cmp(50)
-                                    && CGameTe.RandomFixedValue() < (t + Tuning.cmp(40)) * Tuning.cmp(60)) {
+                                    && MathUtil.cld(a.Confidence) >= defWid * Tuning.Percent(50)
+                                    && MathUtil.cld(a.Confidence - a.Pos.x) >= defWid * Tuning.Percent(50) + 50
+                                    && MathUtil.cld(a.Confidence - landDown.x) >= defWid * Tuning.Percent(50)
+                                    && CGameTe.RandomFixedValue() < (t + Tuning.Percent(40)) * Tuning.Percent(60)) {
                                     SetAction(a, ActionKind.specialWall, 3);
                                     ApplyDrag(ref a.Confidence, (200 - height * HandIndex), defWid, false);
                                 } else {
@@ -176,13 +176,13 @@ internal partial class AiController : BoneChain {
                         }
                     }
                     if (!decided && MathUtil.cld(a.Pos.y) < 1089 + q) {
-                        if (MathUtil.cld(landDown.x) > defWid * Tuning.cmp(40) || MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.cmp(40)) {
+                        if (MathUtil.cld(landDown.x) > defWid * Tuning.Percent(40) || MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) {
                             // The chance of a redirect falls with the landing spread and with
                             // Slice relative to Fatigue.
-                            if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.cmp(90) - Tuning.cmp(40) * MathUtil.cld(a.Landing.x) / Pace, 1 - Tuning.cmp(50) * a.Slice / a.Fatigue)) {
+                            if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(90) - Tuning.Percent(40) * MathUtil.cld(a.Landing.x) / Pace, 1 - Tuning.Percent(50) * a.Slice / a.Fatigue)) {
                                 // The aim flips toward where the opponent is moving fast, or at
                                 // random when it points at the opponent's side.
-                                if ((a.Confidence * d.Velocity2.x > 0 && MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.cmp(40)) || (MathUtil.clf(a.Confidence, landDown.x) && CGameTe.RandomIntBelow(2) != 0)) {
+                                if ((a.Confidence * d.Velocity2.x > 0 && MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) || (MathUtil.clf(a.Confidence, landDown.x) && CGameTe.RandomIntBelow(2) != 0)) {
                                     a.Confidence *= -1;
                                 }
                                 if (MathUtil.cld(a.Bounds.y) > 1389 - 175 * MathUtil.cld(d.Velocity2.x) / d.Pace) {
@@ -207,12 +207,12 @@ internal partial class AiController : BoneChain {
                     if (CGameTe.RandomIntBelow((MathUtil.cld(a.Landing.x) * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                         fall = true;
                     }
-                    if (fall && a.Target.bl >= 200 * Unit
+                    if (fall && a.Target.z >= 200 * Unit
                         && Countdown >= 1) {
                         SetAction(a, ActionKind.specialSpeed, 20);
-                    } else if (fall && a.Target.bl < 200 * Unit
+                    } else if (fall && a.Target.z < 200 * Unit
                         && a.Grip != 0
-                        && a.Target.bl > 100 * Unit) {
+                        && a.Target.z > 100 * Unit) {
                         if (MathUtil.cld(landDown.y) < 500
                             && a.Slice < a.Fatigue * 2
                             && Countdown >= 1) {
@@ -220,7 +220,7 @@ internal partial class AiController : BoneChain {
                             Scalar ba = MathUtil.cld(landDown.x - a.Confidence);
                             // The aim is kept at least bb from the opponent; bb shrinks as height
                             // grows and is 0 at height 6.
-                            Scalar bb = defWid * (1 - height / 6) * MathUtil.Min(Tuning.gwd, a.Precision);
+                            Scalar bb = defWid * (1 - height / 6) * MathUtil.Min(Tuning.One, a.Precision);
                             if (ba < bb) {
                                 if (a.Confidence > landDown.x) {
                                     a.Confidence += bb - ba;
@@ -237,23 +237,23 @@ internal partial class AiController : BoneChain {
                             SetAction(a, ActionKind.specialSpeed, 22);
                             ApplyDrag(ref a.Confidence, (BaseHeight - height * 20), defWid, false);
                         }
-                    } else if (a.Grip != 0 || a.Target.bl < 130 * Unit) {
+                    } else if (a.Grip != 0 || a.Target.z < 130 * Unit) {
                         Scalar ay = MathUtil.cld(landDown.x - l);
                         if (u < 500 && ay > BaseHeight) {
-                            if (CGameTe.RandomFixedValue() < Tuning.cmp(HandIndex) * (1 - (ay - BaseHeight) / 80)
-                                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.gwc, MathUtil.cld(a.Pos.x) - (defWid - 200)))) {
-                                a.Confidence *= Tuning.cmp(90);
+                            if (CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex) * (1 - (ay - BaseHeight) / 80)
+                                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.cld(a.Pos.x) - (defWid - 200)))) {
+                                a.Confidence *= Tuning.Percent(90);
                                 SetAction(a, ActionKind.rBasA, 23);
                             } else {
                                 SetAction(a, ActionKind.specialBallA, 24);
                                 if (MathUtil.cld(l - landDown.x) < LargeStep) {
-                                    Scalar bc = (CGameTe.RandomFixedValue() + 1) * Tuning.cmp(50) * (175 + 125 * p);
+                                    Scalar bc = (CGameTe.RandomFixedValue() + 1) * Tuning.Percent(50) * (175 + 125 * p);
                                     if (l < landDown.x) a.Confidence -= bc;
                                     else a.Confidence += bc;
-                                    a.Confidence = MathUtil.cle(a.Confidence, -defWid, defWid);
+                                    a.Confidence = MathUtil.Clamp(a.Confidence, -defWid, defWid);
                                 }
                             }
-                        } else if (MathUtil.cld(a.Pos.y) < 700 && a.Target.bl >= 60 * Unit) {
+                        } else if (MathUtil.cld(a.Pos.y) < 700 && a.Target.z >= 60 * Unit) {
                             SetAction(a, ActionKind.rHoriBal, 25);
                             ApplyDrag(ref a.Confidence, (Scalar)100, defWid, false);
                         }
@@ -263,15 +263,15 @@ internal partial class AiController : BoneChain {
                         SetAction(a, ActionKind.specialBallA, 26);
                         ApplyDrag(ref a.Confidence, (Scalar)100, defWid, true);
                     }
-                } else if (a.Target.bl + MathUtil.cld(a.Target.y) / 4 < 120 && MathUtil.cld(a.Pos.y) < 600) {
+                } else if (a.Target.z + MathUtil.cld(a.Target.y) / 4 < 120 && MathUtil.cld(a.Pos.y) < 600) {
                     if (CGameTe.RandomIntBelow(2) != 0) {
                         SetAction(a, ActionKind.specialBallA, 40);
                     } else {
                         SetAction(a, ActionKind.fwSpin, 41);
                     }
                 } else {
-                    Scalar bf = (Stats[BoostThreshold] + Stats[17]) * Tuning.gwe >> 1;
-                    if (a.Target.bl > 200) {
+                    Scalar bf = (Stats[BoostThreshold] + Stats[17]) * Tuning.Hundredth >> 1;
+                    if (a.Target.z > 200) {
                         if (CGameTe.RandomIntBelow(MathUtil.cld(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                             SetAction(a, ActionKind.specialSpeed, 50);
                             ApplyDrag(ref a.Confidence, 200 - height * 20, defWid, true);
@@ -279,28 +279,28 @@ internal partial class AiController : BoneChain {
                         }
                     }
                     if (!shotChosen) {
-                        if (ActionTimer > Tuning.cmp(SmallStep)
+                        if (ActionTimer > Tuning.Percent(SmallStep)
                             && MathUtil.cld(landDown.y) > 1000
-                            && a.Target.bl < BaseHeight * Unit
-                            && a.Reach < 60 + HandIndex * (Stats[BoostThreshold] + Stats[17]) * Tuning.cmp(50) * Tuning.gwe
-                            && CGameTe.RandomFixedValue() < MathUtil.cle((ActionTimer - Tuning.cmp(SmallStep)) * Tuning.cmp(50) * (1 + bf * 2), Tuning.cmp(4), Tuning.cmp(35))) {
+                            && a.Target.z < BaseHeight * Unit
+                            && a.Reach < 60 + HandIndex * (Stats[BoostThreshold] + Stats[17]) * Tuning.Percent(50) * Tuning.Hundredth
+                            && CGameTe.RandomFixedValue() < MathUtil.Clamp((ActionTimer - Tuning.Percent(SmallStep)) * Tuning.Percent(50) * (1 + bf * 2), Tuning.Percent(4), Tuning.Percent(35))) {
                             SetAction(a, ActionKind.fwSpin, 51);
                         } else {
                             SetAction(a, ActionKind.specialBallA, 52);
                             Scalar bg = a.Accuracy + a.Precision >> 1;
-                            if (height < 3 && MathUtil.cld(a.Landing.x) + MathUtil.cld(a.Landing.y) < (CGameTe.RandomFixedValue() + Tuning.cmp(50) + bg) * Tuning.cmp(350)) {
-                                Scalar xy = MathUtil.Min(Tuning.cmp(BaseHeight), 3 - height);
+                            if (height < 3 && MathUtil.cld(a.Landing.x) + MathUtil.cld(a.Landing.y) < (CGameTe.RandomFixedValue() + Tuning.Percent(50) + bg) * Tuning.Percent(350)) {
+                                Scalar xy = MathUtil.Min(Tuning.Percent(BaseHeight), 3 - height);
                                 ApplyDrag(ref a.Confidence, 175 * xy, defWid - bg * DampingFactor, false);
                             }
                             Scalar bh = CGameTe.RandomFixedValue() * Recoil[(int)Style.Style];
                             // When the style roll is under 1, the aim is scaled toward the centre,
                             // more so at higher height.
-                            if (bh < 1) a.Confidence *= (bh + Tuning.cmp(60) - height * Tuning.cmp(5)) / Tuning.cmp(120);
+                            if (bh < 1) a.Confidence *= (bh + Tuning.Percent(60) - height * Tuning.Percent(5)) / Tuning.Percent(120);
                             // The aim flips sides when it is near the ball bound and the flipped
                             // aim is further from it, unless the Slice roll prevents it.
                             if (MathUtil.cld(a.Confidence - a.Bounds.x) < BaseHeight + Recoil[(int)Style.Style] * (DampingFactor - height)
                                 && MathUtil.cld(a.Confidence - a.Bounds.x) < MathUtil.cld(-a.Confidence - a.Bounds.x)
-                                && CGameTe.RandomFixedValue() > (a.Slice * Tuning.cmp(20) + Tuning.cmp(DampingFactor))) {
+                                && CGameTe.RandomFixedValue() > (a.Slice * Tuning.Percent(20) + Tuning.Percent(DampingFactor))) {
                                 a.Confidence *= -1;
                             }
                         }
@@ -311,7 +311,7 @@ internal partial class AiController : BoneChain {
             // then turns off the later cross flip.
             if (height <= 3) {
                 if (fop == ActionKind.specialBallA || fop == ActionKind.specialBallB) {
-                    if (a.Target.bl < AdjustC
+                    if (a.Target.z < AdjustC
                         && MathUtil.cld(a.Pos.y) < 1189
                         && a.Grip != 0) {
                         if (a.Confidence * a.Pos.x < 0 || (MathUtil.cld(a.Confidence * a.Pos.x) > 300 && MathUtil.cld(a.Bounds.y) >= 1364)) {
@@ -342,8 +342,8 @@ internal partial class AiController : BoneChain {
                 Scalar speedGap = (WheelGrip(AnimationClip2.dyt, true) - a.Control) * 100 * 20 / 20;
                 // A negative gap is remapped to a small negative value so the chance below stays
                 // bounded.
-                if (speedGap < 0) speedGap = -(20 - BaseHeight / (Tuning.cmp(750) - speedGap));
-                if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.cmp(80), MathUtil.cld(predPos) * Tuning.cmq(20 + speedGap))) {
+                if (speedGap < 0) speedGap = -(20 - BaseHeight / (Tuning.Percent(750) - speedGap));
+                if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(80), MathUtil.cld(predPos) * Tuning.Percent(20 + speedGap))) {
                     if (btf()) {
                         a.Confidence *= -1;
                     } else {
@@ -364,7 +364,7 @@ internal partial class AiController : BoneChain {
                 Scalar oppoSolo;
                 // Same interpolation as j and l, done for the second opponent at the partner slot
                 // a.Spin ^ 2.
-                Scalar llssdd = (opponent.PosY - a.Target.y) / (-1829 * Tuning.cmp(50) * Direction - a.Target.y);
+                Scalar llssdd = (opponent.PosY - a.Target.y) / (-1829 * Tuning.Percent(50) * Direction - a.Target.y);
                 oppoSolo = (a.Confidence - a.Target.x) * llssdd + a.Target.x;
                 if (MathUtil.cld(a.Pos.y) < 640 && MathUtil.cld(oppoSolo - opponent.PosX) < 140) {
                     a.Confidence = -a.Confidence;
@@ -378,10 +378,10 @@ internal partial class AiController : BoneChain {
                     && MathUtil.cld(l - landDown.x) < LargeStep) {
                     // The aim is limited to a fraction of the opponent's x that grows with this
                     // player's lateral distance, and kept at least LargeStep from the opponent.
-                    Scalar dd = landDown.x * MathUtil.Min(Tuning.gwd, MathUtil.cld(a.Pos.x) / 550);
+                    Scalar dd = landDown.x * MathUtil.Min(Tuning.One, MathUtil.cld(a.Pos.x) / 550);
                     if (MathUtil.cld(dd - landDown.x) < LargeStep) {
-                        if (landDown.x < 0) dd = MathUtil.Min(Tuning.gwc, landDown.x + LargeStep);
-                        else dd = MathUtil.Max(Tuning.gwc, landDown.x - LargeStep);
+                        if (landDown.x < 0) dd = MathUtil.Min(Tuning.Zero, landDown.x + LargeStep);
+                        else dd = MathUtil.Max(Tuning.Zero, landDown.x - LargeStep);
                     }
                     if ((a.Confidence < 0 && a.Confidence < dd)
                         || (a.Confidence > 0 && a.Confidence > dd)) {
@@ -396,39 +396,39 @@ internal partial class AiController : BoneChain {
         Scalar dh = bth(Sweeps[3]);
         if (HasFlag(Conditions.ebx | Conditions.ecf)) {
             Scalar dj = a.Precision / Mass;
-            Scalar dk = Tuning.cmq(90 - 45 * Stats[31] * Tuning.gwe);
-            Scalar dl = Tuning.cmp(20) - (Tuning.cmp(DampingFactor) - MathUtil.cle(dg, Tuning.cmp(-10), Tuning.cmp(DampingFactor))) / 2;
-            if (IsStyle(EventFlags.ebm)) dk *= Tuning.cmp(80);
+            Scalar dk = Tuning.Percent(90 - 45 * Stats[31] * Tuning.Hundredth);
+            Scalar dl = Tuning.Percent(20) - (Tuning.Percent(DampingFactor) - MathUtil.Clamp(dg, Tuning.Percent(-10), Tuning.Percent(DampingFactor))) / 2;
+            if (IsStyle(EventFlags.ebm)) dk *= Tuning.Percent(80);
             Scalar dm;
             if (dj < dk) {
                 // dj is rescaled from 0 to 1 over the range above DampingFactor, so weak precision
-                // gives a value near Tuning.cmp(4).
-                dj = MathUtil.Max(Tuning.gwc, dj - Tuning.cmp(DampingFactor)) / (dk - Tuning.cmp(DampingFactor));
-                dm = MathUtil.clp(Tuning.cmp(4), dl, dj);
+                // gives a value near Tuning.Percent(4).
+                dj = MathUtil.Max(Tuning.Zero, dj - Tuning.Percent(DampingFactor)) / (dk - Tuning.Percent(DampingFactor));
+                dm = MathUtil.Lerp(Tuning.Percent(4), dl, dj);
             } else { dm = dl; }
             dg -= dm;
-            if (dg < Tuning.cmp(-5)) {
+            if (dg < Tuning.Percent(-5)) {
                 dg += dm / 2;
             }
-            Scalar dn = IsStyle(EventFlags.ebm) ? Tuning.cmp(0) : Tuning.cmp(7);
-            dn -= Toggles[7] * Tuning.gwe * Tuning.cmp(5);
+            Scalar dn = IsStyle(EventFlags.ebm) ? Tuning.Percent(0) : Tuning.Percent(7);
+            dn -= Toggles[7] * Tuning.Hundredth * Tuning.Percent(5);
             if (dh > dn) {
                 dh = MathUtil.Max(dn, dh - dm / 2);
             }
         }
-        Scalar dp = df + Tuning.cmp(5);
+        Scalar dp = df + Tuning.Percent(5);
         if (a.Grip == 0 || a.Timing == 1) {
             // Low-grip or timed shots halve the limits when Drag is at most 1, otherwise scale
             // them by dq.
             if (Drag <= 1) {
                 de >>= 1;
                 df >>= 1;
-                dg -= Tuning.cmp(SmallStep);
+                dg -= Tuning.Percent(SmallStep);
             } else {
-                Scalar dq = Tuning.cmp(50) / MathUtil.Max(Tuning.gwd, Drag * ReferenceSpeed);
+                Scalar dq = Tuning.Percent(50) / MathUtil.Max(Tuning.One, Drag * ReferenceSpeed);
                 de *= dq;
                 df *= dq;
-                dg -= Tuning.cmp(SmallStep) / dq;
+                dg -= Tuning.Percent(SmallStep) / dq;
             }
         }
         int dr;
@@ -444,7 +444,7 @@ internal partial class AiController : BoneChain {
                 DefaultShotSettings.Drop = (Scalar)1;
                 DefaultShotSettings.Confidence = (Scalar)0;
             } else if (fop == ActionKind.fwSpin) {
-                Scalar h = Tuning.cmp(125);
+                Scalar h = Tuning.Percent(125);
                 DefaultShotSettings.Drop *= h;
                 DefaultShotSettings.Precision *= h;
             }
@@ -464,10 +464,10 @@ internal partial class AiController : BoneChain {
             Scalar dx = 1 - (1189 - du) / (dw - du);
             if (fqw[(int)fop] == ActionKind.specialCond) {
                 if ((int)a.cwc == 0 || a.cwc == ActionId.xg) {
-                    dv -= MathUtil.Min(Tuning.cmp(20), a.Volley / 2 + Tuning.cmp(5));
+                    dv -= MathUtil.Min(Tuning.Percent(20), a.Volley / 2 + Tuning.Percent(5));
                 }
             }
-            dv -= MathUtil.Max(Tuning.gwc, Tuning.cmp(5) * (a.Stamina / 90 - Tuning.gwg) * 2);
+            dv -= MathUtil.Max(Tuning.Zero, Tuning.Percent(5) * (a.Stamina / 90 - Tuning.gwg) * 2);
             // Accept when position checks are off, when the fallback table ends at none, or when
             // the simulated ball has negative Lob and both dx and dv fall under their limits;
             // rSteady fallbacks get the looser df and dp limits.
@@ -494,21 +494,21 @@ internal partial class AiController : BoneChain {
                     Scalar wheel = WheelGrip(AnimationClip2.dyt, true);
                     if (Limits[5] > 0) {
                         if (fop == ActionKind.specialSpeed || fop == ActionKind.specialWall) {
-                            if (!steepSlope) dg = MathUtil.clp(dg, Tuning.cmp(45), Limits[5] * Tuning.gwe);
+                            if (!steepSlope) dg = MathUtil.Lerp(dg, Tuning.Percent(45), Limits[5] * Tuning.Hundredth);
                         }
                     }
-                    if (dg > 0 && a.Volley > MathUtil.clp(Tuning.cmp(65), Tuning.cmp(35), wheel)) {
-                        dg *= 1 - MathUtil.cle((wheel + 1) * MathUtil.Min((Scalar)300, DefaultShotSettings.SeedState.hrq - 50) / 300, Tuning.gwc, Tuning.cmp(80));
+                    if (dg > 0 && a.Volley > MathUtil.Lerp(Tuning.Percent(65), Tuning.Percent(35), wheel)) {
+                        dg *= 1 - MathUtil.Clamp((wheel + 1) * MathUtil.Min((Scalar)300, DefaultShotSettings.SeedState.hrq - 50) / 300, Tuning.Zero, Tuning.Percent(80));
                     }
                     if (ed > dg) {
                         eb = (defWid - eb) * (ed - dg);
                         Scalar ee;
-                        if (DefaultShotSettings.Confidence >= 0) ee = MathUtil.Max(Tuning.gwc, DefaultShotSettings.Confidence - eb);
-                        else ee = MathUtil.Min(Tuning.gwc, DefaultShotSettings.Confidence + eb);
+                        if (DefaultShotSettings.Confidence >= 0) ee = MathUtil.Max(Tuning.Zero, DefaultShotSettings.Confidence - eb);
+                        else ee = MathUtil.Min(Tuning.Zero, DefaultShotSettings.Confidence + eb);
 
                         // The aim is pulled toward the centre by eb but never across it, since ee
-                        // is clamped at Tuning.gwc on the side of the current sign.
-                        DefaultShotSettings.Confidence = MathUtil.clp(DefaultShotSettings.Confidence, ee, MathUtil.Min(Tuning.gwd, a.Accuracy + a.Precision * Tuning.cmp(50)));
+                        // is clamped at Tuning.Zero on the side of the current sign.
+                        DefaultShotSettings.Confidence = MathUtil.Lerp(DefaultShotSettings.Confidence, ee, MathUtil.Min(Tuning.One, a.Accuracy + a.Precision * Tuning.Percent(50)));
                         ComputeSteering(DefaultShotSettings);
                     }
                 }
@@ -568,18 +568,18 @@ internal partial class AiController : BoneChain {
         FixedVector f;
         e.btj(out f, true);
         Scalar g = (f - a.Offset).ccy();
-        Scalar h = a.IsLeftHanded ? Tuning.cmp(125) : Tuning.cmp(50);
+        Scalar h = a.IsLeftHanded ? Tuning.Percent(125) : Tuning.Percent(50);
         if (IsStyle(EventFlags.ebr) && a.IsLeftHanded) h = (Scalar)1;
-        Scalar i = (Tuning.cmp(50) + CGameTe.RandomFixedValue()) * g * h;
-        Scalar j = Stats[31] * Tuning.gwe;
+        Scalar i = (Tuning.Percent(50) + CGameTe.RandomFixedValue()) * g * h;
+        Scalar j = Stats[31] * Tuning.Hundredth;
         // i is the reach estimate, lowered by the player's depth past 1189.
-        i -= MathUtil.Max(Tuning.gwc, (MathUtil.cld(PosY) - 1189) * 2 / AccuracyThresholds[(int)Style.Style]);
-        j *= PowerThresholds[(int)Style.Style] - Tuning.cmp(75);
+        i -= MathUtil.Max(Tuning.Zero, (MathUtil.cld(PosY) - 1189) * 2 / AccuracyThresholds[(int)Style.Style]);
+        j *= PowerThresholds[(int)Style.Style] - Tuning.Percent(75);
         if (Game.Flags2[Index & 1 ^ 1]) j >>= 1;
         if (fop == ActionKind.specialCond && MathUtil.cld(a.Luck) > 939) {
             i += Stats[17] + 100 << 1;
         } else if (a.IsLeftHanded) {
-            j *= IsStyle(EventFlags.ebr) ? Tuning.cmp(BaseHeight) : (Scalar)2;
+            j *= IsStyle(EventFlags.ebr) ? Tuning.Percent(BaseHeight) : (Scalar)2;
         }
         i *= PowerThresholds[(int)Style.Style] * (1 + j);
         i -= LargeStep * j;
@@ -587,7 +587,7 @@ internal partial class AiController : BoneChain {
         if (!k) {
             Scalar l = 1089 - MathUtil.cld(f.y);
             if (MathUtil.cld(f.y) < 640) {
-                l *= Tuning.cmp(175);
+                l *= Tuning.Percent(175);
             }
             // When the flag is clear, a random share of the opponent's distance from 1089 is taken
             // away, boosted when the opponent is near the net.
@@ -607,15 +607,15 @@ internal partial class AiController : BoneChain {
         } else {
             i -= Velocity2.y * Direction * 5;
         }
-        i -= MathUtil.Max(Tuning.gwc, MathUtil.cld(landDown.x) - 100) >> 1;
+        i -= MathUtil.Max(Tuning.Zero, MathUtil.cld(landDown.x) - 100) >> 1;
         Scalar m = a.Confidence - d.X;
         Scalar n = (d.X - PosX) * m;
         // Aiming away from the ball's side scores by closeness to LargeStep; aiming back across it
         // is penalized by width, capped at 350.
         if (n >= 0) {
-            i += LargeStep - MathUtil.Max(Tuning.gwc, MathUtil.cld(MathUtil.cld(m) - LargeStep)) * 2;
+            i += LargeStep - MathUtil.Max(Tuning.Zero, MathUtil.cld(MathUtil.cld(m) - LargeStep)) * 2;
         } else {
-            i += 100 - MathUtil.Min((Scalar)350, MathUtil.cld(m)) * Tuning.cmp(BaseHeight);
+            i += 100 - MathUtil.Min((Scalar)350, MathUtil.cld(m)) * Tuning.Percent(BaseHeight);
         }
         Scalar[] o = Game.AverageStats[Index & 1].he;
         if (!k && (bool)o[16]) {
@@ -625,24 +625,24 @@ internal partial class AiController : BoneChain {
             Scalar q = Baseline;
             if ((bool)o[18]) {
                 Scalar r = o[17] / o[18];
-                Scalar s = MathUtil.Min(Tuning.gwd, o[18] >> 1);
+                Scalar s = MathUtil.Min(Tuning.One, o[18] >> 1);
                 q = r * s + q * (1 - s);
             }
             p -= q;
             if (p >= 0) {
-                p = MathUtil.cll(p / (1 - Baseline)) * 80;
+                p = MathUtil.Sqrt(p / (1 - Baseline)) * 80;
             } else {
-                p = -MathUtil.cll(-p / Baseline) * 80;
+                p = -MathUtil.Sqrt(-p / Baseline) * 80;
             }
-            i += p * MathUtil.Max(Tuning.gwd, o[16] >> 1);
+            i += p * MathUtil.Max(Tuning.One, o[16] >> 1);
         }
         i *= AccuracyThresholds[(int)Style.Style];
         i -= BaseCosts[(int)Style.Style] + CostScales[(int)Style.Style] * CGameTe.RandomFixedValue();
-        i += MathUtil.clq(Tuning.gwc, (Scalar)(-1500), (Scalar)1500, Limits[3] * Tuning.gwe);
+        i += MathUtil.clq(Tuning.Zero, (Scalar)(-1500), (Scalar)1500, Limits[3] * Tuning.Hundredth);
         if (b) i -= 600;
         if (i < 0) {
-            if (a.cxm == ArcMode.cuh) i *= Tuning.cmp(60);
-            else if (a.cxm == ArcMode.cui) i *= Tuning.cmp(80);
+            if (a.cxm == ArcMode.cuh) i *= Tuning.Percent(60);
+            else if (a.cxm == ArcMode.cui) i *= Tuning.Percent(80);
         }
         // Out of range when the reach estimate takes the player's depth under 1189.
         if (MathUtil.cld(PosY) - i < 1189) {
@@ -654,7 +654,7 @@ internal partial class AiController : BoneChain {
     internal void UpdateTarget(ShotSettings a) {
         AiController d = Game.Players[a.Spin];
         BallController e = Game.Ball;
-        a.Offset.bl = (Scalar)0;
+        a.Offset.z = (Scalar)0;
         // If the opponent is short of the landing spot, the target is moved to 200 before the
         // landing, interpolated along the ball path; otherwise it is the landing point plus a roll
         // guess.
@@ -665,9 +665,9 @@ internal partial class AiController : BoneChain {
         } else {
             a.Offset.x = a.Confidence;
             a.Offset.y = a.Luck;
-            FixedVector g = e.LastVelocity * Tuning.cmp(66);
+            FixedVector g = e.LastVelocity * Tuning.Percent(66);
             FixedVector h = g * e.RollingFriction;
-            Scalar i = Tuning.cmp(25) - Game.ScratchX * Tuning.cmr(125);
+            Scalar i = Tuning.Percent(25) - Game.ScratchX * Tuning.cmr(125);
             a.Offset += h * i;
         }
     }
@@ -684,8 +684,8 @@ internal partial class AiController : BoneChain {
         // open angle, and that line sets the aim.
         FixedVector g = new FixedVector(-d - a.Offset.x, (a.Offset.x < -d ? Tuning.cmn(1189 * Direction) : f) - a.Offset.y, (Scalar)0);
         FixedVector h = new FixedVector(d - a.Offset.x, (a.Offset.x > d ? Tuning.cmn(1189 * Direction) : f) - a.Offset.y, (Scalar)0);
-        g.cda();
-        h.cda();
+        g.Normalize();
+        h.Normalize();
         FixedVector i = g + h;
         // Aim at the stored arc depth unless b is set and the opponent is well short of the
         // landing with the flag clear.
@@ -694,7 +694,7 @@ internal partial class AiController : BoneChain {
             ArcTarget.x += (b ? ShiftHigh : Shift) * Direction;
             return;
         }
-        FixedVector aim = new FixedVector((Scalar)0, PosY * Tuning.cmp(33) + c * Tuning.cmp(66) * Direction, (Scalar)0);
+        FixedVector aim = new FixedVector((Scalar)0, PosY * Tuning.Percent(33) + c * Tuning.Percent(66) * Direction, (Scalar)0);
         // The aim depth is never closer to the net than c.
         if (aim.y * Direction < c) aim.y = c * Direction;
         aim.x = (aim.y - a.Offset.y) * i.x / i.y + a.Offset.x;

@@ -46,7 +46,7 @@ if (!Game.Flags2[this.Index & 1]) {
 // In singles, when the receiver is well inside the ball's y, the target moves 20% toward the
 // current x.
 if (MathUtil.cld(receiver.PosY) < MathUtil.cld(shot.Luck) - 100) {
-ArcTarget.x = ArcTarget.x * Tuning.cmp(80) + this.PosX * Tuning.cmp(20);
+ArcTarget.x = ArcTarget.x * Tuning.Percent(80) + this.PosX * Tuning.Percent(20);
 }
 } else {
 AiController partner = Game.Players[this.Index ^ 2];
@@ -84,19 +84,19 @@ range = (Scalar)350;
 baseY = 1189 + Height2 / 2;
 }
 // Target depth is a 35/65 blend of the current and base depth, clamped to ±range around the base.
-ArcTarget.y = MathUtil.cle(Tuning.cmp(35) * this.PosY * Direction + Tuning.cmp(65) * baseY, baseY - range, baseY + range);
+ArcTarget.y = MathUtil.Clamp(Tuning.Percent(35) * this.PosY * Direction + Tuning.Percent(65) * baseY, baseY - range, baseY + range);
 ArcTarget.y *= Direction;
 if (!Game.Flags2[this.Index & 1]) {
 SetTargetLine(shot, false);
-ArcTarget.x = MathUtil.clp(this.PosX, ArcTarget.x, Tuning.cmr(925));
-Scalar skill = Stats[32] * Tuning.gwe;
+ArcTarget.x = MathUtil.Lerp(this.PosX, ArcTarget.x, Tuning.cmr(925));
+Scalar skill = Stats[32] * Tuning.Hundredth;
 Scalar jitter = CGameTe.RandomFixedValue();
 // The shift doubles a random value limited by skill. Its sign points toward the centre.
-jitter = MathUtil.clk(jitter, Tuning.cmp(50) + skill) << 1;
+jitter = MathUtil.Pow(jitter, Tuning.Percent(50) + skill) << 1;
 if (ArcTarget.x > 0) {
 jitter *= -1;
 }
-ArcTarget.x += (Tuning.cmp(120) - skill * Tuning.cmp(40)) * 40 * jitter;
+ArcTarget.x += (Tuning.Percent(120) - skill * Tuning.Percent(40)) * 40 * jitter;
 } else {
 AiController partner = Game.Players[this.Index ^ 2];
 ArcTarget.x = (Scalar)(partner.ArcTarget.x < 0 ? BufferSize : -256);
@@ -116,14 +116,14 @@ mate.ArcTarget.x = (Scalar)(ArcTarget.x < 0 ? BufferSize : -256);
 mate.ArcTarget.y = (Scalar)(1389 * Direction);
 } else if (!partnerPlaced) {
 bool laneClear = true;
-if (MathUtil.cld(mate.PosY) < 1829 * Tuning.cmp(50)) {
+if (MathUtil.cld(mate.PosY) < 1829 * Tuning.Percent(50)) {
 if (MathUtil.cld(this.PosY) < 440) {
 laneClear = MathUtil.cld(mate.PosY) < 340;
 } else {
 Scalar crossX;
 // t is the fraction of the ball's path that lies between its y and the net (y = 0) at the far-side
 // line, and crossX is where the path crosses the net.
-Scalar t = (0 - ball.Y) / (-1829 * Tuning.cmp(50) * Direction - ball.Y);
+Scalar t = (0 - ball.Y) / (-1829 * Tuning.Percent(50) * Direction - ball.Y);
 crossX = (shot.Confidence - ball.X) * t + ball.X;
 if (crossX < 50) {
 crossX = (Scalar)0;
@@ -144,7 +144,7 @@ mate.ArcTarget.y = (Scalar)(1264 * mate.Direction);
 }
 mate.ArcTarget.x = (Scalar)(ArcTarget.x < 0 ? BufferSize : -256);
 if (!laneClear) {
-mate.ArcTarget.x *= Tuning.cmp(75);
+mate.ArcTarget.x *= Tuning.Percent(75);
 }
 }
 }
@@ -175,32 +175,32 @@ Scalar[] history = Game.AverageStats[this.Index & 1].he;
 if (!Game.Flags2[this.Index & 1]) {
 if ((bool)history[21]) {
 Scalar rate = history[20] / history[21];
-Scalar expected = Tuning.cmp(65);
+Scalar expected = Tuning.Percent(65);
 Scalar weight;
 if ((bool)history[23]) {
 Scalar otherRate = history[22] / history[23];
-// Trust in the second rate grows with half its attempt count, capped at Tuning.gwd.
-weight = MathUtil.Min(Tuning.gwd, history[23] >> 1);
+// Trust in the second rate grows with half its attempt count, capped at Tuning.One.
+weight = MathUtil.Min(Tuning.One, history[23] >> 1);
 expected = otherRate * weight + expected * (1 - weight);
 }
 rate -= expected;
 Scalar adjusted;
 if (rate >= 0) {
-adjusted = MathUtil.Min(Tuning.gwd, rate + a * (1 - rate));
+adjusted = MathUtil.Min(Tuning.One, rate + a * (1 - rate));
 } else {
 // A below-expectation rate scales a down, but never below 25% of it.
-adjusted = a * MathUtil.Max(Tuning.cmp(25), 1 + rate);
+adjusted = a * MathUtil.Max(Tuning.Percent(25), 1 + rate);
 }
 if (Game.ReplayFrame != 0 && rate >= 0) {
 // The shift applies to the sum, so this averages adjusted with a.
 adjusted = adjusted + a >> 1;
 }
-weight = MathUtil.Min(Tuning.gwd, history[21] >> 1);
+weight = MathUtil.Min(Tuning.One, history[21] >> 1);
 a = adjusted * weight + a * (1 - weight);
 }
 } else {
 // In doubles a is pulled a quarter of the way toward 1, e.g. 0.4 becomes 0.55.
-a = 1 * Tuning.cmp(25) + a * Tuning.cmp(75);
+a = 1 * Tuning.Percent(25) + a * Tuning.Percent(75);
 }
 return CGameTe.RandomFixedValue() < a;
 }
@@ -225,42 +225,42 @@ UpdateMovement();
 if (action == 8 && progress >= Actions[8].InfoValues[0] - (CGameTe.FallbackTimeStep >> 1) && (int)Game.no < 4) {
 rush = false;
 charge = false;
-if (Game.ScratchX < Tuning.cmp(-50)) {
+if (Game.ScratchX < Tuning.Percent(-50)) {
 segment = 0;
 blend = (Scalar)0;
 } else if (Game.ScratchX < 0) {
 segment = 0;
 // ScratchX maps to a curve segment and a 0..1 blend: -0.5..0 blends segment 0, and 0..0.75 blends
 // segment 1.
-blend = (Game.ScratchX - Tuning.cmp(-50)) / (0 - Tuning.cmp(-50));
+blend = (Game.ScratchX - Tuning.Percent(-50)) / (0 - Tuning.Percent(-50));
 } else {
 segment = 1;
-if (Game.ScratchX < Tuning.cmp(75)) {
-blend = (Game.ScratchX - 0) / (Tuning.cmp(75) - 0);
+if (Game.ScratchX < Tuning.Percent(75)) {
+blend = (Game.ScratchX - 0) / (Tuning.Percent(75) - 0);
 } else {
 blend = (Scalar)1;
 }
 }
 if (Game.ReplayFrame != 0) {
-chance = MathUtil.clp(LowCurves[(int)Style.Style][segment], LowCurves[(int)Style.Style][segment + 1], blend);
+chance = MathUtil.Lerp(LowCurves[(int)Style.Style][segment], LowCurves[(int)Style.Style][segment + 1], blend);
 RollOutcome((Scalar)1, out power, out quality);
 // A power of 140 or less keeps 25% of the chance; 165 or more keeps all of it.
-chance *= MathUtil.cle((power - 140) / 25, Tuning.gwc, Tuning.gwd) * Tuning.cmp(75) + Tuning.cmp(25);
+chance *= MathUtil.Clamp((power - 140) / 25, Tuning.Zero, Tuning.One) * Tuning.Percent(75) + Tuning.Percent(25);
 } else {
-chance = MathUtil.clp(HighCurves[(int)Style.Style][segment], HighCurves[(int)Style.Style][segment + 1], blend);
+chance = MathUtil.Lerp(HighCurves[(int)Style.Style][segment], HighCurves[(int)Style.Style][segment + 1], blend);
 }
 rush = RollChance(ref chance);
 effort = bth(Gains2[Game.ReplayFrame]);
-pressure = (Stats[8] - Stats[6]) * Tuning.gwe - Tuning.cmr(4) * (80 - Stats[33]);
-BaseLeftCode = (CGameTe.RandomFixedValue() - Tuning.cmp(50)) * 2;
+pressure = (Stats[8] - Stats[6]) * Tuning.Hundredth - Tuning.cmr(4) * (80 - Stats[33]);
+BaseLeftCode = (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 2;
 BaseRightCode = BaseFrontCode = (Scalar)0;
-Scalar penalty = effort < Tuning.cmp(HandIndex) ? effort * Tuning.cmr(667) : Tuning.cmp(20);
-if (MathUtil.cld(pressure) > Tuning.cmp(20)) {
+Scalar penalty = effort < Tuning.Percent(HandIndex) ? effort * Tuning.cmr(667) : Tuning.Percent(20);
+if (MathUtil.cld(pressure) > Tuning.Percent(20)) {
 // Large pressure scales the effort loss with the sign of the pressure. Small pressure interpolates
 // linearly up to penalty/2.
-effort -= MathUtil.clo(pressure) * penalty * (Tuning.gwd - Tuning.cmp(50) * Tuning.cmp(20) / MathUtil.cld(pressure));
+effort -= MathUtil.clo(pressure) * penalty * (Tuning.One - Tuning.Percent(50) * Tuning.Percent(20) / MathUtil.cld(pressure));
 } else {
-effort -= MathUtil.clp(Tuning.gwc, penalty / 2, pressure / Tuning.cmp(20));
+effort -= MathUtil.Lerp(Tuning.Zero, penalty / 2, pressure / Tuning.Percent(20));
 }
 if (Game.ReplayFrame != 0) {
 if (effort < 1) {
@@ -271,45 +271,45 @@ Scalar lean = bte(target);
 if (BaseLeftCode * lean * target.Direction < 0) {
 Scalar read = (Stats[31] - Stats[6]) * DampingFactor / 20;
 if (read < 0) {
-read = -(HandIndex - 225 / (Tuning.cmp(750) - read));
+read = -(HandIndex - 225 / (Tuning.Percent(750) - read));
 }
-if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.cmp(85), MathUtil.cld(lean) * Tuning.cmq(HandIndex + read))) {
+if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(85), MathUtil.cld(lean) * Tuning.Percent(HandIndex + read))) {
 BaseLeftCode *= -1;
 }
 }
 }
 // The magnitude is limited by effort and the sign is preserved.
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.clk(MathUtil.cld(BaseLeftCode), effort);
+BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Pow(MathUtil.cld(BaseLeftCode), effort);
 if (BaseLeftCode * ball.Facing * Direction < 0) {
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.cll(MathUtil.cld(BaseLeftCode));
+BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Sqrt(MathUtil.cld(BaseLeftCode));
 }
 Scalar windup, reach;
-RollOutcome(Tuning.cmp(-50), out reach, out quality);
+RollOutcome(Tuning.Percent(-50), out reach, out quality);
 if (Game.ReplayFrame != 0) {
-Scalar skill = Stats[18] * Tuning.gwe;
+Scalar skill = Stats[18] * Tuning.Hundredth;
 Phase = 2;
-if ((bool)Toggles[6] && MathUtil.cld(BaseLeftCode) < Tuning.cmp(90)) {
-BaseFrontCode = ComputeOffset(skill, Tuning.cmp(90)) + ComputeSpread(skill);
-BaseRightCode = SpeedFactor(Tuning.cmp(50)) + 20;
+if ((bool)Toggles[6] && MathUtil.cld(BaseLeftCode) < Tuning.Percent(90)) {
+BaseFrontCode = ComputeOffset(skill, Tuning.Percent(90)) + ComputeSpread(skill);
+BaseRightCode = SpeedFactor(Tuning.Percent(50)) + 20;
 } else if ((bool)Toggles[5]) {
-BaseFrontCode = ComputeOffset(skill, Tuning.cmp(BaseHeight)) + ComputeSpread(skill);
+BaseFrontCode = ComputeOffset(skill, Tuning.Percent(BaseHeight)) + ComputeSpread(skill);
 }
 windup = 5 + 8 / quality;
-charge = (bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.cmp(SmallStep);
+charge = (bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.Percent(SmallStep);
 } else {
 if (rush) {
 if (reach >= 170 + DampingFactor * CGameTe.RandomFixedValue()) {
 Phase = 1;
-if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.cmp(75)) {
+if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.Percent(75)) {
 charge = true;
 }
-} else if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.cmp(50)) {
+} else if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.Percent(50)) {
 Phase = 1;
 charge = true;
 } else {
 Phase = 3;
 }
-} else if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.cmp(HandIndex)) {
+} else if ((bool)Toggles[4] && CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex)) {
 charge = true;
 Phase = 1;
 } else {
@@ -319,12 +319,12 @@ if (Phase == 3) {
 RollOutcome((Scalar)0, out reach, out quality);
 }
 if (charge) {
-BaseRightCode = SpeedFactor(Tuning.cmp(BaseHeight)) + 20;
+BaseRightCode = SpeedFactor(Tuning.Percent(BaseHeight)) + 20;
 }
 windup = 2 / quality - CourtScene.ReferenceSpeed;
 }
 // A charge toward the disabled side is mostly cancelled (80%).
-if (charge && BaseLeftCode * Direction * Toggles[HandIndex] < 0 && CGameTe.RandomFixedValue() < Tuning.cmp(80)) {
+if (charge && BaseLeftCode * Direction * Toggles[HandIndex] < 0 && CGameTe.RandomFixedValue() < Tuning.Percent(80)) {
 charge = false;
 BaseRightCode = (Scalar)0;
 }
@@ -340,12 +340,12 @@ ArcTarget.x = (Scalar)(-256 * Direction * ball.Facing);
 } else {
 UpdateTarget(shot);
 SetTargetLine(shot, false);
-ArcTarget.x += (CGameTe.RandomFixedValue() - Tuning.cmp(50)) * 40 * Direction;
+ArcTarget.x += (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 40 * Direction;
 }
 } else {
 ArcTarget.y = (Scalar)(350 * Direction);
 if (Game.Flags2[this.Index & 1]) {
-ArcTarget.x = -CourtScene.AltBaseScale * Tuning.cmp(50) * Direction * ball.Facing + BaseLeftCode / Tuning.cmp(750) + ball.LastVelocity.x / 45;
+ArcTarget.x = -CourtScene.AltBaseScale * Tuning.Percent(50) * Direction * ball.Facing + BaseLeftCode / Tuning.Percent(750) + ball.LastVelocity.x / 45;
 if (MathUtil.clg(ArcTarget.x, this.PosX)) {
 ArcTarget.x = (Scalar)(-50 * Direction * ball.Facing);
 }
@@ -391,11 +391,11 @@ return (BaseHeight + a) * Unit;
 internal void ComputeReach(out Scalar a, out Scalar b) {
 a = Drive;
 if (Profile.UseTiredness && (bool)Bonus2) {
-Scalar fatigue = Bonus2 * Tuning.cmp(DampingFactor);
-fatigue += MathUtil.Max(Tuning.gwc, Tuning.cmp(SmallStep) * (Tuning.gwg - Boost) << 1);
-a = a * (Tuning.gwd - fatigue);
+Scalar fatigue = Bonus2 * Tuning.Percent(DampingFactor);
+fatigue += MathUtil.Max(Tuning.Zero, Tuning.Percent(SmallStep) * (Tuning.gwg - Boost) << 1);
+a = a * (Tuning.One - fatigue);
 }
-b = a * Tuning.cmp(120) + Tuning.cmp(430);
+b = a * Tuning.Percent(120) + Tuning.Percent(430);
 }
 
 internal void ReduceCooldown(int a) {
@@ -437,18 +437,18 @@ moveBack = true;
 extraSpeed = (Scalar)1;
 } else if (Engaged) {
 moveForward = true;
-extraSpeed = Tuning.cmp(20) + Tuning.cmp(80) * Stats[16] * Tuning.gwe;
+extraSpeed = Tuning.Percent(20) + Tuning.Percent(80) * Stats[16] * Tuning.Hundredth;
 }
 } else if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && this.PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y * Direction || ball.BounceState != 0 && this.PosY * Direction > ball.Y) {
-Scalar heightBefore = ball.GetTrajectoryPoint(AimTimer - 1, true).Pos.bl;
-Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.bl;
+Scalar heightBefore = ball.GetTrajectoryPoint(AimTimer - 1, true).Pos.z;
+Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
 Scalar lowLimit = GetLowerBound();
 Scalar margin = BaseHeight * CGameTe.FallbackTimeStep;
 ActionId current = fkr == PhaseKind.cya ? Timeline.ctu : fic;
 if (current == ActionId.xl) {
-lowLimit = AdjustA * Tuning.cmp(90);
+lowLimit = AdjustA * Tuning.Percent(90);
 } else if (current == ActionId.xm) {
-lowLimit = AdjustB * Tuning.cmp(90);
+lowLimit = AdjustB * Tuning.Percent(90);
 }
 bool behindBounce = ball.BounceState != 0 && ball.BounceSteps[0] != -1 && this.PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y * Direction
 || ball.BounceState == 0 && ball.BounceSteps[1] != -1 && this.PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[1], false).Pos.y * Direction;
@@ -457,17 +457,17 @@ moveBack = true;
 } else if ((int)Profile.AutoPos >= 2) {
 Scalar highLimit = GetUpperBound();
 margin = 75 * CGameTe.FallbackTimeStep;
-if (heightBefore + margin < heightAt || heightAt >= highLimit && (current != ActionId.xl && current != ActionId.xm || heightAt >= lowLimit * Tuning.cmp(105))) {
+if (heightBefore + margin < heightAt || heightAt >= highLimit && (current != ActionId.xl && current != ActionId.xm || heightAt >= lowLimit * Tuning.Percent(105))) {
 moveForward = true;
 }
 }
 } else if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && this.PosY * Direction < ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y * Direction) {
-Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.bl;
+Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
 int currentCode = (int)(fkr == PhaseKind.cya ? Timeline.ctu : fic);
 Scalar limit = currentCode == 7 ? AdjustB : AdjustA;
-if (heightAt > limit * Tuning.cmp(98)) {
+if (heightAt > limit * Tuning.Percent(98)) {
 moveForward = true;
-extraSpeed = Tuning.cmp(50) * Stats[16] * Tuning.gwe;
+extraSpeed = Tuning.Percent(50) * Stats[16] * Tuning.Hundredth;
 }
 }
 // Never retreats while inside BaseHeight of the net.
@@ -479,12 +479,12 @@ Scalar speed = Lookahead[(int)Profile.AutoPos] + extraSpeed;
 if (moveBack) {
 // Velocity is only overridden when it is not already fast in the wanted direction; strong opposite
 // motion (beyond 45%) is left to decay.
-if (Velocity2.y * Direction > -speed && Velocity2.y * Direction < speed * Tuning.cmp(45)) {
+if (Velocity2.y * Direction > -speed && Velocity2.y * Direction < speed * Tuning.Percent(45)) {
 Velocity2.y = -speed * Direction;
 a = a | ActionKind2.cyk;
 }
 } else if (moveForward) {
-if (Velocity2.y * Direction > -speed * Tuning.cmp(45) && Velocity2.y * Direction < speed) {
+if (Velocity2.y * Direction > -speed * Tuning.Percent(45) && Velocity2.y * Direction < speed) {
 Velocity2.y = speed * Direction;
 a = a | ActionKind2.cyk;
 }
@@ -508,9 +508,9 @@ if (Profile.Soul != PlayerRole.djw) {
 ActionId current = fkr == PhaseKind.cya ? Timeline.ctu : fic;
 centerX -= bsc(current).x * Direction;
 } else if (Game.no == PlayState.wy) {
-slack = Tuning.cmp(75);
+slack = Tuning.Percent(75);
 if (Timeline.ctu != ActionId.yc) {
-speed = Tuning.cmp(60);
+speed = Tuning.Percent(60);
 }
 }
 minX = centerX - slack;
@@ -525,14 +525,14 @@ maxX = goal.x + MaxOffset;
 // Outside the x window, pushes toward it unless already moving fast the wrong way; cym flags that
 // case.
 if (this.PosX > maxX) {
-if (Velocity2.x >= -speed && Velocity2.x < speed * Tuning.cmp(66)) {
+if (Velocity2.x >= -speed && Velocity2.x < speed * Tuning.Percent(66)) {
 Velocity2.x = -speed;
 a = a | ActionKind2.cyj;
 } else {
 a = a | ActionKind2.cym;
 }
 } else if (this.PosX < minX) {
-if (Velocity2.x <= speed && Velocity2.x > -speed * Tuning.cmp(66)) {
+if (Velocity2.x <= speed && Velocity2.x > -speed * Tuning.Percent(66)) {
 Velocity2.x = speed;
 a = a | ActionKind2.cyj;
 } else {
@@ -578,7 +578,7 @@ BaseLeftCode -= step * Frames;
 }
 } else {
 // With no input the value decays toward zero by a time-scaled factor.
-BaseLeftCode *= MathUtil.clk(Tuning.cmp(20), CGameTe.FallbackTimeStep);
+BaseLeftCode *= MathUtil.Pow(Tuning.Percent(20), CGameTe.FallbackTimeStep);
 }
 bool chargeForward = (int)fms == 0 && Phase == 1 && Heading2 * Direction > 0
 || isFaultPlayer && Heading2 * Direction > 0
@@ -590,7 +590,7 @@ BaseRightCode += SpeedFactor(CGameTe.FallbackTimeStep);
 BaseRightCode = (Scalar)20;
 }
 } else if (Heading2 * Direction < 0) {
-Scalar skill = Stats[18] * Tuning.gwe;
+Scalar skill = Stats[18] * Tuning.Hundredth;
 BaseFrontCode = MathUtil.Max(BaseFrontCode + ComputeOffset(skill, CGameTe.FallbackTimeStep), ComputeSpread(skill));
 }
 if (Direction * ball.Side > 0) {

@@ -126,26 +126,26 @@ internal partial class AiController : BoneChain
 	{
 		if (steer != this.SteerSign)
 		{
-			if (MathUtil.Abs(this.Velocity2.x) >= Tuning.Scaled(350) && CGameTe.GameClock > this.LastSkidTick + 1000)
+			if (MathUtil.cld(this.Velocity2.x) >= Tuning.Percent(350) && CGameTe.GameClock > this.LastSkidTick + 1000)
 			{
 				if (steer == -this.SteerSign || steer == 0)
 				{
-					this.SkidCount = (MathUtil.Abs(this.Velocity2.x) / Tuning.Scaled(220)).ToInt();
+					this.SkidCount = (MathUtil.cld(this.Velocity2.x) / Tuning.Percent(220)).cly();
 				}
 			}
 			this.SteerSign = steer;
 		}
 		// Effects are spaced by speed times 40 clock units. The burst ends as soon as speed drops
 		// below 190.
-		if (this.SkidCount != 0 && CGameTe.GameClock > this.LastSkidTick + MathUtil.Abs(this.Velocity2.x) * 40)
+		if (this.SkidCount != 0 && CGameTe.GameClock > this.LastSkidTick + MathUtil.cld(this.Velocity2.x) * 40)
 		{
-			if (MathUtil.Abs(this.Velocity2.x) >= Tuning.Scaled(190) && AiController.Game.GameCount >= 0)
+			if (MathUtil.cld(this.Velocity2.x) >= Tuning.Percent(190) && AiController.Game.GameCount >= 0)
 			{
 				// The effect angle is 65 when the player's direction matches the HUD side, and 90
 				// otherwise.
-				float angle = Tuning.ToFloat((this.Direction * AiController.Game.HudLayer.Side > 0) ? Tuning.Scaled(65) : Tuning.Scaled(90));
+				float angle = Tuning.cmz((this.Direction * AiController.Game.HudLayer.Side > 0) ? Tuning.Percent(65) : Tuning.Percent(90));
 				this.SkidCount--;
-				this.LastSkidTick = CGameTe.GameClock.ToInt();
+				this.LastSkidTick = CGameTe.GameClock.cly();
 				// The cue id is offset by the game count, and the x position is divided by 16.
 				AiController.Game.TryCastSkill(this.Index, false, (CueId)(17 + AiController.Game.GameCount), (int)(this.PosX.ToFloat() / 16f), true, 0, -1, angle);
 				return;
@@ -186,7 +186,7 @@ internal partial class AiController : BoneChain
 
 	internal static string GetBoneName(string name)
 	{
-		return CGameTe.ActiveCourtSetup.ReadString("PlayerBones", name, name);
+		return CGameTe.ActiveCourtSetup.GetString("PlayerBones", name, name);
 	}
 
 	/// <summary>
@@ -268,7 +268,7 @@ internal partial class AiController : BoneChain
 	{
 		// The body is scaled by 2.75 and the racket by 2/(2.75+1), about 0.533. This keeps the
 		// racket's apparent size near normal on enlarged hands.
-		bodyScale = Scalar.FromPercent(275);
+		bodyScale = Tuning.Percent(275);
 		racketScale = 2 / (bodyScale + 1);
 	}
 
@@ -298,7 +298,7 @@ internal partial class AiController : BoneChain
 		// Fixed-point units are scaled by 0.01 into rig units, and the node's stretch and scale
 		// are divided out. After the transform, y and z are swapped into court axes and the result
 		// is scaled back by 100.
-		Vector3 vector = Tuning.ToVector3(ref local) * 0.01f;
+		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = node.Bone.TransformPoint(vector);
 		GameUtil.Swap<float>(ref world.y, ref world.z);
@@ -307,7 +307,7 @@ internal partial class AiController : BoneChain
 
 	internal void BoneToMatrix(BoneChain.BoneNode node, FixedVector local, out Vector3 world, ref Matrix4x4 matrix)
 	{
-		Vector3 vector = Tuning.ToVector3(ref local) * 0.01f;
+		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = matrix.MultiplyPoint3x4(vector);
 		GameUtil.Swap<float>(ref world.y, ref world.z);
@@ -350,7 +350,7 @@ internal partial class AiController : BoneChain
 	{
 		// The model height comes from config, with 185 as the default. The result is ModelScale
 		// times height/185, so a height of 200 gives about 1.08 times.
-		Scalar height = (this.ModelConfig != null) ? new Scalar(this.ModelConfig.ReadString("Height", "185", true)) : Tuning.FromInt(185);
+		Scalar height = (this.ModelConfig != null) ? new Scalar(this.ModelConfig.GetString("Height", "185", true)) : Tuning.cmn(185);
 		Scalar ratio = 185 / height;
 		return this.ModelScale / ratio;
 	}
@@ -375,7 +375,7 @@ internal partial class AiController : BoneChain
 		this.MaxOffset = (this.MaxHighOffset = (this.MaxSideOffset = 50));
 		this.CurrentLane.Action = ActionId.Rest;
 		int num = 0;
-		int strikeSpan = GameUtil.Preferences.ReadInt("Game", "RealStrikeSpan", 0, true);
+		int strikeSpan = GameUtil.Preferences.GetInt("Game", "RealStrikeSpan", 0, true);
 		Scalar scale = this.GetHeightScale();
 		// The table path runs only without bozo scaling and with RealStrikeSpan at 0, or when a
 		// backhand override is set. A span of 2 skips the tables, and num stays 0 so the rig pass
@@ -544,7 +544,7 @@ internal partial class AiController : BoneChain
 					ActionId action = (ActionId)((m == 0) ? 8 : 23);
 					// The throw hand is sampled on action 8 and the bounce hand on action 23. Each
 					// uses its own time stamp plus 0.75 of the fallback step.
-					Scalar time = this.Actions[(int)action].InfoValues[(m == 0) ? 2 : 3] + CGameTe.FallbackTimeStep * Tuning.Scaled(75);
+					Scalar time = this.Actions[(int)action].InfoValues[(m == 0) ? 2 : 3] + CGameTe.FallbackTimeStep * Tuning.Percent(75);
 					this.Animator.PlayInFixedTime(action, time.ToFloat(), 0);
 					this.Animator.Animator.Update(0f);
 					if (m == 0)
@@ -637,10 +637,10 @@ internal partial class AiController : BoneChain
 			// Shift is the difference between the two side reach widths, halved and signed by
 			// handedness. For example, widths 120 and 100 with toggle 1 give 10. ShiftHigh does
 			// the same for actions 9 and 10.
-			this.Shift = MathUtil.Abs(this.ReachPoints[(int)this.Toggles[32]].x) - MathUtil.Abs(this.ReachPoints[3 + (int)this.Toggles[31]].x);
-			this.Shift *= Tuning.Scaled(50) * this.Toggles[HandIndex];
-			this.ShiftHigh = MathUtil.Abs(this.ReachPoints[9].x) - MathUtil.Abs(this.ReachPoints[10].x);
-			this.ShiftHigh *= Tuning.Scaled(50) * this.Toggles[HandIndex];
+			this.Shift = MathUtil.cld(this.ReachPoints[(int)this.Toggles[32]].x) - MathUtil.cld(this.ReachPoints[3 + (int)this.Toggles[31]].x);
+			this.Shift *= Tuning.Percent(50) * this.Toggles[HandIndex];
+			this.ShiftHigh = MathUtil.cld(this.ReachPoints[9].x) - MathUtil.cld(this.ReachPoints[10].x);
+			this.ShiftHigh *= Tuning.Percent(50) * this.Toggles[HandIndex];
 			return;
 		}
 		// These fixed points are used when there is no racket bone. Reach equals strike except x
@@ -1445,7 +1445,7 @@ internal partial class AiController : BoneChain
 
 	private static readonly Scalar[] ClipDots;
 
-	private static readonly MatchRuleSet MatchRules;
+	private static readonly ScalarMatrix MatchRules;
 
 	private static readonly BallController.CourtCell[] ShotBlendsA;
 

@@ -129,12 +129,12 @@ internal partial class AnimationInfo
 			// Marks the sweet-spot and hand positions unset with -1 before loading.
 			if (c == ActionId.xn)
 			{
-				d.fjc.bl = (Scalar)(-1);
-				d.fix.bl = (Scalar)(-1);
+				d.fjc.z = (Scalar)(-1);
+				d.fix.z = (Scalar)(-1);
 			}
 			else if (c == ActionId.ye)
 			{
-				d.fja.bl = (Scalar)(-1);
+				d.fja.z = (Scalar)(-1);
 			}
 			if (this.TryLoadInfo(ref b, c, out result, d, e, f, null))
 			{
@@ -142,7 +142,7 @@ internal partial class AnimationInfo
 			}
 		}
 		string text = a + b;
-		string text2 = BinaryStream.dax(text, false);
+		string text2 = BinaryStream.ReadAllText(text, false);
 		if (text2 == null)
 		{
 			ArrayUtil.bxh<Scalar>(this.InfoValues);

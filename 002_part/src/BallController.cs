@@ -105,12 +105,12 @@ internal class BallController : TweenObject {
 	internal static CourtData CourtStore = new CourtData();
 
 	// Constructors
-	internal BallController() { Court = null; FrameStep = Tuning.gwd / 60; ServeLine = Tuning.cmp(53); DragFactor = Tuning.cmp(96); DragFactor = MathUtil.clk(DragFactor, FrameStep); RollingFriction = Tuning.cmp(50); Cushion = Tuning.cmp(80); IsGrass = false; ShadowPosition.x = ShadowPosition.y = ShadowPosition.bl = (Scalar)0; TrajectoryCount = BounceCount = TrajectoryHead = 0; ResetRotation = Quaternion.identity; }
+	internal BallController() { Court = null; FrameStep = Tuning.One / 60; ServeLine = Tuning.Percent(53); DragFactor = Tuning.Percent(96); DragFactor = MathUtil.Pow(DragFactor, FrameStep); RollingFriction = Tuning.Percent(50); Cushion = Tuning.Percent(80); IsGrass = false; ShadowPosition.x = ShadowPosition.y = ShadowPosition.z = (Scalar)0; TrajectoryCount = BounceCount = TrajectoryHead = 0; ResetRotation = Quaternion.identity; }
 
 	// Properties
 	internal Scalar X { get { return Position.x; } set { Position.x = value; } }
 	internal Scalar Y { get { return Position.y; } set { Position.y = value; } }
-	internal Scalar z { get { return Position.bl; } set { Position.bl = value; } }
+	internal Scalar z { get { return Position.z; } set { Position.z = value; } }
 
 	// Methods
 	internal bool m_Hidden { get { return IsHidden; } set { IsHidden = value; if (inMotionBlurMode) MotionBlurRoot.gameObject.SetActive(!value); else Root.SetActive(!value); if (value) { Court.BallTraceObject.Root.SetActive(false); Court.BallPreviewObject.Root.SetActive(false); } } }
@@ -122,7 +122,7 @@ internal class BallController : TweenObject {
 	/// <summary>
 	/// Steps the flight model one frame at a time. With predict set, it works on copies of the
 	/// start state and writes only to landing: x and y get the first point at or below the contact
-	/// height. landing.bl keeps -200 unless the path crosses y = 0, where it becomes the height
+	/// height. landing.z keeps -200 unless the path crosses y = 0, where it becomes the height
 	/// above the net there. With predict clear, it extends the cached Trajectory ring from its last
 	/// point and records up to two bounces.
 	/// </summary>
@@ -135,7 +135,7 @@ internal class BallController : TweenObject {
 		int guard = 0;
 		bool resting;
 		if (predict) {
-			if (startPosition.bl <= 0) {
+			if (startPosition.z <= 0) {
 				landing = startPosition;
 				return;
 			}
@@ -144,10 +144,10 @@ internal class BallController : TweenObject {
 			spin = startSpin;
 			// Spin is scaled the same way in both modes before it is split into a unit axis and a
 			// rate below. Keep the two in step or predictions will differ from the cache.
-			spin *= Tuning.cmp(50) + (DragFactor >> 1);
+			spin *= Tuning.Percent(50) + (DragFactor >> 1);
 			// Sentinel for "no net crossing seen". It is overwritten only when previous.y and
 			// position.y differ in sign.
-			landing.bl = (Scalar)(-200);
+			landing.z = (Scalar)(-200);
 			resting = false;
 		} else {
 			// Two recorded bounces fill BouncePoints, so the cache is not extended until
@@ -156,7 +156,7 @@ internal class BallController : TweenObject {
 			// Default target is roughly half a time unit of frames past what is already cached. It
 			// is rounded by cly and capped below TrajectoryCapacity so the ring never overwrites
 			// its own head.
-			if (steps == 0) steps = (TrajectoryCount + Tuning.cmp(50) / FrameStep).cly();
+			if (steps == 0) steps = (TrajectoryCount + Tuning.Percent(50) / FrameStep).cly();
 			if (steps >= TrajectoryCapacity) steps = 299;
 			// An empty ring is seeded from the last launch or bounce state. That seed counts as
 			// step 0, and bounce bookkeeping restarts at -1, meaning none.
@@ -164,7 +164,7 @@ internal class BallController : TweenObject {
 				position = LastBouncePoint;
 				velocity = LastVelocity;
 				spin = SpinVector;
-				spin *= Tuning.cmp(50) + (DragFactor >> 1);
+				spin *= Tuning.Percent(50) + (DragFactor >> 1);
 				TrajectoryPoint first = Trajectory[TrajectoryHead];
 				first.Pos = LastBouncePoint;
 				first.Acceleration = SpinVector;
@@ -208,26 +208,26 @@ internal class BallController : TweenObject {
 				// Drag is interpolated across three speed bands, with the band edges at
 				// SlowSpeedThreshold and cmp(2840). The last band extrapolates past its upper end.
 				if (speed < SlowSpeedThreshold) {
-					drag = MathUtil.clp(Tuning.cmr(485), Tuning.cmr(520), (speed - Tuning.cmp(1540)) / (SlowSpeedThreshold - Tuning.cmp(1540)));
-				} else if (speed < Tuning.cmp(2840)) {
-					drag = MathUtil.clp(Tuning.cmr(520), Tuning.cmr(535), (speed - SlowSpeedThreshold) / (Tuning.cmp(2840) - SlowSpeedThreshold));
+					drag = MathUtil.Lerp(Tuning.cmr(485), Tuning.cmr(520), (speed - Tuning.Percent(1540)) / (SlowSpeedThreshold - Tuning.Percent(1540)));
+				} else if (speed < Tuning.Percent(2840)) {
+					drag = MathUtil.Lerp(Tuning.cmr(520), Tuning.cmr(535), (speed - SlowSpeedThreshold) / (Tuning.Percent(2840) - SlowSpeedThreshold));
 				} else {
-					drag = MathUtil.clp(Tuning.cmr(535), Tuning.cmr(530), (speed - Tuning.cmp(2840)) / (50 - Tuning.cmp(2840)));
+					drag = MathUtil.Lerp(Tuning.cmr(535), Tuning.cmr(530), (speed - Tuning.Percent(2840)) / (50 - Tuning.Percent(2840)));
 				}
 				// Spin ratio compares surface speed to flight speed. At zero speed it falls back
-				// to Tuning.gwc so the division is avoided.
-				Scalar spinRatio = (bool)speed ? CourtScene.SpeedOffset * 2 * Tuning.gwh * spinRate / speed : Tuning.gwc;
+				// to Tuning.Zero so the division is avoided.
+				Scalar spinRatio = (bool)speed ? CourtScene.SpeedOffset * 2 * Tuning.gwh * spinRate / speed : Tuning.Zero;
 				Scalar dragAdjust;
-				if (spinRatio < Tuning.cmp(35)) {
-					dragAdjust = MathUtil.clp(Tuning.gwe, Tuning.cmp(-2), spinRatio / Tuning.cmp(35));
+				if (spinRatio < Tuning.Percent(35)) {
+					dragAdjust = MathUtil.Lerp(Tuning.Hundredth, Tuning.Percent(-2), spinRatio / Tuning.Percent(35));
 				} else {
-					dragAdjust = MathUtil.clp(Tuning.cmp(-2), Tuning.gwe, (spinRatio - Tuning.cmp(35)) / (Tuning.cmp(56) - Tuning.cmp(35)));
+					dragAdjust = MathUtil.Lerp(Tuning.Percent(-2), Tuning.Hundredth, (spinRatio - Tuning.Percent(35)) / (Tuning.Percent(56) - Tuning.Percent(35)));
 				}
 				// The spin-based drag change is phased in by spin rate, capped at full effect once
-				// spinRate / 4 reaches Tuning.gwd.
-				drag += MathUtil.clp(Tuning.gwc, dragAdjust, MathUtil.Min(Tuning.gwd, spinRate / 4));
+				// spinRate / 4 reaches Tuning.One.
+				drag += MathUtil.Lerp(Tuning.Zero, dragAdjust, MathUtil.Min(Tuning.One, spinRate / 4));
 				force -= velocity * speed * drag * CourtScene.NetFrameA;
-				Scalar liftCoefficient = spinRatio * Tuning.cmp(58) + Tuning.cmr(6);
+				Scalar liftCoefficient = spinRatio * Tuning.Percent(58) + Tuning.cmr(6);
 				// Lift is perpendicular to both the spin axis and the velocity, scaled by speed
 				// like the drag term.
 				FixedVector lift = -(spin ^ velocity) * speed * liftCoefficient * CourtScene.NetFrameA;
@@ -240,23 +240,23 @@ internal class BallController : TweenObject {
 					if (guard > 180) {
 						Assert.bxt(false, string.Empty);
 						Debug.Log("Error: need too long time before next bounce!\n");
-						position.bl = CourtScene.ChairFrameA;
+						position.z = CourtScene.ChairFrameA;
 					}
 					// The first step at or below the contact height is reported as the landing
 					// point without interpolation.
-					if (position.bl <= CourtScene.ChairFrameA) {
+					if (position.z <= CourtScene.ChairFrameA) {
 						landing.x = position.x;
 						landing.y = position.y;
 						return;
 					}
 					// The path crossed the net plane between steps. Height and x are interpolated
-					// at y = 0, and landing.bl becomes the clearance over the net profile. A
+					// at y = 0, and landing.z becomes the clearance over the net profile. A
 					// negative value means the ball is below the net there.
 					if (!MathUtil.clf(previous.y, position.y)) {
 						Scalar crossing = (0 - previous.y) / (position.y - previous.y);
-						Scalar crossHeight = MathUtil.clp(previous.bl, position.bl, crossing);
-						Scalar crossX = MathUtil.clp(previous.x, position.x, crossing);
-						landing.bl = crossHeight - ComputeDamping(crossX);
+						Scalar crossHeight = MathUtil.Lerp(previous.z, position.z, crossing);
+						Scalar crossX = MathUtil.Lerp(previous.x, position.x, crossing);
+						landing.z = crossHeight - ComputeDamping(crossX);
 						if (stopAtNet) return;
 					}
 					previous = position;
@@ -264,31 +264,31 @@ internal class BallController : TweenObject {
 				}
 				// Marks the apex: the first step whose height drops below the previous cached one
 				// since the last bounce.
-				if (PendingBounceIndex[BounceCount] == -1 && previousIndex != -1 && position.bl < Trajectory[previousIndex].Pos.bl) {
+				if (PendingBounceIndex[BounceCount] == -1 && previousIndex != -1 && position.z < Trajectory[previousIndex].Pos.z) {
 					PendingBounceIndex[BounceCount] = TrajectoryCount - 1;
 					if (BounceCount < 1) PendingBounceIndex[BounceCount + 1] = -1;
 				}
-				if (position.bl <= CourtScene.ChairFrameA) {
+				if (position.z <= CourtScene.ChairFrameA) {
 					Scalar remainder;
 					// Contact is interpolated to the exact crossing of the contact height.
 					// Example: heights 10 then -6 with contact at 0 give fraction 0.625 and a
 					// remainder of 0.375 of a step, which is replayed after the bounce.
 					if (previousIndex != -1) {
 						TrajectoryPoint prior = Trajectory[previousIndex];
-						Scalar fraction = (CourtScene.ChairFrameA - prior.Pos.bl) / (position.bl - prior.Pos.bl);
+						Scalar fraction = (CourtScene.ChairFrameA - prior.Pos.z) / (position.z - prior.Pos.z);
 						remainder = 1 - fraction;
 						BouncePoints[BounceCount] = prior.Pos + (position - prior.Pos) * fraction;
 						velocity = prior.Speed + (velocity - prior.Speed) * fraction;
 					} else {
-						position.bl = CourtScene.ChairFrameA;
+						position.z = CourtScene.ChairFrameA;
 						BouncePoints[BounceCount] = position;
 						remainder = (Scalar)0;
 					}
 					// Slope is vertical over horizontal speed. A purely vertical impact uses a
 					// large fixed slope instead of dividing by zero.
-					Scalar horizontalSpeed = MathUtil.cll(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
+					Scalar horizontalSpeed = MathUtil.Sqrt(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
 					Scalar totalSpeed = velocity.ccy();
-					Scalar slope = (bool)horizontalSpeed ? -velocity.bl / horizontalSpeed : Tuning.cmn(100);
+					Scalar slope = (bool)horizontalSpeed ? -velocity.z / horizontalSpeed : Tuning.cmn(100);
 					FixedVector up = new FixedVector((Scalar)0, (Scalar)0, (Scalar)1);
 					// Spin is split into a vertical part, which turns the ball after the bounce, a
 					// part along the travel direction, which is top or back spin, and a sideways
@@ -301,24 +301,24 @@ internal class BallController : TweenObject {
 					FixedVector sideSpin = spinAxis - topSpin;
 					Scalar topSpinRate = topSpin.ccy() * spinRate;
 					Scalar verticalSpinRate = verticalSpin.ccy() * spinRate;
-					Scalar angle = MathUtil.clm(-velocity.bl, horizontalSpeed) * Tuning.cmp(5730);
-					Scalar verticalSpeed = -velocity.bl;
+					Scalar angle = MathUtil.Atan2(-velocity.z, horizontalSpeed) * Tuning.Percent(5730);
+					Scalar verticalSpeed = -velocity.z;
 					// Base restitution comes from the calibrated curve, keyed by impact angle in
 					// degrees and vertical speed. spinSign is +1 when top spin follows the travel
 					// direction.
-					Scalar restitution = Aerodynamics.Evaluate(angle, -velocity.bl * Tuning.gwe);
+					Scalar restitution = Aerodynamics.Evaluate(angle, -velocity.z * Tuning.Hundredth);
 					Scalar spinSign = (Scalar)(velocity * topSpin > 0 ? 1 : -1);
-					Scalar energyGain = EnergyDelta * MathUtil.Min(Tuning.gwd, topSpinRate * MathUtil.cll(totalSpeed) / 2000);
+					Scalar energyGain = EnergyDelta * MathUtil.Min(Tuning.One, topSpinRate * MathUtil.Sqrt(totalSpeed) / 2000);
 					// On grass the spin bonus is always added. On other surfaces back spin
 					// subtracts it.
 					if (!IsGrass) energyGain *= spinSign;
 					restitution += energyGain;
-					velocity.bl *= -restitution;
-					position.bl = CourtScene.ChairFrameA;
-					Scalar inertia = Tuning.cmp(55);
+					velocity.z *= -restitution;
+					position.z = CourtScene.ChairFrameA;
+					Scalar inertia = Tuning.Percent(55);
 					Scalar signedSpin = topSpinRate * spinSign;
-					Scalar spinFactor = signedSpin * (2 * Tuning.gwh * CourtScene.SpeedOffset) / MathUtil.Max(Tuning.cmr(1), horizontalSpeed * Tuning.gwe);
-					Scalar surfaceDrag = MathUtil.clp(Tuning.gwc, DragCoefficient, MathUtil.Min(Tuning.gwd, totalSpeed / 1000));
+					Scalar spinFactor = signedSpin * (2 * Tuning.gwh * CourtScene.SpeedOffset) / MathUtil.Max(Tuning.cmr(1), horizontalSpeed * Tuning.Hundredth);
+					Scalar surfaceDrag = MathUtil.Lerp(Tuning.Zero, DragCoefficient, MathUtil.Min(Tuning.One, totalSpeed / 1000));
 					Scalar slideLimit = (1 - spinFactor) / ((1 + 1 / inertia) * (1 + restitution) * slope) + surfaceDrag / ((1 + inertia) * CourtScene.SpeedOffset);
 					Scalar keep;
 					// The ball grips, or rolls, when the static friction covers the slide limit.
@@ -327,9 +327,9 @@ internal class BallController : TweenObject {
 					bool rolling = StaticFriction >= slideLimit;
 					if (rolling) {
 						Scalar excess = StaticFriction - slideLimit;
-						Scalar grip = Tuning.cmp(25) * MathUtil.Min(Tuning.gwd, excess / Tuning.cmp(50));
+						Scalar grip = Tuning.Percent(25) * MathUtil.Min(Tuning.One, excess / Tuning.Percent(50));
 						if (horizontalSpeed < verticalSpeed) {
-							surfaceDrag = MathUtil.Min(surfaceDrag, Tuning.cmp(50) * CourtScene.SpeedOffset * MathUtil.clh(horizontalSpeed / verticalSpeed));
+							surfaceDrag = MathUtil.Min(surfaceDrag, Tuning.Percent(50) * CourtScene.SpeedOffset * MathUtil.clh(horizontalSpeed / verticalSpeed));
 						}
 						keep = 1 - (1 + grip) * (1 - spinFactor) / (1 + 1 / inertia) - surfaceDrag * (1 + restitution) * slope / ((1 + inertia) * CourtScene.SpeedOffset);
 					} else {
@@ -344,13 +344,13 @@ internal class BallController : TweenObject {
 					spin = -(up ^ velocity) / (2 * Tuning.gwh * CourtScene.ReferenceSpeed);
 					spinRate = spin.ccy();
 					if ((bool)spinRate) spin /= spinRate;
-					Scalar newHorizontalSpeed = MathUtil.cll(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
-					Scalar tangential = CourtScene.SpeedOffset * signedSpin * (2 * Tuning.gwh) + (horizontalSpeed - newHorizontalSpeed) * Tuning.gwe / inertia - surfaceDrag * (1 + restitution) * (verticalSpeed * Tuning.gwe) / (inertia * CourtScene.SpeedOffset);
+					Scalar newHorizontalSpeed = MathUtil.Sqrt(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
+					Scalar tangential = CourtScene.SpeedOffset * signedSpin * (2 * Tuning.gwh) + (horizontalSpeed - newHorizontalSpeed) * Tuning.Hundredth / inertia - surfaceDrag * (1 + restitution) * (verticalSpeed * Tuning.Hundredth) / (inertia * CourtScene.SpeedOffset);
 					Scalar newSpin = tangential / (CourtScene.SpeedOffset * 2 * Tuning.gwh);
 					// The +1000 keeps the yaw term finite for a ball with no horizontal speed.
 					Scalar yawRate = verticalSpinRate / (planar.ccy() + 1000) * 2 * Tuning.gwh;
 					bool sameDirection = planar * topSpin >= 0;
-					if (verticalSpin.bl > 0) {
+					if (verticalSpin.z > 0) {
 						yawRate *= -1;
 					}
 					if (sameDirection) {
@@ -364,18 +364,18 @@ internal class BallController : TweenObject {
 					}
 					planar.x = velocity.x;
 					planar.y = velocity.y;
-					// Yaw rate is converted to the integer angle units used by Tuning.cmo and
+					// Yaw rate is converted to the integer angle units used by Tuning.Cos and
 					// Tuning.Sin. The horizontal velocity is then rotated by that angle.
 					int yawAngle = (yawRate * 2048 / Tuning.gwh).cly();
-					velocity.x = planar.x * Tuning.cmo(yawAngle) - planar.y * Tuning.Sin(yawAngle);
-					velocity.y = planar.x * Tuning.Sin(yawAngle) + planar.y * Tuning.cmo(yawAngle);
+					velocity.x = planar.x * Tuning.Cos(yawAngle) - planar.y * Tuning.Sin(yawAngle);
+					velocity.y = planar.x * Tuning.Sin(yawAngle) + planar.y * Tuning.Cos(yawAngle);
 					FixedVector axis = spin ^ velocity;
-					axis.cda();
-					Scalar totalSpin = MathUtil.cll(MathUtil.clh(MathUtil.cld(newSpin)) + MathUtil.clh(verticalSpinRate));
+					axis.Normalize();
+					Scalar totalSpin = MathUtil.Sqrt(MathUtil.clh(MathUtil.cld(newSpin)) + MathUtil.clh(verticalSpinRate));
 					// A blend above 1 mirrors the axis for vertical spin that points downward. The
 					// same convention is used in ComputeLaunchState.
-					Scalar blend = (bool)totalSpin ? verticalSpinRate / totalSpin : Tuning.gwc;
-					if (verticalSpin.bl < 0) {
+					Scalar blend = (bool)totalSpin ? verticalSpinRate / totalSpin : Tuning.Zero;
+					if (verticalSpin.z < 0) {
 						blend = 2 - blend;
 					}
 					if (blend > 1) {
@@ -394,9 +394,9 @@ internal class BallController : TweenObject {
 					// A weak bounce, one on the very first step, or one a single step after the
 					// previous bounce ends the flight. The ball is put to rest on the surface, and
 					// no bounce is counted.
-					if (MathUtil.cld(velocity.bl) < 15 || TrajectoryCount <= 1 || (BounceCount != 0 && TrajectoryCount - BounceSteps[BounceCount - 1] <= 1)) {
-						position.bl = CourtScene.ReferenceSpeed;
-						velocity.bl = (Scalar)0;
+					if (MathUtil.cld(velocity.z) < 15 || TrajectoryCount <= 1 || (BounceCount != 0 && TrajectoryCount - BounceSteps[BounceCount - 1] <= 1)) {
+						position.z = CourtScene.ReferenceSpeed;
+						velocity.z = (Scalar)0;
 						resting = true;
 						spin *= spinRate;
 					} else {
@@ -432,7 +432,7 @@ internal class BallController : TweenObject {
 	/// is found, the newest step is used.
 	/// </summary>
 	internal int FindTrajectoryIndex(Scalar time, bool fromBounce, bool extend = true) {
-		int step = (time / FrameStep + Tuning.cmp(50)).cly();
+		int step = (time / FrameStep + Tuning.Percent(50)).cly();
 		if (fromBounce) {
 			for (int i = 0; i < 4 && BounceSteps[0] == -1; i++) AdvanceTrajectory(0);
 			if (BounceSteps[0] != -1) step += BounceSteps[0]; else step = TrajectoryCount - 1;
@@ -451,7 +451,7 @@ internal class BallController : TweenObject {
 
 	internal bool IsResting(ref FixedVector velocity, ref FixedVector position) {
 		// Resting means almost no vertical speed while the ball is at or below the resting height.
-		return MathUtil.cld(velocity.bl) < Tuning.cmr(1) && position.bl <= CourtScene.ReferenceSpeed;
+		return MathUtil.cld(velocity.z) < Tuning.cmr(1) && position.z <= CourtScene.ReferenceSpeed;
 	}
 
 	internal bool IsBallResting() {
@@ -492,13 +492,13 @@ internal class BallController : TweenObject {
 						points[i].Restitution = new Scalar(settings.dgg("Physics", "Elasticity", "0.77"));
 						break;
 					case 1:
-						points[i].Restitution = points[0].Restitution - Tuning.cmp(5);
+						points[i].Restitution = points[0].Restitution - Tuning.Percent(5);
 						break;
 					case 2:
-						points[i].Restitution = points[0].Restitution + Tuning.cmp(5);
+						points[i].Restitution = points[0].Restitution + Tuning.Percent(5);
 						break;
 					case 3:
-						points[i].Restitution = points[1].Restitution - Tuning.cmp(10);
+						points[i].Restitution = points[1].Restitution - Tuning.Percent(10);
 						break;
 				}
 			}
@@ -511,10 +511,10 @@ internal class BallController : TweenObject {
 		// into the other.
 		if (friction != null) {
 			StaticFriction = new Scalar(friction);
-			RollingFriction = 1 - StaticFriction * (1 + Cushion) / Tuning.cmp(350);
+			RollingFriction = 1 - StaticFriction * (1 + Cushion) / Tuning.Percent(350);
 		} else {
 			RollingFriction = new Scalar(settings.dgg("Physics", "Friction", "0.5"));
-			StaticFriction = Tuning.cmp(350) * (1 - RollingFriction) / (1 + Aerodynamics.Evaluate((Scalar)16, (Scalar)30));
+			StaticFriction = Tuning.Percent(350) * (1 - RollingFriction) / (1 + Aerodynamics.Evaluate((Scalar)16, (Scalar)30));
 		}
 		IsGrass = settings.dgh("Physics", "Grass", false);
 		EnergyDelta = new Scalar(settings.dgg("Physics", "DeltaE", "0.01"));
@@ -539,7 +539,7 @@ internal class BallController : TweenObject {
 				// Expected length: a 26-byte header plus 52 × 16 × 2 × 12 × 40 × 32 = 12,779,520
 				// bytes of cells, then 96 + 128 + 4 bytes of tail.
 				int expectedSize = FileHeader.GetHeaderSize() + CourtData.GetSerializedSize();
-				if (header.FrameStep == FrameStep && header.ServeSpeed == ServeLine && header.Drag == DragFactor && header.FormatVersion == 2 && stream.dcs() == expectedSize) {
+				if (header.FrameStep == FrameStep && header.ServeSpeed == ServeLine && header.Drag == DragFactor && header.FormatVersion == 2 && stream.GetLength() == expectedSize) {
 					CourtStore.Load(stream);
 					stream.Close();
 					return;
@@ -597,7 +597,7 @@ internal class BallController : TweenObject {
 	internal static Vector3 ToUnityVector(ref FixedVector value) {
 		// Fixed-point axes x, y and bl (height) map to Unity x, z and y, so height becomes Unity's
 		// up axis.
-		return new Vector3(value.x.cmm(), value.bl.cmm(), value.y.cmm());
+		return new Vector3(value.x.ToFloat(), value.z.ToFloat(), value.y.ToFloat());
 	}
 
 	/// <summary>
@@ -621,7 +621,7 @@ internal class BallController : TweenObject {
 	/// without allocating.
 	/// </summary>
 	internal void UpdateBall() {
-		Scalar rate = Tuning.gwd;
+		Scalar rate = Tuning.One;
 		BallSnapshot oldest = Snapshots[2];
 		Snapshots[2] = Snapshots[1];
 		Snapshots[1] = Snapshots[0];
@@ -668,31 +668,31 @@ internal class BallController : TweenObject {
 		Scalar blend = (Scalar)0;
 		if ((bool)power) {
 			magnitude = MathUtil.Min(power + MathUtil.cld(spin), Tuning.cmn(90));
-			if ((bool)spin) blend = (spin > 0) ? Tuning.gwg : Tuning.cmp(150);
+			if ((bool)spin) blend = (spin > 0) ? Tuning.gwg : Tuning.Percent(150);
 			else blend = (Scalar)0;
 		} else if ((bool)spin) {
 			magnitude = -MathUtil.Min(MathUtil.cld(spin), Tuning.cmn(50));
 			// Between the two CourtStore heights at HeightIndex - 1 and HeightIndex, blend moves
 			// linearly toward the high-shot value. At or above the upper height, or for
 			// ShotType.tp, that value is used directly.
-			if (type == ShotType.tp || position.bl >= CourtStore.Height[CourtStore.HeightIndex]) blend = (spin < 0) ? Tuning.cmp(99) : Tuning.cmp(101);
+			if (type == ShotType.tp || position.z >= CourtStore.Height[CourtStore.HeightIndex]) blend = (spin < 0) ? Tuning.Percent(99) : Tuning.Percent(101);
 			else {
 				if (type == ShotType.tr) {
-					blend = (spin < 0) ? Tuning.gwf : Tuning.cmp(175);
+					blend = (spin < 0) ? Tuning.gwf : Tuning.Percent(175);
 				} else if (type == ShotType.tm) {
-					blend = (spin < 0) ? Tuning.gwg : Tuning.cmp(150);
+					blend = (spin < 0) ? Tuning.gwg : Tuning.Percent(150);
 				} else {
 					blend = (Scalar)0;
 				}
-				if (position.bl > CourtStore.Height[CourtStore.HeightIndex - 1]) blend = MathUtil.clp(blend, (spin > 0) ? Tuning.cmp(99) : Tuning.cmp(101), (position.bl - CourtStore.Height[CourtStore.HeightIndex - 1]) / (CourtStore.Height[CourtStore.HeightIndex] - CourtStore.Height[CourtStore.HeightIndex - 1]));
+				if (position.z > CourtStore.Height[CourtStore.HeightIndex - 1]) blend = MathUtil.Lerp(blend, (spin > 0) ? Tuning.Percent(99) : Tuning.Percent(101), (position.z - CourtStore.Height[CourtStore.HeightIndex - 1]) / (CourtStore.Height[CourtStore.HeightIndex] - CourtStore.Height[CourtStore.HeightIndex - 1]));
 			}
 		}
 		if ((bool)magnitude) {
 			FixedVector up = new FixedVector((Scalar)0, (Scalar)0, (Scalar)1);
 			spinVector = velocity ^ up;
-			spinVector.cda();
+			spinVector.Normalize();
 			FixedVector side = spinVector ^ velocity;
-			side.cda();
+			side.Normalize();
 			if (blend > 1) {
 				spinVector = side * (blend - 2) - spinVector * (1 - blend);
 			} else {
@@ -701,7 +701,7 @@ internal class BallController : TweenObject {
 			// The length is set to magnitude. A zero-length mix here would divide by zero.
 			spinVector = spinVector * (magnitude / spinVector.ccy());
 		} else if (clearSpin) {
-			spinVector.x = spinVector.y = spinVector.bl = (Scalar)0;
+			spinVector.x = spinVector.y = spinVector.z = (Scalar)0;
 		}
 	}
 
@@ -772,7 +772,7 @@ internal class BallController : TweenObject {
 			}
 			PendingBounceIndex[1] = BounceSteps[1] = -1;
 			if (BounceState != 0) Court.ix();
-			Court.TryCastSkill(-1, false, CueId.ud, (int)(X.cmm() / 16f), true, 0, Court.BreakPoints, Mathf.Min(1f, PreviousVelocity.bl.cmm() / 150f));
+			Court.TryCastSkill(-1, false, CueId.ud, (int)(X.ToFloat() / 16f), true, 0, Court.BreakPoints, Mathf.Min(1f, PreviousVelocity.z.ToFloat() / 150f));
 			if (Court.no > PlayState.xe) {
 				if (BounceState == 0) {
 					CheckAnchor();
@@ -981,7 +981,7 @@ internal class BallController : TweenObject {
 		Scalar width = (Court.Flags != 0) ? CourtScene.BoardWidthRight : CourtScene.BoardWidthLeft;
 		offset = MathUtil.cld(offset);
 		if (offset > width) return (Scalar)0;
-		return MathUtil.clp(CourtScene.SpeedSumA, CourtScene.SpeedSumB, (offset / width));
+		return MathUtil.Lerp(CourtScene.SpeedSumA, CourtScene.SpeedSumB, (offset / width));
 	}
 
 	/// <summary>
@@ -992,8 +992,8 @@ internal class BallController : TweenObject {
 	internal void Net() {
 		if (MathUtil.clf(Snapshots[0].Pos.y, Y)) return;
 		Scalar crossing = (0 - Snapshots[0].Pos.y) / (Y - Snapshots[0].Pos.y);
-		Scalar crossX = MathUtil.clp(Snapshots[0].Pos.x, X, crossing);
-		Scalar crossHeight = MathUtil.clp(Snapshots[0].Pos.bl, z, crossing);
+		Scalar crossX = MathUtil.Lerp(Snapshots[0].Pos.x, X, crossing);
+		Scalar crossHeight = MathUtil.Lerp(Snapshots[0].Pos.z, z, crossing);
 		Scalar netTop = ComputeDamping(crossX) - CourtScene.ReferenceSpeed;
 		bool firstTouch = TouchCount == 0;
 		if (crossHeight <= netTop + CourtScene.ReferenceSpeed) {
@@ -1013,16 +1013,16 @@ internal class BallController : TweenObject {
 			Scalar clearance = netTop;
 			if (!firstTouch) {
 				// After the first touch, top spin lowers the clearance and back spin raises it.
-				clearance -= Tuning.cmp(150) * (topSpin - backSpin) / 90;
+				clearance -= Tuning.Percent(150) * (topSpin - backSpin) / 90;
 			}
 			if (crossHeight < clearance) {
 				Scalar deflected = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) * (MathUtil.cld(LastVelocity.x + 5 * backSpin) + 50) / (50 + MathUtil.cld(LastVelocity.x));
 				LastVelocity.x = deflected / 512;
-				LastVelocity.bl = (Scalar)0;
+				LastVelocity.z = (Scalar)0;
 				LastVelocity.y = -LastVelocity.y / 32;
 				LastBouncePoint.x = X = crossX;
 				LastBouncePoint.y = Y;
-				LastBouncePoint.bl = z = crossHeight;
+				LastBouncePoint.z = z = crossHeight;
 				SpinVector = Heading / (Scalar)10;
 				ResetState(false);
 				if (!NetHit) {
@@ -1053,38 +1053,38 @@ internal class BallController : TweenObject {
 				z = netTop + 2;
 				// Three clip strengths, from a high graze to a low one. Lower contact keeps less
 				// horizontal speed. Lost horizontal speed is turned into upward speed.
-				if (crossHeight > clearance + CourtScene.ReferenceSpeed * Tuning.cmp(60)) {
+				if (crossHeight > clearance + CourtScene.ReferenceSpeed * Tuning.Percent(60)) {
 					Scalar keep = (crossHeight - clearance) / CourtScene.ReferenceSpeed;
-					keep = MathUtil.clp(Tuning.cmp(85) + Tuning.cmr(75) * MathUtil.cld(topSpin) / 90, Tuning.gwd, keep);
-					Scalar lost = MathUtil.cll(MathUtil.clh(PreviousVelocity.x * (1 - keep)) + MathUtil.clh(PreviousVelocity.y * (1 - keep)));
+					keep = MathUtil.Lerp(Tuning.Percent(85) + Tuning.cmr(75) * MathUtil.cld(topSpin) / 90, Tuning.One, keep);
+					Scalar lost = MathUtil.Sqrt(MathUtil.clh(PreviousVelocity.x * (1 - keep)) + MathUtil.clh(PreviousVelocity.y * (1 - keep)));
 					LastVelocity.x = PreviousVelocity.x * keep;
 					LastVelocity.y = PreviousVelocity.y * keep;
-					LastVelocity.bl = PreviousVelocity.bl * keep + MathUtil.cll(lost) * Tuning.cmp(500);
+					LastVelocity.z = PreviousVelocity.z * keep + MathUtil.Sqrt(lost) * Tuning.Percent(500);
 					stopped = true;
-				} else if (crossHeight >= clearance + CourtScene.ReferenceSpeed * Tuning.cmp(30)) {
+				} else if (crossHeight >= clearance + CourtScene.ReferenceSpeed * Tuning.Percent(30)) {
 					Scalar divisor = (Scalar)365;
 					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) / divisor;
 					LastVelocity.y = PreviousVelocity.y * (256 + MathUtil.cld(topSpin) - MathUtil.cld(backSpin) / 2) / divisor;
 					Scalar lostEnergy = MathUtil.clh(PreviousVelocity.x - LastVelocity.x) + MathUtil.clh(PreviousVelocity.y - LastVelocity.y);
 					if (firstTouch) {
-						lostEnergy *= Tuning.cmp(30);
-						LastVelocity.bl = PreviousVelocity.bl * Tuning.cmp(70) + MathUtil.clk(lostEnergy, Tuning.cmp(33)) * 2;
+						lostEnergy *= Tuning.Percent(30);
+						LastVelocity.z = PreviousVelocity.z * Tuning.Percent(70) + MathUtil.Pow(lostEnergy, Tuning.Percent(33)) * 2;
 					} else {
-						LastVelocity.bl = PreviousVelocity.bl * Tuning.cmp(70) + MathUtil.clk(lostEnergy, Tuning.cmp(44));
+						LastVelocity.z = PreviousVelocity.z * Tuning.Percent(70) + MathUtil.Pow(lostEnergy, Tuning.Percent(44));
 					}
 				} else {
-					Scalar depth = firstTouch ? (Scalar)2 : ((clearance + CourtScene.ReferenceSpeed * Tuning.cmp(30) - crossHeight) * Tuning.cmp(150));
+					Scalar depth = firstTouch ? (Scalar)2 : ((clearance + CourtScene.ReferenceSpeed * Tuning.Percent(30) - crossHeight) * Tuning.Percent(150));
 					Scalar divisor = (depth + 2) * 256;
 					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) / divisor;
 					LastVelocity.y = PreviousVelocity.y * (256 - MathUtil.cld(backSpin)) / divisor;
 					Scalar lostEnergy = MathUtil.clh(PreviousVelocity.x - LastVelocity.x) + MathUtil.clh(PreviousVelocity.y - LastVelocity.y);
-					if (firstTouch) lostEnergy *= Tuning.cmp(7);
-					LastVelocity.bl = PreviousVelocity.bl * Tuning.cmp(30) + MathUtil.clk(lostEnergy, Tuning.cmp(42));
+					if (firstTouch) lostEnergy *= Tuning.Percent(7);
+					LastVelocity.z = PreviousVelocity.z * Tuning.Percent(30) + MathUtil.Pow(lostEnergy, Tuning.Percent(42));
 				}
 				LastBouncePoint.x = X = crossX;
 				// The ball is moved across the net by half its current distance from it.
 				LastBouncePoint.y = Y = -Y >> 1;
-				LastBouncePoint.bl = z;
+				LastBouncePoint.z = z;
 				SpinVector = Heading / (Scalar)2;
 				ResetState(false);
 				ServeStarted = true;
@@ -1099,7 +1099,7 @@ internal class BallController : TweenObject {
 								if (receiver.Profile.Soul != 0) {
 									if (stopped) {
 										if (receiver.Profile.Soul == PlayerRole.djw) {
-											receiver.BrakeTime = Tuning.cmp(5);
+											receiver.BrakeTime = Tuning.Percent(5);
 										} else {
 											receiver.Cooldown = -1;
 										}
@@ -1120,16 +1120,16 @@ internal class BallController : TweenObject {
 				NetHit = true;
 			}
 			CGameTe.ShowFormattedMessage("Net", new object[0]);
-			Court.TryCastSkill(-1, false, (CueId)12, (int)(X.cmm() / 16f), true, 0, -1, 1f);
+			Court.TryCastSkill(-1, false, (CueId)12, (int)(X.ToFloat() / 16f), true, 0, -1, 1f);
 		}
 	}
 
 	internal void ResetToServe() {
 		Y = (Scalar)0;
 		X = CourtScene.BoardWidthLeft + 5;
-		z = Tuning.cmp(250);
-		LastVelocity.x = LastVelocity.y = LastVelocity.bl = (Scalar)0;
-		PreviousVelocity.x = PreviousVelocity.y = PreviousVelocity.bl = (Scalar)0;
+		z = Tuning.Percent(250);
+		LastVelocity.x = LastVelocity.y = LastVelocity.z = (Scalar)0;
+		PreviousVelocity.x = PreviousVelocity.y = PreviousVelocity.z = (Scalar)0;
 		NextBounceTime = (Scalar)0;
 		Snapshots[2].Pos = Snapshots[1].Pos = Snapshots[0].Pos = LastBouncePoint = Position;
 		ResetState(true);
@@ -1154,7 +1154,7 @@ internal class BallController : TweenObject {
 			Snapshots[2].Pos = Snapshots[1].Pos = Snapshots[0].Pos = LastBouncePoint;
 		}
 		m_Hidden = false;
-		SpinVector.x = SpinVector.y = SpinVector.bl = (Scalar)0;
+		SpinVector.x = SpinVector.y = SpinVector.z = (Scalar)0;
 	}
 
 	/// <summary>
@@ -1167,12 +1167,12 @@ internal class BallController : TweenObject {
 			return;
 		}
 		ShadowPosition = Anchor4;
-		ShadowPosition.bl = CourtScene.BallFrame;
+		ShadowPosition.z = CourtScene.BallFrame;
 		FadeTimer = 1f;
 		ShadowIsAttack = attack;
 		FixedVector velocity = GetTrajectoryPoint(BounceSteps[0], false).Speed;
 		// Facing angle in degrees, measured from the y axis toward x.
-		ShadowRotation = Mathf.Atan2(velocity.x.cmm(), velocity.y.cmm()) * 57.29578f;
+		ShadowRotation = Mathf.Atan2(velocity.x.ToFloat(), velocity.y.ToFloat()) * 57.29578f;
 	}
 
 	internal void ApplyShadowMode() {
@@ -1324,7 +1324,7 @@ internal class BallController : TweenObject {
 					}
 					if (CGameTe.CameraController.bzb() != 7) {
 						marker.Anchor.localScale = Vector3.one * 1.5f;
-						float size = CourtScene.ReferenceSpeed.cmm() * 1.5f;
+						float size = CourtScene.ReferenceSpeed.ToFloat() * 1.5f;
 						float margin = size - Tuning.cmz(CourtScene.ChairFrameB);
 						float limit = Tuning.cmz(CourtScene.ChairFrameB);
 						limit += Court.Flags2[Court.GetServerIndex()] ? Tuning.cmz(CourtScene.AltBaseScale) : Tuning.cmz(CourtScene.BaseDelay);

@@ -115,7 +115,7 @@ public partial class CCoachCenter : CStadiumDesc
 			// UpdateEquipmentVisibility.
 			Vector3 vector = GuiHelper.chg(cequipement.OnObject.transform.position, this.coachCamera);
 			string key = "Equipment" + ((int)cequipement.m_Type).ToString();
-			section.dfp(key, isOn, GameUtil.Preferences);
+			section.SetBool(key, isOn, GameUtil.Preferences);
 			section.dfo(key + "_x", (double)vector.x, GameUtil.Preferences);
 			section.dfo(key + "_y", (double)vector.y, GameUtil.Preferences);
 			section.dfo(key + "_Req", (double)((int)cequipement.m_Require), GameUtil.Preferences);

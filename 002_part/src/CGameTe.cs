@@ -109,7 +109,7 @@ internal partial class CGameTe : CGame {
     private static ShaderIds LoadingImage;
     private static bool ExtraFlagA;
     private static bool ExtraFlagB;
-    private static SeededRandom LocalRandom = new SeededRandom();
+    private static TausRandom LocalRandom = new TausRandom();
     internal static CourtSprite[] CourtSprites = new CourtSprite[2];
     public UnityEngine.PostProcessing.PostProcessingProfile m_PostProcessingOutdoor;
     public UnityEngine.PostProcessing.PostProcessingProfile m_PostProcessingIndoor;
@@ -140,26 +140,26 @@ internal partial class CGameTe : CGame {
     }
 
     internal static int RandomIntBelow(int max) {
-        return (int)(CGameSys.m_Random.czp() * max);
+        return (int)(CGameSys.m_Random.NextFloat() * max);
     }
 
     internal static Scalar RandomFixedValue() {
-        return new Scalar((long)CGameSys.m_Random.czq());
+        return new Scalar((long)CGameSys.m_Random.NextUInt());
     }
 
     internal static Scalar RandomSignedStep(Scalar scale, Scalar range) {
-        Scalar exponent = MathUtil.cli(range / scale) / MathUtil.cli(Tuning.cmp(50));
+        Scalar exponent = MathUtil.Log(range / scale) / MathUtil.Log(Tuning.Percent(50));
         // A shift binds more loosely than a minus, so this is (random − 50) × 2.
-        Scalar offset = RandomFixedValue() - Tuning.cmp(50) << 1;
-        Scalar step = scale * MathUtil.clk(MathUtil.cld(offset), exponent);
+        Scalar offset = RandomFixedValue() - Tuning.Percent(50) << 1;
+        Scalar step = scale * MathUtil.Pow(MathUtil.cld(offset), exponent);
         // RandomStep returns the same magnitude as this but always with the sign of scale.
         return offset > 0 ? step : -step;
     }
 
     internal static Scalar RandomStep(Scalar scale, Scalar range) {
-        Scalar exponent = MathUtil.cli(range / scale) / MathUtil.cli(Tuning.cmp(50));
-        Scalar offset = RandomFixedValue() - Tuning.cmp(50) << 1;
-        Scalar step = scale * MathUtil.clk(MathUtil.cld(offset), exponent);
+        Scalar exponent = MathUtil.Log(range / scale) / MathUtil.Log(Tuning.Percent(50));
+        Scalar offset = RandomFixedValue() - Tuning.Percent(50) << 1;
+        Scalar step = scale * MathUtil.Pow(MathUtil.cld(offset), exponent);
         return step;
     }
 
@@ -330,10 +330,10 @@ internal partial class CGameTe : CGame {
                 notify = 1;
             }
             if (!pause) {
-                CGameSys.m_Random.czu();
+                CGameSys.m_Random.RestoreState();
                 LastPauseTime = GameUtil.hri;
             } else {
-                CGameSys.m_Random.czv();
+                CGameSys.m_Random.SaveState();
             }
         }
         if (notify == 1) {
@@ -356,7 +356,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyEditSheetValue(CommandContext context, CommandContext.CommandEntry entry, int offset, ref bool changed, ref int repeat) {
-        ColorScheme.ConfigSection section = entry.hdn.fvq.hts;
+        ColorScheme.ConfigSection section = entry.hdn.fvq.Section;
         float ratio;
         float currentValue = entry.hdn.dkn(-1);
         int step;
@@ -384,7 +384,7 @@ internal partial class CGameTe : CGame {
         // example, 100 steps × 0.374 + 0.5 gives 37, and an offset of +1 makes it 38.
         step = (int)(entry.hdn.dkl(2) * ratio + 0.5) + offset;
         float newValue = ComputeSkillValue(section, Player.GetSkillIndex(entry.hdn.fvq.fx), currentValue, step, entry.hdn.dkm(0), entry.hdn.dkm(1), entry.hdn.dkm(2), slot);
-        entry.hdn.fvq.dfc(newValue);
+        entry.hdn.fvq.SetNumber(newValue);
     }
 
     internal static float ComputeSkillValue(ColorScheme.ConfigSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
@@ -930,7 +930,7 @@ internal partial class CGameTe : CGame {
         // limit is replaced by a short notice under a "_TooBig.txt" field name.
         if (data.Length + totalSize > 30408704 || data.Length > 29360128) {
             data = System.Text.Encoding.UTF8.GetBytes(string.Format("File '{0}' is too big (Size = {1}KB ; Current Total Size = {2}KB)", fileName ?? fieldName, data.Length / 1024, totalSize / 1024));
-            data = BinaryStream.dbx(data);
+            data = BinaryStream.CompressBytes(data);
             fieldName += "_TooBig.txt";
         }
         form.AddBinaryData(fieldName, data, fileName, mimeType);
@@ -1021,7 +1021,7 @@ internal partial class CGameTe : CGame {
             if (savePath != null || io.hqt == @in.hqx || GameUtil.Preferences.dgh("WT_Intern", "InWT", false)) {
                 for (int i = 0; i < TourIniFiles.Length; i++) {
                     string iniName = CGame.dom.tm(TourIniFiles[i]);
-                    string iniFile = BinaryStream.dbg(iniName);
+                    string iniFile = BinaryStream.FindExistingFile(iniName);
                     if (iniFile != null) {
                         totalSize = AddBinaryFormField(form, totalSize, iniName, BinaryStream.dbv(iniFile, true, 1024), null, null);
                     }
@@ -1035,7 +1035,7 @@ internal partial class CGameTe : CGame {
             }
             // An open demo is flushed so the attached file is complete.
             if (CGameSys.m_pDemoFile != null) {
-                CGameSys.m_pDemoFile.dbb();
+                CGameSys.m_pDemoFile.Flush();
                 totalSize = AddBinaryFormField(form, totalSize, "LastGame.dmo", BinaryStream.dbv(CGameSys.m_DemoName, true, 1024), null, null);
             } else if (CGameSys.m_Menu == hb.hha && !string.IsNullOrEmpty(CGameSys.m_DemoName) && BinaryStream.dbz(CGameSys.m_DemoName, true)) {
                 totalSize = AddBinaryFormField(form, totalSize, "LastGameDone.dmo", BinaryStream.dbv(CGameSys.m_DemoName, true, 1024), null, null);
@@ -1048,9 +1048,9 @@ internal partial class CGameTe : CGame {
         string logText = string.Format("Log '{0}' Not Found", logPath);
         if (logPath != null && logPath.Length > 0) {
             UnityEngine.Debug.LogFormat("LogFile = {0}", logPath);
-            jn logFile = BinaryStream.dbi(logPath, true, System.IO.FileAccess.Read, false, System.IO.FileShare.ReadWrite) as jn;
+            TextFileHandle logFile = BinaryStream.OpenFileInternal(logPath, true, System.IO.FileAccess.Read, false, System.IO.FileShare.ReadWrite) as TextFileHandle;
             if (logFile != null) {
-                logText = logFile.dlj().Replace('\\', '/');
+                logText = logFile.ReadRemaining().Replace('\\', '/');
                 logFile.Close();
                 logFile = null;
             }
@@ -2089,15 +2089,15 @@ internal partial class CGameTe : CGame {
         if (CGameSys.m_pDevMode.bzc() && UnityEngine.Event.current.type == UnityEngine.EventType.Repaint) {
             AiController player1 = MainGame.Players[0];
             AiController player2 = MainGame.Players[1];
-            float speed1 = player1.Velocity2.GetFirstBoard().cmm() * 3.6f;
-            float speed2 = player2.Velocity2.GetFirstBoard().cmm() * 3.6f;
+            float speed1 = player1.Velocity2.Length().ToFloat() * 3.6f;
+            float speed2 = player2.Velocity2.Length().ToFloat() * 3.6f;
             CGameSys.m_DefaultFont.dkz(CGameSys.m_DefaultFontParam);
             GuiHelper.ced(CGameSys.m_DefaultFont);
             GuiHelper.cha(GuiHelper.cfx(UnityEngine.Vector2.zero));
             if (CGameSys.m_Fps.byw()) {
                 DebugText = string.Format("Fps: {0,2:f1}; TimeS: {1,2:f2}\nSpin: {2:f}; Preci: {3:f2}; BallDif: {4:f2}; Sweet: {5:f2}\nSpeedIn: {6:f}; OoC: {7:f1}; Serve: {8:g}\nSsId: {9:g}-{10} ; Speed: {11,2:f0} / {12,2:f0} ; Wz: {13:f}\nWanted: {14:f}; Got: {15:f}; Extra: {16:f1} / {17:f1} ; B{18:D}{19} / B{20:D}{21}",
                                             CGameSys.m_Fps.byv(), UnityEngine.Time.timeScale,
-                                            AiController.fgg, AiController.LastPrecision, AiController.LastDiff, AiController.LastSpot, AiController.LastSpin, AiController.LastLift, AiController.AnimState, AiController.SavedCounter, AiController.ShotTypeNames[(int)AiController.fgr], speed1, speed2, player1.BaseFrontCode.cmm(), AiController.LastSpeed, MainGame.AimDistance.cmm(), AiController.LastLongitudinalForce, AiController.LastLateralForce, player1.Phase, (player1.Heading2 > 0 ? 'u' : player1.Heading2 < 0 ? 'd' : 'c'), player2.Phase, (player2.Heading2 > 0 ? 'u' : player2.Heading2 < 0 ? 'd' : 'c'));
+                                            AiController.fgg, AiController.LastPrecision, AiController.LastDiff, AiController.LastSpot, AiController.LastSpin, AiController.LastLift, AiController.AnimState, AiController.SavedCounter, AiController.ShotTypeNames[(int)AiController.fgr], speed1, speed2, player1.BaseFrontCode.ToFloat(), AiController.LastSpeed, MainGame.AimDistance.ToFloat(), AiController.LastLongitudinalForce, AiController.LastLateralForce, player1.Phase, (player1.Heading2 > 0 ? 'u' : player1.Heading2 < 0 ? 'd' : 'c'), player2.Phase, (player2.Heading2 > 0 ? 'u' : player2.Heading2 < 0 ? 'd' : 'c'));
             }
             GuiHelper.chb(DebugText, new object[0]);
         }
@@ -2145,7 +2145,7 @@ internal partial class CGameTe : CGame {
             if (player.Profile.Soul != 0) {
                 UnityEngine.Vector3 headPos = SceneObject.ToScenePosition(player.Anchor5);
                 // The marker anchor is raised above the head in proportion to the player's height.
-                headPos.y += (player.PrevHeight.cmm() * 0.0095f);
+                headPos.y += (player.PrevHeight.ToFloat() * 0.0095f);
                 viewportPos = camera.ActiveCamera.WorldToViewportPoint(headPos);
                 if (viewportPos.z > 0.25f) {
                     // Player markers are drawn only for players in front of the camera who are off
@@ -2432,13 +2432,13 @@ internal partial class CGameTe : CGame {
         // Reading must follow the order written in StartDemoRecording: header, build byte,
         // sub-build, state, then the three seed words.
         scoreIndex = MainGame.ReadState(CGameSys.m_pDemoFile);
-        CGameSys.m_Random.hsg = CGameSys.m_pDemoFile.ddf();
-        CGameSys.m_Random.hsh = CGameSys.m_pDemoFile.ddf();
-        CGameSys.m_Random.hsi = CGameSys.m_pDemoFile.ddf();
+        CGameSys.m_Random.State1 = CGameSys.m_pDemoFile.ddf();
+        CGameSys.m_Random.State2 = CGameSys.m_pDemoFile.ddf();
+        CGameSys.m_Random.State3 = CGameSys.m_pDemoFile.ddf();
         UnityEngine.Debug.LogFormat("\tDemo Seed = {0:X8} {1:X8} {2:X8}\n",
-            CGameSys.m_Random.hsg,
-            CGameSys.m_Random.hsh,
-            CGameSys.m_Random.hsi);
+            CGameSys.m_Random.State1,
+            CGameSys.m_Random.State2,
+            CGameSys.m_Random.State3);
         return true;
     }
 
@@ -2448,12 +2448,12 @@ internal partial class CGameTe : CGame {
             CGameSys.m_pDemoFile.Close();
         }
         CGameSys.m_DemoName = CGameSys.m_DataFolder + DemosFolder;
-        BinaryStream.dbq(CGameSys.m_DemoName);
+        BinaryStream.CreateFolder(CGameSys.m_DemoName);
         CGameSys.m_DemoName += "LastGame.dmo";
         if (eri >= cj.bfd) {
-            CGameSys.m_pDemoFile = BinaryStream.dbt(CGameSys.m_DemoName, false, System.IO.FileAccess.Write, 0, 21600);
+            CGameSys.m_pDemoFile = BinaryStream.OpenWriteStream(CGameSys.m_DemoName, false, System.IO.FileAccess.Write, 0, 21600);
         } else {
-            CGameSys.m_pDemoFile = BinaryStream.dbr(CGameSys.m_DemoName);
+            CGameSys.m_pDemoFile = BinaryStream.OpenForWrite(CGameSys.m_DemoName);
         }
         if (CGameSys.m_pDemoFile == null) {
             UnityEngine.Debug.LogFormat("Warning: can't create Demo file '{0}'\n", CGameSys.m_DemoName);
@@ -2466,13 +2466,13 @@ internal partial class CGameTe : CGame {
         CGameSys.m_pDemoFile.ddz((byte)35);
         CGameSys.m_pDemoFile.ddv(AppConstants.ErrorCount);
         MainGame.WriteState(CGameSys.m_pDemoFile);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.hsg);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.hsh);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.hsi);
+        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State1);
+        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State2);
+        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State3);
         UnityEngine.Debug.LogFormat("\tDemo Seed = {0:X8} {1:X8} {2:X8}\n",
-            CGameSys.m_Random.hsg,
-            CGameSys.m_Random.hsh,
-            CGameSys.m_Random.hsi);
+            CGameSys.m_Random.State1,
+            CGameSys.m_Random.State2,
+            CGameSys.m_Random.State3);
         if (MainGame.IsLineVisible) {
             CGame.dom.SaveMatch(CGameSys.m_pDemoFile);
         }
@@ -2501,7 +2501,7 @@ internal partial class CGameTe : CGame {
                         }
                     }
                     demoName += ".dmo";
-                    BinaryStream.dcj(CGameSys.m_DemoName, demoName);
+                    BinaryStream.RenameFile(CGameSys.m_DemoName, demoName);
                 }
             } else {
                 CGameSys.m_pDemoFile.Close();
@@ -2604,7 +2604,7 @@ internal partial class CGameTe : CGame {
                 source2 = MainGame;
             }
             game = source2;
-            speedSum = MathUtil.clh(game.Ball.LastVelocity.x) + MathUtil.clh(game.Ball.LastVelocity.y) + MathUtil.clh(game.Ball.LastVelocity.bl);
+            speedSum = MathUtil.clh(game.Ball.LastVelocity.x) + MathUtil.clh(game.Ball.LastVelocity.y) + MathUtil.clh(game.Ball.LastVelocity.z);
             speed = speedSum.cly();
             // The bounce cue is chosen by ball speed: below 2300 gives ua, below 3200 gives ub,
             // and above that gives uc.

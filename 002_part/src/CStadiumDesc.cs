@@ -125,10 +125,10 @@ public partial class CStadiumDesc : MonoBehaviour
 	{
 		var x = CGameTe.MainGame;
 		var c = x.BallController;
-		var r = new SeededRandom ();
+		var r = new TausRandom ();
 		// The seed alone varies the crowd; the two constants stay fixed so a given seed keeps
 		// producing the same sequence.
-		r.Init (c.Seed, 613566701u, 858993401u);
+		r.Initialize (c.Seed, 613566701u, 858993401u);
 
 		var seatCount = 0;
 		for (int i = 0; i < m_SeatZone.Length; ++i) {
@@ -229,9 +229,9 @@ public partial class CStadiumDesc : MonoBehaviour
 				var seat = zone.m_Seat [j];
 				// The values are drawn in a fixed order for every seat, even empty ones. This
 				// keeps later seats on the same random values when density changes.
-				var s = r.NextFloat (0.075f, 0.025f, 1f);
-				data.Active = r.Next01 () < fRand;
-				data.Female = r.Next01 () < 0.45f;
+				var s = r.NextPowerLaw (0.075f, 0.025f, 1f);
+				data.Active = r.NextFloat () < fRand;
+				data.Female = r.NextFloat () < 0.45f;
 				data.Variant = (byte)r.NextInt (8);
 				data.Kind = (byte)r.NextInt (4);
 				if (data.Active) {

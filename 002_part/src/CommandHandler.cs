@@ -308,7 +308,7 @@ internal partial class CommandHandler : WorldTourHandler
 					// distance uses the base height. Height then grows by 0.02 per unit of
 					// PrevHeight above 200, so a value of 250 adds 1.0 and only shifts the model
 					// down.
-					height += 2f * UnityEngine.Mathf.Max(0f, player.PrevHeight.cmm() - 200f) * 0.01f;
+					height += 2f * UnityEngine.Mathf.Max(0f, player.PrevHeight.ToFloat() - 200f) * 0.01f;
 					rect = GuiHelper.cfs(rect);
 					// Unity camera pixel rects count from the bottom of the screen, so the GUI
 					// rect's y is flipped against Screen.height.
@@ -455,7 +455,7 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.ResetStat:
 		{
-			string name = entry.hdn.fvq.dfa(string.Empty, false);
+			string name = entry.hdn.fvq.AsString(string.Empty, false);
 			CGameTe.MainGame.Players[0].SaveBasicStats(name);
 			return false;
 		}
@@ -512,8 +512,8 @@ internal partial class CommandHandler : WorldTourHandler
 						player.RefreshLevelPhase();
 						player.Drag = new Scalar(GameUtil.Preferences.dgg(player.AnimationState, "BallDiffScale", "1"));
 						player.Mass = new Scalar(GameUtil.Preferences.dgg(player.AnimationState, "PrecisionScale", "1"));
-						player.Profile.dks = player.Drag.cmm();
-						player.Profile.PrecisionScale = player.Mass.cmm();
+						player.Profile.dks = player.Drag.ToFloat();
+						player.Profile.PrecisionScale = player.Mass.ToFloat();
 						if (i == 0)
 						{
 							// Player 0's side depends on whether its BallDiffScale is at most 1.
@@ -633,7 +633,7 @@ internal partial class CommandHandler : WorldTourHandler
 					CommandHandler.ScoreKeys[k] = string.Format("Score0{0:D}", scene.GameScores2[k] + 1);
 				}
 				text += string.Format(" - {0}:{1}", AssetLoader.cqy(CommandHandler.ScoreKeys[0], true, false), AssetLoader.cqy(CommandHandler.ScoreKeys[1], true, false));
-				log.dfb(text);
+				log.SetValue(text);
 				entry.hdn.dks(text, -1, false);
 			}
 			else
@@ -660,7 +660,7 @@ internal partial class CommandHandler : WorldTourHandler
 			// ones are skipped. That check leaves m_DemoName set to the last file tried.
 			bool skipCheck = entry.hdn.dkl(1) != 0.0;
 			string folder = CGameSys.m_DataFolder + "Profiles/Demos/";
-			string[] files = BinaryStream.dbl(folder, "*.dmo", true, false, false);
+			string[] files = BinaryStream.GetFilesInFolder(folder, "*.dmo", true, false, false);
 			foreach (string file in files)
 			{
 				if (!skipCheck)

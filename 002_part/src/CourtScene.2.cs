@@ -405,7 +405,7 @@ internal partial class CourtScene
         if (skip)
             return state;
 
-        CameraAngle = CGameTe.GameClock.cmm();
+        CameraAngle = CGameTe.GameClock.ToFloat();
 
         GameUtil.Preferences.dgp("Intern", "HudInfo", (double)(int)state);
         GameUtil.Preferences.dgp("Intern", "HudNbBall", value);
@@ -436,11 +436,11 @@ internal partial class CourtScene
             }
             else
             {
-                Players[slot].fmo.bze(MathUtil.cle(player.Fatigue, Tuning.gwc, Tuning.gwd).cmm());
+                Players[slot].fmo.bze(MathUtil.Clamp(player.Fatigue, Tuning.Zero, Tuning.One).ToFloat());
                 // The lerp factor runs from -1 at Limits[0] = 0 through 0 at 50 to 1 at 100, so it
                 // extrapolates beyond the two ends.
-                Players[slot].fmp.bze(UnityEngine.Mathf.Sqrt(player.Boost.cmm()) * UnityEngine.Mathf.Lerp(Draw2.cgm[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
-                Players[slot].fmq.bze(player.Stats[24].cmm());
+                Players[slot].fmp.bze(UnityEngine.Mathf.Sqrt(player.Boost.ToFloat()) * UnityEngine.Mathf.Lerp(Draw2.cgm[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
+                Players[slot].fmq.bze(player.Stats[24].ToFloat());
                 
                 // Effort is doubled and boosted by up to 1.5x at low bzl. The boost fades linearly
                 // between 10 and 40. For example, bzl = 25 gives the factor 1.25, so 25 * 2 * 1.25
@@ -546,8 +546,8 @@ internal partial class CourtScene
     {
         // This is a piecewise-linear score. Weight 1 applies up to 60, weight 2 from 60 up to 60
         // plus BaseTimeOffset, and weight 3 above 90.
-        Scalar score = MathUtil.Max(Tuning.gwc, angle - 90) * 3;
-        score += MathUtil.cle(angle - 60, Tuning.gwc, (Scalar)BaseTimeOffset) * 2;
+        Scalar score = MathUtil.Max(Tuning.Zero, angle - 90) * 3;
+        score += MathUtil.Clamp(angle - 60, Tuning.Zero, (Scalar)BaseTimeOffset) * 2;
         score += MathUtil.Min((Scalar)60, angle) * 1;
 
         return score;

@@ -34,10 +34,10 @@ internal partial class CourtScene
 				// These tuning values come from strings. Each is kept between 1 percent (0.1
 				// percent for the gain) and 100, so a zero or negative setting cannot pass
 				// through.
-				AiController.ForehandPower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Percent, Tuning.FromPercent(10000));
-				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotScale", "0.05")), Tuning.FromPermille(1), Tuning.FromPercent(10000));
-				AiController.ServePower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Percent, Tuning.FromPercent(10000));
-				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "BallDiffVolley", "1")), Tuning.Percent, Tuning.FromPercent(10000));
+				AiController.ForehandPower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotScale", "0.05")), Tuning.cmr(1), Tuning.Percent(10000));
+				AiController.ServePower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "BallDiffVolley", "1")), Tuning.Hundredth, Tuning.Percent(10000));
 				AiController.StressLowering = new Scalar(GameUtil.Preferences.GetString("WT_ScoreSimu", "StressLowering", "1"));
 				AiController.SurfaceLowering = new Scalar(GameUtil.Preferences.GetString("WT_ScoreSimu", "SurfaceLowering", "0.2"));
 			}
@@ -127,7 +127,7 @@ internal partial class CourtScene
 		}
 		else
 		{
-			AiController.RoundClock = Tuning.FromPercent(25);
+			AiController.RoundClock = Tuning.Percent(25);
 			AiController.BaseAcceleration = (Scalar)0;
 			AiController.Bonus = (Scalar)0;
 			GameUtil.Preferences.SetBool("NW_Intern", "Trial", OnlineState.IsTrainingMode);
@@ -135,7 +135,7 @@ internal partial class CourtScene
 			{
 				// On a fresh network start, the stored integer is read as a percent. A reload
 				// keeps the value it already has.
-				CounterBalance = Tuning.FromPercent((int)CounterBalance);
+				CounterBalance = Tuning.Percent((int)CounterBalance);
 			}
 			Feminize = ((GameUtil.Preferences.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.On : FeminizeMode.Off);
 			if (GameUtil.Preferences.GetBool("Network", "HideOppHelper", false))
@@ -246,7 +246,7 @@ internal partial class CourtScene
 					// the pass changes nothing.
 					if (expected != total)
 					{
-						Scalar gap = MathUtil.Abs(total - expected);
+						Scalar gap = MathUtil.cld(total - expected);
 						bool lower;
 						if (expected < total)
 						{
@@ -367,10 +367,10 @@ internal partial class CourtScene
 						}
 						// After the redistribution the scored total must be within 1 of the
 						// expected total.
-						Assert.Check(MathUtil.Abs(expected - total) < 1, string.Empty);
+						Assert.Check(MathUtil.cld(expected - total) < 1, string.Empty);
 					}
 				}
-				while (player3.Stats[6] > cap + Tuning.FromPercent(BaseStep));
+				while (player3.Stats[6] > cap + Tuning.Percent(BaseStep));
 				for (int s4 = 0; s4 < 42; s4++)
 				{
 					// Besides the skill kinds, stat 9 and stats 27 to 34 are also remapped here.
@@ -382,7 +382,7 @@ internal partial class CourtScene
 					{
 						// In Simplified mode every remapped stat goes onto the same line,
 						// BaseTimeOffset plus 60 percent of the rebalanced value.
-						player3.Stats[s4] = BaseTimeOffset + 60 * player3.Stats[s4] * Tuning.Percent;
+						player3.Stats[s4] = BaseTimeOffset + 60 * player3.Stats[s4] * Tuning.Hundredth;
 						continue;
 					}
 					switch ((AnimationClip2)s4)
@@ -393,15 +393,15 @@ internal partial class CourtScene
 					case AnimationClip2.BackhandFlat:
 					case AnimationClip2.BackhandTopspin:
 					case AnimationClip2.BackhandSlice:
-						player3.Stats[s4] = 20 + 50 * player3.Stats[s4] * Tuning.Percent;
+						player3.Stats[s4] = 20 + 50 * player3.Stats[s4] * Tuning.Hundredth;
 						break;
 					case AnimationClip2.ForehandVolley:
 					case AnimationClip2.BackhandVolley:
 					case AnimationClip2.Smash:
-						player3.Stats[s4] = DefaultLayers + 50 * player3.Stats[s4] * Tuning.Percent;
+						player3.Stats[s4] = DefaultLayers + 50 * player3.Stats[s4] * Tuning.Hundredth;
 						break;
 					default:
-						player3.Stats[s4] = 25 + 50 * player3.Stats[s4] * Tuning.Percent;
+						player3.Stats[s4] = 25 + 50 * player3.Stats[s4] * Tuning.Hundredth;
 						break;
 					}
 				}
@@ -436,9 +436,9 @@ internal partial class CourtScene
 				// factor is held to the 75 to 115 percent range.
 				if (!(bool)CounterBalance)
 				{
-					CounterBalance = Tuning.FromPercent(50);
+					CounterBalance = Tuning.Percent(50);
 				}
-				CounterBalance *= MathUtil.Clamp(new Scalar(Config.GetString("Physics", "SpeedConversion", "1")), Tuning.FromPercent(75), Tuning.FromPercent(115));
+				CounterBalance *= MathUtil.Clamp(new Scalar(Config.GetString("Physics", "SpeedConversion", "1")), Tuning.Percent(75), Tuning.Percent(115));
 			}
 			float[] weights = new float[43];
 			CGame.Current.FillSurfaceWeights(weights, ScratchX.ToFloat());
@@ -456,10 +456,10 @@ internal partial class CourtScene
 		// EdgeOffset keeps the remainder. Example: ScratchX 0.3 gives 2.6, so IsFault is 3+37=40
 		// and EdgeOffset is -0.4. A remainder under 0.2 in size is snapped to zero.
 		EdgeOffset = (ScratchX + 1) / 2 * 4;
-		IsFault = Mathf.Clamp((int)(EdgeOffset + Tuning.FromPercent(49)), 0, 4);
+		IsFault = Mathf.Clamp((int)(EdgeOffset + Tuning.Percent(49)), 0, 4);
 		EdgeOffset -= IsFault;
 		IsFault += 37;
-		if (MathUtil.Abs(EdgeOffset) < Tuning.FromPercent(20))
+		if (MathUtil.cld(EdgeOffset) < Tuning.Percent(20))
 		{
 			EdgeOffset = (Scalar)0;
 		}
@@ -482,10 +482,10 @@ internal partial class CourtScene
 				ServeTarget = 7;
 				LightLevel = BaseStep;
 				Options = ButtonMask.None;
-				AiController.ForehandPower = Tuning.FromPercent(250);
-				AiController.SweetSpotGain = Tuning.FromPercent(5);
-				AiController.ServePower = Tuning.FromPercent(125);
-				AiController.ReferenceSpeed = Tuning.FromPercent(100);
+				AiController.ForehandPower = Tuning.Percent(250);
+				AiController.SweetSpotGain = Tuning.Percent(5);
+				AiController.ServePower = Tuning.Percent(125);
+				AiController.ReferenceSpeed = Tuning.Percent(100);
 				AiController.StressLowering = (Scalar)1;
 				AiController.SurfaceLowering = (Scalar)1;
 			}
@@ -639,7 +639,7 @@ internal partial class CourtScene
 				// A restored player with no MaxFatigue gets 20 percent, so play can continue.
 				if (!(bool)player5.MaxFatigue)
 				{
-					player5.MaxFatigue = Tuning.FromPercent(20);
+					player5.MaxFatigue = Tuning.Percent(20);
 				}
 			}
 		}
@@ -815,8 +815,8 @@ internal partial class CourtScene
 			{
 				// Computer players get 125 percent drag and 90 percent mass. This happens after
 				// RefreshLevelPhase, so the phase is based on the unscaled values.
-				player6.Drag *= Tuning.FromPercent(125);
-				player6.Mass *= Tuning.FromPercent(90);
+				player6.Drag *= Tuning.Percent(125);
+				player6.Mass *= Tuning.Percent(90);
 			}
 		}
 		if (CGameSys.m_DemoMode != DemoMode.Playback && humanSlot != -1 && CGame.Current.TourScreen == Draw2.ScreenState.None)
@@ -859,18 +859,18 @@ internal partial class CourtScene
 				}
 				// A much lower-ranked but clearly stronger confident opponent gets a lower
 				// Limits[0], using the opposing team's values.
-				if (ranks[(b2 & 1) ^ 1] > player8.Style.Rank * 3 + 100 && player8.Rating > ratings[(b2 & 1) ^ 1] * Tuning.FromPercent(130))
+				if (ranks[(b2 & 1) ^ 1] > player8.Style.Rank * 3 + 100 && player8.Rating > ratings[(b2 & 1) ^ 1] * Tuning.Percent(130))
 				{
-					if (player8.Confidence > Tuning.FromPercent(95))
+					if (player8.Confidence > Tuning.Percent(95))
 					{
 						player8.Limits[0] = 50;
 					}
-					else if (player8.Confidence > Tuning.FromPercent(85))
+					else if (player8.Confidence > Tuning.Percent(85))
 					{
 						player8.Limits[0] = 75;
 					}
 				}
-				else if (ranks[(b2 & 1) ^ 1] > player8.Style.Rank * 2 + 50 && player8.Confidence > Tuning.FromPercent(95) && player8.Rating > ratings[(b2 & 1) ^ 1] * Tuning.FromPercent(120))
+				else if (ranks[(b2 & 1) ^ 1] > player8.Style.Rank * 2 + 50 && player8.Confidence > Tuning.Percent(95) && player8.Rating > ratings[(b2 & 1) ^ 1] * Tuning.Percent(120))
 				{
 					player8.Limits[0] = 75;
 				}
@@ -906,7 +906,7 @@ internal partial class CourtScene
 			}
 		}
 		ReportScores();
-		BottomFrame = MathUtil.Max(Tuning.FromPercent(BaseStep), BottomFrame);
+		BottomFrame = MathUtil.Max(Tuning.Percent(BaseStep), BottomFrame);
 		StartPoint(MatchMode != 0, true);
 		UpdateStatistics(false);
 		for (int b4 = 0; b4 < 4; b4++)

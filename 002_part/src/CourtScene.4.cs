@@ -32,7 +32,7 @@ internal partial class CourtScene {
         // Combined points of the current game; past four points the ball frame is scaled by the
         // slope of the curve, so long games change it step by step.
         Scalar points = (Scalar)(GameScores2[0] + GameScores2[1]);
-        BallFrameB = Tuning.Millis(1250);
+        BallFrameB = Tuning.cmn(1250);
         if (points > 4) {
             BallFrameB *= (MathUtil.Curve(points) - MathUtil.Curve(points - 1)) * 4;
         }
@@ -114,13 +114,13 @@ internal partial class CourtScene {
                 // Flags2 appears to mark doubles per team; in that case the aim is mirrored to the
                 // server's X, otherwise it is centred.
                 shot.Confidence = Flags2[(1 - (int)server.Direction) / 2] ? -server.PosX : Tuning.Zero;
-                shot.Luck = -1829 * server.Direction * Tuning.Half;
+                shot.Luck = -1829 * server.Direction * Tuning.gwg;
                 shot.Precision = (Scalar)(100);
                 shot.Speed = (Scalar)(95);
                 shot.Grip = 1;
-                shot.Confidence += ((CGameTe.RandomFixedValue() - Tuning.Half) * 100 * server.Direction);
+                shot.Confidence += ((CGameTe.RandomFixedValue() - Tuning.gwg) * 100 * server.Direction);
                 shot.Luck += (CGameTe.RandomFixedValue() * 100 * server.Direction);
-                shot.Precision = Tuning.Half;
+                shot.Precision = Tuning.gwg;
                 shot.Speed = (90 + (CGameTe.RandomFixedValue() * BaseStep));
                 server.SimulateStep(shot, shot.Speed, (Scalar)(BaseStep), (Scalar)(0), ContactKind.Flat);
                 Ball.ResetState(true);
@@ -142,7 +142,7 @@ internal partial class CourtScene {
                 Players[i].Reset(true);
             }
             // LocalSeed holds a clock deadline here, half a second ahead.
-            LocalSeed = (CGameTe.GameClock + 500).ToInt();
+            LocalSeed = (CGameTe.GameClock + 500).cly();
             CurrentPhase = MatchPhase.BetweenPoints;
             Ball.ResetToServe();
             Ball.PreviousVelocity.x = Ball.PreviousVelocity.y = Ball.PreviousVelocity.z = (Scalar)(0);
@@ -210,7 +210,7 @@ internal partial class CourtScene {
                     Scalar roll = CGameTe.RandomFixedValue();
                     // Raising a 0..1 roll to the power Stats[29]/BaseStep skews it toward zero as
                     // that stat grows, so a higher stat gives smaller catch-up weights.
-                    roll = MathUtil.Power(roll, limit);
+                    roll = MathUtil.Pow(roll, limit);
                     if (favourite.SecondLearnScale) {
                         // An existing scale is blended halfway toward the new value rather than
                         // replaced, which damps swings between consecutive points.
@@ -292,15 +292,15 @@ internal partial class CourtScene {
         Scalar depth = partner ? (Scalar)(150) : player.Profile.Soul == PlayerRole.Computer ? (Scalar)(1289) : (Scalar)(840);
         // The target depth blends the current depth toward a fixed depth, and is stored per replay
         // frame so first and second serve keep separate values.
-        Scalar target = MathUtil.Blend(MathUtil.Abs(player.PosY), depth, Tuning.PerMille(1689));
+        Scalar target = MathUtil.Lerp(MathUtil.cld(player.PosY), depth, Tuning.cmr(1689));
         if (!partner) {
-            player.Speeds[ReplayFrame] = target.ToInt();
+            player.Speeds[ReplayFrame] = target.cly();
             if (Flags2[player.Index & 1]) {
                 // The recursion runs only once, since the call with partner=true never recurses.
                 SetTargetPosition(true);
             }
         } else {
-            player.PartnerDepths[ReplayFrame] = target.ToInt();
+            player.PartnerDepths[ReplayFrame] = target.cly();
         }
     }
 
@@ -332,7 +332,7 @@ internal partial class CourtScene {
                         GameUtil.Preferences.SetString("Intern", "IGM_Param1", (candidate.Profile.Soul == PlayerRole.Human ? candidate : candidatePartner).Style.Name);
                         // Gives the human ten seconds to take position, shown as a countdown in
                         // Service.
-                        LocalSeed = (CGameTe.GameClock + 10000).ToInt();
+                        LocalSeed = (CGameTe.GameClock + 10000).cly();
                         PointState = PlayState.AwaitingPlayer;
                     }
                 }
@@ -426,7 +426,7 @@ internal partial class CourtScene {
     }
 
     internal void UpdateSpeedDisplay() {
-        RightFrame = Ball.LastVelocity.Magnitude() * NetFrameA;
+        RightFrame = Ball.LastVelocity.Length() * NetFrameA;
         // 0.621 converts the speed to miles, shown next to the unconverted value; +0.5 rounds
         // before truncation.
         CGameTe.ButtonBinding03.SetValue((double)(int)(RightFrame.ToFloat() * 0.621f + 0.5f));
@@ -675,7 +675,7 @@ internal partial class CourtScene {
         }
         if (!IsPaused2 && DebugLog) {
             // The setup dump runs only in the first 17 ms of game clock, so once per match start.
-            if (CGameTe.GameClock <= Tuning.Millis(17)) {
+            if (CGameTe.GameClock <= Tuning.cmn(17)) {
                 for (int i = 0; i < 4; i++) {
                     AiController player = Players[i];
                     if (player.Profile.Soul == 0) {
@@ -783,7 +783,7 @@ internal partial class CourtScene {
                     this.StartPoint(-1, true);
                 } else {
                     PointState = PlayState.Let;
-                    LocalSeed = (CGameTe.GameClock + 1000).ToInt();
+                    LocalSeed = (CGameTe.GameClock + 1000).cly();
                     if (Ball.HitSide != 0) {
                         ReplayFrame = 1;
                     }

@@ -26,7 +26,7 @@ internal partial class CourtScene
 			{
 				// A high ball is judged against a fixed depth of 640 on the first player's side
 				// instead of each player's own depth.
-				bool highBall = Ball.GetTrajectoryPoint(Ball.PendingBounceIndex[0], false).Pos.bl > 275;
+				bool highBall = Ball.GetTrajectoryPoint(Ball.PendingBounceIndex[0], false).Pos.z > 275;
 				Scalar crossFirst, crossSecond;
 				// Slope of the ball path in x per unit y from the last bounce toward Anchor4; this
 				// divides by zero if both points share the same y.
@@ -184,7 +184,7 @@ internal partial class CourtScene
 			if (lead.Profile.Soul == PlayerRole.djv && partner.Profile.Soul == PlayerRole.djw && partner.fkr != PhaseKind.cya && global::MathUtil.cld(partner.PosY - Ball.Y) > (global::MathUtil.cld(Ball.PreviousVelocity.y) >> 3))
 			{
 				bool shifted = false;
-				if (lead.PosY * lead.Direction < Ball.Y * lead.Direction - 100 && lead.Velocity2.y * lead.Direction < global::Tuning.cmp(250))
+				if (lead.PosY * lead.Direction < Ball.Y * lead.Direction - 100 && lead.Velocity2.y * lead.Direction < global::Tuning.Percent(250))
 				{
 					if (Ball.BounceSteps[0] != -1 && Ball.BounceState == 0 && global::MathUtil.clg(partner.ArcTarget.x, Ball.Anchor4.x))
 					{
@@ -266,7 +266,7 @@ internal partial class CourtScene
 					defender.btj(out reach, false);
 					Scalar arrival;
 					Scalar margin = defender.EvaluatePath(ref target, timeLeft, ref reach, out arrival, global::AiController.Limits2.Default);
-					if (margin >= global::Tuning.cmp(-75))
+					if (margin >= global::Tuning.Percent(-75))
 					{
 						break;
 					}
@@ -468,7 +468,7 @@ internal partial class CourtScene
 			}
 			if (player.fnd > 0)
 			{
-				player.fnd = global::MathUtil.Max(global::Tuning.gwc, player.fnd - global::AiController.PostShotDelay);
+				player.fnd = global::MathUtil.Max(global::Tuning.Zero, player.fnd - global::AiController.PostShotDelay);
 			}
 		}
 		if (DeuceCount != 0 && GameScores2[0] == 3 && GameScores2[1] == 3 && ActiveServes == 0)
@@ -997,7 +997,7 @@ internal partial class CourtScene
 
 	internal void Resync(int seed = 0)
 	{
-		CGameSys.m_Random.czt((uint)seed, 613566701u, 858993401u);
+		CGameSys.m_Random.Initialize((uint)seed, 613566701u, 858993401u);
 		if ((int)kq == 0 && (int)no < 7)
 		{
 			qx = ServeFlag.cve;
@@ -1172,7 +1172,7 @@ internal partial class CourtScene
 		// A zero reference speed falls back to 100 so later use has a usable value.
 		if (!(bool)global::AiController.ReferenceSpeed)
 		{
-			global::AiController.ReferenceSpeed = global::Tuning.cmp(100);
+			global::AiController.ReferenceSpeed = global::Tuning.Percent(100);
 		}
 		global::AiController.cnu = (Scalar)stream.ddh();
 		global::AiController.cnv = (Scalar)stream.ddh();

@@ -70,7 +70,7 @@ internal partial class CourtScene
       {
         pad.Score = 0;
       }
-      stream.WritePad(pad.Data);
+      stream.WriteByte(pad.Data);
     }
 
     if (flags != FrameFlag.None)
@@ -197,9 +197,9 @@ internal partial class CourtScene
       stream.WriteInt(LastActionIndex);
       if (GameMode.CurrentPhase == GameMode.MatchPhase.Network)
         stream.WriteInt(LocalSeed);
-      stream.WriteInt((int)CGameSys.m_Random.SeedX);
-      stream.WriteInt((int)CGameSys.m_Random.SeedY);
-      stream.WriteInt((int)CGameSys.m_Random.SeedZ);
+      stream.WriteInt((int)CGameSys.m_Random.State1);
+      stream.WriteInt((int)CGameSys.m_Random.State2);
+      stream.WriteInt((int)CGameSys.m_Random.State3);
       if ((int)CGameTe.ConnectionLevel >= 2)
         stream.Flush();
     }
@@ -235,7 +235,7 @@ internal partial class CourtScene
     int score = 0;
     // At the end of the stream, a live stream raises the wait binding and keeps the demo open. A
     // file-based demo is ended instead.
-    if (stream.Position() >= stream.Length())
+    if (stream.GetCurrentPosition() >= stream.GetLength())
     {
       if (CGameSys.m_DemoStreaming == StreamingMode.Live)
         CGameTe.ButtonBinding26.Set(1d);
@@ -254,7 +254,7 @@ internal partial class CourtScene
       // misaligned.
       if (player.Profile.Soul != PlayerRole.Human && (i != 3 || !first))
         continue;
-      pad.Data = stream.ReadPad();
+      pad.Data = stream.ReadByte();
       if (player.Profile.Soul == PlayerRole.Human)
       {
         player.Input = (Scalar)pad.AxisX;
@@ -401,9 +401,9 @@ internal partial class CourtScene
   internal static Scalar ClampNormalized(Scalar value)
   {
     // Clamps to the fatigue range and quantises to 1/255 steps, so followers hold the same
-    // precision as a byte. For example, 0.5 becomes 127 or 128 depending on Tuning.Rounding, then
+    // precision as a byte. For example, 0.5 becomes 127 or 128 depending on Tuning.gwg, then
     // is divided by 255.
-    int scaled = (int)(Mathf.Clamp((float)(long)value, (float)(long)Tuning.MinFatigue, (float)(long)Tuning.MaxFatigue) * 255f + (long)Tuning.Rounding);
+    int scaled = (int)(Mathf.Clamp((float)(long)value, (float)(long)Tuning.Zero, (float)(long)Tuning.One) * 255f + (long)Tuning.gwg);
     return new Scalar(scaled) / 255;
   }
 
@@ -575,10 +575,10 @@ internal partial class CourtScene
       uint seedX = (uint)stream.ReadInt();
       uint seedY = (uint)stream.ReadInt();
       uint seedZ = (uint)stream.ReadInt();
-      Assert.IsTrue(resynced || CGameTe.OldDemoFormat || CGameSys.m_Random.SeedX == seedX && CGameSys.m_Random.SeedY == seedY && CGameSys.m_Random.SeedZ == seedZ, string.Empty);
-      CGameSys.m_Random.SeedX = seedX;
-      CGameSys.m_Random.SeedY = seedY;
-      CGameSys.m_Random.SeedZ = seedZ;
+      Assert.IsTrue(resynced || CGameTe.OldDemoFormat || CGameSys.m_Random.State1 == seedX && CGameSys.m_Random.State2 == seedY && CGameSys.m_Random.State3 == seedZ, string.Empty);
+      CGameSys.m_Random.State1 = seedX;
+      CGameSys.m_Random.State2 = seedY;
+      CGameSys.m_Random.State3 = seedZ;
     }
     else if (ExpectedServer != ActionMode)
     {
@@ -601,7 +601,7 @@ internal partial class CourtScene
   {
     if (!AllowDebug && !force)
       return;
-    target.Raw = raw;
+    target.ty = raw;
   }
 
   internal void QueueAction(int action)
@@ -773,8 +773,8 @@ internal partial class CourtScene
     {
       // While the match is running, the current set's duration is the clock since the set began
       // (LastActionIndex), in seconds.
-      RallyLog[BallBoyCount] = ((CGameTe.GameClock - LastActionIndex) / 1000).ToInt();
-      RallyLog[5] = (CGameTe.GameClock / 1000).ToInt();
+      RallyLog[BallBoyCount] = ((CGameTe.GameClock - LastActionIndex) / 1000).cly();
+      RallyLog[5] = (CGameTe.GameClock / 1000).cly();
       ErrorCounts[BallBoyCount] = ElapsedTime - LastGameIndex;
       ErrorCounts[5] = ElapsedTime;
     }
@@ -986,9 +986,9 @@ internal partial class CourtScene
 
   internal static void WriteMatchLogHeader(BinaryStream stream, string path = "Ini/MatchLog-Header.html")
   {
-    string header = BinaryStream.LoadText(path, false);
+    string header = BinaryStream.ReadAllText(path, false);
     if (header != null)
-      stream.WriteText(header);
+      stream.WriteString(header);
     else
       Debug.LogWarningFormat("Can't find '{0}'", path);
   }

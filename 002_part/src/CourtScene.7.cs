@@ -178,10 +178,10 @@ partial class CourtScene
 			}
 			AiController follow = this.Players[slot];
 			// The eye is taken from the head bone, offset by BaseStep scaled by the player's Unit.
-			follow.bps(follow.BoneHead, new FixedVector(Tuning.gwc, CourtScene.BaseStep * follow.Unit, Tuning.gwc), out eye);
+			follow.bps(follow.BoneHead, new FixedVector(Tuning.Zero, CourtScene.BaseStep * follow.Unit, Tuning.Zero), out eye);
 			if (follow.Timeline.ctu == ActionId.yc)
 			{
-				eye.x = follow.PosX.cmm();
+				eye.x = follow.PosX.ToFloat();
 			}
 			if ((int)follow.Direction > 0f)
 			{
@@ -200,7 +200,7 @@ partial class CourtScene
 					// they face, the eye jumps to the ball's far side. It is clamped to ±2000.
 					if (this.Ball.Y * (int)follow.Direction > follow.PosY * (int)follow.Direction + 50)
 					{
-						reach = Mathf.Clamp(this.Ball.Y.cmm() + (reach * 1.5f + 200f) * (int)follow.Direction, -2000f, 2000f);
+						reach = Mathf.Clamp(this.Ball.Y.ToFloat() + (reach * 1.5f + 200f) * (int)follow.Direction, -2000f, 2000f);
 						eye.y = reach;
 					}
 					else if (this.Ball.z > 300 && this.kq != MatchPhase.wk)
@@ -407,7 +407,7 @@ partial class CourtScene
 				{
 					float followWeight = 0.75f * Mathf.Max(camera.fovSmoothing, (0.25f - camera.shakeAmount) * 4f);
 					float slack = 300f * (1f - camera.fovSmoothing);
-					float followX = ((int)this.Players[0].Direction * facing < 0f) ? this.Players[0].PosX.cmm() : this.Players[1].PosX.cmm();
+					float followX = ((int)this.Players[0].Direction * facing < 0f) ? this.Players[0].PosX.ToFloat() : this.Players[1].PosX.ToFloat();
 					followX = Mathf.MoveTowards(followX, 0f, slack);
 					camera.ViewOffset.x = Mathf.Lerp(camera.ViewOffset.x, followX * followWeight + camera.shakeSpeed * facing, 0.05f);
 				}
@@ -439,21 +439,21 @@ partial class CourtScene
 						FixedVector predicted;
 						// The player's position is predicted 50 time units ahead, so the framing
 						// leads movement. During replay the recorded Anchor5 is used instead.
-						player.bti(out predicted, Tuning.cmp(50));
+						player.bti(out predicted, Tuning.Percent(50));
 						world = Tuning.cmw(ref predicted);
 					}
 					world.z = 0f;
 					if ((int)player.Direction * facing > 0f || (Mathf.Abs(camera.ViewOffset.z) * 0.8f < MathUtil.cld(player.PosY).cly() && camera.ViewOffset.y > (player.Toggles[33] << 1).cly()))
 					{
-						world.z = player.Toggles[33].cmm();
+						world.z = player.Toggles[33].ToFloat();
 					}
 					if ((int)player.Direction < 0f)
 					{
-						world.y = Mathf.Min(world.y, player.PosY.cmm());
+						world.y = Mathf.Min(world.y, player.PosY.ToFloat());
 					}
 					else
 					{
-						world.y = Mathf.Max(world.y, player.PosY.cmm());
+						world.y = Mathf.Max(world.y, player.PosY.ToFloat());
 					}
 					GameUtil.cwf<float>(ref world.y, ref world.z);
 					local = view.MultiplyPoint3x4(world);
@@ -474,7 +474,7 @@ partial class CourtScene
 					// Only players facing the camera's end shape nearestY and the focus direction.
 					if ((int)player.Direction * facing < 0f)
 					{
-						nearestY = Mathf.Min(player.PosY.cmm() * facing, nearestY);
+						nearestY = Mathf.Min(player.PosY.ToFloat() * facing, nearestY);
 						local.Normalize();
 						focus += local;
 					}
@@ -524,13 +524,13 @@ partial class CourtScene
 						// The ball widens the frame only when it is the current position or lies
 						// past the nearest player by more than AttritionMax. Otherwise players at
 						// the front would decide the zoom.
-						if (sample == 2 || (float)this.Ball.Y.cmm() * facing < nearestY - CourtScene.AttritionMax)
+						if (sample == 2 || (float)this.Ball.Y.ToFloat() * facing < nearestY - CourtScene.AttritionMax)
 						{
 							if (dir.y > -camera.historyB[1] || (int)this.Ball.BounceState <= 2)
 							{
-								if (this.Ball.Side == 0 || (int)this.Ball.Side * this.Ball.PreviousVelocity.y.cmm() > 0f)
+								if (this.Ball.Side == 0 || (int)this.Ball.Side * this.Ball.PreviousVelocity.y.ToFloat() > 0f)
 								{
-									if ((float)this.Ball.Y.cmm() * facing < nearestY - CourtScene.AttritionMax)
+									if ((float)this.Ball.Y.ToFloat() * facing < nearestY - CourtScene.AttritionMax)
 									{
 										zoomDamping = 0.92f;
 									}
@@ -721,9 +721,9 @@ partial class CourtScene
 			{
 				AiController active = this.Players[this.ActiveIndex];
 				FixedVector predicted;
-				active.bti(out predicted, Tuning.cmp(50));
-				this.ToOverlayPoint(camera, predicted.x.cmm(), predicted.y.cmm(), 0f, out overlayX, out overlayY);
-				CourtScene.CurrentRig.cyz(CourtScene.CurrentCamera);
+				active.bti(out predicted, Tuning.Percent(50));
+				this.ToOverlayPoint(camera, predicted.x.ToFloat(), predicted.y.ToFloat(), 0f, out overlayX, out overlayY);
+				CourtScene.CurrentRig.CopyFrom(CourtScene.CurrentCamera);
 				yawDamping = (zoomDamping = 0.98f);
 			}
 			else
@@ -740,9 +740,9 @@ partial class CourtScene
 					{
 						float height = 0f;
 						FixedVector spot;
-						if ((int)player.Direction * facing > 0f || Mathf.Abs(camera.ViewOffset.z) < MathUtil.cld(player.PosY).cmm())
+						if ((int)player.Direction * facing > 0f || Mathf.Abs(camera.ViewOffset.z) < MathUtil.cld(player.PosY).ToFloat())
 						{
-							height = player.Toggles[33].cmm();
+							height = player.Toggles[33].ToFloat();
 						}
 						if (CGameTe.ReplayController.bgk)
 						{
@@ -750,9 +750,9 @@ partial class CourtScene
 						}
 						else
 						{
-							player.bti(out spot, Tuning.cmp(50));
+							player.bti(out spot, Tuning.Percent(50));
 						}
-						this.ToOverlayPoint(camera, spot.x.cmm(), spot.y.cmm(), height, out overlayX, out overlayY);
+						this.ToOverlayPoint(camera, spot.x.ToFloat(), spot.y.ToFloat(), height, out overlayX, out overlayY);
 						CourtScene.CurrentRig.hrq = Mathf.Min(overlayX, CourtScene.CurrentRig.hrq);
 						CourtScene.CurrentRig.hrs = Mathf.Max(overlayX, CourtScene.CurrentRig.hrs);
 						CourtScene.CurrentRig.hrr = Mathf.Min(overlayY, CourtScene.CurrentRig.hrr);
@@ -761,7 +761,7 @@ partial class CourtScene
 						{
 							minX = Mathf.Min(overlayX, minX);
 							maxX = Mathf.Max(overlayX, maxX);
-							nearestY = Mathf.Min(player.PosY.cmm() * facing, nearestY);
+							nearestY = Mathf.Min(player.PosY.ToFloat() * facing, nearestY);
 							sumX += overlayX;
 							count += 1f;
 						}
@@ -771,7 +771,7 @@ partial class CourtScene
 				sumX /= count;
 				if (!this.Ball.m_Hidden)
 				{
-					Scalar lookAhead = this.Ball.ElapsedTime + Tuning.cmp(33);
+					Scalar lookAhead = this.Ball.ElapsedTime + Tuning.Percent(33);
 					bool wrapped = lookAhead >= this.Ball.NextBounceTime;
 					Vector3 ballSpot = default(Vector3);
 					if (wrapped)
@@ -798,13 +798,13 @@ partial class CourtScene
 						if (sample != 0)
 						{
 							this.ToOverlayPoint(camera, ballSpot.x, ballSpot.y, Mathf.Max(0f, ballSpot.z), out overlayX, out overlayY);
-							if (sample == 2 || (float)this.Ball.Y.cmm() * facing < nearestY - CourtScene.AttritionMax)
+							if (sample == 2 || (float)this.Ball.Y.ToFloat() * facing < nearestY - CourtScene.AttritionMax)
 							{
 								if (overlayY < 480f || (int)this.Ball.BounceState <= 2)
 								{
 									if (this.Ball.Side * this.Ball.PreviousVelocity.y > 0)
 									{
-										if ((float)this.Ball.Y.cmm() * facing < nearestY - CourtScene.AttritionMax)
+										if ((float)this.Ball.Y.ToFloat() * facing < nearestY - CourtScene.AttritionMax)
 										{
 											zoomDamping = 0.9f;
 										}
@@ -846,7 +846,7 @@ partial class CourtScene
 					CourtScene.CurrentRig.hrq -= 30f * aperture;
 					CourtScene.CurrentRig.hrs += 30f * aperture;
 					CourtScene.CurrentRig.hrr -= 30f * aperture;
-					CourtScene.CurrentRig.czc(CourtScene.CurrentCamera);
+					CourtScene.CurrentRig.Intersect(CourtScene.CurrentCamera);
 					if (this.Ball.TouchCount < 1)
 					{
 						zoomDamping = 0.985f;
@@ -855,7 +855,7 @@ partial class CourtScene
 				else
 				{
 					yawDamping = (zoomDamping = 0.98f);
-					CourtScene.CurrentRig.cyz(CourtScene.CurrentCamera);
+					CourtScene.CurrentRig.CopyFrom(CourtScene.CurrentCamera);
 				}
 			}
 			if ((int)mode >= 1)

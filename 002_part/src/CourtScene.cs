@@ -376,7 +376,7 @@ internal partial class CourtScene
 
     internal AiController[] Players = ArrayUtil.Create<AiController>(4);
 
-    internal BoundsRect TextureSettings = new BoundsRect();
+    internal FloatRect TextureSettings = new FloatRect();
 
     internal MotionState[] Animators = ArrayUtil.Create<MotionState>(18);
 
@@ -480,9 +480,9 @@ internal partial class CourtScene
 
     private static readonly float[] ClampScratch;
 
-    private static BoundsRect CurrentCamera;
+    private static FloatRect CurrentCamera;
 
-    private static BoundsRect CurrentRig;
+    private static FloatRect CurrentRig;
 
     private static readonly Polarity CameraSettings;
 
@@ -931,10 +931,10 @@ internal partial class CourtScene
         {
             // UVs are shifted by half a texel. For example, a 1024-wide texture gives UMin
             // 0.000488 and UMax 1.000488, which keeps sampling on texel centres.
-            TextureSettings.UMin = 0.5f / (float)texture.width;
-            TextureSettings.UMax = 1f + 0.5f / (float)texture.width;
-            TextureSettings.VMin = 0.5f / (float)texture.height;
-            TextureSettings.VMax = 1f + 0.5f / (float)texture.height;
+            TextureSettings.Left = 0.5f / (float)texture.width;
+            TextureSettings.Right = 1f + 0.5f / (float)texture.width;
+            TextureSettings.Top = 0.5f / (float)texture.height;
+            TextureSettings.Bottom = 1f + 0.5f / (float)texture.height;
         }
         BallController.ApplyGroundTexture(CourtTexture, Config.GetFloat("Data", "Smoothness", 0.5f));
         // Outside Full3D, both court cameras reset to centred, unshifted, at a fixed zoom.
@@ -1054,7 +1054,7 @@ internal partial class CourtScene
                 Vector3 rotation = Vector3.zero;
                 if ((int)post < 3)
                 {
-                    position.x = Tuning.ToFloat(wide ? AltBaseScale : BaseDelay) * ((int)post - 1f);
+                    position.x = Tuning.cmz(wide ? AltBaseScale : BaseDelay) * ((int)post - 1f);
                     position.y = BallController.GetViewDistance(m >= 5);
                 }
                 else
@@ -1196,7 +1196,7 @@ internal partial class CourtScene
         }
         // With Flags set, the net is stretched in width by the ratio of the right and left board
         // widths, each plus 10.
-        NetPost.Anchor.localScale = new Vector3((Flags != 0) ? ((BoardWidthRight.Value() + 10f) / (BoardWidthLeft.Value() + 10f)) : 1f, 1f, 1f);
+        NetPost.Anchor.localScale = new Vector3((Flags != 0) ? ((BoardWidthRight.ToFloat() + 10f) / (BoardWidthLeft.ToFloat() + 10f)) : 1f, 1f, 1f);
         // Each placement ties a prop to its court side through Progress: +1 for one end, -1 for
         // the other, 0 for the middle. The order matches the arrays above.
         Placements = new Placement[24]

@@ -279,7 +279,7 @@ internal partial class Draw2
 		this.State.Scroll = ThisLink.Data.GetInt(9);
 		int odds = ThisLink.Data.GetInt(10);
 		string label = ThisLink.Data.GetString(6);
-		this.State.Data = GameUtil.Preferences.Out(label, true, false);
+		this.State.Data = GameUtil.Preferences.GetSection(label, true, false);
 		int pri;
 		int num4;
 		int num11 = 0;
@@ -555,7 +555,7 @@ internal partial class Draw2
 					this.State.Data.SetFloat("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], GameUtil.Preferences);
 					this.State.Data.SetFloat("SubDraw", (double)this.State.SubDraw, GameUtil.Preferences);
 					// AddSafe with 52 keeps the week at 1..52 when it is stored.
-					this.State.Data.SetFloat("TrnWeek", (double)(MathUtil.AddSafe(bnkid.Week - 1, 52) + 1), GameUtil.Preferences);
+					this.State.Data.SetFloat("TrnWeek", (double)(MathUtil.cky(bnkid.Week - 1, 52) + 1), GameUtil.Preferences);
 					this.State.Data.SetFloat("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), GameUtil.Preferences);
 				}
 				else
@@ -567,7 +567,7 @@ internal partial class Draw2
 					this.State.Data.SetFloat("Team0", -1.0, GameUtil.Preferences);
 					// Qualifying is played the week before; when that falls back to week 52 the
 					// year is also taken back by one.
-					int trnWeek = MathUtil.AddSafe(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
+					int trnWeek = MathUtil.cky(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
 					this.State.Data.SetFloat("TrnWeek", (double)trnWeek, GameUtil.Preferences);
 					int num14 = this.State.BnkAcce.Year + this.Calendar.StartYear;
 					if (this.State.Qualif && trnWeek == 52)

@@ -432,7 +432,7 @@ internal partial class Draw2
 				{
 					string slotName = string.Format("Tour{0:00}.sav", slot);
 					string fileName = CGameSys.GetSavePath(slotName, (!this.m_WTA) ? null : "WTA");
-					if (!BinaryStream.Exists(fileName, true))
+					if (!BinaryStream.FileExists(fileName, true))
 					{
 						break;
 					}

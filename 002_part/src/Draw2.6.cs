@@ -165,7 +165,7 @@ internal partial class Draw2
 			return 6;
 		}
 
-		internal void Write(IBitStream a)
+		internal void Write(ByteBuffer a)
 		{
 			a.WriteSByte((int)this.FirstValue, 0, true);
 			a.WriteSByte((int)this.SecondValue, 0, true);
@@ -173,7 +173,7 @@ internal partial class Draw2
 			a.WriteInt16((int)this.SecondCount, 0, true);
 		}
 
-		internal void Read(IBitStream a)
+		internal void Read(ByteBuffer a)
 		{
 			this.FirstValue = a.ReadSByte(0, true);
 			this.SecondValue = a.ReadSByte(0, true);
@@ -341,7 +341,7 @@ internal partial class Draw2
 		/// Player, Round and the rest of Score are not part of it. Write and Read must be called
 		/// with the same b.
 		/// </summary>
-		internal void Write(IBitStream a, int b)
+		internal void Write(ByteBuffer a, int b)
 		{
 			Assert.IsTrue(this.Winner != -1, string.Empty);
 			// Packs flags into bits 0-2, Winner into bits 3-4 and Bracket into bits 5-7 of one
@@ -359,7 +359,7 @@ internal partial class Draw2
 			}
 		}
 
-		internal void Read(IBitStream a, int b)
+		internal void Read(ByteBuffer a, int b)
 		{
 			// Must mirror the packing in Write: low 3 bits hold flags, next 2 the winner, top 3
 			// the bracket.
@@ -1497,7 +1497,7 @@ internal partial class Draw2
 			a.WriteInt16(this.FirstYear);
 			a.WriteInt16(this.MaxYear);
 			// The DateTime is stored as raw ticks, so Load rebuilds it without Kind information.
-			a.WriteInt64(this.Time.Ticks);
+			a.WriteLong(this.Time.Ticks);
 			this.ModeInfo.Save(a);
 			a.WriteSByte((sbyte)this.GameMode);
 			a.WriteUInt32(this.Seed1);
@@ -1533,7 +1533,7 @@ internal partial class Draw2
 			this.MaxPlayer = a.ReadInt16();
 			this.FirstYear = a.ReadInt16();
 			this.MaxYear = a.ReadInt16();
-			this.Time = new System.DateTime(a.ReadInt64());
+			this.Time = new System.DateTime(a.ReadLong());
 			this.ModeInfo.Load(a);
 			this.GameMode = (Draw2.GameModeKind)a.ReadSByte();
 			this.Seed1 = a.ReadUInt32();

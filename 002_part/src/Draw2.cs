@@ -17,7 +17,7 @@ internal partial class Draw2
     private Tournament lastEvent;
     private int lastEventIndex = -1;
     public static int[,,] SkillTemplates;
-    private static readonly SeededRandom SharedRandom;
+    private static readonly TausRandom SharedRandom;
     private const float BlendFactor = 0.2f;
     private static readonly ResultsGrid[] ResultGrids;
     private static readonly short[,] PointTable;
@@ -235,7 +235,7 @@ internal partial class Draw2
     internal short SelectedCount;
     internal sbyte[] SurfaceTypes = new sbyte[MaxCompetitors];
     internal float ScrollOffset;
-    internal IBitStream[] YearStreams;
+    internal ByteBuffer[] YearStreams;
     internal int[] Titles = new int[2];
     internal int[] Finals = new int[2];
     internal int[] Semis = new int[2];
@@ -285,7 +285,7 @@ internal partial class Draw2
     internal TrainingSchedule Training = new TrainingSchedule();
     internal Calendar2 Calendar = new Calendar2();
     internal ProgressCounters Progress = new ProgressCounters();
-    internal static SeededRandom WorldRandom;
+    internal static TausRandom WorldRandom;
     internal short[,,,] Positions = new short[7, 2, 2, 2];
     internal Pairing2[][] Orderings = new Pairing2[8][];
     internal int[] SortBuffer;
@@ -460,7 +460,7 @@ internal partial class Draw2
         MaxYear2 = Mathf.Max(25, GameUtil.Preferences.GetInt("WT_Static", "MaxYear", 25, true));
         YearHashes = ArrayUtil.CreateJagged<ulong>(2, MaxYear2);
         Archives = ArrayFactory.CreateArchives(2, MaxYear2);
-        YearStreams = new IBitStream[MaxYear2];
+        YearStreams = new ByteBuffer[MaxYear2];
         Stages = ArrayFactory.CreateStages(2);
         Coaches = ArrayFactory.CreateCoaches(1);
         coachTournament = new CoachRoster.CoachTournament();
@@ -490,7 +490,7 @@ internal partial class Draw2
         string folder = m_WTA ? "WTA" : null;
         string path = CGameSys.GetSavePath(fileName, folder);
         path = MatchFile.EnsureExtension(path, ".match");
-        MatchFile file = MatchFile.Create(path);
+        MatchFile file = MatchFile.OpenForWrite(path);
         if (file == null)
         {
             Debug.LogFormat("Warning: can't create match file '{0}'\n", path);
@@ -511,7 +511,7 @@ internal partial class Draw2
         string folder = m_WTA ? "WTA" : null;
         string path = CGameSys.GetSavePath(fileName, folder);
         path = MatchFile.EnsureExtension(path, ".match");
-        MatchFile file = MatchFile.Open(path, System.IO.FileAccess.Read, true);
+        MatchFile file = MatchFile.OpenFile(path, System.IO.FileAccess.Read, true);
         if (file == null)
         {
             return false;

@@ -11,7 +11,7 @@ internal partial class MotionState
 
 	internal float SavedTime;
 
-	internal BoundsRect Events = new BoundsRect();
+	internal FloatRect Events = new FloatRect();
 
 	internal PendingTransition Transition = new PendingTransition();
 
@@ -37,7 +37,7 @@ internal partial class MotionState
 		this.QueuedBlend = a.QueuedBlend;
 		this.Progress = a.Progress;
 		this.BaseOffset = a.BaseOffset;
-		this.Events.cyz(a.Events);
+		this.Events.CopyFrom(a.Events);
 		this.SavedTime = a.SavedTime;
 		this.Transition.CopyFrom(a.Transition);
 	}
@@ -45,7 +45,7 @@ internal partial class MotionState
 	internal void Initialize()
 	{
 		this.ctx = ActionId.yc;
-		this.Events.cza();
+		this.Events.Clear();
 		this.cty = ActionId.tz;
 		this.QueuedBlend = false;
 		this.ctu = ActionId.tz;
@@ -68,14 +68,14 @@ internal partial class MotionState
 	/// </summary>
 	internal ActionResult Step(AnimationInfo[] a)
 	{
-		return this.StepWith(a, Tuning.gwd, ActionId.xf);
+		return this.StepWith(a, Tuning.One, ActionId.xf);
 	}
 
 	internal ActionResult StepWith(AnimationInfo[] a, Scalar b, ActionId c = ActionId.xf)
 	{
 		AnimationInfo info = a[(int)(this.ctu - c)];
 		b *= info.Speed;
-		this.Transition.Speed = b.cmm();
+		this.Transition.Speed = b.ToFloat();
 		b *= CGameTe.FallbackTimeStep;
 		this.Progress += b;
 		if (MathUtil.cld(this.Progress) >= info.Reach + this.BaseOffset)
@@ -85,11 +85,11 @@ internal partial class MotionState
 			{
 				if (info.Speed >= 0)
 				{
-					this.Progress = info.Reach - Tuning.gwi;
+					this.Progress = info.Reach - Tuning.Epsilon;
 				}
 				else
 				{
-					this.Progress = -(info.Reach - Tuning.gwi);
+					this.Progress = -(info.Reach - Tuning.Epsilon);
 				}
 				this.BeginTransition(this.cty, this.QueuedBlend, default(Scalar));
 				this.cty = ActionId.tz;
@@ -110,7 +110,7 @@ internal partial class MotionState
 		this.ctu = a;
 		this.Progress = -c;
 		this.Transition.ctu = this.ctu;
-		this.Transition.Delay = -c.cmm();
+		this.Transition.Delay = -c.ToFloat();
 		this.Transition.Crossfade = b;
 		this.Transition.Offset = CGameTe.GameClock;
 	}
@@ -118,6 +118,6 @@ internal partial class MotionState
 	internal void SaveTime()
 	{
 		this.ctz = this.ctu;
-		this.SavedTime = this.Progress.cmm();
+		this.SavedTime = this.Progress.ToFloat();
 	}
 }

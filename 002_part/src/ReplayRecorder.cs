@@ -80,7 +80,7 @@ internal partial class ReplayRecorder
 
 	private float savedTimeScale;
 
-	internal IBitStream Stream = new IBitStream(MaxReplayBytes);
+	internal ByteBuffer Stream = new ByteBuffer(MaxReplayBytes);
 
 	internal ReplayRecorder.InputEntry[] InputEntries = ArrayUtil.bwx<ReplayRecorder.InputEntry>(PlayerSlots);
 
@@ -111,11 +111,11 @@ internal partial class ReplayRecorder
 		return (value * 10).cly();
 	}
 
-	internal static void WriteIntVector(IBitStream stream, FixedVector vector)
+	internal static void WriteIntVector(ByteBuffer stream, FixedVector vector)
 	{
-		stream.dab(EncodeTenths(vector.x), 0, true);
-		stream.dab(EncodeTenths(vector.y), 0, true);
-		stream.dab(EncodeTenths(vector.bl), 0, true);
+		stream.WriteInt16(EncodeTenths(vector.x), 0, true);
+		stream.WriteInt16(EncodeTenths(vector.y), 0, true);
+		stream.WriteInt16(EncodeTenths(vector.z), 0, true);
 	}
 
 	internal static Scalar DecodeTenths(int value)
@@ -123,13 +123,13 @@ internal partial class ReplayRecorder
 		return Tuning.cmn(value) / 10;
 	}
 
-	internal static FixedVector ReadIntVector(IBitStream stream)
+	internal static FixedVector ReadIntVector(ByteBuffer stream)
 	{
 		return new FixedVector
 		{
-			x = DecodeTenths(stream.czz(0, true)),
-			y = DecodeTenths(stream.czz(0, true)),
-			bl = DecodeTenths(stream.czz(0, true))
+			x = DecodeTenths(stream.ReadInt16(0, true)),
+			y = DecodeTenths(stream.ReadInt16(0, true)),
+			z = DecodeTenths(stream.ReadInt16(0, true))
 		};
 	}
 
@@ -142,11 +142,11 @@ internal partial class ReplayRecorder
 		return Mathf.RoundToInt(value * scale);
 	}
 
-	internal static void WriteVector(IBitStream stream, Vector3 vector, float scale = 100f)
+	internal static void WriteVector(ByteBuffer stream, Vector3 vector, float scale = 100f)
 	{
-		stream.dab(ScaleRound(vector.x, scale), 0, true);
-		stream.dab(ScaleRound(vector.y, scale), 0, true);
-		stream.dab(ScaleRound(vector.z, scale), 0, true);
+		stream.WriteInt16(ScaleRound(vector.x, scale), 0, true);
+		stream.WriteInt16(ScaleRound(vector.y, scale), 0, true);
+		stream.WriteInt16(ScaleRound(vector.z, scale), 0, true);
 	}
 
 	internal static float ScaleFloat(int value, float scale)
@@ -154,13 +154,13 @@ internal partial class ReplayRecorder
 		return value * scale;
 	}
 
-	internal static Vector3 ReadVector(IBitStream stream, float scale = 0.01f)
+	internal static Vector3 ReadVector(ByteBuffer stream, float scale = 0.01f)
 	{
 		return new Vector3
 		{
-			x = ScaleFloat(stream.czz(0, true), scale),
-			y = ScaleFloat(stream.czz(0, true), scale),
-			z = ScaleFloat(stream.czz(0, true), scale)
+			x = ScaleFloat(stream.ReadInt16(0, true), scale),
+			y = ScaleFloat(stream.ReadInt16(0, true), scale),
+			z = ScaleFloat(stream.ReadInt16(0, true), scale)
 		};
 	}
 
@@ -173,11 +173,11 @@ internal partial class ReplayRecorder
 		return Mathf.RoundToInt(value * 32767.99f);
 	}
 
-	internal static void WriteQuaternion(IBitStream stream, Quaternion rotation)
+	internal static void WriteQuaternion(ByteBuffer stream, Quaternion rotation)
 	{
 		for (int i = 0; i < 4; i++)
 		{
-			stream.dab(QuantizeComponent(rotation[i]), 0, true);
+			stream.WriteInt16(QuantizeComponent(rotation[i]), 0, true);
 		}
 	}
 
@@ -186,14 +186,14 @@ internal partial class ReplayRecorder
 		return value / 32767f;
 	}
 
-	internal static Quaternion ReadQuaternion(IBitStream stream)
+	internal static Quaternion ReadQuaternion(ByteBuffer stream)
 	{
 		return new Quaternion
 		{
-			x = DequantizeComponent(stream.czz(0, true)),
-			y = DequantizeComponent(stream.czz(0, true)),
-			z = DequantizeComponent(stream.czz(0, true)),
-			w = DequantizeComponent(stream.czz(0, true))
+			x = DequantizeComponent(stream.ReadInt16(0, true)),
+			y = DequantizeComponent(stream.ReadInt16(0, true)),
+			z = DequantizeComponent(stream.ReadInt16(0, true)),
+			w = DequantizeComponent(stream.ReadInt16(0, true))
 		};
 	}
 
@@ -685,8 +685,8 @@ internal partial class ReplayRecorder
 				}
 			}
 		}
-		IBitStream.czw(this.SnapshotOffsets[this.WriteIndex]);
-		IBitStream.czx(0);
+		ByteBuffer.SetBaseOffset(this.SnapshotOffsets[this.WriteIndex]);
+		ByteBuffer.SetAdjust(0);
 		int activeMask = 0;
 		for (int i = 0; i < PlayerSlots; i++)
 		{
@@ -699,11 +699,11 @@ internal partial class ReplayRecorder
 				}
 			}
 		}
-		this.Stream.daf(activeMask, 0, true);
-		this.Stream.dal(this.IsSkipLocked, 0, true);
-		this.Stream.dal(withAnimation, 0, true);
+		this.Stream.WriteByte(activeMask, 0, true);
+		this.Stream.WriteBool(this.IsSkipLocked, 0, true);
+		this.Stream.WriteBool(withAnimation, 0, true);
 		// At most PlayerSlots entries are queued, so the count fits in a byte.
-		this.Stream.daf((int)(byte)this.PendingInputCount, 0, true);
+		this.Stream.WriteByte((int)(byte)this.PendingInputCount, 0, true);
 		for (int i = 0; i < this.PendingInputCount; i++)
 		{
 			this.InputEntries[i].WriteEntry(this.Stream);
@@ -760,8 +760,8 @@ internal partial class ReplayRecorder
 		Assert.bxt(this.WriteIndex <= MaxSnapshots, string.Empty);
 		// The estimate is only valid as an upper bound; exceeding it could overwrite the next
 		// snapshot.
-		Assert.bxt(IBitStream.hso <= size, string.Empty);
-		this.SnapshotOffsets[this.WriteIndex] = this.SnapshotOffsets[this.WriteIndex - 1] + IBitStream.hso;
+		Assert.bxt(ByteBuffer.Adjust <= size, string.Empty);
+		this.SnapshotOffsets[this.WriteIndex] = this.SnapshotOffsets[this.WriteIndex - 1] + ByteBuffer.Adjust;
 	}
 
 	/// <summary>
@@ -799,12 +799,12 @@ internal partial class ReplayRecorder
 		Assert.bxt(index >= 0 && index < this.WindowSize, string.Empty);
 		index = Mathf.Clamp(index, 0, this.WindowSize - 1);
 		CourtScene scene = CGameTe.MainGame;
-		IBitStream.czw(this.SnapshotOffsets[index]);
-		IBitStream.czx(0);
-		this.LoadedMode = this.Stream.dad(0, true);
-		this.LoadedKeyFrame = this.Stream.dan(0, true);
-		bool withAnimation = this.Stream.dan(0, true);
-		int inputCount = this.Stream.dad(0, true);
+		ByteBuffer.SetBaseOffset(this.SnapshotOffsets[index]);
+		ByteBuffer.SetAdjust(0);
+		this.LoadedMode = this.Stream.ReadByte(0, true);
+		this.LoadedKeyFrame = this.Stream.ReadBool(0, true);
+		bool withAnimation = this.Stream.ReadBool(0, true);
+		int inputCount = this.Stream.ReadByte(0, true);
 		for (int i = 0; i < inputCount; i++)
 		{
 			this.ScratchEntry.Load(this.Stream);
@@ -829,14 +829,14 @@ internal partial class ReplayRecorder
 				continue;
 			}
 			AnimationInfo info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(state.ctu)];
-			scene.LineJudgeAnimators[slot].PlayImmediate(state.ctu, state.Progress.cmm() / info.Length, 0);
+			scene.LineJudgeAnimators[slot].PlayImmediate(state.ctu, state.Progress.ToFloat() / info.Length, 0);
 			// The first three slots also drive a mirrored judge five slots further on.
 			if (i <= 2)
 			{
 				slot += 5;
 				ActionId mirrored = CourtScene.iu(state.ctu);
 				info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(mirrored)];
-				scene.LineJudgeAnimators[slot].PlayImmediate(mirrored, state.Progress.cmm() / info.Length, 0);
+				scene.LineJudgeAnimators[slot].PlayImmediate(mirrored, state.Progress.ToFloat() / info.Length, 0);
 			}
 		}
 		if (scene.UmpireHead != null)
@@ -922,11 +922,11 @@ internal partial class ReplayRecorder
 			return 2;
 		}
 
-		internal static void WriteSlot(IBitStream stream, MotionState state)
+		internal static void WriteSlot(ByteBuffer stream, MotionState state)
 		{
 			global::Assert.bxt(state.ctu != ActionId.tz, string.Empty);
 			ActionId action = state.ctu;
-			float time = state.Progress.cmm();
+			float time = state.Progress.ToFloat();
 			AnimationInfo info;
 			// When time has gone negative, the previous action's final frame is stored instead.
 			if (time < 0f && state.ctx != ActionId.tz)
@@ -939,17 +939,17 @@ internal partial class ReplayRecorder
 			{
 				info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(action)];
 			}
-			stream.daj((int)((sbyte)action), 0, true);
+			stream.WriteSByte((int)((sbyte)action), 0, true);
 			// The progress fraction is stored in one byte. For example, half way through becomes
 			// 127, which reads back as about 0.498 of the length less 0.001.
-			stream.daf((int)((byte)(UnityEngine.Mathf.Clamp01(time / info.Length) * 255.9f)), 0, true);
+			stream.WriteByte((int)((byte)(UnityEngine.Mathf.Clamp01(time / info.Length) * 255.9f)), 0, true);
 		}
 
-		internal static void Load(IBitStream stream, MotionState state)
+		internal static void Load(ByteBuffer stream, MotionState state)
 		{
-			state.ctu = (ActionId)stream.dah(0, true);
+			state.ctu = (ActionId)stream.ReadSByte(0, true);
 			global::Assert.bxt(state.ctu != ActionId.tz, string.Empty);
-			state.Progress = Scalar.cmf((float)stream.dad(0, true) * (CGameTe.MainGame.CrowdPlacements[(int)state.ctu - 41].Length - 0.001f) / 255f);
+			state.Progress = Scalar.FromFloat((float)stream.ReadByte(0, true) * (CGameTe.MainGame.CrowdPlacements[(int)state.ctu - 41].Length - 0.001f) / 255f);
 		}
 	}
 
@@ -988,17 +988,17 @@ internal partial class ReplayRecorder
 			return FixedVector.ccq() + 2;
 		}
 
-		internal static void WriteBody(IBitStream stream, AiController player)
+		internal static void WriteBody(ByteBuffer stream, AiController player)
 		{
 			ReplayRecorder.WriteIntVector(stream, player.Anchor5);
 			// Heading is stored in quarter units, so 1.3 is written as about 5.
-			stream.dab((player.Heading * 4).cly(), 0, true);
+			stream.WriteInt16((player.Heading * 4).cly(), 0, true);
 		}
 
-		internal static void Load(IBitStream stream, AiController player)
+		internal static void Load(ByteBuffer stream, AiController player)
 		{
 			player.Anchor5 = ReplayRecorder.ReadIntVector(stream);
-			player.Heading = Tuning.cmn((int)stream.czz(0, true)) / 4;
+			player.Heading = Tuning.cmn((int)stream.ReadInt16(0, true)) / 4;
 		}
 	}
 
@@ -1018,7 +1018,7 @@ internal partial class ReplayRecorder
 			return ReplayRecorder.ShortBlockSize.GetBlockSize() * 2 + ReplayRecorder.LongBlockSize.GetLongBlockSize() * (chain.ActiveCount - 1);
 		}
 
-		internal static void WriteLimbs(IBitStream stream, AiController player)
+		internal static void WriteLimbs(ByteBuffer stream, AiController player)
 		{
 			for (int i = 0; i < 2; i++)
 			{
@@ -1031,7 +1031,7 @@ internal partial class ReplayRecorder
 			}
 		}
 
-		internal static void Load(IBitStream stream, AiController player, float blend = -1f)
+		internal static void Load(ByteBuffer stream, AiController player, float blend = -1f)
 		{
 			for (int i = 0; i < 2; i++)
 			{
@@ -1060,35 +1060,35 @@ internal partial class ReplayRecorder
 			return 9;
 		}
 
-		internal static void WriteAnimation(IBitStream stream, AiController player)
+		internal static void WriteAnimation(ByteBuffer stream, AiController player)
 		{
 			for (int i = 0; i < 2; i++)
 			{
 				AnimatorPlayer animator = (i == 0) ? player.Animator : player.Audio.Animator;
-				stream.daj((int)((sbyte)animator.ctp), 0, true);
+				stream.WriteSByte((int)((sbyte)animator.ctp), 0, true);
 				if (animator.ctp != ActionId.tz)
 				{
-					stream.dab((int)((short)(animator.GetStateTime(true) * TimeScale)), 0, true);
+					stream.WriteInt16((int)((short)(animator.GetStateTime(true) * TimeScale)), 0, true);
 				}
 			}
-			stream.daf((int)((byte)player.Audio.fdi), 0, true);
-			stream.dab((int)((short)(player.Audio.Progress * TimeScale)), 0, true);
+			stream.WriteByte((int)((byte)player.Audio.fdi), 0, true);
+			stream.WriteInt16((int)((short)(player.Audio.Progress * TimeScale)), 0, true);
 		}
 
-		internal static void Load(IBitStream stream, AiController player)
+		internal static void Load(ByteBuffer stream, AiController player)
 		{
 			for (int i = 0; i < 2; i++)
 			{
 				AnimatorPlayer animator = (i == 0) ? player.Animator : player.Audio.Animator;
-				animator.ctp = (ActionId)stream.dah(0, true);
+				animator.ctp = (ActionId)stream.ReadSByte(0, true);
 				if (animator.ctp != ActionId.tz)
 				{
-					float time = (float)stream.czz(0, true) / TimeScale;
+					float time = (float)stream.ReadInt16(0, true) / TimeScale;
 					animator.Animator.Play(AiController.AnimHashes[(int)animator.ctp], 0, time);
 				}
 			}
-			player.Audio.fdi = (RacketRig.RacketState)stream.dad(0, true);
-			player.Audio.Progress = (float)stream.czz(0, true) / TimeScale;
+			player.Audio.fdi = (RacketRig.RacketState)stream.ReadByte(0, true);
+			player.Audio.Progress = (float)stream.ReadInt16(0, true) / TimeScale;
 		}
 	}
 
@@ -1136,44 +1136,44 @@ internal partial class ReplayRecorder
 			player.bfh = this.ActionTime * 10000f;
 		}
 
-		internal void WriteAction(IBitStream stream)
+		internal void WriteAction(ByteBuffer stream)
 		{
-			stream.daj((int)((sbyte)this.bfg), 0, true);
-			stream.dab((int)this.ActionTime, 0, true);
+			stream.WriteSByte((int)((sbyte)this.bfg), 0, true);
+			stream.WriteInt16((int)this.ActionTime, 0, true);
 			// The second transition is present only when the lane holds an action.
 			int count = (this.bfg != ActionId.tz) ? 2 : 1;
 			for (int i = 0; i < count; i++)
 			{
 				PendingTransition transition = this.ActionSlots[i];
-				stream.daj((int)((sbyte)transition.ctu), 0, true);
+				stream.WriteSByte((int)((sbyte)transition.ctu), 0, true);
 				if (transition.ctu != ActionId.tz)
 				{
-					float elapsed = (CGameTe.GameClock - CGameTe.SecondsPerTick - transition.Offset).cmm();
+					float elapsed = (CGameTe.GameClock - CGameTe.SecondsPerTick - transition.Offset).ToFloat();
 					// The delay is stored in milliseconds, with time already elapsed since the
 					// transition started added in, so it must fit in a short (about 32 seconds).
-					stream.dab((int)((short)(transition.Delay * 1000f + elapsed)), 0, true);
-					stream.dal(transition.Crossfade, 0, true);
+					stream.WriteInt16((int)((short)(transition.Delay * 1000f + elapsed)), 0, true);
+					stream.WriteBool(transition.Crossfade, 0, true);
 				}
-				stream.dab((int)((short)(transition.Speed * 1000f)), 0, true);
+				stream.WriteInt16((int)((short)(transition.Speed * 1000f)), 0, true);
 			}
 		}
 
-		internal void Load(IBitStream stream, AiController player)
+		internal void Load(ByteBuffer stream, AiController player)
 		{
-			this.bfg = (ActionId)stream.dah(0, true);
-			this.ActionTime = stream.czz(0, true);
+			this.bfg = (ActionId)stream.ReadSByte(0, true);
+			this.ActionTime = stream.ReadInt16(0, true);
 			player.bfh = (float)this.ActionTime * 10000f;
 			int count = (this.bfg != ActionId.tz) ? 2 : 1;
 			for (int i = 0; i < count; i++)
 			{
 				PendingTransition transition = this.ActionSlots[i];
-				transition.ctu = (ActionId)stream.dah(0, true);
+				transition.ctu = (ActionId)stream.ReadSByte(0, true);
 				if (transition.ctu != ActionId.tz)
 				{
-					transition.Delay = stream.czz(0, true) * 0.001f;
-					transition.Crossfade = stream.dan(0, true);
+					transition.Delay = stream.ReadInt16(0, true) * 0.001f;
+					transition.Crossfade = stream.ReadBool(0, true);
 				}
-				transition.Speed = stream.czz(0, true) * 0.001f;
+				transition.Speed = stream.ReadInt16(0, true) * 0.001f;
 				this.ApplyAction(player);
 				player.PlayAnimation(false);
 			}
@@ -1195,18 +1195,18 @@ internal partial class ReplayRecorder
 			return BallController.BallSnapshot.GetSnapshotSize() * 4 + 16 + MatchState.cbm() + 8;
 		}
 
-		internal static void WriteScene(IBitStream stream, BallController ball)
+		internal static void WriteScene(ByteBuffer stream, BallController ball)
 		{
 			ReplayRecorder.WriteIntVector(stream, ball.Position);
 			ReplayRecorder.WriteQuaternion(stream, ball.Orientation);
 			ReplayRecorder.WriteVector(stream, ball.AngularVelocity, 200f);
-			stream.dal(ball.ShadowIsAttack, 0, true);
+			stream.WriteBool(ball.ShadowIsAttack, 0, true);
 			// The shadow position and fade are written only when ShadowIsAttack is false. Load
 			// resets the flag to false before reading.
 			if (!ball.ShadowIsAttack)
 			{
 				ReplayRecorder.WriteIntVector(stream, ball.ShadowPosition);
-				stream.dab(Mathf.RoundToInt(ball.FadeTimer * 100f), 0, true);
+				stream.WriteInt16(Mathf.RoundToInt(ball.FadeTimer * 100f), 0, true);
 			}
 			for (int i = 0; i < 3; i++)
 			{
@@ -1217,17 +1217,17 @@ internal partial class ReplayRecorder
 			}
 		}
 
-		internal static void Load(IBitStream stream, BallController ball)
+		internal static void Load(ByteBuffer stream, BallController ball)
 		{
 			ball.Position = ReplayRecorder.ReadIntVector(stream);
 			ball.Orientation = ReplayRecorder.ReadQuaternion(stream);
 			// 0.005 is the reciprocal of the write scale of 200.
 			ball.AngularVelocity = ReplayRecorder.ReadVector(stream, 0.005f);
 			ball.ShadowIsAttack = false;
-			if (!stream.dan(0, true))
+			if (!stream.ReadBool(0, true))
 			{
 				ball.ShadowPosition = ReplayRecorder.ReadIntVector(stream);
-				ball.FadeTimer = (float)stream.czz(0, true) / 100f;
+				ball.FadeTimer = (float)stream.ReadInt16(0, true) / 100f;
 			}
 			for (int i = 0; i < 3; i++)
 			{
@@ -1258,20 +1258,20 @@ internal partial class ReplayRecorder
 			return 5;
 		}
 
-		internal void WriteEntry(IBitStream stream)
+		internal void WriteEntry(ByteBuffer stream)
 		{
-			stream.daf((int)this.Num, 0, true);
-			stream.daf((int)this.PlayerSlot, 0, true);
-			stream.daf((int)this.Intensity, 0, true);
-			stream.dab((int)this.Duration, 0, true);
+			stream.WriteByte((int)this.Num, 0, true);
+			stream.WriteByte((int)this.PlayerSlot, 0, true);
+			stream.WriteByte((int)this.Intensity, 0, true);
+			stream.WriteInt16((int)this.Duration, 0, true);
 		}
 
-		internal void Load(IBitStream stream)
+		internal void Load(ByteBuffer stream)
 		{
-			this.Num = stream.dad(0, true);
-			this.PlayerSlot = stream.dad(0, true);
-			this.Intensity = stream.dad(0, true);
-			this.Duration = stream.czz(0, true);
+			this.Num = stream.ReadByte(0, true);
+			this.PlayerSlot = stream.ReadByte(0, true);
+			this.Intensity = stream.ReadByte(0, true);
+			this.Duration = stream.ReadInt16(0, true);
 		}
 	}
 
@@ -1288,21 +1288,21 @@ internal partial class ReplayRecorder
 			return 4;
 		}
 
-		internal static void WriteRotation(IBitStream stream, Transform head)
+		internal static void WriteRotation(ByteBuffer stream, Transform head)
 		{
 			Vector3 localEulerAngles = head.localEulerAngles;
 			// Degrees times 50; 45.3 becomes 2265. Only z and y are kept, and x resets to 0 on
 			// load.
-			stream.dab((int)(localEulerAngles.z * 50f), 0, true);
-			stream.dab((int)(localEulerAngles.y * 50f), 0, true);
+			stream.WriteInt16((int)(localEulerAngles.z * 50f), 0, true);
+			stream.WriteInt16((int)(localEulerAngles.y * 50f), 0, true);
 		}
 
-		internal static void Load(IBitStream stream, Transform head)
+		internal static void Load(ByteBuffer stream, Transform head)
 		{
 			head.localEulerAngles = new Vector3
 			{
-				z = (float)stream.czz(0, true) / 50f,
-				y = (float)stream.czz(0, true) / 50f
+				z = (float)stream.ReadInt16(0, true) / 50f,
+				y = (float)stream.ReadInt16(0, true) / 50f
 			};
 		}
 	}
@@ -1320,7 +1320,7 @@ internal partial class ReplayRecorder
 			return 2 + (ReplayRecorder.SlotCodec.GetSlotHeaderSize() + 1) * 8;
 		}
 
-		internal static void WriteMeters(IBitStream stream)
+		internal static void WriteMeters(ByteBuffer stream)
 		{
 			CourtScene scene = CGameTe.MainGame;
 			Stadium stadium = scene.BallController;
@@ -1328,25 +1328,25 @@ internal partial class ReplayRecorder
 			{
 				// Blend is stored at a minimum of 1, so 0 can mean "stadium not ready". Only one
 				// byte is written then, not the eight slots.
-				stream.daf((int)((byte)Mathf.Max(1f, stadium.Blend * 100f)), 0, true);
+				stream.WriteByte((int)((byte)Mathf.Max(1f, stadium.Blend * 100f)), 0, true);
 				for (int i = 0; i < 8; i++)
 				{
 					MotionState state = scene.Animators[10 + i];
 					ReplayRecorder.SlotCodec.WriteSlot(stream, state);
-					stream.daf((int)((byte)(state.Transition.Speed * 80f)), 0, true);
+					stream.WriteByte((int)((byte)(state.Transition.Speed * 80f)), 0, true);
 				}
 			}
 			else
 			{
-				stream.daf(0, 0, true);
+				stream.WriteByte(0, 0, true);
 			}
 		}
 
-		internal static void Load(IBitStream stream, bool snap)
+		internal static void Load(ByteBuffer stream, bool snap)
 		{
 			CourtScene scene = CGameTe.MainGame;
 			Stadium stadium = scene.BallController;
-			stadium.SetBlend((float)stream.dad(0, true) * 0.01f, true);
+			stadium.SetBlend((float)stream.ReadByte(0, true) * 0.01f, true);
 			for (int i = 0; i < 8; i++)
 			{
 				MotionState state = scene.Animators[10 + i];
@@ -1357,8 +1357,8 @@ internal partial class ReplayRecorder
 				{
 					ReplayRecorder.SlotCodec.Load(stream, state);
 					action = state.ctu;
-					time = state.Progress.cmm();
-					rig.SetSpeedParameter((float)stream.dad(0, true) / 80f, ActionId.tz);
+					time = state.Progress.ToFloat();
+					rig.SetSpeedParameter((float)stream.ReadByte(0, true) / 80f, ActionId.tz);
 				}
 				else
 				{

@@ -96,7 +96,7 @@ partial class SceneObject
 
 	internal static Vector3 ToScenePosition(FixedVector a)
 	{
-		return new Vector3(a.x.cmm(), a.bl.cmm(), a.y.cmm()) * 0.01f;
+		return new Vector3(a.x.ToFloat(), a.z.ToFloat(), a.y.ToFloat()) * 0.01f;
 	}
 
 	internal void SetPosition(Vector3 a)

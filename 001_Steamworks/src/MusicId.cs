@@ -1,0 +1,12 @@
+/// <summary>
+/// A music slot: index into CGameSys.m_pMusicFile, whose lists are read from the Music.ini sections
+/// named by CGameSys.m_pMusicMask (default: Game, Win, Lost, Menu, Menu_Ingame). Menu scripts name
+/// slots by number ("ForceMusic n").
+/// </summary>
+public enum MusicId
+{
+	ht		= -2,	// a menu that sets no music of its own
+	bas		= -1,	// no music
+	fvf		= 0,	// "Game": the in-game music, back after leaving the in-game menus
+	fvj		= 4,	// "Menu_Ingame": the music of the in-game menus
+}

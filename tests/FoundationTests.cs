@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+
+namespace Game.Tests
+{
+	using Xunit;
+
+	public class FoundationTests
+	{
+		[Fact]
+		public void ModListKeepsOrderThroughInsertAndRemove()
+		{
+			ModList list = new ModList();
+			ChainNode a = new ChainNode(), b = new ChainNode(), c = new ChainNode();
+			list.Add(a);
+			list.Add(c);
+			list.InsertBefore(b, c);
+			Assert.Equal(3, list.Count);
+			Assert.Equal(new[] { a, b, c }, Items(list));
+			list.Remove(b);
+			Assert.Equal(new[] { a, c }, Items(list));
+			Assert.Same(c, a.Next);
+			Assert.Same(a, c.Previous);
+			list.RemoveAt(0);
+			Assert.Same(c, list.First);
+			Assert.Equal(1, list.Count);
+		}
+
+		static List<ChainNode> Items(ModList list)
+		{
+			List<ChainNode> items = new List<ChainNode>();
+			foreach (ChainNode n in list)
+				items.Add(n);
+			return items;
+		}
+
+		[Fact]
+		public void Matrix3RotatesAVectorAboutAnAxis()
+		{
+			new SineTable().FillTable();
+			Matrix3 m = new Matrix3();
+			// a quarter turn is 1024 table steps; the index is negated, so this turns clockwise about z
+			m.SetAxisAngleIndex(new PositionF(0f, 0f, 1f), 1024);
+			PositionF r = m * new PositionF(1f, 0f, 0f);
+			Assert.Equal(0f, r.x, 3);
+			Assert.Equal(-1f, r.y, 3);
+			Assert.Equal(0f, r.Z, 3);
+			PositionF same = new Matrix3().Identity() * new PositionF(2f, 3f, 4f);
+			Assert.Equal(3f, same.y, 5);
+		}
+	}
+}
