@@ -109,7 +109,7 @@ public class Drawable : ReferenceCounted
 	/// <summary>The texture drawn: the one set by dij if any, else its own.</summary>
 	public Texture2D dii()
 	{
-		return m_Override ?? m_Texture;
+		return m_Override != null ? m_Override : m_Texture;
 	}
 
 	/// <summary>Draws another texture through this picture; null gives back its own.</summary>
@@ -152,7 +152,11 @@ public class Drawable : ReferenceCounted
 	{
 		if (texture == null)
 		{
-			texture = dii() ?? Texture2D.whiteTexture;
+			texture = dii();
+		}
+		if (texture == null)
+		{
+			texture = Texture2D.whiteTexture;
 		}
 		Matrix4x4 matrix = GUI.matrix;
 		Color guiColor = GUI.color;

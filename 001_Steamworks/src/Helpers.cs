@@ -42,7 +42,7 @@ public static class Helpers
 	}
 
 	// Build date: the day this assembly was built.
-	private static readonly DateTime BuildDate = System.IO.File.GetLastWriteTime(typeof(Helpers).Assembly.Location);
+	private static DateTime BuildDate { get { return System.IO.File.GetLastWriteTime(typeof(Helpers).Assembly.Location); } }
 	public static int hqx { get { return BuildDate.Year; } }
 	public static int hqy { get { return BuildDate.Month; } }
 	public static int hqz { get { return BuildDate.Day; } }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Keyboard and joystick polling over UnityEngine.Input: key names, modifier state, typed characters
-// and the hotkeys of section [Keys0] (one entry per KeyCodeSlot, value "KeyName" or "KeyName N"
+// and the hotkeys of section [Keys0] (one entry per hq, value "KeyName" or "KeyName N"
 // where N is the modifier, see cja).
 public static class InputBuffer {
     public static System.Array goe;                     // every KeyCode
@@ -24,7 +24,7 @@ public static class InputBuffer {
     private static readonly int[] s_SlotModifier = new int[72];
     private static readonly string[] s_SlotText = new string[72];
     private static int s_LastFrame = -1;
-    // Hotkey names ([Keys0] entries), one per KeyCodeSlot.
+    // Hotkey names ([Keys0] entries), one per hq.
     public static readonly string[] gog = new string[72] {
         "Fast", "Slow", "Menu", "Replay", "View", "Units", "MatchStat", "ReplayStart", "ReplayEnd",
         "Speed1", "Speed2", "Speed3", "Speed4", "Speed5", "Speed6", "Speed7", "Speed8", "Speed9", "Spare",
@@ -161,17 +161,17 @@ public static class InputBuffer {
         }
     }
     // Hotkey pressed this frame, with its modifier.
-    public static bool cjd(KeyCodeSlot slot) {
+    public static bool cjd(hq slot) {
         KeyCode key = s_SlotKey[(int)slot];
         return gox == 0 && key != KeyCode.None && Input.GetKeyDown(key) && (gou == s_SlotModifier[(int)slot] || cjb(key));
     }
     // Hotkey pressed this frame, whatever modifier is held (also during a key capture).
-    public static bool cjh(KeyCodeSlot slot) {
+    public static bool cjh(hq slot) {
         KeyCode key = s_SlotKey[(int)slot];
         return key != KeyCode.None && Input.GetKeyDown(key);
     }
     // Hotkey held down, with its modifier.
-    public static bool cjj(KeyCodeSlot slot) {
+    public static bool cjj(hq slot) {
         KeyCode key = s_SlotKey[(int)slot];
         return gox == 0 && key != KeyCode.None && Input.GetKey(key) && (gou == s_SlotModifier[(int)slot] || cjb(key));
     }

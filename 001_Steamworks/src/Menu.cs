@@ -697,12 +697,12 @@ public partial class Menu : ChainNode
                 {
                     if (this.BackgroundImage != null)
                     {
-                        this.BackgroundImage.cia();
+                        this.BackgroundImage.Release();
                         this.BackgroundImage = null;
                     }
                     if (this.BackgroundImageAlt != null)
                     {
-                        this.BackgroundImageAlt.cia();
+                        this.BackgroundImageAlt.Release();
                         this.BackgroundImageAlt = null;
                     }
                     this.SceneName = null;
@@ -1538,12 +1538,12 @@ public partial class Menu : ChainNode
         this.ItemTotal = 0;
         if (this.BackgroundImage != null)
         {
-            this.BackgroundImage.cia();
+            this.BackgroundImage.Release();
             this.BackgroundImage = null;
         }
         if (this.BackgroundImageAlt != null)
         {
-            this.BackgroundImageAlt.cia();
+            this.BackgroundImageAlt.Release();
             this.BackgroundImageAlt = null;
         }
         if (this.SelectedFont != null)
@@ -1771,7 +1771,7 @@ public partial class Menu : ChainNode
             {
                 if ((this.gep & MenuFlags.hzg) != 0 && (this.gep & MenuFlags.hzq) != 0 && graphic != this.BackgroundImageAlt && MenuSystem.hie != MenuLayer.hlg)
                 {
-                    graphic.Draw(CustomGui.m_CurrentScreen.gjp, this.BackgroundColor, null, false);
+                    graphic.Draw(CustomGui.m_CurrentScreen.ClipRect, this.BackgroundColor, null, false);
                 }
                 else
                 {
@@ -1825,16 +1825,16 @@ public partial class Menu : ChainNode
             CustomGui.m_ShrinkRx = screenWidth;
             if (MenuSystem.ItemHeld)
             {
-                GUIStyle previousStyle = MenuSystem.DefaultFont.idt;
+                GUIStyle previousStyle = MenuSystem.DefaultFont.Style;
                 MenuSystem.ItemHeld = false;
                 MenuSystem.DefaultFont.CopyFrom(MenuSystem.ItemSettingsA);
-                MenuSystem.DefaultFont.idt = MenuSystem.LabelStyle;
+                MenuSystem.DefaultFont.Style = MenuSystem.LabelStyle;
                 CustomGui.SetFont(MenuSystem.DefaultFont);
                 CustomGui.SetTextPos(MenuSystem.CursorInfoA.Pos);
                 CustomGui.Print(MenuSystem.CursorInfoA.fyc, false, false, 0f);
                 CustomGui.SetTextPos(MenuSystem.CursorInfoB.Pos);
                 CustomGui.Print(MenuSystem.CursorInfoB.fyc, false, false, 0f);
-                MenuSystem.DefaultFont.idt = previousStyle;
+                MenuSystem.DefaultFont.Style = previousStyle;
             }
             if (MenuSystem.PendingItem != null && !MenuSystem.InputLocked)
             {
@@ -1855,7 +1855,7 @@ public partial class Menu : ChainNode
                         Vector2 halfCursor = new Vector2(MenuSystem.CursorRect.width * 0.5f, MenuSystem.CursorRect.height * 0.5f);
                         entry.Offset = MenuSystem.VirtualMousePos + halfCursor;
                         entry.Style.CopyFrom(entry.Layout);
-                        entry.Style.idu = entry.Background;
+                        entry.Style.Renderer = entry.Background;
                         CustomGui.SetFont(entry.Style);
                         CustomGui.m_MaxPixelPerLine = entry.MaxWidth;
                         Vector2 size;

@@ -725,7 +725,7 @@ public partial class MenuEntry
 		}
 		else
 		{
-			this.Menu3d.Activate();
+			this.Menu3d.crd();
 		}
 		Camera cameraMenu3D = CGameSys.m_pCurrent.m_CameraMenu3D;
 		if (CGameSys.m_VisibilityCameraMenu3D.crd())

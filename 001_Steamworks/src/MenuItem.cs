@@ -221,11 +221,11 @@ public partial class MenuItem {
                 string alignText = Helpers.ReadToken(script, ref pos, true, false);
                 if (alignText.Length > 0) {
                     if (alignText.Equals("Center", StringComparison.OrdinalIgnoreCase)) {
-                        this.Display.Layout.HorizontalAlign = CustomGui.TextAlign.Center;
+                        this.Display.Layout.icv = CustomGui.TextAlign.Center;
                     } else if (alignText.Equals("Left", StringComparison.OrdinalIgnoreCase)) {
-                        this.Display.Layout.HorizontalAlign = CustomGui.TextAlign.Start;
+                        this.Display.Layout.icv = CustomGui.TextAlign.zs;
                     } else if (alignText.Equals("Right", StringComparison.OrdinalIgnoreCase)) {
-                        this.Display.Layout.HorizontalAlign = CustomGui.TextAlign.End;
+                        this.Display.Layout.icv = CustomGui.TextAlign.End;
                     } else {
                         Debug.LogWarningFormat("Warning: '{0}' is not a keyword for Pos in Item {1}\n", new object[] {
                              alignText,
@@ -235,11 +235,11 @@ public partial class MenuItem {
                     alignText = Helpers.ReadToken(script, ref pos, true, false);
                     if (alignText.Length > 0) {
                         if (alignText.Equals("Center", StringComparison.OrdinalIgnoreCase)) {
-                            this.Display.Layout.VerticalAlign = CustomGui.TextAlign.Center;
+                            this.Display.Layout.icw = CustomGui.TextAlign.Center;
                         } else if (alignText.Equals("Up", StringComparison.OrdinalIgnoreCase) || alignText.Equals("Top", StringComparison.OrdinalIgnoreCase)) {
-                            this.Display.Layout.VerticalAlign = CustomGui.TextAlign.Start;
+                            this.Display.Layout.icw = CustomGui.TextAlign.zs;
                         } else if (alignText.Equals("Down", StringComparison.OrdinalIgnoreCase) || alignText.Equals("Bottom", StringComparison.OrdinalIgnoreCase)) {
-                            this.Display.Layout.VerticalAlign = CustomGui.TextAlign.End;
+                            this.Display.Layout.icw = CustomGui.TextAlign.End;
                         } else {
                             Debug.LogWarningFormat("Warning: '{0}' is not a keyword for Pos in Item {1}\n", new object[] {
                                  alignText,
@@ -248,7 +248,7 @@ public partial class MenuItem {
                     } else if (!hasAlign && MenuSystem.FlagUnused) {
                         TextSettings defaultFont = menu.FindFont("Default");
                         if (defaultFont != null) {
-                            this.Display.Layout.VerticalAlign = defaultFont.VerticalAlign;
+                            this.Display.Layout.icw = defaultFont.icw;
                         }
                     }
 
@@ -635,7 +635,7 @@ public partial class MenuItem {
             command = Helpers.ReadToken(script, ref pos, true, false);
             entry.Parameters = MenuItem.CreateActionChain(0);
             ExprNode imageNode = entry.Parameters.AddNode();
-            imageNode.Data = new ExpressionEvaluator.ObjectNode(Drawable.Load(command, true, false));
+            imageNode.Data = new ExpressionEvaluator.ObjectNode(Drawable.dif(command, true, false));
         } else if (command == "buzzsound") {
             entry.Kind = MenuItem.ActionKind.BuzzSound;
         } else if (command == "playsound") {
@@ -1342,8 +1342,8 @@ public partial class MenuItem {
         }
 
         if (!hasAlign) {
-            this.Display.Layout.HorizontalAlign = CustomGui.TextAlign.Start;
-            this.Display.Layout.VerticalAlign = CustomGui.TextAlign.Start;
+            this.Display.Layout.icv = CustomGui.TextAlign.zs;
+            this.Display.Layout.icw = CustomGui.TextAlign.zs;
         }
 
         string token = Helpers.ReadToken(script, ref pos, true, false);
@@ -1393,7 +1393,7 @@ public partial class MenuItem {
                 } else if (Helpers.cxw(token, "s-")) {
                     // "s-" alone reuses the main image as the hover image, and "s-name" loads
                     // another one.
-                    this.Display.HoverImage = ((token.Length > 2) ? Drawable.Load(token.Substring(2), true, false) : Drawable.Load(imageName, true, false));
+                    this.Display.HoverImage = ((token.Length > 2) ? Drawable.dif(token.Substring(2), true, false) : Drawable.dif(imageName, true, false));
                     this.Display.Flags |= MenuEntry.DisplayFlags.NoSymbol;
                 } else {
                     Debug.LogWarningFormat("Warning: unknown parameter '{0}' specified after 'Image {1}'{2}\n", new object[] {
@@ -1408,8 +1408,8 @@ public partial class MenuItem {
                  MenuItem.DescribeCurrentItem() });
         }
 
-        this.Display.Image = Drawable.Load(imageName, true, false);
-        if (this.Display.Image.HasRoundedCorners()) {
+        this.Display.Image = Drawable.dif(imageName, true, false);
+        if (this.Display.Image.dic()) {
             this.Display.Flags |= MenuEntry.DisplayFlags.Rounded;
         }
 
@@ -1462,8 +1462,8 @@ public partial class MenuItem {
         }
 
         if (!hasAlign) {
-            this.Display.Layout.HorizontalAlign = CustomGui.TextAlign.Start;
-            this.Display.Layout.VerticalAlign = CustomGui.TextAlign.Start;
+            this.Display.Layout.icv = CustomGui.TextAlign.zs;
+            this.Display.Layout.icw = CustomGui.TextAlign.zs;
         }
 
         string token = Helpers.ReadToken(script, ref pos, true, false);
@@ -1813,22 +1813,22 @@ public partial class MenuItem {
                 if (keyword.Length > 0) {
                     TextSettings font = menu.FindFont(keyword);
                     if (font != null) {
-                        CustomGui.TextAlign horizontalAlign = this.Display.Layout.HorizontalAlign;
-                        CustomGui.TextAlign verticalAlign = this.Display.Layout.VerticalAlign;
+                        CustomGui.TextAlign horizontalAlign = this.Display.Layout.icv;
+                        CustomGui.TextAlign verticalAlign = this.Display.Layout.icw;
                         // Copying a font replaces the alignment too. An alignment set earlier by
                         // Pos or Font is put back.
                         this.Display.Layout.CopyFrom(font);
                         this.Display.Style = font.Font;
                         if (hasAlign) {
-                            this.Display.Layout.HorizontalAlign = horizontalAlign;
-                            this.Display.Layout.VerticalAlign = verticalAlign;
+                            this.Display.Layout.icv = horizontalAlign;
+                            this.Display.Layout.icw = verticalAlign;
                         }
 
                         if (this.Display.Background != null) {
                             this.Display.Background.Release();
                         }
 
-                        this.Display.Background = ((font.RendererName.Length > 0) ? Drawable.Load(font.RendererName, true, false) : null);
+                        this.Display.Background = ((font.RendererName.Length > 0) ? Drawable.dif(font.RendererName, true, false) : null);
                         keyword = Helpers.ReadToken(script, ref pos, true, false);
                         if (keyword.Length > 0) {
                             if (keyword.Equals("NoChange", StringComparison.OrdinalIgnoreCase)) {
@@ -2366,8 +2366,8 @@ public partial class MenuItem {
         if (!hasAlign && MenuSystem.FlagUnused) {
             TextSettings defaultFont = menu.FindFont("Default");
             if (defaultFont != null) {
-                this.Display.Layout.HorizontalAlign = defaultFont.HorizontalAlign;
-                this.Display.Layout.VerticalAlign = defaultFont.VerticalAlign;
+                this.Display.Layout.icv = defaultFont.icv;
+                this.Display.Layout.icw = defaultFont.icw;
             }
         }
 
@@ -2460,7 +2460,7 @@ public partial class MenuItem {
             }
         }
 
-        this.Display.Layout.Alignment = TextStyle.TextAlignment.Default;
+        this.Display.Layout.gkt = TextStyle.TextAlignment.icd;
         BigText previousFont = CustomGui.m_Font;
         // The global font is swapped in only for measuring and restored afterwards, so the items
         // that follow are unaffected.
@@ -2771,14 +2771,14 @@ public partial class MenuItem {
                 }
 
                 entry = this.ButtonStates[1];
-                CustomGui.TextAlign horizontalAlign = entry.Layout.HorizontalAlign;
-                CustomGui.TextAlign verticalAlign = entry.Layout.VerticalAlign;
+                CustomGui.TextAlign horizontalAlign = entry.Layout.icv;
+                CustomGui.TextAlign verticalAlign = entry.Layout.icw;
                 entry.Style = this.Display.Style;
                 entry.Layout.CopyFrom(this.Display.Layout);
                 // Flags apply to the bar only. The knob is drawn without selection state.
                 displayFlags = 0;
-                entry.Layout.HorizontalAlign = horizontalAlign;
-                entry.Layout.VerticalAlign = verticalAlign;
+                entry.Layout.icv = horizontalAlign;
+                entry.Layout.icw = verticalAlign;
                 entry.Style.CopyFrom(entry.Layout);
                 CustomGui.SetFont(entry.Style);
                 entry.ApplyLayout(null, true);

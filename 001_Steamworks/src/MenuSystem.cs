@@ -266,7 +266,7 @@ public partial class MenuSystem
     {
         if (Menu3D != null)
         {
-            Menu3D.bwt();
+            Menu3D.Hide();
             Menu3D = null;
         }
 
@@ -274,7 +274,7 @@ public partial class MenuSystem
         {
             Menu3D = CurrentItem.GetConnectedObject(ActivationSlot.gwm, true);
             if (Menu3D != null)
-                Menu3D.bws();
+                Menu3D.Show();
         }
     }
 
@@ -3062,9 +3062,9 @@ public partial class MenuSystem
             case 93:                // change picture
                 {
                     Drawable picture = (action.Parameters.GetNode(0).Data as ExpressionEvaluator.ObjectNode).Payload as Drawable;
-                    origin.Display.gen.cia();
+                    origin.Display.gen.Release();
                     origin.Display.gen = picture;
-                    picture.chz();
+                    picture.Retain();
 
                     if (picture.dic())
                         origin.Display.gep |= MenuEntry.DisplayFlags.gcp;
@@ -3236,8 +3236,8 @@ public partial class MenuSystem
                             action.Parameters.SetString(string.Empty, -1, false);
                             break;
                         }
-                        key = Helpers.cmj.czq();
-                        key += (ulong)Helpers.cmj.czq() << MaxEditSlots;
+                        key = Helpers.cmj.NextUInt();
+                        key += (ulong)Helpers.cmj.NextUInt() << MaxEditSlots;
                         PlayerPrefs.SetInt("CryptingKeyLow", (int)key);
                         PlayerPrefs.SetInt("CryptingKeyHigh", (int)(key >> MaxEditSlots));
                     }
@@ -3283,12 +3283,12 @@ public partial class MenuSystem
 
             case 114:               // key name
                 {
-                    KeyCodeSlot key = (KeyCodeSlot)action.Parameters.GetInt(0);
+                    hq key = (hq)action.Parameters.GetInt(0);
                     // Slots outside 0 to 71 give a placeholder name.
                     action.Parameters.SetString((int)key >= 0 && (int)key < 72 ? InputBuffer.gog[(int)key] : "<WrongKeyNum>", -1, false);
 
                     int mode;
-                    if (key == KeyCodeSlot.glc)
+                    if (key == hq.glc)
                         mode = 2;
                     else if ((int)key <= 1)
                         mode = 1;
@@ -3378,7 +3378,7 @@ public partial class MenuSystem
 
                         if (action.hdm == ActionKind.gyk && (key < KeyCode.Mouse0 || key > KeyCode.Mouse2) || (key < KeyCode.Mouse0 || key > KeyCode.Mouse6) && (key < KeyCode.JoystickButton0 || key > KeyCode.Joystick8Button19))
                         {
-                            if (mode == WaitMode.glc || !InputBuffer.cjh(KeyCodeSlot.glc))
+                            if (mode == WaitMode.glc || !InputBuffer.cjh(hq.glc))
                             {
                                 string name;
                                 if (InputBuffer.gor.TryGetValue(key, out name))
@@ -3820,32 +3820,32 @@ public partial class MenuSystem
 
         if (CursorDraw != null)
         {
-            CursorDraw.cia();
+            CursorDraw.Release();
             CursorDraw = null;
         }
         if (CursorLeftDraw != null)
         {
-            CursorLeftDraw.cia();
+            CursorLeftDraw.Release();
             CursorLeftDraw = null;
         }
         if (CursorRightDraw != null)
         {
-            CursorRightDraw.cia();
+            CursorRightDraw.Release();
             CursorRightDraw = null;
         }
         if (CursorUpDraw != null)
         {
-            CursorUpDraw.cia();
+            CursorUpDraw.Release();
             CursorUpDraw = null;
         }
         if (CursorDownDraw != null)
         {
-            CursorDownDraw.cia();
+            CursorDownDraw.Release();
             CursorDownDraw = null;
         }
         if (CursorSprite != null)
         {
-            CursorSprite.cia();
+            CursorSprite.Release();
             CursorSprite = null;
         }
 
@@ -3976,7 +3976,7 @@ public partial class MenuSystem
         {
             if (UnityEngine.Input.GetKeyDown(KeyCode.Tab))
                 TabPressed = true;
-            if (InputBuffer.cjh(KeyCodeSlot.glc))
+            if (InputBuffer.cjh(hq.glc))
                 ActionPressed = true;
         }
 

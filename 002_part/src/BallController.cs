@@ -11,7 +11,7 @@ internal class BallController : TweenObject {
 	internal const int BounceLimit = 2;
 	internal const int SlowSpeedThreshold = 20;
 	internal const int BoundaryLimit = 800;
-	internal static CGameSys.CountryCode SlowMotionSource;
+	internal static CGameSys.SettingHandle SlowMotionSource;
 	internal const int TrajectoryCapacity = 300;
 	internal const int MaxPendingBounces = 2;
 	internal const int SnapshotCount = 3;
@@ -50,17 +50,17 @@ internal class BallController : TweenObject {
 	internal bool IsHidden;
 	internal bool ResumeOnBounce;
 	internal bool ServeStarted;
-	internal CGameSys.CountryCode ShadowMode;
-	internal CGameSys.CountryCode MotionMode;
+	internal CGameSys.SettingHandle ShadowMode;
+	internal CGameSys.SettingHandle MotionMode;
 	internal Polarity Side = new Polarity();
 	internal Polarity Facing = new Polarity();
-	internal BallSnapshot[] Snapshots = ArrayUtil.bwx<BallSnapshot>(3);
-	internal TrajectoryPoint[] Trajectory = ArrayUtil.bwx<TrajectoryPoint>(TrajectoryCapacity);
+	internal BallSnapshot[] Snapshots = ArrayFactory.bwx<BallSnapshot>(3);
+	internal TrajectoryPoint[] Trajectory = ArrayFactory.bwx<TrajectoryPoint>(TrajectoryCapacity);
 	internal Scalar FrameStep;
 	internal Scalar ServeLine;
 	internal Scalar DragFactor;
 	internal Scalar RollingFriction;
-	internal FixedVector[] BouncePoints = ArrayUtil.bwx<FixedVector>(2);
+	internal FixedVector[] BouncePoints = ArrayFactory.bwx<FixedVector>(2);
 	internal Scalar Cushion;
 	internal Scalar EnergyDelta;
 	internal Scalar StaticFriction;
@@ -465,8 +465,8 @@ internal class BallController : TweenObject {
 	/// derived from Elasticity: the second is 0.05 lower, the third 0.05 higher, and the fourth
 	/// 0.10 below the second.
 	/// </summary>
-	internal void LoadPhysicsSettings(ColorScheme settings, bool visualOnly = false) {
-		BallColor = ColorParser.diz(GameUtil.Preferences.dgg("Display", "BallColor", "0xFFFFFFFF"));
+	internal void LoadPhysicsSettings(IniFile settings, bool visualOnly = false) {
+		BallColor = Menu.diz(Helpers.feb.dgg("Display", "BallColor", "0xFFFFFFFF"));
 		Create("Ball", SceneObject.MaterialMode.cvu, false);
 		BallRenderer = Root.GetComponent<MeshRenderer>();
 		if (Material != null) Material.color = BallColor;
@@ -480,11 +480,11 @@ internal class BallController : TweenObject {
 			string value = settings.dgg("Physics", key, null);
 			if (value != null) {
 				int cursor = 0;
-				string token = GameUtil.cxf(value, ref cursor, true, false);
+				string token = Helpers.cxf(value, ref cursor, true, false);
 				points[i].Restitution = new Scalar(token);
-				token = GameUtil.cxf(value, ref cursor, true, false);
+				token = Helpers.cxf(value, ref cursor, true, false);
 				if (token.Length > 0 && token[0] != '.') points[i].Angle = new Scalar(token);
-				token = GameUtil.cxf(value, ref cursor, true, false);
+				token = Helpers.cxf(value, ref cursor, true, false);
 				if (token.Length > 0) points[i].Time = new Scalar(token);
 			} else {
 				switch (i) {
@@ -532,7 +532,7 @@ internal class BallController : TweenObject {
 	/// </summary>
 	internal void LoadCourtCache(string path) {
 		if (path != null) {
-			BinaryStream stream = BinaryStream.dbc(path, FileAccess.Read, true);
+			DataFile stream = DataFile.dbc(path, FileAccess.Read, true);
 			if (stream != null) {
 				FileHeader header = new FileHeader();
 				header.Load(stream);
@@ -772,7 +772,7 @@ internal class BallController : TweenObject {
 			}
 			PendingBounceIndex[1] = BounceSteps[1] = -1;
 			if (BounceState != 0) Court.ix();
-			Court.TryCastSkill(-1, false, CueId.ud, (int)(X.ToFloat() / 16f), true, 0, Court.BreakPoints, Mathf.Min(1f, PreviousVelocity.z.ToFloat() / 150f));
+			Court.TryCastSkill(-1, false, SoundEffect.ud, (int)(X.ToFloat() / 16f), true, 0, Court.BreakPoints, Mathf.Min(1f, PreviousVelocity.z.ToFloat() / 150f));
 			if (Court.no > PlayState.xe) {
 				if (BounceState == 0) {
 					CheckAnchor();
@@ -887,7 +887,7 @@ internal class BallController : TweenObject {
 			Court.RecordFault();
 			if (Court.kq < MatchPhase.wj) {
 				if (point.y * Side > 0 || CGameTe.ButtonBinding23.bzc()) {
-					if (!Court.IsPaused2) CGameTe.PlaySound(CueId.ue, -10000, true, 0, -1, 1f);
+					if (!Court.IsPaused2) CGameTe.PlaySound(SoundEffect.ue, -10000, true, 0, -1, 1f);
 				}
 			}
 			edge = 0;
@@ -1036,7 +1036,7 @@ internal class BallController : TweenObject {
 					Court.ReportSweetSpot();
 					if (Court.no > PlayState.xk || Court.ReplayFrame != 0) {
 						if (!Court.IsApplauseActive && Court.BaseSoundIndex == 1 && Court.PointFrames < 25 && Court.MatchMode != 0) {
-							Court.ks = Court.ResolveSkillType(CueId.vv, -1);
+							Court.ks = Court.ResolveSkillType(SoundEffect.vv, -1);
 							Court.IsApplauseActive = true;
 						}
 					}
@@ -1092,7 +1092,7 @@ internal class BallController : TweenObject {
 					if (BounceState < SnapshotCount - 1 || Court.MatchMode == 0) {
 						if (HitSide == 0 || Court.MatchMode == 0) {
 							if (Court.MatchMode != 0 && Court.no >= PlayState.xh && !Court.IsPaused2) {
-								Court.ResolveSkillType(CueId.vu, -1);
+								Court.ResolveSkillType(SoundEffect.vu, -1);
 							}
 							for (int j = Court.GetServerIndex(); j < 4; j += 2) {
 								AiController receiver = Court.Players[j];
@@ -1120,7 +1120,7 @@ internal class BallController : TweenObject {
 				NetHit = true;
 			}
 			CGameTe.ShowFormattedMessage("Net", new object[0]);
-			Court.TryCastSkill(-1, false, (CueId)12, (int)(X.ToFloat() / 16f), true, 0, -1, 1f);
+			Court.TryCastSkill(-1, false, (SoundEffect)12, (int)(X.ToFloat() / 16f), true, 0, -1, 1f);
 		}
 	}
 
@@ -1213,7 +1213,7 @@ internal class BallController : TweenObject {
 			if (MotionBlurRoot == null) {
 				GameObject blur = new GameObject("BallMotionBlur");
 				Object.DontDestroyOnLoad(blur);
-				GameObject original = CGameSys.caz("BallMotionBlur", default(CGameSys.SpawnMode));
+				GameObject original = CGameSys.LoadModel("BallMotionBlur", CGameSys.ModelLocation.Default);
 				MotionBlurRoot = blur.transform;
 				motionBlurCount = count * 2;
 				for (int i = 0; i < motionBlurCount; i++) {
@@ -1485,7 +1485,7 @@ internal class BallController : TweenObject {
 			this.Angle = other.Angle;
 			this.Tilt = other.Tilt;
 		}
-		internal void Load(BinaryStream stream) {
+		internal void Load(DataFile stream) {
 			this.Bias = (Scalar)stream.ddh();
 			this.Gain = (Scalar)stream.ddh();
 			this.Scale = (Scalar)stream.ddh();
@@ -1500,7 +1500,7 @@ internal class BallController : TweenObject {
 		/// Save.
 		/// </summary>
 		internal static int GetSerializedSize() { return 52; }
-		internal void Save(BinaryStream stream) {
+		internal void Save(DataFile stream) {
 			stream.ddx((long)this.Bias);
 			stream.ddx((long)this.Gain);
 			stream.ddx((long)this.Scale);
@@ -1519,7 +1519,7 @@ internal class BallController : TweenObject {
 		internal Scalar[] Height;
 		internal int HeightIndex;
 		// Methods
-		internal void Load(BinaryStream stream) {
+		internal void Load(DataFile stream) {
 			for (int i = 0; i < 16; i++) {
 				for (int j = 0; j < 2; j++) {
 					for (int k = 0; k < CourtSegmentCount; k++) {
@@ -1540,7 +1540,7 @@ internal class BallController : TweenObject {
 		/// 4-byte index.
 		/// </summary>
 		internal static int GetSerializedSize() { return CourtCell.GetSerializedSize() * 16 * 2 * 12 * 40 * 32 + 96 + 128 + 4; }
-		internal void Save(BinaryStream stream) {
+		internal void Save(DataFile stream) {
 			for (int i = 0; i < 16; i++) {
 				for (int j = 0; j < 2; j++) {
 					for (int k = 0; k < CourtSegmentCount; k++) {
@@ -1573,7 +1573,7 @@ internal class BallController : TweenObject {
 		internal ushort FormatVersion;
 
 		// Methods
-		internal void Load(BinaryStream stream) {
+		internal void Load(DataFile stream) {
 			this.FrameStep = (Scalar)stream.ddh();
 			this.ServeSpeed = (Scalar)stream.ddh();
 			this.Drag = (Scalar)stream.ddh();
@@ -1583,7 +1583,7 @@ internal class BallController : TweenObject {
 		/// Three 8-byte values and a 2-byte version make 26 bytes.
 		/// </summary>
 		internal static int GetHeaderSize() { return (1 + 1 + 1) * 8 + 2; }
-		internal void SaveHeader(BinaryStream stream) {
+		internal void SaveHeader(DataFile stream) {
 			stream.ddx((long)this.FrameStep);
 			stream.ddx((long)this.ServeSpeed);
 			stream.ddx((long)this.Drag);

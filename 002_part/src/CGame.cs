@@ -98,7 +98,7 @@ internal partial class CGame : CGameSys
     {
         // The player directory counts only when it exists on disk and there are no preferences,
         // the tour is being set up, or the team kind is Manager.
-        if (((GameUtil.Preferences == null) || GameUtil.Preferences.GetBool("WT_Intern", "InWT", false) || (CGameTe.CurrentKind == CGameTe.TeamKind.Manager)) &&
+        if (((Helpers.feb == null) || Helpers.feb.GetBool("WT_Intern", "InWT", false) || (CGameTe.CurrentKind == CGameTe.TeamKind.Manager)) &&
             (WorldTour != null) && (WorldTour.PlayerDirs[0] != null) && BinaryStream.FileExists(WorldTour.PlayerDirs[0], true))
             return WorldTour.PlayerDirs[0];
 
@@ -121,8 +121,8 @@ internal partial class CGame : CGameSys
     {
         // Nothing is saved while a new game is being created, when saving is disabled, or before
         // the career has begun.
-        if (!GameUtil.Preferences.GetBool("WT_Intern", "CreatingNewGame", false) &&
-          !GameUtil.Preferences.GetBool("WT_Intern", "NoSave", false) &&
+        if (!Helpers.feb.GetBool("WT_Intern", "CreatingNewGame", false) &&
+          !Helpers.feb.GetBool("WT_Intern", "NoSave", false) &&
           WorldTour.CareerBegun)
         {
             // In dev mode, saving happens only when AssetLoader allows it. A session that found a
@@ -143,7 +143,7 @@ internal partial class CGame : CGameSys
         // A null path means the full init is being timed. The timer is stopped and reported at the
         // end of this method.
         if (SGamePath == null)
-            GameUtil.GameTimer.Start(true);
+            Helpers.hld.Start(true);
 
         m_LoadTour = true;
         m_StartGame = StartGame.START_GAME_NEW;
@@ -184,7 +184,7 @@ internal partial class CGame : CGameSys
         Debug.LogFormat("\n===> {0} Init <=== (Version: {1}; Build: {2})\n", SGamePath, CGameSys.m_GameVersion, CGameSys.GetGameVersionBuildStr());
 
         // This overwrites the field's initial value of 7; the default here is 9.
-        BaseCourtCount = GameUtil.Preferences.GetInt("Game", "NbBaseCourt", 9, true);
+        BaseCourtCount = Helpers.feb.GetInt("Game", "NbBaseCourt", 9, true);
 
         //Automaticaly detect number of courts (base courts first, then custom courts)
         int lNbCourt = BaseCourtCount;
@@ -213,7 +213,7 @@ internal partial class CGame : CGameSys
                 if (lCustomCourt)
                     break;
 
-                GameUtil.Preferences.WriteFloat("Intern", "AutoNbBaseCourt", lNbCourt);
+                Helpers.feb.WriteFloat("Intern", "AutoNbBaseCourt", lNbCourt);
                 lIt = 1;
                 lCustomCourt = true;
                 // Trial mode stops after the base courts, so custom courts are never counted
@@ -223,7 +223,7 @@ internal partial class CGame : CGameSys
             }
         }
 
-        GameUtil.Preferences.WriteFloat("Intern", "AutoNbCourt", lNbCourt);
+        Helpers.feb.WriteFloat("Intern", "AutoNbCourt", lNbCourt);
 
         if ((m_StartGame == StartGame.START_GAME_NEW) || m_LoadMenuWhenStartGame)
         {
@@ -234,12 +234,12 @@ internal partial class CGame : CGameSys
 
         CountryRef = CGameSys.GetFloat("Intern", "Country", 0f);
         Player.Normalization = CGameSys.GetFloat("WT_Intern", "NoNormalization", 0f);
-        Player.Normalization.SetValue(GameUtil.Preferences.GetFloat("WT_Static", "NoNormalization", 0f));
+        Player.Normalization.SetValue(Helpers.feb.GetFloat("WT_Static", "NoNormalization", 0f));
 
         string lErrorMessage = null;
 
         // World tour management
-        GameUtil.Preferences.WriteBool("WT_Intern", "InWT", true);
+        Helpers.feb.WriteBool("WT_Intern", "InWT", true);
         WorldTour = new Draw2();
         // In forced trial the tour is always read-only, whatever is loaded later.
         if (CGameSys.m_ForcedTrial)
@@ -249,25 +249,25 @@ internal partial class CGame : CGameSys
         // AppConstants enables it. Otherwise an empty year is built.
         if ((m_StartGame == StartGame.START_GAME_NEW) && (AppConstants.IsEnabled || !CGameSys.m_Trial) && m_LoadTour)
         {
-            double lLoadStart = GameUtil.GameTimer.ReadMs();
+            double lLoadStart = Helpers.hld.cyw();
 
             WorldTour.StartYear();
 
-            if (!GameUtil.Preferences.GetBool("Game", "SaveCorrupted", false))
+            if (!Helpers.feb.GetBool("Game", "SaveCorrupted", false))
             {
                 // Set the flag and flush it to disk before loading, so that if the load crashes
                 // the process, the next start sees it still set and skips the load.
-                GameUtil.Preferences.WriteBool("Game", "SaveCorrupted", true);
+                Helpers.feb.WriteBool("Game", "SaveCorrupted", true);
 
-                GameUtil.Preferences.WriteToAndCloseFile(null);
+                Helpers.feb.WriteToAndCloseFile(null);
 
                 WorldTour.Load("WT_Current.Sav", true);
 
                 // Only reached when the load returned, so the flag is cleared and flushed again;
                 // the next start will try the save normally.
-                GameUtil.Preferences.WriteBool("Game", "SaveCorrupted", false);
+                Helpers.feb.WriteBool("Game", "SaveCorrupted", false);
 
-                GameUtil.Preferences.WriteToAndCloseFile(null);
+                Helpers.feb.WriteToAndCloseFile(null);
 
                 // A locked career is opened read-only, and the player is told why.
                 if (WorldTour.Locked)//Show message for finished career
@@ -282,27 +282,27 @@ internal partial class CGame : CGameSys
                 Debug.Log("Info: last attempt to load the current saved game crashed ! Starting a new game instead\n");
 
                 if (CGameSys.m_Trial)
-                    GameUtil.Preferences.WriteFloat("WT_Static", "WTA", GameUtil.Encode(2));
+                    Helpers.feb.WriteFloat("WT_Static", "WTA", Helpers.Encode(2));
 
                 WorldTour.ResetToNormalGame(MenuScreen.NewGame);
 
                 // A value of 2 marks that the crash message was already shown. The message shows
                 // only once per crash, while later starts keep skipping the load until the flag is
                 // cleared.
-                if (GameUtil.Preferences.GetInt("Game", "SaveCorrupted", 0, true) != 2)
+                if (Helpers.feb.GetInt("Game", "SaveCorrupted", 0, true) != 2)
                 {
                     lErrorMessage = "WT_LoadCrashed";
-                    GameUtil.Preferences.WriteFloat("Game", "SaveCorrupted", 2);
+                    Helpers.feb.WriteFloat("Game", "SaveCorrupted", 2);
                 }
             }
-            Debug.LogFormat("Time to init World Tour : {0:f1}ms", GameUtil.GameTimer.ReadMs() - lLoadStart);
+            Debug.LogFormat("Time to init World Tour : {0:f1}ms", Helpers.hld.cyw() - lLoadStart);
         }
         else//Empty current bar
         {
             WorldTour.StartEmptyYear();
         }
 
-        GameUtil.Preferences.WriteBool("WT_Intern", "InWT", false);
+        Helpers.feb.WriteBool("WT_Intern", "InWT", false);
 
         // At most one message shows: either the locked-career message or the crash message from
         // this start.
@@ -316,8 +316,8 @@ internal partial class CGame : CGameSys
 
         if (SGamePath == null)
         {
-            GameUtil.GameTimer.Stop();
-            Debug.LogFormat("\t===> Total Init Time = {0:g} s\n", GameUtil.GameTimer.ReadMs() * 0.001f);
+            Helpers.hld.Stop();
+            Debug.LogFormat("\t===> Total Init Time = {0:g} s\n", Helpers.hld.cyw() * 0.001f);
             CGameSys.LockAndLoad(GameEventKind.CourtInit, true, 0, 0, -1, 0, 1.0f);
         }
 

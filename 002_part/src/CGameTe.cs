@@ -182,13 +182,13 @@ internal partial class CGameTe : CGame {
         // before.
         ActiveCamera.ViewOffset.z = ActiveCamera.ViewOffset.z > 0f ? MainGame.NormalCamera.Dist : -MainGame.NormalCamera.Dist;
         ActiveCamera.ViewRotation.x = -MainGame.NormalCamera.Angle;
-        eua = (cg)GameUtil.Preferences.dgi("3dEngine", "Shadow", 2, true);
+        eua = (cg)Helpers.feb.dgi("3dEngine", "Shadow", 2, true);
     }
 
     public override bool ReloadSettings() {
         if (base.ReloadSettings()) {
             MainGame.BallController.fs(GetStadiumType(), false);
-            int meshLod = GameUtil.Preferences.dgi("3dEngine", "MeshLOD", 1, true);
+            int meshLod = Helpers.feb.dgi("3dEngine", "MeshLOD", 1, true);
             if (meshLod != CGameSys.m_MeshLod) {
                 CGameSys.m_MeshLod = meshLod;
                 // After a mesh LOD change each player model is rebuilt. The current animation and
@@ -260,7 +260,7 @@ internal partial class CGameTe : CGame {
         if (CGameSys.m_Trial && CGameSys.m_DayLeft < 0 && GameMode.fyf == GameMode.MatchPhase.gd) {
             return ViewKind.bdk;
         }
-        return (ViewKind)GameUtil.Preferences.dgi("3dEngine", "Stadium3d", 1, true);
+        return (ViewKind)Helpers.feb.dgi("3dEngine", "Stadium3d", 1, true);
     }
 
     public override void ApplyDefaultSettings() {
@@ -269,12 +269,12 @@ internal partial class CGameTe : CGame {
         // 3, medium needs tier 1 and level 2.
         bool highQuality = (int)UnityEngine.Graphics.activeTier >= 2 && !(UnityEngine.QualitySettings.GetQualityLevel() < 3);
         bool mediumQuality = (int)UnityEngine.Graphics.activeTier >= 1 && !(UnityEngine.QualitySettings.GetQualityLevel() < 2);
-        GameUtil.Preferences.dgp("3dEngine", "MeshLOD", 1d);
-        GameUtil.Preferences.dgp("3dEngine", "Shadow", highQuality ? 3f : 2f);
-        GameUtil.Preferences.dgp("3dEngine", "Stadium3d", 1d);
-        GameUtil.Preferences.dgp("Game", "LOD", 3d);
-        GameUtil.Preferences.dgp("Display", "FSAA", highQuality ? 2 : mediumQuality ? 1 : 0);
-        GameUtil.Preferences.dgn("Display", "AmbientOcclusion", mediumQuality);
+        Helpers.feb.dgp("3dEngine", "MeshLOD", 1d);
+        Helpers.feb.dgp("3dEngine", "Shadow", highQuality ? 3f : 2f);
+        Helpers.feb.dgp("3dEngine", "Stadium3d", 1d);
+        Helpers.feb.dgp("Game", "LOD", 3d);
+        Helpers.feb.dgp("Display", "FSAA", highQuality ? 2 : mediumQuality ? 1 : 0);
+        Helpers.feb.dgn("Display", "AmbientOcclusion", mediumQuality);
     }
 
     internal static void ShowFormattedMessage(string key, params object[] Params) {
@@ -323,7 +323,7 @@ internal partial class CGameTe : CGame {
         } else {
             CGameSys.m_Pause = pause;
         }
-        GameUtil.Preferences.dgp("Intern", "IG_Message", pause ? 0 : -1);
+        Helpers.feb.dgp("Intern", "IG_Message", pause ? 0 : -1);
         // The random generator is switched over only when the pause state actually changes.
         if (pause != CGameSys.m_Pause) {
             if (notify != -1) {
@@ -331,7 +331,7 @@ internal partial class CGameTe : CGame {
             }
             if (!pause) {
                 CGameSys.m_Random.RestoreState();
-                LastPauseTime = GameUtil.hri;
+                LastPauseTime = Helpers.CurrentTimeMs;
             } else {
                 CGameSys.m_Random.SaveState();
             }
@@ -388,7 +388,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static float ComputeSkillValue(ColorScheme.ConfigSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
-        int editMode = GameUtil.Preferences.dgi("Intern", "EditSheet", 0, true);
+        int editMode = Helpers.feb.dgi("Intern", "EditSheet", 0, true);
         float budget = 0f;
         float savedBudget = 0f;
         float lowerBound = 0f;
@@ -529,22 +529,22 @@ internal partial class CGameTe : CGame {
                 // Otherwise the number is stored.
                 if (CGame.dom.cnx.bwl.Length > 0) {
                     CGame.dom.cnx.bwl = string.Format("{0:D}:{1:D2}", (int)(CGame.dom.cnx.NbTrainingHour + 0.05f), minutes);
-                    GameUtil.Preferences.dgm("WT_Intern", "NbTrainingHour", CGame.dom.cnx.bwl);
+                    Helpers.feb.dgm("WT_Intern", "NbTrainingHour", CGame.dom.cnx.bwl);
                 } else {
-                    GameUtil.Preferences.dgp("WT_Intern", "NbTrainingHour", CGame.dom.cnx.NbTrainingHour);
+                    Helpers.feb.dgp("WT_Intern", "NbTrainingHour", CGame.dom.cnx.NbTrainingHour);
                 }
-                GameUtil.Preferences.dgp("WT_Intern", "NbTrainingDay", CGame.dom.cnx.NbTrainingDay);
+                Helpers.feb.dgp("WT_Intern", "NbTrainingDay", CGame.dom.cnx.NbTrainingDay);
                 budget = savedBudget;
             }
             // Experience is written only in training mode, or in mode 4 for skills that cost
             // points.
             if ((editMode == 4 && Player.ehs[skill] != 0) || editMode == 3) {
-                section.dfo("Experience", budget - cost, GameUtil.Preferences);
+                section.dfo("Experience", budget - cost, Helpers.feb);
             }
             if (Player.ehs[skill] != 0 || editMode == 3) {
                 budget -= cost;
             }
-            section.dfo("TotalPoints", budget, GameUtil.Preferences);
+            section.dfo("TotalPoints", budget, Helpers.feb);
         }
         if (editMode == 5 && section != null) {
             MainGame.Players[slot % 4].SaveBasicStats(section.fx);
@@ -553,7 +553,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyTrainingCaps(CommandContext.CommandEntry entry) {
-        ColorScheme.ConfigSection section = GameUtil.Preferences.dfy(entry.hdn.dkr(0), false, false);
+        ColorScheme.ConfigSection section = Helpers.feb.dfy(entry.hdn.dkr(0), false, false);
         int slot = (int)entry.hdn.dkl(1);
         for (int i = 0; i < 42; i++) {
             if (Player.ehs[i] == 0) {
@@ -564,7 +564,7 @@ internal partial class CGameTe : CGame {
                 // A skill below its training cap is pushed to the cap through the same budget
                 // rules. It may therefore stop short of the cap if the points run out.
                 float capped = ComputeSkillValue(section, i, value, (int)UnityEngine.Mathf.Round(CGame.dom.cny[i]), 0f, 100f, 100f, slot);
-                section.dfo(Player.ehl[i], capped, GameUtil.Preferences);
+                section.dfo(Player.ehl[i], capped, Helpers.feb);
             }
         }
     }
@@ -577,16 +577,16 @@ internal partial class CGameTe : CGame {
             camera = ActiveCamera;
         }
         if (elevation < 0f) {
-            elevation = GameUtil.Preferences.dgl("Camera", "Elevation", 0.5f);
+            elevation = Helpers.feb.dgl("Camera", "Elevation", 0.5f);
         }
         if (aperture < 0f) {
-            aperture = GameUtil.Preferences.dgl("Camera", "Aperture", 0.5f);
+            aperture = Helpers.feb.dgl("Camera", "Aperture", 0.5f);
         }
         camera.CommitView();
         erz = (CameraMode)CameraController.bzb();
         bool isCustom = false;
-        if (GameUtil.Preferences.dgh("Camera", "Custom", false) || (MainGame.CameraData != null && MainGame.BallController.fw != ViewKind.bdl)) {
-            ColorScheme.ConfigSection section = MainGame.CameraData ?? GameUtil.Preferences.dfy("Camera", true, false);
+        if (Helpers.feb.dgh("Camera", "Custom", false) || (MainGame.CameraData != null && MainGame.BallController.fw != ViewKind.bdl)) {
+            ColorScheme.ConfigSection section = MainGame.CameraData ?? Helpers.feb.dfy("Camera", true, false);
             float focal = section.dfl("Focal", -1f, true);
             if (focal <= 0f) {
                 // CustomFocal is stored in the form written by the camera hotkeys below, and is
@@ -662,7 +662,7 @@ internal partial class CGameTe : CGame {
                     camera.ViewOffset.y = UnityEngine.Mathf.Lerp(camera.ViewOffset.y, 0f, blend);
                 }
                 camera.fovSmoothing = aperture;
-                camera.shakeSpeed = (GameUtil.Preferences.dgl("Camera", "Translation", 0f) * 800f) * 1.25f;
+                camera.shakeSpeed = (Helpers.feb.dgl("Camera", "Translation", 0f) * 800f) * 1.25f;
                 // The base pitch aims halfway between the directions to a point at each end of the
                 // court.
                 UnityEngine.Vector3 nearTarget = new UnityEngine.Vector3(0f, 0f, -1389f);
@@ -818,7 +818,7 @@ internal partial class CGameTe : CGame {
         }
         bool matchInProgress = MainGame.kq != MatchPhase.we;
         bool inTour = CGame.dom.clh == Draw2.ScreenState.bwf;
-        bool canAutosave = CGame.dom.cnc && GameUtil.Preferences.dgi("Game", "Autosave", 3, true) > 0 && !GameUtil.Preferences.dgh("WT_Intern", "CreatingNewGame", false) && !GameUtil.Preferences.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || AssetLoader.hiw) && !CGame.HasCustomSave;
+        bool canAutosave = CGame.dom.cnc && Helpers.feb.dgi("Game", "Autosave", 3, true) > 0 && !Helpers.feb.dgh("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || AssetLoader.hiw) && !CGame.HasCustomSave;
         // The flag is cleared around the autosave and quit-state calls below, then set again
         // before teardown.
         IsShuttingDown = false;
@@ -886,22 +886,22 @@ internal partial class CGameTe : CGame {
             // Device 0 has no strike bindings. Devices 1 and 2 read from Keys1 and Keys2, and
             // devices 3..6 from Joy1..Joy4.
             string section = device <= 2 ? string.Format("Keys{0:D}", device - 1 + 1) : string.Format("Joy{0:D}", device - 3 + 1);
-            AlternateStrikeYFlags[device] = GameUtil.Preferences.dgh(section, "AlternateStrikeY", false);
+            AlternateStrikeYFlags[device] = Helpers.feb.dgh(section, "AlternateStrikeY", false);
             for (int strike = 0; strike < 10; strike++) {
                 ButtonMapping binding = StrikeKeyBindings[device][strike];
                 ButtonMapping defaults = AiController.ButtonAxisMappings[strike];
                 string key = string.Format("Strike{0:D}Button", strike + 1);
                 // Buttons are stored one lower than the default's numbering. The stored value is
                 // written back before the shift below.
-                binding.Button = GameUtil.Preferences.dgi(section, key, defaults.Button - 1, true);
-                GameUtil.Preferences.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Button);
+                binding.Button = Helpers.feb.dgi(section, key, defaults.Button - 1, true);
+                Helpers.feb.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Button);
                 // Internal button numbers skip 3, so stored values of 3 and up move up by one.
                 if (binding.Button >= 3) {
                     binding.Button++;
                 }
                 key = string.Format("Strike{0:D}Axe", strike + 1);
-                binding.Axe = GameUtil.Preferences.dgi(section, key, defaults.Axe, true);
-                GameUtil.Preferences.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Axe);
+                binding.Axe = Helpers.feb.dgi(section, key, defaults.Axe, true);
+                Helpers.feb.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Axe);
             }
         }
     }
@@ -1018,7 +1018,7 @@ internal partial class CGameTe : CGame {
             }
             // The tour ini files are sent when a save was found, in this crash state, or while in
             // the tour.
-            if (savePath != null || io.hqt == @in.hqx || GameUtil.Preferences.dgh("WT_Intern", "InWT", false)) {
+            if (savePath != null || io.hqt == @in.hqx || Helpers.feb.dgh("WT_Intern", "InWT", false)) {
                 for (int i = 0; i < TourIniFiles.Length; i++) {
                     string iniName = CGame.dom.tm(TourIniFiles[i]);
                     string iniFile = BinaryStream.FindExistingFile(iniName);
@@ -1044,7 +1044,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.Debug.LogErrorFormat("Crashed in SendCrash ! ({0})", ex);
         }
         UnityEngine.Debug.LogFormat("{0} Tour Base(s) Modded", CGame.dom.tv());
-        string logPath = GameUtil.cwo();
+        string logPath = Helpers.cwo();
         string logText = string.Format("Log '{0}' Not Found", logPath);
         if (logPath != null && logPath.Length > 0) {
             UnityEngine.Debug.LogFormat("LogFile = {0}", logPath);
@@ -1126,7 +1126,7 @@ internal partial class CGameTe : CGame {
     public override void Update() {
         if (io.hqu != io.a.hqx && CGameSys.m_CrashScreenshot != null) {
             string lastSave = CGame.FindCustomCourtPath();
-            GameUtil.Preferences.dgm("Intern", "LastSavedGame", lastSave ?? "-1");
+            Helpers.feb.dgm("Intern", "LastSavedGame", lastSave ?? "-1");
             LastCrashKind = io.hqu;
             // The report is sent at once unless a CrashLog prompt could be opened. Otherwise the
             // prompt starts it.
@@ -1161,13 +1161,13 @@ internal partial class CGameTe : CGame {
             OnlineState.ClearState();
             if (CGameSys.m_Menu == hb.hha && CGameSys.m_Active && PlayerFlags == 0) {
                 // Reset only while the match is live, or within a window of about 19.5 s.
-                if (GameMode.fyg == GameMode.PeerStatus.hgr || GameUtil.hri < LastMenuOpenTime + 19499.999284744263) {
-                    LastMenuOpenTime = GameUtil.hri;
+                if (GameMode.fyg == GameMode.PeerStatus.hgr || Helpers.CurrentTimeMs < LastMenuOpenTime + 19499.999284744263) {
+                    LastMenuOpenTime = Helpers.CurrentTimeMs;
                 }
             }
             if (GameMode.fyg == GameMode.PeerStatus.hgr && (int)MainGame.kq < 4) {
-                if (GameUtil.hri < LastMenuOpenTime + 1000d || GameUtil.hri < LastRankingTime + 19499.999284744263) {
-                    LastRankingTime = GameUtil.hri;
+                if (Helpers.CurrentTimeMs < LastMenuOpenTime + 1000d || Helpers.CurrentTimeMs < LastRankingTime + 19499.999284744263) {
+                    LastRankingTime = Helpers.CurrentTimeMs;
                 }
             }
             if (HasPendingRankingSync) {
@@ -1193,8 +1193,8 @@ internal partial class CGameTe : CGame {
             }
             if (PendingConnectionAction != -1) {
                 if (PendingConnectionAction == 2) {
-                    GameUtil.Preferences.dgp("NW_Intern", "Rejected", 1d);
-                    GameUtil.Preferences.dgp("NW_Intern", "CloseSession", 0d);
+                    Helpers.feb.dgp("NW_Intern", "Rejected", 1d);
+                    Helpers.feb.dgp("NW_Intern", "CloseSession", 0d);
                     GameMode.CloseSession();
                     AssetLoader.coq(true, true);
                 } else {
@@ -1226,7 +1226,7 @@ internal partial class CGameTe : CGame {
         if ((int)CGameSys.m_Menu <= 0 && GameMode.fyf == GameMode.MatchPhase.gd && !ReplayController.IsReplaying && !CGameSys.m_Pause && GameMode.fyg == GameMode.PeerStatus.hgr) {
             // A rally counts as in progress when the ball is still live, or within 1.5 s of the
             // last unpause. In-game chat keys are then held back.
-            inRally = MainGame.kq != MatchPhase.wf && (((int)MainGame.kq != 0 || MainGame.no != bp.wy || MainGame.ArrowFrame > 1000) && MainGame.Ball.BounceState < 2) || GameUtil.hri - LastPauseTime < 1500d;
+            inRally = MainGame.kq != MatchPhase.wf && (((int)MainGame.kq != 0 || MainGame.no != bp.wy || MainGame.ArrowFrame > 1000) && MainGame.Ball.BounceState < 2) || Helpers.CurrentTimeMs - LastPauseTime < 1500d;
             if (MainGame.kq != MatchPhase.we) {
                 // Opening a menu is also blocked until the autoback timer has reached 20 s, and
                 // the reason code is kept for the "can't" message.
@@ -1262,7 +1262,7 @@ internal partial class CGameTe : CGame {
             if (hr.cjd(hq.abu)) {
                 if (canOpenStats) {
                     if (OpenMenu("MatchStat")) {
-                        GameUtil.Preferences.dgp("Intern", "MatchBoardSet", MainGame.BallBoyCount + 1);
+                        Helpers.feb.dgp("Intern", "MatchBoardSet", MainGame.BallBoyCount + 1);
                         OnlineState.SetActive(8, true);
                     }
                 } else {
@@ -1286,11 +1286,11 @@ internal partial class CGameTe : CGame {
             }
             if (statPlayer >= 0) {
                 if (canOpenStats) {
-                    GameUtil.Preferences.dgp("Intern", "NbStatPlayer", playerCount);
+                    Helpers.feb.dgp("Intern", "NbStatPlayer", playerCount);
                     if (OpenMenu("PlayerStat")) {
                         OnlineState.SetActive(8, true);
                     }
-                    GameUtil.Preferences.dgp("Intern", "StatPlayer", statPlayer);
+                    Helpers.feb.dgp("Intern", "StatPlayer", statPlayer);
                 } else {
                     blocked = true;
                 }
@@ -1304,7 +1304,7 @@ internal partial class CGameTe : CGame {
                         if (!CGameSys.m_Pause) {
                             // Unpausing backdates the pause time by 0.5 s, so the 1.5 s grace
                             // period after a resume is 1 s here.
-                            LastPauseTime = GameUtil.hri - 500d;
+                            LastPauseTime = Helpers.CurrentTimeMs - 500d;
                         }
                     }
                 } else {
@@ -1312,8 +1312,8 @@ internal partial class CGameTe : CGame {
                 }
             }
             if (blocked) {
-                GameUtil.Preferences.dgp("NW_Intern", "CantNum", blockReason);
-                GameUtil.Preferences.dgp("NW_Intern", "CantTime", GameUtil.hrh + 0.5);
+                Helpers.feb.dgp("NW_Intern", "CantNum", blockReason);
+                Helpers.feb.dgp("NW_Intern", "CantTime", Helpers.hrh + 0.5);
             }
         }
         if (previousMenu == hb.hhc) {
@@ -1336,7 +1336,7 @@ internal partial class CGameTe : CGame {
             if (CGameSys.m_Menu == hb.hha) {
                 RefreshCursorState();
                 SetPause(CGameSys.m_Pause, 1);
-                LastPauseTime = GameUtil.hri;
+                LastPauseTime = Helpers.CurrentTimeMs;
                 // If the game clock has not started yet, the resume time is pushed 5 s back so the
                 // post-resume grace period has already passed.
                 if (!(bool)GameClock) {
@@ -1363,8 +1363,8 @@ internal partial class CGameTe : CGame {
                             if (blockReason == -1) {
                                 openMenu = true;
                             } else {
-                                GameUtil.Preferences.dgp("NW_Intern", "CantNum", blockReason);
-                                GameUtil.Preferences.dgp("NW_Intern", "CantTime", GameUtil.hrh + 0.5);
+                                Helpers.feb.dgp("NW_Intern", "CantNum", blockReason);
+                                Helpers.feb.dgp("NW_Intern", "CantTime", Helpers.hrh + 0.5);
                             }
                         }
                     }
@@ -1466,13 +1466,13 @@ internal partial class CGameTe : CGame {
                 cameraChanged = true;
             }
             if (hr.cjd(hq.aeg) || hr.cjd(hq.aee)) {
-                bool customCamera = GameUtil.Preferences.dgh("Camera", "Custom", false);
+                bool customCamera = Helpers.feb.dgh("Camera", "Custom", false);
                 if (hr.cjd(hq.aee) || customCamera) {
-                    GameUtil.Preferences.dgp("Camera", "Custom", 1d);
-                    GameUtil.Preferences.dgp("Camera", "CustomFocal", ActiveCamera.focalScale);
-                    GameUtil.Preferences.dgp("Camera", "Height", ActiveCamera.ViewOffset.y);
-                    GameUtil.Preferences.dgp("Camera", "Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z));
-                    GameUtil.Preferences.dgp("Camera", "Angle", ActiveCamera.ViewRotation.x * 180f / 3.1415927f);
+                    Helpers.feb.dgp("Camera", "Custom", 1d);
+                    Helpers.feb.dgp("Camera", "CustomFocal", ActiveCamera.focalScale);
+                    Helpers.feb.dgp("Camera", "Height", ActiveCamera.ViewOffset.y);
+                    Helpers.feb.dgp("Camera", "Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z));
+                    Helpers.feb.dgp("Camera", "Angle", ActiveCamera.ViewRotation.x * 180f / 3.1415927f);
                 }
                 if (!customCamera) {
                     MainGame.CameraData = (MainGame.Config != null) ? MainGame.Config.dfy("Camera", false, false) : null;
@@ -1480,14 +1480,14 @@ internal partial class CGameTe : CGame {
                     MainGame.CameraData = null;
                 }
                 if (hr.cjd(hq.aeg)) {
-                    GameUtil.Preferences.dgn("Camera", "Custom", !customCamera);
+                    Helpers.feb.dgn("Camera", "Custom", !customCamera);
                     UpdateCamera(null, -1f, -1f, true);
                 } else if (MainGame.Config != null) {
                     MainGame.gh(true);
                 }
             }
             if (hr.cjd(hq.aef)) {
-                GameUtil.Preferences.dgp("Camera", "Custom", 0d);
+                Helpers.feb.dgp("Camera", "Custom", 0d);
                 MainGame.CameraData = (MainGame.Config != null) ? MainGame.Config.dfy("Camera", false, false) : null;
                 UpdateCamera(null, -1f, -1f, true);
             }
@@ -1546,7 +1546,7 @@ internal partial class CGameTe : CGame {
             }
             if (hr.cjj(hq.acm)) {
                 string screenshotPath = BinaryStream.dbf(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
-                UnityEngine.Application.CaptureScreenshot(screenshotPath, GameUtil.Preferences.dgi("Game", "ScreenshotSizeX", 1, true));
+                UnityEngine.Application.CaptureScreenshot(screenshotPath, Helpers.feb.dgi("Game", "ScreenshotSizeX", 1, true));
                 base.CaptureScreenshot2(BinaryStream.dcg(screenshotPath, ".jpg"), false);
                 if (GameMode.fyf == GameMode.MatchPhase.gd) {
                     GameMode.cbe(42, false);
@@ -1568,7 +1568,7 @@ internal partial class CGameTe : CGame {
                     OpenMenu("MatchEnd");
                 } else if (OpenMenu("InGame")) {
                     OnlineState.SetActive(2, true);
-                    GameUtil.Preferences.dgn("Intern", "Replay", ReplayController.SnapshotCount > 0);
+                    Helpers.feb.dgn("Intern", "Replay", ReplayController.SnapshotCount > 0);
                 }
                 IsMatchRunning = false;
             }
@@ -1809,7 +1809,7 @@ internal partial class CGameTe : CGame {
                             i = (int)TrialTimeLeft;
                             // Trial time is shown as mm'ss: 125 s gives "02'05".
                             string trialTime = (i / 60).ToString("D2") + '\'' + (i % 60).ToString("D2");
-                            GameUtil.Preferences.dgm("NW_Intern", "TrialTime", trialTime);
+                            Helpers.feb.dgm("NW_Intern", "TrialTime", trialTime);
                         }
                         if (MainGame.ArrowFrame > 20 && GameMode.fyg == GameMode.PeerStatus.hiv) {
                             OnlineState.SaveOtherPeerState(GameMode.PeerStatus.hgr);
@@ -1949,7 +1949,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.RenderTexture previousTarget = UnityEngine.RenderTexture.active;
             // The capture renders into an off-screen texture for one frame, reads it back and
             // saves it as PNG. The target, aspect and antialiasing are then restored.
-            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(GameUtil.Preferences.dgi("3dEngine", "RenderTexW", 8192, true), GameUtil.Preferences.dgi("3dEngine", "RenderTexW", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
+            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(Helpers.feb.dgi("3dEngine", "RenderTexW", 8192, true), Helpers.feb.dgi("3dEngine", "RenderTexW", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
             ActiveCamera.ActiveCamera.targetTexture = renderTarget;
             UnityEngine.RenderTexture.active = renderTarget;
             ActiveCamera.ActiveCamera.aspect = aspectRatio;
@@ -1968,14 +1968,14 @@ internal partial class CGameTe : CGame {
             UnityEngine.Object.Destroy(renderTarget);
             MainGame.ji(true);
             IsCapturingCourt = false;
-            string courtIni = "[Data]\n" + GameUtil.cyh("Boards", MainGame.BallController.fx, 0);
+            string courtIni = "[Data]\n" + Helpers.cyh("Boards", MainGame.BallController.fx, 0);
             UnityEngine.Light light = MainGame.BallController.fq();
             if (light != null) {
-                courtIni += GameUtil.cyi("LightRotX", light.transform.localEulerAngles.x, 0) + GameUtil.cyi("LightRotY", light.transform.localEulerAngles.y, 0);
+                courtIni += Helpers.cyi("LightRotX", light.transform.localEulerAngles.x, 0) + Helpers.cyi("LightRotY", light.transform.localEulerAngles.y, 0);
             }
             // Focal is given back in the form read by UpdateCamera: 1 / (2·tan(fov/2)), with the
             // angle in degrees.
-            courtIni += string.Format("\n\n[Camera]\n{0}{1}{2}{3}{4}", GameUtil.cyi("AspectRatio", ActiveCamera.m_AspectRatio, 0), GameUtil.cyi("Focal", 1f / (2f * UnityEngine.Mathf.Tan(ActiveCamera.ActiveCamera.fieldOfView * 0.5f * 0.017453292f)), 0), GameUtil.cyi("Angle", ActiveCamera.ViewRotation.x * 57.29578f, 0), GameUtil.cyi("Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z), 0), GameUtil.cyi("Height", ActiveCamera.ViewOffset.y, 0));
+            courtIni += string.Format("\n\n[Camera]\n{0}{1}{2}{3}{4}", Helpers.cyi("AspectRatio", ActiveCamera.m_AspectRatio, 0), Helpers.cyi("Focal", 1f / (2f * UnityEngine.Mathf.Tan(ActiveCamera.ActiveCamera.fieldOfView * 0.5f * 0.017453292f)), 0), Helpers.cyi("Angle", ActiveCamera.ViewRotation.x * 57.29578f, 0), Helpers.cyi("Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z), 0), Helpers.cyi("Height", ActiveCamera.ViewOffset.y, 0));
             UnityEngine.Debug.Log("Put this in your Court.ini:\n" + courtIni);
         }
     }
@@ -2014,9 +2014,9 @@ internal partial class CGameTe : CGame {
                 UnityEngine.GUI.color = UnityEngine.Color.white;
                 CGameSys.m_DefaultFont.hxb = UnityEngine.Color.white;
             } else {
-                CGameSys.m_DefaultFont.hxb = ColorParser.diz(GameUtil.Preferences.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
-                CGameSys.m_DefaultFont.icv = (GuiHelper.e)GameUtil.Preferences.dgi("Menu", "LoadJustH", 0, true);
-                CGameSys.m_DefaultFont.icw = (GuiHelper.e)GameUtil.Preferences.dgi("Menu", "LoadJustV", 2, true);
+                CGameSys.m_DefaultFont.hxb = ColorParser.diz(Helpers.feb.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
+                CGameSys.m_DefaultFont.icv = (GuiHelper.e)Helpers.feb.dgi("Menu", "LoadJustH", 0, true);
+                CGameSys.m_DefaultFont.icw = (GuiHelper.e)Helpers.feb.dgi("Menu", "LoadJustV", 2, true);
             }
             GuiHelper.ced(CGameSys.m_DefaultFont);
             string text = AssetLoader.cqy(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
@@ -2115,7 +2115,7 @@ internal partial class CGameTe : CGame {
             if (reason != null && reason.Equals("SaveMatch", System.StringComparison.OrdinalIgnoreCase)) {
                 if (CGame.dom.clh == Draw2.ScreenState.bwf) {
                     CGame.dom.SaveMatch("LastLoaded.match");
-                    GameUtil.Preferences.dgp("WT_Sav", "InMatch", 1d);
+                    Helpers.feb.dgp("WT_Sav", "InMatch", 1d);
                     CGame.dom.clh = Draw2.ScreenState.bwe;
                 } else {
                     CGame.dom.SaveMatch("TrainingClub");
@@ -2254,11 +2254,11 @@ internal partial class CGameTe : CGame {
             int checksum = (elo + 1) * (gameCount + 1) + giveUpCount;
             checksum &= 65535;
             checksum ^= 4664;
-            GameUtil.Preferences.dgp("OnlineRanking", "Elo", elo);
-            GameUtil.Preferences.dgp("OnlineRanking", "NbGame", gameCount);
-            GameUtil.Preferences.dgp("OnlineRanking", "NbGiveUp", giveUpCount);
-            GameUtil.Preferences.dgp("OnlineRanking", "Mana", checksum);
-            GameUtil.Preferences.dgp("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
+            Helpers.feb.dgp("OnlineRanking", "Elo", elo);
+            Helpers.feb.dgp("OnlineRanking", "NbGame", gameCount);
+            Helpers.feb.dgp("OnlineRanking", "NbGiveUp", giveUpCount);
+            Helpers.feb.dgp("OnlineRanking", "Mana", checksum);
+            Helpers.feb.dgp("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
             AssetLoader.cpr("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
             RankingNeedsUpload = false;
         }
@@ -2281,13 +2281,13 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyQuitPenalty() {
-        int elo = GameUtil.Preferences.dgi("OnlineRanking", "Elo", 1000, true);
-        int gameCount = GameUtil.Preferences.dgi("OnlineRanking", "NbGame", 0, true);
-        int giveUpCount = GameUtil.Preferences.dgi("OnlineRanking", "NbGiveUp", 0, true);
-        int penalty = GameUtil.Preferences.dgi("NW_Intern", "QuitPenalty", 0, true);
+        int elo = Helpers.feb.dgi("OnlineRanking", "Elo", 1000, true);
+        int gameCount = Helpers.feb.dgi("OnlineRanking", "NbGame", 0, true);
+        int giveUpCount = Helpers.feb.dgi("OnlineRanking", "NbGiveUp", 0, true);
+        int penalty = Helpers.feb.dgi("NW_Intern", "QuitPenalty", 0, true);
         if (penalty != 0) {
             elo += penalty;
-            GameUtil.Preferences.dgp("NW_Intern", "QuitPenalty", 0d);
+            Helpers.feb.dgp("NW_Intern", "QuitPenalty", 0d);
             CGameSys.m_pCurrent.car(elo, gameCount, giveUpCount - 1, false, false, false);
         }
         HasPendingRankingSync = false;
@@ -2548,7 +2548,7 @@ internal partial class CGameTe : CGame {
             CGameSys.m_pCurrent.SetPause(false, 1);
             CGameSys.m_TimeScale = 1f;
             eud = ReplayKind.bdo;
-            GameUtil.Preferences.dgp("Intern", "IG_Message", -1d);
+            Helpers.feb.dgp("Intern", "IG_Message", -1d);
         }
         switch (mode) {
             case ReplayKind.bdp: {
@@ -2577,8 +2577,8 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyVolumes() {
-        MainGame.CameraPanY = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(GameUtil.Preferences.dgl("Sound", "CrowdVolume", 1f), 0f), 0.33f);
-        MainGame.CameraRoll = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(GameUtil.Preferences.dgl("Sound", "GruntVolume", 1f), 0f), 0.33f);
+        MainGame.CameraPanY = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.feb.dgl("Sound", "CrowdVolume", 1f), 0f), 0.33f);
+        MainGame.CameraRoll = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.feb.dgl("Sound", "GruntVolume", 1f), 0f), 0.33f);
     }
 
     internal static CueId PlaySound(CueId cue, int pan = NoSoundPan, bool allowDuplicate = true, int option = 0, int source = -1, float volume = 1f) {

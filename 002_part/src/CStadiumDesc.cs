@@ -57,8 +57,8 @@ public partial class CStadiumDesc : MonoBehaviour
 		if (m_Type == GroundType.MenuOnly) { return; }
 		
 		if (ms_SpeedMphBoard == null) {
-			ms_SpeedMphBoard = AssetLoader.LoadText ("SpeedMphBoard", true);
-			ms_SpeedKmhBoard = AssetLoader.LoadText ("SpeedKmhBoard", true);
+			ms_SpeedMphBoard = MenuSystem.LoadText ("SpeedMphBoard", true);
+			ms_SpeedKmhBoard = MenuSystem.LoadText ("SpeedKmhBoard", true);
 		}
 		if (m_ServeSpeed != null) {
 			ServeSpeedLabels = new TextMeshPro [m_ServeSpeed.Length];
@@ -89,16 +89,16 @@ public partial class CStadiumDesc : MonoBehaviour
 		defaultReflectionIntensity = RenderSettings.reflectionIntensity;
 		if (m_Material != null) {
 			var name = "Courts/Textures/";
-			var v = GameUtil.Preferences.GetString (x.SceneName, "Skin", null);
+			var v = Helpers.feb.GetString (x.SceneName, "Skin", null);
 			if (v != null) {
 				name += v + "/";
 			}
 			name += m_Material.name;
-			m_Material.SetTexture (ShaderIds.MainTex, GuiHelper.LoadTexture (name, true));
+			m_Material.SetTexture (Drawable.MainTex, CustomGui.LoadTexture (name, true));
 		}
 		if (m_Sign != null) {
-			var cAd_column = GameUtil.Preferences.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
-			Color c = ColorParser.Parse (cAd_column == "0" ? "0x0" : cAd_column);
+			var cAd_column = Helpers.feb.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
+			Color c = Menu.Parse (cAd_column == "0" ? "0x0" : cAd_column);
 			if (c.a > 0) {
 				var mesh = m_Sign.GetComponent <MeshRenderer> ();
 				mesh.sharedMaterial.color = c;
@@ -178,13 +178,13 @@ public partial class CStadiumDesc : MonoBehaviour
 		int nSeatZone = 0;
 		// Layer 0 is used for every ground type except ActionReplay.
 		int layerIndex = m_Type == GroundType.ActionReplay ? LayerMask.NameToLayer ("InDark") : 0;
-		var ck = GameUtil.GameTimer;
+		var ck = Helpers.hld;
 		ck.Reset ();
 		for (int i = 0; i < x.CrowdMeshes.Length; ++i) {
 			for (int j = 0; j < x.CrowdMeshes [i].Length; ++j) {
 				for (int k = 0; k < x.CrowdMeshes [i] [j].Length; ++k) {
 					var cd = x.CrowdMeshes [i] [j] [k];
-					GameUtil.SetLayerRecursively (cd.Root.transform, layerIndex); 
+					Helpers.cws (cd.Root.transform, layerIndex); 
 					// Until the controller is ready, only the first crowd mesh set stays visible.
 					cd.SetVisible (c.Ready || i == 0);
 				}
@@ -195,7 +195,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			// Density is a percentage preference scaled by Alpha. For example, Alpha 1 and density
 			// 60 give a 0.6 chance that a seat is filled; zone level 1 reads the near setting and
 			// every other level reads the far one.
-			var fRand = c.Alpha * GameUtil.Preferences.GetFloat ("Stadium", (zone.m_Level == 1 ? "CrowdDensityNear" : "CrowdDensityFar"), 100f) / 100f;
+			var fRand = c.Alpha * Helpers.feb.GetFloat ("Stadium", (zone.m_Level == 1 ? "CrowdDensityNear" : "CrowdDensityFar"), 100f) / 100f;
 			Stadium.SeatZone group;
 			Transform parent2;
 			CCombineChildren combine;
@@ -239,7 +239,7 @@ public partial class CStadiumDesc : MonoBehaviour
 						var q = Quaternion.Euler (0, seat.m_AngY, 0);
 						// Index 0 of CrowdMeshes holds the bodies and index 1 holds the face
 						// meshes.
-						var body = GameObject.Instantiate (x.CrowdMeshes [0] [GameUtil.BoolToIndex (data.Female)] [data.Variant].Root, parent);
+						var body = GameObject.Instantiate (x.CrowdMeshes [0] [Helpers.cwi (data.Female)] [data.Variant].Root, parent);
 						data.Root = body.transform;
 						data.Root.localPosition = seat.m_Pos;
 						data.Root.localRotation = q;
@@ -250,7 +250,7 @@ public partial class CStadiumDesc : MonoBehaviour
 						data.Props [1] = body.transform.Find ("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/");
 					}
 					if (data.Pivot == null) {
-						var face = GameObject.Instantiate (x.CrowdMeshes [1] [GameUtil.BoolToIndex (data.Female)] [data.Variant].Root, parent2);
+						var face = GameObject.Instantiate (x.CrowdMeshes [1] [Helpers.cwi (data.Female)] [data.Variant].Root, parent2);
 						var faceT = face.transform;
 						data.Pivot = faceT;
 						faceT.localPosition = seat.m_Pos;
@@ -288,7 +288,7 @@ public partial class CStadiumDesc : MonoBehaviour
 	void OnDestroy ()
 	{
 		if (m_Material != null) {
-			m_Material.SetTexture (ShaderIds.MainTex, null);
+			m_Material.SetTexture (Drawable.MainTex, null);
 		}
 	}
 
@@ -305,10 +305,10 @@ public partial class CStadiumDesc : MonoBehaviour
 		}
 
 		// The cached unit holds -1 at start, so the first call always writes the unit labels.
-		if (SpeedUnitLabels != null && GameUtil.BoolToIndex (b) != m_LastIntValueUnit) {
+		if (SpeedUnitLabels != null && Helpers.cwi (b) != m_LastIntValueUnit) {
 			var s = b ? ms_SpeedMphBoard.GetText (false) : ms_SpeedKmhBoard.GetText (false);
 
-			m_LastIntValueUnit = GameUtil.BoolToIndex (b);
+			m_LastIntValueUnit = Helpers.cwi (b);
 			for (int i = 0; i < SpeedUnitLabels.Length; ++i) {
 				SpeedUnitLabels [i].text = s;
 			}
@@ -395,7 +395,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			return;
 		}
 		int childCount = m_SeatRoot.transform.childCount;
-		m_SeatZone = ArrayUtil.CreateArray<CSeatZone> (childCount);
+		m_SeatZone = ArrayFactory.CreateArray<CSeatZone> (childCount);
 		Debug.LogFormat ("Got {0} seat zones\n", childCount);
 		for (int z = 0; z < childCount; ++z) {
 			CSeatZone sZONE = m_SeatZone [z];
@@ -417,7 +417,7 @@ public partial class CStadiumDesc : MonoBehaviour
 				for (int i = 0; i < tZONE.childCount; ++i) {
 					Transform seat = tZONE.GetChild (i);
 					var name = seat.name.ToLowerInvariant ();
-					if (!GameUtil.StringContains (name, "seat", 0)) {
+					if (!Helpers.StringContains (name, "seat", 0)) {
 						if (pass == 0) {
 							Debug.LogWarningFormat ("{0}->{1}-{2} isn't a seat ?!", tZONE.name, i, seat.name);
 						}
@@ -485,7 +485,7 @@ public partial class CStadiumDesc : MonoBehaviour
 					}
 				}
 				if (pass == 0) {
-					sZONE.m_Seat = ArrayUtil.CreateArray<CSeat> (nSeat);
+					sZONE.m_Seat = ArrayFactory.CreateArray<CSeat> (nSeat);
 					Debug.LogFormat ("Zone-{0}: {1} seats\n", z, nSeat);
 				} else {
 					Assert.IsTrue (nSeat == sZONE.m_Seat.Length, string.Empty);

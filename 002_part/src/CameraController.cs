@@ -74,7 +74,7 @@ internal partial class CameraController : TweenObject
 	internal void ApplyDisplaySettings ()
 	{
 		if (PostProcessing != null) {
-			PostProcessing.profile.ambientOcclusion.enabled = GameUtil.Preferences.GetBool ("Display", "AmbientOcclusion", true);
+			PostProcessing.profile.ambientOcclusion.enabled = Helpers.feb.GetBool ("Display", "AmbientOcclusion", true);
 		}
 		ApplyAntialiasing ();
 	}
@@ -84,7 +84,7 @@ internal partial class CameraController : TweenObject
 		if (PostProcessing != null) {
 			if (a == CameraController.AntialiasMode.Auto) {
 				// The literal 0 stands for the Off mode; only values above 0 enable antialiasing.
-				a = GameUtil.Preferences.GetBool ("Display", "FSAA", true) ? CameraController.AntialiasMode.On : 0;
+				a = Helpers.feb.GetBool ("Display", "FSAA", true) ? CameraController.AntialiasMode.On : 0;
 			}
 			PostProcessing.profile.antialiasing.enabled = a > 0;
 		}
@@ -116,7 +116,7 @@ internal partial class CameraController : TweenObject
 		Update (1, true);
 		// Starting at 0 runs the blend; 1 already exceeds the 0.5 s fade, so the change is
 		// instant.
-		transitionTime = a || AssetLoader.SkipTransitions ? 0 : 1;
+		transitionTime = a || MenuSystem.SkipTransitions ? 0 : 1;
 		savedPosition = Anchor.localPosition;
 		savedRotation = Anchor.localRotation;
 		savedFieldOfView = ActiveCamera.fieldOfView;

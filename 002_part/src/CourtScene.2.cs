@@ -3,7 +3,7 @@ internal partial class CourtScene
     internal void BuildCourtMesh(bool rebuild = false)
     {
         UnityEngine.MeshRenderer renderer;
-        bool noCorridor = GameUtil.Preferences.dgh(LevelName, "NoCorridor", false);
+        bool noCorridor = Helpers.feb.dgh(LevelName, "NoCorridor", false);
         string materialPath = "Courts/Models/Materials/CourtLine";
 
         CourtObject = CourtLineObjects[(noCorridor ? 1 : 0)];
@@ -80,7 +80,7 @@ internal partial class CourtScene
 
             // With multisampling on, half a line offset is taken back off stretch. dimensions[4]
             // is already reduced above, so it does not receive this change.
-            if (GameUtil.Preferences.dgi("Display", "MultiSample", 0, true) > 1)
+            if (Helpers.feb.dgi("Display", "MultiSample", 0, true) > 1)
                 screenAdjust -= lineOffset * 0.5f;
 
             stretch += screenAdjust;
@@ -143,10 +143,10 @@ internal partial class CourtScene
                                 zs[k] -= stretch - lineWidth;
                         }
 
-                        // Rows ending at +5 have their x pair swapped by GameUtil.cwf, which keeps
+                        // Rows ending at +5 have their x pair swapped by Helpers.cwf, which keeps
                         // the winding consistent with the mirrored row.
                         if (sideLines[line][2] == 5)
-                            GameUtil.cwf(ref xs[0], ref xs[1]);
+                            Helpers.cwf(ref xs[0], ref xs[1]);
                     }
 
                     // A line whose ends lie on opposite sides of z = 0 is split at the net into
@@ -310,7 +310,7 @@ internal partial class CourtScene
 
         // The colour is applied on every call, including cached reuse, so a changed config setting
         // takes effect without a rebuild.
-        UnityEngine.Color lineColor = ColorParser.diz(Config.dgg("Data", "LinesColor", "0xF0F0F0F0"));
+        UnityEngine.Color lineColor = Menu.diz(Config.dgg("Data", "LinesColor", "0xF0F0F0F0"));
 
         renderer.sharedMaterial.color = lineColor;
     }
@@ -366,8 +366,8 @@ internal partial class CourtScene
         {
             if (!skip)
             {
-                GameUtil.Preferences.dgp("Intern", "HudInfoNum", value);
-                GameUtil.Preferences.dgm("Intern", "HudInfoOther", AssetLoader.cqy(AnimationNames[variant], true, false));
+                Helpers.feb.dgp("Intern", "HudInfoNum", value);
+                Helpers.feb.dgm("Intern", "HudInfoOther", MenuSystem.GetLocalized(AnimationNames[variant], true, false));
             }
 
             // The payload has already been written into the info fields, so HudNbBall is sent as
@@ -377,7 +377,7 @@ internal partial class CourtScene
         else if (state == BallState.bbg || state == BallState.bbh || state == BallState.bbj || state == BallState.bbm || state == BallState.bbn)
         {
             if (!skip)
-                GameUtil.Preferences.dgp("Intern", "HudInfoOther", value);
+                Helpers.feb.dgp("Intern", "HudInfoOther", value);
 
             value = 0f;
         }
@@ -387,7 +387,7 @@ internal partial class CourtScene
 
             if (!skip)
             {
-                GameUtil.Preferences.dgm("Intern", "HudInfoNum", AssetLoader.cqy(useMiles ? "MphKmh02" : "MphKmh01", true, false));
+                Helpers.feb.dgm("Intern", "HudInfoNum", MenuSystem.GetLocalized(useMiles ? "MphKmh02" : "MphKmh01", true, false));
 
                 // 0.621 converts km/h to mph, for example 200 km/h becomes 124.2 and rounds to
                 // 124.
@@ -396,7 +396,7 @@ internal partial class CourtScene
 
                 // Round half up to a whole speed.
                 value = UnityEngine.Mathf.Floor(value + 0.5f);
-                GameUtil.Preferences.dgp("Intern", "HudInfoOther", value);
+                Helpers.feb.dgp("Intern", "HudInfoOther", value);
             }
 
             value = 0f;
@@ -407,9 +407,9 @@ internal partial class CourtScene
 
         CameraAngle = CGameTe.GameClock.ToFloat();
 
-        GameUtil.Preferences.dgp("Intern", "HudInfo", (double)(int)state);
-        GameUtil.Preferences.dgp("Intern", "HudNbBall", value);
-        GameUtil.Preferences.dgp("Intern", "HudBallRed", (double)variant);
+        Helpers.feb.dgp("Intern", "HudInfo", (double)(int)state);
+        Helpers.feb.dgp("Intern", "HudNbBall", value);
+        Helpers.feb.dgp("Intern", "HudBallRed", (double)variant);
 
         return state;
     }
@@ -560,7 +560,7 @@ internal partial class CourtScene
         if (GameMode.fyf != GameMode.MatchPhase.akm || GameMode.fyh)
         {
             if (CGameSys.m_DemoMode != DemoMode.c)
-                CourtIndex = GameUtil.Preferences.dgi(section, "Court", 7, true);
+                CourtIndex = Helpers.feb.dgi(section, "Court", 7, true);
         }
     }
 }

@@ -17,51 +17,51 @@ internal partial class CourtScene
 			{
 				// A network match reads the player setup from NW_Intern, not from the level's own
 				// section.
-				Flags = GameUtil.Preferences.GetInt((GameMode.Current == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
-				FlagCount = GameUtil.Preferences.GetInt(levelName, "GamesPerSet", 6, true);
-				LastSetTieBreak = (TieBreak)(byte)GameUtil.Preferences.GetInt(levelName, "TieInLastSet", 0, true);
-				Arcade = (ArcadeMode)GameUtil.Preferences.GetInt("Network", "Arcade", 0, true);
-				PlayerOneScore = GameUtil.Preferences.GetInt("Network", "Preview", 0, true);
-				IsDoubles = GameUtil.Preferences.GetBool("Network", "Tiredness", false);
+				Flags = Helpers.feb.GetInt((GameMode.Current == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
+				FlagCount = Helpers.feb.GetInt(levelName, "GamesPerSet", 6, true);
+				LastSetTieBreak = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "TieInLastSet", 0, true);
+				Arcade = (ArcadeMode)Helpers.feb.GetInt("Network", "Arcade", 0, true);
+				PlayerOneScore = Helpers.feb.GetInt("Network", "Preview", 0, true);
+				IsDoubles = Helpers.feb.GetBool("Network", "Tiredness", false);
 				if (CGameSys.m_Trial && GameMode.Current != GameMode.MatchPhase.Network && CGame.Current.TourScreen != Draw2.ScreenState.Tour)
 				{
 					NbSet = 1;
 				}
 				else
 				{
-					NbSet = GameUtil.Preferences.GetInt(levelName, "NbSet", 1, true);
+					NbSet = Helpers.feb.GetInt(levelName, "NbSet", 1, true);
 				}
 				// These tuning values come from strings. Each is kept between 1 percent (0.1
 				// percent for the gain) and 100, so a zero or negative setting cannot pass
 				// through.
-				AiController.ForehandPower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "SweetSpotScale", "0.05")), Tuning.cmr(1), Tuning.Percent(10000));
-				AiController.ServePower = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(GameUtil.Preferences.GetString("Game", "BallDiffVolley", "1")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.StressLowering = new Scalar(GameUtil.Preferences.GetString("WT_ScoreSimu", "StressLowering", "1"));
-				AiController.SurfaceLowering = new Scalar(GameUtil.Preferences.GetString("WT_ScoreSimu", "SurfaceLowering", "0.2"));
+				AiController.ForehandPower = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "SweetSpotScale", "0.05")), Tuning.cmr(1), Tuning.Percent(10000));
+				AiController.ServePower = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "BallDiffVolley", "1")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.StressLowering = new Scalar(Helpers.feb.GetString("WT_ScoreSimu", "StressLowering", "1"));
+				AiController.SurfaceLowering = new Scalar(Helpers.feb.GetString("WT_ScoreSimu", "SurfaceLowering", "0.2"));
 			}
 		}
 		for (int i = 0; i < BaseStep; i++)
 		{
 			AiController.RecentShots[i] = Scalar.FromFloat(Draw2.DefaultShots[i]);
 		}
-		HideDangerZone = GameUtil.Preferences.GetBool("Game", "HideDangerZone", false);
+		HideDangerZone = Helpers.feb.GetBool("Game", "HideDangerZone", false);
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
-			AiController.Guard = new Scalar(GameUtil.Preferences.GetString("WT_Static", "WtaServeSpeed", "0.85"));
-			GameType = GameUtil.Preferences.GetInt("Intern", "GameType", 1, true);
-			DarkMode = GameUtil.Preferences.GetBool(levelName, "WhiteOutfit", false);
-			LastHit = GameUtil.Preferences.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
+			AiController.Guard = new Scalar(Helpers.feb.GetString("WT_Static", "WtaServeSpeed", "0.85"));
+			GameType = Helpers.feb.GetInt("Intern", "GameType", 1, true);
+			DarkMode = Helpers.feb.GetBool(levelName, "WhiteOutfit", false);
+			LastHit = Helpers.feb.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
 			BallFrameA = ((CGame.Current.TourScreen == Draw2.ScreenState.Tour) ? Scalar.FromFloat(CGame.Current.TourFactor) : Tuning.Zero);
 		}
 		else
 		{
-			GameUtil.Preferences.SetValue("Intern", "GameType", 0.0);
+			Helpers.feb.SetValue("Intern", "GameType", 0.0);
 		}
-		AllowDebug = GameUtil.Preferences.GetBool("Record", "AllowDebug", true);
-		IsDirty = GameUtil.Preferences.GetBool("Record", "RecordDebugInfo", false);
-		DebugLog = GameUtil.Preferences.GetBool("Game", "ExtraDebug", false);
+		AllowDebug = Helpers.feb.GetBool("Record", "AllowDebug", true);
+		IsDirty = Helpers.feb.GetBool("Record", "RecordDebugInfo", false);
+		DebugLog = Helpers.feb.GetBool("Game", "ExtraDebug", false);
 		LastPointIndex = 0;
 		CooldownTimer = (EffectCountdown = 0);
 		foreach (ActionState[] values in ButtonSlots)
@@ -73,16 +73,16 @@ internal partial class CourtScene
 		}
 		CGameTe.ButtonBinding07.Restart(-1.0);
 		CameraAngle = -1f;
-		CameraDistance = GameUtil.Preferences.GetFloat("Menu", "HudI_ShowTime", 2500f);
+		CameraDistance = Helpers.feb.GetFloat("Menu", "HudI_ShowTime", 2500f);
 		// At least 1, so the appear time can never be zero.
-		CameraPanX = Mathf.Max(1f, GameUtil.Preferences.GetFloat("Menu", "HudI_AppearTime", 400f));
-		BlinkTime = GameUtil.Preferences.GetBool("Game", "BlinkTime", true);
-		AnnLang = GameUtil.Preferences.GetInt("Sound", "AnnLang", -1, true);
+		CameraPanX = Mathf.Max(1f, Helpers.feb.GetFloat("Menu", "HudI_AppearTime", 400f));
+		BlinkTime = Helpers.feb.GetBool("Game", "BlinkTime", true);
+		AnnLang = Helpers.feb.GetInt("Sound", "AnnLang", -1, true);
 		// The announcer language is taken from the sound setting first, then from the level. If
 		// neither gives one, it falls back to the system language.
 		if (AnnLang == -1)
 		{
-			AnnLang = GameUtil.Preferences.GetInt(levelName, "AnnLang", -1, true);
+			AnnLang = Helpers.feb.GetInt(levelName, "AnnLang", -1, true);
 			if (AnnLang == -1)
 			{
 				if (CGameSys.GetLanguage().Equals("Français", StringComparison.OrdinalIgnoreCase))
@@ -98,9 +98,9 @@ internal partial class CourtScene
 		LevelName = levelName;
 		HideOppHelperMode = -1;
 		bool hasHuman = false;
-		if (!GameUtil.Preferences.GetBool("Intern", "NwGame", false))
+		if (!Helpers.feb.GetBool("Intern", "NwGame", false))
 		{
-			GameUtil.Preferences.SetValue("NW_Intern", "Trial", 0.0);
+			Helpers.feb.SetValue("NW_Intern", "Trial", 0.0);
 			for (int j = 0; j < CGameSys.m_MaxPlayers; j++)
 			{
 				LoadPlayerLevel(j, -1);
@@ -110,19 +110,19 @@ internal partial class CourtScene
 				}
 			}
 			// Trial builds force court 7 unless the game is unlocked or a demo is playing back.
-			if (CGameSys.m_Trial && (CGame.Current.TourScreen != Draw2.ScreenState.Tour || hasHuman) && !GameUtil.IsUnlocked && CGameSys.m_DemoMode != DemoMode.Playback)
+			if (CGameSys.m_Trial && (CGame.Current.TourScreen != Draw2.ScreenState.Tour || hasHuman) && !Helpers.IsUnlocked && CGameSys.m_DemoMode != DemoMode.Playback)
 			{
 				CourtIndex = 7;
 			}
 			if (CGameSys.m_DemoMode != DemoMode.Playback)
 			{
-				AiController.RoundClock = new Scalar(GameUtil.Preferences.GetString("Game", "MinAiServiceTime", "1.5"));
-				AiController.BaseAcceleration = -new Scalar(GameUtil.Preferences.GetString("Game", "AiSlowerReturner", "0"));
+				AiController.RoundClock = new Scalar(Helpers.feb.GetString("Game", "MinAiServiceTime", "1.5"));
+				AiController.BaseAcceleration = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerReturner", "0"));
 				// This setting is given as a percent, so it is divided by 100 and negated.
-				AiController.Bonus = -new Scalar(GameUtil.Preferences.GetString("Game", "AiSlowerServer", "0")) / 100;
-				SkillMode = ((CGame.Current.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)GameUtil.Preferences.GetInt("TrainingClub", "SkillMode", 0, true)));
-				Feminize = (FeminizeMode)GameUtil.Preferences.GetInt("TrainingClub", "Feminize", 1, true);
-				CounterBalance = new Scalar(GameUtil.Preferences.GetString("Game", "SpeedConversion", "0.50"));
+				AiController.Bonus = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerServer", "0")) / 100;
+				SkillMode = ((CGame.Current.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)Helpers.feb.GetInt("TrainingClub", "SkillMode", 0, true)));
+				Feminize = (FeminizeMode)Helpers.feb.GetInt("TrainingClub", "Feminize", 1, true);
+				CounterBalance = new Scalar(Helpers.feb.GetString("Game", "SpeedConversion", "0.50"));
 			}
 		}
 		else
@@ -130,15 +130,15 @@ internal partial class CourtScene
 			AiController.RoundClock = Tuning.Percent(25);
 			AiController.BaseAcceleration = (Scalar)0;
 			AiController.Bonus = (Scalar)0;
-			GameUtil.Preferences.SetBool("NW_Intern", "Trial", OnlineState.IsTrainingMode);
+			Helpers.feb.SetBool("NW_Intern", "Trial", OnlineState.IsTrainingMode);
 			if (!reload)
 			{
 				// On a fresh network start, the stored integer is read as a percent. A reload
 				// keeps the value it already has.
 				CounterBalance = Tuning.Percent((int)CounterBalance);
 			}
-			Feminize = ((GameUtil.Preferences.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.On : FeminizeMode.Off);
-			if (GameUtil.Preferences.GetBool("Network", "HideOppHelper", false))
+			Feminize = ((Helpers.feb.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.On : FeminizeMode.Off);
+			if (Helpers.feb.GetBool("Network", "HideOppHelper", false))
 			{
 				if (IsFlagSet())
 				{
@@ -149,7 +149,7 @@ internal partial class CourtScene
 					HideOppHelperMode = (GameMode.IsHost ? 0 : 1);
 				}
 			}
-			ArrayUtil.Clear<int>(ScoreCounts);
+			ArrayFactory.Clear<int>(ScoreCounts);
 			if (OnlineState.IsReady && CGameSys.m_Trial)
 			{
 				CourtIndex = 7;
@@ -166,7 +166,7 @@ internal partial class CourtScene
 				}
 				player.Toggles[33] = MathUtil.Clamp(player.Toggles[33], (Scalar)155, (Scalar)215);
 			}
-			SkillMode = (SkillModeKind)GameUtil.Preferences.GetInt("NW_Intern", "SkillMode", 0, true);
+			SkillMode = (SkillModeKind)Helpers.feb.GetInt("NW_Intern", "SkillMode", 0, true);
 		}
 		for (int m = 0; m < CGameSys.m_MaxPlayers; m++)
 		{
@@ -188,7 +188,7 @@ internal partial class CourtScene
 			}
 		}
 		// This stores the number of sets as 2*NbSet-1. Example: NbSet 2 stores 3.
-		GameUtil.Preferences.SetValue("Intern", "NbSet", (double)(NbSet * 2 - 1));
+		Helpers.feb.SetValue("Intern", "NbSet", (double)(NbSet * 2 - 1));
 		// ExtraGameCount follows the same rule. Example: NbSet 3 gives 4.
 		ExtraGameCount = NbSet * 2 - 2;
 		if (SkillMode != SkillModeKind.Off && !reload && CGameSys.m_DemoMode != DemoMode.Playback)
@@ -411,7 +411,7 @@ internal partial class CourtScene
 			}
 		}
 		CourtPrefix = GetCourtPrefix(CourtIndex);
-		Config = new ColorScheme(CourtPrefix + "Court.Ini", true);
+		Config = new IniFile(CourtPrefix + "Court.Ini", true);
 		Ball.Facing.Set(1);
 		HudLayer.Lens.Set(1);
 		for (int a1 = 0; a1 < 18; a1++)
@@ -451,7 +451,7 @@ internal partial class CourtScene
 		{
 			Ball.LoadPhysicsSettings(Config, true);
 		}
-		BaseSoundNum = Mathf.Max(0, Config.GetInt("Physics", "BaseSoundNum", GameUtil.Preferences.GetInt("Sound", "CourtBaseSound", 1, true), true) - 1);
+		BaseSoundNum = Mathf.Max(0, Config.GetInt("Physics", "BaseSoundNum", Helpers.feb.GetInt("Sound", "CourtBaseSound", 1, true), true) - 1);
 		// This maps ScratchX to a 0 to 4 scale. IsFault takes the nearest whole step plus 37, and
 		// EdgeOffset keeps the remainder. Example: ScratchX 0.3 gives 2.6, so IsFault is 3+37=40
 		// and EdgeOffset is -0.4. A remainder under 0.2 in size is snapped to zero.
@@ -464,15 +464,15 @@ internal partial class CourtScene
 			EdgeOffset = (Scalar)0;
 		}
 		CheatBuffer = string.Empty;
-		IsServing = GameUtil.Preferences.GetBool("Game", "SwapChairUmpire", true);
+		IsServing = Helpers.feb.GetBool("Game", "SwapChairUmpire", true);
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			if (GameMode.Current != GameMode.MatchPhase.Network)
 			{
-				ServeTarget = GameUtil.Preferences.GetInt("Game", "NbTieBreakPoint", 7, true);
-				LightLevel = GameUtil.Preferences.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
+				ServeTarget = Helpers.feb.GetInt("Game", "NbTieBreakPoint", 7, true);
+				LightLevel = Helpers.feb.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
 				Options &= ButtonMask.Persistent;
-				if (GameUtil.Preferences.GetBool("Game", "FastRun", false))
+				if (Helpers.feb.GetBool("Game", "FastRun", false))
 				{
 					Options |= ButtonMask.FastRun;
 				}
@@ -489,10 +489,10 @@ internal partial class CourtScene
 				AiController.StressLowering = (Scalar)1;
 				AiController.SurfaceLowering = (Scalar)1;
 			}
-			Acceleration = new Scalar(GameUtil.Preferences.GetString("MtRun", "Acceleration", "1.75"));
-			FlagFrame = new Scalar(GameUtil.Preferences.GetString("MtRun", "MaxSpeed", "2"));
-			AiAcceleration = new Scalar(GameUtil.Preferences.GetString("MtRun", "AiAcceleration", "1"));
-			AiMaxSpeed = new Scalar(GameUtil.Preferences.GetString("MtRun", "AiMaxSpeed", "1"));
+			Acceleration = new Scalar(Helpers.feb.GetString("MtRun", "Acceleration", "1.75"));
+			FlagFrame = new Scalar(Helpers.feb.GetString("MtRun", "MaxSpeed", "2"));
+			AiAcceleration = new Scalar(Helpers.feb.GetString("MtRun", "AiAcceleration", "1"));
+			AiMaxSpeed = new Scalar(Helpers.feb.GetString("MtRun", "AiMaxSpeed", "1"));
 			if (CGame.Current.TourScreen != Draw2.ScreenState.None)
 			{
 				BallController.Alpha = Mathf.Min(0.99f, CGame.Current.Alpha);
@@ -529,10 +529,10 @@ internal partial class CourtScene
 				stats.ClearAll();
 			}
 		}
-		ArrayUtil.ClearAll<int>(GameScores);
-		ArrayUtil.Fill<int>(PointScores, -1);
-		ArrayUtil.Clear<int>(RallyLog);
-		ArrayUtil.Clear<int>(ErrorCounts);
+		ArrayFactory.ClearAll<int>(GameScores);
+		ArrayFactory.Fill<int>(PointScores, -1);
+		ArrayFactory.Clear<int>(RallyLog);
+		ArrayFactory.Clear<int>(ErrorCounts);
 		GiveUpTeam = -1;
 		LastActionIndex = 0;
 		LastGameIndex = 0;
@@ -579,14 +579,14 @@ internal partial class CourtScene
 		Camera.Set(1);
 		Ball.LastVelocity.x = (Ball.LastVelocity.y = (Ball.LastVelocity.z = (Scalar)0));
 		UpdateSpeedDisplay();
-		PendingCue = CueId.None;
+		PendingCue = SoundEffect.None;
 		CrowdCount = 1;
 		BallStatus = BallState.Idle;
 		BaseSoundIndex = 0;
 		ElapsedTime = (BonusScore = 0);
 		MatchPhase phase = MatchPhase.Initial;
-		bool resumeTour = GameUtil.Preferences.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
-		bool trainingMatch = GameMode.Current != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && GameUtil.Preferences.GetInt("Intern", "TcMatch", -1, false) == -2;
+		bool resumeTour = Helpers.feb.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
+		bool trainingMatch = GameMode.Current != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.feb.GetInt("Intern", "TcMatch", -1, false) == -2;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			DemoPending = false;
@@ -615,7 +615,7 @@ internal partial class CourtScene
 				{
 					// The in-match save flag is cleared before the load, so the next start does
 					// not resume the same match again.
-					GameUtil.Preferences.SetValue("WT_Sav", "InMatch", 0.0);
+					Helpers.feb.SetValue("WT_Sav", "InMatch", 0.0);
 					CGame.Current.LoadMatchFromFile("LastLoaded.match", true);
 				}
 				NbSet = savedSets;
@@ -649,7 +649,7 @@ internal partial class CourtScene
 			IsLineVisible = false;
 		}
 		int humanSlot = -1;
-		ForcePreview = GameUtil.Preferences.GetInt("Record", "ForcePreview", -1, true);
+		ForcePreview = Helpers.feb.GetInt("Record", "ForcePreview", -1, true);
 		CGameSys.m_NbPlayer = 2;
 		// The value 4 means both doubles bits are set. Bit 1 makes team 0 doubles and bit 2 makes
 		// team 1 doubles.
@@ -733,10 +733,10 @@ internal partial class CourtScene
 					}
 				}
 			}
-			GameUtil.Preferences.SetString("Intern", (team == 0) ? "Team1" : "Team2", PlayerNames[team]);
-			GameUtil.Preferences.SetString("Intern", (team == 0) ? "Team1s" : "Team2s", PlayerTags[team]);
+			Helpers.feb.SetString("Intern", (team == 0) ? "Team1" : "Team2", PlayerNames[team]);
+			Helpers.feb.SetString("Intern", (team == 0) ? "Team1s" : "Team2s", PlayerTags[team]);
 		}
-		int noPause = GameUtil.Preferences.GetInt("Game", "NoPauseInCPUvsCPU", 1, true);
+		int noPause = Helpers.feb.GetInt("Game", "NoPauseInCPUvsCPU", 1, true);
 		// With mode 1, pauses are kept only when a human is playing. With mode 2 they are never
 		// kept. A RoundClock of -1 is used when there is no pause.
 		if (noPause != 0)
@@ -764,7 +764,7 @@ internal partial class CourtScene
 		for (int a9 = 0; a9 < 4; a9++)
 		{
 			AiController player6 = Players[a9];
-			player6.Settings.Store("Soul", (double)(byte)player6.Profile.Soul, GameUtil.Preferences);
+			player6.Settings.Store("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
 			if (player6.Profile.Soul == PlayerRole.None)
 			{
 				continue;
@@ -926,42 +926,42 @@ internal partial class CourtScene
 		{
 			// The current screen is saved first, because each HUD's OnEnter runs with it set as
 			// Current. The saved screen is put back afterwards.
-			ColorParser previous = AssetLoader.Current;
-			HudScreen = AssetLoader.Find("Hud");
+			Menu previous = MenuSystem.CurrentMenu;
+			HudScreen = MenuSystem.FindMenu("Hud");
 			if (HudScreen != null)
 			{
-				AssetLoader.Current = HudScreen;
+				MenuSystem.CurrentMenu = HudScreen;
 				HudScreen.OnEnter(false);
 			}
-			HudAboveScreen = AssetLoader.Find("HudAbove");
+			HudAboveScreen = MenuSystem.FindMenu("HudAbove");
 			if (HudAboveScreen != null)
 			{
-				AssetLoader.Current = HudAboveScreen;
+				MenuSystem.CurrentMenu = HudAboveScreen;
 				HudAboveScreen.OnEnter(false);
 			}
-			AnnounceScreen = AssetLoader.Find("InGameAnnounce");
+			AnnounceScreen = MenuSystem.FindMenu("InGameAnnounce");
 			if (FxNumHandle == null)
 			{
 				FxNumHandle = CGameSys.LoadFx("Intern", "FxNum", -2f);
 				EndTimer = CGameSys.LoadFx("Intern", "FxSubNum", -2f);
 			}
-			AssetLoader.Current = previous;
+			MenuSystem.CurrentMenu = previous;
 			if (CGame.Current.TourScreen != Draw2.ScreenState.None)
 			{
-				Draw2.Tournament tournament = CGame.Current.Banks[GameUtil.Preferences.GetInt("WT_Intern", "TrnNum", 0, true)];
+				Draw2.Tournament tournament = CGame.Current.Banks[Helpers.feb.GetInt("WT_Intern", "TrnNum", 0, true)];
 				Draw2.TournamentCategory category = CGame.Current.Categories[(int)tournament.Category];
 				CGameTe.MainGame.CourtId = ((tournament.CustomHud.Length > 0) ? tournament.CustomHud : category.CustomHud);
 			}
 			else
 			{
-				CourtId = GameUtil.Preferences.GetString("Menu", "CustomHud", null);
+				CourtId = Helpers.feb.GetString("Menu", "CustomHud", null);
 			}
 			if (CourtId != null && CourtId != null)
 			{
-				CustomHudScreen = AssetLoader.Find(CourtId);
+				CustomHudScreen = MenuSystem.FindMenu(CourtId);
 				if (CustomHudScreen != null)
 				{
-					AssetLoader.Current = CustomHudScreen;
+					MenuSystem.CurrentMenu = CustomHudScreen;
 					CustomHudScreen.OnEnter(false);
 				}
 			}
@@ -981,8 +981,8 @@ internal partial class CourtScene
 		InjuredPlayer = -1;
 		IsMuted = false;
 		CGameTe.ButtonBinding15.Restart(0.0);
-		GameUtil.Preferences.SetValue("StatTeam1Set5", "Score", 0.0);
-		GameUtil.Preferences.SetValue("StatTeam2Set5", "Score", 0.0);
+		Helpers.feb.SetValue("StatTeam1Set5", "Score", 0.0);
+		Helpers.feb.SetValue("StatTeam2Set5", "Score", 0.0);
 		CGameSys.m_Random.Reseed();
 		if (phase == MatchPhase.Changeover || phase == MatchPhase.SetBreak)
 		{

@@ -9,7 +9,7 @@ internal partial class CourtScene {
             Players[i].Direction.Set((i & 1) == 0 ? -Camera : (int)Camera);
         }
         FrameParity = false;
-        QueuedCue = CueId.None;
+        QueuedCue = SoundEffect.None;
         ExpectedServer = 0;
         FirstServeFlag = true;
         IsCrowdVisible = true;
@@ -126,7 +126,7 @@ internal partial class CourtScene {
                 Ball.ResetState(true);
                 Players[receiver].ReadyToReceive();
                 Players[receiver + 2].ReadyToReceive();
-                CGameTe.PlaySound(CueId.Serve, (int)(Ball.X / 16), true, 0, -1, 1f);
+                CGameTe.PlaySound(SoundEffect.Serve, (int)(Ball.X / 16), true, 0, -1, 1f);
             }
             // Time is only credited once per point: normal play always, tiebreak only on the first
             // replay frame, while replays add a fixed 5.
@@ -159,7 +159,7 @@ internal partial class CourtScene {
                 }
             }
         }
-        AmbientCue = CueId.Ambience;
+        AmbientCue = SoundEffect.Ambience;
         // A forced collection between points keeps the pause off the rally frames; the frame timer
         // reset then hides the time it took.
         System.GC.Collect();
@@ -329,7 +329,7 @@ internal partial class CourtScene {
                 AiController candidatePartner = Players[ActiveIndex ^ 2];
                 if ((GameScores[BallBoyCount][0] + GameScores[BallBoyCount][1]) <= 1 && (GameScores2[0] + GameScores2[1]) == 0) {
                     if (candidate.Profile.Soul == PlayerRole.Human || candidatePartner.Profile.Soul == PlayerRole.Human) {
-                        GameUtil.Preferences.SetString("Intern", "IGM_Param1", (candidate.Profile.Soul == PlayerRole.Human ? candidate : candidatePartner).Style.Name);
+                        Helpers.feb.SetString("Intern", "IGM_Param1", (candidate.Profile.Soul == PlayerRole.Human ? candidate : candidatePartner).Style.Name);
                         // Gives the human ten seconds to take position, shown as a countdown in
                         // Service.
                         LocalSeed = (CGameTe.GameClock + 10000).cly();
@@ -472,7 +472,7 @@ internal partial class CourtScene {
                 if (injured.Style.TourNum != -1) {
                     TournamentEntry entry = CGame.Database.FindEntry(injured.Style.TourNum);
                     if (entry.Human) {
-                        bool retire = !GameUtil.Preferences.GetBool("WT_Intern", "TrainWhenInjured", false);
+                        bool retire = !Helpers.feb.GetBool("WT_Intern", "TrainWhenInjured", false);
                         if (!retire) {
                             Player record = CGame.Database.FindPlayer(injured.Style.TourNum);
                             record.Skill[26] = Mathf.Min(100f, record.Skill[26] + 5f);
@@ -566,20 +566,20 @@ internal partial class CourtScene {
                 // trial-time values, otherwise whether the other side gave up.
                 if (GameMode.Current == GameMode.MatchPhase.Online || GameMode.Current == GameMode.MatchPhase.Lan) {
                     if (GameMode.Current == GameMode.MatchPhase.Lan && CGameTe.TrialTimeLeft == -3f) {
-                        GameUtil.Preferences.SetUInt("NW_Intern", "OtherQuit", 2ul);
+                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 2ul);
                     } else if (CGameTe.TrialTimeLeft == 0f) {
-                        GameUtil.Preferences.SetUInt("NW_Intern", "OtherQuit", 3ul);
+                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 3ul);
                     } else if (CGameTe.TrialTimeLeft == -2f) {
-                        GameUtil.Preferences.SetUInt("NW_Intern", "OtherQuit", 4ul);
+                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 4ul);
                     } else {
-                        GameUtil.Preferences.SetBool("NW_Intern", "OtherQuit", !(GiveUpTeam == 0) == GameMode.IsGuest);
+                        Helpers.feb.SetBool("NW_Intern", "OtherQuit", !(GiveUpTeam == 0) == GameMode.IsGuest);
                     }
-                    GameUtil.Preferences.SetUInt("NW_Intern", "OtherPeerState", 0ul);
+                    Helpers.feb.SetUInt("NW_Intern", "OtherPeerState", 0ul);
                 } else {
-                    GameUtil.Preferences.SetNumber("NW_Intern", "OtherQuit", 0f);
+                    Helpers.feb.SetNumber("NW_Intern", "OtherQuit", 0f);
                 }
                 if (CGameTe.OpenMenu("MatchEnd")) {
-                    GameUtil.Preferences.SetNumber("Intern", "Replay", CGameTe.ReplayController.RecordedFrames != 0 ? 1 : 0);
+                    Helpers.feb.SetNumber("Intern", "Replay", CGameTe.ReplayController.RecordedFrames != 0 ? 1 : 0);
                 }
                 CGameSys.m_pCurrent.Stop(null);
                 CurrentPhase = MatchPhase.Closed;
@@ -654,11 +654,11 @@ internal partial class CourtScene {
             if (ApplauseTime && ApplauseTime <= CGameTe.GameClock) {
                 Applause();
             } else if (ApplauseTimer > 0 && ApplauseTimer < CGameTe.GameClock) {
-                ResolveSkillType(CueId.Applause, -1);
+                ResolveSkillType(SoundEffect.Applause, -1);
                 ApplauseTimer = (Scalar)(0);
             }
             if (ExtraCueTime > 0 && ExtraCueTime < CGameTe.GameClock) {
-                CGameTe.PlaySound((CueId)(ExtraCueId), ExtraCueVolume, true, 0, -1, 1f);
+                CGameTe.PlaySound((SoundEffect)(ExtraCueId), ExtraCueVolume, true, 0, -1, 1f);
                 ExtraCueTime = (Scalar)(0);
             }
             // IsMuted keeps InjuredPlayer for exactly one more frame before it is cleared.
@@ -747,7 +747,7 @@ internal partial class CourtScene {
             // that needs Phase 0; otherwise the prompt is dropped and the serve goes ahead.
             if (CGameTe.GameClock < LocalSeed && (human.Phase == 0 || CGameTe.GameClock < (LocalSeed - 9700))) {
                 if (MathUtil.Near(human.PosX, human.ArcTarget.x)) {
-                    GameUtil.Preferences.SetNumber("Intern", "IG_Message", -1f);
+                    Helpers.feb.SetNumber("Intern", "IG_Message", -1f);
                     // Toggling bit 2 and ActiveIndex together swaps receiver and partner, and
                     // PrepareServe(false) repositions without starting a new game.
                     ScoreCounts[ActiveIndex & 1] ^= 2;
@@ -755,11 +755,11 @@ internal partial class CourtScene {
                     PrepareServe(false);
                     return;
                 }
-                GameUtil.Preferences.SetUInt("Intern", "IG_Message", 1ul);
-                GameUtil.Preferences.SetNumber("Intern", "IGM_Param2", Mathf.Floor((long)(LocalSeed - CGameTe.GameClock) / 1000f + 0.5f));
+                Helpers.feb.SetUInt("Intern", "IG_Message", 1ul);
+                Helpers.feb.SetNumber("Intern", "IGM_Param2", Mathf.Floor((long)(LocalSeed - CGameTe.GameClock) / 1000f + 0.5f));
                 ArrowFrame = (Scalar)(0);
             } else {
-                GameUtil.Preferences.SetNumber("Intern", "IG_Message", -1f);
+                Helpers.feb.SetNumber("Intern", "IG_Message", -1f);
                 PointState = PlayState.Ready;
             }
         }
@@ -769,7 +769,7 @@ internal partial class CourtScene {
                     this.RecordIdleAction();
                 }
                 if (Ball.NetHit && !IsPaused2) {
-                    ResolveSkillType((CueId)(46 + ReplayFrame), AnnLang);
+                    ResolveSkillType((SoundEffect)(46 + ReplayFrame), AnnLang);
                 }
                 PrepareServe(false);
             }

@@ -16,7 +16,7 @@ internal partial class CourtScene
 			int secondIndex = server + 2;
 			if (Players[secondIndex].Profile.Soul == PlayerRole.djv && Players[firstIndex].Profile.Soul == PlayerRole.djw)
 			{
-				global::GameUtil.cwf<int>(ref firstIndex, ref secondIndex);
+				global::Helpers.cwf<int>(ref firstIndex, ref secondIndex);
 			}
 			AiController first = Players[firstIndex];
 			AiController second = Players[secondIndex];
@@ -177,7 +177,7 @@ internal partial class CourtScene
 			int partnerIndex = index + 2;
 			if (Players[partnerIndex].Profile.Soul == PlayerRole.djv && Players[leadIndex].Profile.Soul == PlayerRole.djw)
 			{
-				global::GameUtil.cwf<int>(ref leadIndex, ref partnerIndex);
+				global::Helpers.cwf<int>(ref leadIndex, ref partnerIndex);
 			}
 			AiController lead = Players[leadIndex];
 			AiController partner = Players[partnerIndex];
@@ -242,7 +242,7 @@ internal partial class CourtScene
 		}
 		// When no bounce has happened yet, the second bounce step is checked instead of the first.
 		int stepIndex = Ball.BounceState == 0 ? 1 : 0;
-		if (MatchMode != 0 && no == PlayState.xe && Ball.BounceSteps[stepIndex] != -1 && ks == CueId.tz)
+		if (MatchMode != 0 && no == PlayState.xe && Ball.BounceSteps[stepIndex] != -1 && ks == SoundEffect.tz)
 		{
 			// Applause for an unreachable ball: it is already bouncing, or it is moving outward
 			// past the baseline (1189) or sideline while above height 40.
@@ -375,19 +375,19 @@ internal partial class CourtScene
 		if (resetTimer || kq != MatchPhase.wf || LocalSeed < CGameTe.GameClock)
 		{
 			LocalSeed = (CGameTe.GameClock + 2000).cly();
-			if (ks == CueId.uk)
+			if (ks == SoundEffect.uk)
 			{
 				LocalSeed += 500;
 			}
-			else if (ks == CueId.ul)
+			else if (ks == SoundEffect.ul)
 			{
 				LocalSeed += 1000;
 			}
-			else if (ks == CueId.um)
+			else if (ks == SoundEffect.um)
 			{
 				LocalSeed += 1500;
 			}
-			global::GameUtil.Preferences.dgp("Intern", "NextPointTime", (double)LocalSeed);
+			global::Helpers.feb.dgp("Intern", "NextPointTime", (double)LocalSeed);
 		}
 		kq = MatchPhase.wf;
 		no = PlayState.xe;
@@ -463,7 +463,7 @@ internal partial class CourtScene
 				if ((player.fmx -= 1) == 0)
 				{
 					player.bzw = (Scalar)0;
-					player.foz.dfo("XpBoostChoice", 0.0, global::GameUtil.Preferences);
+					player.foz.dfo("XpBoostChoice", 0.0, global::Helpers.feb);
 				}
 			}
 			if (player.fnd > 0)
@@ -496,7 +496,7 @@ internal partial class CourtScene
 
 	internal void ReportScores()
 	{
-		global::GameUtil.Preferences.dgp("Intern", "TieBreak", (double)ActiveServes);
+		global::Helpers.feb.dgp("Intern", "TieBreak", (double)ActiveServes);
 		for (int team = 0; team < 2; team++)
 		{
 			string section = ((team == 0) ? "StatTeam1Set0" : "StatTeam2Set0");
@@ -506,19 +506,19 @@ internal partial class CourtScene
 				// "07"; normal games look up a label key where 0 maps to "Score01".
 				if (GameScores2[team] < BaseStep)
 				{
-					global::GameUtil.Preferences.dgm(section, "Score", GameScores2[team].ToString("D2"));
+					global::Helpers.feb.dgm(section, "Score", GameScores2[team].ToString("D2"));
 				}
 				else
 				{
-					global::GameUtil.Preferences.dgp(section, "Score", (double)GameScores2[team]);
+					global::Helpers.feb.dgp(section, "Score", (double)GameScores2[team]);
 				}
 			}
 			else
 			{
 				string key = "Score0" + (char)(49 + GameScores2[team]);
-				global::GameUtil.Preferences.dgm(section, "Score", global::AssetLoader.cqy(key, true, false));
+				global::Helpers.feb.dgm(section, "Score", global::MenuSystem.GetLocalized(key, true, false));
 			}
-			global::GameUtil.Preferences.dgp(section, "ScoreNum", (double)GameScores2[team]);
+			global::Helpers.feb.dgp(section, "ScoreNum", (double)GameScores2[team]);
 		}
 	}
 
@@ -543,14 +543,14 @@ internal partial class CourtScene
 		Camera.Negate();
 	}
 
-	internal CueId Applause()
+	internal SoundEffect Applause()
 	{
-		// Returns CueId.tz without changes while applause is already active or the game is paused.
+		// Returns SoundEffect.tz without changes while applause is already active or the game is paused.
 		if (IsApplauseActive || IsPaused2)
 		{
-			return CueId.tz;
+			return SoundEffect.tz;
 		}
-		CueId cue = CueId.tz;
+		SoundEffect cue = SoundEffect.tz;
 		ApplauseTime = (Scalar)0;
 		IsApplauseActive = true;
 		ApplauseTimer = (Scalar)0;
@@ -585,22 +585,22 @@ internal partial class CourtScene
 		{
 			if (PointFrames < 60)
 			{
-				cue = CueId.uj;
+				cue = SoundEffect.uj;
 				PointFrames = 192;
 			}
 			else if (PointFrames < 120)
 			{
-				cue = CueId.uk;
+				cue = SoundEffect.uk;
 				PointFrames = 256;
 			}
 			else if (PointFrames < 200 || rallyWon)
 			{
-				cue = CueId.ul;
+				cue = SoundEffect.ul;
 				PointFrames = 320;
 			}
 			else
 			{
-				cue = CueId.um;
+				cue = SoundEffect.um;
 				PointFrames = 384;
 			}
 		}
@@ -608,11 +608,11 @@ internal partial class CourtScene
 		{
 			if (ForceTimeout)
 			{
-				cue = CueId.vv;
+				cue = SoundEffect.vv;
 			}
 			PointFrames = 0;
 		}
-		if (cue != CueId.tz)
+		if (cue != SoundEffect.tz)
 		{
 			ks = ResolveSkillType(cue, -1);
 			AudioDeadline = -1;
@@ -685,19 +685,19 @@ internal partial class CourtScene
 		{
 			// Queued announcements fire 150 ms before the next point, or 1500 ms before when no
 			// cue is playing.
-			if (CGameTe.GameClock + 150 > LocalSeed || (CGameTe.GameClock + 1500 > LocalSeed && ks == CueId.tz))
+			if (CGameTe.GameClock + 150 > LocalSeed || (CGameTe.GameClock + 1500 > LocalSeed && ks == SoundEffect.tz))
 			{
-				if (kt == CueId.vn || kt == CueId.vo)
+				if (kt == SoundEffect.vn || kt == SoundEffect.vo)
 				{
-					if (CGameTe.euc != ReplayKind.bdt && global::GameUtil.Preferences.dgh("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
+					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.feb.dgh("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
 					{
-						ColorScheme preferences = global::GameUtil.Preferences;
+						IniFile preferences = global::Helpers.feb;
 						preferences.dgp("Intern", "Replay", (double)(CGameTe.ReplayController.bgc != 0 ? 1 : 0));
-						global::GameUtil.Preferences.dgp("Intern", "MatchBoardSet", (double)BallBoyCount);
+						global::Helpers.feb.dgp("Intern", "MatchBoardSet", (double)BallBoyCount);
 					}
 				}
 				ResolveSkillType(kt, AnnLang);
-				kt = (CueId)0;
+				kt = (SoundEffect)0;
 			}
 		}
 		this.UpdateBall();
@@ -832,14 +832,14 @@ internal partial class CourtScene
 					this.hn(0);
 					if (Ladder[0] >= NbSet)
 					{
-						global::GameUtil.Preferences.dgp("Intern", "Retired", 1.0);
+						global::Helpers.feb.dgp("Intern", "Retired", 1.0);
 					}
 					CGameTe.ShowFormattedMessage("CheatingSet");
 					qk = ButtonMask.bav;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'k' && CheatBuffer[3] == 'i' && CheatBuffer[4] == 'l')
 				{
-					global::GameUtil.Preferences.dgp("Intern", "Retired", 1.0);
+					global::Helpers.feb.dgp("Intern", "Retired", 1.0);
 					Ladder[0] = NbSet;
 					this.ho(0, false);
 					qk = ButtonMask.bax;
@@ -890,9 +890,9 @@ internal partial class CourtScene
 			hitter.bsg();
 			hitter.AimLeft.SnapAndCapture();
 			hitter.AimRight.SnapAndCapture();
-			global::GameUtil.Preferences.dgp("Intern", "TimeSweetSpot", global::GameUtil.cb);
-			global::GameUtil.Preferences.dgp("Intern", "HudSweetSpot", (double)ActionArgs[2]);
-			global::GameUtil.Preferences.dgp("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
+			global::Helpers.feb.dgp("Intern", "TimeSweetSpot", global::Helpers.cb);
+			global::Helpers.feb.dgp("Intern", "HudSweetSpot", (double)ActionArgs[2]);
+			global::Helpers.feb.dgp("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
 		}
 	}
 
@@ -1007,7 +1007,7 @@ internal partial class CourtScene
 			qx = ServeFlag.cvf;
 		}
 		this.StartPoint(-1, false);
-		global::GameUtil.Preferences.dgp("NW_Intern", "TimeResync", global::GameUtil.cb);
+		global::Helpers.feb.dgp("NW_Intern", "TimeResync", global::Helpers.cb);
 		ClipIndex = seed;
 		ElapsedTime -= DefaultLayers;
 		global::GameMode.fyp++;
@@ -1018,7 +1018,7 @@ internal partial class CourtScene
 	/// Field order here must stay the same as in ReadState; the stream ends with the 4660 marker
 	/// that ReadState checks.
 	/// </summary>
-	internal bool WriteState(BinaryStream stream)
+	internal bool WriteState(DataFile stream)
 	{
 		stream.ddz(0);
 		stream.ddz((byte)CourtIndex);
@@ -1114,7 +1114,7 @@ internal partial class CourtScene
 		return true;
 	}
 
-	internal int ReadState(BinaryStream stream)
+	internal int ReadState(DataFile stream)
 	{
 		// The first byte is always 0 when written and is skipped.
 		stream.ddj();

@@ -9,7 +9,7 @@ internal partial class CourtScene
   /// </summary>
   internal void RecordFrame(bool endOfDemo = false)
   {
-    BinaryStream stream = CGameSys.m_pDemoFile;
+    DataFile stream = CGameSys.m_pDemoFile;
     int score = 0;
     FrameFlag flags = FrameFlag.None;
     if (ClipIndex != -1)
@@ -218,7 +218,7 @@ internal partial class CourtScene
   internal void EndDemo()
   {
     if (MatchMode == 0)
-      AssetLoader.RequestExit = true;
+      MenuSystem.RequestExit = true;
     else if (MatchState != MatchPhase.Over && MatchState != MatchPhase.Abandoned)
       EndMatch(1, true);
     CGameSys.m_DemoMode = DemoMode.Finished;
@@ -231,7 +231,7 @@ internal partial class CourtScene
   /// </summary>
   internal bool ReadFrame()
   {
-    BinaryStream stream = CGameSys.m_pDemoFile;
+    DataFile stream = CGameSys.m_pDemoFile;
     int score = 0;
     // At the end of the stream, a live stream raises the wait binding and keeps the demo open. A
     // file-based demo is ended instead.
@@ -261,12 +261,12 @@ internal partial class CourtScene
         player.Heading2 = (Scalar)pad.AxisY;
         player.Phase = pad.Button;
         string sectionName = "InGame_p" + (char)('1' + i);
-        ColorScheme.ConfigSection section = GameUtil.Preferences.GetSection(sectionName, false, true);
+        IniFile.IniSection section = Helpers.feb.GetSection(sectionName, false, true);
         if (!ReferenceEquals(section, null))
         {
-          section.SetValue("JoyX", (int)player.Input, GameUtil.Preferences);
-          section.SetValue("JoyY", (int)player.Heading2 * player.Direction, GameUtil.Preferences);
-          section.SetValue("JoyFire", player.Phase, GameUtil.Preferences);
+          section.SetValue("JoyX", (int)player.Input, Helpers.feb);
+          section.SetValue("JoyY", (int)player.Heading2 * player.Direction, Helpers.feb);
+          section.SetValue("JoyFire", player.Phase, Helpers.feb);
         }
       }
       if (first)
@@ -316,8 +316,8 @@ internal partial class CourtScene
                 BoostCosts[slot] = stream.ReadByte();
                 if (slot == 9)
                 {
-                  player.Config.SetValue("XpBoostCost", stream.ReadByte(), GameUtil.Preferences);
-                  player.Config.SetValue("XpBoostNbPoint", stream.ReadByte(), GameUtil.Preferences);
+                  player.Config.SetValue("XpBoostCost", stream.ReadByte(), Helpers.feb);
+                  player.Config.SetValue("XpBoostNbPoint", stream.ReadByte(), Helpers.feb);
                 }
               }
               else
@@ -412,7 +412,7 @@ internal partial class CourtScene
   /// </summary>
   internal void ApplyDemoFrame()
   {
-    BinaryStream stream = CGameSys.m_pDemoFile;
+    DataFile stream = CGameSys.m_pDemoFile;
     if ((FrameFlags & FrameFlag.Positions) != 0)
     {
       // Demos before version 3 still hold ball coordinates, but they are read and discarded to
@@ -626,7 +626,7 @@ internal partial class CourtScene
     ExtraCueVolume = volume;
   }
 
-  internal CueId TryCastSkill(int playerIndex, bool ready, CueId cue, int delay = -10000, bool positional = true, int channel = 0, int target = -1, float volume = 1f)
+  internal SoundEffect TryCastSkill(int playerIndex, bool ready, SoundEffect cue, int delay = -10000, bool positional = true, int channel = 0, int target = -1, float volume = 1f)
   {
     if (IsPaused2)
     {
@@ -638,11 +638,11 @@ internal partial class CourtScene
           if (ready)
           {
             if (!player.CanAct)
-              return CueId.None;
+              return SoundEffect.None;
           }
           else if (player.Stage != 0)
           {
-            return CueId.None;
+            return SoundEffect.None;
           }
         }
       }
@@ -671,7 +671,7 @@ internal partial class CourtScene
         {
           if (!ShowBallBoys)
             CGameTe.ReplayController.UpdateSound(candidate.PlayedCue, delay, candidate.Index, volume);
-          return CueId.None;
+          return SoundEffect.None;
         }
       }
       Assert.IsTrue(index < 2, string.Empty);
@@ -686,7 +686,7 @@ internal partial class CourtScene
     return cue;
   }
 
-  internal CueId ResolveSkillType(CueId cue, int target = -1)
+  internal SoundEffect ResolveSkillType(SoundEffect cue, int target = -1)
   {
     float volume = 1f;
     // Cues 13–16 and 49–51 use the CameraPanY volume, and all other cues play at full volume.
@@ -705,7 +705,7 @@ internal partial class CourtScene
       int result = (int)FxNumHandle.Get();
       if (result >= 0)
       {
-        cue = (CueId)(result - offset);
+        cue = (SoundEffect)(result - offset);
         result = (int)EndTimer.Get();
         if (result >= -1)
           target = result;
@@ -766,9 +766,9 @@ internal partial class CourtScene
       CourtSlotGrid[set][1].ExportStats(section, CourtSlotGrid[set][0]);
     }
 
-    GameUtil.Preferences.SetNumber("Intern", "CurrentSet", BallBoyCount + 1);
-    GameUtil.Preferences.SetNumber("StatTeam1Set0", "Serv", (ReceiverSlot & 1) != 0 ? -1d : 0d);
-    GameUtil.Preferences.SetNumber("StatTeam2Set0", "Serv", (ReceiverSlot & 1) != 0 ? 0d : -1d);
+    Helpers.feb.SetNumber("Intern", "CurrentSet", BallBoyCount + 1);
+    Helpers.feb.SetNumber("StatTeam1Set0", "Serv", (ReceiverSlot & 1) != 0 ? -1d : 0d);
+    Helpers.feb.SetNumber("StatTeam2Set0", "Serv", (ReceiverSlot & 1) != 0 ? 0d : -1d);
     if (MatchState != MatchPhase.Over && MatchState != MatchPhase.Abandoned)
     {
       // While the match is running, the current set's duration is the clock since the set began
@@ -784,7 +784,7 @@ internal partial class CourtScene
     string scoreLine = string.Empty;
     for (int set = 0; set <= BallBoyCount; set++)
     {
-      string section = AssetLoader.ResolveSection("StatTeam1Set" + (char)('1' + set));
+      string section = MenuSystem.ResolveSection("StatTeam1Set" + (char)('1' + set));
       if (PointScores[set][0] != -1)
         text = string.Format("{0:D}/{1:D}({2:D})", GameScores[set][0], GameScores[set][1], PointScores[set][0]);
       else if (PointScores[set][1] != -1)
@@ -794,50 +794,50 @@ internal partial class CourtScene
       if (set != 0)
         scoreLine += " ";
       scoreLine += text;
-      GameUtil.Preferences.SetString(section, "PrScore", text);
+      Helpers.feb.SetString(section, "PrScore", text);
 
       seconds = RallyLog[set];
       if (CGameTe.ButtonBinding16.IsOn())
         seconds += ErrorCounts[set];
       // This formats as H:MM'SS, so for example 3725 seconds becomes "1:02'05".
       text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
-      GameUtil.Preferences.SetString(section, "PrTime", text);
-      GameUtil.Preferences.SetNumber(section, "PrTimeMin", seconds / 60);
+      Helpers.feb.SetString(section, "PrTime", text);
+      Helpers.feb.SetNumber(section, "PrTimeMin", seconds / 60);
 
       for (int team = 0; team < 2; team++)
       {
-        GameUtil.Preferences.SetNumber(section, "Score", GameScores[set][team]);
+        Helpers.feb.SetNumber(section, "Score", GameScores[set][team]);
         if (set == BallBoyCount && team == GiveUpTeam)
-          GameUtil.Preferences.SetString(section, "ScoreSmall", AssetLoader.GetText("EOM_Retired", true, false));
+          Helpers.feb.SetString(section, "ScoreSmall", MenuSystem.GetText("EOM_Retired", true, false));
         else if (PointScores[set][team] != -1)
-          GameUtil.Preferences.SetNumber(section, "ScoreSmall", PointScores[set][team]);
+          Helpers.feb.SetNumber(section, "ScoreSmall", PointScores[set][team]);
         else
-          GameUtil.Preferences.SetNumber(section, "ScoreSmall", -1d);
+          Helpers.feb.SetNumber(section, "ScoreSmall", -1d);
         // The section switches to team 2 after team 0, so the loop writes each team's own per-set
         // section.
         if (team == 0)
-          section = AssetLoader.ResolveSection("StatTeam2Set" + (char)('1' + set));
+          section = MenuSystem.ResolveSection("StatTeam2Set" + (char)('1' + set));
       }
     }
 
     for (int team = 0; team < 2; team++)
     {
-      string section = AssetLoader.ResolveSection("StatTeam" + (char)('1' + team));
+      string section = MenuSystem.ResolveSection("StatTeam" + (char)('1' + team));
       // The XOR picks the local player's ranking for the local side and the opponent's values for
       // the other side.
-      GameUtil.Preferences.SetNumber(section, "EloLevel", (team != 0) ^ GameMode.LocalOnFirstSide ? GameUtil.Preferences.GetInt("OnlineRanking", "Level", 0, true) : GameUtil.Preferences.GetInt("NW_Intern", "OtherLevel", 0, true));
-      GameUtil.Preferences.SetNumber(section, "Elo", (team != 0) ^ GameMode.LocalOnFirstSide ? GameUtil.Preferences.GetInt("OnlineRanking", "Elo", 0, true) : GameUtil.Preferences.GetInt("NW_Intern", "OtherELO", 0, true));
-      GameUtil.Preferences.SetNumber(section, "EloNbGame", (team != 0) ^ GameMode.LocalOnFirstSide ? GameUtil.Preferences.GetInt("OnlineRanking", "NbGame", 0, true) : GameUtil.Preferences.GetInt("NW_Intern", "OtherNbGameELO", 0, true));
-      GameUtil.Preferences.SetNumber(section, "NbSet", Ladder[team]);
+      Helpers.feb.SetNumber(section, "EloLevel", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "Level", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherLevel", 0, true));
+      Helpers.feb.SetNumber(section, "Elo", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "Elo", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherELO", 0, true));
+      Helpers.feb.SetNumber(section, "EloNbGame", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "NbGame", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherNbGameELO", 0, true));
+      Helpers.feb.SetNumber(section, "NbSet", Ladder[team]);
     }
 
-    GameUtil.Preferences.SetString("StatTeam1Set0", "PrScore", scoreLine);
+    Helpers.feb.SetString("StatTeam1Set0", "PrScore", scoreLine);
     seconds = RallyLog[5];
     if (CGameTe.ButtonBinding16.IsOn())
       seconds += ErrorCounts[5];
     text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
-    GameUtil.Preferences.SetString("StatTeam1Set0", "PrTime", text);
-    GameUtil.Preferences.SetNumber("StatTeam1Set0", "GiveUp", GiveUpTeam);
+    Helpers.feb.SetString("StatTeam1Set0", "PrTime", text);
+    Helpers.feb.SetNumber("StatTeam1Set0", "GiveUp", GiveUpTeam);
 
     int savedPlayers = 0;
     for (int i = 0; i < 4; i++)
@@ -847,11 +847,11 @@ internal partial class CourtScene
       // Players are saved to consecutive sections numbered by count, skipping empty slots, so
       // p1..pN can differ from the slot index.
       string section = "InGame_p" + (char)('1' + savedPlayers);
-      Players[i].SavePlayer(AssetLoader.ResolveSection(section), SaveScope.Match, true);
+      Players[i].SavePlayer(MenuSystem.ResolveSection(section), SaveScope.Match, true);
       savedPlayers++;
     }
-    GameUtil.Preferences.SetNumber("Intern", "NbStatPlayer", savedPlayers);
-    GameUtil.Preferences.SetString("Intern", "SectionMode", "InGame");
+    Helpers.feb.SetNumber("Intern", "NbStatPlayer", savedPlayers);
+    Helpers.feb.SetString("Intern", "SectionMode", "InGame");
 
     if (updateHistory)
     {
@@ -963,11 +963,11 @@ internal partial class CourtScene
           continue;
         TournamentEntry entry = CGame.Coaching.GetEntry(player.Style.TourNum);
         CoachRoster.CoachTournament tournament = CGame.Coaching.GetTournament(entry);
-        ArrayUtil.Copy<int>(tournament.Stats.StatTable, stats.StatTable, 0);
-        ArrayUtil.Copy<int>(tournament.Stats.Dist, stats.Dist, 0);
-        ArrayUtil.Copy<int>(tournament.Stats.Ace, stats.Ace, 0);
+        ArrayFactory.Copy<int>(tournament.Stats.StatTable, stats.StatTable, 0);
+        ArrayFactory.Copy<int>(tournament.Stats.Dist, stats.Dist, 0);
+        ArrayFactory.Copy<int>(tournament.Stats.Ace, stats.Ace, 0);
         section += (char)('1' + entry.Mode);
-        tournament.Stats.SaveStats(AssetLoader.ResolveSection(section), SaveScope.Total, true);
+        tournament.Stats.SaveStats(MenuSystem.ResolveSection(section), SaveScope.Total, true);
       }
       else
       {
@@ -977,16 +977,16 @@ internal partial class CourtScene
         Scalar mass = player.Mass;
         player.Drag = player.BaseDrag;
         player.Mass = player.BaseMass;
-        player.SavePlayer(AssetLoader.ResolveSection(section), SaveScope.Total, local);
+        player.SavePlayer(MenuSystem.ResolveSection(section), SaveScope.Total, local);
         player.Drag = drag;
         player.Mass = mass;
       }
     }
   }
 
-  internal static void WriteMatchLogHeader(BinaryStream stream, string path = "Ini/MatchLog-Header.html")
+  internal static void WriteMatchLogHeader(DataFile stream, string path = "Ini/MatchLog-Header.html")
   {
-    string header = BinaryStream.ReadAllText(path, false);
+    string header = DataFile.ReadAllText(path, false);
     if (header != null)
       stream.WriteString(header);
     else

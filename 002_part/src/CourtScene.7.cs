@@ -63,7 +63,7 @@ partial class CourtScene
 				// cwf swaps y and z, so the stored view offset and the world position use
 				// different axis orders. Every swap here is paired with a swap back, and removing
 				// one leaves a vector in the wrong space.
-				GameUtil.cwf<float>(ref target.y, ref target.z);
+				Helpers.cwf<float>(ref target.y, ref target.z);
 				direction = target - ballPos;
 				distance = direction.magnitude;
 				direction /= distance;
@@ -77,7 +77,7 @@ partial class CourtScene
 				target.x = Mathf.Clamp(target.x, -600f, 600f);
 				target.y = Mathf.Clamp(target.y, -1400f, 1400f);
 				target.z = Mathf.Max(100f, target.z);
-				GameUtil.cwf<float>(ref target.y, ref target.z);
+				Helpers.cwf<float>(ref target.y, ref target.z);
 				for (int j = 0; j < 3; j++)
 				{
 					// The second stored axis eases at half the rate of the others (0.025 against
@@ -85,7 +85,7 @@ partial class CourtScene
 					camera.ViewOffset[j] = Mathf.Lerp(camera.ViewOffset[j], target[j], (j == 1) ? 0.025f : 0.05f);
 				}
 				target = camera.ViewOffset;
-				GameUtil.cwf<float>(ref target.y, ref target.z);
+				Helpers.cwf<float>(ref target.y, ref target.z);
 				direction = target - ballPos;
 				direction.Normalize();
 				angles.y = -Mathf.Atan2(-direction.x, -direction.y);
@@ -214,7 +214,7 @@ partial class CourtScene
 				}
 			}
 			eye.x -= camera.shakeSpeed * (int)follow.Direction * 200f;
-			GameUtil.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.cwf<float>(ref eye.y, ref eye.z);
 			// eyeTarget keeps the full eye position. The beu branch then replaces z with the
 			// current offset, so that only the look direction uses the smoothed height.
 			Vector3 eyeTarget = eye;
@@ -222,9 +222,9 @@ partial class CourtScene
 			{
 				eye.z = camera.ViewOffset.z;
 			}
-			GameUtil.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.cwf<float>(ref eye.y, ref eye.z);
 			eye = lookAt - eye;
-			GameUtil.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.cwf<float>(ref eye.y, ref eye.z);
 			eye.Normalize();
 			float blend = (mode == CameraMode.beu) ? 0.15f : 0.4f;
 			if ((int)this.Ball.BounceState >= 2 || this.Ball.m_Hidden)
@@ -455,7 +455,7 @@ partial class CourtScene
 					{
 						world.y = Mathf.Max(world.y, player.PosY.ToFloat());
 					}
-					GameUtil.cwf<float>(ref world.y, ref world.z);
+					Helpers.cwf<float>(ref world.y, ref world.z);
 					local = view.MultiplyPoint3x4(world);
 					dir.x = local.x;
 					dir.y = 0f;
@@ -515,7 +515,7 @@ partial class CourtScene
 						world.x = Mathf.Clamp(world.x, -800f, 800f);
 						world.y = Mathf.Clamp(world.y, -1800f, 1800f);
 						world.z = Mathf.Max(0f, world.z);
-						GameUtil.cwf<float>(ref world.y, ref world.z);
+						Helpers.cwf<float>(ref world.y, ref world.z);
 						local = view.MultiplyPoint3x4(world);
 						dir.x = 0f;
 						dir.y = local.y;

@@ -184,23 +184,23 @@ internal partial class CourtScene
 
     internal string[] PlayerTags = new string[2];
 
-    internal ColorScheme Config;
+    internal IniFile Config;
 
-    internal ColorScheme.ConfigSection CameraData;
+    internal IniFile.IniSection CameraData;
 
     internal string CourtId;
 
-    internal ColorParser HudScreen;
+    internal Menu HudScreen;
 
-    internal ColorParser HudAboveScreen;
+    internal Menu HudAboveScreen;
 
-    internal ColorParser CustomHudScreen;
+    internal Menu CustomHudScreen;
 
-    internal ColorParser AnnounceScreen;
+    internal Menu AnnounceScreen;
 
-    internal CGameSys.CountryCode FxNumHandle;
+    internal CGameSys.SettingHandle FxNumHandle;
 
-    internal CGameSys.CountryCode EndTimer;
+    internal CGameSys.SettingHandle EndTimer;
 
     internal Texture2D CourtTexture;
 
@@ -244,9 +244,9 @@ internal partial class CourtScene
 
     internal int[] ActionArgs = new int[7];
 
-    internal int[][] GameScores = ArrayUtil.Create2<int>(5, 2);
+    internal int[][] GameScores = ArrayFactory.Create2<int>(5, 2);
 
-    internal int[][] PointScores = ArrayUtil.Create2<int>(5, 2);
+    internal int[][] PointScores = ArrayFactory.Create2<int>(5, 2);
 
     internal int[] GameScores2 = new int[2];
 
@@ -282,9 +282,9 @@ internal partial class CourtScene
 
     internal PlayerStats[][] CourtSlotTable = ArrayFactory.CreateStats(8, 2);
 
-    internal PlayerStats[] AverageStats = ArrayUtil.Create<PlayerStats>(2);
+    internal PlayerStats[] AverageStats = ArrayFactory.Create<PlayerStats>(2);
 
-    internal PlayerStats[] BaselineStats = ArrayUtil.Create<PlayerStats>(2);
+    internal PlayerStats[] BaselineStats = ArrayFactory.Create<PlayerStats>(2);
 
     internal float CameraAngle;
 
@@ -374,11 +374,11 @@ internal partial class CourtScene
 
     internal BallController Ball = new BallController();
 
-    internal AiController[] Players = ArrayUtil.Create<AiController>(4);
+    internal AiController[] Players = ArrayFactory.Create<AiController>(4);
 
     internal FloatRect TextureSettings = new FloatRect();
 
-    internal MotionState[] Animators = ArrayUtil.Create<MotionState>(18);
+    internal MotionState[] Animators = ArrayFactory.Create<MotionState>(18);
 
     internal Polarity Camera = new Polarity();
 
@@ -392,7 +392,7 @@ internal partial class CourtScene
 
     internal float ViewBorder;
 
-    internal Matrix4x4[] ViewMatrices = ArrayUtil.Create<Matrix4x4>(2);
+    internal Matrix4x4[] ViewMatrices = ArrayFactory.Create<Matrix4x4>(2);
 
     internal GameObject CourtObject;
 
@@ -426,11 +426,11 @@ internal partial class CourtScene
 
     internal ArmAnimator[] CrowdAnimatorRigs = new ArmAnimator[8];
 
-    internal SceneObject[][][] CrowdMeshes = ArrayUtil.Create3<SceneObject>(2, 2, 8);
+    internal SceneObject[][][] CrowdMeshes = ArrayFactory.Create3<SceneObject>(2, 2, 8);
 
     internal Placement[] Placements;
 
-    internal AnimationInfo[] CrowdPlacements = ArrayUtil.Create<AnimationInfo>(13);
+    internal AnimationInfo[] CrowdPlacements = ArrayFactory.Create<AnimationInfo>(13);
 
     internal Stadium BallController = new Stadium();
 
@@ -544,7 +544,7 @@ internal partial class CourtScene
         if (full)
         {
             Config = null;
-            GameUtil.DestroyTexture(ref CourtTexture, IsTextureOwned);
+            Helpers.DestroyTexture(ref CourtTexture, IsTextureOwned);
             BallController.ClearState();
             // Crowd meshes are a 2 x 2 x 8 grid (variant, sex, slot). A slot may be empty, so each
             // one is null-checked before release.
@@ -577,9 +577,9 @@ internal partial class CourtScene
             // The two court line objects are destroyed only together with CourtObject.
             if (CourtObject != null)
             {
-                GameUtil.DestroyObject(ref CourtObject);
-                GameUtil.DestroyObject(ref CourtLineObjects[0]);
-                GameUtil.DestroyObject(ref CourtLineObjects[1]);
+                Helpers.DestroyObject(ref CourtObject);
+                Helpers.DestroyObject(ref CourtLineObjects[0]);
+                Helpers.DestroyObject(ref CourtLineObjects[1]);
             }
             // BallTraceObject stands as the marker that the whole group of props below was
             // created. The group is released as one block without per-object null checks, so these
@@ -610,8 +610,8 @@ internal partial class CourtScene
                     PlayerStands[m].Release();
                     LineJudgeChairs[m].Release();
                 }
-                ArrayUtil.ReleaseAll(LineJudgeAnimators);
-                ArrayUtil.ReleaseAll(CrowdAnimatorRigs);
+                ArrayFactory.ReleaseAll(LineJudgeAnimators);
+                ArrayFactory.ReleaseAll(CrowdAnimatorRigs);
             }
         }
         // Players are cleared on both partial and full clears, and always after the scene objects
@@ -661,7 +661,7 @@ internal partial class CourtScene
         bool splitScreen = splitSetting == 2 || (splitSetting == 1 && humanSides == 3 && (GameMode.Phase != GameMode.MatchPhase.Career || IsFlagSet()));
         // ScreenScale is 4:3 over the display ratio. For example, a 16:9 display gives 1.333 /
         // 1.778 = 0.75.
-        ScreenScale = 4f / 3f / GuiHelper.m_Ratio;
+        ScreenScale = 4f / 3f / CustomGui.m_Ratio;
         // Court width in the 640-unit reference space, taken from the stadium scale at a 4:3 base.
         float courtWidth = 640f * BallController.GetScale() / 1.3333334f;
         if (splitScreen)
@@ -698,24 +698,24 @@ internal partial class CourtScene
         // These values are published through preferences under "Intern" for other readers.
         // WideBorderNeg is never positive. Left and right are the view edges in 640-unit space,
         // for example -106.7 and 746.7.
-        GameUtil.Preferences.SetDouble("Intern", "WideBorder", ViewBorder);
-        GameUtil.Preferences.SetDouble("Intern", "WideBorderNeg", Mathf.Min(0f, ViewBorder));
-        GameUtil.Preferences.SetDouble("Intern", "WideBorderLeft", 0f - ViewBorder);
-        GameUtil.Preferences.SetDouble("Intern", "WideBorderRight", 640f + ViewBorder);
+        Helpers.feb.SetDouble("Intern", "WideBorder", ViewBorder);
+        Helpers.feb.SetDouble("Intern", "WideBorderNeg", Mathf.Min(0f, ViewBorder));
+        Helpers.feb.SetDouble("Intern", "WideBorderLeft", 0f - ViewBorder);
+        Helpers.feb.SetDouble("Intern", "WideBorderRight", 640f + ViewBorder);
         if (splitScreen)
         {
             CurrentViewMode = ViewMode.Split;
             CGameTe.CourtCameras[1].SetVisible(true);
             // The fixed split-screen camera values replace HudLayer only in Full3D or with a
             // custom camera. Otherwise HudLayer keeps its earlier values.
-            if (BallController.Kind == ViewKind.Full3D || GameUtil.Preferences.GetBool("Camera", "Custom"))
+            if (BallController.Kind == ViewKind.Full3D || Helpers.feb.GetBool("Camera", "Custom"))
             {
                 HudLayer.Angle = 0.1492f;
                 HudLayer.Height = 459f;
                 HudLayer.Dist = 3293f;
                 HudLayer.Focal = 1.4859f;
             }
-            bool swap = GameUtil.Preferences.GetBool("Game", "SplitScreenSwap");
+            bool swap = Helpers.feb.GetBool("Game", "SplitScreenSwap");
             for (int j = 0; j < 2; j++)
             {
                 CameraController cam = CGameTe.CourtCameras[j];
@@ -738,7 +738,7 @@ internal partial class CourtScene
                 }
                 // Split views use a fifth of the main camera's shake.
                 CGameTe.UpdateCamera(cam, CGameTe.ActiveCamera.shakeAmount * 0.2f, CGameTe.ActiveCamera.fovSmoothing);
-                cam.followMode = (DefaultMode)GameUtil.Preferences.GetInt("Camera", "FollowMode", 0);
+                cam.followMode = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
                 cam.ApplyViewport(BallController);
             }
             // Reflections follow view 0 only.
@@ -772,7 +772,7 @@ internal partial class CourtScene
             HudLayer.Height = mainCam.ViewOffset.y;
             HudLayer.Dist = Mathf.Abs(mainCam.ViewOffset.z);
             HudLayer.Angle = 0f - mainCam.baseOffset;
-            mainCam.followMode = (DefaultMode)GameUtil.Preferences.GetInt("Camera", "FollowMode", 0);
+            mainCam.followMode = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
             mainCam.ApplyViewport(BallController);
             BallController.UpdateReflectionCameras(mainCam);
             if (mainCam.usesCustomProjection)
@@ -789,7 +789,7 @@ internal partial class CourtScene
     /// </summary>
     internal static string GetCourtPath(int index)
     {
-        int baseCourts = GameUtil.Preferences.GetInt("Intern", "AutoNbBaseCourt", 8);
+        int baseCourts = Helpers.feb.GetInt("Intern", "AutoNbBaseCourt", 8);
         if (index > baseCourts)
         {
             index -= baseCourts;
@@ -805,7 +805,7 @@ internal partial class CourtScene
     /// </summary>
     internal void LoadCourt()
     {
-        float attrition = GameUtil.Preferences.GetFloat(LevelName, "Attrition", 0f);
+        float attrition = Helpers.feb.GetFloat(LevelName, "Attrition", 0f);
         string texturePath = GetCourtPath(CourtIndex) + "Court";
         if (BallController.Kind == ViewKind.Full3D)
         {
@@ -821,13 +821,13 @@ internal partial class CourtScene
         if (CourtTexture == null || texturePath != CurrentTextureKey || (attrition != 0f && !Mathf.Approximately(attrition, AttritionAmount)))
         {
             usedPath = texturePath + "_used";
-            usedTexture = BinaryStream.LoadTexture(usedPath, ref usedOwned, false, fullyUsed, fullyUsed, false);
+            usedTexture = DataFile.LoadTexture(usedPath, ref usedOwned, false, fullyUsed, fullyUsed, false);
         }
         // A change in wear forces a rebuild only if there is a worn texture or the current one was
         // worn. This avoids reloading an unworn court for nothing.
         if (CourtTexture == null || texturePath != CurrentTextureKey || (!Mathf.Approximately(attrition, AttritionAmount) && (usedTexture != null || AttritionAmount != 0f)))
         {
-            GameUtil.DestroyTexture(ref CourtTexture, IsTextureOwned);
+            Helpers.DestroyTexture(ref CourtTexture, IsTextureOwned);
             CurrentTextureKey = texturePath;
             if (attrition != 0f && usedTexture != null)
             {
@@ -841,7 +841,7 @@ internal partial class CourtScene
                 else
                 {
                     // The base texture is loaded readable here so its pixels can be blended.
-                    CourtTexture = BinaryStream.LoadTexture(texturePath, ref IsTextureOwned, true, false, false, false);
+                    CourtTexture = DataFile.LoadTexture(texturePath, ref IsTextureOwned, true, false, false, false);
                     // A blend needs matching sizes. On a mismatch the unblended base texture
                     // stays, and AttritionAmount still records the requested value.
                     if (usedTexture.width == CourtTexture.width && usedTexture.height == CourtTexture.height)
@@ -857,8 +857,8 @@ internal partial class CourtScene
                         }
                         int width = usedTexture.width;
                         int height = usedTexture.height;
-                        GameUtil.DestroyTexture(ref CourtTexture, IsTextureOwned);
-                        GameUtil.DestroyTexture(ref usedTexture, usedOwned);
+                        Helpers.DestroyTexture(ref CourtTexture, IsTextureOwned);
+                        Helpers.DestroyTexture(ref usedTexture, usedOwned);
                         // A fresh RGB24 texture holds the result, so alpha is dropped. It is
                         // compressed and made non-readable to save memory. The engine owns it, so
                         // IsTextureOwned is false.
@@ -892,18 +892,18 @@ internal partial class CourtScene
             // Fallback when no branch above produced a texture.
             if (CourtTexture == null)
             {
-                CourtTexture = BinaryStream.LoadTexture(texturePath, ref IsTextureOwned, true, true, true, false);
+                CourtTexture = DataFile.LoadTexture(texturePath, ref IsTextureOwned, true, true, true, false);
             }
         }
         // Config must already be loaded. HUD positions are copied into "Intern" preferences with
         // defaults when the keys are missing.
         CameraData = Config.GetSection("Camera");
-        GameUtil.Preferences.SetDouble("Intern", "InfoX", Config.GetDouble("HUD", "InfoX", 320.0));
-        GameUtil.Preferences.SetDouble("Intern", "InfoY", Config.GetDouble("HUD", "InfoY", 0.5));
-        GameUtil.Preferences.SetDouble("Intern", "ServeX", Config.GetDouble("HUD", "ServeX", 90.5));
-        GameUtil.Preferences.SetDouble("Intern", "ServeY", Config.GetDouble("HUD", "ServeY", 15.0));
-        GameUtil.Preferences.SetDouble("Intern", "TimeX", Config.GetDouble("HUD", "TimeX", 537.0));
-        GameUtil.Preferences.SetDouble("Intern", "TimeY", Config.GetDouble("HUD", "TimeY", 59.0));
+        Helpers.feb.SetDouble("Intern", "InfoX", Config.GetDouble("HUD", "InfoX", 320.0));
+        Helpers.feb.SetDouble("Intern", "InfoY", Config.GetDouble("HUD", "InfoY", 0.5));
+        Helpers.feb.SetDouble("Intern", "ServeX", Config.GetDouble("HUD", "ServeX", 90.5));
+        Helpers.feb.SetDouble("Intern", "ServeY", Config.GetDouble("HUD", "ServeY", 15.0));
+        Helpers.feb.SetDouble("Intern", "TimeX", Config.GetDouble("HUD", "TimeX", 537.0));
+        Helpers.feb.SetDouble("Intern", "TimeY", Config.GetDouble("HUD", "TimeY", 59.0));
         SetupCourt();
     }
 
@@ -912,10 +912,10 @@ internal partial class CourtScene
     /// </summary>
     internal static string GetTexturePath(string section, string key)
     {
-        string path = GameUtil.Preferences.GetString(section, key);
+        string path = Helpers.feb.GetString(section, key);
         if (path == null)
         {
-            return GameUtil.Preferences.GetString("Path", "MeshText", "Textures");
+            return Helpers.feb.GetString("Path", "MeshText", "Textures");
         }
         return "Textures/" + path;
     }
@@ -1025,7 +1025,7 @@ internal partial class CourtScene
                 manRotation.y -= 90f;
                 manAnchor.localPosition = SceneObject.ToScenePosition(manPosition);
                 manAnchor.localRotation = Quaternion.Euler(manRotation);
-                GameUtil.SetLayer(manAnchor, BallController.UsesIndoorLighting() ? LayerMask.NameToLayer("InDark") : 0);
+                Helpers.SetLayer(manAnchor, BallController.UsesIndoorLighting() ? LayerMask.NameToLayer("InDark") : 0);
             }
             if (Umpire == null)
             {
@@ -1049,7 +1049,7 @@ internal partial class CourtScene
                     LineJudgeAnimators[m] = new AnimatorPlayer(LineJudges[m].Root);
                 }
                 Transform judgeAnchor = LineJudges[m].Anchor;
-                bool wide = Flags2[GameUtil.ToIndex(m >= 5)];
+                bool wide = Flags2[Helpers.cwi(m >= 5)];
                 JudgePost post = (JudgePost)(m % 5);
                 Vector3 rotation = Vector3.zero;
                 if ((int)post < 3)
@@ -1106,7 +1106,7 @@ internal partial class CourtScene
                         {
                             prefabName += "Static";
                         }
-                        GameObject prefab = CGameSys.LoadPrefab(prefabName);
+                        GameObject prefab = CGameSys.LoadModel(prefabName);
                         for (int slot = 0; slot < 8; slot++)
                         {
                             string name = "Crowd";
@@ -1141,7 +1141,7 @@ internal partial class CourtScene
                 Object.DontDestroyOnLoad(BallController.Probe);
                 for (int sex = 0; sex < 2; sex++)
                 {
-                    GameObject animPrefab = CGameSys.LoadPrefab((sex != 0) ? "CrowdFemaleAnim" : "CrowdMaleAnim");
+                    GameObject animPrefab = CGameSys.LoadModel((sex != 0) ? "CrowdFemaleAnim" : "CrowdMaleAnim");
                     for (int rig = 0; rig < 4; rig++)
                     {
                         string animName = ((sex != 0) ? "CrowdAnimF_" : "CrowdAnimM_") + (rig + 1);
@@ -1162,7 +1162,7 @@ internal partial class CourtScene
         }
         else
         {
-            BallController.ResolveIndex(GameUtil.Preferences.GetInt(LevelName, "Stadium", -1));
+            BallController.ResolveIndex(Helpers.feb.GetInt(LevelName, "Stadium", -1));
         }
         // Animation binding runs after the judges and crowd rigs exist, because it reads their
         // first animators.
@@ -1192,7 +1192,7 @@ internal partial class CourtScene
         }
         if (NetPost == null)
         {
-            NetPost = new SceneObject(GameUtil.Preferences.GetString(BallController.SceneName, "Net", "Net"));
+            NetPost = new SceneObject(Helpers.feb.GetString(BallController.SceneName, "Net", "Net"));
         }
         // With Flags set, the net is stretched in width by the ratio of the right and left board
         // widths, each plus 10.

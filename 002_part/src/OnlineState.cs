@@ -221,14 +221,14 @@ internal partial class OnlineState : GameMode
 	internal static int GetSkillLevel(int elo, int gameCount)
 	{
 		int result;
-		if (gameCount < GameUtil.Preferences.dgi("Network", "NbNewPlayerGame", 10, true))
+		if (gameCount < Helpers.feb.dgi("Network", "NbNewPlayerGame", 10, true))
 		{
 			result = 5;
 		}
 		else
 		{
 			int level = 0;
-			while (level < OnlineState.LevelKeys.Length && elo < GameUtil.Preferences.dgi("NW_Intern", OnlineState.LevelKeys[level], OnlineState.LevelThresholds[level], true))
+			while (level < OnlineState.LevelKeys.Length && elo < Helpers.feb.dgi("NW_Intern", OnlineState.LevelKeys[level], OnlineState.LevelThresholds[level], true))
 			{
 				level++;
 			}
@@ -266,7 +266,7 @@ internal partial class OnlineState : GameMode
 
 	internal static void SaveOtherPeerState(GameMode.PeerStatus state)
 	{
-		GameUtil.Preferences.dgp("NW_Intern", "OtherPeerState", (double)state);
+		Helpers.feb.dgp("NW_Intern", "OtherPeerState", (double)state);
 	}
 
 	internal static void SetRunning(bool running = true)

@@ -24,7 +24,7 @@ partial class SceneObject
 
 	internal virtual void Release()
 	{
-		GameUtil.cwp(ref this.Root);
+		Helpers.DestroyObject(ref this.Root);
 		this.Anchor = null;
 		this.Material = null;
 	}
@@ -38,7 +38,7 @@ partial class SceneObject
 			{
 				this.Release();
 			}
-			this.Root = CGameSys.cba(a, CGameSys.SpawnMode.c);
+			this.Root = CGameSys.InstantiateModel(a, CGameSys.ModelLocation.Default);
 			this.Root.name = a;
 			this.Anchor = this.Root.transform;
 			if (b != SceneObject.MaterialMode.hs)

@@ -64,7 +64,7 @@ internal partial class Stadium
 	internal void Initialize(bool instant=false)
 	{
 		if (Seed == 0)
-			Seed = (uint)GameUtil.cwe ();
+			Seed = (uint)Helpers.cwe ();
 
 		if (Desc != null)
 			Desc.RebuildCrowd (instant);
@@ -80,10 +80,10 @@ internal partial class Stadium
 			Shown = c;
 			
 			if (c)
-				GameUtil.cvs (ZoneToggleRoutine (immediate, true));
+				Helpers.cvs (ZoneToggleRoutine (immediate, true));
 			else
 			{
-				GameUtil.cvs (ZoneToggleRoutine (immediate, false));
+				Helpers.cvs (ZoneToggleRoutine (immediate, false));
 				Ready = false;
 			}
 			
@@ -112,17 +112,17 @@ internal partial class Stadium
 					{
 					default:
 					case 0:
-						xOK = GameUtil.cxs (n, CTe.gjf[2], 0);
+						xOK = Helpers.cxs (n, CTe.gjf[2], 0);
 						break;
 					case 1:
-						xOK = GameUtil.cxs (n, CTe.gjf[1], 0);
+						xOK = Helpers.cxs (n, CTe.gjf[1], 0);
 						break;
 					case 2:
-						xOK = GameUtil.cxs (n, CTe.gjf[3], 0) || GameUtil.cxs (n, CTe.gjf[4], 0);
+						xOK = Helpers.cxs (n, CTe.gjf[3], 0) || Helpers.cxs (n, CTe.gjf[4], 0);
 						break;
 					}
 
-					if (xOK && (GameUtil.cwz(n,5)=='3') ^ (x==0))
+					if (xOK && (Helpers.cwz(n,5)=='3') ^ (x==0))
 					{
 						SeatZones[y].SetRenderersEnabled(!enable);
 						
@@ -181,7 +181,7 @@ internal partial class Stadium
 				MeshRenderer mr = g.GetComponent<MeshRenderer>();
 				
 				if (mr != null)
-					mr.material.SetTexture(ShaderIds.hyd, Texture2D.whiteTexture);
+					mr.material.SetTexture(Drawable.hyd, Texture2D.whiteTexture);
 			}
 		}
 
@@ -190,12 +190,12 @@ internal partial class Stadium
 			for(int v=0 ; v<2 ; v++)
 			{
 				Material ms = Backgrounds[v].GetComponent<MeshRenderer>().sharedMaterial;
-				ms.SetTexture(ShaderIds.hyd, null);
+				ms.SetTexture(Drawable.hyd, null);
 			}
 		}
 
 		var wo = Probe;
-		GameUtil.cwp (ref wo);
+		Helpers.DestroyObject (ref wo);
 		Probe = wo;
 	}
 
@@ -208,9 +208,9 @@ internal partial class Stadium
 			return false;
 		
 		LoadedIndex = index;
-		MeshName = GameUtil.Preferences.dgg (SceneName, "Mesh", "Stadium01");
-		LightIntensity = GameUtil.Preferences.dgl (SceneName, "Light", 1f);
-		ForceSunFlag = GameUtil.Preferences.dgh ("Camera", "ForceSunInBack", false);
+		MeshName = Helpers.feb.dgg (SceneName, "Mesh", "Stadium01");
+		LightIntensity = Helpers.feb.dgl (SceneName, "Light", 1f);
+		ForceSunFlag = Helpers.feb.dgh ("Camera", "ForceSunInBack", false);
 		Desc = null;
 		return true;
 	}
@@ -238,7 +238,7 @@ internal partial class Stadium
 
 			if (GroundRenderer != null)
 			{
-				GroundRenderer.material.SetTexture (ShaderIds.hyd, texture);
+				GroundRenderer.material.SetTexture (Drawable.hyd, texture);
 				GroundRenderer.material.color = new Color (0.95f, 0.95f, 0.95f);
 				GroundRenderer.material.SetFloat("_Glossiness", glossiness);
 			}
@@ -250,7 +250,7 @@ internal partial class Stadium
 		}
 		else	// 2D Environment
 		{
-			Indoor = GameUtil.Preferences.dgh (SceneName, "Indoor", false);
+			Indoor = Helpers.feb.dgh (SceneName, "Indoor", false);
 
 			// Stadium2d root
 			if (Root2d == null)
@@ -259,7 +259,7 @@ internal partial class Stadium
 				Object.DontDestroyOnLoad (Root2d);
 
 				// Background planes
-				GameObject g = CGameSys.caz ("Background2d", CGameSys.SpawnMode.ama);
+				GameObject g = CGameSys.LoadModel ("Background2d", (CGameSys.ModelLocation)2);
 
 				for(int v=0 ; v<2 ; v++)
 				{
@@ -268,7 +268,7 @@ internal partial class Stadium
 				}
 
 				// Ground plane
-				Ground2d = Object.Instantiate (CGameSys.caz ("Ground2d", CGameSys.SpawnMode.ama)).transform;
+				Ground2d = Object.Instantiate (CGameSys.LoadModel ("Ground2d", (CGameSys.ModelLocation)2)).transform;
 				Ground2d.SetParent (Root2d, false);
 			}
 
@@ -280,7 +280,7 @@ internal partial class Stadium
 				if (SunLight != null)
 					Object.Destroy (SunLight.gameObject);
 
-				Transform t = Object.Instantiate (CGameSys.caz (xLightPrefab, CGameSys.SpawnMode.ama), Root2d).transform;
+				Transform t = Object.Instantiate (CGameSys.LoadModel (xLightPrefab, (CGameSys.ModelLocation)2), Root2d).transform;
 				SunLight = t.GetComponent<Light>();
 			}
 			
@@ -304,7 +304,7 @@ internal partial class Stadium
 
 			if (Boards == null && xBoardsPrefab.Length > 0)
 			{
-				GameObject xBoardsObj = CGameSys.caz (xBoardsPrefab, CGameSys.SpawnMode.ama);
+				GameObject xBoardsObj = CGameSys.LoadModel (xBoardsPrefab, (CGameSys.ModelLocation)2);
 
 				if (xBoardsObj != null)
 				{
@@ -329,7 +329,7 @@ internal partial class Stadium
 
 			// Shadow
 			MeshRenderer mr = Ground2d.GetComponent<MeshRenderer>();
-			Color c = ColorParser.diz(Ame.Config.dgg("Data", "ShadowColor", "0x90000000"));
+			Color c = Menu.diz(Ame.Config.dgg("Data", "ShadowColor", "0x90000000"));
 			mr.sharedMaterial.color = c;
 		}
 
@@ -463,13 +463,13 @@ internal partial class Stadium
 					else
 					if (LoadedIndex >= 0)
 					{
-						bool c = AssetLoader.hiu;
-						AssetLoader.hiu = false;
+						bool c = MenuSystem.hiu;
+						MenuSystem.hiu = false;
 						SceneManager.LoadScene (MeshName);
 
 						yield return null;
 
-						AssetLoader.hiu = c;
+						MenuSystem.hiu = c;
 					}
 				}
 			}
@@ -478,7 +478,7 @@ internal partial class Stadium
 		{
 			// Aspect ratio
 			string xRatio = Am.Config.dgg ("Camera", "AspectRatio", "1.7777");
-			string[] xParts = GameUtil.cxh (xRatio, ':');
+			string[] xParts = Helpers.cxh (xRatio, ':');
 			AspectRatio = (xParts.Length == 2) ? MathUtil.ckw (xParts[0]) / MathUtil.ckw (xParts[1]) : MathUtil.ckw (xParts[0]);
 
 			if (AspectRatio == 0f || float.IsNaN (AspectRatio))
@@ -587,7 +587,7 @@ internal partial class Stadium
 		{
 			Root = Pivot = null;
 			Renderer = null;
-			ArrayUtil.bxh (Props);
+			ArrayFactory.bxh (Props);
 		}
 
 		internal void SetRendererEnabled(bool enabled)

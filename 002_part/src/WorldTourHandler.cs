@@ -639,7 +639,7 @@ internal partial class WorldTourHandler : AssetLoader {
             player.LoadEdited(playerName, sex == Draw2.PlayerSex.Female ? Player.PlayerFlag.Female : Player.PlayerFlag.Male, false);
             player.LoadProfile(playerName, true);
             // The entrant's human flag is stored under the player's name in the preferences.
-            GameUtil.Preferences.SetBool(playerName, "Human", playerEntry.Human);
+            Helpers.feb.SetBool(playerName, "Human", playerEntry.Human);
             break;
         case WorldTourAction.GetNbPlayerFromCountry:
             int countryId = CGame.Data.FindCountry(command.Args.GetString(0), Draw2.SortOrder.ByCode);
@@ -769,9 +769,9 @@ internal partial class WorldTourHandler : AssetLoader {
             int firstSlot = CGame.Data.FindWeekTournament(slotTour, ref slotWeek, slotIndex, true, slotType, slotLimit, slotFilter);
             // A first slot of 0 marks the first tournament of the week. The value is also used as
             // the index into SelectedIds2.
-            GameUtil.Preferences.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
+            Helpers.feb.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
             // Assign the week as well.
-            GameUtil.Preferences.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
+            Helpers.feb.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
             CGame.Data.StoreWeekInfo(CGame.Data.SelectedIds2[firstSlot], slotTour, slotSection, byCountry);
             break;
         case WorldTourAction.GetDoublePartner:
@@ -823,7 +823,7 @@ internal partial class WorldTourHandler : AssetLoader {
             deletePath = BinaryStream.ChangeExtension(deletePath, ".ini");
             BinaryStream.Delete(deletePath);
             // After a delete, the space flag in the preferences is set to 1.
-            GameUtil.Preferences.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
+            Helpers.feb.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
             break;
         case WorldTourAction.GetSkillName:
             // The skill index is clamped to 0 through 51.
@@ -910,8 +910,8 @@ internal partial class WorldTourHandler : AssetLoader {
                 CoachRoster.CoachTournament coachSlot = CGame.Data.GetCoachSlot(bonusEntry);
                 // Coefficient = round(momentum + talent[13] * 0.3). Example: a momentum of 10 with
                 // a talent of 20 gives 16.
-                GameUtil.Preferences.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
-                GameUtil.Preferences.SetString("WT_Intern", "NbCounterAgingYear", coachSlot.Pressure.ToString("0.#"));
+                Helpers.feb.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
+                Helpers.feb.SetString("WT_Intern", "NbCounterAgingYear", coachSlot.Pressure.ToString("0.#"));
             }
             break;
         case WorldTourAction.GetVolleyStyleTrainingBonus:
@@ -1095,8 +1095,8 @@ internal partial class WorldTourHandler : AssetLoader {
             int tourIndex = Mathf.Clamp(command.Args.GetInt(0), 0, 1);
             if (CGame.Data.TourPlayers[tourIndex] == null) {
                 CGame.Data.ResetTours();
-                CGame.Data.LoadIni(GameUtil.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
-                CGame.Data.ApplyTour(!GameUtil.IsWomensTour(tourIndex), false, true);
+                CGame.Data.LoadIni(Helpers.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
+                CGame.Data.ApplyTour(!Helpers.IsWomensTour(tourIndex), false, true);
             }
             command.Args.SetNumber((double)CGame.Data.FirstYears[tourIndex], -1);
             break;
@@ -1113,7 +1113,7 @@ internal partial class WorldTourHandler : AssetLoader {
             }
             break;
         case WorldTourAction.GetTrainingScheduleInfo:
-            ColorScheme.ConfigSection infoSection = GameUtil.Preferences.GetSection(command.Args.GetString(0), true, true);
+            ColorScheme.ConfigSection infoSection = Helpers.feb.GetSection(command.Args.GetString(0), true, true);
             // The index is capped at 19. Negative values select the schedule being edited instead
             // of a stored one.
             int infoIndex = Mathf.Min(19, command.Args.GetInt(1));
@@ -1121,11 +1121,11 @@ internal partial class WorldTourHandler : AssetLoader {
             int totalXp;
             Draw2 infoData = CGame.Data;
             TrainingSchedule infoSchedule = infoIndex < 0 ? infoData.EditedSchedule : infoData.Coaches[0].Staff[infoIndex];
-            infoSection.SetString("Name", infoSchedule.Label, GameUtil.Preferences);
-            infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, GameUtil.Preferences);
-            infoSection.SetString("HelpText", infoSchedule.BuildSummary(out totalHour, out totalXp), GameUtil.Preferences);
-            infoSection.SetNumber("TotalHour", (double)totalHour, GameUtil.Preferences);
-            infoSection.SetNumber("TotalXP", (double)totalXp, GameUtil.Preferences);
+            infoSection.SetString("Name", infoSchedule.Label, Helpers.feb);
+            infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, Helpers.feb);
+            infoSection.SetString("HelpText", infoSchedule.BuildSummary(out totalHour, out totalXp), Helpers.feb);
+            infoSection.SetNumber("TotalHour", (double)totalHour, Helpers.feb);
+            infoSection.SetNumber("TotalXP", (double)totalXp, Helpers.feb);
             break;
         case WorldTourAction.StopScheduleRecording:
             Draw2 stopData = CGame.Data;

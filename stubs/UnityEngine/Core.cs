@@ -68,6 +68,8 @@ namespace UnityEngine
         public static string productName { get; set; } = "Game";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
+        /// <summary>The log file's path when EngineHost.Log writes to a file, else empty (as Unity when not logging to a file).</summary>
+        public static string consoleLogPath => EngineHost.Log is StreamWriter w && w.BaseStream is FileStream f ? f.Name : string.Empty;
 
         /// <summary>The system language from the current culture (English when unknown).</summary>
         public static SystemLanguage systemLanguage
@@ -201,6 +203,7 @@ namespace UnityEngine
         /// <summary>The desktop's resolution (the largest in the list).</summary>
         public static Resolution currentResolution => s_Resolutions[s_Resolutions.Length - 1];
         public static void SetResolution(int w, int h, bool full) { s_Width = w; s_Height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
     }
 
     public static class QualitySettings

@@ -129,7 +129,14 @@ namespace UnityEngine
                 string file = FindFile(path, s_AudioExt);
                 return AudioClip.FromFile(name, file != null && IsExt(file, s_AudioExt) ? file : null);
             }
-            if (type == typeof(GameObject)) return new GameObject(name, false);
+            if (type == typeof(GameObject))
+            {
+                // A prefab named after an engine component (e.g. "AudioSource") is that component's prefab.
+                GameObject prefab = new GameObject(name, false);
+                Type single = typeof(Component).Assembly.GetType("UnityEngine." + name);
+                if (single != null && typeof(Component).IsAssignableFrom(single) && !single.IsAbstract && single != typeof(Transform)) prefab.AddComponent(single);
+                return prefab;
+            }
             if (typeof(Component).IsAssignableFrom(type))
             {
                 GameObject prefab = new GameObject(name, false);

@@ -1,4 +1,4 @@
 // The 72 hotkey slots of section [Keys0], named by InputBuffer.gog (defaults in InputBuffer.goh).
-public enum KeyCodeSlot {
+public enum hq {
     glc = 2     // "Menu": opens the menu, cancels an edit or a key capture
 }

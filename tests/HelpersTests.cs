@@ -1,0 +1,115 @@
+namespace Game.Tests
+{
+	using Xunit;
+
+	public class HelpersTextTests
+	{
+		[Fact]
+		public void TokensStopAtTheLineEndAndDropQuotes()
+		{
+			string s = "Item \"Start Game\"  42\nnext line";
+			int pos = 0;
+			Assert.Equal("Item", Helpers.cxf(s, ref pos));
+			Assert.Equal("Start Game", Helpers.cxf(s, ref pos));
+			Assert.Equal("42", Helpers.cxf(s, ref pos, true, false));
+			Assert.Equal("", Helpers.cxf(s, ref pos));
+			Assert.Equal(s.IndexOf('\n'), pos);
+			pos = 0;
+			Assert.Equal("item", Helpers.cxe(s, ref pos));
+			pos = 4;
+			Assert.Equal("", Helpers.cxf(s, ref pos, false));
+			pos = -1;
+			Assert.Equal("", Helpers.cxf(s, ref pos));
+		}
+
+		[Fact]
+		public void LinesBlanksAndCharactersUseMinusOneAsTheEnd()
+		{
+			string s = "a b\nc  \nd";
+			Assert.Equal(4, Helpers.cxb(s, 0));
+			Assert.Equal(-1, Helpers.cxb(s, 8));
+			Assert.Equal(-1, Helpers.cxb(s, -1));
+			Assert.Equal(2, Helpers.cxa(s, 1));
+			Assert.Equal(-1, Helpers.cxa("x  ", 1));
+			Assert.Equal('\0', Helpers.cwz(s, 99));
+			Assert.Equal('\0', Helpers.cwz(s, -1));
+			int pos = 0;
+			Assert.Equal("x + 1", Helpers.cxg("x + 1  !OnEnter", ref pos, true, '!'));
+			Assert.Equal('!', Helpers.cwz("x + 1  !OnEnter", pos));
+		}
+
+		[Fact]
+		public void SplitTrimsAndDropsEmptyParts()
+		{
+			Assert.Equal(new[] { "a", "b 0.5", "c . 2" }, Helpers.cxh("a, b 0.5,, c . 2", ','));
+			Assert.Equal(new[] { "Sec", "Key" }, Helpers.cxh("Sec/Key", '/'));
+			Assert.Equal(new[] { "x.menu", "y.menu" }, Helpers.cxh("x.menu\r\ny.menu\n", new[] { '\n' }));
+		}
+
+		[Fact]
+		public void NumbersParseAndFormat()
+		{
+			Assert.Equal(-3, Helpers.cxd("-3"));
+			Assert.Equal(3, Helpers.cxd("3-5"));
+			Assert.Equal(5, Helpers.cxd("3-5", 2));
+			Assert.Equal(0, Helpers.cxd(""));
+			Assert.True(Helpers.cxm("0xFF", out uint u) && u == 255);
+			Assert.True(Helpers.cxm("80FF0000", out u) && u == 0x80FF0000);
+			Assert.False(Helpers.cxm("zz", out u));
+			Assert.Equal("0.5", Helpers.FormatNumber(0.5f));
+			Assert.Equal("3", Helpers.FormatNumber(3));
+			Assert.Equal("12,500 $", Helpers.FormatAmount(12500, " $"));
+		}
+
+		[Fact]
+		public void PrefixesSuffixesAndPaths()
+		{
+			Assert.True(Helpers.cxw("#Alternate 2", "#alternate"));
+			Assert.False(Helpers.cxs("TooDCex", "TooDc"));
+			Assert.True(Helpers.cxs("ab\"$ $x\"", "\"$ $", 2));
+			Assert.True(Helpers.cxr("Music_Loop", "Loop"));
+			Assert.Equal("{Video.Quality}*2", Helpers.cyb("/Video/Quality*2"));
+			Assert.Equal("10/2", Helpers.cyb("10/2"));
+			Assert.Equal("Item A\n{\nUrl \"http://x\"", Helpers.cwx("  Item A // note\r\n\r\n{\n/* a\nb */Url \"http://x\"\n"));
+		}
+	}
+
+	public class ListLinkAndArrayTests
+	{
+		[Fact]
+		public void NodesLinkUnlinkAndKeepOrder()
+		{
+			ChainNode a = new ChainNode(), b = new ChainNode(), c = new ChainNode();
+			b.AttachToTail(a);
+			c.InsertAfter(a);
+			Assert.Same(c, a.ftd);
+			Assert.Same(b, c.ftd);
+			Assert.Same(c, b.ftc);
+			c.Unlink();
+			Assert.Same(b, a.Next);
+			Assert.Null(c.Next);
+			ModList list = new ModList();
+			list.Add(a);
+			Assert.Same(b, list.GetLast());
+			Assert.Same(a, list.fte);
+			Assert.Equal(1, list.ftf);
+		}
+
+		[Fact]
+		public void ArrayShapes()
+		{
+			ChainNode[] nodes = ArrayFactory.bwx<ChainNode>(3);
+			Assert.Equal(3, nodes.Length);
+			Assert.NotSame(nodes[0], nodes[1]);
+			int[][] grid = ArrayFactory.bwy<int>(2, 3);
+			Assert.Equal(2, grid.Length);
+			Assert.Equal(3, grid[1].Length);
+			grid[1][2] = 7;
+			int[][] copy = ArrayFactory.bwy<int>(2, 3);
+			ArrayFactory.bxm(copy, grid, 0);
+			Assert.Equal(7, copy[1][2]);
+			ArrayFactory.bxh(copy[1]);
+			Assert.Equal(0, copy[1][2]);
+		}
+	}
+}
