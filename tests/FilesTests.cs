@@ -1,5 +1,5 @@
 // IniFile, DataFile and TextFileHandle on real files in a temporary persistent data folder.
-namespace GameTests.Files {
+namespace Game.Tests {
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class

@@ -934,7 +934,7 @@ public class DataFile
 		path = DataFile.NormalizeSlashes (path);
 		int index = path.LastIndexOf (extension);
 		// "save.dat" becomes "save.bak", "save" becomes "save.bak", and "save.bak" is unchanged.
-		if (index >= 0 && index == path.Length - extension.Length)
+		if (index >= 0 && extension.Length > 0 && index == path.Length - extension.Length)
 			return path;
 		index = path.LastIndexOf (".");
 		if (index == -1)

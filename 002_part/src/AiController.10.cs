@@ -473,24 +473,24 @@ internal partial class AiController : BoneChain
 			float speedValue = CGameTe.SoundToggle.IsEnabled() ? Mathf.Floor(Game.AimDistance.ToFloat() * 0.621f + 0.5f) : Mathf.Floor(Game.AimDistance.ToFloat() + 0.5f);
 			CGameTe.ButtonBinding01.SetValue(speedValue);
 			Display.SetValue(speedValue);
-			ColorScheme.ConfigSection section = GameUtil.Preferences.GetSection(Display.Key, true, true);
-			section.SetNumber("StrikeSpin", (int)Game.Ball.SpinVector.Length(), GameUtil.Preferences);
+			IniFile.IniSection section = Helpers.feb.GetSection(Display.Key, true, true);
+			section.SetNumber("StrikeSpin", (int)Game.Ball.SpinVector.Length(), Helpers.feb);
 			if (CGameSys.m_pDevMode.IsEnabled())
 			{
-				section.SetNumber("StrikeHeight", (int)Game.Ball.LastBouncePoint.Z, GameUtil.Preferences);
-				section.SetNumber("StrikeY", (int)MathUtil.cld(Game.Ball.LastBouncePoint.Y) - 1189, GameUtil.Preferences);
-				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), GameUtil.Preferences);
-				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), GameUtil.Preferences);
-				section.SetNumber("StrikeID", StrikeId, GameUtil.Preferences);
-				section.SetText("StrikeName", ShotTypeNames[(int)CurrentMove], GameUtil.Preferences);
-				section.SetNumber("Precision", (int)(shot.Drop * 100), GameUtil.Preferences);
+				section.SetNumber("StrikeHeight", (int)Game.Ball.LastBouncePoint.Z, Helpers.feb);
+				section.SetNumber("StrikeY", (int)MathUtil.cld(Game.Ball.LastBouncePoint.Y) - 1189, Helpers.feb);
+				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), Helpers.feb);
+				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), Helpers.feb);
+				section.SetNumber("StrikeID", StrikeId, Helpers.feb);
+				section.SetText("StrikeName", ShotTypeNames[(int)CurrentMove], Helpers.feb);
+				section.SetNumber("Precision", (int)(shot.Drop * 100), Helpers.feb);
 				if (LastPrecisionValue != 0)
 				{
-					section.SetNumber("DeltaPrecision", (int)((shot.Drop - LastPrecisionValue) * 100), GameUtil.Preferences);
+					section.SetNumber("DeltaPrecision", (int)((shot.Drop - LastPrecisionValue) * 100), Helpers.feb);
 				}
 				else
 				{
-					section.SetText("DeltaPrecision", "--", GameUtil.Preferences);
+					section.SetText("DeltaPrecision", "--", Helpers.feb);
 				}
 			}
 		}
@@ -544,7 +544,7 @@ internal partial class AiController : BoneChain
 			cost += MathUtil.Max(Tuning.Zero, (shot.Stamina - 90 * Tuning.Percent(50)) / 45) >> 1;
 			ApplyCostScaled(CostKind.Normal, cost + (shot.Angle >> 2));
 		}
-		bool canCast = Game.TryCastSkill(Index, true, CueId.Strike, (int)(ball.X.ToFloat() / 16f), true, 0, -1, 1f) != CueId.None;
+		bool canCast = Game.TryCastSkill(Index, true, SoundEffect.ue, (int)(ball.X.ToFloat() / 16f), true, 0, -1, 1f) != SoundEffect.bas;
 		if (Target != -1 && canCast && Style.AssistLevel > 0 && shot.Arc != ArcMode.High && CurrentMove < ActionKind.Smash)
 		{
 			if (Style.AssistLevel == 3 || (Style.AssistLevel == 2 && (shot.Rhythm > Tuning.Percent(HandIndex) || CurrentMove == ActionKind.Drive || CurrentMove == ActionKind.HalfVolley)) || (Style.AssistLevel >= 1 && (shot.IsLeftHanded || CurrentMove == ActionKind.Overhead || CurrentMove == ActionKind.HalfVolley)))

@@ -46,7 +46,7 @@ internal partial class AiController : BoneChain
             switch (Phase)
             {
             case 1:
-                CurrentAction = ActionKind.SliceServe;
+                CurrentMove = ActionKind.SliceServe;
                 // A negative risk makes ComputeHit blend toward the player's own safety instead of
                 // taking the larger of the two; see ComputeHit.
                 risk = Tuning.Percent(-50);
@@ -60,7 +60,7 @@ internal partial class AiController : BoneChain
                 maxAngle -= 5 + Stats[6] * (Tuning.Hundredth * 5);
                 break;
             default:
-                CurrentAction = ActionKind.FlatServe;
+                CurrentMove = ActionKind.FlatServe;
                 if (Profile.Soul == PlayerRole.Computer)
                 {
                     // Computer servers get a flat-serve risk of 93% plus up to 5% from stat 7, so
@@ -82,7 +82,7 @@ internal partial class AiController : BoneChain
                 BaseFrontCode *= frontScale;
                 break;
             case 3:
-                CurrentAction = ActionKind.PowerServe;
+                CurrentMove = ActionKind.PowerServe;
                 risk = (Scalar)0;
                 if (Game.ReplayFrame != 0)
                 {
@@ -116,8 +116,8 @@ internal partial class AiController : BoneChain
             ball.LastBouncePoint.Z = tossHeight;
             // Cue 9, 10 or 11 is chosen by power above 120 in steps of HandIndex, clamped to the
             // range 0 to 2.
-            CueId                          cue                            = (CueId)(9 + UnityEngine.Mathf.Clamp((((int)power - 120) / HandIndex), 0, 2));
-            bool                           cueCast                        = Game.TryCastSkill(Index, true, cue, (int)(ball.X.ToFloat() / 16f), true, 0, -1, 1f) != CueId.None;
+            SoundEffect                          cue                            = (SoundEffect)(9 + UnityEngine.Mathf.Clamp((((int)power - 120) / HandIndex), 0, 2));
+            bool                           cueCast                        = Game.TryCastSkill(Index, true, cue, (int)(ball.X.ToFloat() / 16f), true, 0, -1, 1f) != SoundEffect.bas;
             if (Target != -1 && cueCast)
             {
                 if (Phase >= 1 || Style.ServeStyle == 3)

@@ -1,7 +1,7 @@
 internal partial class AiController : BoneChain {
     static AiController() {
-        ffn = new SurfaceKind[]{SurfaceKind.wh, SurfaceKind.wh, SurfaceKind.wh, SurfaceKind.wi, SurfaceKind.wi, SurfaceKind.wi, SurfaceKind.wm, SurfaceKind.wm, SurfaceKind.wl, SurfaceKind.wj, SurfaceKind.wk, SurfaceKind.wh};
-        ffo = new ShotKind[]{ShotKind.eci, ShotKind.eci, ShotKind.eci, ShotKind.xi, ShotKind.xi, ShotKind.xi, ShotKind.xl, ShotKind.xl, ShotKind.ecj, ShotKind.xo, ShotKind.xp, ShotKind.eci, ShotKind.eck};
+        ActionSurfaces = new SurfaceKind[]{SurfaceKind.wh, SurfaceKind.wh, SurfaceKind.wh, SurfaceKind.wi, SurfaceKind.wi, SurfaceKind.wi, SurfaceKind.wm, SurfaceKind.wm, SurfaceKind.wl, SurfaceKind.wj, SurfaceKind.wk, SurfaceKind.wh};
+        ActionSurfaceCodes = new ShotCode[]{ShotCode.eci, ShotCode.eci, ShotCode.eci, ShotCode.xi, ShotCode.xi, ShotCode.xi, ShotCode.xl, ShotCode.xl, ShotCode.ecj, ShotCode.xo, ShotCode.xp, ShotCode.eci, ShotCode.eck};
         ShotNames = new string[]{"Forehand", "Backhand", "VolleyFH", "VolleyBH", "Service", "Smash", "Form"};
         ForehandPosition = new FixedVector((Scalar)0, (Scalar)50, (Scalar)0);
         // BackhandPosition depends on CourtScene.ReferenceSpeed, so that type has to be
@@ -324,9 +324,9 @@ internal partial class AiController : BoneChain {
         SeparatingMasks = new int[2];
         ClipDots = new Scalar[2];
         MatchRules = new ScalarMatrix();
-        ShotBlendsA = ArrayUtil.bwx<BallController.CourtCell>(2);
-        ShotBlendsB = ArrayUtil.bwx<BallController.CourtCell>(2);
-        ShotBlendsC = ArrayUtil.bwx<BallController.CourtCell>(2);
+        ShotBlendsA = ArrayFactory.bwx<BallController.CourtCell>(2);
+        ShotBlendsB = ArrayFactory.bwx<BallController.CourtCell>(2);
+        ShotBlendsC = ArrayFactory.bwx<BallController.CourtCell>(2);
         ForehandBlend = new BallController.CourtCell();
         BackhandBlend = new BallController.CourtCell();
         VolleyBlend = new BallController.CourtCell();
@@ -530,7 +530,7 @@ internal partial class AiController : BoneChain {
     }
 
     internal class SkinSet {
-        internal ColorScheme ColorSet;
+        internal IniFile ColorSet;
         internal UnityEngine.Texture2D Portrait;
         internal UnityEngine.Texture2D Thumbnail;
         internal bool IsUnlocked = true;

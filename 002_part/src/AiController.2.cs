@@ -2,7 +2,7 @@ internal partial class AiController : BoneChain {
     internal void RebuildAnimations(bool force = false) {
         if (AnimHashes == null) {
             AnimHashes = new int[AnimNames.Length];
-            LayerHashes = ArrayUtil.CreateJagged<int>(2, AnimNames.Length);
+            LayerHashes = ArrayFactory.bwy<int>(2, AnimNames.Length);
             Assert.Check(AnimNames.Length == 54, string.Empty);
             for (int i = 0; i < AnimNames.Length; i++) {
                 AnimHashes[i] = UnityEngine.Animator.StringToHash(AnimNames[i]);
@@ -29,7 +29,7 @@ internal partial class AiController : BoneChain {
                     CAnimList list = AnimLists[actionIndex][0];
                     for (int entry = 0; entry < list.m_List.Length; entry++) {
                         Assert.Check(list.m_List[entry].m_Strike != null, "Missing Animation in CAnimList");
-                        if (list.m_List[entry].m_Strike != null && !GameUtil.MatchesPrefix(list.m_List[entry].m_Strike.name, AnimNames[actionIndex], 0)) {
+                        if (list.m_List[entry].m_Strike != null && !Helpers.cxs(list.m_List[entry].m_Strike.name, AnimNames[actionIndex], 0)) {
                             UnityEngine.Debug.LogWarningFormat("Wrong Animation '{0}' in CAnimList '{1}'", new object[]{list.m_List[entry].m_Strike.name, AnimNames[actionIndex]});
                         }
                     }
@@ -47,7 +47,7 @@ internal partial class AiController : BoneChain {
                 // name starts with two action names therefore goes to the higher index.
                 for (int nameIndex = 40; nameIndex >= 0; nameIndex--) {
                     UnityEngine.AnimationClip clip = clips[clipIndex];
-                    if (AnimNames[nameIndex] != null && GameUtil.MatchesPrefix(clip.name, AnimNames[nameIndex], 0)) {
+                    if (AnimNames[nameIndex] != null && Helpers.cxs(clip.name, AnimNames[nameIndex], 0)) {
                         Actions[nameIndex].ApplyClip(clip);
                         break;
                     }
@@ -64,7 +64,7 @@ internal partial class AiController : BoneChain {
             if ((int)action == 0 && Style.Talent[32] != 0f || (action == ActionId.StanceAlt && Style.Talent[32] == 0f || (action == ActionId.Move && Style.Talent[31] != 0f || action == ActionId.MoveAlt && Style.Talent[31] == 0f))) {
                 continue;
             }
-            int outfit = (int)AnimInfo[i].OutfitSlot;
+            int outfit = (int)AnimInfo[i].bsl;
             bool fallback = false;
             // Slot value 255 means no own outfit slot. The outfit in slot 1 is used instead and
             // the load is flagged as a fallback. If slot 1 is also 255, outfit 0 is used.
@@ -163,18 +163,18 @@ internal partial class AiController : BoneChain {
             Audio.ResetAnimator();
         }
         if (inMenu) {
-            Profile.Female = GameUtil.Preferences.GetBool(this.AnimationState, "Female", false);
+            Profile.Female = Helpers.feb.GetBool(this.AnimationState, "Female", false);
             if (Style.JuniorNbDay != 0) {
-                Style.Talent[33] = UnityEngine.Mathf.Clamp(GameUtil.Preferences.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f);
-                Style.Talent[34] = UnityEngine.Mathf.Clamp(GameUtil.Preferences.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f);
+                Style.Talent[33] = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f);
+                Style.Talent[34] = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f);
                 Toggles[33] = Scalar.FromFloat(Style.GetHeight());
                 Toggles[34] = Scalar.FromFloat(Style.GetWeight());
             } else {
-                Toggles[33] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(GameUtil.Preferences.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f));
-                Toggles[34] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(GameUtil.Preferences.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f));
+                Toggles[33] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f));
+                Toggles[34] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f));
             }
             // Any stored hand value other than -1 is treated as 1, so only -1 means left-handed.
-            Toggles[HandIndex] = (Scalar)GameUtil.Preferences.GetInt(this.AnimationState, "Hand", 1, true);
+            Toggles[HandIndex] = (Scalar)Helpers.feb.GetInt(this.AnimationState, "Hand", 1, true);
             if (Toggles[HandIndex] != -1) {
                 Toggles[HandIndex] = (Scalar)1;
             }
@@ -376,7 +376,7 @@ internal partial class AiController : BoneChain {
     /// matches. The other modes apply the chosen name through ApplyVariant, and Done is the mode
     /// that reports success.
     /// </summary>
-    internal bool TryResolveVariant(out string outValue, ref ushort outNum, string strings, VariantMode mode = VariantMode.Base, ColorScheme dbRoot = null, ColorScheme.ConfigSection sectionModel = null) {
+    internal bool TryResolveVariant(out string outValue, ref ushort outNum, string strings, VariantMode mode = VariantMode.Base, IniFile dbRoot = null, IniFile.IniSection sectionModel = null) {
         if (strings == null || strings == null) {
             outNum = (ushort)UnityEngine.Mathf.Max(1, (int)outNum);
             outValue = string.Empty;
@@ -389,30 +389,30 @@ internal partial class AiController : BoneChain {
         if (sectionModel != null) {
             string strVarDependOf;
             if ((strVarDependOf = sectionModel.GetString("DependOf", (string)null, true)) != null) {
-                ColorScheme.ConfigSection dependency = dbRoot.FindSection(strVarDependOf, false, false);
+                IniFile.IniSection dependency = dbRoot.FindSection(strVarDependOf, false, false);
                 if (dependency != null) {
                     NamedTint dependencyTint = new NamedTint();
                     LoadOutfitSlot(dependency, ref dependencyTint);
-                    ColorScheme.ChatLog entry = sectionModel.FirstEntry;
+                    IniFile.IniEntry entry = sectionModel.FirstEntry;
                     while (entry != null) {
-                        if (entry.Name.Length > 5 && GameUtil.StartsWith(entry.Name, "Model")) {
+                        if (entry.Name.Length > 5 && Helpers.cxw(entry.Name, "Model")) {
                             // OR-ing with 32 folds an upper-case ASCII letter to lower case, so
                             // "ModelA" and "Modela" give the same variant.
                             char letter = (char)(entry.Name[5] | 32);
                             if (letter >= 'a' && letter <= 'z' && entry.Value != null) {
                                 int num = 0;
-                                string range = GameUtil.NextToken(entry.Value, ref num, true, false);
+                                string range = Helpers.cxf(entry.Value, ref num, true, false);
                                 int num2 = range.IndexOf('-');
                                 if (num2 >= 0) {
-                                    if (GameUtil.ParseInt(range, 0) <= dependencyTint.Num && GameUtil.ParseInt(range, num2 + 1) >= dependencyTint.Num) {
+                                    if (Helpers.cxd(range, 0) <= dependencyTint.Num && Helpers.cxd(range, num2 + 1) >= dependencyTint.Num) {
                                         variant = letter;
                                     }
-                                } else if (range.Length > 0 && range[0] == '*' || GameUtil.ParseInt(range, 0) == dependencyTint.Num) {
+                                } else if (range.Length > 0 && range[0] == '*' || Helpers.cxd(range, 0) == dependencyTint.Num) {
                                     variant = letter;
                                 }
                             }
                         }
-                        entry = ((SaveRecord)entry).Next as ColorScheme.ChatLog;
+                        entry = ((SaveRecord)entry).Next as IniFile.IniEntry;
                     }
                 } else {
                     UnityEngine.Debug.LogFormat("Warning: can't find DependOf Section from '{0}' in '{1}'\n", new object[]
@@ -426,7 +426,7 @@ internal partial class AiController : BoneChain {
         bool first = true;
         int position = 0;
         while (true) {
-            outValue = GameUtil.NextToken(strings, ref position, true, false);
+            outValue = Helpers.cxf(strings, ref position, true, false);
             // When the list runs out without a match, only Done mode counts as success, which
             // means an earlier name was already applied.
             if (outValue.Length == 0) {
@@ -447,7 +447,7 @@ internal partial class AiController : BoneChain {
             first = false;
             for (;;) {
                 int next = position;
-                string token = GameUtil.NextToken(strings, ref next, true, false);
+                string token = Helpers.cxf(strings, ref next, true, false);
                 // When a name has no ranges left, Return mode applies it with the dependency
                 // letter and Done mode applies it plain.
                 if (token.Length == 0) {
@@ -473,7 +473,7 @@ internal partial class AiController : BoneChain {
                 position = next;
                 int dash = token.IndexOf('-');
                 // Ranges are inclusive at both ends. "2-4" matches outNum 2, 3 and 4.
-                if (dash >= 0 && GameUtil.ParseInt(token, 0) <= outNum && GameUtil.ParseInt(token, dash + 1) >= outNum) {
+                if (dash >= 0 && Helpers.cxd(token, 0) <= outNum && Helpers.cxd(token, dash + 1) >= outNum) {
                     if (mode == VariantMode.Base) {
                         return true;
                     }
@@ -481,7 +481,7 @@ internal partial class AiController : BoneChain {
                     mode = VariantMode.Done;
                     break;
                 } else {
-                    if (lead == '*' || GameUtil.ParseInt(token, 0) == outNum) {
+                    if (lead == '*' || Helpers.cxd(token, 0) == outNum) {
                         if (mode == VariantMode.Base) {
                             return true;
                         }
@@ -501,12 +501,12 @@ internal partial class AiController : BoneChain {
     /// A non-zero Preset reads its values from preferences under "&lt;name&gt;PresetNN". When no
     /// slot matches, the output is set to neutral defaults with Model 255.
     /// </summary>
-    internal void LoadOutfitSlot(ColorScheme.ConfigSection configObject, ref NamedTint outConfig) {
+    internal void LoadOutfitSlot(IniFile.IniSection configObject, ref NamedTint outConfig) {
         string useConfig = configObject.GetString("UseConfig", null, true);
         if (useConfig == null) {
             useConfig = configObject.Name;
         }
-        useConfig = BinaryStream.TrimName(useConfig);
+        useConfig = DataFile.TrimName(useConfig);
         for (int num = 0; num < 14; num++) {
             NamedTint cloth = Style.Outfit[num];
             if (cloth.Name.Equals(useConfig, System.StringComparison.OrdinalIgnoreCase)) {
@@ -514,14 +514,14 @@ internal partial class AiController : BoneChain {
                     string sectionPath = useConfig + "Preset" + cloth.Preset.ToString("D2");
                     outConfig.Name = useConfig;
                     outConfig.Preset = cloth.Preset;
-                    outConfig.Num = (ushort)GameUtil.Preferences.GetInt(sectionPath, "Num", (int)cloth.Num, true);
-                    outConfig.Model =  (byte)GameUtil.Preferences.GetInt(sectionPath, "Model", 0, true);
+                    outConfig.Num = (ushort)Helpers.feb.GetInt(sectionPath, "Num", (int)cloth.Num, true);
+                    outConfig.Model =  (byte)Helpers.feb.GetInt(sectionPath, "Model", 0, true);
                     // Hue is stored in 4096 steps per full turn. 180° becomes 2048.
-                    outConfig.Hue = (ushort)(4096f * GameUtil.Preferences.GetFloat(sectionPath, "Hue", 0f) / 360f);
-                    outConfig.Saturation = (byte)(PercentScale * GameUtil.Preferences.GetFloat(sectionPath, "Saturation", 1f));
-                    outConfig.Brightness =  (byte)(PercentScale * GameUtil.Preferences.GetFloat(sectionPath, "Brightness", 1f));
-                    outConfig.MinSat = (byte)(PercentScale * GameUtil.Preferences.GetFloat(sectionPath, "MinSat", DefaultMinSaturation));
-                    outConfig.Invert = GameUtil.Preferences.GetBool(sectionPath, "Invert", false);
+                    outConfig.Hue = (ushort)(4096f * Helpers.feb.GetFloat(sectionPath, "Hue", 0f) / 360f);
+                    outConfig.Saturation = (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "Saturation", 1f));
+                    outConfig.Brightness =  (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "Brightness", 1f));
+                    outConfig.MinSat = (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "MinSat", DefaultMinSaturation));
+                    outConfig.Invert = Helpers.feb.GetBool(sectionPath, "Invert", false);
                 } else {
                     outConfig.CopyFrom(cloth);
                 }
@@ -529,7 +529,7 @@ internal partial class AiController : BoneChain {
                 // saturation 0, with brightness taken from WhiteBrightness and 1.1 giving 110.
                 if (Game.DarkMode && !configObject.GetBool("CantWhite", false)) {
                     outConfig.Saturation = 0;
-                    outConfig.Brightness = (byte)(100d * GameUtil.Preferences.GetDouble("WT_Static", "WhiteBrightness", 1.100000023841858, true));
+                    outConfig.Brightness = (byte)(100d * Helpers.feb.GetDouble("WT_Static", "WhiteBrightness", 1.100000023841858, true));
                 }
                 
                 for (int p = 0; p < PresetSlotCount; p++) {

@@ -13,7 +13,7 @@ internal partial class AiController : BoneChain
 		// The last three characters of AnimationState are dropped to form the preferences section
 		// name. Names of three characters or fewer are used whole.
 		string str = AnimationState.Length > 3 ? AnimationState.Substring (0, AnimationState.Length - 3) : AnimationState;
-		Game.md = GameUtil.Preferences.dgh (str, "WhiteOutfit", false);
+		Game.md = Helpers.feb.dgh (str, "WhiteOutfit", false);
 		// When the white-outfit flag is unchanged, the rebuild is skipped only if none of the 14
 		// outfit slots differ from the stored ones. The break leaves i below 14 as soon as one
 		// slot differs.
@@ -40,17 +40,17 @@ internal partial class AiController : BoneChain
 				Material NewMat, mat = node.Materials [m];
 				// Materials already named "Custom-" are copies made by an earlier call. They are
 				// skipped so a copy is never copied again.
-				if (GameUtil.cxs (mat.name, "Custom-", 0))
+				if (Helpers.cxs (mat.name, "Custom-", 0))
 					continue;
-				Texture2D Tex = mat.GetTexture (ShaderIds.hyd) as Texture2D;
+				Texture2D Tex = mat.GetTexture (Drawable.hyb[0]) as Texture2D;
 				if (Tex == null) continue;
 				SkinSet Inf = null;
 				// The fox cache is keyed by texture name and also stores null when the matching
 				// .ini has no usable content. Each texture's config is therefore read only once,
 				// even when it gives no recolouring.
 				if (!fox.TryGetValue (Tex.name, out Inf)) {
-					string str2 = "Models/Textures/" + BinaryStream.dcg (Tex.name, ".ini");
-					ColorScheme Fil = new ColorScheme (str2, true);
+					string str2 = "Models/Textures/" + DataFile.dcg (Tex.name, ".ini");
+					IniFile Fil = new IniFile (str2, true);
 					if (Fil.Sections.ftf != 0) {
 						Inf = new SkinSet () {
 							Portrait = new Texture2D (Tex.width, Tex.height, TextureFormat.RGBA32, true),
@@ -71,7 +71,7 @@ internal partial class AiController : BoneChain
 						NewMat = new Material (mat);
 						foy.Add (mat.name, NewMat);
 						NewMat.name = "Custom-" + mat.name;
-						NewMat.SetTexture (ShaderIds.hyd, Inf.Portrait);
+						NewMat.SetTexture (Drawable.hyb[0], Inf.Portrait);
 						NewMat.SetTexture ("_MetallicGlossMap", Inf.Thumbnail);
 					}
 					node.Materials [m] = NewMat;
@@ -97,13 +97,13 @@ internal partial class AiController : BoneChain
 
 			Texture2D Tex = inf.Portrait;
 			Texture2D EmpTex2 = inf.Thumbnail;
-			ColorScheme ini = inf.ColorSet;
-			ColorScheme.ConfigSection sec0 = ini.GetFirstSection ();
+			IniFile ini = inf.ColorSet;
+			IniFile.IniSection sec0 = ini.GetFirstSection ();
 			inf.IsUnlocked = false;
 
 			// Config sections are walked as a linked list. cntSect counts them and is matched
 			// against the parameter a, which selects a single section to refresh.
-			for (int cntSect = 0; sec0 != null; cntSect++, sec0 = sec0.ftc as ColorScheme.ConfigSection) {
+			for (int cntSect = 0; sec0 != null; cntSect++, sec0 = sec0.ftc as IniFile.IniSection) {
 				string AlphaOther = sec0.dfh ("AlphaOther", null);
 				Color color1 = new Color ();
 				bool noDel = sec0.dfj ("AlphaLeave");
@@ -111,9 +111,9 @@ internal partial class AiController : BoneChain
 				TmpCol1.Reset ();
 				LoadOutfitSlot (sec0, ref TmpCol0);
 				if (AlphaOther != null && TryResolveVariant (out string sectName, ref TmpCol0.Num,
-						AlphaOther, AiController.f.hs)) {
+						AlphaOther, VariantMode.Base)) {
 					Assert.bxt (sectName.IndexOf ('\\') < 0, string.Empty);
-					ColorScheme.ConfigSection AlphaSect = ini.dfy (sectName);
+					IniFile.IniSection AlphaSect = ini.dfy (sectName);
 					if (AlphaSect != null) {
 						LoadOutfitSlot (AlphaSect, ref TmpCol1);
 						// Hue is stored on a 4096 scale. For example, 1024 gives 0.25 of a full
@@ -173,7 +173,7 @@ internal partial class AiController : BoneChain
 						if (str2 != null)
 						{
 							NamedTint dependTint = new NamedTint ();
-							ColorScheme.ConfigSection sec1 = ini.dfy (str2);
+							IniFile.IniSection sec1 = ini.dfy (str2);
 							LoadOutfitSlot (sec1, ref dependTint);
 							if (!IsOutfitChanged (dependTint)) continue;
 						}
@@ -186,7 +186,7 @@ internal partial class AiController : BoneChain
 				// does not look like "no variant". The result is shifted back afterwards.
 				if (Independant) Num = (ushort)(TmpCol0.Model + 1);
 				TryResolveVariant (out string ModStr, ref Num,
-					sec0.dfh ("Model", null), AiController.f.hu, ini, sec0);
+					sec0.dfh ("Model", null), VariantMode.Return, ini, sec0);
 				if (Independant)
 					TmpCol0.Model = (byte)(Num - 1);
 				else
@@ -200,29 +200,29 @@ internal partial class AiController : BoneChain
 				int num1 = TmpCol0.Num;
 				string texName = sec0.dfh ("Texture", null);
 				if (texName != null && TryResolveVariant (out string tmpStr, ref TmpCol0.Num,
-					texName, AiController.f.hs))
+					texName, VariantMode.Base))
 					num1 = Convert.ToInt32 (tmpStr.Substring (1));
 				// File names use a two-digit variant number. For example, section "Shoes" with
 				// variant 3 gives "Models/Textures/Shoes03".
 				string str3 = "Models/Textures/" + sec0.fx + num1.ToString ("D2");
-				Texture2D SrcTex = BinaryStream.daz (str3, false, false, false);
+				Texture2D SrcTex = DataFile.daz (str3, false, false, false);
 				// htc is read straight after each load and later passed to cwr when the texture is
 				// released.
-				bool NoA = BinaryStream.htc;
+				bool NoA = DataFile.htc;
 				if (SrcTex == null) {
 					UnityEngine.Debug.LogFormat ("Warning: Outfit file '{0}' not found\n", str3);
 					continue;
 				}
 				bool oto0 = hue0 != 0 || sat0 != 1 || bri0 != 1 || TmpCol0.Invert;
-				str3 = BinaryStream.dcg (str3, "_mask");
-				Texture2D SrcTex2 = BinaryStream.daz (str3, false, false, false);
-				bool NoM = BinaryStream.htc;
+				str3 = DataFile.dcg (str3, "_mask");
+				Texture2D SrcTex2 = DataFile.daz (str3, false, false, false);
+				bool NoM = DataFile.htc;
 				if (SrcTex2 == null &&
 					TryResolveVariant (out string tmpStr3, ref TmpCol0.Num,
-					sec0.dfh ("Mask", null), AiController.f.hs)) {
-					str3 = BinaryStream.dch (str3, tmpStr3);
-					SrcTex2 = BinaryStream.daz (str3, false, false, false);
-					NoM = BinaryStream.htc;
+					sec0.dfh ("Mask", null), VariantMode.Base)) {
+					str3 = DataFile.dch (str3, tmpStr3);
+					SrcTex2 = DataFile.daz (str3, false, false, false);
+					NoM = DataFile.htc;
 				}
 				if (SrcTex2 != null) {
 					if (SrcTex.width != SrcTex2.width || SrcTex.height != SrcTex2.height)
@@ -230,15 +230,15 @@ internal partial class AiController : BoneChain
 							"Warning: sizes of texture and mask don't match ({0:g}x{1:g} vs {2:g}x{3:g} for '{4}')\n",
 							SrcTex.width, SrcTex.height, SrcTex2.width, SrcTex2.height, str3);
 				}
-				AiController.g mode;
+				ColorBlend mode;
 				// AlphaLeave keeps the target's alpha. Textures with alpha or a mask use the
 				// alpha-aware mode, and the rest use the opaque mode.
 				if (noDel)
-					mode = AiController.g.hs;
+					mode = ColorBlend.Return;
 				else if (ShaderIds.dib (SrcTex.format) || SrcTex2 != null)
-					mode = AiController.g.hu;
+					mode = ColorBlend.Base;
 				else
-					mode = AiController.g.fei;
+					mode = ColorBlend.Opaque;
 				// The painted area is clipped so it stays inside the target texture.
 				int w = Mathf.Min (SrcTex.width, Tex.width - x);
 				int h = Mathf.Min (SrcTex.height, Tex.height - y);
@@ -269,14 +269,14 @@ internal partial class AiController : BoneChain
 						{
 							source = AdjustColor (source, hue0, sat0, bri0, min0,
 								TmpCol0.Invert, oto0 && Mathf.RoundToInt (source.a * 255f) != 127, mode);
-							if (mode == AiController.g.hs)
+							if (mode == ColorBlend.Return)
 								source.a = Tex.GetPixel (x + sx, y + sy).a;
 							EmpTex2.SetPixel (x + sx, y + sy, color2);
 						}
 						else if (AlphaOther != null)
 						{
 							source = AdjustColor (source, Hue1, Sat1, Bri1, Min1,
-								TmpCol1.Invert, Invert1, AiController.g.fei);
+								TmpCol1.Invert, Invert1, ColorBlend.Opaque);
 							source.a = 1;
 							EmpTex2.SetPixel (x + sx, y + sy, color1);
 						}
@@ -285,8 +285,8 @@ internal partial class AiController : BoneChain
 						if (SetPix)
 							Tex.SetPixel (x + sx, y + sy, source);
 					}
-				GameUtil.cwr (ref SrcTex, NoA);
-				GameUtil.cwr (ref SrcTex2, NoM);
+				Helpers.DestroyTexture (ref SrcTex, NoA);
+				Helpers.DestroyTexture (ref SrcTex2, NoM);
 				hasChanged = true;
 			}
 			// Apply uploads the pixels to the GPU once per texture, after all sections have been
@@ -334,7 +334,7 @@ internal partial class AiController : BoneChain
 	internal void SetGruntIndex ()
 	{ // InitGrunt
 		Target = Style.Grunt - 1;
-		int Num = GameUtil.Preferences.dgi (Profile.Female ? "Female_Grunt" : "Male_Grunt",
+		int Num = Helpers.feb.dgi (Profile.Female ? "Female_Grunt" : "Male_Grunt",
 			"NbType", 0);
 		if (Num == 0)
 			Target = -1;
@@ -346,7 +346,7 @@ internal partial class AiController : BoneChain
 			Target %= Num;
 			Target += 52;
 			if (Profile.Female)
-				Target += GameUtil.Preferences.dgi ("Male_Grunt", "NbType", 0);
+				Target += Helpers.feb.dgi ("Male_Grunt", "NbType", 0);
 		}
 	}
 
@@ -451,7 +451,7 @@ internal partial class AiController : BoneChain
 		Boost = MathUtil.Min (Boost, GetEnergyLimit ());
 		Fatigue = MathUtil.Min (Fatigue, GetMaxBoost ());
 		if (!b)
-			foz.dfo ("MaxEnergyLimit", fhp.ToFloat (), GameUtil.Preferences);
+			foz.dfo ("MaxEnergyLimit", fhp.ToFloat (), Helpers.feb);
 		if (a)
 			SimulateRun ();
 	}
@@ -475,10 +475,10 @@ internal partial class AiController : BoneChain
 	internal void Load (string a)
 	{
 		// Base height and weight are copied into the Pro values, with defaults of 185 and 85.
-		GameUtil.Preferences.dgp (a,
-			"ProHeight", GameUtil.Preferences.dgk (a, "Height", 185));
-		GameUtil.Preferences.dgp (a,
-			"ProWeight", GameUtil.Preferences.dgk (a, "Weight", 85));
+		Helpers.feb.dgp (a,
+			"ProHeight", Helpers.feb.dgk (a, "Height", 185));
+		Helpers.feb.dgp (a,
+			"ProWeight", Helpers.feb.dgk (a, "Weight", 85));
 
 		Style.Load (a, true);
 		Profile.Load (a);
@@ -495,20 +495,20 @@ internal partial class AiController : BoneChain
 
 		if (Style.TourNum != -1)
 		{
-			Player Dom = CGame.dom.GetPlayer (Style.TourNum);
-			ArrayUtil.bxm<short> (Style.eib, Dom.eib, 0);
+			Player Dom = CGame.WorldTour.GetPlayer (Style.TourNum);
+			ArrayFactory.bxm<short> (Style.eib, Dom.eib, 0);
 			Style.RankPerYear = Dom.RankPerYear;
-			Stats[34] = Gains[34] = Scalar.FromFloat (CGame.dom.vn (Dom.TourNum));
-			TournamentEntry OP = CGame.dom.GetEntrant (Style.TourNum);
+			Stats[34] = Gains[34] = Scalar.FromFloat (CGame.WorldTour.vn (Dom.TourNum));
+			TournamentEntry OP = CGame.WorldTour.GetEntrant (Style.TourNum);
 			if (OP.Human)
 			{
-				CoachRoster.CoachTournament coachSlot = CGame.dom.GetCoachSlot (OP);
+				CoachRoster.CoachTournament coachSlot = CGame.WorldTour.GetCoachSlot (OP);
 				fhq = Scalar.FromFloat (coachSlot.GetInjuryEfficiency ());
 				fnh = true;
-				CoachRoster Coa = CGame.dom.Coaches [OP.get_CoachNum ()];
+				CoachRoster Coa = CGame.WorldTour.Coaches [OP.get_CoachNum ()];
 				if (!Coa.IsHumanCoached (Style.TourNum))
 				{
-					float Pts = CGame.dom.ql (Dom, StatKind.ddx, Draw2.ValueKind.bka);
+					float Pts = CGame.WorldTour.ql (Dom, StatKind.ddx, Draw2.ValueKind.bka);
 					// Double negation: fnc drops by 5 × (25 − Pts) × 0.04. For example, Pts 20
 					// gives a further −1.
 					fnc -= -5 * Scalar.FromFloat ((25f - Pts) * 4f * 0.01f);
@@ -523,21 +523,21 @@ internal partial class AiController : BoneChain
 		Drag = Scalar.FromFloat (Profile.dks);
 		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
-		ForceReload = GameUtil.Preferences.dgh (a, "NoAltAcc", false);
+		ForceReload = Helpers.feb.dgh (a, "NoAltAcc", false);
 
 		SetGruntIndex ();
 
-		if (CGame.dom.clh == ha.db)
+		if (CGame.WorldTour.clh == Draw2.ScreenState.None)
 		{
 			bzn = (Scalar)(-1);
 			ClearInvalidTalents ();
 		}
-		else if (GameUtil.Preferences.dgh ("WT_FormOfDay", "Active", false))
+		else if (Helpers.feb.dgh ("WT_FormOfDay", "Active", false))
 		{
-			bzn = new Scalar (GameUtil.Preferences.dgg (a, "FormOfDay", "1"));
-			Scalar blend = new Scalar (GameUtil.Preferences.dgg ("WT_FormOfDay", "BlendRandom", "0"));
-			Scalar max = new Scalar (GameUtil.Preferences.dgg ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
-			Scalar av = new Scalar (GameUtil.Preferences.dgg ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
+			bzn = new Scalar (Helpers.feb.dgg (a, "FormOfDay", "1"));
+			Scalar blend = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", "BlendRandom", "0"));
+			Scalar max = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
+			Scalar av = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
 			// A zero max falls back to SmallStep as the spread.
 			Scalar gauss = CGameTe.RandomStep ((bool)max ? max : Tuning.Percent (SmallStep), av);
 			bzn = MathUtil.Lerp (bzn, 1 + gauss, blend);
@@ -575,11 +575,11 @@ internal partial class AiController : BoneChain
 	internal void InitGameData ()
 	{
 		string str = string.Format ("InGame_p{0:D}", (Index + 1));
-		foz = GameUtil.Preferences.dfy (AssetLoader.cqz (str), true);
+		foz = Helpers.feb.dfy (MenuSystem.cqz (str), true);
 		foz.IsDeleted = true;
-		foz.dfo ("InjuryNum", -1, GameUtil.Preferences);
-		foz.dfn ("NameS", Style.btz, GameUtil.Preferences);
-		foz.dfn ("NameVS", Style.bua, GameUtil.Preferences);
+		foz.dfo ("InjuryNum", -1, Helpers.feb);
+		foz.dfn ("NameS", Style.btz, Helpers.feb);
+		foz.dfn ("NameVS", Style.bua, Helpers.feb);
 		bzw = (Scalar)(fmx = 0);
 		Fatigue = (Scalar)1;
 		Boost = (Scalar)1;
@@ -591,8 +591,8 @@ internal partial class AiController : BoneChain
 		fng = false;
 		fnd = (Scalar)0;
 		fnb = fnc;
-		foz.dfo ("XpBoostBonus", fna.ToFloat (), GameUtil.Preferences);
-		foz.dfo ("CoachingMalusStart", fnc.ToFloat (), GameUtil.Preferences);
+		foz.dfo ("XpBoostBonus", fna.ToFloat (), Helpers.feb);
+		foz.dfo ("CoachingMalusStart", fnc.ToFloat (), Helpers.feb);
 	}
 
 	internal void CheckPartnerLevels ()
@@ -628,7 +628,7 @@ internal partial class AiController : BoneChain
 			Effects.SetPrefix (Index, null);
 		}
 		Scalar bb = bzw * fna;
-		foz.dfo ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), GameUtil.Preferences);
+		foz.dfo ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), Helpers.feb);
 		for (int i = 0; i < SmallStep; i++)
 		{
 			if (fmy[i] == null)
@@ -643,19 +643,19 @@ internal partial class AiController : BoneChain
 						str = string.Format ("Coaching_{0:D}", i);
 						break;
 				}
-				fmy[i] = CGameSys.cat (foz.fx, AssetLoader.cqz (str));
+				fmy[i] = CGameSys.CreateTrackEntry (foz.fx, MenuSystem.cqz (str));
 			}
 			fmy[i].bze (Limits[i]);
 		}
 		if (fmz == null)
-			fmz = CGameSys.cat (foz.fx, "CoachingMalus");
+			fmz = CGameSys.CreateTrackEntry (foz.fx, "CoachingMalus");
 		fmz.bze (fnb.ToFloat ());
 	}
 
 	internal void SaveSkillsToTour ()
 	{ // PlayerSave
 		if ((byte)Profile.Soul == 0 || Style.TourNum == -1) return;
-		Player Dom = CGame.dom.GetPlayer (Style.TourNum);
+		Player Dom = CGame.WorldTour.GetPlayer (Style.TourNum);
 		for (int i = 0; i < Draw2.che.Length; i++)
 		{
 			int j = (int)Draw2.che[i];
@@ -680,16 +680,16 @@ internal partial class AiController : BoneChain
 			if (ShotNames[z] != null)
 			{
 				string str = "Skill_" + ShotNames[z];
-				GameUtil.Preferences.dgp (a,
-					AssetLoader.cqz (str), Mathf.Floor (fkz[z] + 0.5f));
+				Helpers.feb.dgp (a,
+					MenuSystem.cqz (str), Mathf.Floor (fkz[z] + 0.5f));
 				NS += fkz[z] * fps[z];
 			}
 		}
-		GameUtil.Preferences.dgp (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
-		GameUtil.Preferences.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
+		Helpers.feb.dgp (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
+		Helpers.feb.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
 		string str2 = (bzn.ToFloat () * PercentScale).ToString ("0.0");
-		GameUtil.Preferences.dgm (a, "FormOfDay", str2);
-		GameUtil.Preferences.dgm (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
+		Helpers.feb.dgm (a, "FormOfDay", str2);
+		Helpers.feb.dgm (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
 	}
 
 	internal uint ComputeSkillChecksum ()
@@ -750,9 +750,9 @@ internal partial class AiController : BoneChain
 
 	internal void SaveBasicStats (string a)
 	{
-		ArrayUtil.bxi<int> (Profile.cwg);
-		ArrayUtil.bxh<int> (Profile.Ace);
-		ArrayUtil.bxh<int> (Profile.Dist);
+		ArrayFactory.ClearJagged<int> (Profile.cwg);
+		ArrayFactory.bxh<int> (Profile.Ace);
+		ArrayFactory.bxh<int> (Profile.Dist);
 		Profile.bed (a, ed.dgi, true);
 	}
 
@@ -826,8 +826,8 @@ internal partial class AiController : BoneChain
 		Adjust = AdjustA;
 		LastPrecisionValue = (Scalar)0;
 		fmn = (Conditions)(1 << (byte)Style.Style);
-		ArrayUtil.bxh<GhostFrame> (Ghost);
-		ArrayUtil.bxi<ActionState> (se);
+		ArrayFactory.bxh<GhostFrame> (Ghost);
+		foreach (ActionState[] row in ActionStates) foreach (ActionState slot in row) slot.ResetAll();
 		Frames = Stage = 0;
 		fot = Bonus3 = false;
 		if (AimLeft == null)
@@ -879,7 +879,7 @@ internal partial class AiController : BoneChain
 		}
 
 		UpdateSkillLevels (!a, false);
-		foz.dfo ("Experience", Stats[35].ToFloat (), GameUtil.Preferences);
+		foz.dfo ("Experience", Stats[35].ToFloat (), Helpers.feb);
 		ApplyManeuver (EffectKind.cvw);
 		bsj (true);
 	}

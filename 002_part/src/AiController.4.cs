@@ -526,7 +526,7 @@ internal partial class AiController : BoneChain {
                     Assert.IsTrue(Profile.Soul != PlayerRole.Trainee, string.Empty);
                     FixedVector target;
                     PlanPath(out target, false, (AimTimer - 1) * CGameTe.FallbackTimeStep);
-                    PlannedShot = action = ChooseShot(ref ArcTarget, ref target);
+                    PlannedShot = action = ChooseAction(ref ArcTarget, ref target);
                 } else {
                     if (Cursor != null) {
                         Scalar lead = MathUtil.Max(Actions[(int)PlannedShot].InfoValues[0], HandIndex * CGameTe.FallbackTimeStep);

@@ -12,13 +12,13 @@ internal partial class AiController : BoneChain
 		this.PrevAttributes = new Scalar[42];
 		this.Toggles = new Scalar[35];
 		this.Style = new Player();
-		this.OutfitSlots = ArrayUtil.CreateFilled<NamedTint>(14);
-		this.Actions = ArrayUtil.CreateFilled<AnimationInfo>(41);
+		this.OutfitSlots = ArrayFactory.bwx<NamedTint>(14);
+		this.Actions = ArrayFactory.bwx<AnimationInfo>(41);
 		this.Timeline = new MotionState();
 		this.CurrentLane = new MotionState();
-		this.StrikePoints = ArrayUtil.CreateFilled<FixedVector>(11);
-		this.ReachPoints = ArrayUtil.CreateFilled<FixedVector>(11);
-		this.BasePoints = ArrayUtil.CreateFilled<FixedVector>(11);
+		this.StrikePoints = ArrayFactory.bwx<FixedVector>(11);
+		this.ReachPoints = ArrayFactory.bwx<FixedVector>(11);
+		this.BasePoints = ArrayFactory.bwx<FixedVector>(11);
 		this.CustomSweetDir = default(FixedVector);
 		this.Velocity2 = default(FixedVector);
 		this.Acceleration = default(FixedVector);
@@ -30,19 +30,19 @@ internal partial class AiController : BoneChain
 		this.ComboCounts = new int[7];
 		this.Rates = new Scalar[3];
 		this.Limits = new int[10];
-		this.Countries = new CGameSys.CountryCode[10];
-		this.Sections = ArrayUtil.CreateFilled<AiController.BallTrajectory>(7);
+		this.Countries = new CGameSys.SettingHandle[10];
+		this.Sections = ArrayFactory.bwx<AiController.BallTrajectory>(7);
 		this.LastSection = new AiController.BallTrajectory();
 		this.FinishSection = new AiController.BallTrajectory();
 		this.CurrentSegment = new AiController.BallTrajectory();
 		this.Direction = new Polarity();
 		this.Ready = new Polarity();
 		this.GhostOffset = Vector3.zero;
-		this.Ghost = ArrayUtil.CreateFilled<AiController.GhostFrame>(32);
-		this.ActionStates = ArrayFactory.CreateActionStates(32, 2);
+		this.Ghost = ArrayFactory.bwx<AiController.GhostFrame>(32);
+		this.ActionStates = ArrayFactory.bwy<ActionState>(32, 2);
 		this.Skins = new Dictionary<string, AiController.SkinSet>();
 		this.Materials = new Dictionary<string, Material>();
-		this.Pool = ArrayFactory.CreateShotSnapshots(2, 350);
+		this.Pool = ArrayFactory.bwy<ShotSnapshot>(2, 350);
 		this.PoolCursors = new int[2];
 		this.SavedTimeline = new MotionState();
 		this.SavedLane = new MotionState();
@@ -147,7 +147,7 @@ internal partial class AiController : BoneChain
 				this.SkidCount--;
 				this.LastSkidTick = CGameTe.GameClock.cly();
 				// The cue id is offset by the game count, and the x position is divided by 16.
-				AiController.Game.TryCastSkill(this.Index, false, (CueId)(17 + AiController.Game.GameCount), (int)(this.PosX.ToFloat() / 16f), true, 0, -1, angle);
+				AiController.Game.TryCastSkill(this.Index, false, (SoundEffect)(17 + AiController.Game.GameCount), (int)(this.PosX.ToFloat() / 16f), true, 0, -1, angle);
 				return;
 			}
 			this.SkidCount = 0;
@@ -173,7 +173,7 @@ internal partial class AiController : BoneChain
 				this.Shadow = null;
 			}
 		}
-		ArrayUtil.Clear<int>(this.PoolCursors);
+		ArrayFactory.bxh<int>(this.PoolCursors);
 	}
 
 	internal void ResetOutfitSlots()
@@ -301,7 +301,7 @@ internal partial class AiController : BoneChain
 		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = node.Bone.TransformPoint(vector);
-		GameUtil.Swap<float>(ref world.y, ref world.z);
+		Helpers.cwf<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -310,7 +310,7 @@ internal partial class AiController : BoneChain
 		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = matrix.MultiplyPoint3x4(vector);
-		GameUtil.Swap<float>(ref world.y, ref world.z);
+		Helpers.cwf<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -333,7 +333,7 @@ internal partial class AiController : BoneChain
 		local *= 0.01f;
 		local /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = node.Bone.TransformPoint(local);
-		GameUtil.Swap<float>(ref world.y, ref world.z);
+		Helpers.cwf<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -342,7 +342,7 @@ internal partial class AiController : BoneChain
 		local *= 0.01f;
 		local /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = matrix.MultiplyPoint3x4(local);
-		GameUtil.Swap<float>(ref world.y, ref world.z);
+		Helpers.cwf<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -375,7 +375,7 @@ internal partial class AiController : BoneChain
 		this.MaxOffset = (this.MaxHighOffset = (this.MaxSideOffset = 50));
 		this.CurrentLane.Action = ActionId.Rest;
 		int num = 0;
-		int strikeSpan = GameUtil.Preferences.GetInt("Game", "RealStrikeSpan", 0, true);
+		int strikeSpan = Helpers.feb.GetInt("Game", "RealStrikeSpan", 0, true);
 		Scalar scale = this.GetHeightScale();
 		// The table path runs only without bozo scaling and with RealStrikeSpan at 0, or when a
 		// backhand override is set. A span of 2 skips the tables, and num stays 0 so the rig pass
@@ -911,7 +911,7 @@ internal partial class AiController : BoneChain
 
 	internal MotionState CurrentLane;
 
-	internal ColorScheme.ConfigSection ModelConfig;
+	internal IniFile.IniSection ModelConfig;
 
 	internal BoneChain.BoneNode BoneHandL;
 
@@ -1149,15 +1149,15 @@ internal partial class AiController : BoneChain
 
 	internal Scalar[] Rates;
 
-	internal CGameSys.CountryCode HomeCountry;
+	internal CGameSys.SettingHandle HomeCountry;
 
-	internal CGameSys.CountryCode BirthCountry;
+	internal CGameSys.SettingHandle BirthCountry;
 
-	internal CGameSys.CountryCode TeamCountry;
+	internal CGameSys.SettingHandle TeamCountry;
 
-	internal CGameSys.CountryCode Display;
+	internal CGameSys.SettingHandle Display;
 
-	internal CGameSys.CountryCode FlagCountry;
+	internal CGameSys.SettingHandle FlagCountry;
 
 	internal bool Finished;
 
@@ -1173,9 +1173,9 @@ internal partial class AiController : BoneChain
 
 	internal int LimitCount;
 
-	internal CGameSys.CountryCode[] Countries;
+	internal CGameSys.SettingHandle[] Countries;
 
-	internal CGameSys.CountryCode SelectedCountry;
+	internal CGameSys.SettingHandle SelectedCountry;
 
 	internal Scalar Spread;
 
@@ -1283,7 +1283,7 @@ internal partial class AiController : BoneChain
 
 	internal string AnimationState;
 
-	internal ColorScheme.ConfigSection SkinConfig;
+	internal IniFile.IniSection SkinConfig;
 
 	internal static ButtonMapping[] ButtonAxisMappings;
 

@@ -17,6 +17,8 @@ internal partial class AnimationInfo
 
 	internal float Length;
 
+	internal ActionId Action;
+
 	internal bool IsReady;
 
 	internal void ResetSpeed()
@@ -45,11 +47,11 @@ internal partial class AnimationInfo
 	/// </summary>
 	internal bool TryLoadInfo(ref string a, ActionId b, out string c, AiController d, string e, bool f, string g = null)
 	{
-		CAnimList.CAnimInfo cAnimInfo = AiController.bqe(b, a, out c, g, e, f);
+		CAnimList.CAnimInfo cAnimInfo = AiController.FindAnim(b, a, out c, g, e, f);
 		AnimationClip animationClip = (cAnimInfo == null) ? null : cAnimInfo.m_Strike;
 		string key = AiController.AnimNames[(int)b] + "01";
 		d.AnimOverride[key] = animationClip;
-		d.Audio.fdd[key] = animationClip;
+		d.Audio.OverrideController[key] = animationClip;
 		if (cAnimInfo != null)
 		{
 			if (animationClip != null)
@@ -60,7 +62,7 @@ internal partial class AnimationInfo
 			// rewritten so the file lookup uses it.
 			if (cAnimInfo.m_Speed.Length > 0)
 			{
-				ArrayUtil.bxh<Scalar>(this.InfoValues);
+				ArrayFactory.bxh<Scalar>(this.InfoValues);
 				this.Speed = new Scalar(cAnimInfo.m_Speed);
 				int i = 0;
 				this.ParseInfo(cAnimInfo.m_Info, ref i, a);
@@ -90,7 +92,7 @@ internal partial class AnimationInfo
 		int num = 0;
 		for (;;)
 		{
-			string text = GameUtil.cxf(a, ref b, true, false);
+			string text = Helpers.cxf(a, ref b, true, false);
 			if (text.Length == 0)
 			{
 				break;
@@ -121,7 +123,7 @@ internal partial class AnimationInfo
 		bool flag3 = false;
 		this.Author = null;
 		this.Speed = (Scalar)1;
-		this.ga = c;
+		this.Action = c;
 		this.FileName = b;
 		string result = null;
 		if (d != null)
@@ -129,12 +131,12 @@ internal partial class AnimationInfo
 			// Marks the sweet-spot and hand positions unset with -1 before loading.
 			if (c == ActionId.xn)
 			{
-				d.fjc.z = (Scalar)(-1);
-				d.fix.z = (Scalar)(-1);
+				d.CustomSweetSpot.z = (Scalar)(-1);
+				d.ThrowHandPos.z = (Scalar)(-1);
 			}
 			else if (c == ActionId.ye)
 			{
-				d.fja.z = (Scalar)(-1);
+				d.BounceHandPos.z = (Scalar)(-1);
 			}
 			if (this.TryLoadInfo(ref b, c, out result, d, e, f, null))
 			{
@@ -142,10 +144,10 @@ internal partial class AnimationInfo
 			}
 		}
 		string text = a + b;
-		string text2 = BinaryStream.ReadAllText(text, false);
+		string text2 = DataFile.ReadAllText(text, false);
 		if (text2 == null)
 		{
-			ArrayUtil.bxh<Scalar>(this.InfoValues);
+			ArrayFactory.bxh<Scalar>(this.InfoValues);
 			// Missing files only warn for ids below awq.
 			if (c < ActionId.awq)
 			{
@@ -156,29 +158,29 @@ internal partial class AnimationInfo
 			}
 			return result;
 		}
-		text2 = GameUtil.cwx(text2, true, true, true, false);
+		text2 = Helpers.cwx(text2, true, true, true, false);
 		int num = 0;
 		for (;;)
 		{
 			int i = num;
-			num = GameUtil.cxb(text2, i);
-			i = GameUtil.cxa(text2, i);
+			num = Helpers.cxb(text2, i);
+			i = Helpers.cxa(text2, i);
 			if (i < 0)
 			{
 				break;
 			}
 			char c2 = text2[i];
 			// Skips lines starting with // and blank lines.
-			if ((c2 != '/' || GameUtil.cwz(text2, i + 1) != '/') && c2 != '\n' && c2 != '\r')
+			if ((c2 != '/' || Helpers.cwz(text2, i + 1) != '/') && c2 != '\n' && c2 != '\r')
 			{
-				string text3 = GameUtil.cxf(text2, ref i, true, false);
+				string text3 = Helpers.cxf(text2, ref i, true, false);
 				string text4;
 				if (text3.Equals("Anim:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text4 = BinaryStream.dcg(GameUtil.cxf(text2, ref i, true, false), string.Empty);
+					text4 = DataFile.dcg(Helpers.cxf(text2, ref i, true, false), string.Empty);
 					// A custom clip is loaded only when the named clip differs from the move's
 					// default.
-					if (!text4.Equals(AiController.AnimNames[(int)AiController.bqd(c)], StringComparison.InvariantCultureIgnoreCase))
+					if (!text4.Equals(AiController.AnimNames[(int)AiController.GetBaseAction(c)], StringComparison.InvariantCultureIgnoreCase))
 					{
 						Debug.LogFormat("Going to load custom animation '{0}' (from '{1}')", new object[]
 						{
@@ -190,7 +192,7 @@ internal partial class AnimationInfo
 				}
 				else if (text3.Equals("Acceleration:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					result = GameUtil.cxf(text2, ref i, true, false);
+					result = Helpers.cxf(text2, ref i, true, false);
 				}
 				else if (text3.Equals("Info:", StringComparison.InvariantCultureIgnoreCase))
 				{
@@ -198,28 +200,28 @@ internal partial class AnimationInfo
 				}
 				else if (text3.Equals("Speed:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text4 = GameUtil.cxf(text2, ref i, true, false);
+					text4 = Helpers.cxf(text2, ref i, true, false);
 					this.Speed = new Scalar(text4);
 				}
 				else if (text3.Equals("Author:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					this.Author = GameUtil.cxg(text2, ref i, true, '\uffff');
+					this.Author = Helpers.cxg(text2, ref i, true, '\uffff');
 				}
 				else if (text3.Equals("SweetSpot:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					// Six values: the first three fill fjc, the next three fjd. Outside xn the
+					// Six values: the first three fill CustomSweetSpot, the next three CustomSweetDir. Outside xn the
 					// flag is still set, but nothing is consumed.
 					if (d != null && c == ActionId.xn)
 					{
 						for (int j = 0; j < 3; j++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fjc[j] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.CustomSweetSpot[j] = new Scalar(text4);
 						}
 						for (int k = 0; k < 3; k++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fjd[k] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.CustomSweetDir[k] = new Scalar(text4);
 						}
 					}
 					flag2 = true;
@@ -230,13 +232,13 @@ internal partial class AnimationInfo
 					{
 						for (int l = 0; l < 3; l++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fix[l] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.ThrowHandPos[l] = new Scalar(text4);
 						}
 						for (int m = 0; m < 3; m++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fiy[m] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.ThrowHandDir[m] = new Scalar(text4);
 						}
 						flag = true;
 					}
@@ -247,13 +249,13 @@ internal partial class AnimationInfo
 					{
 						for (int n = 0; n < 3; n++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fja[n] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.BounceHandPos[n] = new Scalar(text4);
 						}
 						for (int num2 = 0; num2 < 3; num2++)
 						{
-							text4 = GameUtil.cxf(text2, ref i, true, false);
-							d.fjb[num2] = new Scalar(text4);
+							text4 = Helpers.cxf(text2, ref i, true, false);
+							d.BounceHandDir[num2] = new Scalar(text4);
 						}
 					}
 					flag3 = true;

@@ -6,6 +6,8 @@ partial class AnimatorPlayer
 
 	internal GameObject Target;
 
+	internal ActionId ctp;
+
 	internal void Set(GameObject a)
 	{
 		this.Target = a;

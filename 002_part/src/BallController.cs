@@ -885,7 +885,7 @@ internal class BallController : TweenObject {
 			HitSide = 2;
 			Assert.bxt((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.cld(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
 			Court.RecordFault();
-			if (Court.kq < MatchPhase.wj) {
+			if (Court.kq < MatchPhase.wd) {
 				if (point.y * Side > 0 || CGameTe.ButtonBinding23.bzc()) {
 					if (!Court.IsPaused2) CGameTe.PlaySound(SoundEffect.ue, -10000, true, 0, -1, 1f);
 				}

@@ -159,7 +159,7 @@ class BoneChain : TweenObject
             }
             if (isLike)
             {
-                if (!GameUtil.cxw(rB.name, name))
+                if (!Helpers.cxw(rB.name, name))
                 {
                     continue;
                 }

@@ -42,7 +42,7 @@ public partial class CCoachCenter : CStadiumDesc
 		base.gameObject.SetActive(true);
 		this.m_Extra.SetActive(true);
 		CGameTe.MainGame.jf(-1, true);
-		AssetLoader.hiu = false;
+		MenuSystem.hiu = false;
 		CGameTe.eur = CGameTe.TeamKind.eqn;
 		this.UpdateEquipmentVisibility();
 		this.UpdateCameraFov();
@@ -77,7 +77,7 @@ public partial class CCoachCenter : CStadiumDesc
 
 	internal void UpdateEquipmentVisibility()
 	{
-		CoachRoster coachRoster = CGame.dom.cmt[0];
+		CoachRoster coachRoster = CGame.WorldTour.cmt[0];
 		for (int i = 0; i < this.m_Equipment.Length; i++)
 		{
 			CCoachCenter.CEquipement cequipement = this.m_Equipment[i];
@@ -104,21 +104,21 @@ public partial class CCoachCenter : CStadiumDesc
 		this.coachCamera.fieldOfView = 114.59156f * Mathf.Atan(0.5f / num);
 	}
 
-	internal void WriteEquipmentState(ColorScheme.ConfigSection section)
+	internal void WriteEquipmentState(IniFile.IniSection section)
 	{
-		CoachRoster coachRoster = CGame.dom.cmt[0];
+		CoachRoster coachRoster = CGame.WorldTour.cmt[0];
 		for (int i = 0; i < this.m_Equipment.Length; i++)
 		{
 			CCoachCenter.CEquipement cequipement = this.m_Equipment[i];
 			bool isOn = coachRoster.HasFlag(cequipement.m_Type);
 			// OnObject is used without a null check here, unlike in Start and
 			// UpdateEquipmentVisibility.
-			Vector3 vector = GuiHelper.chg(cequipement.OnObject.transform.position, this.coachCamera);
+			Vector3 vector = CustomGui.WorldToScreen(cequipement.OnObject.transform.position, this.coachCamera);
 			string key = "Equipment" + ((int)cequipement.m_Type).ToString();
-			section.SetBool(key, isOn, GameUtil.Preferences);
-			section.dfo(key + "_x", (double)vector.x, GameUtil.Preferences);
-			section.dfo(key + "_y", (double)vector.y, GameUtil.Preferences);
-			section.dfo(key + "_Req", (double)((int)cequipement.m_Require), GameUtil.Preferences);
+			section.SetBool(key, isOn, Helpers.feb);
+			section.dfo(key + "_x", (double)vector.x, Helpers.feb);
+			section.dfo(key + "_y", (double)vector.y, Helpers.feb);
+			section.dfo(key + "_Req", (double)((int)cequipement.m_Require), Helpers.feb);
 		}
 	}
 

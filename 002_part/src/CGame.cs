@@ -23,12 +23,12 @@ internal partial class CGame : CGameSys
     //==================
     internal static WorldTourHandler MenuManagerRef;
     internal static Draw2 WorldTour;
-    internal static CGameSys.CountryCode CountryRef;
+    internal static CGameSys.SettingHandle CountryRef;
     internal static bool SaveCheckDone;
     internal static bool HasCustomSave;
-    internal CourtInfo[] StoredSlots;
+    internal StatType[] StoredSlots;
     internal static CCoachCenter CoachCenter;
-    private static CourtDataKind s_CourtDataKind;
+    private static StatsVersionCallback s_CourtDataKind;
 
     internal static string[] ForbiddenKeys = new string[0];
     internal static int BaseCourtCount = 7;
@@ -60,16 +60,16 @@ internal partial class CGame : CGameSys
     {
         m_StartGame = StartGame.START_GAME_NEW;
         m_LoadTour = true;
-        // Twenty slots are set up, and only index 13 is filled, with CourtInfo.Stored. The array
-        // is passed to CourtData.Initialize.
-        StoredSlots = new CourtInfo[] {
-            default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo),
-            default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo),
-            default(CourtInfo), default(CourtInfo), default(CourtInfo), CourtInfo.Stored, default(CourtInfo),
-            default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo), default(CourtInfo) };
+        // Twenty slots are set up, and only index 13 is filled, with StatType.NumberFloat. The array
+        // is passed to SteamAchievements.Initialize.
+        StoredSlots = new StatType[] {
+            default(StatType), default(StatType), default(StatType), default(StatType), default(StatType),
+            default(StatType), default(StatType), default(StatType), default(StatType), default(StatType),
+            default(StatType), default(StatType), default(StatType), StatType.NumberFloat, default(StatType),
+            default(StatType), default(StatType), default(StatType), default(StatType), default(StatType) };
     }
 
-    public override bool CanStartGame(int mode = 0)
+    public override bool IsFirstPlayerActive(int mode = 0)
     {
         return true;
     }
@@ -77,20 +77,20 @@ internal partial class CGame : CGameSys
     private void Start()
     {
         Debug.Log("Start - CGame");
-        base.InitSystem("Tennis.ini");
+        base.LoadConfiguration("Tennis.ini");
         InitializeGame2("Tennis Elbow Manager");
     }
 
     internal void ReleaseResources()
     {
-        AssetLoader.ReleaseAll();
+        MenuSystem.ReleaseAll();
         MenuManagerRef = null;
-        base.GameExit();
+        base.ReleaseMenuManager();
     }
 
-    public override void ResetFrameState()
+    public override void OnGameReady()
     {
-        base.ResetFrameState();
+        base.OnGameReady();
         CommandHandler.LastSelectedIndex = -1;
     }
 
@@ -99,20 +99,20 @@ internal partial class CGame : CGameSys
         // The player directory counts only when it exists on disk and there are no preferences,
         // the tour is being set up, or the team kind is Manager.
         if (((Helpers.feb == null) || Helpers.feb.GetBool("WT_Intern", "InWT", false) || (CGameTe.CurrentKind == CGameTe.TeamKind.Manager)) &&
-            (WorldTour != null) && (WorldTour.PlayerDirs[0] != null) && BinaryStream.FileExists(WorldTour.PlayerDirs[0], true))
+            (WorldTour != null) && (WorldTour.PlayerDirs[0] != null) && DataFile.FileExists(WorldTour.PlayerDirs[0], true))
             return WorldTour.PlayerDirs[0];
 
         return null;
     }
 
-    public override void UpdateTourFlag()
+    public override void TakeCrashScreenshot()
     {
         // The |= makes the flag sticky: once set, a later failed lookup does not clear it.
         HasCustomSave |= (FindCustomCourtPath() != null);
-        base.UpdateTourFlag();
+        base.TakeCrashScreenshot();
     }
 
-    public override string GetSaveDescription()
+    public override string GetExtraCrashInfo()
     {
         return WorldTour.DescribeState();
     }
@@ -125,9 +125,9 @@ internal partial class CGame : CGameSys
           !Helpers.feb.GetBool("WT_Intern", "NoSave", false) &&
           WorldTour.CareerBegun)
         {
-            // In dev mode, saving happens only when AssetLoader allows it. A session that found a
+            // In dev mode, saving happens only when MenuSystem allows it. A session that found a
             // custom court path never overwrites the current save.
-            if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || AssetLoader.EnableSavingInDevMode) && !HasCustomSave)
+            if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || MenuSystem.EnableSavingInDevMode) && !HasCustomSave)
             {
                 WorldTour.Save("WT_Current.Sav", SaveSlot.Current);
             }
@@ -167,7 +167,7 @@ internal partial class CGame : CGameSys
             CGameSys.m_pKeyForbidList = ForbiddenKeys;
         }
 
-        AssetLoader.IsMenuReady = true;
+        MenuSystem.IsMenuReady = true;
         MenuManagerRef = CGameSys.m_pMenuManager as WorldTourHandler;
 
         CGameSys.m_AlternateTextEntry = "WT_Static";
@@ -176,12 +176,12 @@ internal partial class CGame : CGameSys
 
         // If the base init fails, this returns before courts are counted or the tour is created,
         // and m_Active stays unset.
-        if (!base.GameInit(SGamePath))
+        if (!base.InitGame(SGamePath))
             return false;
 
         //Init achievements and stats stuff
-        CourtData.Initialize(2, AchievementNames, StatsKeys, StoredSlots, (CourtDataKind)CGameSys.m_DataMode);
-        Debug.LogFormat("\n===> {0} Init <=== (Version: {1}; Build: {2})\n", SGamePath, CGameSys.m_GameVersion, CGameSys.GetGameVersionBuildStr());
+        SteamAchievements.Initialize(2, AchievementNames, StatsKeys, StoredSlots, (StatsVersionCallback)CGameSys.m_DataMode);
+        Debug.LogFormat("\n===> {0} Init <=== (Version: {1}; Build: {2})\n", SGamePath, CGameSys.m_GameVersion, CGameSys.GetVersionString());
 
         // This overwrites the field's initial value of 7; the default here is 9.
         BaseCourtCount = Helpers.feb.GetInt("Game", "NbBaseCourt", 9, true);
@@ -201,7 +201,7 @@ internal partial class CGame : CGameSys
             // BaseCourtCount 9 and files up to Court11, the base pass ends at 11. The custom pass
             // then starts again from CustomCourt01.
             lCourtDefFile = string.Format("Courts/{0}Court{1:D2}/Court.Ini", lCustomCourt ? "Custom" : string.Empty, lIt);
-            if (BinaryStream.FileExists(lCourtDefFile, true))
+            if (DataFile.FileExists(lCourtDefFile, true))
             {
                 ++lIt;
                 ++lNbCourt;
@@ -229,11 +229,11 @@ internal partial class CGame : CGameSys
         {
             bool NewGame = (m_StartGame == StartGame.START_GAME_NEW);
 
-            CGameSys.CallMenu(0, NewGame);
+            CGameSys.InitMenu(0, NewGame);
         }
 
-        CountryRef = CGameSys.GetFloat("Intern", "Country", 0f);
-        Player.Normalization = CGameSys.GetFloat("WT_Intern", "NoNormalization", 0f);
+        CountryRef = CGameSys.CreateTrackEntry("Intern", "Country", 0f);
+        Player.Normalization = CGameSys.CreateTrackEntry("WT_Intern", "NoNormalization", 0f);
         Player.Normalization.SetValue(Helpers.feb.GetFloat("WT_Static", "NoNormalization", 0f));
 
         string lErrorMessage = null;
@@ -308,17 +308,17 @@ internal partial class CGame : CGameSys
         // this start.
         if (lErrorMessage != null)
         {
-            ColorParser lpMessageBox = AssetLoader.GetMessageBox(lErrorMessage);
+            Menu lpMessageBox = MenuSystem.GetMessageBox(lErrorMessage);
 
             if (lpMessageBox != null)
-                AssetLoader.ShowMessageBox(lpMessageBox, AssetLoader.ActionKind.DefaultMessage);
+                MenuSystem.ShowMessageBox(lpMessageBox, MenuSystem.ActionKind.DefaultMessage);
         }
 
         if (SGamePath == null)
         {
             Helpers.hld.Stop();
             Debug.LogFormat("\t===> Total Init Time = {0:g} s\n", Helpers.hld.cyw() * 0.001f);
-            CGameSys.LockAndLoad(GameEventKind.CourtInit, true, 0, 0, -1, 0, 1.0f);
+            CGameSys.PlaySoundEffect(SoundEffect.CourtInit, true, 0, 0, -1, 0, 1.0f);
         }
 
         CGameSys.m_Active = true;

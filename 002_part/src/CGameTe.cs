@@ -19,38 +19,38 @@ internal partial class CGameTe : CGame {
     internal static int PendingMenuAction;
     internal static int LastMenuAction;
     internal static CommandHandler LoadingScreen = new CommandHandler();
-    internal static CGameSys.CountryCode SoundToggle;
-    internal static CGameSys.CountryCode ButtonBinding01;
-    internal static CGameSys.CountryCode ButtonBinding02;
-    internal static CGameSys.CountryCode ButtonBinding03;
-    internal static CGameSys.CountryCode ButtonBinding04;
-    internal static CGameSys.CountryCode LodToggle;
-    internal static CGameSys.CountryCode LodSetting;
-    internal static CGameSys.CountryCode ButtonBinding06;
-    internal static CGameSys.CountryCode ButtonBinding07;
-    internal static CGameSys.CountryCode ButtonBinding08;
-    internal static CGameSys.CountryCode ButtonBinding09;
-    internal static CGameSys.CountryCode ButtonBinding10;
-    internal static CGameSys.CountryCode CameraController;
-    internal static CGameSys.CountryCode CameraAperture;
-    internal static CGameSys.CountryCode ButtonBinding13;
-    internal static CGameSys.CountryCode ButtonBinding14;
-    internal static CGameSys.CountryCode ButtonBinding15;
-    internal static CGameSys.CountryCode ButtonBinding16;
-    internal static CGameSys.CountryCode ButtonBinding17;
-    internal static CGameSys.CountryCode ButtonBinding18;
-    internal static CGameSys.CountryCode ButtonBinding19;
-    internal static CGameSys.CountryCode ButtonBinding20;
-    internal static CGameSys.CountryCode ButtonBinding21;
-    internal static CGameSys.CountryCode ButtonBinding22;
-    internal static CGameSys.CountryCode ButtonBinding23;
-    internal static CGameSys.CountryCode ButtonBinding24;
-    internal static CGameSys.CountryCode ButtonBinding25;
-    internal static CGameSys.CountryCode ButtonBinding26;
-    internal static CGameSys.CountryCode DevModeToggle;
-    internal static CGameSys.CountryCode ChatLog;
-    internal static ColorScheme ActiveCourtSetup = null;
-    internal static CGameSys.a[] SubBuildSettings = new CGameSys.a[]{new CGameSys.a() {fvn = 20190614, Section = "WT_Static", Entry = "NoNormalization", Value = "0"}};
+    internal static CGameSys.SettingHandle SoundToggle;
+    internal static CGameSys.SettingHandle ButtonBinding01;
+    internal static CGameSys.SettingHandle ButtonBinding02;
+    internal static CGameSys.SettingHandle ButtonBinding03;
+    internal static CGameSys.SettingHandle ButtonBinding04;
+    internal static CGameSys.SettingHandle LodToggle;
+    internal static CGameSys.SettingHandle LodSetting;
+    internal static CGameSys.SettingHandle ButtonBinding06;
+    internal static CGameSys.SettingHandle ButtonBinding07;
+    internal static CGameSys.SettingHandle ButtonBinding08;
+    internal static CGameSys.SettingHandle ButtonBinding09;
+    internal static CGameSys.SettingHandle ButtonBinding10;
+    internal static CGameSys.SettingHandle CameraController;
+    internal static CGameSys.SettingHandle CameraAperture;
+    internal static CGameSys.SettingHandle ButtonBinding13;
+    internal static CGameSys.SettingHandle ButtonBinding14;
+    internal static CGameSys.SettingHandle ButtonBinding15;
+    internal static CGameSys.SettingHandle ButtonBinding16;
+    internal static CGameSys.SettingHandle ButtonBinding17;
+    internal static CGameSys.SettingHandle ButtonBinding18;
+    internal static CGameSys.SettingHandle ButtonBinding19;
+    internal static CGameSys.SettingHandle ButtonBinding20;
+    internal static CGameSys.SettingHandle ButtonBinding21;
+    internal static CGameSys.SettingHandle ButtonBinding22;
+    internal static CGameSys.SettingHandle ButtonBinding23;
+    internal static CGameSys.SettingHandle ButtonBinding24;
+    internal static CGameSys.SettingHandle ButtonBinding25;
+    internal static CGameSys.SettingHandle ButtonBinding26;
+    internal static CGameSys.SettingHandle DevModeToggle;
+    internal static CGameSys.SettingHandle ChatLog;
+    internal static IniFile ActiveCourtSetup = null;
+    internal static CGameSys.ConfigRule[] SubBuildSettings = new CGameSys.ConfigRule[]{new CGameSys.ConfigRule() {Level = 20190614, Section = "WT_Static", Entry = "NoNormalization", Value = "0"}};
     internal static GameMode.PeerStatus ReplayCursor;
     internal static int PlayerFlags = 0;
     internal static int PendingConnectionAction = -1;
@@ -64,8 +64,8 @@ internal partial class CGameTe : CGame {
     internal static double LastPauseTime;
     internal static double LastRankingTime;
     internal static double LastTrainingTime;
-    internal static ColorParser HudOverlay = null;
-    internal static CameraController[] CourtCameras = ArrayUtil.bwx<CameraController>(2);
+    internal static Menu HudOverlay = null;
+    internal static CameraController[] CourtCameras = ArrayFactory.bwx<CameraController>(2);
     internal static CameraController ActiveCamera = new CameraController();
     internal static UnityEngine.AudioListener GameAudioListener;
     internal static bool IsDemoRecording;
@@ -93,7 +93,7 @@ internal partial class CGameTe : CGame {
     internal static UnityEngine.Networking.UnityWebRequest CrashUploadRequest;
     internal static bool IsCrashUploading;
     internal static bool IsCrashPending;
-    private static io.a LastCrashKind;
+    private static LoopTracker.LoopPhase LastCrashKind;
     private static string[] TourIniFiles = new string[]{"Ini/TourCategory.ATP.ini", "Ini/Tour.ATP.ini", "Ini/Players.ATP.ini"};
     internal static System.Threading.AutoResetEvent WorkerStartEvent = new System.Threading.AutoResetEvent(false);
     internal static System.Threading.AutoResetEvent WorkerDoneEvent = new System.Threading.AutoResetEvent(false);
@@ -105,8 +105,8 @@ internal partial class CGameTe : CGame {
     internal static bool HasPendingCameraReset;
     private float maxLoopWhenSkipping;
     public bool m_LogTeRandom;
-    private static ShaderIds IntroImage;
-    private static ShaderIds LoadingImage;
+    private static Drawable IntroImage;
+    private static Drawable LoadingImage;
     private static bool ExtraFlagA;
     private static bool ExtraFlagB;
     private static TausRandom LocalRandom = new TausRandom();
@@ -185,8 +185,8 @@ internal partial class CGameTe : CGame {
         eua = (cg)Helpers.feb.dgi("3dEngine", "Shadow", 2, true);
     }
 
-    public override bool ReloadSettings() {
-        if (base.ReloadSettings()) {
+    public override bool ApplyResolution() {
+        if (base.ApplyResolution()) {
             MainGame.BallController.fs(GetStadiumType(), false);
             int meshLod = Helpers.feb.dgi("3dEngine", "MeshLOD", 1, true);
             if (meshLod != CGameSys.m_MeshLod) {
@@ -212,16 +212,16 @@ internal partial class CGameTe : CGame {
         return true;
     }
 
-    public override bool ApplyGraphicsSettings(bool force = false) {
-        base.ApplyGraphicsSettings(force);
+    public override bool ApplyQualitySettings(bool force = false) {
+        base.ApplyQualitySettings(force);
         for (int i = 0; i < CourtCameras.Length; i++) {
             CourtCameras[i].ApplyDisplaySettings();
         }
         return true;
     }
 
-    public override void ResetFrameState() {
-        base.ResetFrameState();
+    public override void OnGameReady() {
+        base.OnGameReady();
         if (MainGame.BallController.fw != ViewKind.bdl && MainGame.lk == CourtScene.ViewMode.Split && MainGame.Config != null) {
             MainGame.gh(false);
         }
@@ -230,8 +230,8 @@ internal partial class CGameTe : CGame {
         }
     }
 
-    public override bool TryLoadScene(string sceneName) {
-        if (base.TryLoadScene(sceneName)) {
+    public override bool LoadSceneAsync(string sceneName) {
+        if (base.LoadSceneAsync(sceneName)) {
             if (LoadingImage != null && sceneName != LoadingSceneName) {
                 LoadingImage.cia();
                 LoadingImage = null;
@@ -248,7 +248,7 @@ internal partial class CGameTe : CGame {
         return false;
     }
 
-    public override void OpenCoachCenter(string sceneName) {
+    public override void OnSceneLoadStart(string sceneName) {
         if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == sceneName && CGame.CoachCenter != null) {
             CGame.CoachCenter.bjd();
         } else {
@@ -263,8 +263,8 @@ internal partial class CGameTe : CGame {
         return (ViewKind)Helpers.feb.dgi("3dEngine", "Stadium3d", 1, true);
     }
 
-    public override void ApplyDefaultSettings() {
-        base.ApplyDefaultSettings();
+    public override void OnFirstTimeRun() {
+        base.OnFirstTimeRun();
         // The quality defaults follow graphics tier and quality level. High needs tier 2 and level
         // 3, medium needs tier 1 and level 2.
         bool highQuality = (int)UnityEngine.Graphics.activeTier >= 2 && !(UnityEngine.QualitySettings.GetQualityLevel() < 3);
@@ -278,14 +278,14 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ShowFormattedMessage(string key, params object[] Params) {
-        ChatLog.bzg(string.Format(AssetLoader.cqy(key, true, false), Params));
+        ChatLog.bzg(string.Format(MenuSystem.cqy(key, true, false), Params));
     }
 
     internal static void ShowRawMessage(string format, params object[] Params) {
         ChatLog.bzg(string.Format(format, Params));
     }
 
-    public override bool CanStartGame(int doubles) {
+    public override bool IsFirstPlayerActive(int doubles) {
         if (CGameSys.m_DemoMode == DemoMode.bck) {
             return false;
         }
@@ -318,7 +318,7 @@ internal partial class CGameTe : CGame {
         }
         // The base pause logic runs unless a pause menu is up without flag 512. In that case only
         // the flag is set.
-        if (CGameSys.m_Menu != hb.hhc || AssetLoader.hhy != null && ((int)AssetLoader.hhy.gep & 512) != 0) {
+        if (CGameSys.m_Menu != hb.hhc || MenuSystem.hhy != null && ((int)MenuSystem.hhy.gep & 512) != 0) {
             base.SetPause(pause, notify);
         } else {
             CGameSys.m_Pause = pause;
@@ -355,21 +355,21 @@ internal partial class CGameTe : CGame {
         CGameSys.m_Pause = pause;
     }
 
-    internal static void ApplyEditSheetValue(CommandContext context, CommandContext.CommandEntry entry, int offset, ref bool changed, ref int repeat) {
-        ColorScheme.ConfigSection section = entry.hdn.fvq.Section;
+    internal static void ApplyEditSheetValue(MenuItem context, MenuItem.ActionEntry entry, int offset, ref bool changed, ref int repeat) {
+        IniFile.IniSection section = entry.hdn.fvq.Section;
         float ratio;
         float currentValue = entry.hdn.dkn(-1);
         int step;
         int slot = (int)entry.hdn.dkl(3);
         // If a slider ratio is given and the context flag 65536 is set, it replaces the ratio
         // derived from the current value, and the offset is ignored.
-        if (AssetLoader.hhk != -1f && ((int)context.gep & 65536) != 0) {
-            ratio = AssetLoader.hhk;
+        if (MenuSystem.hhk != -1f && ((int)context.gep & 65536) != 0) {
+            ratio = MenuSystem.hhk;
             offset = 0;
-            if (AssetLoader.hkb != 0) {
+            if (MenuSystem.hkb != 0) {
                 repeat = 0;
             }
-            AssetLoader.hkb = 1;
+            MenuSystem.hkb = 1;
         } else {
             ratio = currentValue;
             // This normalises the current value into 0..1 over the entry's range. A zero span
@@ -387,7 +387,7 @@ internal partial class CGameTe : CGame {
         entry.hdn.fvq.SetNumber(newValue);
     }
 
-    internal static float ComputeSkillValue(ColorScheme.ConfigSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
+    internal static float ComputeSkillValue(IniFile.IniSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
         int editMode = Helpers.feb.dgi("Intern", "EditSheet", 0, true);
         float budget = 0f;
         float savedBudget = 0f;
@@ -434,13 +434,13 @@ internal partial class CGameTe : CGame {
                 budget = total - spent;
             }
         } else if (editMode == 4 || editMode == 3) {
-            Player player = CGame.dom.GetPlayerAt(slot % 4, -1);
+            Player player = CGame.WorldTour.GetPlayerAt(slot % 4, -1);
             if (editMode == 3) {
                 savedBudget = budget;
                 // In mode 3 the budget becomes training hours × the rate, rounded to the nearest
                 // whole point. The Experience value is saved and restored before being written
                 // back.
-                budget = UnityEngine.Mathf.Floor(CGame.dom.cnx.NbTrainingHour * CGame.dom.cnx.bwk + 0.25f);
+                budget = UnityEngine.Mathf.Floor(CGame.WorldTour.cnx.NbTrainingHour * CGame.WorldTour.cnx.bwk + 0.25f);
                 if (Player.ehs[skill] == 0) {
                     // For skills of kind 0, training may move the value either way from the
                     // player's current floor. The bounds are widened by what has already been
@@ -513,27 +513,27 @@ internal partial class CGameTe : CGame {
         if (section != null) {
             if (editMode == 3) {
                 if (Player.ehs[skill] == 0) {
-                    Player trainee = CGame.dom.GetPlayerAt(slot % 4, -1);
+                    Player trainee = CGame.WorldTour.GetPlayerAt(slot % 4, -1);
                     // For kind 0 skills in training, cost is the change in distance from the
                     // player's real skill. Moving back toward it refunds hours.
                     cost = UnityEngine.Mathf.Abs(newValue - trainee.Skill[skill]) - UnityEngine.Mathf.Abs(current - trainee.Skill[skill]);
                 }
                 // Hours are charged at cost / rate. Days are hours / 6 rounded up, with 0.01 taken
                 // off so exact multiples do not round up: 12 h gives 2 days and 12.5 h gives 3.
-                CGame.dom.cnx.NbTrainingHour -= cost / CGame.dom.cnx.bwk;
-                CGame.dom.cnx.NbTrainingDay = UnityEngine.Mathf.Ceil(CGame.dom.cnx.NbTrainingHour / 6f - 0.01f);
+                CGame.WorldTour.cnx.NbTrainingHour -= cost / CGame.WorldTour.cnx.bwk;
+                CGame.WorldTour.cnx.NbTrainingDay = UnityEngine.Mathf.Ceil(CGame.WorldTour.cnx.NbTrainingHour / 6f - 0.01f);
                 // This gives minutes past the hour, rounded: 2.75 h becomes 165 min, and 165 % 60
                 // is 45. The text form is then "2:45".
-                int minutes = (int)UnityEngine.Mathf.Floor(CGame.dom.cnx.NbTrainingHour * 60f + 0.5f) % 60;
+                int minutes = (int)UnityEngine.Mathf.Floor(CGame.WorldTour.cnx.NbTrainingHour * 60f + 0.5f) % 60;
                 // When a text form of the hours is in use, that text is what gets stored.
                 // Otherwise the number is stored.
-                if (CGame.dom.cnx.bwl.Length > 0) {
-                    CGame.dom.cnx.bwl = string.Format("{0:D}:{1:D2}", (int)(CGame.dom.cnx.NbTrainingHour + 0.05f), minutes);
-                    Helpers.feb.dgm("WT_Intern", "NbTrainingHour", CGame.dom.cnx.bwl);
+                if (CGame.WorldTour.cnx.bwl.Length > 0) {
+                    CGame.WorldTour.cnx.bwl = string.Format("{0:D}:{1:D2}", (int)(CGame.WorldTour.cnx.NbTrainingHour + 0.05f), minutes);
+                    Helpers.feb.dgm("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.bwl);
                 } else {
-                    Helpers.feb.dgp("WT_Intern", "NbTrainingHour", CGame.dom.cnx.NbTrainingHour);
+                    Helpers.feb.dgp("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.NbTrainingHour);
                 }
-                Helpers.feb.dgp("WT_Intern", "NbTrainingDay", CGame.dom.cnx.NbTrainingDay);
+                Helpers.feb.dgp("WT_Intern", "NbTrainingDay", CGame.WorldTour.cnx.NbTrainingDay);
                 budget = savedBudget;
             }
             // Experience is written only in training mode, or in mode 4 for skills that cost
@@ -552,18 +552,18 @@ internal partial class CGameTe : CGame {
         return result;
     }
 
-    internal static void ApplyTrainingCaps(CommandContext.CommandEntry entry) {
-        ColorScheme.ConfigSection section = Helpers.feb.dfy(entry.hdn.dkr(0), false, false);
+    internal static void ApplyTrainingCaps(MenuItem.ActionEntry entry) {
+        IniFile.IniSection section = Helpers.feb.dfy(entry.hdn.dkr(0), false, false);
         int slot = (int)entry.hdn.dkl(1);
         for (int i = 0; i < 42; i++) {
             if (Player.ehs[i] == 0) {
                 continue;
             }
             float value = section.dfl(Player.ehl[i], 0f, true);
-            if (value < CGame.dom.cny[i]) {
+            if (value < CGame.WorldTour.cny[i]) {
                 // A skill below its training cap is pushed to the cap through the same budget
                 // rules. It may therefore stop short of the cap if the points run out.
-                float capped = ComputeSkillValue(section, i, value, (int)UnityEngine.Mathf.Round(CGame.dom.cny[i]), 0f, 100f, 100f, slot);
+                float capped = ComputeSkillValue(section, i, value, (int)UnityEngine.Mathf.Round(CGame.WorldTour.cny[i]), 0f, 100f, 100f, slot);
                 section.dfo(Player.ehl[i], capped, Helpers.feb);
             }
         }
@@ -586,7 +586,7 @@ internal partial class CGameTe : CGame {
         erz = (CameraMode)CameraController.bzb();
         bool isCustom = false;
         if (Helpers.feb.dgh("Camera", "Custom", false) || (MainGame.CameraData != null && MainGame.BallController.fw != ViewKind.bdl)) {
-            ColorScheme.ConfigSection section = MainGame.CameraData ?? Helpers.feb.dfy("Camera", true, false);
+            IniFile.IniSection section = MainGame.CameraData ?? Helpers.feb.dfy("Camera", true, false);
             float focal = section.dfl("Focal", -1f, true);
             if (focal <= 0f) {
                 // CustomFocal is stored in the form written by the camera hotkeys below, and is
@@ -800,7 +800,7 @@ internal partial class CGameTe : CGame {
         // shown. IsSessionQuitting makes sure the second quit attempt goes through.
         if (CrashUploadRequest != null && CrashUploadRequest.uploadProgress < 1f && LoadingScreen != null && !IsSessionQuitting) {
             IsSessionQuitting = true;
-            if (AssetLoader.cow("CrashLogUploading", 0f, AssetLoader.ActionKind.hiv)) {
+            if (MenuSystem.cow("CrashLogUploading", 0f, MenuSystem.ActionKind.hiv)) {
                 UnityEngine.Application.CancelQuit();
                 return;
             }
@@ -817,14 +817,14 @@ internal partial class CGameTe : CGame {
             }
         }
         bool matchInProgress = MainGame.kq != MatchPhase.we;
-        bool inTour = CGame.dom.clh == Draw2.ScreenState.bwf;
-        bool canAutosave = CGame.dom.cnc && Helpers.feb.dgi("Game", "Autosave", 3, true) > 0 && !Helpers.feb.dgh("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || AssetLoader.hiw) && !CGame.HasCustomSave;
+        bool inTour = CGame.WorldTour.clh == Draw2.ScreenState.bwf;
+        bool canAutosave = CGame.WorldTour.cnc && Helpers.feb.dgi("Game", "Autosave", 3, true) > 0 && !Helpers.feb.dgh("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || MenuSystem.hiw) && !CGame.HasCustomSave;
         // The flag is cleared around the autosave and quit-state calls below, then set again
         // before teardown.
         IsShuttingDown = false;
         if (inTour) {
             if (canAutosave) {
-                CGame.dom.qf("WT_Current.Sav", Draw2.SaveSlot.bjw);
+                CGame.WorldTour.qf("WT_Current.Sav", Draw2.SaveSlot.bjw);
             }
             MainGame.kq = MatchPhase.we;
         }
@@ -833,10 +833,10 @@ internal partial class CGameTe : CGame {
             SetQuitState(!inTour, true);
         }
         if (!inTour && canAutosave) {
-            CGame.dom.qf("WT_Current.Sav", Draw2.SaveSlot.hs);
+            CGame.WorldTour.qf("WT_Current.Sav", Draw2.SaveSlot.hs);
         }
         IsShuttingDown = true;
-        AssetLoader.cpb();
+        MenuSystem.cpb();
         MainGame.BallController.fl();
         MainGame.gg(true);
         MainGame.Aim.bdd();
@@ -850,32 +850,32 @@ internal partial class CGameTe : CGame {
             WorkerDoneEvent.Set();
         }
         SecondaryGame = null;
-        CGame.dom.cnc = false;
+        CGame.WorldTour.cnc = false;
         base.OnApplicationQuit();
     }
 
     private void Start() {
         UnityEngine.Debug.LogFormat("Start - CGameTe\n");
-        io.Enter(@in.hqx);
+        LoopTracker.Enter(@in.hqk);
         try {
-            base.LoadIniFile("Tennis.Ini");
-            io.cvo(@in.hqx);
+            base.LoadConfiguration("Tennis.Ini");
+            LoopTracker.Exit(@in.hqk);
         } catch (System.Exception ex) {
             UnityEngine.Debug.LogErrorFormat("Crashed in CGameTe.Start() : {0}", ex);
-            io.cvp(@in.hqx);
+            LoopTracker.TryEnter(@in.hqk);
         }
     }
 
-    internal bool ApplySubBuildModifications(ColorScheme scheme) {
-        bool changed = base.ApplyBaseSettings(scheme);
+    internal bool ApplySubBuildModifications(IniFile scheme) {
+        bool changed = base.MergeExtraDefaults(scheme);
         if (SubBuildSettings != null) {
-            changed |= CGameSys.ApplySubBuildSettings(scheme, SubBuildSettings, AppConstants.ErrorCount, "SubBuildTe");
+            changed |= CGameSys.ApplyMenuRules(scheme, SubBuildSettings, AppConstants.ErrorCount, "SubBuildTe");
         }
         return changed;
     }
 
-    public override void ReadKeyBindings() {
-        base.ReadKeyBindings();
+    public override void ReloadInputBindings() {
+        base.ReloadInputBindings();
         if (SkipStrikeBindings) {
             return;
         }
@@ -894,30 +894,30 @@ internal partial class CGameTe : CGame {
                 // Buttons are stored one lower than the default's numbering. The stored value is
                 // written back before the shift below.
                 binding.Button = Helpers.feb.dgi(section, key, defaults.Button - 1, true);
-                Helpers.feb.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Button);
+                Helpers.feb.dgp(MenuSystem.cqz(section), MenuSystem.cqz(key), binding.Button);
                 // Internal button numbers skip 3, so stored values of 3 and up move up by one.
                 if (binding.Button >= 3) {
                     binding.Button++;
                 }
                 key = string.Format("Strike{0:D}Axe", strike + 1);
                 binding.Axe = Helpers.feb.dgi(section, key, defaults.Axe, true);
-                Helpers.feb.dgp(AssetLoader.cqz(section), AssetLoader.cqz(key), binding.Axe);
+                Helpers.feb.dgp(MenuSystem.cqz(section), MenuSystem.cqz(key), binding.Axe);
             }
         }
     }
 
     internal static void RefreshCursorState() {
-        bool canPlay = CGameSys.m_pCurrent.CanStartGame(MainGame.Flags);
-        AssetLoader.cpj(canPlay ? AssetLoader.f.ib : AssetLoader.f.ie, false);
+        bool canPlay = CGameSys.m_pCurrent.IsFirstPlayerActive(MainGame.Flags);
+        MenuSystem.cpj(canPlay ? MenuSystem.f.ib : MenuSystem.f.ie, false);
     }
 
     internal static void ResetProcessTime() {
-        CGameSys.bzy();
+        CGameSys.ResetGameClock();
         CGameSys.m_ProcessTime = CGameSys.m_FixedTime = 0d;
     }
 
-    public override void UpdateTourFlag() {
-        base.UpdateTourFlag();
+    public override void TakeCrashScreenshot() {
+        base.TakeCrashScreenshot();
         IsCrashPending = true;
     }
 
@@ -930,7 +930,7 @@ internal partial class CGameTe : CGame {
         // limit is replaced by a short notice under a "_TooBig.txt" field name.
         if (data.Length + totalSize > 30408704 || data.Length > 29360128) {
             data = System.Text.Encoding.UTF8.GetBytes(string.Format("File '{0}' is too big (Size = {1}KB ; Current Total Size = {2}KB)", fileName ?? fieldName, data.Length / 1024, totalSize / 1024));
-            data = BinaryStream.CompressBytes(data);
+            data = DataFile.CompressBytes(data);
             fieldName += "_TooBig.txt";
         }
         form.AddBinaryData(fieldName, data, fileName, mimeType);
@@ -939,7 +939,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static int AddTextFormField(UnityEngine.WWWForm form, int totalSize, string fieldName, string fileName = null, string mimeType = null) {
-        return AddBinaryFormField(form, totalSize, fieldName, BinaryStream.dbv(fileName, true, 1024), fileName, mimeType);
+        return AddBinaryFormField(form, totalSize, fieldName, DataFile.dbv(fileName, true, 1024), fileName, mimeType);
     }
 
     internal static System.Collections.IEnumerator SendCrashReportCoroutine(string email, string body) {
@@ -949,7 +949,7 @@ internal partial class CGameTe : CGame {
         // The report waits for the screenshot requested here before building the form, and checks
         // again every frame.
         if (CGameSys.m_CrashScreenshot == null) {
-            CGameSys.m_pCurrent.CaptureScreenshot2(null, true);
+            CGameSys.m_pCurrent.CaptureScreenshot(null, true);
             while (CGameSys.m_CrashScreenshot == null) {
                 yield return null;
             }
@@ -958,7 +958,7 @@ internal partial class CGameTe : CGame {
         CGameSys.m_CrashScreenshot = null;
         IsCrashPending = false;
         System.DateTime now = System.DateTime.Now;
-        string kind = LastCrashKind == io.a.hqy ? "Bug" : "Crash";
+        string kind = LastCrashKind == LoopTracker.LoopPhase.Exit ? "Bug" : "Crash";
         string tag = string.Format("Crash - {0} - {1}-{2:D2}-{3:D2}_{4:D2}.{5:D2} - ", CGameSys.m_GameNameShort, now.Year, now.Month, now.Day, now.Hour, now.Minute);
         string url = "https://reports.example/mail.php";
         if (email == null) {
@@ -967,7 +967,7 @@ internal partial class CGameTe : CGame {
             email = "anonymous";
         }
         UnityEngine.WWWForm form = new UnityEngine.WWWForm();
-        form.AddField("subject", string.Format("{0}Report: {1} [{2}]", kind, CGameSys.m_GameNameShort, CGameSys.GetBuildId()));
+        form.AddField("subject", string.Format("{0}Report: {1} [{2}]", kind, CGameSys.m_GameNameShort, CGameSys.GetVersionString()));
         form.AddField("email", email);
         form.AddField("tag", tag);
         if (body != null) {
@@ -982,73 +982,73 @@ internal partial class CGameTe : CGame {
             if (savePath != null) {
                 // Each listed save slot is attached, then up to three extra Tour{22+n}.sav files
                 // next to the first. Any of those already in the list is skipped.
-                for (int i = 0; i < CGame.dom.clp.Length + 3; i++) {
-                    if (i < CGame.dom.clp.Length) {
-                        savePath = CGame.dom.clp[i];
-                    } else if (CGame.dom.clp[0] != null) {
-                        int extra = i - CGame.dom.clp.Length;
-                        savePath = BinaryStream.dch(CGame.dom.clp[0], string.Format("Tour{0}.sav", 22 + extra));
+                for (int i = 0; i < CGame.WorldTour.clp.Length + 3; i++) {
+                    if (i < CGame.WorldTour.clp.Length) {
+                        savePath = CGame.WorldTour.clp[i];
+                    } else if (CGame.WorldTour.clp[0] != null) {
+                        int extra = i - CGame.WorldTour.clp.Length;
+                        savePath = DataFile.dch(CGame.WorldTour.clp[0], string.Format("Tour{0}.sav", 22 + extra));
                         int j;
-                        for (j = 0; j < CGame.dom.clp.Length; j++) {
-                            if (savePath.Equals(CGame.dom.clp[j], System.StringComparison.InvariantCultureIgnoreCase)) {
+                        for (j = 0; j < CGame.WorldTour.clp.Length; j++) {
+                            if (savePath.Equals(CGame.WorldTour.clp[j], System.StringComparison.InvariantCultureIgnoreCase)) {
                                 break;
                             }
                         }
-                        if (j < CGame.dom.clp.Length) {
+                        if (j < CGame.WorldTour.clp.Length) {
                             continue;
                         }
                     } else {
                         break;
                     }
-                    if (savePath == null || !BinaryStream.dbz(savePath, true)) {
+                    if (savePath == null || !DataFile.dbz(savePath, true)) {
                         continue;
                     }
-                    string label = BinaryStream.dcg(BinaryStream.dci(savePath), string.Empty);
+                    string label = DataFile.dcg(DataFile.dci(savePath), string.Empty);
                     UnityEngine.Debug.LogFormat("Label{0} = {1}", i, label);
-                    totalSize = AddBinaryFormField(form, totalSize, label + ".sav", BinaryStream.dbv(savePath, true, 1024), null, null);
-                    string iniPath = BinaryStream.dcg(savePath, ".ini");
-                    if (BinaryStream.dbz(iniPath, true)) {
-                        totalSize = AddBinaryFormField(form, totalSize, label + ".ini", BinaryStream.dbv(iniPath, true, 1024), null, null);
+                    totalSize = AddBinaryFormField(form, totalSize, label + ".sav", DataFile.dbv(savePath, true, 1024), null, null);
+                    string iniPath = DataFile.dcg(savePath, ".ini");
+                    if (DataFile.dbz(iniPath, true)) {
+                        totalSize = AddBinaryFormField(form, totalSize, label + ".ini", DataFile.dbv(iniPath, true, 1024), null, null);
                     }
-                    string matchPath = BinaryStream.dcg(savePath, ".match");
-                    if (BinaryStream.dbz(matchPath, true)) {
-                        totalSize = AddBinaryFormField(form, totalSize, label + ".match", BinaryStream.dbv(matchPath, true, 1024), null, null);
+                    string matchPath = DataFile.dcg(savePath, ".match");
+                    if (DataFile.dbz(matchPath, true)) {
+                        totalSize = AddBinaryFormField(form, totalSize, label + ".match", DataFile.dbv(matchPath, true, 1024), null, null);
                     }
                 }
             }
             // The tour ini files are sent when a save was found, in this crash state, or while in
             // the tour.
-            if (savePath != null || io.hqt == @in.hqx || Helpers.feb.dgh("WT_Intern", "InWT", false)) {
+            if (savePath != null || LoopTracker.pendingLoop == @in.hqk || Helpers.feb.dgh("WT_Intern", "InWT", false)) {
                 for (int i = 0; i < TourIniFiles.Length; i++) {
-                    string iniName = CGame.dom.tm(TourIniFiles[i]);
-                    string iniFile = BinaryStream.FindExistingFile(iniName);
+                    string iniName = CGame.WorldTour.tm(TourIniFiles[i]);
+                    string iniFile = DataFile.FindExistingFile(iniName);
                     if (iniFile != null) {
-                        totalSize = AddBinaryFormField(form, totalSize, iniName, BinaryStream.dbv(iniFile, true, 1024), null, null);
+                        totalSize = AddBinaryFormField(form, totalSize, iniName, DataFile.dbv(iniFile, true, 1024), null, null);
                     }
                 }
             }
-            if (BinaryStream.dbz("Tennis.ini", true)) {
-                totalSize = AddBinaryFormField(form, totalSize, "Tennis.ini", BinaryStream.dbv("Tennis.ini", true, 1024), null, null);
+            if (DataFile.dbz("Tennis.ini", true)) {
+                totalSize = AddBinaryFormField(form, totalSize, "Tennis.ini", DataFile.dbv("Tennis.ini", true, 1024), null, null);
             }
-            if (!string.Equals(BinaryStream.dci(CGameSys.m_Profile), "Default", System.StringComparison.InvariantCultureIgnoreCase) && BinaryStream.dbz(CGameSys.m_Profile + ".ini", true)) {
-                totalSize = AddBinaryFormField(form, totalSize, BinaryStream.dci(CGameSys.m_Profile) + ".ini", BinaryStream.dbv(CGameSys.m_Profile + ".ini", true, 1024), null, null);
+            if (!string.Equals(DataFile.dci(CGameSys.m_Profile), "Default", System.StringComparison.InvariantCultureIgnoreCase) && DataFile.dbz(CGameSys.m_Profile + ".ini", true)) {
+                totalSize = AddBinaryFormField(form, totalSize, DataFile.dci(CGameSys.m_Profile) + ".ini", DataFile.dbv(CGameSys.m_Profile + ".ini", true, 1024), null, null);
             }
             // An open demo is flushed so the attached file is complete.
             if (CGameSys.m_pDemoFile != null) {
                 CGameSys.m_pDemoFile.Flush();
-                totalSize = AddBinaryFormField(form, totalSize, "LastGame.dmo", BinaryStream.dbv(CGameSys.m_DemoName, true, 1024), null, null);
-            } else if (CGameSys.m_Menu == hb.hha && !string.IsNullOrEmpty(CGameSys.m_DemoName) && BinaryStream.dbz(CGameSys.m_DemoName, true)) {
-                totalSize = AddBinaryFormField(form, totalSize, "LastGameDone.dmo", BinaryStream.dbv(CGameSys.m_DemoName, true, 1024), null, null);
+                totalSize = AddBinaryFormField(form, totalSize, "LastGame.dmo", DataFile.dbv(CGameSys.m_DemoName, true, 1024), null, null);
+            } else if (CGameSys.m_Menu == hb.hha && !string.IsNullOrEmpty(CGameSys.m_DemoName) && DataFile.dbz(CGameSys.m_DemoName, true)) {
+                totalSize = AddBinaryFormField(form, totalSize, "LastGameDone.dmo", DataFile.dbv(CGameSys.m_DemoName, true, 1024), null, null);
             }
         } catch (System.Exception ex) {
             UnityEngine.Debug.LogErrorFormat("Crashed in SendCrash ! ({0})", ex);
         }
-        UnityEngine.Debug.LogFormat("{0} Tour Base(s) Modded", CGame.dom.tv());
+        UnityEngine.Debug.LogFormat("{0} Tour Base(s) Modded", CGame.WorldTour.tv());
         string logPath = Helpers.cwo();
         string logText = string.Format("Log '{0}' Not Found", logPath);
         if (logPath != null && logPath.Length > 0) {
             UnityEngine.Debug.LogFormat("LogFile = {0}", logPath);
-            TextFileHandle logFile = BinaryStream.OpenFileInternal(logPath, true, System.IO.FileAccess.Read, false, System.IO.FileShare.ReadWrite) as TextFileHandle;
+            TextFileHandle logFile = DataFile.OpenFileInternal(logPath, true, System.IO.FileAccess.Read, false, System.IO.FileShare.ReadWrite) as TextFileHandle;
             if (logFile != null) {
                 logText = logFile.ReadRemaining().Replace('\\', '/');
                 logFile.Close();
@@ -1081,11 +1081,11 @@ internal partial class CGameTe : CGame {
             UnityEngine.Debug.Log(message);
         }
         WorkerDoneEvent.Set();
-        CGame.dom.IsMenuBusy = false;
+        CGame.WorldTour.IsMenuBusy = false;
         IsWaitingForWorker = waiting;
         WorkerStartEvent.WaitOne();
         IsWaitingForWorker = false;
-        CGame.dom.IsMenuBusy = true;
+        CGame.WorldTour.IsMenuBusy = true;
         // Returns false if shutdown began while the worker was parked, so the caller stops instead
         // of running another tour pass.
         return !IsShuttingDown;
@@ -1097,15 +1097,15 @@ internal partial class CGameTe : CGame {
     /// and this thread take turns and never run at the same time while the handshake holds.
     /// </summary>
     internal void TourWorkerLoop() {
-        CGame.dom.IsMenuBusy = true;
+        CGame.WorldTour.IsMenuBusy = true;
         while (true) {
-            io.Enter(@in.hqs);
+            LoopTracker.Enter(@in.hqs);
             try {
-                CGame.SaveCheckDone = CGame.dom.bbh();
-                io.cvo(@in.hqs);
+                CGame.SaveCheckDone = CGame.WorldTour.bbh();
+                LoopTracker.Exit(@in.hqs);
             } catch (System.Exception ex) {
-                io.cvr("Crashing in Tour", ex, CommandContext.cnb() + CGame.dom.DescribeState());
-                io.cvp(@in.hqs);
+                LoopTracker.LogException("Crashing in Tour", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.TryEnter(@in.hqs);
             }
             // Setting IsWorkerFinished before the final Done signal is what ends the pumping loop
             // in OnApplicationQuit.
@@ -1124,35 +1124,35 @@ internal partial class CGameTe : CGame {
     }
 
     public override void Update() {
-        if (io.hqu != io.a.hqx && CGameSys.m_CrashScreenshot != null) {
+        if (LoopTracker.currentPhase != LoopTracker.LoopPhase.Enter && CGameSys.m_CrashScreenshot != null) {
             string lastSave = CGame.FindCustomCourtPath();
             Helpers.feb.dgm("Intern", "LastSavedGame", lastSave ?? "-1");
-            LastCrashKind = io.hqu;
+            LastCrashKind = LoopTracker.currentPhase;
             // The report is sent at once unless a CrashLog prompt could be opened. Otherwise the
             // prompt starts it.
-            if (LoadingScreen == null || !AssetLoader.cow("CrashLog", (io.hqu == io.a.hqy ? 1f : 0f), AssetLoader.ActionKind.hiv)) {
+            if (LoadingScreen == null || !MenuSystem.cow("CrashLog", (LoopTracker.currentPhase == LoopTracker.LoopPhase.Exit ? 1f : 0f), MenuSystem.ActionKind.hiv)) {
                 StartCrashReport();
             }
-            io.hqu = io.a.hqx;
+            LoopTracker.currentPhase = LoopTracker.LoopPhase.Enter;
             eur = TeamKind.eqn;
         }
         if (eur != TeamKind.eqn) {
             if (eur == TeamKind.eqr) {
-                io.Enter(@in.hqx);
+                LoopTracker.Enter(@in.hqk);
                 try {
                     bkx(PendingGameName, false);
                     eur = TeamKind.eqn;
-                    io.cvo(@in.hqx);
+                    LoopTracker.Exit(@in.hqk);
                 } catch (System.Exception ex) {
-                    io.cvr("Crashed in StartGame()", ex, CommandContext.cnb() + CGame.dom.DescribeState());
-                    io.cvp(@in.hqx);
+                    LoopTracker.LogException("Crashed in StartGame()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                    LoopTracker.TryEnter(@in.hqk);
                 }
             }
             return;
         }
         int index;
         hb previousMenu = CGameSys.m_Menu;
-        ColorParser previousScreen = AssetLoader.hhy;
+        Menu previousScreen = MenuSystem.hhy;
         base.Update();
         if (eur == TeamKind.eqr) {
             return;
@@ -1175,7 +1175,7 @@ internal partial class CGameTe : CGame {
             }
             if (GameMode.fyr == 2 && GameMode.fyh && GameMode.fyf == GameMode.MatchPhase.gc) {
                 if (CGameSys.m_Active) {
-                    CGameSys.can(GameEventKind.bix, true, 0, 0, -1, 0, 1f);
+                    CGameSys.PlaySoundEffect(SoundEffect.bix, true, 0, 0, -1, 0, 1f);
                 }
                 OnlineState.GetStatus();
                 OnlineState.IsPending = true;
@@ -1196,7 +1196,7 @@ internal partial class CGameTe : CGame {
                     Helpers.feb.dgp("NW_Intern", "Rejected", 1d);
                     Helpers.feb.dgp("NW_Intern", "CloseSession", 0d);
                     GameMode.CloseSession();
-                    AssetLoader.coq(true, true);
+                    MenuSystem.coq(true, true);
                 } else {
                     // A connection action of 0 resumes and 1 pauses, both without notifying the
                     // peer. Action 2 closes the session as rejected.
@@ -1235,9 +1235,9 @@ internal partial class CGameTe : CGame {
                 }
             }
         }
-        if (hr.ciq()) {
+        if (InputBuffer.ciq()) {
             if (GameMode.fyf == GameMode.MatchPhase.gd) {
-                if (hr.cjd(hq.acv)) {
+                if (InputBuffer.cjd(hq.acv)) {
                     GameMode.cbe(-1, false);
                     if (GameMode.fyj) {
                         SetPause(false, 1);
@@ -1246,7 +1246,7 @@ internal partial class CGameTe : CGame {
                     GameMode.cbe(41, true);
                 } else {
                     for (hq key = hq.acw; key <= hq.adt; key++) {
-                        if (hr.cjd(key)) {
+                        if (InputBuffer.cjd(key)) {
                             if (!inRally && blockReason < 0) {
                                 GameMode.cbe(key - hq.acw, false);
                             } else {
@@ -1257,9 +1257,9 @@ internal partial class CGameTe : CGame {
                 }
                 allInputs = false;
             }
-            bool canOpenStats = ((int)CGameSys.m_Menu <= 0 || AssetLoader.crb()) && blockReason == -1;
-            openMenu = hr.cjd(hq.abq);
-            if (hr.cjd(hq.abu)) {
+            bool canOpenStats = ((int)CGameSys.m_Menu <= 0 || MenuSystem.crb()) && blockReason == -1;
+            openMenu = InputBuffer.cjd(hq.abq);
+            if (InputBuffer.cjd(hq.abu)) {
                 if (canOpenStats) {
                     if (OpenMenu("MatchStat")) {
                         Helpers.feb.dgp("Intern", "MatchBoardSet", MainGame.BallBoyCount + 1);
@@ -1276,7 +1276,7 @@ internal partial class CGameTe : CGame {
             // the raw slot.
             while (index < 4) {
                 if (MainGame.Players[index].Profile.Soul != 0) {
-                    if (hr.cjd(hq.ach + index)) {
+                    if (InputBuffer.cjd(hq.ach + index)) {
                         statPlayer = playerCount;
                         break;
                     }
@@ -1295,7 +1295,7 @@ internal partial class CGameTe : CGame {
                     blocked = true;
                 }
             }
-            if (hr.cjd(hq.acn)) {
+            if (InputBuffer.cjd(hq.acn)) {
                 if (canOpenStats) {
                     if (GameMode.fyk) {
                         GameMode.cbe(41, true);
@@ -1318,7 +1318,7 @@ internal partial class CGameTe : CGame {
         }
         if (previousMenu == hb.hhc) {
             if (openMenu) {
-                if (CGameSys.m_Menu == hb.hha || AssetLoader.hhy != previousScreen) {
+                if (CGameSys.m_Menu == hb.hha || MenuSystem.hhy != previousScreen) {
                     openMenu = false;
                 }
             }
@@ -1328,7 +1328,7 @@ internal partial class CGameTe : CGame {
                 AutobackTimer -= CGameSys.m_TimeByFrame;
                 if (AutobackTimer <= 0f) {
                     UnityEngine.Debug.LogFormat("\tAutoback: GS {0:D} ; OPS {1:D} ; Time {2:g}", MainGame.kq, GameMode.fyg, GameClock);
-                    AssetLoader.cot();
+                    MenuSystem.cot();
                     AutobackTimer = 0f;
                     CGameSys.m_Menu = hb.hha;
                 }
@@ -1342,7 +1342,7 @@ internal partial class CGameTe : CGame {
                 if (!(bool)GameClock) {
                     LastPauseTime -= 5000d;
                 }
-            } else if (AssetLoader.hhy != null && ((int)AssetLoader.hhy.gep & 512) != 0) {
+            } else if (MenuSystem.hhy != null && ((int)MenuSystem.hhy.gep & 512) != 0) {
                 IsMatchRunning = true;
             }
         } else {
@@ -1359,7 +1359,7 @@ internal partial class CGameTe : CGame {
                     // Only the menu button (input 7) of local players opens the menu. When not
                     // every input is allowed, attached inputs 1 and 2 are ignored.
                     if (allInputs || (CGameSys.m_pInput[index] != CGameSys.m_pAttachedInput[1] && CGameSys.m_pInput[index] != CGameSys.m_pAttachedInput[2])) {
-                        if (((hp)CGameSys.m_pInput[index]).cij(7) == ho.b.hcx) {
+                        if (((je)CGameSys.m_pInput[index]).cij(7) == ho.b.hcx) {
                             if (blockReason == -1) {
                                 openMenu = true;
                             } else {
@@ -1376,7 +1376,7 @@ internal partial class CGameTe : CGame {
         // The tour step is run on the worker thread only when no crash report is pending, and only
         // while the worker is parked (IsMenuBusy false).
         if (CGame.SaveCheckDone && !IsCrashPending) {
-            if (!CGame.dom.IsMenuBusy) {
+            if (!CGame.WorldTour.IsMenuBusy) {
                 CGameSys.m_OnAnotherThread = true;
                 if (TourWorkerThread == null) {
                     TourWorkerThread = new System.Threading.Thread(new System.Threading.ThreadStart(TourWorkerLoop));
@@ -1396,78 +1396,78 @@ internal partial class CGameTe : CGame {
                     UnityEngine.Debug.LogWarning("ThreadedTourProcess() Timed out");
                 }
             }
-        } else if (CGameSys.m_OnAnotherThread && !CGame.dom.IsMenuBusy) {
+        } else if (CGameSys.m_OnAnotherThread && !CGame.WorldTour.IsMenuBusy) {
             CGameSys.m_OnAnotherThread = false;
         }
-        CGame.dom.bbi();
-        if (CGameSys.m_BufferedSound != GameEventKind.bhr) {
-            CGameSys.can(CGameSys.m_BufferedSound, CGameSys.m_BufferSoundAllowDuplicate, 0, 0, -1, 0, 1f);
-            CGameSys.m_BufferedSound = GameEventKind.bhr;
+        CGame.WorldTour.bbi();
+        if (CGameSys.m_BufferedSound != SoundEffect.bhr) {
+            CGameSys.PlaySoundEffect(CGameSys.m_BufferedSound, CGameSys.m_BufferSoundAllowDuplicate, 0, 0, -1, 0, 1f);
+            CGameSys.m_BufferedSound = SoundEffect.bhr;
         }
         if (CGameSys.m_DoScreenShot) {
             CGameSys.m_DoScreenShot = false;
             base.StartCoroutine(CGameSys.m_pCurrent.CaptureScreenshotCoroutine(CGameSys.m_ScreenShotFileName, CGameSys.m_ScreenShotForCrashLog));
         }
         if (CGameSys.m_TimeScale == 0f) {
-            if (CGameSys.m_Menu == hb.hhc && !AssetLoader.him && AssetLoader.hiu) {
+            if (CGameSys.m_Menu == hb.hhc && !MenuSystem.him && MenuSystem.hiu) {
                 RenderCourt();
             }
             if (IsMatchRunning && !ReplayController.IsReplaying && !CGameSys.m_Pause && !CSteam.m_OverlayOn) {
                 CGameSys.m_TimeScale = 1f;
             }
         }
-        if (CGameSys.m_pDevMode.bzc() && IsMatchRunning && hr.cir()) {
+        if (CGameSys.m_pDevMode.bzc() && IsMatchRunning && InputBuffer.cir()) {
             bool cameraChanged = false;
             float speed = 1f;
-            if (hr.cjj(hq.abo)) {
+            if (InputBuffer.cjj(hq.abo)) {
                 speed *= 5f;
             }
-            if (hr.cjj(hq.abp)) {
+            if (InputBuffer.cjj(hq.abp)) {
                 speed *= 0.1f;
             }
-            if (hr.cjd(hq.adu) && GameMode.fyf != GameMode.MatchPhase.gd) {
+            if (InputBuffer.cjd(hq.adu) && GameMode.fyf != GameMode.MatchPhase.gd) {
                 CGameSys.m_TimeScale = UnityEngine.Mathf.Min(100f, CGameSys.m_TimeScale * 1.333f);
             }
-            if (hr.cjd(hq.adv) && GameMode.fyf != GameMode.MatchPhase.gd) {
+            if (InputBuffer.cjd(hq.adv) && GameMode.fyf != GameMode.MatchPhase.gd) {
                 CGameSys.m_TimeScale = UnityEngine.Mathf.Max(0.001f, CGameSys.m_TimeScale / 1.333f);
             }
-            if (hr.cjd(hq.aeb)) {
+            if (InputBuffer.cjd(hq.aeb)) {
                 ActiveCamera.ViewRotation.x -= 0.01f * speed;
                 ActiveCamera.baseOffset -= 0.01f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.aea)) {
+            if (InputBuffer.cjd(hq.aea)) {
                 ActiveCamera.ViewRotation.x += 0.01f * speed;
                 ActiveCamera.baseOffset += 0.01f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.aec)) {
+            if (InputBuffer.cjd(hq.aec)) {
                 ActiveCamera.focalScale *= 1.025f;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.aed)) {
+            if (InputBuffer.cjd(hq.aed)) {
                 ActiveCamera.focalScale /= 1.025f;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.adw)) {
+            if (InputBuffer.cjd(hq.adw)) {
                 ActiveCamera.ViewOffset.y += 1f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.adx)) {
+            if (InputBuffer.cjd(hq.adx)) {
                 ActiveCamera.ViewOffset.y -= 1f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.ady)) {
+            if (InputBuffer.cjd(hq.ady)) {
                 ActiveCamera.ViewOffset.z += 1f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.adz)) {
+            if (InputBuffer.cjd(hq.adz)) {
                 ActiveCamera.ViewOffset.z -= 1f * speed;
                 cameraChanged = true;
             }
-            if (hr.cjd(hq.aeg) || hr.cjd(hq.aee)) {
+            if (InputBuffer.cjd(hq.aeg) || InputBuffer.cjd(hq.aee)) {
                 bool customCamera = Helpers.feb.dgh("Camera", "Custom", false);
-                if (hr.cjd(hq.aee) || customCamera) {
+                if (InputBuffer.cjd(hq.aee) || customCamera) {
                     Helpers.feb.dgp("Camera", "Custom", 1d);
                     Helpers.feb.dgp("Camera", "CustomFocal", ActiveCamera.focalScale);
                     Helpers.feb.dgp("Camera", "Height", ActiveCamera.ViewOffset.y);
@@ -1479,19 +1479,19 @@ internal partial class CGameTe : CGame {
                 } else {
                     MainGame.CameraData = null;
                 }
-                if (hr.cjd(hq.aeg)) {
+                if (InputBuffer.cjd(hq.aeg)) {
                     Helpers.feb.dgn("Camera", "Custom", !customCamera);
                     UpdateCamera(null, -1f, -1f, true);
                 } else if (MainGame.Config != null) {
                     MainGame.gh(true);
                 }
             }
-            if (hr.cjd(hq.aef)) {
+            if (InputBuffer.cjd(hq.aef)) {
                 Helpers.feb.dgp("Camera", "Custom", 0d);
                 MainGame.CameraData = (MainGame.Config != null) ? MainGame.Config.dfy("Camera", false, false) : null;
                 UpdateCamera(null, -1f, -1f, true);
             }
-            if (hr.cjd(hq.aeh)) {
+            if (InputBuffer.cjd(hq.aeh)) {
                 index = 0;
                 while (index < 4) {
                     AiController player = MainGame.Players[index];
@@ -1505,25 +1505,25 @@ internal partial class CGameTe : CGame {
                 MainGame.gh(true);
             }
         }
-        if (hr.ciq()) {
-            if (hr.cjj(hq.abr)) {
+        if (InputBuffer.ciq()) {
+            if (InputBuffer.cjj(hq.abr)) {
                 if (IsMatchRunning && allInputs) {
                     StartReplay();
                 }
             }
-            if (hr.cjj(hq.abs) && CameraController.bzb() < 5) {
+            if (InputBuffer.cjj(hq.abs) && CameraController.bzb() < 5) {
                 MainGame.jj();
             }
-            if (hr.cjj(hq.abt)) {
+            if (InputBuffer.cjj(hq.abt)) {
                 SoundToggle.bzf(!SoundToggle.bzc());
             }
-            if (hr.cjj(hq.aco)) {
+            if (InputBuffer.cjj(hq.aco)) {
                 MainGame.ServeCount++;
                 if (MainGame.ServeCount > 2) {
                     MainGame.ServeCount = 0;
                 }
             }
-            if (hr.cjj(hq.acl)) {
+            if (InputBuffer.cjj(hq.acl)) {
                 // LOD cycles 0..3. 49 is '1', so the message keys run from LOD_01 to LOD_04.
                 index = ((LodSetting.bzb() + 1) % 4);
                 LodSetting.bze(index);
@@ -1531,36 +1531,36 @@ internal partial class CGameTe : CGame {
                 MainGame.jf(-111, false);
             }
             if (CGameSys.m_DemoMode == DemoMode.bck) {
-                if (hr.cjj(hq.acs)) {
+                if (InputBuffer.cjj(hq.acs)) {
                     StartDemoMode(ReplayKind.bds, false, false, false, SkillFlags.bdu);
                 }
-                if (hr.cjj(hq.acr)) {
+                if (InputBuffer.cjj(hq.acr)) {
                     StartDemoMode(ReplayKind.bdr, false, false, false, SkillFlags.bdu);
                 }
-                if (hr.cjj(hq.acq)) {
+                if (InputBuffer.cjj(hq.acq)) {
                     StartDemoMode(ReplayKind.bdq, false, false, false, SkillFlags.bdu);
                 }
-                if (hr.cjj(hq.acp)) {
+                if (InputBuffer.cjj(hq.acp)) {
                     StartDemoMode(ReplayKind.bdp, false, false, false, SkillFlags.bdu);
                 }
             }
-            if (hr.cjj(hq.acm)) {
-                string screenshotPath = BinaryStream.dbf(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
+            if (InputBuffer.cjj(hq.acm)) {
+                string screenshotPath = DataFile.dbf(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
                 UnityEngine.Application.CaptureScreenshot(screenshotPath, Helpers.feb.dgi("Game", "ScreenshotSizeX", 1, true));
-                base.CaptureScreenshot2(BinaryStream.dcg(screenshotPath, ".jpg"), false);
+                base.CaptureScreenshot(DataFile.dcg(screenshotPath, ".jpg"), false);
                 if (GameMode.fyf == GameMode.MatchPhase.gd) {
                     GameMode.cbe(42, false);
                 }
             }
-            if (hr.cjj(hq.acu)) {
+            if (InputBuffer.cjj(hq.acu)) {
                 base.StartCoroutine(Save2dCourt());
             }
-            if (hr.cjj(hq.act)) {
-                io.cvq(io.a.hqy);
+            if (InputBuffer.cjj(hq.act)) {
+                LoopTracker.SetCurrentPhase(LoopTracker.LoopPhase.Exit);
             }
         }
         if (openMenu) {
-            if ((int)CGameSys.m_Menu <= 0 || AssetLoader.crb()) {
+            if ((int)CGameSys.m_Menu <= 0 || MenuSystem.crb()) {
                 MainGame.Aim.Aiming = AimMode.cvm;
                 SetPause(false, 1);
                 SetCurrentMode(ReplayKind.bdo);
@@ -1573,7 +1573,7 @@ internal partial class CGameTe : CGame {
                 IsMatchRunning = false;
             }
         }
-        if ((int)CGameSys.m_Menu <= 0 || !AssetLoader.him && AssetLoader.hiu) {
+        if ((int)CGameSys.m_Menu <= 0 || !MenuSystem.him && MenuSystem.hiu) {
             if (!CGameSys.m_Quitted) {
                 UpdateCameras();
             }
@@ -1605,17 +1605,17 @@ internal partial class CGameTe : CGame {
             bool onAnotherThread = CGameSys.m_OnAnotherThread;
             CGameSys.m_OnAnotherThread = false;
             UnityEngine.Debug.Log("Set Buffered Menu " + CGameSys.m_BufferedMenu);
-            io.Enter(@in.hqw);
+            LoopTracker.Enter(@in.hqj);
             try {
-                AssetLoader.cox(CGameSys.m_BufferedMenu, AssetLoader.ActionKind.hiv);
-                if (((int)AssetLoader.hhy.gep & 512) == 0) {
+                MenuSystem.cox(CGameSys.m_BufferedMenu, MenuSystem.ActionKind.hiv);
+                if (((int)MenuSystem.hhy.gep & 512) == 0) {
                     IsMatchRunning = false;
                 }
-                io.cvo(@in.hqw);
+                LoopTracker.Exit(@in.hqj);
             } catch (System.Exception ex) {
-                io.cvr("Crashed in CheckBufferedMenu()", ex, CommandContext.cnb() + CGame.dom.DescribeState());
-                io.cvp(@in.hqw);
-                AssetLoader.cld = false;
+                LoopTracker.LogException("Crashed in CheckBufferedMenu()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.TryEnter(@in.hqj);
+                MenuSystem.cld = false;
             }
             CGameSys.m_BufferedMenu = null;
             CGameSys.m_OnAnotherThread = onAnotherThread;
@@ -1666,7 +1666,7 @@ internal partial class CGameTe : CGame {
     public override void OnPreRender() {
         base.OnPreRender();
         if (IsMatchRunning && MainGame.BallController.gk) {
-            GuiHelper.cee(false, 1f);
+            CustomGui.cee(false, 1f);
         }
     }
 
@@ -1698,13 +1698,13 @@ internal partial class CGameTe : CGame {
     }
 
     private void SafeFixedStep() {
-        io.Enter(@in.hqr);
+        LoopTracker.Enter(@in.hqr);
         try {
             ProcessFixedStep();
-            io.cvo(@in.hqr);
+            LoopTracker.Exit(@in.hqr);
         } catch (System.Exception ex) {
-            io.cvr("Crashed in FixedUpdate()", ex, CommandContext.cnb() + CGame.dom.DescribeState());
-            io.cvp(@in.hqr);
+            LoopTracker.LogException("Crashed in FixedUpdate()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+            LoopTracker.TryEnter(@in.hqr);
         }
     }
 
@@ -1738,7 +1738,7 @@ internal partial class CGameTe : CGame {
                 // When the mode differs from bdo and no blocking menu is open, a positive
                 // CooldownTimer lets one call run loopsPerFrame ticks, which fast-forwards the
                 // match. Otherwise one tick runs.
-                if (euc != ReplayKind.bdo && (CGameSys.m_Menu <= hb.hha || AssetLoader.hhy == null || ((int)AssetLoader.hhy.gep & 512) != 0)) {
+                if (euc != ReplayKind.bdo && (CGameSys.m_Menu <= hb.hha || MenuSystem.hhy == null || ((int)MenuSystem.hhy.gep & 512) != 0)) {
                     loopCount = MainGame.CooldownTimer > 0 ? (int)loopsPerFrame : 1;
                 } else if (IsDemoSkipping && !ReplayController.IsReplaying && (((int)MainGame.kq >= 7 && (MainGame.Ball.BounceState >= (MainGame.Ball.HitSide != 0 ? 2 : 3) || MainGame.Ball.m_Hidden)) || MainGame.no < bp.wz)) {
                     loopCount = 1000;
@@ -1919,7 +1919,7 @@ internal partial class CGameTe : CGame {
 
     private void RenderCourt() {
         if (euc == ReplayKind.bdo && eur == TeamKind.eqn) {
-            if (CGameSys.m_Menu <= hb.hha || !AssetLoader.him && AssetLoader.hiu) {
+            if (CGameSys.m_Menu <= hb.hha || !MenuSystem.him && MenuSystem.hiu) {
                 if (SecondaryGame.IsPaused2 && !ReplayController.IsReplaying) {
                     if (!IsMatchRunning) {
                         SecondaryGame.NormalCamera.gc(MainGame.NormalCamera);
@@ -1959,7 +1959,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.RenderTexture.active = renderTarget;
             image.ReadPixels(new UnityEngine.Rect(0f, 0f, renderTarget.width, renderTarget.height), 0, 0);
             image.Apply();
-            string imagePath = BinaryStream.dbf("TEM2_2dCourt.png", 9999);
+            string imagePath = DataFile.dbf("TEM2_2dCourt.png", 9999);
             System.IO.File.WriteAllBytes(imagePath, image.EncodeToPNG());
             ActiveCamera.ApplyAntialiasing(global::CameraController.AntialiasMode.ht);
             UnityEngine.RenderTexture.active = previousTarget;
@@ -1985,21 +1985,21 @@ internal partial class CGameTe : CGame {
             if (UnityEngine.Event.current.type != UnityEngine.EventType.Repaint) {
                 return;
             }
-            ShaderIds background;
+            Drawable background;
             if (eur == TeamKind.eqs) {
                 if (LoadingImage == null) {
-                    LoadingImage = ShaderIds.dif("Menu/Loading" + LoadingSceneName, true, false);
+                    LoadingImage = Drawable.dif("Menu/Loading" + LoadingSceneName, true, false);
                 }
                 background = LoadingImage;
             } else {
                 if (IntroImage == null) {
-                    IntroImage = ShaderIds.dif("Menu/Intro", true, false);
+                    IntroImage = Drawable.dif("Menu/Intro", true, false);
                 }
                 background = IntroImage;
             }
             UnityEngine.Vector2 textSize = default(UnityEngine.Vector2);
-            GuiHelper.cfc(hz.hhv);
-            GuiHelper.cee(false, 1f);
+            CustomGui.cfc(hz.hhv);
+            CustomGui.cee(false, 1f);
             // Loading screens are laid out on a 1280×720 virtual canvas, and the text margins are
             // 20 px.
             background.Draw(new UnityEngine.Rect(0f, 0f, 1280f, 720f), false);
@@ -2008,26 +2008,26 @@ internal partial class CGameTe : CGame {
             CGameSys.m_DefaultFont.ico = 18f;
             CGameSys.m_DefaultFont.exx = 24f;
             if (eur == TeamKind.eqs) {
-                CGameSys.m_DefaultFont.icv = CGameSys.m_DefaultFont.icw = GuiHelper.e.hwl;
+                CGameSys.m_DefaultFont.icv = CGameSys.m_DefaultFont.icw = CustomGui.e.hwl;
                 UnityEngine.GUI.color = new UnityEngine.Color(0, 0, 0, 0.8f);
-                GuiHelper.cet(new UnityEngine.Rect(0, 335, 1280, 50), UnityEngine.Texture2D.whiteTexture);
+                CustomGui.cet(new UnityEngine.Rect(0, 335, 1280, 50), UnityEngine.Texture2D.whiteTexture);
                 UnityEngine.GUI.color = UnityEngine.Color.white;
                 CGameSys.m_DefaultFont.hxb = UnityEngine.Color.white;
             } else {
-                CGameSys.m_DefaultFont.hxb = ColorParser.diz(Helpers.feb.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
-                CGameSys.m_DefaultFont.icv = (GuiHelper.e)Helpers.feb.dgi("Menu", "LoadJustH", 0, true);
-                CGameSys.m_DefaultFont.icw = (GuiHelper.e)Helpers.feb.dgi("Menu", "LoadJustV", 2, true);
+                CGameSys.m_DefaultFont.hxb = Menu.diz(Helpers.feb.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
+                CGameSys.m_DefaultFont.icv = (CustomGui.e)Helpers.feb.dgi("Menu", "LoadJustH", 0, true);
+                CGameSys.m_DefaultFont.icw = (CustomGui.e)Helpers.feb.dgi("Menu", "LoadJustV", 2, true);
             }
-            GuiHelper.ced(CGameSys.m_DefaultFont);
-            string text = AssetLoader.cqy(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
-            GuiHelper.cgy(ref textSize, text);
+            CustomGui.ced(CGameSys.m_DefaultFont);
+            string text = MenuSystem.cqy(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
+            CustomGui.cgy(ref textSize, text);
             UnityEngine.Vector2 textPos = new UnityEngine.Vector2();
             switch (CGameSys.m_DefaultFont.icv) {
-                case GuiHelper.e.hwk: {
+                case CustomGui.e.hwk: {
                         textPos.x = 1280f - 20f - textSize.x;
                         break;
                     }
-                case GuiHelper.e.hwl: {
+                case CustomGui.e.hwl: {
                         textPos.x = (1280f - textSize.x) * 0.5f;
                         break;
                     }
@@ -2037,11 +2037,11 @@ internal partial class CGameTe : CGame {
                     }
             }
             switch (CGameSys.m_DefaultFont.icw) {
-                case GuiHelper.e.hwk: {
+                case CustomGui.e.hwk: {
                         textPos.y = 720f - 20f - textSize.y;
                         break;
                     }
-                case GuiHelper.e.hwl: {
+                case CustomGui.e.hwl: {
                         textPos.y = (720f - textSize.y) * 0.5f;
                         break;
                     }
@@ -2050,8 +2050,8 @@ internal partial class CGameTe : CGame {
                         break;
                     }
             }
-            GuiHelper.cha(textPos);
-            GuiHelper.chb(text, new object[0]);
+            CustomGui.cha(textPos);
+            CustomGui.chb(text, new object[0]);
             // The state advances one step per repaint, so the loading image is on screen before
             // the heavy init runs inside a later repaint.
             if (eur >= TeamKind.eqr) {
@@ -2061,13 +2061,13 @@ internal partial class CGameTe : CGame {
             if (eur < TeamKind.eqq) {
                 return;
             }
-            io.Enter(@in.hqx);
+            LoopTracker.Enter(@in.hqk);
             try {
                 InitializeGame("Tennis Elbow Manager 2");
-                io.cvo(@in.hqx);
+                LoopTracker.Exit(@in.hqk);
             } catch (System.Exception ex) {
-                io.cvr("Crashed in Init", ex, CommandContext.cnb() + CGame.dom.DescribeState());
-                io.cvp(@in.hqx);
+                LoopTracker.LogException("Crashed in Init", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.TryEnter(@in.hqk);
             }
             // InitializeGame may leave the state at eqr for a deferred start in Update. Otherwise
             // init is done.
@@ -2092,20 +2092,20 @@ internal partial class CGameTe : CGame {
             float speed1 = player1.Velocity2.Length().ToFloat() * 3.6f;
             float speed2 = player2.Velocity2.Length().ToFloat() * 3.6f;
             CGameSys.m_DefaultFont.dkz(CGameSys.m_DefaultFontParam);
-            GuiHelper.ced(CGameSys.m_DefaultFont);
-            GuiHelper.cha(GuiHelper.cfx(UnityEngine.Vector2.zero));
+            CustomGui.ced(CGameSys.m_DefaultFont);
+            CustomGui.cha(CustomGui.cfx(UnityEngine.Vector2.zero));
             if (CGameSys.m_Fps.byw()) {
                 DebugText = string.Format("Fps: {0,2:f1}; TimeS: {1,2:f2}\nSpin: {2:f}; Preci: {3:f2}; BallDif: {4:f2}; Sweet: {5:f2}\nSpeedIn: {6:f}; OoC: {7:f1}; Serve: {8:g}\nSsId: {9:g}-{10} ; Speed: {11,2:f0} / {12,2:f0} ; Wz: {13:f}\nWanted: {14:f}; Got: {15:f}; Extra: {16:f1} / {17:f1} ; B{18:D}{19} / B{20:D}{21}",
                                             CGameSys.m_Fps.byv(), UnityEngine.Time.timeScale,
                                             AiController.fgg, AiController.LastPrecision, AiController.LastDiff, AiController.LastSpot, AiController.LastSpin, AiController.LastLift, AiController.AnimState, AiController.SavedCounter, AiController.ShotTypeNames[(int)AiController.fgr], speed1, speed2, player1.BaseFrontCode.ToFloat(), AiController.LastSpeed, MainGame.AimDistance.ToFloat(), AiController.LastLongitudinalForce, AiController.LastLateralForce, player1.Phase, (player1.Heading2 > 0 ? 'u' : player1.Heading2 < 0 ? 'd' : 'c'), player2.Phase, (player2.Heading2 > 0 ? 'u' : player2.Heading2 < 0 ? 'd' : 'c'));
             }
-            GuiHelper.chb(DebugText, new object[0]);
+            CustomGui.chb(DebugText, new object[0]);
         }
     }
 
     public static bool OpenMenu(string menuName = "InGame") {
         (CGameSys.m_pCurrent as CGameTe).SyncPlayerBones(false);
-        return CGameSys.bzx(menuName);
+        return CGameSys.ShowMenuPage(menuName);
     }
 
     public override bool Stop(string reason = null) {
@@ -2113,18 +2113,18 @@ internal partial class CGameTe : CGame {
             // Quitting with "SaveMatch" stores the match, to LastLoaded.match when in the tour,
             // and marks it ended before the quit state is set.
             if (reason != null && reason.Equals("SaveMatch", System.StringComparison.OrdinalIgnoreCase)) {
-                if (CGame.dom.clh == Draw2.ScreenState.bwf) {
-                    CGame.dom.SaveMatch("LastLoaded.match");
+                if (CGame.WorldTour.clh == Draw2.ScreenState.bwf) {
+                    CGame.WorldTour.SaveMatch("LastLoaded.match");
                     Helpers.feb.dgp("WT_Sav", "InMatch", 1d);
-                    CGame.dom.clh = Draw2.ScreenState.bwe;
+                    CGame.WorldTour.clh = Draw2.ScreenState.bwe;
                 } else {
-                    CGame.dom.SaveMatch("TrainingClub");
+                    CGame.WorldTour.SaveMatch("TrainingClub");
                 }
                 MainGame.kq = MatchPhase.we;
             }
             return SetQuitState(true, false);
         } else {
-            base.CloseGame();
+            base.Stop(reason);
             return true;
         }
     }
@@ -2170,21 +2170,21 @@ internal partial class CGameTe : CGame {
                 DrawPlayerMarkers(ActiveCamera);
             }
         }
-        if (CGameSys.m_Menu <= hb.hha || (!AssetLoader.him && AssetLoader.hiv)) {
+        if (CGameSys.m_Menu <= hb.hha || (!MenuSystem.him && MenuSystem.hiv)) {
             if (MainGame.HudAboveScreen != null) {
-                if (AssetLoader.hir) {
+                if (MenuSystem.hir) {
                     if (CGameSys.m_pDevMode.bzc()) {
-                        LoadingScreen.UpdateMenuState(ColorParser.ItemAction.hye);
+                        LoadingScreen.UpdateMenuState(Menu.LoadFlags.hye);
                     }
-                    AssetLoader.hir = false;
+                    MenuSystem.hir = false;
                 }
                 bool inMenu = CGameSys.m_Menu > hb.hha;
-                AssetLoader.cqv();
+                MenuSystem.cqv();
                 if (MainGame.CustomHudScreen != null) {
-                    AssetLoader.cqi(MainGame.CustomHudScreen, false);
+                    MenuSystem.cqi(MainGame.CustomHudScreen, false);
                     MainGame.CustomHudScreen.djq(UnityEngine.Vector2.zero, false, true, true);
                 }
-                AssetLoader.cqi(MainGame.HudAboveScreen, false);
+                MenuSystem.cqi(MainGame.HudAboveScreen, false);
                 MainGame.HudAboveScreen.djq(UnityEngine.Vector2.zero, false, true, inMenu);
             }
         }
@@ -2197,7 +2197,7 @@ internal partial class CGameTe : CGame {
 
     internal static void UpdateCameras() {
         FadeAlpha = (CGameSys.m_Menu == hb.hhc &&
-             ((AssetLoader.him || !AssetLoader.hiu) &&
+             ((MenuSystem.him || !MenuSystem.hiu) &&
              (!ReplayController.IsReplaying && (CGameSys.m_DemoMode != DemoMode.bck || ReplayController.IsReplaying))) ||
              (!IsMatchRunning || !DevModeToggle.bzc() || CGameSys.m_Pause)) ?
              1f :
@@ -2242,7 +2242,7 @@ internal partial class CGameTe : CGame {
         }
     }
 
-    internal void SubmitOnlineRanking(int elo, int gameCount, int giveUpCount, bool skipSave = false, bool skipLevels = false, bool ignorePlayers = false) {
+    public override void OnPlayerAction(int elo, int gameCount, int giveUpCount, bool skipSave = false, bool skipLevels = false, bool ignorePlayers = false) {
         // Ranking values are clamped to 400..65000 for elo and at most 65000 for the counts before
         // saving.
         elo = UnityEngine.Mathf.Clamp(elo, 400, 65000);
@@ -2259,7 +2259,7 @@ internal partial class CGameTe : CGame {
             Helpers.feb.dgp("OnlineRanking", "NbGiveUp", giveUpCount);
             Helpers.feb.dgp("OnlineRanking", "Mana", checksum);
             Helpers.feb.dgp("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
-            AssetLoader.cpr("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
+            MenuSystem.cpr("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
             RankingNeedsUpload = false;
         }
         if (!skipLevels) {
@@ -2288,7 +2288,7 @@ internal partial class CGameTe : CGame {
         if (penalty != 0) {
             elo += penalty;
             Helpers.feb.dgp("NW_Intern", "QuitPenalty", 0d);
-            CGameSys.m_pCurrent.car(elo, gameCount, giveUpCount - 1, false, false, false);
+            CGameSys.m_pCurrent.OnPlayerAction(elo, gameCount, giveUpCount - 1, false, false, false);
         }
         HasPendingRankingSync = false;
     }
@@ -2296,13 +2296,13 @@ internal partial class CGameTe : CGame {
     internal static string GetMatchLogPath(bool tourLog, out int index, bool mustExist = false) {
         string path, fileName;
         int i, prefixLength;
-        BinaryStream logFile = null;
+        DataFile logFile = null;
         index = 1;
         if (tourLog) {
-            if ((!AppConstants.IsEnabled && CGameSys.m_Trial) || CGame.dom.GetPlayerAt(0, -1) == null) {
+            if ((!AppConstants.IsEnabled && CGameSys.m_Trial) || CGame.WorldTour.GetPlayerAt(0, -1) == null) {
                 path = "<none>";
             } else {
-                path = CGame.dom.GetPlayerAt(0, -1).Name;
+                path = CGame.WorldTour.GetPlayerAt(0, -1).Name;
                 fileName = "MatchLog - ";
                 prefixLength = fileName.Length;
                 for (i = 0; i < path.Length; i++) {
@@ -2315,8 +2315,8 @@ internal partial class CGameTe : CGame {
                         fileName += path[i];
                     }
                 }
-                fileName += string.Format(" [{0:X8}].html", CGame.dom.Calendar.btt);
-                path = CGameSys.cab(fileName, CGame.dom.m_WTA ? "WTA" : null);
+                fileName += string.Format(" [{0:X8}].html", CGame.WorldTour.Calendar.btt);
+                path = CGameSys.BuildProfilePath(fileName, CGame.WorldTour.m_WTA ? "WTA" : null);
             }
         } else {
             // Finds the highest numbered TrainingClub log. The index doubles (1, 2, 4, 8…) until a
@@ -2328,8 +2328,8 @@ internal partial class CGameTe : CGame {
             int firstMissing = 0;
             while (true) {
                 fileName = string.Format("MatchLog - TrainingClub.{0:D3}.html", index);
-                path = CGameSys.cab(fileName, null);
-                logFile = BinaryStream.dbc(path, System.IO.FileAccess.Read, true);
+                path = CGameSys.BuildProfilePath(fileName, null);
+                logFile = DataFile.dbc(path, System.IO.FileAccess.Read, true);
                 if (!growing) {
                     if (logFile != null) {
                         lastFound = index;
@@ -2365,7 +2365,7 @@ internal partial class CGameTe : CGame {
                 }
             }
         }
-        if (mustExist && !BinaryStream.dbz(path, true)) {
+        if (mustExist && !DataFile.dbz(path, true)) {
             return null;
         }
         return path;
@@ -2380,13 +2380,13 @@ internal partial class CGameTe : CGame {
         scoreIndex = -1;
         // The demo name is tried as given, then under the demos folder, then with ".dmo" added.
         // m_DemoName is left at the last form tried.
-        CGameSys.m_pDemoFile = BinaryStream.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+        CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
         if (CGameSys.m_pDemoFile == null) {
             CGameSys.m_DemoName = CGameSys.m_DataFolder + DemosFolder + CGameSys.m_DemoName;
-            CGameSys.m_pDemoFile = BinaryStream.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+            CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
             if (CGameSys.m_pDemoFile == null) {
                 CGameSys.m_DemoName += ".dmo";
-                CGameSys.m_pDemoFile = BinaryStream.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+                CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
             }
         }
         if (CGameSys.m_pDemoFile == null) {
@@ -2448,12 +2448,12 @@ internal partial class CGameTe : CGame {
             CGameSys.m_pDemoFile.Close();
         }
         CGameSys.m_DemoName = CGameSys.m_DataFolder + DemosFolder;
-        BinaryStream.CreateFolder(CGameSys.m_DemoName);
+        DataFile.CreateFolder(CGameSys.m_DemoName);
         CGameSys.m_DemoName += "LastGame.dmo";
         if (eri >= cj.bfd) {
-            CGameSys.m_pDemoFile = BinaryStream.OpenWriteStream(CGameSys.m_DemoName, false, System.IO.FileAccess.Write, 0, 21600);
+            CGameSys.m_pDemoFile = DataFile.OpenWriteStream(CGameSys.m_DemoName, false, System.IO.FileAccess.Write, 0, 21600);
         } else {
-            CGameSys.m_pDemoFile = BinaryStream.OpenForWrite(CGameSys.m_DemoName);
+            CGameSys.m_pDemoFile = DataFile.OpenForWrite(CGameSys.m_DemoName);
         }
         if (CGameSys.m_pDemoFile == null) {
             UnityEngine.Debug.LogFormat("Warning: can't create Demo file '{0}'\n", CGameSys.m_DemoName);
@@ -2474,7 +2474,7 @@ internal partial class CGameTe : CGame {
             CGameSys.m_Random.State2,
             CGameSys.m_Random.State3);
         if (MainGame.IsLineVisible) {
-            CGame.dom.SaveMatch(CGameSys.m_pDemoFile);
+            CGame.WorldTour.SaveMatch(CGameSys.m_pDemoFile);
         }
         return true;
     }
@@ -2489,7 +2489,7 @@ internal partial class CGameTe : CGame {
                 // '/' in a name becomes '&' so the name stays a valid path.
                 if (eri != cj.bfc) {
                     System.DateTime now = System.DateTime.Now;
-                    string demoName = BinaryStream.dch(CGameSys.m_DemoName, string.Empty);
+                    string demoName = DataFile.dch(CGameSys.m_DemoName, string.Empty);
                     demoName += string.Format("{0:D4}-{1:D2}-{2:D2}.{3:D2}-{4:D2} - {5} vs {6}",
                         now.Year, now.Month, now.Day, now.Hour, now.Minute,
                         MainGame.PlayerNames[0], MainGame.PlayerNames[1]).Replace('/', '&');
@@ -2501,7 +2501,7 @@ internal partial class CGameTe : CGame {
                         }
                     }
                     demoName += ".dmo";
-                    BinaryStream.RenameFile(CGameSys.m_DemoName, demoName);
+                    DataFile.RenameFile(CGameSys.m_DemoName, demoName);
                 }
             } else {
                 CGameSys.m_pDemoFile.Close();
@@ -2581,7 +2581,7 @@ internal partial class CGameTe : CGame {
         MainGame.CameraRoll = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.feb.dgl("Sound", "GruntVolume", 1f), 0f), 0.33f);
     }
 
-    internal static CueId PlaySound(CueId cue, int pan = NoSoundPan, bool allowDuplicate = true, int option = 0, int source = -1, float volume = 1f) {
+    internal static SoundEffect PlaySound(SoundEffect cue, int pan = NoSoundPan, bool allowDuplicate = true, int option = 0, int source = -1, float volume = 1f) {
         if (cue < 0) {
             return cue;
         }
@@ -2596,7 +2596,7 @@ internal partial class CGameTe : CGame {
         CourtScene game;
         int speed;
         Scalar speedSum;
-        if (cue == CueId.vy) {
+        if (cue == SoundEffect.vy) {
             CourtScene source2;
             if (MainGame.ShowBallBoys) {
                 source2 = SecondaryGame;
@@ -2609,11 +2609,11 @@ internal partial class CGameTe : CGame {
             // The bounce cue is chosen by ball speed: below 2300 gives ua, below 3200 gives ub,
             // and above that gives uc.
             if (speed < MathUtil.cjw(2300)) {
-                cue = CueId.ua;
+                cue = SoundEffect.ua;
             } else if (speed < MathUtil.cjw(3200)) {
-                cue = CueId.ub;
+                cue = SoundEffect.ub;
             } else {
-                cue = CueId.uc;
+                cue = SoundEffect.uc;
             }
         }
         float finalVolume;
@@ -2632,13 +2632,13 @@ internal partial class CGameTe : CGame {
         } else {
             finalPan = pan;
         }
-        CueId requested = cue;
+        SoundEffect requested = cue;
         // Cues 4..11 are shifted by the scene's base sound number. The requested cue, not the
         // shifted one, is returned.
         if ((int)cue >= 4 && (int)cue <= 11) {
-            cue = (CueId)((int)cue + MainGame.BaseSoundNum);
+            cue = (SoundEffect)((int)cue + MainGame.BaseSoundNum);
         }
-        LastSoundHandle = CGameSys.can(cue, allowDuplicate, option, finalPan, source, 0, finalVolume);
+        LastSoundHandle = CGameSys.PlaySoundEffect(cue, allowDuplicate, option, finalPan, source, 0, finalVolume);
         if (!MainGame.ShowBallBoys) {
             // Sounds are queued for replay with the unmirrored pan and the caller's volume.
             ReplayController.QueueInput(cue, pan, LastSoundHandle, volume);

@@ -515,4 +515,16 @@ public partial class CStadiumDesc : MonoBehaviour
 
 
 
+
+	/// <summary>Use of a stadium scene: en is an indoor ground; the others limit where it shows.</summary>
+	public enum GroundType
+	{
+		Outdoor = 0,
+		en,
+		MenuOnly,
+		ActionReplay,
+		ActionReplayOnly
+	}
+
+	public GroundType m_Type;
 }

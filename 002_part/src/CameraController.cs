@@ -59,7 +59,7 @@ internal partial class CameraController : TweenObject
 		minZoom = 0.8f;
 		maxZoom = 1.75f;
 		baseOffset = 0;
-		Mode = DefaultMode.Normal;
+		eyd = DefaultMode.fa;
 	}
 
 	internal float m_AspectRatio { get { return ActiveCamera.aspect; } }
@@ -199,7 +199,7 @@ internal partial class CameraController : TweenObject
 	{
 		ActiveCamera.ResetAspect ();
 		ActiveCamera.ResetProjectionMatrix ();
-		usesCustomProjection = a.View != ViewKind.Normal;
+		usesCustomProjection = a.fw != ViewKind.bdk;
 		// Pillarboxes the viewport when the screen is wider than the stadium scale allows. For
 		// example, aspect 2 and scale 1.5 give h = 0.25, a 0.125 margin on each side.
 		if (usesCustomProjection && m_AspectRatio > a.GetScale () + 0.01f) {
@@ -221,4 +221,13 @@ internal partial class CameraController : TweenObject
 		}
 	}
 
+
+	/// <summary>Antialiasing request: Auto reads "[Display]FSAA"; values above 0 turn it on.</summary>
+	internal enum AntialiasMode
+	{
+		Auto = -1,
+		ht = 0,
+		On = 1,
+		hx = 2
+	}
 }

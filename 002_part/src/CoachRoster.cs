@@ -58,12 +58,12 @@ internal partial class CoachRoster
 
 	internal TrainingSchedule[] Staff = ArrayFactory.eb(20);
 
-	internal CoachRoster.MemberSlot[] Members = ArrayUtil.bwx<CoachRoster.MemberSlot>(31);
+	internal CoachRoster.MemberSlot[] Members = ArrayFactory.bwx<CoachRoster.MemberSlot>(31);
 
 	public CoachRoster()
 	{
 		this.Tournaments = ArrayFactory.dv(9);
-		this.RatingGrid = ArrayUtil.bwy<int>(Draw2.MaxYear2, 6);
+		this.RatingGrid = ArrayFactory.bwy<int>(Draw2.MaxYear2, 6);
 		this.Plans = ArrayFactory.dx(10 * Draw2.MaxYear2);
 		this.Reset(-1, false, true);
 	}
@@ -73,7 +73,7 @@ internal partial class CoachRoster
 	/// ActiveTourCount tournaments are written, so the count must precede them. Returns 3, the
 	/// format version this layout matches.
 	/// </summary>
-	internal int WriteTo(BinaryStream stream)
+	internal int WriteTo(DataFile stream)
 	{
 		stream.ddu(this.ActiveTourCount);
 		stream.ddu(this.CoachNum);
@@ -134,7 +134,7 @@ internal partial class CoachRoster
 	/// come from the sizes set in the constructor, and Tournaments must already hold
 	/// ActiveTourCount entries.
 	/// </summary>
-	internal void Load(BinaryStream stream, int version)
+	internal void Load(DataFile stream, int version)
 	{
 		this.ActiveTourCount = stream.dde();
 		this.CoachNum = stream.dde();
@@ -209,7 +209,7 @@ internal partial class CoachRoster
 		if (!keepProfile)
 		{
 			this.Title = "Coach";
-			this.CountryId = (useDefaults ? 0 : CGame.dom.uh("Fr", Draw2.SortOrder.bwu));
+			this.CountryId = (useDefaults ? 0 : CGame.WorldTour.uh("Fr", Draw2.SortOrder.bwu));
 			this.Specialty = (StatKind)(useDefaults ? 1 : (Draw2.tj(5) + 1));
 			this.TechniqueWeight = 0.75f;
 			this.FitnessWeight = 0.5f;
@@ -217,12 +217,12 @@ internal partial class CoachRoster
 			this.EnduranceWeight = 0.5f;
 			this.ConsistencyWeight = 0.5f;
 		}
-		if (GameUtil.Preferences != null)
+		if (Helpers.feb != null)
 		{
 			// The flag mask holds a single bit; the preference is clamped to 0..13 so the shift
 			// stays in range. The default of 3 gives 8, matching the value used when no
 			// preferences exist.
-			this.FlagMask = 1 << UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi("WT_Intern", "NG_Court", 3, true), 0, 13);
+			this.FlagMask = 1 << UnityEngine.Mathf.Clamp(Helpers.feb.dgi("WT_Intern", "NG_Court", 3, true), 0, 13);
 		}
 		else
 		{
@@ -240,10 +240,10 @@ internal partial class CoachRoster
 			return;
 		}
 		// One week more than the preference's minimum recruiting weeks.
-		this.RecruitWeeks = (short)(GameUtil.Preferences.dgi("Coach", "MinNbWeekRecruit", 5, true) + 1);
+		this.RecruitWeeks = (short)(Helpers.feb.dgi("Coach", "MinNbWeekRecruit", 5, true) + 1);
 		// Competitor 80 is the coach's own record; the coach draws no wage, so wage settlement
 		// skips him.
-		Competitor coach = CGame.dom.Competitors[80];
+		Competitor coach = CGame.WorldTour.Competitors[80];
 		coach.dkl = StatKind.ddo;
 		coach.dkm[1] = 0f;
 		coach.dkm[2] = 0f;
@@ -263,10 +263,10 @@ internal partial class CoachRoster
 
 	internal void InitCoachRecord()
 	{
-		Competitor coach = CGame.dom.Competitors[80];
-		coach.Name = Localizer.cri("Coach", true, 0);
-		coach.btz = CGame.dom.uz(coach.Name, 16);
-		coach.bua = CGame.dom.uz(coach.Name, 8);
+		Competitor coach = CGame.WorldTour.Competitors[80];
+		coach.Name = Localization.GetText("Coach", true, 0);
+		coach.btz = CGame.WorldTour.uz(coach.Name, 16);
+		coach.bua = CGame.WorldTour.uz(coach.Name, 8);
 		// Derived from the profile weights: endurance 0.5 gives floor(20 + 55.5) = 75; technique
 		// 0.75 gives (int)(9 + 3.5) = 12.
 		this.ValueCeiling = UnityEngine.Mathf.Floor(this.EnduranceWeight * 40f + 55.5f);
@@ -338,9 +338,9 @@ internal partial class CoachRoster
 		// Tournaments holds nine records; entering a tenth player breaks this.
 		Assert.bxt(this.ActiveTourCount < this.Tournaments.Length, string.Empty);
 		CoachRoster.CoachTournament tour = this.Tournaments[this.ActiveTourCount];
-		Player player = CGame.dom.GetPlayer(playerNum);
+		Player player = CGame.WorldTour.GetPlayer(playerNum);
 		tour.TourNum = playerNum;
-		tour.Stats.Female = CGame.dom.m_WTA;
+		tour.Stats.Female = CGame.WorldTour.m_WTA;
 		tour.Stats.Soul = PlayerRole.djw;
 		foreach (CoachRoster.CoachTournament.TournamentSlot slot in tour.TournamentSlots)
 		{
@@ -367,17 +367,17 @@ internal partial class CoachRoster
 		tour.SeedRank = -1;
 		tour.LastMatchWeek = -1;
 		tour.DrawIndex = tour.LastMatchWeek;
-		tour.SlotA = (tour.SlotC = (tour.SlotB = (tour.SlotD = (short)CGame.dom.Calendar.btp)));
+		tour.SlotA = (tour.SlotC = (tour.SlotB = (tour.SlotD = (short)CGame.WorldTour.Calendar.btp)));
 		tour.BonusLevel = -1;
-		TournamentEntry entry = CGame.dom.GetEntrant(playerNum);
+		TournamentEntry entry = CGame.WorldTour.GetEntrant(playerNum);
 		// A player already placed at a tournament takes its location and, if none is set, its
 		// surface; otherwise the player trains at the coach center on the first active surface
 		// flag.
 		if (entry.Seed != -1)
 		{
 			entry.InCoachCenter = false;
-			Draw2.Tournament venue = CGame.dom.Banks[(int)entry.Seed];
-			entry.CurrentLocation = CGame.dom.Countries[(int)venue.Country].Zone;
+			Draw2.Tournament venue = CGame.WorldTour.Banks[(int)entry.Seed];
+			entry.CurrentLocation = CGame.WorldTour.Countries[(int)venue.Country].Zone;
 			if (entry.TrainingSurface == -1)
 			{
 				entry.TrainingSurface = venue.Ground;
@@ -395,8 +395,8 @@ internal partial class CoachRoster
 		// Mode stores the index of the player's record in Tournaments, which IsHumanCoached reads
 		// back.
 		entry.Mode = (byte)this.ActiveTourCount;
-		CGame.dom.qv(entry, CGame.dom.bbx(entry.TrainingSurface, null, 2f));
-		tour.TourStake = (tour.ReturnEnergy = CGame.dom.rp(entry));
+		CGame.WorldTour.qv(entry, CGame.WorldTour.bbx(entry.TrainingSurface, null, 2f));
+		tour.TourStake = (tour.ReturnEnergy = CGame.WorldTour.rp(entry));
 		// Start cash is the stake times 10 plus 5000, passed through rf with 3 and 25; for
 		// example, a stake of 100 enters as 6000.
 		tour.Cash = Draw2.rf((int)(tour.TourStake * 10f) + 5000, 3, 25);
@@ -404,31 +404,31 @@ internal partial class CoachRoster
 		tour.ConditionRating = player.Skill[25];
 		tour.RestWeeks = (player.bhe() ? 7 : 8);
 		tour.RecoverWeeks = 0;
-		ArrayUtil.bxh<int>(tour.RoundScores);
+		ArrayFactory.bxh<int>(tour.RoundScores);
 		// Replays up to two past years of results from the week before now, going round the
 		// 52-week ring, to fill the entrant's counts. Results carrying the bkv flag, and those
 		// outside categories of TypeRank 0, are left out.
-		if (CGame.dom.Calendar.Week > 0)
+		if (CGame.WorldTour.Calendar.Week > 0)
 		{
-			int startWeek = CGame.dom.Calendar.Week - 1;
+			int startWeek = CGame.WorldTour.Calendar.Week - 1;
 			for (int k = 0; k < 2; k++)
 			{
 				for (int l = 0; l < 52; l++)
 				{
-					MatchResult result = player.dmm[k][(startWeek + l) % 52];
+					MatchResult result = player.Results[k][(startWeek + l) % 52];
 					if (result.Seed != -1 && !result.HasFlag(MatchResult.DrawFlag.bkv))
 					{
-						Draw2.Tournament venue2 = CGame.dom.Banks[(int)result.Seed];
-						Draw2.TournamentCategory category = CGame.dom.Categories[(int)venue2.Category];
+						Draw2.Tournament venue2 = CGame.WorldTour.Banks[(int)result.Seed];
+						Draw2.TournamentCategory category = CGame.WorldTour.Categories[(int)venue2.Category];
 						if (category.TypeRank == 0)
 						{
 							if (result.LostRound == 0)
 							{
-								CGame.dom.se(entry, 6, category.Tour, k);
+								CGame.WorldTour.se(entry, 6, category.Tour, k);
 							}
 							else
 							{
-								CGame.dom.sd(entry, 6, category.Tour, k);
+								CGame.WorldTour.sd(entry, 6, category.Tour, k);
 							}
 						}
 					}
@@ -461,12 +461,12 @@ internal partial class CoachRoster
 		// The count rises before ro is called, so the new record is already active during that
 		// call.
 		this.ActiveTourCount++;
-		CGame.dom.ro(entry, entry.Seed);
+		CGame.WorldTour.ro(entry, entry.Seed);
 	}
 
 	internal bool IsHumanCoached(int playerNum)
 	{
-		TournamentEntry entry = CGame.dom.GetEntrant(playerNum);
+		TournamentEntry entry = CGame.WorldTour.GetEntrant(playerNum);
 		// Mode must index a valid tournament record, so check Human and the coach number first;
 		// the && order makes sure of this.
 		return entry.Human && entry.CoachNum == this.CoachNum && this.Tournaments[(int)entry.Mode].GroupKey == this.ActiveKey;
@@ -548,12 +548,12 @@ internal partial class CoachRoster
 		}
 		// Ceiling division so the shares never fall short of the wage; for example, a wage of 100
 		// split over 3 payers gives 34 each, 102 in all.
-		int share = (CGame.dom.Competitors[(int)member.Num].WeeklyWage + payers - 1) / payers;
+		int share = (CGame.WorldTour.Competitors[(int)member.Num].WeeklyWage + payers - 1) / payers;
 		for (int j = 0; j < this.ActiveTourCount; j++)
 		{
 			if ((member.PayFor & (short)(1 << j)) != 0 || shareAll)
 			{
-				CGame.dom.rh(this.Tournaments[j], dw.dcx, share);
+				CGame.WorldTour.rh(this.Tournaments[j], dw.dcx, share);
 			}
 		}
 		// With keepUnpaid set, a member whom no one pays still receives the shared wage but keeps
@@ -562,7 +562,7 @@ internal partial class CoachRoster
 		{
 			// Releasing the member frees the slot and lowers the pending drop count; the release
 			// notice goes out under the first tournament's player.
-			CGame.dom.OpenRaceMenu(Draw2.ChangeKind.SetTimer, -1, -1, this.Tournaments[0].TourNum, (int)member.Num, 0f, false);
+			CGame.WorldTour.OpenRaceMenu(Draw2.ChangeKind.SetTimer, -1, -1, this.Tournaments[0].TourNum, (int)member.Num, 0f, false);
 			member.Num = -1;
 			this.PendingDrops--;
 		}
@@ -576,7 +576,7 @@ internal partial class CoachRoster
 		}
 	}
 
-	internal static float[][] SkillWeights = ArrayUtil.bwy<float>(7, 2);
+	internal static float[][] SkillWeights = ArrayFactory.bwy<float>(7, 2);
 
 	internal partial class CoachPlan
 	{
@@ -584,7 +584,7 @@ internal partial class CoachRoster
 		{
 		}
 
-		internal int Write(BinaryStream stream)
+		internal int Write(DataFile stream)
 		{
 			stream.dds(this.StartWeekIndex);
 			stream.dds(this.GoalRank);
@@ -599,7 +599,7 @@ internal partial class CoachRoster
 			return 0;
 		}
 
-		internal void Load(BinaryStream stream, int version)
+		internal void Load(DataFile stream, int version)
 		{
 			this.StartWeekIndex = stream.ddc();
 			this.GoalRank = stream.ddc();
@@ -638,7 +638,7 @@ internal partial class CoachRoster
 				this.Rank = new short[2];
 			}
 
-			internal int Write(BinaryStream stream)
+			internal int Write(DataFile stream)
 			{
 				stream.ddr(this.Reputation);
 				for (int i = 0; i < this.Rank.Length; i++)
@@ -649,7 +649,7 @@ internal partial class CoachRoster
 				return 0;
 			}
 
-			internal void Load(BinaryStream stream, int version)
+			internal void Load(DataFile stream, int version)
 			{
 				this.Reputation = stream.ddb();
 				for (int i = 0; i < this.Rank.Length; i++)
@@ -673,7 +673,7 @@ internal partial class CoachRoster
 		{
 		}
 
-		internal int Write(BinaryStream stream)
+		internal int Write(DataFile stream)
 		{
 			stream.dea(this.Num);
 			stream.dds(this.PayFor);
@@ -682,7 +682,7 @@ internal partial class CoachRoster
 			return 0;
 		}
 
-		internal void Load(BinaryStream stream, int version)
+		internal void Load(DataFile stream, int version)
 		{
 			this.Num = stream.ddk();
 			this.PayFor = stream.ddc();
@@ -703,7 +703,7 @@ internal partial class CoachRoster
 	{
 		public CoachTournament()
 		{
-			this.HistoryGrid = ArrayUtil.bwz<int>(Draw2.MaxYear2, 2, 8);
+			this.HistoryGrid = ArrayFactory.bwz<int>(Draw2.MaxYear2, 2, 8);
 			this.Matches = ArrayFactory.eh(2, 52 * Draw2.MaxYear2);
 		}
 
@@ -714,8 +714,8 @@ internal partial class CoachRoster
 			this.MaxExertion = (this.Exertion = -1f);
 			this.PlayEfficiency = 1f;
 			this.RecoveryLoad = 0f;
-			ArrayUtil.bxh<short>(this.SkillGridA);
-			ArrayUtil.bxh<short>(this.SkillGridB);
+			ArrayFactory.bxh<short>(this.SkillGridA);
+			ArrayFactory.bxh<short>(this.SkillGridB);
 		}
 
 		/// <summary>
@@ -755,7 +755,7 @@ internal partial class CoachRoster
 			return this.MaxTournamentThisYear[num] == 0 || this.NbTournamentLeftThisYear[num] > 0;
 		}
 
-		internal int WriteTo(BinaryStream stream)
+		internal int WriteTo(DataFile stream)
 		{
 			stream.ddw(this.PartnerChanged);
 			stream.ddz((byte)this.DoQualif);
@@ -907,7 +907,7 @@ internal partial class CoachRoster
 			return 3;
 		}
 
-		internal void Load(BinaryStream stream, int version)
+		internal void Load(DataFile stream, int version)
 		{
 			this.PartnerChanged = stream.ddg();
 			this.DoQualif = (QualifMode)stream.ddj();
@@ -1218,7 +1218,7 @@ internal partial class CoachRoster
 
 		internal float[] WeekLoads = new float[42];
 
-		internal CoachRoster.CoachTournament.TacticChoice[] TacticSlots = ArrayUtil.bwx<CoachRoster.CoachTournament.TacticChoice>(4);
+		internal CoachRoster.CoachTournament.TacticChoice[] TacticSlots = ArrayFactory.bwx<CoachRoster.CoachTournament.TacticChoice>(4);
 
 		internal int[] MaxTournamentThisYear = new int[2];
 
@@ -1236,7 +1236,7 @@ internal partial class CoachRoster
 			{
 			}
 
-			internal int Write(BinaryStream stream)
+			internal int Write(DataFile stream)
 			{
 				stream.dds(this.Tournament);
 				stream.ddw(this.IsWithdrawn);
@@ -1244,7 +1244,7 @@ internal partial class CoachRoster
 				return 0;
 			}
 
-			internal void Load(BinaryStream stream, int version)
+			internal void Load(DataFile stream, int version)
 			{
 				this.Tournament = stream.ddc();
 				this.IsWithdrawn = stream.ddg();
@@ -1288,12 +1288,12 @@ internal partial class CoachRoster
 		{
 			public MatchStatistics()
 			{
-				this.StatTable = ArrayUtil.bwy<int>(7, 6);
+				this.StatTable = ArrayFactory.bwy<int>(7, 6);
 				this.Dist = new int[2];
 				this.Ace = new int[2];
 			}
 
-			internal int Write(BinaryStream stream)
+			internal int Write(DataFile stream)
 			{
 				for (int i = 0; i < this.StatTable.Length; i++)
 				{
@@ -1322,7 +1322,7 @@ internal partial class CoachRoster
 				return 1;
 			}
 
-			internal void Load(BinaryStream stream, int version)
+			internal void Load(DataFile stream, int version)
 			{
 				for (int i = 0; i < this.StatTable.Length; i++)
 				{
@@ -1357,7 +1357,7 @@ internal partial class CoachRoster
 				this.Level = 2;
 				this.Tiredness = 0;
 				this.Soul = PlayerRole.djw;
-				this.Female = CGame.dom.m_WTA;
+				this.Female = CGame.WorldTour.m_WTA;
 				this.AutoPos = AutoPosKind.djs;
 			}
 
@@ -1373,29 +1373,29 @@ internal partial class CoachRoster
 					string str = "ST_" + Player.ehm[i];
 					string name = str + "Out";
 					string name2 = str + "Wr";
-					this.StatTable[i][1] = GameUtil.Preferences.dgi(section, str, 0, true);
-					this.StatTable[i][3] = GameUtil.Preferences.dgi(section, name, 0, true);
-					this.StatTable[i][5] = GameUtil.Preferences.dgi(section, name2, 0, true);
+					this.StatTable[i][1] = Helpers.feb.dgi(section, str, 0, true);
+					this.StatTable[i][3] = Helpers.feb.dgi(section, name, 0, true);
+					this.StatTable[i][5] = Helpers.feb.dgi(section, name2, 0, true);
 				}
-				this.Dist[1] = (int)(GameUtil.Preferences.dgl(section, "ST_Dist", 0f) * 100f);
-				this.Ace[1] = GameUtil.Preferences.dgi(section, "ST_Ace", 0, true);
-				this.Soul = (PlayerRole)((byte)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "Soul", 2, true), 1, 2));
+				this.Dist[1] = (int)(Helpers.feb.dgl(section, "ST_Dist", 0f) * 100f);
+				this.Ace[1] = Helpers.feb.dgi(section, "ST_Ace", 0, true);
+				this.Soul = (PlayerRole)((byte)UnityEngine.Mathf.Clamp(Helpers.feb.dgi(section, "Soul", 2, true), 1, 2));
 				if (this.Soul <= PlayerRole.djw)
 				{
-					this.Level = (sbyte)(GameUtil.Preferences.dgi(section, "Preview", 1, true) + 1);
+					this.Level = (sbyte)(Helpers.feb.dgi(section, "Preview", 1, true) + 1);
 					this.Tiredness = 0;
-					this.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "AutoPos", 2, true), 0, 2);
+					this.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(Helpers.feb.dgi(section, "AutoPos", 2, true), 0, 2);
 				}
 				else
 				{
-					this.Level = (sbyte)UnityEngine.Mathf.Clamp(GameUtil.Preferences.dgi(section, "Level", 4, true), 0, 5);
-					this.SetSubLevel(GameUtil.Preferences.dgl(section, "SubLevel", 10f));
+					this.Level = (sbyte)UnityEngine.Mathf.Clamp(Helpers.feb.dgi(section, "Level", 4, true), 0, 5);
+					this.SetSubLevel(Helpers.feb.dgl(section, "SubLevel", 10f));
 				}
-				this.UseTiredness = GameUtil.Preferences.dgh(section, "Tiredness", true);
-				this.BallDiffScale = UnityEngine.Mathf.Max(0.01f, (float)GameUtil.Preferences.dgk(section, "BallDiffScale", 1.0, true));
-				this.PrecisionScale = UnityEngine.Mathf.Max(0.01f, (float)GameUtil.Preferences.dgk(section, "PrecisionScale", 1.0, true));
+				this.UseTiredness = Helpers.feb.dgh(section, "Tiredness", true);
+				this.BallDiffScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.feb.dgk(section, "BallDiffScale", 1.0, true));
+				this.PrecisionScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.feb.dgk(section, "PrecisionScale", 1.0, true));
 				this.Level = (sbyte)UnityEngine.Mathf.Clamp((int)this.Level, 0, 5);
-				this.Female = GameUtil.Preferences.dgh(section, "Female", false);
+				this.Female = Helpers.feb.dgh(section, "Female", false);
 			}
 
 			/// <summary>
@@ -1419,7 +1419,7 @@ internal partial class CoachRoster
 			/// </summary>
 			internal void SaveStats(string section, ed side, bool statsOnly = false)
 			{
-				ArrayUtil.bxh<int>(CoachRoster.CoachTournament.MatchStatistics.Totals);
+				ArrayFactory.bxh<int>(CoachRoster.CoachTournament.MatchStatistics.Totals);
 				for (int i = 0; i < Player.ehm.Length; i++)
 				{
 					if (side != ed.bas)
@@ -1428,10 +1428,10 @@ internal partial class CoachRoster
 						string name = str + "Out";
 						string name2 = str + "%";
 						string name3 = str + "Wr";
-						GameUtil.Preferences.dgp(section, AssetLoader.cqz(str), (double)this.StatTable[i][(int)side]);
-						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name), (double)this.StatTable[i][(int)side + 2]);
-						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name3), (double)this.StatTable[i][(int)side + 4]);
-						GameUtil.Preferences.dgp(section, AssetLoader.cqz(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
+						Helpers.feb.dgp(section, MenuSystem.cqz(str), (double)this.StatTable[i][(int)side]);
+						Helpers.feb.dgp(section, MenuSystem.cqz(name), (double)this.StatTable[i][(int)side + 2]);
+						Helpers.feb.dgp(section, MenuSystem.cqz(name3), (double)this.StatTable[i][(int)side + 4]);
+						Helpers.feb.dgp(section, MenuSystem.cqz(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
 						CoachRoster.CoachTournament.MatchStatistics.Totals[1] += this.StatTable[i][(int)side];
 						// Row 5 is left out of the error total.
 						if (i != 5)
@@ -1443,41 +1443,41 @@ internal partial class CoachRoster
 				}
 				if (side != ed.bas)
 				{
-					GameUtil.Preferences.dgp(section, "ST_Total", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[1]);
-					GameUtil.Preferences.dgp(section, "ST_TotalOut", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[2]);
-					GameUtil.Preferences.dgp(section, "ST_Total%", (double)Player.bgh(CoachRoster.CoachTournament.MatchStatistics.Totals[1] - CoachRoster.CoachTournament.MatchStatistics.Totals[2], CoachRoster.CoachTournament.MatchStatistics.Totals[1]));
-					GameUtil.Preferences.dgp(section, "ST_TotalWr", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[3]);
-					GameUtil.Preferences.dgp(section, "ST_Dist", (double)((float)this.Dist[(int)side] / 100f));
-					GameUtil.Preferences.dgp(section, "ST_Ace", (double)this.Ace[(int)side]);
-					GameUtil.Preferences.dgp(section, "ST_DoubleFault", (double)this.StatTable[6][(int)side + 2]);
+					Helpers.feb.dgp(section, "ST_Total", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[1]);
+					Helpers.feb.dgp(section, "ST_TotalOut", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[2]);
+					Helpers.feb.dgp(section, "ST_Total%", (double)Player.bgh(CoachRoster.CoachTournament.MatchStatistics.Totals[1] - CoachRoster.CoachTournament.MatchStatistics.Totals[2], CoachRoster.CoachTournament.MatchStatistics.Totals[1]));
+					Helpers.feb.dgp(section, "ST_TotalWr", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[3]);
+					Helpers.feb.dgp(section, "ST_Dist", (double)((float)this.Dist[(int)side] / 100f));
+					Helpers.feb.dgp(section, "ST_Ace", (double)this.Ace[(int)side]);
+					Helpers.feb.dgp(section, "ST_DoubleFault", (double)this.StatTable[6][(int)side + 2]);
 				}
 				if (!statsOnly)
 				{
-					GameUtil.Preferences.dgp(section, "Soul", (double)((byte)this.Soul));
-					GameUtil.Preferences.dgn(section, "Female", this.Female);
+					Helpers.feb.dgp(section, "Soul", (double)((byte)this.Soul));
+					Helpers.feb.dgn(section, "Female", this.Female);
 					if (this.Soul <= PlayerRole.djw)
 					{
-						GameUtil.Preferences.dgp(section, "Preview", (double)(this.Level - 1));
-						GameUtil.Preferences.dgp(section, "Level", (double)GameUtil.Preferences.dgi("WT_Sav", "Diff", 3, true));
-						GameUtil.Preferences.dgp(section, "SubLevel", (double)GameUtil.Preferences.dgi("WT_Sav", "SubDiff", 10, true));
-						GameUtil.Preferences.dgp(section, "BallDiffScale", (double)this.BallDiffScale);
-						GameUtil.Preferences.dgp(section, "PrecisionScale", (double)this.PrecisionScale);
+						Helpers.feb.dgp(section, "Preview", (double)(this.Level - 1));
+						Helpers.feb.dgp(section, "Level", (double)Helpers.feb.dgi("WT_Sav", "Diff", 3, true));
+						Helpers.feb.dgp(section, "SubLevel", (double)Helpers.feb.dgi("WT_Sav", "SubDiff", 10, true));
+						Helpers.feb.dgp(section, "BallDiffScale", (double)this.BallDiffScale);
+						Helpers.feb.dgp(section, "PrecisionScale", (double)this.PrecisionScale);
 					}
 					else
 					{
-						GameUtil.Preferences.dgp(section, "Level", (double)this.Level);
-						GameUtil.Preferences.dgp(section, "SubLevel", (double)((1f - (float)this.Tiredness / 250f) * 10f));
-						GameUtil.Preferences.dgp(section, "BallDiffScale", (double)((this.BallDiffScale != 0f) ? this.BallDiffScale : 1f));
-						GameUtil.Preferences.dgp(section, "PrecisionScale", (double)((this.PrecisionScale != 0f) ? this.PrecisionScale : 1f));
+						Helpers.feb.dgp(section, "Level", (double)this.Level);
+						Helpers.feb.dgp(section, "SubLevel", (double)((1f - (float)this.Tiredness / 250f) * 10f));
+						Helpers.feb.dgp(section, "BallDiffScale", (double)((this.BallDiffScale != 0f) ? this.BallDiffScale : 1f));
+						Helpers.feb.dgp(section, "PrecisionScale", (double)((this.PrecisionScale != 0f) ? this.PrecisionScale : 1f));
 					}
-					GameUtil.Preferences.dgp(section, "AutoPos", (double)this.AutoPos);
-					GameUtil.Preferences.dgn(section, "Tiredness", this.UseTiredness);
+					Helpers.feb.dgp(section, "AutoPos", (double)this.AutoPos);
+					Helpers.feb.dgn(section, "Tiredness", this.UseTiredness);
 				}
 				if (side != ed.bas)
 				{
 					// The distance is stored in hundredths and also written in a second unit at a
 					// factor of 1.09.
-					GameUtil.Preferences.dgp(section, "ST_DistUS", (double)((float)this.Dist[(int)side] * 1.09f / 100f));
+					Helpers.feb.dgp(section, "ST_DistUS", (double)((float)this.Dist[(int)side] * 1.09f / 100f));
 				}
 			}
 
@@ -1504,7 +1504,7 @@ internal partial class CoachRoster
 			{
 			}
 
-			internal int Write(BinaryStream stream)
+			internal int Write(DataFile stream)
 			{
 				stream.ddz((byte)this.Style);
 				stream.ddz((byte)this.Placement);
@@ -1512,7 +1512,7 @@ internal partial class CoachRoster
 				return 0;
 			}
 
-			internal void Load(BinaryStream stream, int version)
+			internal void Load(DataFile stream, int version)
 			{
 				this.Style = (dz)stream.ddj();
 				this.Placement = (ea)stream.ddj();

@@ -14,154 +14,154 @@ internal partial class CommandHandler : WorldTourHandler
 	{
 	}
 
-	public override bool HandleCommand(CommandContext context, CommandContext.CommandEntry entry, string command, string line, ref int position, ColorParser parser)
+	public override bool HandleCommand(MenuItem context, MenuItem.ActionEntry entry, string command, string line, ref int position, Menu parser)
 	{
 		int paramCount = 0;
 		int optionalCount = 0;
 		bool handled = true;
-		ParseState.iby = true;
+		EvalContext.ParseOk = true;
 		if (command == "updatestats")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateStats;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateStats;
 		}
 		else if (command == "replay" || command == "startreplay")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.StartReplay;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.StartReplay;
 		}
 		else if (command == "stopreplay")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.StopReplay;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.StopReplay;
 		}
 		else if (command == "updatecharsheet")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateCharSheet;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 1, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCharSheet;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "traincfg")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.TrainConfig;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.Config, 1, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.TrainConfig;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.Config, 1, 0);
 		}
 		else if (command == "autoretrain")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.AutoRetrain;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.AutoRetrain;
 			paramCount = 2;
 		}
 		else if (command == "resetstat")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.ResetStat;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 0, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.ResetStat;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deleteplayer")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.DeletePlayer;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.DeletePlayer;
 			paramCount = 1;
 		}
 		else if (command == "rejectclient")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.RejectClient;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.RejectClient;
 		}
 		else if (command == "rematch")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.Rematch;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.Rematch;
 		}
 		else if (command == "getnbgameelo")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.GetNbGameElo;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 0, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetNbGameElo;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "updatehelper")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateHelper;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateHelper;
 		}
 		else if (command == "updatesimpleskill")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateSimpleSkill;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateSimpleSkill;
 			paramCount = 2;
 		}
 		else if (command == "setoutfitcfg")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.SetOutfitConfig;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.SetOutfitConfig;
 			paramCount = 2;
 		}
 		else if (command == "getoutfitcfg")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.GetOutfitConfig;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetOutfitConfig;
 			paramCount = 1;
 		}
 		else if (command == "cancelelopenalty")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.CancelEloPenalty;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.CancelEloPenalty;
 		}
 		else if (command == "playanim")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.PlayAnim;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.PlayAnim;
 			paramCount = 1;
 		}
 		else if (command == "updatecamera3d")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateCamera3D;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCamera3D;
 			paramCount = 2;
 		}
 		else if (command == "updatecrowddensity")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateCrowdDensity;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCrowdDensity;
 			paramCount = 0;
 		}
 		else if (command == "getmatchlogname")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.GetMatchLogName;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 1, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetMatchLogName;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "formatteamname")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.FormatTeamName;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 2, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.FormatTeamName;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "setintcmatch")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.SetInTcMatch;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 0, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.SetInTcMatch;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deletetcmatch")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.DeleteTcMatch;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.DeleteTcMatch;
 		}
 		else if (command == "loaddmoinfo")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.LoadDmoInfo;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 2, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.LoadDmoInfo;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "getdmoname")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.GetDmoName;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 1, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetDmoName;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "demoskip")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.DemoSkip;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.DemoSkip;
 			paramCount = 9;
 			optionalCount = 8;
 		}
 		else if (command == "getcrashloguploadprogress")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.GetCrashLogUploadProgress;
-			position = context.cnq(entry, command, line, position, parser, CommandContext.CommandId.None, 0, 0);
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetCrashLogUploadProgress;
+			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "sendcrashreport")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.SendCrashReport;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.SendCrashReport;
 			paramCount = 2;
 			optionalCount = 1;
 		}
 		else if (command == "updatecourtlod")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateCourtLod;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCourtLod;
 			paramCount = 1;
 		}
 		else if (command == "updateshadowcasting")
 		{
-			entry.hdm = (CommandContext.CommandId)GameCommandId.UpdateShadowCasting;
+			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateShadowCasting;
 			paramCount = 1;
 		}
 		else
@@ -172,15 +172,15 @@ internal partial class CommandHandler : WorldTourHandler
 		// that set paramCount take this generic loop.
 		if (paramCount != 0)
 		{
-			entry.hdn = CommandContext.cnd(0);
+			entry.hdn = MenuItem.cnd(0);
 			int parsed = 0;
 			while (parsed < paramCount)
 			{
 				// Each parameter is parsed in turn, and parsing stops at the first one that clears
-				// ParseState.iby. The flag is set to true at entry so that a command with no
+				// EvalContext.ParseOk. The flag is set to true at entry so that a command with no
 				// parameters never warns.
 				position = entry.hdn.dky(line, position, context, parser, -2, false);
-				if (!ParseState.iby)
+				if (!EvalContext.ParseOk)
 				{
 					break;
 				}
@@ -191,10 +191,10 @@ internal partial class CommandHandler : WorldTourHandler
 			// and sendcrashreport needs 1 of 2.
 			if (parsed >= paramCount - optionalCount)
 			{
-				ParseState.iby = true;
+				EvalContext.ParseOk = true;
 			}
 		}
-		if (!ParseState.iby)
+		if (!EvalContext.ParseOk)
 		{
 			UnityEngine.Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", new object[]
 			{
@@ -218,7 +218,7 @@ internal partial class CommandHandler : WorldTourHandler
 		return result;
 	}
 
-	public override bool RewriteCommand(CommandContext context, ref string keyword, string line, ref int position, ColorParser parser, ref int start, ref int end, ref bool modified)
+	public override bool RewriteCommand(MenuItem context, ref string keyword, string line, ref int position, Menu parser, ref int start, ref int end, ref bool modified)
 	{
 		// imagecharsheet switches the item into CharSheet mode, which makes LayoutItemTexture draw
 		// the 3D character preview instead of the base texture.
@@ -226,18 +226,18 @@ internal partial class CommandHandler : WorldTourHandler
 		bool result;
 		if (handled)
 		{
-			context.hec = CommandContext.ConsoleMode.CharSheet;
+			context.hec = MenuItem.ConsoleMode.CharSheet;
 			context.hef.dkw(3);
 			string text = Helpers.cxf(line, ref position, true, false);
 			// Width and height are read in order. A missing width skips the height as well, and
 			// either gap leaves the previous rect size in place.
 			if (text.Length > 0)
 			{
-				context.hed.cud.width = AssetLoader.hhx.dix(text);
+				context.hed.cud.width = MenuSystem.hhx.dix(text);
 				text = Helpers.cxf(line, ref position, true, false);
 				if (text.Length > 0)
 				{
-					context.hed.cud.height = AssetLoader.hhx.dix(text);
+					context.hed.cud.height = MenuSystem.hhx.dix(text);
 				}
 				else
 				{
@@ -273,11 +273,11 @@ internal partial class CommandHandler : WorldTourHandler
 		return result;
 	}
 
-	public override bool LayoutItemTexture(CommandContext context, UnityEngine.Vector2 offset, ref LayoutItem.LayoutItemFlag flags, bool visible, ColorParser parser)
+	public override bool LayoutItemTexture(MenuItem context, UnityEngine.Vector2 offset, ref MenuEntry.LayoutItemFlag flags, bool visible, Menu parser)
 	{
-		CommandContext.ConsoleMode mode = context.hec;
+		MenuItem.ConsoleMode mode = context.hec;
 		bool result;
-		if (mode != CommandContext.ConsoleMode.CharSheet)
+		if (mode != MenuItem.ConsoleMode.CharSheet)
 		{
 			result = base.LayoutItemTexture(context, offset, ref flags, visible, parser);
 		}
@@ -309,7 +309,7 @@ internal partial class CommandHandler : WorldTourHandler
 					// PrevHeight above 200, so a value of 250 adds 1.0 and only shifts the model
 					// down.
 					height += 2f * UnityEngine.Mathf.Max(0f, player.PrevHeight.ToFloat() - 200f) * 0.01f;
-					rect = GuiHelper.cfs(rect);
+					rect = CustomGui.cfs(rect);
 					// Unity camera pixel rects count from the bottom of the screen, so the GUI
 					// rect's y is flipped against Screen.height.
 					rect.y = (float)UnityEngine.Screen.height - rect.yMax;
@@ -380,24 +380,24 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 	}
 
-	public override void UpdateMenuState(ColorParser.ItemAction action)
+	public override void UpdateMenuState(Menu.LoadFlags action)
 	{
 		base.UpdateMenuState(action);
 		if (CGameTe.MainGame.HudAboveScreen != null)
 		{
 			// HUD screens are refreshed only outside menus, or while the loader flags show him
 			// unset and hiv set.
-			if ((int)CGameSys.m_Menu <= 0 || (!AssetLoader.him && AssetLoader.hiv))
+			if ((int)CGameSys.m_Menu <= 0 || (!MenuSystem.him && MenuSystem.hiv))
 			{
-				AssetLoader.cqk(CGameTe.MainGame.HudAboveScreen, ColorParser.ItemAction.Refresh);
-				AssetLoader.cqk(CGameTe.MainGame.CustomHudScreen, ColorParser.ItemAction.Refresh);
+				MenuSystem.cqk(CGameTe.MainGame.HudAboveScreen, Menu.LoadFlags.Refresh);
+				MenuSystem.cqk(CGameTe.MainGame.CustomHudScreen, Menu.LoadFlags.Refresh);
 			}
 		}
 	}
 
-	public override bool ExecuteAction(CommandContext context, ref int index, int count, ref bool wait, ref int jump, CommandContext caller = null)
+	public override bool ExecuteAction(MenuItem context, ref int index, int count, ref bool wait, ref int jump, MenuItem caller = null)
 	{
-		CommandContext.CommandEntry entry = context.hem[index];
+		MenuItem.ActionEntry entry = context.hem[index];
 		GameCommandId command = (GameCommandId)entry.hdm;
 		switch (command)
 		{
@@ -462,9 +462,9 @@ internal partial class CommandHandler : WorldTourHandler
 		case GameCommandId.DeletePlayer:
 		{
 			string fileName = entry.hdn.dkr(0);
-			fileName = BinaryStream.dcg(fileName, ".Ini");
-			string path = CGameSys.cab(fileName, null);
-			BinaryStream.dca(path);
+			fileName = DataFile.dcg(fileName, ".Ini");
+			string path = CGameSys.BuildProfilePath(fileName, null);
+			DataFile.dca(path);
 			return false;
 		}
 		case GameCommandId.RejectClient:
@@ -537,7 +537,7 @@ internal partial class CommandHandler : WorldTourHandler
 		{
 			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.dkm(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
-			CGame.dom.um(player.Style, entry.hdn.dkr(1), Helpers.feb.dfy("Outfit_Shortcut", false, false), true);
+			CGame.WorldTour.um(player.Style, entry.hdn.dkr(1), Helpers.feb.dfy("Outfit_Shortcut", false, false), true);
 			player.Style.bhc(player.AnimationState, false);
 			return false;
 		}
@@ -545,7 +545,7 @@ internal partial class CommandHandler : WorldTourHandler
 		{
 			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.dkm(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
-			CGame.dom.un(player.Style);
+			CGame.WorldTour.un(player.Style);
 			return false;
 		}
 		case GameCommandId.PlayAnim:
@@ -617,10 +617,10 @@ internal partial class CommandHandler : WorldTourHandler
 			CGameTe.MainGame.FormatScoreText(entry);
 			return false;
 		case GameCommandId.SetInTcMatch:
-			if (CGame.dom.on("TrainingClub", false))
+			if (CGame.WorldTour.on("TrainingClub", false))
 			{
 				CourtScene scene = CGameTe.MainGame;
-				ColorScheme.ChatLog log = CGameTe.ChatLog.fvq;
+				IniFile.IniEntry log = CGameTe.ChatLog.fvq;
 				string text = string.Empty;
 				// Scores are joined for BallBoyCount + 1 games as "a/b" pairs separated by spaces,
 				// followed by the two localised score labels. Example: "6/4 3/2 - x:y".
@@ -632,7 +632,7 @@ internal partial class CommandHandler : WorldTourHandler
 				{
 					CommandHandler.ScoreKeys[k] = string.Format("Score0{0:D}", scene.GameScores2[k] + 1);
 				}
-				text += string.Format(" - {0}:{1}", AssetLoader.cqy(CommandHandler.ScoreKeys[0], true, false), AssetLoader.cqy(CommandHandler.ScoreKeys[1], true, false));
+				text += string.Format(" - {0}:{1}", MenuSystem.cqy(CommandHandler.ScoreKeys[0], true, false), MenuSystem.cqy(CommandHandler.ScoreKeys[1], true, false));
 				log.SetValue(text);
 				entry.hdn.dks(text, -1, false);
 			}
@@ -643,12 +643,12 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			return false;
 		case GameCommandId.DeleteTcMatch:
-			BinaryStream.dca(CGameSys.cab("TrainingClub.match", null));
+			DataFile.dca(CGameSys.BuildProfilePath("TrainingClub.match", null));
 			return false;
 		// ReadKeys and UpdateVolume break rather than return, so they also run the base
 		// ExecuteAction.
 		case GameCommandId.ReadKeys:
-			CGameSys.m_pCurrent.ReadKeyBindings();
+			CGameSys.m_pCurrent.ReloadInputBindings();
 			break;
 		case GameCommandId.UpdateVolume:
 			CGameTe.ApplyVolumes();
@@ -660,7 +660,7 @@ internal partial class CommandHandler : WorldTourHandler
 			// ones are skipped. That check leaves m_DemoName set to the last file tried.
 			bool skipCheck = entry.hdn.dkl(1) != 0.0;
 			string folder = CGameSys.m_DataFolder + "Profiles/Demos/";
-			string[] files = BinaryStream.GetFilesInFolder(folder, "*.dmo", true, false, false);
+			string[] files = DataFile.GetFilesInFolder(folder, "*.dmo", true, false, false);
 			foreach (string file in files)
 			{
 				if (!skipCheck)
@@ -687,7 +687,7 @@ internal partial class CommandHandler : WorldTourHandler
 					CommandHandler.DmoNames[row] = new string[1000];
 				}
 				int column = dmoCount % 1000;
-				CommandHandler.DmoNames[row][column] = BinaryStream.dcg(BinaryStream.dci(file), string.Empty);
+				CommandHandler.DmoNames[row][column] = DataFile.dcg(DataFile.dci(file), string.Empty);
 				dmoCount++;
 			}
 			entry.hdn.dkp((double)dmoCount, -1);

@@ -12,4 +12,12 @@ internal class Competitor
 	/// Starts with three zeroed entries; each instance allocates its own array.
 	/// </summary>
 	internal float[] Measurements = new float[3];
+	/// <summary>The name cut to 16 and to 8 characters, for narrow lists.</summary>
+	internal string btz;
+	internal string bua;
+	/// <summary>The staff member's specialty, and the stat his measurements apply to.</summary>
+	internal StatKind dkk;
+	internal StatKind dkl;
+	/// <summary>Other name callers use for Measurements.</summary>
+	internal float[] dkm { get { return Measurements; } }
 }

@@ -9,8 +9,8 @@ internal partial class CourtScene
 		{
 			CGame.Current.TourScreen = Draw2.ScreenState.Tour;
 		}
-		ClearScene(false);
-		View = ViewMode.Normal;
+		Clear(false);
+		lk = ViewMode.Normal;
 		if (GameMode.Current != GameMode.MatchPhase.Network || GameMode.IsHost)
 		{
 			if (CGameSys.m_DemoMode != DemoMode.Playback)
@@ -19,7 +19,7 @@ internal partial class CourtScene
 				// section.
 				Flags = Helpers.feb.GetInt((GameMode.Current == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
 				FlagCount = Helpers.feb.GetInt(levelName, "GamesPerSet", 6, true);
-				LastSetTieBreak = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "TieInLastSet", 0, true);
+				lm = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "lm", 0, true);
 				Arcade = (ArcadeMode)Helpers.feb.GetInt("Network", "Arcade", 0, true);
 				PlayerOneScore = Helpers.feb.GetInt("Network", "Preview", 0, true);
 				IsDoubles = Helpers.feb.GetBool("Network", "Tiredness", false);
@@ -137,7 +137,7 @@ internal partial class CourtScene
 				// keeps the value it already has.
 				CounterBalance = Tuning.Percent((int)CounterBalance);
 			}
-			Feminize = ((Helpers.feb.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.On : FeminizeMode.Off);
+			Feminize = ((Helpers.feb.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.Always : FeminizeMode.Never);
 			if (Helpers.feb.GetBool("Network", "HideOppHelper", false))
 			{
 				if (IsFlagSet())
@@ -471,17 +471,17 @@ internal partial class CourtScene
 			{
 				ServeTarget = Helpers.feb.GetInt("Game", "NbTieBreakPoint", 7, true);
 				LightLevel = Helpers.feb.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
-				Options &= ButtonMask.Persistent;
+				lj &= ButtonMask.Persistent;
 				if (Helpers.feb.GetBool("Game", "FastRun", false))
 				{
-					Options |= ButtonMask.FastRun;
+					lj |= ButtonMask.FastRun;
 				}
 			}
 			else
 			{
 				ServeTarget = 7;
 				LightLevel = BaseStep;
-				Options = ButtonMask.None;
+				lj = ButtonMask.None;
 				AiController.ForehandPower = Tuning.Percent(250);
 				AiController.SweetSpotGain = Tuning.Percent(5);
 				AiController.ServePower = Tuning.Percent(125);
@@ -503,8 +503,8 @@ internal partial class CourtScene
 			}
 		}
 		MatchMode = ((GameType != 0) ? 1 : 0);
-		RallyState = RallyStage.Idle;
-		ServeFlags = ServeFlag.None;
+		no = PlayState.wy;
+		PendingStatus = ServeFlag.None;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			// The receiver is picked at random by testing one bit of a value below 16, which is
@@ -579,12 +579,12 @@ internal partial class CourtScene
 		Camera.Set(1);
 		Ball.LastVelocity.x = (Ball.LastVelocity.y = (Ball.LastVelocity.z = (Scalar)0));
 		UpdateSpeedDisplay();
-		PendingCue = SoundEffect.None;
+		kt = SoundEffect.bas;
 		CrowdCount = 1;
-		BallStatus = BallState.Idle;
+		px = BallState.Idle;
 		BaseSoundIndex = 0;
 		ElapsedTime = (BonusScore = 0);
-		MatchPhase phase = MatchPhase.Initial;
+		MatchPhase phase = MatchPhase.Starting;
 		bool resumeTour = Helpers.feb.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
 		bool trainingMatch = GameMode.Current != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.feb.GetInt("Intern", "TcMatch", -1, false) == -2;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
@@ -631,7 +631,7 @@ internal partial class CourtScene
 				}
 			}
 			UpdateBoardState(GameScores2[0] == 0 && GameScores2[1] == 0);
-			phase = Phase;
+			phase = kq;
 			for (int a7 = 0; a7 < 4; a7++)
 			{
 				AiController player5 = Players[a7];
@@ -645,7 +645,7 @@ internal partial class CourtScene
 		}
 		else
 		{
-			PrevBallStatus = BallState.Idle;
+			px = BallState.Idle;
 			IsLineVisible = false;
 		}
 		int humanSlot = -1;
@@ -823,7 +823,7 @@ internal partial class CourtScene
 		{
 			SyncPlayerSides(humanSlot);
 		}
-		Phase = MatchPhase.Warmup;
+		kq = MatchPhase.Starting;
 		HasBackhandOverride = GameMode.Current == GameMode.MatchPhase.Network || IsFollowing;
 		if (CGame.Current.TourScreen == Draw2.ScreenState.Tour)
 		{
@@ -984,7 +984,7 @@ internal partial class CourtScene
 		Helpers.feb.SetValue("StatTeam1Set5", "Score", 0.0);
 		Helpers.feb.SetValue("StatTeam2Set5", "Score", 0.0);
 		CGameSys.m_Random.Reseed();
-		if (phase == MatchPhase.Changeover || phase == MatchPhase.SetBreak)
+		if (phase == MatchPhase.wg || phase == MatchPhase.SetBreak)
 		{
 			// A match restored at a changeover or set break is served by the team whose Ladder
 			// value is higher.
@@ -993,7 +993,7 @@ internal partial class CourtScene
 		}
 		InputScale = 1f;
 		CGameTe.ActiveCamera.Update(1f, true);
-		if (CGameTe.LodSetting.GetValue() < 4 || BallController.CurrentView != ViewKind.Full3D)
+		if (CGameTe.LodSetting.GetValue() < 4 || BallController.fw != ViewKind.bdl)
 		{
 			SetFrame(NoFrame, false);
 		}

@@ -9,7 +9,7 @@ internal partial class CourtScene {
             Players[i].Direction.Set((i & 1) == 0 ? -Camera : (int)Camera);
         }
         FrameParity = false;
-        QueuedCue = SoundEffect.None;
+        kt = SoundEffect.bas;
         ExpectedServer = 0;
         FirstServeFlag = true;
         IsCrowdVisible = true;
@@ -24,7 +24,7 @@ internal partial class CourtScene {
         this.ResetEffects();
         Ball.HitSide = Ball.BounceState = 0;
         Ball.TouchCount = 0;
-        PointState = PlayState.Finished;
+        no = PlayState.xe;
         CGameSys.m_pCurrent.SetPause(false, 1);
         Ball.ElapsedTime = (Scalar)0;
         Ball.Orientation = Quaternion.identity;
@@ -39,7 +39,7 @@ internal partial class CourtScene {
         CGameTe.ShowFormattedMessage(CourtNames[MatchMode]);
         if (PendingStatus != ServeFlag.None) {
             Scalar scale = (Scalar)1;
-            if (PendingStatus == ServeFlag.NewSet) {
+            if (PendingStatus == ServeFlag.Break) {
                 // The new-set boost only applies when the current set has no games yet.
                 if ((GameScores[BallBoyCount][0] + GameScores[BallBoyCount][1]) == 0) {
                     scale = Tuning.Percent(125);
@@ -50,7 +50,7 @@ internal partial class CourtScene {
                 PendingStatus = ServeFlag.Opening;
                 scale = Tuning.Percent(40);
             } else if (PendingStatus == ServeFlag.Opening && (GameScores2[0] + GameScores2[1]) == 0 && ReplayFrame == 0) {
-                if (!Ball.NetHit || PointState == PlayState.Finished) {
+                if (!Ball.NetHit || no == PlayState.xe) {
                     scale = Tuning.Percent(200);
                 }
             }
@@ -68,7 +68,7 @@ internal partial class CourtScene {
                 // Entering a tiebreak: ActiveServes is set once and the current receiver and left
                 // side are saved so the tiebreak can later restore them.
                 if (FlagCount == 0 && ActiveServes == 0) {
-                    if (BallBoyCount == ExtraGameCount && TieInLastSet == TieBreak.Super) {
+                    if (BallBoyCount == ExtraGameCount && lm == TieBreak.Super) {
                         ActiveServes = LightLevel - 4;
                         MatchMode = 3;
                     } else {
@@ -78,7 +78,7 @@ internal partial class CourtScene {
                     SavedReceiver = ReceiverSlot;
                     ReturnScore = LeftSide;
                 }
-                CurrentPhase = MatchPhase.Serve;
+                kq = MatchPhase.wk;
                 PointFrames = 0;
                 PrepareServe();
             } else {
@@ -99,7 +99,7 @@ internal partial class CourtScene {
                 server.ArcTarget.x = value = (Scalar)(Flags2[serverIndex] ? (256 * server.Direction) : 0);
                 server.PosX = value;
                 Ball.PlaceBall(server.PosX + server.GetHandOffset(ActionId.ServeToss).x * server.Direction, (Scalar)(1250 * server.Direction), (Scalar)(120), false);
-                CurrentPhase = MatchPhase.Rally;
+                kq = MatchPhase.Rally;
                 server.Activity = PhaseKind.Feeding;
                 server.Timeline.BeginTransition(ActionId.ServeToss, false, -server.Actions[0].Offsets[0]);
                 server.PlayAnimation(false);
@@ -126,7 +126,7 @@ internal partial class CourtScene {
                 Ball.ResetState(true);
                 Players[receiver].ReadyToReceive();
                 Players[receiver + 2].ReadyToReceive();
-                CGameTe.PlaySound(SoundEffect.Serve, (int)(Ball.X / 16), true, 0, -1, 1f);
+                CGameTe.PlaySound(SoundEffect.ud, (int)(Ball.X / 16), true, 0, -1, 1f);
             }
             // Time is only credited once per point: normal play always, tiebreak only on the first
             // replay frame, while replays add a fixed 5.
@@ -143,7 +143,7 @@ internal partial class CourtScene {
             }
             // LocalSeed holds a clock deadline here, half a second ahead.
             LocalSeed = (CGameTe.GameClock + 500).cly();
-            CurrentPhase = MatchPhase.BetweenPoints;
+            kq = MatchPhase.wf;
             Ball.ResetToServe();
             Ball.PreviousVelocity.x = Ball.PreviousVelocity.y = Ball.PreviousVelocity.z = (Scalar)(0);
         }
@@ -153,13 +153,13 @@ internal partial class CourtScene {
             if (MatchMode != 0 || (i != 1 && i != 4)) {
                 if (i == 4) {
                     AnimationKey key = (AnimationKey)(i + (Players[FaultPlayer].Direction > 0 ? 5 : 0));
-                    this.SetAnimation(key, ActionId.Idle, false);
+                    this.iv(key, ActionId.Idle, false);
                 } else {
-                    this.SetAnimation((AnimationKey)i, ActionId.Idle, true);
+                    this.iv((AnimationKey)i, ActionId.Idle, true);
                 }
             }
         }
-        AmbientCue = SoundEffect.Ambience;
+        ks = SoundEffect.fus;
         // A forced collection between points keeps the pause off the rally frames; the frame timer
         // reset then hides the time it took.
         System.GC.Collect();
@@ -306,7 +306,7 @@ internal partial class CourtScene {
 
     internal void PrepareServe(bool newGame = true) {
         this.ResetEffects();
-        PointState = PlayState.Ready;
+        no = PlayState.wy;
         CooldownTimer = 0;
         if (newGame) {
             if (CGameTe.PendingMode != ReplayKind.None) {
@@ -333,7 +333,7 @@ internal partial class CourtScene {
                         // Gives the human ten seconds to take position, shown as a countdown in
                         // Service.
                         LocalSeed = (CGameTe.GameClock + 10000).cly();
-                        PointState = PlayState.AwaitingPlayer;
+                        no = PlayState.AwaitingPlayer;
                     }
                 }
             } else {
@@ -484,7 +484,7 @@ internal partial class CourtScene {
                 if (GiveUpTeam != -1) {
                     // Precedence makes this (InjuredPlayer & 1) ^ 1, the injured player's opposing
                     // team.
-                    this.AwardMatch(InjuredPlayer & 1 ^ 1, true);
+                    this.EndMatch(InjuredPlayer & 1 ^ 1, true);
                 }
             }
         }
@@ -543,24 +543,24 @@ internal partial class CourtScene {
                 frame.Duration = player.BaseFrontCode;
                 // The server before the strike gets min(BaseStep, CrowdNoise) frames; others scale
                 // with noise, e.g. noise 4 gives (300-66)/100-2 = 0 after clamping.
-                player.Frames = FaultPlayer == player.Index && PointState < PlayState.Finished ? Mathf.Min(BaseStep, CrowdNoise) : Mathf.Clamp((CrowdNoise * 75 - 66) / 100 - 2, 0, DefaultLayers);
+                player.Frames = FaultPlayer == player.Index && no < PlayState.xe ? Mathf.Min(BaseStep, CrowdNoise) : Mathf.Clamp((CrowdNoise * 75 - 66) / 100 - 2, 0, DefaultLayers);
                 if (Ball.TouchCount == 1 && player.Index == ActiveIndex) {
                     // The first receiver after the serve gets half the frames, rounded up.
                     player.Frames = (player.Frames + 1) >> 1;
                 }
             }
         }
-        switch (CurrentPhase) {
-        case MatchPhase.Serve:
+        switch (kq) {
+        case MatchPhase.wk:
             Service();
             break;
         case MatchPhase.Rally:
             this.UpdateBall();
             break;
-        case MatchPhase.BetweenPoints:
+        case MatchPhase.wf:
             this.Tick();
             break;
-        case MatchPhase.MatchOver:
+        case MatchPhase.wd:
             if (CGameTe.GameClock >= LocalSeed) {
                 // OtherQuit records why an online match ended: codes 2 to 4 for the special
                 // trial-time values, otherwise whether the other side gave up.
@@ -582,22 +582,22 @@ internal partial class CourtScene {
                     Helpers.feb.SetNumber("Intern", "Replay", CGameTe.ReplayController.RecordedFrames != 0 ? 1 : 0);
                 }
                 CGameSys.m_pCurrent.Stop(null);
-                CurrentPhase = MatchPhase.Closed;
+                kq = MatchPhase.we;
             } else {
                 this.UpdateBall();
             }
             break;
-        case MatchPhase.Interlude:
+        case MatchPhase.wg:
             this.UpdateBall();
             if (CGameTe.GameClock >= LocalSeed) {
-                CurrentPhase = ResumePhase;
+                kq = kr;
             }
             break;
         }
         if (AnimationIndex != -1) {
             // Win and lose reactions play only once a point is settled or the match is over, and
             // only for humans who are idle or feeding.
-            if (PointState == PlayState.Finished && (CurrentPhase == MatchPhase.BetweenPoints || (MatchMode != 0 && Ball.HitSide == 2)) || CurrentPhase == MatchPhase.MatchOver) {
+            if (no == PlayState.xe && (kq == MatchPhase.wf || (MatchMode != 0 && Ball.HitSide == 2)) || kq == MatchPhase.wd) {
                 for (int i = 0; i < 4; i++) {
                     AiController player = Players[i];
                     if (player.Profile.Soul != PlayerRole.Human || (player.Activity != 0 && player.Activity != PhaseKind.Feeding)) {
@@ -654,7 +654,7 @@ internal partial class CourtScene {
             if (ApplauseTime && ApplauseTime <= CGameTe.GameClock) {
                 Applause();
             } else if (ApplauseTimer > 0 && ApplauseTimer < CGameTe.GameClock) {
-                ResolveSkillType(SoundEffect.Applause, -1);
+                ResolveSkillType(SoundEffect.uj, -1);
                 ApplauseTimer = (Scalar)(0);
             }
             if (ExtraCueTime > 0 && ExtraCueTime < CGameTe.GameClock) {
@@ -669,7 +669,7 @@ internal partial class CourtScene {
             }
         }
         this.UpdateClock();
-        if (!IsPaused2 && CrowdNoise != 0 && GameMode.Current == GameMode.MatchPhase.Online && CurrentPhase != MatchPhase.MatchOver && CurrentPhase != MatchPhase.Closed) {
+        if (!IsPaused2 && CrowdNoise != 0 && GameMode.Current == GameMode.MatchPhase.Online && kq != MatchPhase.wd && kq != MatchPhase.we) {
         } else if (!IsPaused2 || ShowNet) {
             UpdateHudStats();
         }
@@ -706,7 +706,7 @@ internal partial class CourtScene {
     }
 
     internal void Service() {
-        if (PointState >= PlayState.Toss) {
+        if (no >= PlayState.wz) {
             Ball.UpdateBall();
         }
         UpdateCourtObjects();
@@ -717,7 +717,7 @@ internal partial class CourtScene {
                 continue;
             }
             if (player.Profile.Soul == PlayerRole.Human) {
-                if (FaultPlayer == player.Index && PointState < PlayState.Struck) {
+                if (FaultPlayer == player.Index && no < PlayState.xb) {
                     player.UpdateIdle();
                 } else if (player.Phase != 0) {
                     player.UpdateMomentum(true);
@@ -731,7 +731,7 @@ internal partial class CourtScene {
                     player.ComputeMovement(ActionKind2.Idle, false, false);
                 }
             } else {
-                if (FaultPlayer == player.Index && PointState < PlayState.Struck) {
+                if (FaultPlayer == player.Index && no < PlayState.xb) {
                     player.RunStrike();
                 } else {
                     player.UpdateMovement();
@@ -741,7 +741,7 @@ internal partial class CourtScene {
                 player.ApplyHold(false);
             }
         }
-        if (PointState == PlayState.AwaitingPlayer) {
+        if (no == PlayState.AwaitingPlayer) {
             AiController human = Players[Players[ActiveIndex].Profile.Soul == PlayerRole.Human ? ActiveIndex : (ActiveIndex ^ 2)];
             // The human can act while the deadline holds, but once it has less than 9.7 s left
             // that needs Phase 0; otherwise the prompt is dropped and the serve goes ahead.
@@ -760,10 +760,10 @@ internal partial class CourtScene {
                 ArrowFrame = (Scalar)(0);
             } else {
                 Helpers.feb.SetNumber("Intern", "IG_Message", -1f);
-                PointState = PlayState.Ready;
+                no = PlayState.wy;
             }
         }
-        if (PointState == PlayState.Let) {
+        if (no == PlayState.Let) {
             if (CGameTe.GameClock >= LocalSeed) {
                 if (Ball.HitSide == 0) {
                     this.RecordIdleAction();
@@ -774,22 +774,22 @@ internal partial class CourtScene {
                 PrepareServe(false);
             }
         } else if (Ball.BounceState != 0) {
-            PointState = PlayState.Bounced;
+            no = PlayState.Bounced;
             if (Ball.HitSide != 0 || Ball.NetHit) {
                 // On the second serve a fault bounce ends the service phase; otherwise a net or
                 // fault bounce waits one second as a let, and a fault moves to ReplayFrame 1.
                 if (ReplayFrame != 0 && Ball.HitSide != 0) {
-                    CurrentPhase = MatchPhase.Rally;
+                    kq = MatchPhase.Rally;
                     this.StartPoint(-1, true);
                 } else {
-                    PointState = PlayState.Let;
+                    no = PlayState.Let;
                     LocalSeed = (CGameTe.GameClock + 1000).cly();
                     if (Ball.HitSide != 0) {
                         ReplayFrame = 1;
                     }
                 }
             } else {
-                CurrentPhase = MatchPhase.Rally;
+                kq = MatchPhase.Rally;
                 if (Ball.HitSide == 0) {
                     // Deuce is announced only at 3-3 outside a tiebreak.
                     if (DeuceCount != 0 && GameScores2[0] == 3 && GameScores2[1] == 3 && ActiveServes == 0) {

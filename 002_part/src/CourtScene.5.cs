@@ -8,7 +8,7 @@ internal partial class CourtScene
 		Ball.UpdateBall();
 		int index;
 		int server = this.GetServerIndex();
-		if (Flags2[server] && IsReady && Ball.BounceSteps[0] != -1 && kq == MatchPhase.wa && (int)no >= 7)
+		if (Flags2[server] && IsReady && Ball.BounceSteps[0] != -1 && kq == MatchPhase.Rally && (int)no >= 7)
 		{
 			// Partners sit at index and index + 2; if the djv player is in the second slot they
 			// are swapped so "second" is always the djv one when the roles are mixed.
@@ -242,7 +242,7 @@ internal partial class CourtScene
 		}
 		// When no bounce has happened yet, the second bounce step is checked instead of the first.
 		int stepIndex = Ball.BounceState == 0 ? 1 : 0;
-		if (MatchMode != 0 && no == PlayState.xe && Ball.BounceSteps[stepIndex] != -1 && ks == SoundEffect.tz)
+		if (MatchMode != 0 && no == PlayState.xe && Ball.BounceSteps[stepIndex] != -1 && ks == SoundEffect.fus)
 		{
 			// Applause for an unreachable ball: it is already bouncing, or it is moving outward
 			// past the baseline (1189) or sideline while above height 40.
@@ -318,7 +318,7 @@ internal partial class CourtScene
 			current.Racket(false);
 		}
 		jc();
-		if (kq == MatchPhase.wa)
+		if (kq == MatchPhase.Rally)
 		{
 			// The point ends on a hit side of 3 or more, two bounces in match mode, or a resting
 			// ball; hit side 3 also clamps the ball back inside the boundaries first.
@@ -403,8 +403,11 @@ internal partial class CourtScene
 		else
 		{
 			this.im(side);
+		}
+		{
+			// Both modes record the point for the demo stream and settle the change of ends.
 			QueueAction(side);
-			qx = ServeFlag.cvb;
+			PendingStatus = ServeFlag.PointWon;
 			// In demo mode 2 the replayed server must match the recorded one; a mismatch stops the
 			// point setup here.
 			if (CGameSys.m_DemoMode == (DemoMode)2)
@@ -545,12 +548,12 @@ internal partial class CourtScene
 
 	internal SoundEffect Applause()
 	{
-		// Returns SoundEffect.tz without changes while applause is already active or the game is paused.
+		// Returns SoundEffect.fus (no cue) without changes while applause is already active or the game is paused.
 		if (IsApplauseActive || IsPaused2)
 		{
-			return SoundEffect.tz;
+			return SoundEffect.fus;
 		}
-		SoundEffect cue = SoundEffect.tz;
+		SoundEffect cue = SoundEffect.fus;
 		ApplauseTime = (Scalar)0;
 		IsApplauseActive = true;
 		ApplauseTimer = (Scalar)0;
@@ -612,7 +615,7 @@ internal partial class CourtScene
 			}
 			PointFrames = 0;
 		}
-		if (cue != SoundEffect.tz)
+		if (cue != SoundEffect.fus)
 		{
 			ks = ResolveSkillType(cue, -1);
 			AudioDeadline = -1;
@@ -685,7 +688,7 @@ internal partial class CourtScene
 		{
 			// Queued announcements fire 150 ms before the next point, or 1500 ms before when no
 			// cue is playing.
-			if (CGameTe.GameClock + 150 > LocalSeed || (CGameTe.GameClock + 1500 > LocalSeed && ks == SoundEffect.tz))
+			if (CGameTe.GameClock + 150 > LocalSeed || (CGameTe.GameClock + 1500 > LocalSeed && ks == SoundEffect.fus))
 			{
 				if (kt == SoundEffect.vn || kt == SoundEffect.vo)
 				{
@@ -706,7 +709,7 @@ internal partial class CourtScene
 		{
 			return;
 		}
-		this.StartPoint(-1, false);
+		this.StartPoint(true, false);
 	}
 
 	internal int GetServerIndex()
@@ -724,7 +727,7 @@ internal partial class CourtScene
 				if ((lj & ButtonMask.bat) == 0)
 				{
 					CGameTe.ShowFormattedMessage("WinAllPoints");
-					qk = ButtonMask.bat;
+					PendingCheat = ButtonMask.bat;
 				}
 				lj |= ButtonMask.bat;
 			}
@@ -733,7 +736,7 @@ internal partial class CourtScene
 				if ((lj & ButtonMask.bat) != 0)
 				{
 					CGameTe.ShowFormattedMessage("NormalPoints");
-					qk = ButtonMask.bat;
+					PendingCheat = ButtonMask.bat;
 				}
 				lj &= (ButtonMask)(-2);
 			}
@@ -818,7 +821,7 @@ internal partial class CourtScene
 						Players[slot].bpz();
 					}
 					CGameTe.ShowFormattedMessage((((lj & ButtonMask.baw) != 0)) ? "Bozo" : "NoBozo");
-					qk = ButtonMask.baw;
+					PendingCheat = ButtonMask.baw;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'w' && CheatBuffer[3] == 'i' && CheatBuffer[4] == 'n' && BallBoyCount < (NbSet << 1) - 1)
 				{
@@ -835,14 +838,14 @@ internal partial class CourtScene
 						global::Helpers.feb.dgp("Intern", "Retired", 1.0);
 					}
 					CGameTe.ShowFormattedMessage("CheatingSet");
-					qk = ButtonMask.bav;
+					PendingCheat = ButtonMask.bav;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'k' && CheatBuffer[3] == 'i' && CheatBuffer[4] == 'l')
 				{
 					global::Helpers.feb.dgp("Intern", "Retired", 1.0);
 					Ladder[0] = NbSet;
 					this.ho(0, false);
-					qk = ButtonMask.bax;
+					PendingCheat = ButtonMask.bax;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'r' && CheatBuffer[3] == 'u' && CheatBuffer[4] == 'n')
 				{
@@ -855,7 +858,7 @@ internal partial class CourtScene
 					{
 						CGameTe.ShowFormattedMessage("NormalSpeed");
 					}
-					qk = ButtonMask.bau;
+					PendingCheat = ButtonMask.bau;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'a' && CheatBuffer[3] == 'l' && CheatBuffer[4] == 'l')
 				{
@@ -868,7 +871,7 @@ internal partial class CourtScene
 						CGameTe.ShowFormattedMessage("NormalPoints");
 					}
 					lj ^= ButtonMask.bat;
-					qk = ButtonMask.bat;
+					PendingCheat = ButtonMask.bat;
 				}
 				else
 				{
@@ -1000,11 +1003,11 @@ internal partial class CourtScene
 		CGameSys.m_Random.Initialize((uint)seed, 613566701u, 858993401u);
 		if ((int)kq == 0 && (int)no < 7)
 		{
-			qx = ServeFlag.cve;
+			PendingStatus = ServeFlag.Opening;
 		}
 		else
 		{
-			qx = ServeFlag.cvf;
+			PendingStatus = ServeFlag.PointWon;
 		}
 		this.StartPoint(-1, false);
 		global::Helpers.feb.dgp("NW_Intern", "TimeResync", global::Helpers.cb);
@@ -1027,14 +1030,14 @@ internal partial class CourtScene
 		stream.dea((sbyte)(byte)lm);
 		stream.dea((sbyte)ServeTarget);
 		stream.dea((sbyte)LightLevel);
-		stream.dea((sbyte)(int)mo);
+		stream.dea((sbyte)(int)Arcade);
 		stream.ddw(IsDoubles);
 		stream.dea((sbyte)NbSet);
 		stream.ddx((long)global::AiController.ForehandPower);
 		stream.ddx((long)global::AiController.SweetSpotGain);
 		stream.dea((sbyte)GameType);
 		stream.ddx((long)global::AiController.RoundClock);
-		stream.dea((sbyte)(int)qw);
+		stream.dea((sbyte)(int)SkillMode);
 		stream.ddx((long)Ball.RollingFriction);
 		stream.ddx((long)Ball.Cushion);
 		stream.ddw(Ball.IsGrass);
@@ -1059,7 +1062,7 @@ internal partial class CourtScene
 		stream.ddx((long)FlagFrame);
 		stream.ddx((long)AiAcceleration);
 		stream.ddx((long)AiMaxSpeed);
-		stream.ddz((byte)(int)ql);
+		stream.ddz((byte)(int)Feminize);
 		stream.dea((sbyte)LeftSide);
 		stream.dea((sbyte)ReceiverSlot);
 		stream.ddw(global::GameMode.fyf == (GameMode.MatchPhase)6);
@@ -1125,14 +1128,14 @@ internal partial class CourtScene
 		lm = (TieBreak)(byte)stream.ddk();
 		ServeTarget = stream.ddk();
 		LightLevel = stream.ddk();
-		mo = (CourtScene.ArcadeMode)stream.ddk();
+		Arcade = (CourtScene.ArcadeMode)stream.ddk();
 		IsDoubles = stream.ddg();
 		NbSet = stream.ddk();
 		global::AiController.ForehandPower = (Scalar)stream.ddh();
 		global::AiController.SweetSpotGain = (Scalar)stream.ddh();
 		GameType = stream.ddk();
 		global::AiController.RoundClock = (Scalar)stream.ddh();
-		qw = (SkillModeKind)stream.ddk();
+		SkillMode = (SkillModeKind)stream.ddk();
 		Ball.RollingFriction = (Scalar)stream.ddh();
 		Ball.Cushion = (Scalar)stream.ddh();
 		Ball.IsGrass = stream.ddg();
@@ -1157,7 +1160,7 @@ internal partial class CourtScene
 		FlagFrame = (Scalar)stream.ddh();
 		AiAcceleration = (Scalar)stream.ddh();
 		AiMaxSpeed = (Scalar)stream.ddh();
-		ql = (CourtScene.FeminizeMode)stream.ddk();
+		Feminize = (CourtScene.FeminizeMode)stream.ddk();
 		LeftSide = stream.ddk();
 		ReceiverSlot = stream.ddk();
 		IsFollowing = stream.ddg();

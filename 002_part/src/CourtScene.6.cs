@@ -219,7 +219,7 @@ internal partial class CourtScene
   {
     if (MatchMode == 0)
       MenuSystem.RequestExit = true;
-    else if (MatchState != MatchPhase.Over && MatchState != MatchPhase.Abandoned)
+    else if (kq != MatchPhase.wd && kq != MatchPhase.we)
       EndMatch(1, true);
     CGameSys.m_DemoMode = DemoMode.Finished;
   }
@@ -638,11 +638,11 @@ internal partial class CourtScene
           if (ready)
           {
             if (!player.CanAct)
-              return SoundEffect.None;
+              return SoundEffect.bas;
           }
           else if (player.Stage != 0)
           {
-            return SoundEffect.None;
+            return SoundEffect.bas;
           }
         }
       }
@@ -671,7 +671,7 @@ internal partial class CourtScene
         {
           if (!ShowBallBoys)
             CGameTe.ReplayController.UpdateSound(candidate.PlayedCue, delay, candidate.Index, volume);
-          return SoundEffect.None;
+          return SoundEffect.bas;
         }
       }
       Assert.IsTrue(index < 2, string.Empty);
@@ -769,7 +769,7 @@ internal partial class CourtScene
     Helpers.feb.SetNumber("Intern", "CurrentSet", BallBoyCount + 1);
     Helpers.feb.SetNumber("StatTeam1Set0", "Serv", (ReceiverSlot & 1) != 0 ? -1d : 0d);
     Helpers.feb.SetNumber("StatTeam2Set0", "Serv", (ReceiverSlot & 1) != 0 ? 0d : -1d);
-    if (MatchState != MatchPhase.Over && MatchState != MatchPhase.Abandoned)
+    if (kq != MatchPhase.wd && kq != MatchPhase.we)
     {
       // While the match is running, the current set's duration is the clock since the set began
       // (LastActionIndex), in seconds.

@@ -564,7 +564,7 @@ partial class CourtScene
 				// per frame.
 				yawDamping = (zoomDamping = 0.985f);
 			}
-			else if (this.kq == MatchPhase.wa || this.MatchMode == 0 || wideShot)
+			else if (this.kq == MatchPhase.Rally || this.MatchMode == 0 || wideShot)
 			{
 				if (this.Ball.TouchCount < 1)
 				{
@@ -841,7 +841,7 @@ partial class CourtScene
 				{
 					overlayX = Mathf.Max(overlayX, Mathf.Min(maxX, minX + 640f));
 				}
-				if (this.kq == MatchPhase.wa || this.MatchMode == 0 || wideShot)
+				if (this.kq == MatchPhase.Rally || this.MatchMode == 0 || wideShot)
 				{
 					CourtScene.CurrentRig.hrq -= 30f * aperture;
 					CourtScene.CurrentRig.hrs += 30f * aperture;
@@ -987,7 +987,7 @@ partial class CourtScene
 		{
 			return;
 		}
-		this.ll = mode;
+		this.lk = mode;
 		if (this.HudScreen != null)
 		{
 			this.HudScreen.djq(Vector2.zero, true, true, false);

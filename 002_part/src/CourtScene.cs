@@ -502,7 +502,7 @@ internal partial class CourtScene
         NormalCamera.Dist = 3088f;
         NormalCamera.Focal = 1.4356f;
         NormalCamera.Lens.Set(1);
-        Phase = MatchPhase.Idle;
+        kq = MatchPhase.we;
         for (int i = 0; i < 4; i++)
         {
             Players[i].Index = i;
@@ -513,7 +513,7 @@ internal partial class CourtScene
     /// True when any bit of the given flag is set in Skills, so a combined flag passes if just one
     /// of its bits is present.
     /// </summary>
-    internal bool HasSkill(SkillFlags flag)
+    internal bool gd(SkillFlags flag)
     {
         return (Skills & flag) != 0;
     }
@@ -645,7 +645,7 @@ internal partial class CourtScene
         }
         BallController.Flag = false;
         // Outside Full3D, camera modes 5 and above are set back to mode 3.
-        if (BallController.Kind != ViewKind.Full3D && CGameTe.CameraController.GetInt() >= 5)
+        if (BallController.fw != ViewKind.bdl && CGameTe.CameraController.GetInt() >= 5)
         {
             CGameTe.CameraController.SetValue(3.0);
         }
@@ -704,11 +704,11 @@ internal partial class CourtScene
         Helpers.feb.SetDouble("Intern", "WideBorderRight", 640f + ViewBorder);
         if (splitScreen)
         {
-            CurrentViewMode = ViewMode.Split;
+            lk = ViewMode.Split;
             CGameTe.CourtCameras[1].SetVisible(true);
             // The fixed split-screen camera values replace HudLayer only in Full3D or with a
             // custom camera. Otherwise HudLayer keeps its earlier values.
-            if (BallController.Kind == ViewKind.Full3D || Helpers.feb.GetBool("Camera", "Custom"))
+            if (BallController.fw == ViewKind.bdl || Helpers.feb.GetBool("Camera", "Custom"))
             {
                 HudLayer.Angle = 0.1492f;
                 HudLayer.Height = 459f;
@@ -738,7 +738,7 @@ internal partial class CourtScene
                 }
                 // Split views use a fifth of the main camera's shake.
                 CGameTe.UpdateCamera(cam, CGameTe.ActiveCamera.shakeAmount * 0.2f, CGameTe.ActiveCamera.fovSmoothing);
-                cam.followMode = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
+                cam.eyd = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
                 cam.ApplyViewport(BallController);
             }
             // Reflections follow view 0 only.
@@ -757,14 +757,14 @@ internal partial class CourtScene
             }
             mainCam.ActiveCamera.rect = new Rect(0f, 0f, 1f, 1f);
             // Career without team play and without the flag uses the panorama view mode.
-            CurrentViewMode = ((GameMode.Phase == GameMode.MatchPhase.Career && !GameMode.IsTeamPlay && !IsFlagSet()) ? ViewMode.Panorama : ViewMode.Normal);
+            lk = ((GameMode.Phase == GameMode.MatchPhase.Career && !GameMode.IsTeamPlay && !IsFlagSet()) ? ViewMode.Panorama : ViewMode.Normal);
             CameraMode mode = (CameraMode)CGameTe.CameraController.GetInt();
             // "still" means the shake speed is below 0.1.
             bool still = Mathf.Abs(mainCam.shakeSpeed) < 0.1f;
             // The camera's yaw is reset to face the court from its side when the view is not kept,
             // in Top or Side mode, or in Follow mode or modes 0 and below when the camera is
             // still.
-            if (!keepView || mode == CameraMode.Top || mode == CameraMode.Side || ((int)mode <= 0 && still) || (mode == CameraMode.Follow && still))
+            if (!keepView || mode == CameraMode.Top || mode == CameraMode.bet || ((int)mode <= 0 && still) || (mode == CameraMode.beu && still))
             {
                 mainCam.ViewRotation.y = ((mainCam.ViewOffset.z > 0f) ? Mathf.PI : 0f);
             }
@@ -772,7 +772,7 @@ internal partial class CourtScene
             HudLayer.Height = mainCam.ViewOffset.y;
             HudLayer.Dist = Mathf.Abs(mainCam.ViewOffset.z);
             HudLayer.Angle = 0f - mainCam.baseOffset;
-            mainCam.followMode = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
+            mainCam.eyd = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
             mainCam.ApplyViewport(BallController);
             BallController.UpdateReflectionCameras(mainCam);
             if (mainCam.usesCustomProjection)
@@ -807,7 +807,7 @@ internal partial class CourtScene
     {
         float attrition = Helpers.feb.GetFloat(LevelName, "Attrition", 0f);
         string texturePath = GetCourtPath(CourtIndex) + "Court";
-        if (BallController.Kind == ViewKind.Full3D)
+        if (BallController.fw == ViewKind.bdl)
         {
             texturePath += "Tex";
         }
@@ -938,7 +938,7 @@ internal partial class CourtScene
         }
         BallController.ApplyGroundTexture(CourtTexture, Config.GetFloat("Data", "Smoothness", 0.5f));
         // Outside Full3D, both court cameras reset to centred, unshifted, at a fixed zoom.
-        if (BallController.Kind != ViewKind.Full3D)
+        if (BallController.fw != ViewKind.bdl)
         {
             for (int i = 0; i < 2; i++)
             {
@@ -1092,7 +1092,7 @@ internal partial class CourtScene
             }
             // Full3D crowd instances are built once, kept hidden under an inactive root that
             // survives scene loads, with two variants x two sexes x eight material slots.
-            if (BallController.Kind == ViewKind.Full3D && CrowdMeshes[0][0][0] == null)
+            if (BallController.fw == ViewKind.bdl && CrowdMeshes[0][0][0] == null)
             {
                 Transform prefabRoot = new GameObject("CrowdPrefabRoot").transform;
                 Object.DontDestroyOnLoad(prefabRoot.gameObject);
@@ -1171,7 +1171,7 @@ internal partial class CourtScene
         {
             AnimationKey key = (AnimationKey)i;
             MotionState state = Animators[(int)key];
-            if (BallController.Kind == ViewKind.Full3D)
+            if (BallController.fw == ViewKind.bdl)
             {
                 state.Action = ActionId.Stand;
             }
@@ -1184,11 +1184,11 @@ internal partial class CourtScene
             {
                 if (i == 1 || i == 4)
                 {
-                    SetAnimation(key, ActionId.Sit, true);
+                    iv(key, ActionId.Sit, true);
                     continue;
                 }
             }
-            SetAnimation(key, ActionId.Idle, true);
+            iv(key, ActionId.Idle, true);
         }
         if (NetPost == null)
         {
@@ -1381,7 +1381,7 @@ internal partial class CourtScene
             }
         };
         // Outside Full3D, or without a stadium descriptor, the color scale is 1.
-        float colorScale = ((BallController.Kind == ViewKind.Full3D && BallController.Desc != null) ? BallController.Desc.m_ColorScale : 1f);
+        float colorScale = ((BallController.fw == ViewKind.bdl && BallController.Desc != null) ? BallController.Desc.m_ColorScale : 1f);
         SetColorScale(DangerZoneObject, colorScale);
         SetColorScale(BallTraceObject, colorScale);
         SetColorScale(BallPreviewObject, colorScale);

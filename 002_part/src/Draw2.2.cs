@@ -75,7 +75,7 @@ internal partial class Draw2
 		int freeSlot = -1;
 		if (first > second)
 		{
-			GameUtil.Swap(ref first, ref second);
+			Helpers.cwf(ref first, ref second);
 		}
 		for (int i = 0; i < MaxPairings; i++)
 		{
@@ -138,10 +138,10 @@ internal partial class Draw2
 					pairing.BestPos = -1;
 				}
 			}
-			ArrayUtil.Fill(ResultMarks, (sbyte)-1, -1);
+			ArrayFactory.Fill(ResultMarks, (sbyte)-1, -1);
 		}
 		Assert.Check(MaxPairings <= SlotCapacity, string.Empty);
-		int bestCount = GameUtil.Preferences.GetInt(RankingSheetNames[CurrentIndex], tour != TourType.Senior ? "NbBestTrnJuniorD" : "NbBestTrnD", 11, true);
+		int bestCount = Helpers.feb.GetInt(RankingSheetNames[CurrentIndex], tour != TourType.Senior ? "NbBestTrnJuniorD" : "NbBestTrnD", 11, true);
 		for (i = 0; i < MatchCount; i++)
 		{
 			int entrantIndex = SelectedIds[i];
@@ -406,7 +406,7 @@ internal partial class Draw2
 					{
 						Pairing moved = Pairings[(int)tour][Orderings[0][last].Ranks[(int)tour][1][1]];
 						Assert.Check(moved.BestPos != -1, string.Empty);
-						GameUtil.Swap(ref Orderings[0][i].Ranks[(int)tour][1][1], ref Orderings[0][last].Ranks[(int)tour][1][1]);
+						Helpers.cwf(ref Orderings[0][i].Ranks[(int)tour][1][1], ref Orderings[0][last].Ranks[(int)tour][1][1]);
 						last--;
 						break;
 					}
@@ -458,7 +458,7 @@ internal partial class Draw2
 			// so the swap only matters if the two ever differ.
 			if (firstSlot.Rank[(int)tour][0].Pos > secondSlot.Rank[(int)tour][0].Pos)
 			{
-				GameUtil.Swap(ref firstPos, ref secondPos);
+				Helpers.cwf(ref firstPos, ref secondPos);
 			}
 			// A player keeps only their best pair position in the doubles year-to-date rank.
 			if (firstPos < firstSlot.Rank[(int)tour][1].Pos || firstSlot.Rank[(int)tour][1].Pos == -1)
@@ -537,7 +537,7 @@ internal partial class Draw2
 		{
 			UpdateDraws(null, UpdateKind.Full, false);
 		}
-		ArrayUtil.FillAll(Positions, (short)-1);
+		ArrayFactory.Fill(Positions, (short)-1);
 		int i;
 		int slot;
 		int w;
@@ -583,7 +583,7 @@ internal partial class Draw2
 						int ranked = 0;
 						for (i = 0; i < MatchCount; i++)
 						{
-							int countable = GameUtil.Preferences.GetInt(RankingSheetNames[CurrentIndex], format != 0 ? "NbBestTrnD" : "NbBestTrnS", 16, true);
+							int countable = Helpers.feb.GetInt(RankingSheetNames[CurrentIndex], format != 0 ? "NbBestTrnD" : "NbBestTrnS", 16, true);
 							int entrantIndex = SelectedIds[i];
 							Assert.Check(entrantIndex != -1, string.Empty);
 							Player player = GetPlayer(entrantIndex);
@@ -1052,21 +1052,21 @@ internal partial class Draw2
 				{
 					// Skill 18 gets a uniform offset within ±spread; the other skills go through
 					// RandomSpread.
-					spread = Mathf.RoundToInt((RandomValue() * 2f - 1f) * spread);
+					spread = Mathf.RoundToInt((RandomUnit() * 2f - 1f) * spread);
 					player.Skill[i] = Mathf.Clamp(SkillTemplates[template, 0, i] + spread, 0, 100);
 				}
 				else if (!Player.WideRangeSkills[i])
 				{
-					player.Skill[i] = Mathf.Clamp(Mathf.Round(GameUtil.RandomSpread((float)SkillTemplates[template, 0, i], spread * 1.5f, spread * 0.5f)), 0f, 100f);
+					player.Skill[i] = Mathf.Clamp(Mathf.Round(Helpers.RandomSpread((float)SkillTemplates[template, 0, i], spread * 1.5f, spread * 0.5f)), 0f, 100f);
 				}
 				else
 				{
-					player.Skill[i] = Mathf.Clamp(Mathf.Round(GameUtil.RandomSpread((float)SkillTemplates[template, 0, i], spread * 3f, (float)spread)), 0f, 100f);
+					player.Skill[i] = Mathf.Clamp(Mathf.Round(Helpers.RandomSpread((float)SkillTemplates[template, 0, i], spread * 3f, (float)spread)), 0f, 100f);
 				}
 			}
 			if (player.Talent[30] == 0f)
 			{
-				player.Talent[30] = RandomValue() < 0.9f ? 1 : -1;
+				player.Talent[30] = RandomUnit() < 0.9f ? 1 : -1;
 			}
 		}
 		else
@@ -1092,12 +1092,12 @@ internal partial class Draw2
 			{
 				if (SkillTemplates[0, 1, i] != 0 && i != 18)
 				{
-					player.Skill[i] = Mathf.Clamp(player.Skill[i] * (1f + GameUtil.RandomSigned() * 0.1f) - highest, 0f, 100f);
+					player.Skill[i] = Mathf.Clamp(player.Skill[i] * (1f + Helpers.RandomSigned() * 0.1f) - highest, 0f, 100f);
 					player.Skill[i] = (int)(player.Skill[i] * scale);
 				}
 				else if (i == 18)
 				{
-					player.Skill[i] = Mathf.Clamp((int)(player.Skill[i] * (1f + GameUtil.RandomSigned() * 0.1f)), 0, 100);
+					player.Skill[i] = Mathf.Clamp((int)(player.Skill[i] * (1f + Helpers.RandomSigned() * 0.1f)), 0, 100);
 				}
 			}
 		}

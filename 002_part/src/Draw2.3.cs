@@ -121,7 +121,7 @@ internal partial class Draw2
 				}
 				if (num > 0)
 				{
-					GameUtil.Swap<short>(ref this.EntrantOrder[i], ref this.EntrantOrder[j]);
+					Helpers.cwf<short>(ref this.EntrantOrder[i], ref this.EntrantOrder[j]);
 				}
 			}
 		}
@@ -170,7 +170,7 @@ internal partial class Draw2
 					TournamentCategory category = this.Categories[this.Banks[bnkAcce.BnkNum].Category];
 					if (ct == TourType.Dontcare || category.Tour == ct)
 					{
-						if (category.Type == CategoryKind.Winner2)
+						if (category.Kind == CategoryKind.Winner2)
 						{
 							// A Winner2 bracket takes several list positions, one per tie: Draw /
 							// 2 for Mode 1 and Draw / 8 otherwise, so a Draw of 16 gives 8 or 2
@@ -279,7 +279,7 @@ internal partial class Draw2
 		this.State.Scroll = ThisLink.Data.GetInt(9);
 		int odds = ThisLink.Data.GetInt(10);
 		string label = ThisLink.Data.GetString(6);
-		this.State.Data = GameUtil.Preferences.GetSection(label, true, false);
+		this.State.Data = Helpers.feb.GetSection(label, true, false);
 		int pri;
 		int num4;
 		int num11 = 0;
@@ -315,17 +315,17 @@ internal partial class Draw2
 		{
 			this.State.Records = null;
 		}
-		this.State.Data.SetFloat("TrnBnkNum", (double)this.State.BnkAcce.BnkNum, GameUtil.Preferences);
-		this.State.Data.SetFloat("DavisRound", -1.0, GameUtil.Preferences);
-		this.State.Data.SetFloat("TrnLastYear", 0.0, GameUtil.Preferences);
-		this.State.Data.SetFloat("JuniorTour", (double)(int)category.Tour, GameUtil.Preferences);
+		this.State.Data.SetDouble("TrnBnkNum", (double)this.State.BnkAcce.BnkNum, Helpers.feb);
+		this.State.Data.SetDouble("DavisRound", -1.0, Helpers.feb);
+		this.State.Data.SetDouble("TrnLastYear", 0.0, Helpers.feb);
+		this.State.Data.SetDouble("JuniorTour", (double)(int)category.Tour, Helpers.feb);
 		bool refreshed = false;
 		bool qualif;
 		int num17 = -1;
 		int num = (this.State.BnkAcce.Group2 != -1) ? this.State.BnkAcce.Group2 : this.State.BnkAcce.Round;
 		// In the CpuMatch view the draw starts at round 0, and num17 keeps the real start round so
 		// the scroll can be corrected later.
-		if (GameUtil.Preferences.GetBool("CpuMatch", "View", false) && this.State.Mode != DrawMode.Finals)
+		if (Helpers.feb.GetBool("CpuMatch", "View", false) && this.State.Mode != DrawMode.Finals)
 		{
 			num17 = num;
 			num = 0;
@@ -336,25 +336,25 @@ internal partial class Draw2
 		int num15 = Mathf.Max(0, num7 - this.State.NbRound);
 		if (this.State.Mode == DrawMode.Finals)
 		{
-			this.State.Data.SetFloat("TrnName", -1.0, GameUtil.Preferences);
+			this.State.Data.SetDouble("TrnName", -1.0, Helpers.feb);
 			if (this.Stages[0].Round == -1 && this.Calendar.WeekOffset != 0)
 			{
-				this.State.Data.SetFloat("TrnWeek", 52.0, GameUtil.Preferences);
-				this.State.Data.SetFloat("TrnYear", (double)(this.Calendar.ReportWeek - 1), GameUtil.Preferences);
+				this.State.Data.SetDouble("TrnWeek", 52.0, Helpers.feb);
+				this.State.Data.SetDouble("TrnYear", (double)(this.Calendar.ReportWeek - 1), Helpers.feb);
 			}
 			else
 			{
-				this.State.Data.SetFloat("TrnWeek", (double)this.Calendar.LastWeek, GameUtil.Preferences);
-				this.State.Data.SetFloat("TrnYear", (double)this.Calendar.ReportWeek, GameUtil.Preferences);
+				this.State.Data.SetDouble("TrnWeek", (double)this.Calendar.LastWeek, Helpers.feb);
+				this.State.Data.SetDouble("TrnYear", (double)this.Calendar.ReportWeek, Helpers.feb);
 			}
-			this.State.Data.SetFloat("Group", 0.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("Ground", -1.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("SurfaceType", -1.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("CatType", 3.0, GameUtil.Preferences);
-			this.State.Data.SetString("CatName", category.Format.ToStringCache(false), GameUtil.Preferences);
-			this.State.Data.SetFloat("Draw", (double)bnkPattern.SetCount, GameUtil.Preferences);
-			this.State.Data.SetFloat("Team0", -1.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("Win", -2.0, GameUtil.Preferences);
+			this.State.Data.SetDouble("Group", 0.0, Helpers.feb);
+			this.State.Data.SetDouble("Ground", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("SurfaceType", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("CatType", 3.0, Helpers.feb);
+			this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.feb);
+			this.State.Data.SetDouble("Draw", (double)bnkPattern.SetCount, Helpers.feb);
+			this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("Win", -2.0, Helpers.feb);
 			num = bnkPattern.Round;
 			if (bnkPattern.Roles[0] == Stage.TeamRole.Host)
 			{
@@ -376,18 +376,18 @@ internal partial class Draw2
 			if (this.State.BnkAcce.BnkNum == -1)
 			{
 				flag = false;
-				this.State.Data.SetFloat("TrnName", -1.0, GameUtil.Preferences);
+				this.State.Data.SetDouble("TrnName", -1.0, Helpers.feb);
 			}
 			else
 			{
 				if (this.State.Mode == DrawMode.OnGoing && bnkid.Week >= this.Calendar.Week + (this.State.BnkAcce.Qualif ? 1 : 0))
 				{
-					this.State.Data.SetFloat("TrnLastYear", 1.0, GameUtil.Preferences);
+					this.State.Data.SetDouble("TrnLastYear", 1.0, Helpers.feb);
 				}
-				this.State.Data.SetString("TrnName", bnkid.Name, GameUtil.Preferences);
-				this.State.Data.SetFloat("Group", 0.0, GameUtil.Preferences);
-				this.State.Data.SetFloat("CatType", (double)(int)category.TypeRank, GameUtil.Preferences);
-				this.State.Data.SetString("CatName", category.Format.ToStringCache(false), GameUtil.Preferences);
+				this.State.Data.SetString("TrnName", bnkid.Name, Helpers.feb);
+				this.State.Data.SetDouble("Group", 0.0, Helpers.feb);
+				this.State.Data.SetDouble("CatType", (double)(int)category.TypeRank, Helpers.feb);
+				this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.feb);
 				// Scrolls forward past early rounds until one has no more than half a page (BPP)
 				// of slots, stopping one round short of the end.
 				for (num4 = 0; num4 < this.State.NbRound; num4++)
@@ -406,7 +406,7 @@ internal partial class Draw2
 						num15++;
 					}
 				}
-				if (category.Type == CategoryKind.Winner2)
+				if (category.Kind == CategoryKind.Winner2)
 				{
 					if (this.State.BnkAcce.Qualif)
 					{
@@ -442,11 +442,11 @@ internal partial class Draw2
 						{
 							num4 >>= 1;
 						}
-						this.State.Data.SetFloat("NbSubDraw", (double)num4, GameUtil.Preferences);
+						this.State.Data.SetDouble("NbSubDraw", (double)num4, Helpers.feb);
 						if (bnkid.DavisRound != 0)
 						{
 							int num8 = this.GetAnnualCategoryDavis(bnkPattern.NbRound - bnkid.DavisRound + 1, this.State.BnkAcce.Qualif, this.State.Sex, bnkid, false, 0);
-							this.State.Data.SetFloat("DavisRound", (double)num8, GameUtil.Preferences);
+							this.State.Data.SetDouble("DavisRound", (double)num8, Helpers.feb);
 						}
 					}
 					else
@@ -480,19 +480,19 @@ internal partial class Draw2
 							}
 						}
 						int annualCategoryDavis = this.GetAnnualCategoryDavis(bnkPattern.NbRound - bnkid.DavisRound, this.State.BnkAcce.Qualif, this.State.Sex, bnkid, false, 0);
-						this.State.Data.SetFloat("DavisRound", (double)annualCategoryDavis, GameUtil.Preferences);
-						this.State.Data.SetFloat("NbSubDraw", (double)num16, GameUtil.Preferences);
+						this.State.Data.SetDouble("DavisRound", (double)annualCategoryDavis, Helpers.feb);
+						this.State.Data.SetDouble("NbSubDraw", (double)num16, Helpers.feb);
 					}
 					if (this.State.Sex == 0)
 					{
 						num7 = 4;
-						this.State.Data.SetFloat("Draw", 4.0, GameUtil.Preferences);
+						this.State.Data.SetDouble("Draw", 4.0, Helpers.feb);
 						num17 = -1;
 					}
 					else
 					{
 						num7 = 1;
-						this.State.Data.SetFloat("Draw", 2.0, GameUtil.Preferences);
+						this.State.Data.SetDouble("Draw", 2.0, Helpers.feb);
 						num17 = -1;
 					}
 					// Team points are counted over both sexes' brackets: 4 matches in Sex 0 and 1
@@ -535,8 +535,8 @@ internal partial class Draw2
 						}
 					}
 					num11 = ((this.State.Sex == 0) ? 4 : 2);
-					this.State.Data.SetFloat("Point0", (double)pointTotals[0], GameUtil.Preferences);
-					this.State.Data.SetFloat("Point1", (double)pointTotals[1], GameUtil.Preferences);
+					this.State.Data.SetDouble("Point0", (double)pointTotals[0], Helpers.feb);
+					this.State.Data.SetDouble("Point1", (double)pointTotals[1], Helpers.feb);
 					for (num4 = 0; num4 < 2; num4++)
 					{
 						// Team names come from the first two slots of the tie; an empty slot
@@ -544,37 +544,37 @@ internal partial class Draw2
 						pri = this.State.BnkAcce.GetPlayer(this.State.SubDraw * num11 + num4);
 						if (pri <= -1)
 						{
-							this.State.Data.SetFloat("Team0", -1.0, GameUtil.Preferences);
+							this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
 							break;
 						}
 						int country = this.GetPlayer(pri).Country;
-						this.State.Data.SetString((num4 != 0) ? "Team1" : "Team0", this.Countries[country].Notes, GameUtil.Preferences);
+						this.State.Data.SetString((num4 != 0) ? "Team1" : "Team0", this.Countries[country].Notes, Helpers.feb);
 					}
 					this.State.NbDrawPage = num11 - 1;
-					this.State.Data.SetFloat("Ground", (double)this.MapGround(this.State.BnkAcce.Ground[this.State.SubDraw]), GameUtil.Preferences);
-					this.State.Data.SetFloat("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], GameUtil.Preferences);
-					this.State.Data.SetFloat("SubDraw", (double)this.State.SubDraw, GameUtil.Preferences);
+					this.State.Data.SetDouble("Ground", (double)this.MapGround(this.State.BnkAcce.Ground[this.State.SubDraw]), Helpers.feb);
+					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], Helpers.feb);
+					this.State.Data.SetDouble("SubDraw", (double)this.State.SubDraw, Helpers.feb);
 					// AddSafe with 52 keeps the week at 1..52 when it is stored.
-					this.State.Data.SetFloat("TrnWeek", (double)(MathUtil.cky(bnkid.Week - 1, 52) + 1), GameUtil.Preferences);
-					this.State.Data.SetFloat("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), GameUtil.Preferences);
+					this.State.Data.SetDouble("TrnWeek", (double)(MathUtil.cky(bnkid.Week - 1, 52) + 1), Helpers.feb);
+					this.State.Data.SetDouble("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), Helpers.feb);
 				}
 				else
 				{
 					this.State.NbDrawPage = this.State.BnkAcce.NbRound;
-					this.State.Data.SetFloat("Draw", (double)this.State.BnkAcce.Draw, GameUtil.Preferences);
-					this.State.Data.SetFloat("Ground", (double)this.MapGround(bnkid.Ground), GameUtil.Preferences);
-					this.State.Data.SetFloat("SurfaceType", (double)this.SurfaceTypes[bnkid.Ground], GameUtil.Preferences);
-					this.State.Data.SetFloat("Team0", -1.0, GameUtil.Preferences);
+					this.State.Data.SetDouble("Draw", (double)this.State.BnkAcce.Draw, Helpers.feb);
+					this.State.Data.SetDouble("Ground", (double)this.MapGround(bnkid.Ground), Helpers.feb);
+					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[bnkid.Ground], Helpers.feb);
+					this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
 					// Qualifying is played the week before; when that falls back to week 52 the
 					// year is also taken back by one.
 					int trnWeek = MathUtil.cky(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
-					this.State.Data.SetFloat("TrnWeek", (double)trnWeek, GameUtil.Preferences);
+					this.State.Data.SetDouble("TrnWeek", (double)trnWeek, Helpers.feb);
 					int num14 = this.State.BnkAcce.Year + this.Calendar.StartYear;
 					if (this.State.Qualif && trnWeek == 52)
 					{
 						num14--;
 					}
-					this.State.Data.SetFloat("TrnYear", (double)num14, GameUtil.Preferences);
+					this.State.Data.SetDouble("TrnYear", (double)num14, Helpers.feb);
 					if (category.Type == CategoryKind.Runner)
 					{
 						// Runner events have Draw / 2 - 1 group pages added in front of the
@@ -602,9 +602,9 @@ internal partial class Draw2
 				refreshed = true;
 			}
 			this.State.TrueNbDrawPage = this.State.BnkAcce.NbRound;
-			this.State.CatType = category.Type;
+			this.State.CatType = category.Kind;
 			qualif = this.State.BnkAcce.Qualif;
-			this.State.Data.SetFloat("Win", -1.0, GameUtil.Preferences);
+			this.State.Data.SetDouble("Win", -1.0, Helpers.feb);
 		}
 		this.LastQualif = this.State.BnkAcce.Qualif;
 		this.LastTrnNum = this.State.TrnNum;
@@ -613,11 +613,11 @@ internal partial class Draw2
 		if (refreshed)
 		{
 			this.State.TrueNbDrawPage = 0;
-			this.State.Data.SetFloat("NbTotalRound", 0.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("NbScrollRound", 0.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("NbRound", 0.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("NbPlayer", 0.0, GameUtil.Preferences);
-			this.State.Data.SetFloat("NbDrawPage", -1.0, GameUtil.Preferences);
+			this.State.Data.SetDouble("NbTotalRound", 0.0, Helpers.feb);
+			this.State.Data.SetDouble("NbScrollRound", 0.0, Helpers.feb);
+			this.State.Data.SetDouble("NbRound", 0.0, Helpers.feb);
+			this.State.Data.SetDouble("NbPlayer", 0.0, Helpers.feb);
+			this.State.Data.SetDouble("NbDrawPage", -1.0, Helpers.feb);
 			return;
 		}
 		if (flag)
@@ -647,11 +647,11 @@ internal partial class Draw2
 				numberInput3.NumberInputData.SetFloat((double)this.State.NbScrollRound, -1);
 			}
 		}
-		this.State.Data.SetFloat("NbTotalRound", (double)this.State.TrueNbDrawPage, GameUtil.Preferences);
-		this.State.Data.SetFloat("NbScrollRound", (double)num15, GameUtil.Preferences);
-		this.State.Data.SetFloat("NbRound", (double)(num7 - this.State.NbScrollRound), GameUtil.Preferences);
-		this.State.Data.SetFloat("Loss", -1.0, GameUtil.Preferences);
-		this.State.Data.SetFloat("PartnerNum", -1.0, GameUtil.Preferences);
+		this.State.Data.SetDouble("NbTotalRound", (double)this.State.TrueNbDrawPage, Helpers.feb);
+		this.State.Data.SetDouble("NbScrollRound", (double)num15, Helpers.feb);
+		this.State.Data.SetDouble("NbRound", (double)(num7 - this.State.NbScrollRound), Helpers.feb);
+		this.State.Data.SetDouble("Loss", -1.0, Helpers.feb);
+		this.State.Data.SetDouble("PartnerNum", -1.0, Helpers.feb);
 		ThisLink.Data.Child(5).AddLink(qualif);
 		bool flag2 = false;
 		num = this.State.NbScrollRound;
@@ -664,7 +664,7 @@ internal partial class Draw2
 		else if (this.State.CatType == CategoryKind.Runner && num < this.State.YeGrPartNum)
 		{
 			num11 = this.CountSlots(this.State.BnkAcce, 0, false);
-			this.State.Data.SetFloat("Group", 1.0, GameUtil.Preferences);
+			this.State.Data.SetDouble("Group", 1.0, Helpers.feb);
 		}
 		int num18 = -1;
 		int num19 = -1;
@@ -685,16 +685,16 @@ internal partial class Draw2
 				{
 					num11 = this.CountSlots(this.State.BnkAcce, num, false);
 				}
-				GameUtil.Preferences.SetFloat(text, "NbPlayer", (double)num11);
+				Helpers.feb.SetFloat(text, "NbPlayer", (double)num11);
 				if (num == this.State.NbScrollRound)
 				{
-					this.State.Data.SetFloat("NbPlayer", (double)num11, GameUtil.Preferences);
+					this.State.Data.SetDouble("NbPlayer", (double)num11, Helpers.feb);
 					// The page count rounds up, so 9 players with a BPP of 4 give 3 pages.
-					this.State.Data.SetFloat("NbDrawPage", (double)((num11 + this.State.BPP - 1) / this.State.BPP), GameUtil.Preferences);
+					this.State.Data.SetDouble("NbDrawPage", (double)((num11 + this.State.BPP - 1) / this.State.BPP), Helpers.feb);
 					this.State.BestSeed = 0;
 					if (num11 * 2 <= this.State.BPP && num11 != 0)
 					{
-						GameUtil.Preferences.SetFloat(text, "Odd", 1.0);
+						Helpers.feb.SetFloat(text, "Odd", 1.0);
 						pri = num11;
 						// BestSeed counts how many times the round can be doubled and still fit in
 						// BPP; it spreads the slots of small rounds across the page.
@@ -706,12 +706,12 @@ internal partial class Draw2
 					}
 					else
 					{
-						GameUtil.Preferences.SetFloat(text, "Odd", 0.0);
+						Helpers.feb.SetFloat(text, "Odd", 0.0);
 					}
 				}
 				else
 				{
-					GameUtil.Preferences.SetFloat(text, "Odd", 1.0);
+					Helpers.feb.SetFloat(text, "Odd", 1.0);
 				}
 				if (this.State.CatType == CategoryKind.Winner2)
 				{
@@ -751,30 +751,30 @@ internal partial class Draw2
 						// the final.
 						num18 = category.RoundScores[(int)category.Tour][0][qualif ? 1 : 0][num20];
 						num19 = category.RoundScores[(int)category.Tour][1][qualif ? 1 : 0][num20];
-						GameUtil.Preferences.SetFloat(text, "EntryPoint", (double)num18);
-						GameUtil.Preferences.SetFloat(text, "RacePoint", (double)num19);
+						Helpers.feb.SetFloat(text, "EntryPoint", (double)num18);
+						Helpers.feb.SetFloat(text, "RacePoint", (double)num19);
 					}
 					num++;
 				}
-				GameUtil.Preferences.SetFloat(text, "Round", (double)pri);
+				Helpers.feb.SetFloat(text, "Round", (double)pri);
 			}
 			else
 			{
-				GameUtil.Preferences.SetFloat(text, "NbPlayer", (double)(num11 >> 1));
-				GameUtil.Preferences.SetFloat(text, "Odd", 1.0);
-				GameUtil.Preferences.SetFloat(text, "Round", (num4 + this.State.NbScrollRound > this.State.NbDrawPage) ? -1.0 : 0.0);
+				Helpers.feb.SetFloat(text, "NbPlayer", (double)(num11 >> 1));
+				Helpers.feb.SetFloat(text, "Odd", 1.0);
+				Helpers.feb.SetFloat(text, "Round", (num4 + this.State.NbScrollRound > this.State.NbDrawPage) ? -1.0 : 0.0);
 				flag2 = false;
-				GameUtil.Preferences.SetFloat(text, "EntryPoint", -1.0);
+				Helpers.feb.SetFloat(text, "EntryPoint", -1.0);
 			}
 		}
 		// Any of the five round columns past NbRound are hidden.
 		for (; num4 < 5; num4++)
 		{
 			string text2 = "Round" + num4.ToString("D2");
-			GameUtil.Preferences.SetFloat(text2, "Round", -1.0);
+			Helpers.feb.SetFloat(text2, "Round", -1.0);
 		}
-		GameUtil.Preferences.SetFloat("RoundPoint", "Entry", (double)num18);
-		GameUtil.Preferences.SetFloat("RoundPoint", "Race", (double)num19);
+		Helpers.feb.SetFloat("RoundPoint", "Entry", (double)num18);
+		Helpers.feb.SetFloat("RoundPoint", "Race", (double)num19);
 	}
 
 	internal int IndexOfPlayer(Bracket ba, int pno, bool all = false)
@@ -807,7 +807,7 @@ internal partial class Draw2
 			}
 			if (ba.Winner != 0)
 			{
-				GameUtil.Swap<int>(ref num2, ref num3);
+				Helpers.cwf<int>(ref num2, ref num3);
 			}
 			if (num != 0)
 			{
@@ -827,11 +827,11 @@ internal partial class Draw2
 			if (ba.Wo)
 			{
 				// A walkover replaces the whole score text, while retirement is added after it.
-				text = Localizer.GetText("DB_WO", true, 0);
+				text = CGameSys.GetText("DB_WO", true, 0);
 			}
 			else if (ba.Retired)
 			{
-				text += Localizer.GetText("DB_Retired", true, 0);
+				text += CGameSys.GetText("DB_Retired", true, 0);
 			}
 		}
 		return text;
@@ -858,7 +858,7 @@ internal partial class Draw2
 			return 0;
 		}
 		TournamentCategory category = this.Categories[this.Banks[ba.BnkNum].Category];
-		if (category.Type == CategoryKind.Winner2 && !all)
+		if (category.Kind == CategoryKind.Winner2 && !all)
 		{
 			int num = (this.State.Sex == 0) ? 4 : 2;
 			if (rd >= num)
@@ -938,7 +938,7 @@ internal partial class Draw2
 			return num2;
 		}
 		TournamentCategory category = this.Categories[this.Banks[ba.BnkNum].Category];
-		if (category.Type == CategoryKind.Winner2)
+		if (category.Kind == CategoryKind.Winner2)
 		{
 			int half = (rd + scroll) & 1;
 			int num5 = (1 << half + this.State.BestSeed) - 1;
@@ -1014,7 +1014,7 @@ internal partial class Draw2
 		int num11 = n - num10;
 		// A Flat main draw shows an extra cell for the final's winner at the top of the
 		// second-to-last visible round, and mba2 marks it.
-		if (category.Type == CategoryKind.Flat && !ba.Qualif && rd + scroll == ba.NbRound - 1 && (num11 & num10) == 0 && (num11 + odds >> rd + this.State.BestSeed) == 0 && rd < 4)
+		if (category.Kind == CategoryKind.Flat && !ba.Qualif && rd + scroll == ba.NbRound - 1 && (num11 & num10) == 0 && (num11 + odds >> rd + this.State.BestSeed) == 0 && rd < 4)
 		{
 			mba2 = true;
 			n = ba.Standings[ba.NbRound - 1] + 1;

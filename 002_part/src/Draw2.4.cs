@@ -61,7 +61,7 @@ internal partial class Draw2
 		bool showTeam = false;
 		// MenuArgs is shared static state, so it is cleared first to keep values from the previous
 		// dialog out of this one.
-		global::ArrayUtil.Clear<float>(Draw2.MenuArgs);
+		global::ArrayFactory.Clear<float>(Draw2.MenuArgs);
 		switch (kind)
 		{
 		default:
@@ -72,26 +72,26 @@ internal partial class Draw2
 			break;
 		case Draw2.ChangeKind.TrainingRound:
 			showTeam = true;
-			GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
-			GameUtil.Preferences.SetNumber(tableName, "Round", (double)this.GetRoundNumber(bracket.Round - 1, bracket.Qualif, compet, tournament, false, 0));
+			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.feb.SetNumber(tableName, "Round", (double)this.GetRoundNumber(bracket.Round - 1, bracket.Qualif, compet, tournament, false, 0));
 			break;
 		case Draw2.ChangeKind.TournamentResult:
 			if (category.Kind == Draw2.CategoryKind.Winner2)
 			{
-				GameUtil.Preferences.SetNumber(tableName, "TrnNum", 0.0);
+				Helpers.feb.SetNumber(tableName, "TrnNum", 0.0);
 			}
 			else if (category.Kind == Draw2.CategoryKind.Runner)
 			{
-				GameUtil.Preferences.SetNumber(tableName, "TrnNum", 1.0);
+				Helpers.feb.SetNumber(tableName, "TrnNum", 1.0);
 			}
 			else
 			{
-				GameUtil.Preferences.SetNumber(tableName, "TrnNum", -1.0);
+				Helpers.feb.SetNumber(tableName, "TrnNum", -1.0);
 			}
-			GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
-			GameUtil.Preferences.SetNumber(tableName, "VictoryCup", (double)tournament.VictoryCup);
-			GameUtil.Preferences.SetNumber(tableName, "Victory", 0.0);
-			GameUtil.Preferences.SetString(tableName, "VictoryCupName", tournament.GetCupName());
+			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.feb.SetNumber(tableName, "VictoryCup", (double)tournament.VictoryCup);
+			Helpers.feb.SetNumber(tableName, "Victory", 0.0);
+			Helpers.feb.SetString(tableName, "VictoryCupName", tournament.GetCupName());
 			showTeam = true;
 			break;
 		case Draw2.ChangeKind.QualifyStart:
@@ -118,14 +118,14 @@ internal partial class Draw2
 				Draw2.MenuArgs[2] = (float)compet;
 			}
 			showTeam = true;
-			GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
-			GameUtil.Preferences.SetNumber(tableName, "Ground", (double)this.MapGround(tournament.Ground));
-			GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
-			GameUtil.Preferences.SetNumber(tableName, "Wildcard", (double)value);
-			GameUtil.Preferences.SetBool(tableName, "Qualif", bracket.Qualif);
-			GameUtil.Preferences.SetNumber(tableName, "TypeRank", (double)category.TypeRank);
-			GameUtil.Preferences.SetString(tableName, "CatName", category.Format.ToText(false));
-			GameUtil.Preferences.SetBool(tableName, "ProposeWC", kind == Draw2.ChangeKind.ProposeWildcard);
+			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.feb.SetNumber(tableName, "Ground", (double)this.MapGround(tournament.Ground));
+			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.feb.SetNumber(tableName, "Wildcard", (double)value);
+			Helpers.feb.SetBool(tableName, "Qualif", bracket.Qualif);
+			Helpers.feb.SetNumber(tableName, "TypeRank", (double)category.TypeRank);
+			Helpers.feb.SetString(tableName, "CatName", category.Format.ToText(false));
+			Helpers.feb.SetBool(tableName, "ProposeWC", kind == Draw2.ChangeKind.ProposeWildcard);
 			break;
 		case Draw2.ChangeKind.CategoryEntry:
 		case Draw2.ChangeKind.CategoryStart:
@@ -136,13 +136,13 @@ internal partial class Draw2
 		case Draw2.ChangeKind.CategoryFinish:
 			if (kind == Draw2.ChangeKind.CategoryPlacement)
 			{
-				GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
-				GameUtil.Preferences.SetNumber(tableName, "CatType", (double)value);
+				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.feb.SetNumber(tableName, "CatType", (double)value);
 			}
 			if (kind == Draw2.ChangeKind.CategoryEntry || kind == Draw2.ChangeKind.CategoryStart)
 			{
-				GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
-				GameUtil.Preferences.SetUnsigned(tableName, "CatNum", (ulong)tournament.Category);
+				Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+				Helpers.feb.SetUnsigned(tableName, "CatNum", (ulong)tournament.Category);
 			}
 			// Clearing compet for these kinds makes the team line further down show the single
 			// player's name rather than a pair.
@@ -157,22 +157,22 @@ internal partial class Draw2
 		{
 			CoachRoster.CoachTournament coach = this.GetCoachSlot(entry);
 			string locationName = this.GetLocationName(coach.GroupKey);
-			GameUtil.Preferences.SetString(tableName, "CurrentLocation", locationName ?? ((coach.GroupKey != -1) ? this.Banks[(int)coach.GroupKey].Name : this.DefaultLocation.ToText(false)));
+			Helpers.feb.SetString(tableName, "CurrentLocation", locationName ?? ((coach.GroupKey != -1) ? this.Banks[(int)coach.GroupKey].Name : this.DefaultLocation.ToText(false)));
 			showTeam = true;
 			break;
 		}
 		case Draw2.ChangeKind.CompetitionPenalty:
-			GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
 			compet = 0;
 			showTeam = true;
-			GameUtil.Preferences.SetNumber(tableName, "Reason", (double)value);
+			Helpers.feb.SetNumber(tableName, "Reason", (double)value);
 			break;
 		case Draw2.ChangeKind.WorldTourStart:
 			global::Assert.IsTrue(this.TourName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase), string.Empty);
 			this.LoadTour(this.TourName, false, compet);
 			// Two players per side: compet 0 gives 2 and compet 1 gives 4.
-			GameUtil.Preferences.SetNumber("Intern", "NbPlayer", (double)(2 + compet * 2));
-			GameUtil.Preferences.SetNumber("WT_Intern", "Tour", (double)category.Tour);
+			Helpers.feb.SetNumber("Intern", "NbPlayer", (double)(2 + compet * 2));
+			Helpers.feb.SetNumber("WT_Intern", "Tour", (double)category.Tour);
 			break;
 		case Draw2.ChangeKind.PrizeReport:
 		{
@@ -183,32 +183,32 @@ internal partial class Draw2
 			while (compet < 2)
 			{
 				string table = (compet != 0) ? "WT_Intern2" : tableName;
-				MatchResult result = player.Matches[compet][0];
+				MatchResult result = player.Results[compet][0];
 				if (result.Seed == -1)
 				{
-					GameUtil.Preferences.SetNumber(table, "PrizeF", -1.0);
+					Helpers.feb.SetNumber(table, "PrizeF", -1.0);
 				}
 				else
 				{
 					Draw2.Tournament played = this.Banks[(int)result.Seed];
 					Draw2.TournamentCategory playedCategory = this.Categories[(int)played.Category];
 					anyPrize = true;
-					GameUtil.Preferences.SetString(table, "TrnName", played.Name);
+					Helpers.feb.SetString(table, "TrnName", played.Name);
 					int lostRound = this.GetRoundNumber(result.LostRound, result.HasFlag(MatchResult.DrawFlag.Qualif), compet, played, false, 0);
-					GameUtil.Preferences.SetNumber(table, "LostRound", (double)lostRound);
-					GameUtil.Preferences.SetNumber(table, "EntryPoints", (double)result.Points[(int)playedCategory.Tour][0]);
-					GameUtil.Preferences.SetNumber(table, "RacePoints", (double)result.Points[(int)playedCategory.Tour][1]);
-					GameUtil.Preferences.SetNumber(table, "EntryPos", (double)(result.Pos[(int)playedCategory.Tour][0] + 1));
-					GameUtil.Preferences.SetNumber(table, "RacePos", (double)(result.Pos[(int)playedCategory.Tour][1] + 1));
-					GameUtil.Preferences.SetNumber(table, "EntryDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][0].PrevPos);
-					GameUtil.Preferences.SetNumber(table, "RaceDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][1].PrevPos);
-					GameUtil.Preferences.SetString(table, "PrizeF", GameUtil.FormatAmount(result.Gain, " $"));
-					GameUtil.Preferences.SetString(table, "TotalPrizeF", GameUtil.FormatAmount(entry.Compet[compet].RoundStats[(int)playedCategory.Tour][1].Gain, " $"));
+					Helpers.feb.SetNumber(table, "LostRound", (double)lostRound);
+					Helpers.feb.SetNumber(table, "EntryPoints", (double)result.Points[(int)playedCategory.Tour][0]);
+					Helpers.feb.SetNumber(table, "RacePoints", (double)result.Points[(int)playedCategory.Tour][1]);
+					Helpers.feb.SetNumber(table, "EntryPos", (double)(result.Pos[(int)playedCategory.Tour][0] + 1));
+					Helpers.feb.SetNumber(table, "RacePos", (double)(result.Pos[(int)playedCategory.Tour][1] + 1));
+					Helpers.feb.SetNumber(table, "EntryDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][0].PrevPos);
+					Helpers.feb.SetNumber(table, "RaceDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][1].PrevPos);
+					Helpers.feb.SetString(table, "PrizeF", Helpers.FormatAmount(result.Gain, " $"));
+					Helpers.feb.SetString(table, "TotalPrizeF", Helpers.FormatAmount(entry.Compet[compet].RoundStats[(int)playedCategory.Tour][1].Gain, " $"));
 					// Tax rounds up to whole units. Index 1 of Taxes applies to qualifying draws.
 					// For example, a gain of 1000 at 12.5% gives 125.99, which becomes 125; a gain
 					// of 1001 gives 126.115, which becomes 126.
 					int taxes = (int)(result.Gain * playedCategory.Taxes[(!result.HasFlag(MatchResult.DrawFlag.Qualif)) ? 0 : 1] / 100f + 0.99f);
-					GameUtil.Preferences.SetString(table, "TaxeF", GameUtil.FormatAmount(taxes, " $"));
+					Helpers.feb.SetString(table, "TaxeF", Helpers.FormatAmount(taxes, " $"));
 				}
 				compet++;
 			}
@@ -237,7 +237,7 @@ internal partial class Draw2
 				kind += (int)value;
 			}
 			Draw2.MenuArgs[0] = (float)kind - 15f;
-			GameUtil.Preferences.SetNumber(tableName, "OtherQualif", (double)((kind == Draw2.ChangeKind.OtherQualification) ? value : 0f));
+			Helpers.feb.SetNumber(tableName, "OtherQualif", (double)((kind == Draw2.ChangeKind.OtherQualification) ? value : 0f));
 			// Every variant opens the OtherQualification dialog, so kind is normalised here for
 			// the menu lookup.
 			kind = Draw2.ChangeKind.OtherQualification;
@@ -245,23 +245,23 @@ internal partial class Draw2
 			if (noBank)
 			{
 				// With no bank, value carries the bank index instead.
-				GameUtil.Preferences.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
+				Helpers.feb.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
 			}
 			else
 			{
-				GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
 			}
-			GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.OtherQualifyNote:
-			GameUtil.Preferences.SetNumber(tableName, "OtherQualif", (double)value);
+			Helpers.feb.SetNumber(tableName, "OtherQualif", (double)value);
 			showTeam = true;
 			break;
 		case Draw2.ChangeKind.TravelPlan:
 		{
 			Draw2.MenuArgs[0] = (float)entry.Mode;
-			GameUtil.Preferences.SetNumber(tableName, "TravelBasePrice", (double)value);
-			GameUtil.Preferences.SetNumber(tableName, "TravelToTrn", (double)value2);
+			Helpers.feb.SetNumber(tableName, "TravelBasePrice", (double)value);
+			Helpers.feb.SetNumber(tableName, "TravelToTrn", (double)value2);
 			CoachRoster.CoachTournament coach = this.GetCoachSlot(entry);
 			// A negative cash balance forces the cheapest plane class and hotel rating before they
 			// are shown.
@@ -269,11 +269,11 @@ internal partial class Draw2
 			{
 				coach.PlaneClass = coach.HotelStar = 1;
 			}
-			GameUtil.Preferences.SetUnsigned(tableName, "PlaneClass", (ulong)coach.PlaneClass);
-			GameUtil.Preferences.SetUnsigned(tableName, "HotelStar", (ulong)coach.HotelStar);
-			GameUtil.Preferences.SetBool(tableName, "HaveCash", coach.Cash > 0f);
-			GameUtil.Preferences.SetBool(tableName, "GoWithCoach", coach.WithCoach);
-			GameUtil.Preferences.SetNumber(tableName, "Cash", (double)coach.Cash);
+			Helpers.feb.SetUnsigned(tableName, "PlaneClass", (ulong)coach.PlaneClass);
+			Helpers.feb.SetUnsigned(tableName, "HotelStar", (ulong)coach.HotelStar);
+			Helpers.feb.SetBool(tableName, "HaveCash", coach.Cash > 0f);
+			Helpers.feb.SetBool(tableName, "GoWithCoach", coach.WithCoach);
+			Helpers.feb.SetNumber(tableName, "Cash", (double)coach.Cash);
 			showTeam = true;
 			break;
 		}
@@ -284,33 +284,33 @@ internal partial class Draw2
 			Draw2.MenuArgs[0] = (float)entry.Mode;
 			Draw2.MenuArgs[1] = value;
 			Draw2.MenuArgs[2] = value2;
-			GameUtil.Preferences.SetNumber(tableName, "TrainEfficiency", (double)Mathf.Floor(100f * coach.GetEnergyFactor()));
-			GameUtil.Preferences.SetNumber(tableName, "PlayEfficiency", (double)Mathf.Floor(100f * coach.GetInjuryEfficiency()));
-			GameUtil.Preferences.SetNumber(tableName, "NbFullRecoveringDay", (double)this.GetInjuryDays(entry.TourNum, false, true));
+			Helpers.feb.SetNumber(tableName, "TrainEfficiency", (double)Mathf.Floor(100f * coach.GetEnergyFactor()));
+			Helpers.feb.SetNumber(tableName, "PlayEfficiency", (double)Mathf.Floor(100f * coach.GetInjuryEfficiency()));
+			Helpers.feb.SetNumber(tableName, "NbFullRecoveringDay", (double)this.GetInjuryDays(entry.TourNum, false, true));
 			if (value == 3f)
 			{
-				GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
 			}
 			break;
 		}
 		case Draw2.ChangeKind.InjuryReport:
 			showTeam = true;
-			GameUtil.Preferences.SetNumber(tableName, "InjuryNum", (double)value);
-			GameUtil.Preferences.SetNumber(tableName, "InjuryGravity", (double)value2);
+			Helpers.feb.SetNumber(tableName, "InjuryNum", (double)value);
+			Helpers.feb.SetNumber(tableName, "InjuryGravity", (double)value2);
 			break;
 		case Draw2.ChangeKind.TrnWildcard:
 			showTeam = true;
 			if (bank != -1)
 			{
-				GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
 				Draw2.MenuArgs[0] = value;
 			}
 			else
 			{
-				GameUtil.Preferences.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
+				Helpers.feb.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
 				Draw2.MenuArgs[0] = 0f;
 			}
-			GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.RoundStart:
 		case Draw2.ChangeKind.RoundEnd:
@@ -322,7 +322,7 @@ internal partial class Draw2
 			Draw2.MenuArgs[1] = (float)(entrant + 1);
 			Draw2.MenuArgs[2] = value;
 			Draw2.MenuArgs[3] = value2;
-			GameUtil.Preferences.SetNumber("WT_Static", "Compet", (double)compet);
+			Helpers.feb.SetNumber("WT_Static", "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.SetTimer:
 			Draw2.MenuArgs[0] = value;
@@ -331,29 +331,29 @@ internal partial class Draw2
 			this.LoadTour("WorldTour", true, -1);
 			Draw2.MenuArgs[0] = (float)(entry.Mode + 1);
 			showTeam = true;
-			GameUtil.Preferences.SetString(tableName, "TrnName", tournament.Name);
-			GameUtil.Preferences.SetNumber(tableName, "Forced", (double)value);
+			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.feb.SetNumber(tableName, "Forced", (double)value);
 			break;
 		case Draw2.ChangeKind.PerformanceReport:
 			showTeam = true;
-			GameUtil.Preferences.SetNumber(tableName, "Performance", (double)value);
-			GameUtil.Preferences.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.feb.SetNumber(tableName, "Performance", (double)value);
+			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
 			if (value > 0f && value < 7f)
 			{
 				// TopRanks is only indexed for values 1 to 6. Any other value sends -1 as "no
 				// top".
-				GameUtil.Preferences.SetUnsigned(tableName, "TopNum", (ulong)Draw2.TopRanks[(int)value]);
+				Helpers.feb.SetUnsigned(tableName, "TopNum", (ulong)Draw2.TopRanks[(int)value]);
 			}
 			else
 			{
-				GameUtil.Preferences.SetNumber(tableName, "TopNum", -1.0);
+				Helpers.feb.SetNumber(tableName, "TopNum", -1.0);
 			}
 			// The performance report always names the single player, never the pair.
 			partner = -1;
 			break;
 		case Draw2.ChangeKind.YearReport:
 			showTeam = true;
-			GameUtil.Preferences.SetNumber(tableName, "NbYear", (double)value);
+			Helpers.feb.SetNumber(tableName, "NbYear", (double)value);
 			break;
 		case Draw2.ChangeKind.GoalCheck:
 		{
@@ -421,7 +421,7 @@ internal partial class Draw2
 			if (this.MenuStateHolder.IsActive)
 			{
 				this.MenuStateHolder.IsActive = false;
-				GameUtil.Preferences.SetNumber(tableName, "TrialSaveSlot", -1.0);
+				Helpers.feb.SetNumber(tableName, "TrialSaveSlot", -1.0);
 			}
 			else
 			{
@@ -432,7 +432,7 @@ internal partial class Draw2
 				{
 					string slotName = string.Format("Tour{0:00}.sav", slot);
 					string fileName = CGameSys.GetSavePath(slotName, (!this.m_WTA) ? null : "WTA");
-					if (!BinaryStream.FileExists(fileName, true))
+					if (!DataFile.FileExists(fileName, true))
 					{
 						break;
 					}
@@ -442,9 +442,9 @@ internal partial class Draw2
 					slot = 21;
 				}
 				string saveName = string.Format("Tour{0:00}.sav", slot);
-				CGame.CurrentDraw.SaveAs(saveName, Draw2.SaveSlot.Trial);
+				CGame.WorldTour.SaveAs(saveName, Draw2.SaveSlot.Trial);
 				// The slot is shown as a letter, with slot 0 as 'A' and slot 21 as 'V'.
-				GameUtil.Preferences.SetString(tableName, "TrialSaveSlot", ((char)(65 + slot)).ToString());
+				Helpers.feb.SetString(tableName, "TrialSaveSlot", ((char)(65 + slot)).ToString());
 			}
 			break;
 		case Draw2.ChangeKind.SaveSnapshot:
@@ -452,7 +452,7 @@ internal partial class Draw2
 			TournamentEntry snapshotEntry = this.GetEntrantAt(entrant, -1);
 			// The file suffix is a digit counting from '1': mode 0 gives "_p1".
 			string saveFileName = this.TourName + "_p" + (char)(49 + snapshotEntry.Mode);
-			this.ExportEntrant(snapshotEntry, global::AssetLoader.GetDataPath(saveFileName), true);
+			this.ExportEntrant(snapshotEntry, global::MenuSystem.GetDataPath(saveFileName), true);
 			Draw2.MenuArgs[0] = (float)(snapshotEntry.Mode + 1);
 			showTeam = true;
 			break;
@@ -469,12 +469,12 @@ internal partial class Draw2
 		if (showTeam)
 		{
 			string teamName = (compet == 1 && partner != -1) ? (player.ShortName + " / " + this.GetPlayer(partner).ShortName) : player.Name;
-			GameUtil.Preferences.SetString(tableName, "TeamName", teamName);
+			Helpers.feb.SetString(tableName, "TeamName", teamName);
 		}
-		global::Assert.IsTrue(!global::AssetLoader.IsBusy && (CGame.SaveCheckDone || dontWait), string.Empty);
+		global::Assert.IsTrue(!global::MenuSystem.IsBusy && (CGame.SaveCheckDone || dontWait), string.Empty);
 		// A wrong call is logged and forced to return without waiting, rather than blocking while
 		// assets load or the save check is unfinished.
-		if (global::AssetLoader.IsBusy || (!CGame.SaveCheckDone && !dontWait))
+		if (global::MenuSystem.IsBusy || (!CGame.SaveCheckDone && !dontWait))
 		{
 			global::UnityEngine.Debug.LogWarningFormat("Warning: wrong call of WaitForMenu with {0} ; setting 'DontWait'", new object[]
 			{
@@ -482,12 +482,12 @@ internal partial class Draw2
 			});
 			dontWait = true;
 		}
-		ColorParser menu = Draw2.FindMenu(Draw2.MenuPaths[(int)kind]);
+		Menu menu = Draw2.FindMenu(Draw2.MenuPaths[(int)kind]);
 		if (menu != null)
 		{
 			// MenuArgs is copied into the menu before the wait, so the dialog reads it while it
 			// opens.
-			global::ArrayUtil.CopyTo<float>(menu.Values, Draw2.MenuArgs, 0);
+			global::ArrayFactory.CopyTo<float>(menu.Values, Draw2.MenuArgs, 0);
 			if (dontWait)
 			{
 				return;
@@ -528,9 +528,9 @@ internal partial class Draw2
 			CoachRoster roster = this.Coaches[this.CurrentTour];
 			// The player's travel choices are read back from the table the dialog edited. The
 			// values set before opening serve as defaults.
-			coach.PlaneClass = (byte)GameUtil.Preferences.GetInt("WT_Intern", "PlaneClass", (int)coach.PlaneClass, true);
-			coach.HotelStar = (byte)GameUtil.Preferences.GetInt("WT_Intern", "HotelStar", (int)coach.HotelStar, true);
-			coach.WithCoach = GameUtil.Preferences.GetBool("WT_Intern", "GoWithCoach", coach.WithCoach);
+			coach.PlaneClass = (byte)Helpers.feb.GetInt("WT_Intern", "PlaneClass", (int)coach.PlaneClass, true);
+			coach.HotelStar = (byte)Helpers.feb.GetInt("WT_Intern", "HotelStar", (int)coach.HotelStar, true);
+			coach.WithCoach = Helpers.feb.GetBool("WT_Intern", "GoWithCoach", coach.WithCoach);
 			coach.TravelSet = true;
 			if (coach.WithCoach)
 			{
@@ -548,9 +548,9 @@ internal partial class Draw2
 		}
 	}
 
-	internal static ColorParser FindMenu(string menuName)
+	internal static Menu FindMenu(string menuName)
 	{
-		ColorParser menu = global::AssetLoader.LoadMenu(menuName);
+		Menu menu = global::MenuSystem.LoadMenu(menuName);
 		if (menu != null)
 		{
 			CGameSys.m_BufferedMenu = menu;
@@ -563,22 +563,22 @@ internal partial class Draw2
 	/// order. Flag 65536 picks by pointer position instead. Flag 256 wraps to the first or last
 	/// entry when nothing lies beyond.
 	/// </summary>
-	internal void SelectByName(CommandContext context, ref int index, int direction, ref bool handled, ref int resetState)
+	internal void SelectByName(MenuItem context, ref int index, int direction, ref bool handled, ref int resetState)
 	{
-		CommandContext.CommandEntry entry = context.Entries[index];
-		int current = Mathf.Clamp((int)entry.Args.GetNumber(-1), 0, CGame.CurrentDraw.EntryCount - 1);
+		MenuItem.ActionEntry entry = context.Entries[index];
+		int current = Mathf.Clamp((int)entry.Args.GetNumber(-1), 0, CGame.WorldTour.EntryCount - 1);
 		bool byTitle = false;
 		int found = -1;
-		if (global::AssetLoader.PointerRatio != -1f && ((int)context.Flags & 65536) != 0)
+		if (global::MenuSystem.PointerRatio != -1f && ((int)context.Flags & 65536) != 0)
 		{
 			// The pointer ratio maps 0..1 across the entries and is capped at the last index, so a
 			// ratio of exactly 1 stays in range.
-			found = Mathf.Min((int)(global::AssetLoader.PointerRatio * (float)this.EntryCount), this.EntryCount - 1);
-			if (global::AssetLoader.PointerState != 0)
+			found = Mathf.Min((int)(global::MenuSystem.PointerRatio * (float)this.EntryCount), this.EntryCount - 1);
+			if (global::MenuSystem.PointerState != 0)
 			{
 				resetState = 0;
 			}
-			global::AssetLoader.PointerState = 1;
+			global::MenuSystem.PointerState = 1;
 			entry.Args.SetText(this.Countries[found].Title, -1, false);
 			return;
 		}
@@ -776,7 +776,7 @@ internal partial class Draw2
 		return count;
 	}
 
-	internal void ApplyBankSlot(CommandContext.CommandEntry entry)
+	internal void ApplyBankSlot(MenuItem.ActionEntry entry)
 	{
 		int slot = entry.Args.GetInt(0);
 		int level = Mathf.Clamp(entry.Args.GetInt(1), -1, this.EntrantCount - 1);
@@ -784,21 +784,21 @@ internal partial class Draw2
 		// Slots outside 0..44 clear the table by setting BnkNum to -1.
 		if (slot < 0 || slot >= 45)
 		{
-			GameUtil.Preferences.SetNumber(tableName, "BnkNum", -1.0);
+			Helpers.feb.SetNumber(tableName, "BnkNum", -1.0);
 			return;
 		}
 		this.FillEventTable(this.SelectedIds2[slot], level, tableName, false);
 	}
 
-	internal void ApplyPlannedSlot(CommandContext.CommandEntry entry)
+	internal void ApplyPlannedSlot(MenuItem.ActionEntry entry)
 	{
 		int slot = entry.Args.GetInt(0);
 		string tableName = entry.Args.GetText(2);
-		ColorScheme.ConfigSection section = GameUtil.Preferences.GetSection(tableName, true, false);
-		section.SetBool("FirstOfWeek", slot == 0, GameUtil.Preferences);
+		IniFile.IniSection section = Helpers.feb.GetSection(tableName, true, false);
+		section.SetBool("FirstOfWeek", slot == 0, Helpers.feb);
 		if ((uint)slot >= 45u || this.PlannedSlots[slot] == -1)
 		{
-			section.SetNumber("BnkNum", -1.0, GameUtil.Preferences);
+			section.SetNumber("BnkNum", -1.0, Helpers.feb);
 			return;
 		}
 		slot = this.PlannedSlots[slot];
@@ -806,8 +806,8 @@ internal partial class Draw2
 		Draw2.Bracket bracket = (slot >= 45) ? this.Brackets[slot - 45][1] : this.Brackets[slot][0];
 		Draw2.Tournament tournament = this.SelectEvent(bracket.BnkNum);
 		this.FillEventTable(bracket.BnkNum, -1, tableName, false);
-		section.SetBool("SinglePlanned", !tournament.Skipped[0], GameUtil.Preferences);
-		section.SetBool("DoublePlanned", !tournament.Skipped[1], GameUtil.Preferences);
+		section.SetBool("SinglePlanned", !tournament.Skipped[0], Helpers.feb);
+		section.SetBool("DoublePlanned", !tournament.Skipped[1], Helpers.feb);
 	}
 
 	/// <summary>
@@ -820,11 +820,11 @@ internal partial class Draw2
 		Draw2.TournamentCategory category = this.Categories[(int)tournament.Category];
 		TournamentEntry entry = this.GetEntrant(entrant);
 		Player player = this.GetPlayer(entrant);
-		int bestPos = (int)player.Matches[compet][1].Pos[(int)category.Tour][0];
+		int bestPos = (int)player.Results[compet][1].Pos[(int)category.Tour][0];
 		if (compet == 1 && entry.Partner[0] != -1)
 		{
 			Player partner = this.GetPlayer(entry.Partner[0]);
-			bestPos = Mathf.Min(bestPos, (int)partner.Matches[compet][1].Pos[(int)category.Tour][0]);
+			bestPos = Mathf.Min(bestPos, (int)partner.Results[compet][1].Pos[(int)category.Tour][0]);
 		}
 		if (tournament.Draw[compet] != Draw2.DrawKind.None && this.Categories[(int)tournament.Category].Qualif[compet].Draw != Draw2.DrawKind.None)
 		{
@@ -848,7 +848,7 @@ internal partial class Draw2
 		return false;
 	}
 
-	internal void ApplyPlannedRace(CommandContext.CommandEntry entry)
+	internal void ApplyPlannedRace(MenuItem.ActionEntry entry)
 	{
 		int entrantIndex = Mathf.Clamp(entry.Args.GetInt(0), 0, this.EntrantCount - 1);
 		int competMask = entry.Args.GetInt(1);

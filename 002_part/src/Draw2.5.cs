@@ -14,27 +14,27 @@ internal partial class Draw2
 		int weekAfter = ((nextWeek != 52) ? (nextWeek + 1) : 1);
 		Draw2.RankLimit viewRank = Draw2.RankLimit.Off;
 		TourType viewTour = TourType.Any;
-		bool viewQualif = GameUtil.Preferences.GetBool("CpuMatch", "ViewQualif", false);
-		int viewCompet = GameUtil.Preferences.GetInt("CpuMatch", "ViewCompet", 2, true);
-		if (GameUtil.Preferences.GetBool("CpuMatch", "View", false))
+		bool viewQualif = Helpers.feb.GetBool("CpuMatch", "ViewQualif", false);
+		int viewCompet = Helpers.feb.GetInt("CpuMatch", "ViewCompet", 2, true);
+		if (Helpers.feb.GetBool("CpuMatch", "View", false))
 		{
 			// A stored rank limit of 10 or more is treated as off, so only ranks 0 to 9 can switch
 			// on match viewing.
-			viewRank = (Draw2.RankLimit)((sbyte)GameUtil.Preferences.GetInt("CpuMatch", "ViewTypeRank", 0, true));
+			viewRank = (Draw2.RankLimit)((sbyte)Helpers.feb.GetInt("CpuMatch", "ViewTypeRank", 0, true));
 			if ((sbyte)viewRank >= 10)
 			{
 				viewRank = Draw2.RankLimit.Off;
 			}
 			// The tour filter is clamped to -1..1, so only Any and the two tour values can come
 			// out of the preference.
-			viewTour = (TourType)((sbyte)UnityEngine.Mathf.Clamp(GameUtil.Preferences.GetInt("CpuMatch", "ViewTour", 0, true), -1, 1));
+			viewTour = (TourType)((sbyte)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("CpuMatch", "ViewTour", 0, true), -1, 1));
 		}
 		// Assignments are reset to -1 for every player each week; -1 means not placed in disc 0 or
 		// 1 yet. Entry counts start at -1 and refusal counts at zero.
-		ArrayUtil.Fill<int>(this.Assignments[0], -1, -1);
-		ArrayUtil.Fill<int>(this.Assignments[1], -1, -1);
-		ArrayUtil.FillAll<int>(this.EntryCounts, -1);
-		ArrayUtil.Clear<int>(this.RefusalCounts);
+		ArrayFactory.Fill<int>(this.Assignments[0], -1, -1);
+		ArrayFactory.Fill<int>(this.Assignments[1], -1, -1);
+		ArrayFactory.FillAll<int>(this.EntryCounts, -1);
+		ArrayFactory.Clear<int>(this.RefusalCounts);
 		// The calendar pauses only in weeks 50 and 51; entrants in their last year are skipped
 		// while it is paused.
 		this.Calendar.IsPaused = this.Calendar.Week < 52 && this.Calendar.Week >= 50;
@@ -210,7 +210,7 @@ internal partial class Draw2
 				{
 					bracket.SetPlayer(this.EntryCounts[disc, 0, target], -1);
 				}
-				ArrayUtil.Fill<short>(bracket.Partner, (short)(-1), -1);
+				ArrayFactory.Fill<short>(bracket.Partner, (short)(-1), -1);
 				bracket.Qualif = source.Qualif;
 				bracket.Group2 = -1;
 				bracket.Index = source.Index;
@@ -231,9 +231,9 @@ internal partial class Draw2
 					bracket.NbRound = source.NbRound;
 					bracket.NbMatch = source.NbMatch;
 					bracket.Draw = source.Draw;
-					ArrayUtil.Copy<short>(bracket.Standings, source.Standings, 0);
-					ArrayUtil.Copy<short>(bracket.Ground, source.Ground, 0);
-					ArrayUtil.Copy<sbyte>(bracket.Seed, source.Seed, 0);
+					ArrayFactory.Copy<short>(bracket.Standings, source.Standings, 0);
+					ArrayFactory.Copy<short>(bracket.Ground, source.Ground, 0);
+					ArrayFactory.Copy<sbyte>(bracket.Seed, source.Seed, 0);
 					// In Team events the doubles partner comes from the bracket's own Partner
 					// table, not from the entrants' stored pairing.
 					if (category.Kind == Draw2.CategoryKind.Team && disc == 1)
@@ -627,7 +627,7 @@ internal partial class Draw2
 									if (mode == QualifMode.Ask)
 									{
 										this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, (int)bracket.SetIndex, disc, playerId, 0f, 0f, false);
-										if (!GameUtil.Preferences.GetBool("WT_Intern", "EnterQualif", true))
+										if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
 										{
 											break;
 										}
@@ -716,7 +716,7 @@ internal partial class Draw2
 						{
 							for (int k = 0; k < 5; k++)
 							{
-								if (player.History[disc][k].Points[p][0] != 0)
+								if (player.Results[disc][k].Points[p][0] != 0)
 								{
 									noRecentPoints = false;
 									break;
@@ -728,7 +728,7 @@ internal partial class Draw2
 						{
 							for (int k = 0; k < 4; k++)
 							{
-								if (player.History[disc][k].Points[p][0] != 0)
+								if (player.Results[disc][k].Points[p][0] != 0)
 								{
 									scored++;
 								}
@@ -956,7 +956,7 @@ internal partial class Draw2
 										else if (partnerMode == QualifMode.Ask)
 										{
 											this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, (int)bracket.SetIndex, disc, playerId, 0f, 0f, false);
-											if (!GameUtil.Preferences.GetBool("WT_Intern", "EnterQualif", true))
+											if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
 											{
 												break;
 											}
@@ -1341,11 +1341,11 @@ internal partial class Draw2
 											{
 												TournamentEntry swapped = this.GetEntrant(swapId);
 												Assert.Check(this.Assignments[disc][playerId] == this.Assignments[disc][swapId] + this.QualifierCount, string.Empty);
-												GameUtil.Swap<int>(ref this.Assignments[disc][playerId], ref this.Assignments[disc][swapId]);
+												Helpers.cwf<int>(ref this.Assignments[disc][playerId], ref this.Assignments[disc][swapId]);
 												if (disc == 1)
 												{
 													Assert.Check(this.Assignments[disc][(int)entrant.Partner[0]] == this.Assignments[disc][(int)swapped.Partner[1]] + this.QualifierCount, string.Empty);
-													GameUtil.Swap<int>(ref this.Assignments[disc][(int)entrant.Partner[0]], ref this.Assignments[disc][(int)swapped.Partner[1]]);
+													Helpers.cwf<int>(ref this.Assignments[disc][(int)entrant.Partner[0]], ref this.Assignments[disc][(int)swapped.Partner[1]]);
 													Assert.Check(entrant.Partner[1] == -1 || entrant.Partner[1] == entrant.Partner[0], string.Empty);
 													entrant.Partner[1] = entrant.Partner[0];
 													if (entrant.Partner[0] != -1)
@@ -1386,7 +1386,7 @@ internal partial class Draw2
 													if (coach.DoQualif == QualifMode.Ask)
 													{
 														this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, countIndex, disc, swapId, 0f, 0f, false);
-														if (!GameUtil.Preferences.GetBool("WT_Intern", "EnterQualif", true))
+														if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
 														{
 															enters = false;
 														}
@@ -1466,7 +1466,7 @@ internal partial class Draw2
 					}
 					Draw2.Tournament tournament = this.SelectEvent((int)bracket.BnkNum);
 					Draw2.TournamentCategory category = this.Categories[(int)tournament.Category];
-					ArrayUtil.Fill<int>(this.DrawPlayers, -1, -1);
+					ArrayFactory.Fill<int>(this.DrawPlayers, -1, -1);
 					int draw = (int)bracket.Draw;
 					for (int m = 0; m < draw; m++)
 					{

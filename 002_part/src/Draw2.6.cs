@@ -112,9 +112,9 @@ internal partial class Draw2
 
 		public TournamentCategory()
 		{
-			this.RoundScores = ArrayUtil.Create4D<short>(2, 2, 2, 0x9);
+			this.RoundScores = ArrayFactory.Create4D<short>(2, 2, 2, 0x9);
 			this.Bonuses = new short[2];
-			this.Qualif = ArrayUtil.CreateArray<Draw2.TournamentCategory.QualifRule>(2);
+			this.Qualif = ArrayFactory.CreateArray<Draw2.TournamentCategory.QualifRule>(2);
 			this.TieInLastSet = new TieBreak[2];
 			this.Taxes = new sbyte[2];
 			this.Weights = new long[2, 2, 2];
@@ -140,7 +140,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteSByte(this.FirstValue);
 			a.WriteSByte(this.SecondValue);
@@ -149,7 +149,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.FirstValue = a.ReadSByte();
 			this.SecondValue = a.ReadSByte();
@@ -210,7 +210,7 @@ internal partial class Draw2
 
 		internal sbyte Bracket;
 
-		internal sbyte[][] Score = ArrayUtil.Create2D<sbyte>(5, 3);
+		internal sbyte[][] Score = ArrayFactory.Create2D<sbyte>(5, 3);
 
 		internal bool Host
 		{
@@ -284,7 +284,7 @@ internal partial class Draw2
 			this.Flags &= ~a;
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteByte((byte)this.Flags);
 			for (int i = 0; i < this.Player.Length; i++)
@@ -308,7 +308,7 @@ internal partial class Draw2
 		/// Reads in the same order Save writes: flag byte, both players, round, winner, bracket,
 		/// then all 15 score bytes.
 		/// </summary>
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Flags = (Draw2.Match2.MatchFlags)a.ReadByte();
 			for (int i = 0; i < this.Player.Length; i++)
@@ -370,7 +370,7 @@ internal partial class Draw2
 			this.Bracket = (sbyte)(num >> 5 & 7);
 			// Rows at index b and above are not present in the bit stream, so they are filled with
 			// -1 to mark them empty instead of keeping values from an earlier match.
-			ArrayUtil.Fill2D<sbyte>(this.Score, -1);
+			ArrayFactory.Fill2D<sbyte>(this.Score, -1);
 			for (int i = 0; i < b; i++)
 			{
 				for (int j = 0; j < 3; j++)
@@ -384,19 +384,19 @@ internal partial class Draw2
 		internal void CopyFrom(Draw2.Match2 a)
 		{
 			this.Flags = a.Flags;
-			ArrayUtil.Copy<short>(this.Player, a.Player, 0);
+			ArrayFactory.Copy<short>(this.Player, a.Player, 0);
 			this.Round = a.Round;
 			this.Winner = a.Winner;
 			this.Bracket = a.Bracket;
 			for (int i = 0; i < this.Score.Length; i++)
 			{
-				ArrayUtil.Copy<sbyte>(this.Score[i], a.Score[i], 0);
+				ArrayFactory.Copy<sbyte>(this.Score[i], a.Score[i], 0);
 			}
 		}
 
 		internal void Reset()
 		{
-			ArrayUtil.Fill<short>(this.Player, -1, -1);
+			ArrayFactory.Fill<short>(this.Player, -1, -1);
 			this.Winner = -1;
 			this.Bracket = -1;
 			// Only the last score cell is reset, and Round and Flags are not touched, so other
@@ -435,7 +435,7 @@ internal partial class Draw2
 
 		internal short Draw;
 
-		internal short[][] Rank = ArrayUtil.Create2D<short>(0x80, 2);
+		internal short[][] Rank = ArrayFactory.Create2D<short>(0x80, 2);
 
 		internal Draw2.PairRecord[] Records;
 
@@ -498,7 +498,7 @@ internal partial class Draw2
 		/// Field order here must match Load exactly, because the stream has no tags. Each Match
 		/// takes a fixed 16 bytes, see Match2.GetSize.
 		/// </summary>
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			for (int i = 0; i < this.Match.Length; i++)
 			{
@@ -543,7 +543,7 @@ internal partial class Draw2
 			return 1;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			for (int i = 0; i < this.Match.Length; i++)
 			{
@@ -627,7 +627,7 @@ internal partial class Draw2
 		/// </summary>
 		internal Draw2.TournamentCategory GetTournament()
 		{
-			return CGame.Draw.Categories[(int)CGame.Draw.Banks[(int)this.BnkNum].Category];
+			return CGame.WorldTour.Categories[(int)CGame.WorldTour.Banks[(int)this.BnkNum].Category];
 		}
 
 		/// <summary>
@@ -643,7 +643,7 @@ internal partial class Draw2
 			{
 				this.Match[i].Reset();
 			}
-			ArrayUtil.Fill<sbyte>(this.Seed, -1, -1);
+			ArrayFactory.Fill<sbyte>(this.Seed, -1, -1);
 		}
 	}
 
@@ -665,7 +665,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteByte(this.Tier);
 			a.WriteInt16(this.Pos);
@@ -676,7 +676,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Tier = a.ReadByte();
 			this.Pos = a.ReadInt16();
@@ -704,12 +704,12 @@ internal partial class Draw2
 		internal void Clear()
 		{
 			this.Gain = 0;
-			ArrayUtil.Clear<short>(this.Wins);
-			ArrayUtil.Clear<short>(this.Losses);
-			ArrayUtil.Clear<byte>(this.Streaks);
+			ArrayFactory.Clear<short>(this.Wins);
+			ArrayFactory.Clear<short>(this.Losses);
+			ArrayFactory.Clear<byte>(this.Streaks);
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt32(this.Gain);
 			for (int i = 0; i < 10; i++)
@@ -721,7 +721,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Gain = a.ReadInt32();
 			for (int i = 0; i < 10; i++)
@@ -906,7 +906,7 @@ internal partial class Draw2
 		/// <summary>
 		/// Saves as record version 1; the trailing Flags byte is what version 1 adds.
 		/// </summary>
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteSByte(this.Form);
 			a.WriteSByte(this.LostRound);
@@ -930,7 +930,7 @@ internal partial class Draw2
 			return 1;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Form = a.ReadSByte();
 			this.LostRound = a.ReadSByte();
@@ -970,7 +970,7 @@ internal partial class Draw2
 
 			internal bool HasBye;
 
-			internal int Save(BinaryStream a)
+			internal int Save(DataFile a)
 			{
 				for (int i = 0; i < this.Player.Length; i++)
 				{
@@ -983,7 +983,7 @@ internal partial class Draw2
 				return 0;
 			}
 
-			internal void Load(BinaryStream a, int b)
+			internal void Load(DataFile a, int b)
 			{
 				for (int i = 0; i < this.Player.Length; i++)
 				{
@@ -999,7 +999,7 @@ internal partial class Draw2
 			{
 				this.Country = -1;
 				this.Seed = -1;
-				ArrayUtil.Fill<short>(this.Player, -1, -1);
+				ArrayFactory.Fill<short>(this.Player, -1, -1);
 			}
 		}
 
@@ -1030,18 +1030,18 @@ internal partial class Draw2
 			this.Placings = new short[7];
 			this.Team = ArrayFactory.CreateTeams(0x80);
 			this.Roles = new Draw2.Stage.TeamRole[2];
-			this.TeamScores = ArrayUtil.Create2D<short>(2, 0x80);
+			this.TeamScores = ArrayFactory.Create2D<short>(2, 0x80);
 			// TeamMatches and TeamPoints have MaxYear2 - 1 rows. Changing MaxYear2 changes the
 			// size of the saved stage and breaks loading of existing saves.
 			this.TeamMatches = ArrayFactory.CreateMatchGrid(Draw2.MaxYear2 - 1, 0x80);
-			this.TeamPoints = ArrayUtil.Create2D<short>(Draw2.MaxYear2 - 1, 0x80);
+			this.TeamPoints = ArrayFactory.Create2D<short>(Draw2.MaxYear2 - 1, 0x80);
 		}
 
 		/// <summary>
 		/// Every array is written at its full allocated length whether in use or not, so a stage
 		/// save has a fixed size for a given MaxYear2.
 		/// </summary>
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			for (int i = 0; i < this.Match.Length; i++)
 			{
@@ -1090,7 +1090,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			for (int i = 0; i < this.Match.Length; i++)
 			{
@@ -1181,7 +1181,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteSByte(this.Tier);
 			a.WriteInt16(this.BestPos);
@@ -1193,7 +1193,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Tier = a.ReadSByte();
 			this.BestPos = a.ReadInt16();
@@ -1240,7 +1240,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt32(this.SeasonCount);
 			a.WriteInt32(this.TrnNum);
@@ -1249,7 +1249,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.SeasonCount = a.ReadInt32();
 			this.TrnNum = a.ReadInt32();
@@ -1294,7 +1294,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt32(this.Week);
 			a.WriteInt32(this.DayOfWeek);
@@ -1314,7 +1314,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Week = a.ReadInt32();
 			this.DayOfWeek = a.ReadInt32();
@@ -1379,7 +1379,7 @@ internal partial class Draw2
 		/// This record carries no version, so any change to its fields changes the layout of
 		/// TournamentHeader saves as well.
 		/// </summary>
-		internal void Save(BinaryStream a)
+		internal void Save(DataFile a)
 		{
 			a.WriteInt32(this.Mode);
 			a.WriteInt32(this.Compet);
@@ -1387,7 +1387,7 @@ internal partial class Draw2
 			a.WriteBool(this.IsActive);
 		}
 
-		internal void Load(BinaryStream a)
+		internal void Load(DataFile a)
 		{
 			this.Mode = a.ReadInt32();
 			this.Compet = a.ReadInt32();
@@ -1468,7 +1468,7 @@ internal partial class Draw2
 		/// A negative b means use the current version. Only YearSpan depends on b, and the method
 		/// always returns GetVersion regardless of the b it was given.
 		/// </summary>
-		internal int Save(BinaryStream a, int b)
+		internal int Save(DataFile a, int b)
 		{
 			if (b < 0)
 			{
@@ -1509,7 +1509,7 @@ internal partial class Draw2
 			return this.GetVersion();
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Label = a.ReadString();
 			this.Name = a.ReadString();
@@ -1569,7 +1569,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt16(this.Phase);
 			a.WriteInt16(this.TourNum);
@@ -1584,7 +1584,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Phase = a.ReadInt16();
 			this.TourNum = a.ReadInt16();
@@ -1622,7 +1622,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt16(this.Pos);
 			a.WriteInt16(this.Points);
@@ -1631,7 +1631,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Pos = a.ReadInt16();
 			this.Points = a.ReadInt16();
@@ -1653,7 +1653,7 @@ internal partial class Draw2
 		{
 		}
 
-		internal int Save(BinaryStream a)
+		internal int Save(DataFile a)
 		{
 			a.WriteInt16(this.Count);
 			for (int i = 0; i < this.Results.Length; i++)
@@ -1669,7 +1669,7 @@ internal partial class Draw2
 			return 0;
 		}
 
-		internal void Load(BinaryStream a, int b)
+		internal void Load(DataFile a, int b)
 		{
 			this.Count = a.ReadInt16();
 			for (int i = 0; i < this.Results.Length; i++)

@@ -23,7 +23,7 @@ internal partial class Draw2
     private static readonly short[,] PointTable;
     private bool headerLoaded;
     private const string SaveHeaderV2 = "TEM2SAV2b";
-    private MatchFile saveStream;
+    private DataFile saveStream;
     private TournamentHeader header = new TournamentHeader();
     private bool[] visitedFlags = new bool[21];
     private PairRecord pairRecord = new PairRecord();
@@ -163,9 +163,9 @@ internal partial class Draw2
     internal Tournament[] Banks;
     internal ulong[][] YearHashes;
     internal ResultsArchive[][] Archives;
-    internal CountryInfo[] Countries = ArrayFactory.CreateCountries(FlagAnyMatch);
+    internal CountryInfo[] Countries = ArrayFactory.bwx<CountryInfo>(FlagAnyMatch);
     internal TournamentCategory[] Categories;
-    internal PlayerProfile[] Profiles = ArrayUtil.CreateArray<PlayerProfile>(MaxProfiles);
+    internal PlayerProfile[] Profiles = ArrayFactory.bwx<PlayerProfile>(MaxProfiles);
     internal short[,] HeadToHead = new short[MaxPlayers, MaxPlayers];
     internal short ProfileCount;
     internal string CareerName;
@@ -185,7 +185,6 @@ internal partial class Draw2
     internal int ProfileTotal;
     internal int QualifierCount;
     internal int SlotCapacity;
-    internal int StartYear;
     internal int StartWeek;
     internal int EndYear;
     internal int HumanCount;
@@ -221,9 +220,9 @@ internal partial class Draw2
     internal int SelectedYear;
     internal int[] SideRanks = new int[2];
     internal int[] SideSeeds = new int[2];
-    internal CourtEntry[] Courts = ArrayUtil.CreateArray<CourtEntry>(25);
-    internal CourtResult[] CourtResults = ArrayUtil.CreateArray<CourtResult>(25);
-    internal Competitor[] Competitors = ArrayFactory.CreateCompetitors(81);
+    internal CourtEntry[] Courts = ArrayFactory.bwx<CourtEntry>(25);
+    internal CourtResult[] CourtResults = ArrayFactory.bwx<CourtResult>(25);
+    internal Competitor[] Competitors = ArrayFactory.bwx<Competitor>(81);
     internal float[] CompetitorScores = new float[MaxCompetitors];
     internal int[] GroundIds = new int[MaxCompetitors];
     internal int EntrantCount3;
@@ -246,9 +245,9 @@ internal partial class Draw2
     internal int[] Prize = new int[2];
     internal int[,] SideTotals = new int[2, 2];
     internal Player[][] RankedPlayers = new Player[2][];
-    internal TournamentCategory[][] CategoryRows = ArrayFactory.CreateCategoryRows(2, 100);
+    internal TournamentCategory[][] CategoryRows = ArrayFactory.bwy<TournamentCategory>(2, 100);
     internal Tournament[][] TournamentRows = new Tournament[2][];
-    internal Dictionary<string, ColorScheme.ChatLog>[][] ChatLogs = ArrayUtil.CreateJagged<Dictionary<string, ColorScheme.ChatLog>>(2, 2);
+    internal Dictionary<string, IniFile.IniEntry>[][] ChatLogs = ArrayFactory.bwy<Dictionary<string, IniFile.IniEntry>>(2, 2);
     internal int[] InputSlots = new int[9];
     internal string TourName;
     internal DrawState State = new DrawState();
@@ -261,8 +260,8 @@ internal partial class Draw2
     internal volatile bool IsMenuBusy;
     internal bool IsDirty;
     internal bool CountryMatch;
-    internal MatchResult[] Results = ArrayFactory.CreateResults(52);
-    internal PerformanceLog[][] PerformanceLogs = ArrayFactory.CreatePerformanceLogs(2, 2);
+    internal MatchResult[] Results = ArrayFactory.bwx<MatchResult>(52);
+    internal PerformanceLog[][] PerformanceLogs = ArrayFactory.bwy<PerformanceLog>(2, 2);
     internal int ResultCount;
     internal int LogCount;
     internal int LogIndex;
@@ -270,10 +269,10 @@ internal partial class Draw2
     internal string[] ConfigSectionNames = new string[2];
     internal string[] StatusTexts = new string[3];
     internal int[] PageIndices;
-    internal Bracket[] ActiveBrackets = ArrayFactory.CreateTournaments(2);
+    internal Bracket[] ActiveBrackets = ArrayFactory.bwx<Bracket>(2);
     internal Record[][] Records = new Record[4][];
-    internal SeatGroup[] SeatGroups = ArrayFactory.CreateSeatGroups(4);
-    internal Seat[] Seats = ArrayUtil.CreateArray<Seat>(4);
+    internal SeatGroup[] SeatGroups = ArrayFactory.bwx<SeatGroup>(4);
+    internal Seat[] Seats = ArrayFactory.bwx<Seat>(4);
     internal int SeatCount;
     internal int[] PlannedSlots = new int[BracketCount];
     internal string StatusText = string.Empty;
@@ -290,11 +289,11 @@ internal partial class Draw2
     internal Pairing2[][] Orderings = new Pairing2[8][];
     internal int[] SortBuffer;
     internal TournamentEntry[] Entrants;
-    internal Pairing[][] Pairings = ArrayFactory.CreatePairings(2, MaxPairings);
-    internal PlayerSkills[] Prospects = ArrayUtil.CreateArray<PlayerSkills>(16);
+    internal Pairing[][] Pairings = ArrayFactory.bwy<Pairing>(2, MaxPairings);
+    internal PlayerSkills[] Prospects = ArrayFactory.bwx<PlayerSkills>(16);
     internal Stage[] Stages;
-    internal Bracket[][] Brackets = ArrayFactory.CreateBrackets(BracketCount, 2);
-    internal Bracket[][] QualifyingBrackets = ArrayFactory.CreateBrackets(BracketCount, 2);
+    internal Bracket[][] Brackets = ArrayFactory.bwy<Bracket>(BracketCount, 2);
+    internal Bracket[][] QualifyingBrackets = ArrayFactory.bwy<Bracket>(BracketCount, 2);
     internal CoachRoster[] Coaches;
     internal int CurrentTour;
     internal bool IsReplay;
@@ -316,7 +315,7 @@ internal partial class Draw2
     internal int MenuFilter;
     internal int MenuSort;
     internal ScheduleState ScheduleInfo = new ScheduleState();
-    internal ScheduleEntry[] ScheduleEntries = ArrayUtil.CreateArray<ScheduleEntry>(4);
+    internal ScheduleEntry[] ScheduleEntries = ArrayFactory.bwx<ScheduleEntry>(4);
     internal Match2 PendingMatch;
     internal int[] PendingSlots;
     internal int HumanSide;
@@ -380,7 +379,7 @@ internal partial class Draw2
     private int[] duelWins = new int[2];
     internal const int ReportBase = 100;
     internal const int ReportExtended = 106;
-    private TacticState[] tactics = ArrayUtil.CreateArray<TacticState>(2);
+    private TacticState[] tactics = ArrayFactory.bwx<TacticState>(2);
     private int[] tacticIndices = new int[2];
     private static readonly float[] TacticWeights;
     private static readonly float[] TacticRisks;
@@ -408,8 +407,8 @@ internal partial class Draw2
     private static readonly float[] StageWeights;
     private static readonly string[] StageNames;
     private static readonly string[] StageTexts;
-    private int[][] stageWins = ArrayUtil.CreateJagged<int>(4, 2);
-    private int[][] stageLosses = ArrayUtil.CreateJagged<int>(4, 2);
+    private int[][] stageWins = ArrayFactory.bwy<int>(4, 2);
+    private int[][] stageLosses = ArrayFactory.bwy<int>(4, 2);
     private static int[] templateIndices;
     private static float[] templateScales;
     public static SkillTemplate[] Templates;
@@ -457,12 +456,12 @@ internal partial class Draw2
     /// </summary>
     internal Draw2()
     {
-        MaxYear2 = Mathf.Max(25, GameUtil.Preferences.GetInt("WT_Static", "MaxYear", 25, true));
-        YearHashes = ArrayUtil.CreateJagged<ulong>(2, MaxYear2);
-        Archives = ArrayFactory.CreateArchives(2, MaxYear2);
+        MaxYear2 = Mathf.Max(25, Helpers.feb.GetInt("WT_Static", "MaxYear", 25, true));
+        YearHashes = ArrayFactory.bwy<ulong>(2, MaxYear2);
+        Archives = ArrayFactory.bwy<ResultsArchive>(2, MaxYear2);
         YearStreams = new ByteBuffer[MaxYear2];
-        Stages = ArrayFactory.CreateStages(2);
-        Coaches = ArrayFactory.CreateCoaches(1);
+        Stages = ArrayFactory.bwx<Stage>(2);
+        Coaches = ArrayFactory.bwx<CoachRoster>(1);
         coachTournament = new CoachRoster.CoachTournament();
         State.Mode = DrawMode.Normal;
         MenuStateHolder.Mode = 0;
@@ -477,7 +476,7 @@ internal partial class Draw2
         Player.DefaultVisible[6] = true;
         Player.DefaultVisible[19] = true;
         // Every surface type starts at -1, meaning not yet set.
-        ArrayUtil.Fill<sbyte>(SurfaceTypes, (sbyte)(-1), -1);
+        ArrayFactory.Fill<sbyte>(SurfaceTypes, (sbyte)(-1), -1);
     }
 
     /// <summary>
@@ -488,9 +487,9 @@ internal partial class Draw2
     internal bool SaveMatch(string fileName = "LastLoaded.match")
     {
         string folder = m_WTA ? "WTA" : null;
-        string path = CGameSys.GetSavePath(fileName, folder);
-        path = MatchFile.EnsureExtension(path, ".match");
-        MatchFile file = MatchFile.OpenForWrite(path);
+        string path = CGameSys.BuildProfilePath(fileName, folder);
+        path = DataFile.EnsureExtension(path, ".match");
+        DataFile file = DataFile.OpenForWrite(path);
         if (file == null)
         {
             Debug.LogFormat("Warning: can't create match file '{0}'\n", path);
@@ -509,9 +508,9 @@ internal partial class Draw2
     internal bool LoadMatchFromFile(string fileName = "LastLoaded.match", bool checkId = true)
     {
         string folder = m_WTA ? "WTA" : null;
-        string path = CGameSys.GetSavePath(fileName, folder);
-        path = MatchFile.EnsureExtension(path, ".match");
-        MatchFile file = MatchFile.OpenFile(path, System.IO.FileAccess.Read, true);
+        string path = CGameSys.BuildProfilePath(fileName, folder);
+        path = DataFile.EnsureExtension(path, ".match");
+        DataFile file = DataFile.OpenFile(path, System.IO.FileAccess.Read, true);
         if (file == null)
         {
             return false;
@@ -526,7 +525,7 @@ internal partial class Draw2
     /// same fields in the same order with matching widths, so any added, removed or reordered field
     /// must change both methods and the version byte.
     /// </summary>
-    internal bool SaveMatch(MatchFile file)
+    internal bool SaveMatch(DataFile file)
     {
         CourtScene court = CGameTe.MainGame;
         file.WriteString(MatchHeader);
@@ -550,8 +549,8 @@ internal partial class Draw2
         {
             court.BaselineStats[i].Save(file);
         }
-        file.WriteIntJagged(court.GameScores);
-        file.WriteIntJagged(court.PointScores);
+        file.WriteJaggedInts(court.GameScores);
+        file.WriteJaggedInts(court.PointScores);
         file.WriteIntArray(court.GameScores2);
         file.WriteIntArray(court.Ladder);
         for (int i = 0; i < court.CourtSlotGrid.Length; i++)
@@ -648,7 +647,7 @@ internal partial class Draw2
     /// differs or a read throws. A throw can leave the court partly overwritten, because fields are
     /// assigned as they are read.
     /// </summary>
-    internal bool ReadMatchData(MatchFile file, string path, bool checkId)
+    internal bool ReadMatchData(DataFile file, string path, bool checkId)
     {
         CourtScene court = CGameTe.MainGame;
         string fileHeader = file.ReadString();
@@ -693,10 +692,10 @@ internal partial class Draw2
             {
                 court.BaselineStats[i].Load(file);
             }
-            file.ReadIntJagged(court.GameScores);
-            file.ReadIntJagged(court.PointScores);
-            file.ReadIntArray(court.GameScores2);
-            file.ReadIntArray(court.Ladder);
+            file.ReadJaggedInts(court.GameScores);
+            file.ReadJaggedInts(court.PointScores);
+            file.ReadIntArrayInto(court.GameScores2);
+            file.ReadIntArrayInto(court.Ladder);
             for (int i = 0; i < court.CourtSlotGrid.Length; i++)
             {
                 for (int j = 0; j < court.CourtSlotGrid[i].Length; j++)
@@ -704,8 +703,8 @@ internal partial class Draw2
                     court.CourtSlotGrid[i][j].Load(file);
                 }
             }
-            file.ReadIntArray(court.RallyLog);
-            file.ReadIntArray(court.ErrorCounts);
+            file.ReadIntArrayInto(court.RallyLog);
+            file.ReadIntArrayInto(court.ErrorCounts);
             CGameTe.GameClock = (Scalar)file.ReadLong();
             court.LastActionIndex = file.ReadInt();
             court.LastGameIndex = file.ReadInt();
@@ -721,7 +720,7 @@ internal partial class Draw2
             // so game counts for sets not yet reached read as zero.
             for (int i = court.BallBoyCount + 1; i < court.GameScores.Length; i++)
             {
-                ArrayUtil.Clear<int>(court.GameScores[i]);
+                ArrayFactory.bxh<int>(court.GameScores[i]);
             }
             // The receiver and the left-side slot must differ. On a clash LeftSide steps to the
             // next of the four slots, wrapping with & 3, so 3 becomes 0.
@@ -749,7 +748,7 @@ internal partial class Draw2
                 player.Boost = (Scalar)file.ReadLong();
                 player.MaxFatigue = (Scalar)file.ReadLong();
                 player.Recovery = (Scalar)file.ReadLong();
-                file.ReadIntArray(player.PoolCursors);
+                file.ReadIntArrayInto(player.PoolCursors);
                 // Version 2 files store the pool length once per player. Older files have no
                 // prefix and are read as MaxPlayers (250) entries per pool.
                 int poolSize = version >= 2 ? file.ReadShort() : MaxPlayers;
@@ -841,19 +840,19 @@ internal partial class Draw2
         TournamentEntry entry0 = GetEntrant(players[0]);
         TournamentEntry entry1 = GetEntrant(players[1]);
         court.Phase = global::MatchPhase.Starting;
-        CurrentScreen = ScreenState.InMatch;
-        court.DarkMode = GameUtil.Preferences.GetBool(TourName, "WhiteOutfit", false);
+        TourScreen = ScreenState.InMatch;
+        court.DarkMode = Helpers.feb.GetBool(TourName, "WhiteOutfit", false);
         // The career is autosaved before the match starts, except in practice, when the Autosave
         // preference is 2 or higher. The old WT_Current.Sav is deleted first so the new save does
         // not stack on it.
-        if (CurrentPhase != MatchPhase.Practice && GameUtil.Preferences.GetInt("Game", "Autosave", 3, true) >= 2)
+        if (CurrentPhase != MatchPhase.Practice && Helpers.feb.GetInt("Game", "Autosave", 3, true) >= 2)
         {
-            MatchFile.Delete(CGameSys.GetSavePath("WT_Current.Sav", (string)null));
+            DataFile.DeleteFile(CGameSys.BuildProfilePath("WT_Current.Sav", (string)null));
             SaveGame("WT_Current.Sav", SaveSlot.Current);
         }
         // The stored set choice is clamped to 1..3. A missing key gives 1.
-        int sets = Mathf.Clamp(GameUtil.Preferences.GetInt("WT_Sav", setKey, 1, true), 1, 3);
-        GameUtil.Preferences.SetValue("WT_Intern", "SetEntry", AssetLoader.GetKeyId(setKey));
+        int sets = Mathf.Clamp(Helpers.feb.GetInt("WT_Sav", setKey, 1, true), 1, 3);
+        Helpers.feb.SetValue("WT_Intern", "SetEntry", AssetLoader.GetKeyId(setKey));
         // For doubles the choice is capped by the category's set limit: NbDoubleSet before the
         // last round (Round above 1) and NbDoubleSetFinal in it. SetEntry is set to -1 when the
         // cap applies.
@@ -863,17 +862,17 @@ internal partial class Draw2
             if (sets > maxSets)
             {
                 sets = maxSets;
-                GameUtil.Preferences.SetDouble("WT_Intern", "SetEntry", -1d);
+                Helpers.feb.SetDouble("WT_Intern", "SetEntry", -1d);
             }
         }
         // Zeroed so that a resumed match can be detected: a non-zero NbSet after the load below
         // comes from the saved file and takes priority over the chosen number of sets.
         court.NbSet = 0;
-        if (GameUtil.Preferences.GetBool("WT_Sav", "InMatch", false))
+        if (Helpers.feb.GetBool("WT_Sav", "InMatch", false))
         {
             LoadMatchFromFile("LastLoaded.match", true);
         }
-        GameUtil.Preferences.SetDouble(TourName, "NbSet", (double)(court.NbSet != 0 ? court.NbSet : sets));
+        Helpers.feb.SetDouble(TourName, "NbSet", (double)(court.NbSet != 0 ? court.NbSet : sets));
         CGameTe.PlayerInputMap = CGameTe.ReserveSlots;
         int[] previousSlots = new int[9];
         int[] targetSlots = new int[9];
@@ -899,7 +898,7 @@ internal partial class Draw2
                 {
                     if (!IsHumanPlayer(pair[0]) || pair[0] > pair[1])
                     {
-                        GameUtil.Swap<int>(ref pair[0], ref pair[1]);
+                        Helpers.cwf<int>(ref pair[0], ref pair[1]);
                     }
                 }
                 id = pair[i >> 1];
@@ -978,11 +977,11 @@ internal partial class Draw2
         // Attrition grows by 1/7 per round played and is capped at 1. For example, 3 rounds gives
         // about 0.43 and 9 rounds gives 1.
         float attrition = Mathf.Min(roundsPlayed / 7f, 1f);
-        GameUtil.Preferences.SetDouble(TourName, "Attrition", (double)attrition);
+        Helpers.feb.SetDouble(TourName, "Attrition", (double)attrition);
         // Clears the retirement flag from an earlier match, because FinishMatch reads it to mark
         // this match as retired.
-        GameUtil.Preferences.SetDouble("Intern", "Retired", 0d);
-        GameUtil.Preferences.SetDouble(TourName, "NoCorridor", 0d);
+        Helpers.feb.SetDouble("Intern", "Retired", 0d);
+        Helpers.feb.SetDouble(TourName, "NoCorridor", 0d);
     }
 
     /// <summary>
@@ -992,14 +991,14 @@ internal partial class Draw2
     /// </summary>
     internal bool FinishMatch(int bracketIndex, Match2 match, int type, int[] games, int[] points, int first, int second)
     {
-        match.Retired = GameUtil.Preferences.GetBool("Intern", "Retired", false);
-        GameUtil.Preferences.SetDouble("Intern", "Played", 0d);
+        match.Retired = Helpers.feb.GetBool("Intern", "Retired", false);
+        Helpers.feb.SetDouble("Intern", "Played", 0d);
         Progress.HumanPlayed = true;
         // Retiring in practice has no draw to update, so the flag is cleared and the match is
         // dropped.
         if (match.Retired && CurrentPhase == MatchPhase.Practice)
         {
-            CurrentScreen = ScreenState.Menu;
+            TourScreen = ScreenState.Menu;
             match.Retired = false;
             CurrentPhase = MatchPhase.None;
             return false;

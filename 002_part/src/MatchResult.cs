@@ -8,11 +8,11 @@ internal partial class MatchResult
 
 	internal int Gain;
 
-	internal short[][] Points = ArrayUtil.bwy<short>(2, 2);
+	internal short[][] Points = ArrayFactory.bwy<short>(2, 2);
 
-	internal short[][] Pos = ArrayUtil.bwy<short>(2, 2);
+	internal short[][] Pos = ArrayFactory.bwy<short>(2, 2);
 
-	internal sbyte[][] Outcomes = ArrayUtil.bwy<sbyte>(2, 2);
+	internal sbyte[][] Outcomes = ArrayFactory.bwy<sbyte>(2, 2);
 
 	internal void Set(DrawFlag flag)
 	{
@@ -52,41 +52,41 @@ internal partial class MatchResult
 	/// <summary>
 	/// The four result grids are written as interleaved triples per cell, not array by array.
 	/// </summary>
-	internal int Save(BinaryStream stream)
+	internal int Save(DataFile stream)
 	{
 		for (int i = 0; i < 2; i++)
 		{
 			for (int j = 0; j < 2; j++)
 			{
-				stream.dds(Points[i][j]);
-				stream.dds(Pos[i][j]);
-				stream.dea(Outcomes[i][j]);
+				stream.WriteShort(Points[i][j]);
+				stream.WriteShort(Pos[i][j]);
+				stream.WriteSByte(Outcomes[i][j]);
 			}
 		}
-		stream.dds(Seed);
-		stream.dds(Partner);
-		stream.ddz((byte)bsc);
-		stream.dea(LostRound);
-		stream.ddu(Gain);
+		stream.WriteShort(Seed);
+		stream.WriteShort(Partner);
+		stream.WriteByte((byte)bsc);
+		stream.WriteSByte(LostRound);
+		stream.WriteInt(Gain);
 		return 0;
 	}
 
-	internal void Load(BinaryStream stream, int version)
+	internal void Load(DataFile stream, int version)
 	{
 		for (int i = 0; i < 2; i++)
 		{
 			for (int j = 0; j < 2; j++)
 			{
-				Points[i][j] = stream.ddc();
-				Pos[i][j] = stream.ddc();
-				Outcomes[i][j] = stream.ddk();
+				Points[i][j] = stream.ReadShort();
+				Pos[i][j] = stream.ReadShort();
+				Outcomes[i][j] = stream.ReadSByte();
 			}
 		}
-		Seed = stream.ddc();
-		Partner = stream.ddc();
-		bsc = (DrawFlag)stream.ddj();
-		LostRound = stream.ddk();
-		Gain = stream.dde();
+		Seed = stream.ReadShort();
+		Partner = stream.ReadShort();
+		bsc = (DrawFlag)stream.ReadByte();
+		LostRound = stream.ReadSByte();
+		Gain = stream.ReadInt();
 	}
 
 	/// <summary>
@@ -95,9 +95,9 @@ internal partial class MatchResult
 	internal void Reset()
 	{
 		bsc = 0;
-		ArrayUtil.bxi<short>(Points);
-		ArrayUtil.bxi<short>(Pos);
-		ArrayUtil.bxi<sbyte>(Outcomes);
+		ArrayFactory.ClearJagged<short>(Points);
+		ArrayFactory.ClearJagged<short>(Pos);
+		ArrayFactory.ClearJagged<sbyte>(Outcomes);
 		Seed = -1;
 		Partner = -1;
 		LostRound = -1;
@@ -108,9 +108,9 @@ internal partial class MatchResult
 	/// </summary>
 	internal void CopyFrom(MatchResult other)
 	{
-		ArrayUtil.bxm<short>(Points, other.Points, 0);
-		ArrayUtil.bxm<short>(Pos, other.Pos, 0);
-		ArrayUtil.bxm<sbyte>(Outcomes, other.Outcomes, 0);
+		ArrayFactory.bxm<short>(Points, other.Points, 0);
+		ArrayFactory.bxm<short>(Pos, other.Pos, 0);
+		ArrayFactory.bxm<sbyte>(Outcomes, other.Outcomes, 0);
 		Seed = other.Seed;
 		Partner = other.Partner;
 		bsc = other.bsc;

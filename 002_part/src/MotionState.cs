@@ -30,7 +30,7 @@ internal partial class MotionState
 
 	internal void CopyFrom(MotionState a)
 	{
-		this.ctu = a.ctu;
+		this.Action = a.Action;
 		this.ctx = a.ctx;
 		this.cty = a.cty;
 		this.ctz = a.ctz;
@@ -48,7 +48,7 @@ internal partial class MotionState
 		this.Events.Clear();
 		this.cty = ActionId.tz;
 		this.QueuedBlend = false;
-		this.ctu = ActionId.tz;
+		this.Action = ActionId.tz;
 		this.BaseOffset = (Scalar)0;
 		this.Progress = (Scalar)0;
 		this.Transition.ResetState();
@@ -57,7 +57,7 @@ internal partial class MotionState
 	internal void Reset()
 	{
 		this.cty = ActionId.tz;
-		this.ctx = (this.ctu = (ActionId)(-1));
+		this.ctx = (this.Action = (ActionId)(-1));
 		this.Progress = (Scalar)0;
 	}
 
@@ -73,14 +73,14 @@ internal partial class MotionState
 
 	internal ActionResult StepWith(AnimationInfo[] a, Scalar b, ActionId c = ActionId.xf)
 	{
-		AnimationInfo info = a[(int)(this.ctu - c)];
+		AnimationInfo info = a[(int)(this.Action - c)];
 		b *= info.Speed;
 		this.Transition.Speed = b.ToFloat();
 		b *= CGameTe.FallbackTimeStep;
 		this.Progress += b;
 		if (MathUtil.cld(this.Progress) >= info.Reach + this.BaseOffset)
 		{
-			this.ctx = this.ctu;
+			this.ctx = this.Action;
 			if (this.cty != ActionId.tz)
 			{
 				if (info.Speed >= 0)
@@ -106,10 +106,10 @@ internal partial class MotionState
 	/// </summary>
 	internal void BeginTransition(ActionId a, bool b = true, Scalar c = default(Scalar))
 	{
-		this.ctx = this.ctu;
-		this.ctu = a;
+		this.ctx = this.Action;
+		this.Action = a;
 		this.Progress = -c;
-		this.Transition.ctu = this.ctu;
+		this.Transition.Action = this.Action;
 		this.Transition.Delay = -c.ToFloat();
 		this.Transition.Crossfade = b;
 		this.Transition.Offset = CGameTe.GameClock;
@@ -117,7 +117,7 @@ internal partial class MotionState
 
 	internal void SaveTime()
 	{
-		this.ctz = this.ctu;
+		this.ctz = this.Action;
 		this.SavedTime = this.Progress.ToFloat();
 	}
 }

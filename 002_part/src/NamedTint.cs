@@ -13,36 +13,36 @@ internal class NamedTint : Tint
 	/// The name is written only for a set tint; Load relies on the number read first to know
 	/// whether a name follows.
 	/// </summary>
-	internal int Save(BinaryStream stream)
+	internal int Save(DataFile stream)
 	{
-		stream.ddt(Num);
+		stream.WriteUShort(Num);
 		if (!IsEmpty())
 		{
-			stream.dec(Name);
+			stream.WriteString(Name);
 		}
-		stream.ddt(Hue);
-		stream.dea(Preset);
-		stream.ddz(Saturation);
-		stream.ddz(Brightness);
-		stream.ddz(MinSat);
-		stream.ddz(Model);
-		stream.ddw(Invert);
+		stream.WriteUShort(Hue);
+		stream.WriteSByte(Preset);
+		stream.WriteByte(Saturation);
+		stream.WriteByte(Brightness);
+		stream.WriteByte(MinSat);
+		stream.WriteByte(Model);
+		stream.WriteBool(Invert);
 		return 0;
 	}
 
-	internal void Load(BinaryStream stream, int version)
+	internal void Load(DataFile stream, int version)
 	{
-		Num = stream.ddd();
+		Num = stream.ReadUShort();
 		// An empty tint has no name in the stream, so reading one here would misalign every later
 		// field.
-		Name = (IsEmpty() ? string.Empty : stream.ddl());
-		Hue = stream.ddd();
-		Preset = stream.ddk();
-		Saturation = stream.ddj();
-		Brightness = stream.ddj();
-		MinSat = stream.ddj();
-		Model = stream.ddj();
-		Invert = stream.ddg();
+		Name = (IsEmpty() ? string.Empty : stream.ReadString());
+		Hue = stream.ReadUShort();
+		Preset = stream.ReadSByte();
+		Saturation = stream.ReadByte();
+		Brightness = stream.ReadByte();
+		MinSat = stream.ReadByte();
+		Model = stream.ReadByte();
+		Invert = stream.ReadBool();
 	}
 
 	internal void Reset()

@@ -60,7 +60,7 @@ internal partial class OnlineState : GameMode
 
 		internal byte[] Codes = new byte[21];
 
-		internal Tint[] Outfit = ArrayUtil.bwx<Tint>(14);
+		internal Tint[] Outfit = ArrayFactory.bwx<Tint>(14);
 	}
 
 	internal struct PadInput

@@ -8,10 +8,12 @@ partial class PendingTransition
 
 	internal Scalar Offset;
 
+	internal ActionId Action;
+
 	internal void CopyFrom(PendingTransition a)
 	{
 		this.Speed = a.Speed;
-		this.ctu = a.ctu;
+		this.Action = a.Action;
 		this.Delay = a.Delay;
 		this.Crossfade = a.Crossfade;
 		this.Offset = a.Offset;
@@ -19,7 +21,7 @@ partial class PendingTransition
 
 	internal void ResetState()
 	{
-		this.ctu = ActionId.tz;
+		this.Action = ActionId.None;
 		this.Speed = 1f;
 	}
 
@@ -29,15 +31,15 @@ partial class PendingTransition
 	/// </summary>
 	internal bool TryStartPending(AnimatorPlayer a, float b)
 	{
-		if (this.ctu != ActionId.tz)
+		if (this.Action != ActionId.None)
 		{
 			if (this.Delay >= 0f)
 			{
-				if (this.ctu != a.ctp)
+				if (this.Action != a.ctp)
 				{
-					a.Play(this.ctu, this.Delay, this.Crossfade, 0);
+					a.Play(this.Action, this.Delay, this.Crossfade, 0);
 				}
-				this.ctu = ActionId.tz;
+				this.Action = ActionId.None;
 				return true;
 			}
 			this.Delay += b;

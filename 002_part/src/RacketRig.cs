@@ -5,6 +5,7 @@ internal partial class RacketRig : BoneChain
 {
     internal readonly AnimatorPlayer Animator;
     internal readonly AnimatorOverrideController OverrideController;
+    internal RacketState fdi;
     private readonly string resPath;
     /// <summary>
     /// baseBones[i] is the user skeleton bone matched to Nodes[i] by exact name. Index 0 is matched
@@ -96,17 +97,17 @@ internal partial class RacketRig : BoneChain
         {
             case RacketState.none:
                 return;
-            case RacketState.blending:
+            case RacketState.Blend:
                 // At 0.075 seconds per full blend, one 60 fps frame adds about 0.22, so the blend
                 // in takes about 5 frames.
                 this.Progress += Time.deltaTime / 0.075f;
                 if (this.Progress >= 1f)
                 {
                     this.Progress = 1f;
-                    this.fdi = RacketState.blend;
+                    this.fdi = RacketState.Locked;
                 }
                 break;
-            case RacketState.unblend:
+            case RacketState.Follow:
                 this.Progress -= Time.deltaTime / 0.075f;
                 if (this.Progress <= 0f)
                 {
@@ -163,7 +164,7 @@ internal partial class RacketRig : BoneChain
         Vector3 curLp  = bone3.Bone.localPosition;
         // Height follows the rig only when it is raised or the action is Smash_R or later, so the
         // hips never drop otherwise.
-        if (this.impactModelUser.Timeline.ctu >= ActionId.Smash_R || curLp.y > baseLp.y)
+        if (this.impactModelUser.Timeline.Action >= ActionId.Smash_R || curLp.y > baseLp.y)
         {
             baseLp.y = Mathf.Lerp(baseLp.y, curLp.y, this.Progress);
         }

@@ -82,11 +82,11 @@ internal partial class ReplayRecorder
 
 	internal ByteBuffer Stream = new ByteBuffer(MaxReplayBytes);
 
-	internal ReplayRecorder.InputEntry[] InputEntries = ArrayUtil.bwx<ReplayRecorder.InputEntry>(PlayerSlots);
+	internal ReplayRecorder.InputEntry[] InputEntries = ArrayFactory.bwx<ReplayRecorder.InputEntry>(PlayerSlots);
 
 	internal ReplayRecorder.InputEntry ScratchEntry = new ReplayRecorder.InputEntry();
 
-	internal ReplayRecorder.ActionCodec[] ActionCodecs = ArrayUtil.bwx<ReplayRecorder.ActionCodec>(PlayerSlots);
+	internal ReplayRecorder.ActionCodec[] ActionCodecs = ArrayFactory.bwx<ReplayRecorder.ActionCodec>(PlayerSlots);
 
 	/// <summary>
 	/// Keyboard keys 9..17 map to indices 0..8. Index 9 (2x) can only be reached by stepping, and
@@ -233,7 +233,7 @@ internal partial class ReplayRecorder
 	{
 		if (this.savedPositions == null)
 		{
-			this.savedPositions = ArrayUtil.bwx<ReplayRecorder.SavedPosition>(PlayerSlots);
+			this.savedPositions = ArrayFactory.bwx<ReplayRecorder.SavedPosition>(PlayerSlots);
 			this.savedPoses = new ReplayRecorder.SavedPoseBuffer();
 		}
 		BallController ball = CGameTe.MainGame.Ball;
@@ -335,7 +335,7 @@ internal partial class ReplayRecorder
 		CourtScene scene = CGameTe.MainGame;
 		this.WasHudVisible = scene.DangerZoneObject.Root.activeSelf;
 		scene.ix();
-		GameUtil.Preferences.dgn("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
+		Helpers.feb.dgn("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
 	}
 
 	/// <summary>
@@ -353,7 +353,7 @@ internal partial class ReplayRecorder
 		int step = 0;
 		for (int slot = 1; slot < 7; slot++)
 		{
-			hp input = (hp)CGameSys.m_pAttachedInput[slot];
+			je input = (je)CGameSys.m_pAttachedInput[slot];
 			if (input.cij(0) == (ho.b)2)
 			{
 				step = 1;
@@ -421,28 +421,28 @@ internal partial class ReplayRecorder
 			// slots is ignored for this frame.
 			if ((input.cih(4) != 0 && input.cih(5) != 0) || (input.cih(6) != 0 && slot == 0) || input.cij(7) == (ho.b)2)
 			{
-				if (AssetLoader.hhy != null && AssetLoader.hhy.iaf[3] != null && !AssetLoader.cos((CommandContext)null, (hw)3, 1, (CommandContext.d)0, (CommandContext)null, 0))
+				if (MenuSystem.FocusedMenu != null && MenuSystem.FocusedMenu.ActiveItems[3] != null && !MenuSystem.ExecuteItems((MenuItem)null, (ActivationSlot)3, 1, (MenuItem.ItemFlags)0, (MenuItem)null, 0))
 				{
 					CGameSys.m_Menu = (hb)0;
 					return;
 				}
 			}
 		}
-		if (hr.ciq())
+		if (InputBuffer.ciq())
 		{
 			for (hq key = (hq)9; (int)key < 18; key = (hq)((int)key + 1))
 			{
-				if (hr.cjd(key))
+				if (InputBuffer.cjd(key))
 				{
 					this.PlaybackRate = RateSteps[(int)key - 9];
 				}
 			}
-			if (hr.cjd((hq)7))
+			if (InputBuffer.cjd((hq)7))
 			{
 				CGameTe.LodToggle.bze(0d);
 				this.NeedsRefresh = true;
 			}
-			else if (hr.cjd((hq)8) && !this.IsSkipLocked)
+			else if (InputBuffer.cjd((hq)8) && !this.IsSkipLocked)
 			{
 				CGameTe.LodToggle.bze(1d);
 				this.NeedsRefresh = true;
@@ -768,7 +768,7 @@ internal partial class ReplayRecorder
 	/// Sound cues are recorded, never while replaying. At most four are kept per snapshot and the
 	/// rest are dropped.
 	/// </summary>
-	internal void QueueInput(CueId cue, int duration, int playerSlot, float intensity)
+	internal void QueueInput(SoundEffect cue, int duration, int playerSlot, float intensity)
 	{
 		if (this.IsReplaying || this.PendingInputCount >= PlayerSlots)
 		{
@@ -812,7 +812,7 @@ internal partial class ReplayRecorder
 			// final full snapshot.
 			if (rate > 0.25f && index != this.WriteIndex - 1)
 			{
-				CGameTe.PlaySound((CueId)this.ScratchEntry.Num, this.ScratchEntry.Duration, true, 0, this.ScratchEntry.PlayerSlot, (this.ScratchEntry.Intensity == 255) ? -1f : (this.ScratchEntry.Intensity / 254f));
+				CGameTe.PlaySound((SoundEffect)this.ScratchEntry.Num, this.ScratchEntry.Duration, true, 0, this.ScratchEntry.PlayerSlot, (this.ScratchEntry.Intensity == 255) ? -1f : (this.ScratchEntry.Intensity / 254f));
 			}
 		}
 		for (int i = 0; i < ControlSlotCount; i++)
@@ -824,17 +824,17 @@ internal partial class ReplayRecorder
 			}
 			MotionState state = scene.Animators[slot];
 			ReplayRecorder.SlotCodec.Load(this.Stream, state);
-			if (state.ctu == ActionId.tz)
+			if (state.Action == ActionId.tz)
 			{
 				continue;
 			}
-			AnimationInfo info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(state.ctu)];
-			scene.LineJudgeAnimators[slot].PlayImmediate(state.ctu, state.Progress.ToFloat() / info.Length, 0);
+			AnimationInfo info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(state.Action)];
+			scene.LineJudgeAnimators[slot].PlayImmediate(state.Action, state.Progress.ToFloat() / info.Length, 0);
 			// The first three slots also drive a mirrored judge five slots further on.
 			if (i <= 2)
 			{
 				slot += 5;
-				ActionId mirrored = CourtScene.iu(state.ctu);
+				ActionId mirrored = CourtScene.iu(state.Action);
 				info = CGameTe.MainGame.CrowdPlacements[MotionState.ToSlot(mirrored)];
 				scene.LineJudgeAnimators[slot].PlayImmediate(mirrored, state.Progress.ToFloat() / info.Length, 0);
 			}
@@ -924,8 +924,8 @@ internal partial class ReplayRecorder
 
 		internal static void WriteSlot(ByteBuffer stream, MotionState state)
 		{
-			global::Assert.bxt(state.ctu != ActionId.tz, string.Empty);
-			ActionId action = state.ctu;
+			global::Assert.bxt(state.Action != ActionId.tz, string.Empty);
+			ActionId action = state.Action;
 			float time = state.Progress.ToFloat();
 			AnimationInfo info;
 			// When time has gone negative, the previous action's final frame is stored instead.
@@ -947,9 +947,9 @@ internal partial class ReplayRecorder
 
 		internal static void Load(ByteBuffer stream, MotionState state)
 		{
-			state.ctu = (ActionId)stream.ReadSByte(0, true);
-			global::Assert.bxt(state.ctu != ActionId.tz, string.Empty);
-			state.Progress = Scalar.FromFloat((float)stream.ReadByte(0, true) * (CGameTe.MainGame.CrowdPlacements[(int)state.ctu - 41].Length - 0.001f) / 255f);
+			state.Action = (ActionId)stream.ReadSByte(0, true);
+			global::Assert.bxt(state.Action != ActionId.tz, string.Empty);
+			state.Progress = Scalar.FromFloat((float)stream.ReadByte(0, true) * (CGameTe.MainGame.CrowdPlacements[(int)state.Action - 41].Length - 0.001f) / 255f);
 		}
 	}
 
@@ -1094,9 +1094,11 @@ internal partial class ReplayRecorder
 
 	internal partial class ActionCodec
 	{
+		internal ActionId bfg;
+
 		internal short ActionTime;
 
-		internal PendingTransition[] ActionSlots = ArrayUtil.bwx<PendingTransition>(2);
+		internal PendingTransition[] ActionSlots = ArrayFactory.bwx<PendingTransition>(2);
 
 		public ActionCodec()
 		{
@@ -1111,29 +1113,29 @@ internal partial class ReplayRecorder
 		{
 			CourtScene scene = CGameTe.MainGame;
 			bool limited = scene.kq == ReplayKind.bdo && (int)scene.no < 3;
-			this.bfg = player.CurrentLane.ctu;
-			if (!limited || player.Timeline.Transition.ctu != ActionId.tz)
+			this.bfg = player.CurrentLane.Action;
+			if (!limited || player.Timeline.Transition.Action != ActionId.tz)
 			{
 				this.ActionSlots[0].CopyFrom(player.Timeline.Transition);
 			}
-			if (this.bfg != ActionId.tz && (!limited || player.CurrentLane.ctu != ActionId.tz))
+			if (this.bfg != ActionId.tz && (!limited || player.CurrentLane.Action != ActionId.tz))
 			{
 				this.ActionSlots[1].CopyFrom(player.CurrentLane.Transition);
 			}
-			// bfh is stored scaled by 1/10000 and must fit in a short. ApplyAction multiplies it
+			// bfh is stored in thousandths, like Speed below, and must fit in a short. ApplyAction scales it
 			// back.
-			this.ActionTime = (short)((float)player.bfh * 0.0001f);
+			this.ActionTime = (short)((float)player.bfh * 1000f);
 		}
 
 		internal void ApplyAction(AiController player)
 		{
-			player.CurrentLane.ctu = this.bfg;
+			player.CurrentLane.Action = this.bfg;
 			player.Timeline.Transition.CopyFrom(this.ActionSlots[0]);
 			if (this.bfg != ActionId.tz)
 			{
 				player.CurrentLane.Transition.CopyFrom(this.ActionSlots[1]);
 			}
-			player.bfh = this.ActionTime * 10000f;
+			player.bfh = this.ActionTime * 0.001f;
 		}
 
 		internal void WriteAction(ByteBuffer stream)
@@ -1145,8 +1147,8 @@ internal partial class ReplayRecorder
 			for (int i = 0; i < count; i++)
 			{
 				PendingTransition transition = this.ActionSlots[i];
-				stream.WriteSByte((int)((sbyte)transition.ctu), 0, true);
-				if (transition.ctu != ActionId.tz)
+				stream.WriteSByte((int)((sbyte)transition.Action), 0, true);
+				if (transition.Action != ActionId.tz)
 				{
 					float elapsed = (CGameTe.GameClock - CGameTe.SecondsPerTick - transition.Offset).ToFloat();
 					// The delay is stored in milliseconds, with time already elapsed since the
@@ -1162,13 +1164,13 @@ internal partial class ReplayRecorder
 		{
 			this.bfg = (ActionId)stream.ReadSByte(0, true);
 			this.ActionTime = stream.ReadInt16(0, true);
-			player.bfh = (float)this.ActionTime * 10000f;
+			player.bfh = (float)this.ActionTime * 0.001f;
 			int count = (this.bfg != ActionId.tz) ? 2 : 1;
 			for (int i = 0; i < count; i++)
 			{
 				PendingTransition transition = this.ActionSlots[i];
-				transition.ctu = (ActionId)stream.ReadSByte(0, true);
-				if (transition.ctu != ActionId.tz)
+				transition.Action = (ActionId)stream.ReadSByte(0, true);
+				if (transition.Action != ActionId.tz)
 				{
 					transition.Delay = stream.ReadInt16(0, true) * 0.001f;
 					transition.Crossfade = stream.ReadBool(0, true);
@@ -1356,7 +1358,7 @@ internal partial class ReplayRecorder
 				if (stadium.Ready)
 				{
 					ReplayRecorder.SlotCodec.Load(stream, state);
-					action = state.ctu;
+					action = state.Action;
 					time = state.Progress.ToFloat();
 					rig.SetSpeedParameter((float)stream.ReadByte(0, true) / 80f, ActionId.tz);
 				}

@@ -113,4 +113,15 @@ partial class SceneObject
 	{
 		this.Anchor.localScale = new Vector3(a, a, a);
 	}
+
+	/// <summary>How Create takes the model's material: hs none, cvv an own copy, the others the shared one.</summary>
+	internal enum MaterialMode
+	{
+		hs = 0,
+		cvu,
+		cvv,
+		Transparent,
+		StaticMeshConvertedFromDynamicMesh,
+		ConvertedDynamicMeshInGame
+	}
 }

@@ -1,4 +1,9 @@
 internal partial class ShotSettings {
+    internal ActionId Action;
+    internal ActionKind Move;
+    internal ArcMode Arc;
+    internal ContactKind Contact;
+    internal SurfaceKind Surface;
     internal int Spin;
     internal int Stance;
     internal int Grip;
@@ -50,7 +55,7 @@ internal partial class ShotSettings {
     /// instance instead of sharing the source's object, so that instance stays owned by this one.
     /// </summary>
     internal void CopyFrom(ShotSettings source) {
-        cwc = source.cwc;
+        Action = source.Action;
         Spin = source.Spin;
         Stance = source.Stance;
         Grip = source.Grip;
@@ -87,9 +92,9 @@ internal partial class ShotSettings {
         IsTwoHanded = source.IsTwoHanded;
         IsServing = source.IsServing;
         IsReturning = source.IsReturning;
-        cxk = source.cxk;
-        cxl = source.cxl;
-        cxm = source.cxm;
+        Contact = source.Contact;
+        Move = source.Move;
+        Arc = source.Arc;
         SeedState.czg(source.SeedState);
         Target = source.Target;
         Origin = source.Origin;
@@ -98,6 +103,6 @@ internal partial class ShotSettings {
         Bounds = source.Bounds;
         Pos = source.Pos;
         Landing = source.Landing;
-        cxu = source.cxu;
+        Surface = source.Surface;
     }
 }

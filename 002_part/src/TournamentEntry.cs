@@ -28,7 +28,7 @@ internal partial class TournamentEntry
 
 	internal short TrainingSurface;
 
-	internal Draw2.CompetSlot[] Compet = ArrayFactory.dj(2);
+	internal Draw2.CompetSlot[] Compet = ArrayFactory.bwx<Draw2.CompetSlot>(2);
 
 	internal short[] BestRank = new short[2];
 
@@ -55,18 +55,18 @@ internal partial class TournamentEntry
 
 	/// <summary>
 	/// Always reports zero; no coach number is kept in this type.
-	/// </summary>
-	internal int get_CoachNum()
-	{
-		return 0;
-	}
-
-	/// <summary>
 	/// Only zero is accepted; any other value trips the assertion and is not stored.
 	/// </summary>
-	internal void set_CoachNum(int value)
+	internal int CoachNum
 	{
-		Assert.bxt(value == 0, string.Empty);
+		get
+		{
+			return 0;
+		}
+		set
+		{
+			Assert.bxt(value == 0, string.Empty);
+		}
 	}
 
 	internal bool Human
@@ -88,20 +88,22 @@ internal partial class TournamentEntry
 		}
 	}
 
-	internal bool get_Incapacitated()
+	internal bool Incapacitated
 	{
-		return HasFlag(a.ecl);
-	}
-
-	internal void set_Incapacitated(bool value)
-	{
-		if (value)
+		get
 		{
-			Set(TournamentEntry.a.ecl);
+			return HasFlag(a.ecl);
 		}
-		else
+		set
 		{
-			ClearFlag(TournamentEntry.a.ecl);
+			if (value)
+			{
+				Set(TournamentEntry.a.ecl);
+			}
+			else
+			{
+				ClearFlag(TournamentEntry.a.ecl);
+			}
 		}
 	}
 
@@ -143,20 +145,22 @@ internal partial class TournamentEntry
 		}
 	}
 
-	internal bool get_YearOff()
+	internal bool YearOff
 	{
-		return HasFlag(a.eco);
-	}
-
-	internal void set_YearOff(bool value)
-	{
-		if (value)
+		get
 		{
-			Set(TournamentEntry.a.eco);
+			return HasFlag(a.eco);
 		}
-		else
+		set
 		{
-			ClearFlag(TournamentEntry.a.eco);
+			if (value)
+			{
+				Set(TournamentEntry.a.eco);
+			}
+			else
+			{
+				ClearFlag(TournamentEntry.a.eco);
+			}
 		}
 	}
 
@@ -179,20 +183,22 @@ internal partial class TournamentEntry
 		}
 	}
 
-	internal bool get_WasHuman()
+	internal bool WasHuman
 	{
-		return HasFlag(a.ecq);
-	}
-
-	internal void set_WasHuman(bool value)
-	{
-		if (value)
+		get
 		{
-			Set(TournamentEntry.a.ecq);
+			return HasFlag(a.ecq);
 		}
-		else
+		set
 		{
-			ClearFlag(TournamentEntry.a.ecq);
+			if (value)
+			{
+				Set(TournamentEntry.a.ecq);
+			}
+			else
+			{
+				ClearFlag(TournamentEntry.a.ecq);
+			}
 		}
 	}
 
@@ -208,33 +214,33 @@ internal partial class TournamentEntry
 	/// Field order here must match Load exactly; the stream carries no field tags, so any reorder
 	/// or insertion shifts every later value.
 	/// </summary>
-	internal int Save(BinaryStream stream)
+	internal int Save(DataFile stream)
 	{
-		stream.ddz((byte)bsc);
-		stream.ddz(Mode);
+		stream.WriteByte((byte)bsc);
+		stream.WriteByte(Mode);
 		// Two competition slots, each followed by its best rank; Load interleaves them the same
 		// way.
 		for (int i = 0; i < 2; i++)
 		{
 			Compet[i].Save(stream);
-			stream.dds(BestRank[i]);
+			stream.WriteShort(BestRank[i]);
 		}
 		for (int j = 0; j < Partner.Length; j++)
 		{
-			stream.dds(Partner[j]);
+			stream.WriteShort(Partner[j]);
 		}
-		stream.dds(Seed);
-		stream.dea(Stage);
-		stream.dea(Round);
-		stream.ddr(Rating);
-		stream.dds(CurrentLocation);
-		stream.dds(TourNum);
-		stream.dea(NbTrainingHour);
-		stream.dea(Coaching);
-		stream.ddz(Fatigue);
-		stream.ddz(Morale);
-		stream.ddr(Form);
-		stream.dds(TrainingSurface);
+		stream.WriteShort(Seed);
+		stream.WriteSByte(Stage);
+		stream.WriteSByte(Round);
+		stream.WriteFloat(Rating);
+		stream.WriteShort(CurrentLocation);
+		stream.WriteShort(TourNum);
+		stream.WriteSByte(NbTrainingHour);
+		stream.WriteSByte(Coaching);
+		stream.WriteByte(Fatigue);
+		stream.WriteByte(Morale);
+		stream.WriteFloat(Form);
+		stream.WriteShort(TrainingSurface);
 		return 1;
 	}
 
@@ -242,33 +248,33 @@ internal partial class TournamentEntry
 	/// The version argument is passed on to each competition slot only; the fields read here use
 	/// one fixed layout.
 	/// </summary>
-	internal void Load(BinaryStream stream, int version)
+	internal void Load(DataFile stream, int version)
 	{
-		bsc = (a)stream.ddj();
-		Mode = stream.ddj();
+		bsc = (a)stream.ReadByte();
+		Mode = stream.ReadByte();
 		// Reads Compet.Length slots, but BestRank has two entries, so the slot count must stay at
 		// two.
 		for (int i = 0; i < Compet.Length; i++)
 		{
 			Compet[i].Load(stream, version);
-			BestRank[i] = stream.ddc();
+			BestRank[i] = stream.ReadShort();
 		}
 		for (int j = 0; j < Partner.Length; j++)
 		{
-			Partner[j] = stream.ddc();
+			Partner[j] = stream.ReadShort();
 		}
-		Seed = stream.ddc();
-		Stage = stream.ddk();
-		Round = stream.ddk();
-		Rating = stream.ddb();
-		CurrentLocation = stream.ddc();
-		TourNum = stream.ddc();
-		NbTrainingHour = stream.ddk();
-		Coaching = stream.ddk();
-		Fatigue = stream.ddj();
-		Morale = stream.ddj();
-		Form = stream.ddb();
-		TrainingSurface = stream.ddc();
+		Seed = stream.ReadShort();
+		Stage = stream.ReadSByte();
+		Round = stream.ReadSByte();
+		Rating = stream.ReadFloat();
+		CurrentLocation = stream.ReadShort();
+		TourNum = stream.ReadShort();
+		NbTrainingHour = stream.ReadSByte();
+		Coaching = stream.ReadSByte();
+		Fatigue = stream.ReadByte();
+		Morale = stream.ReadByte();
+		Form = stream.ReadFloat();
+		TrainingSurface = stream.ReadShort();
 	}
 
 	/// <summary>

@@ -1,6 +1,6 @@
 internal partial class TrainingSchedule
 {
-	internal int Save(BinaryStream stream)
+	internal int Save(DataFile stream)
 	{
 		stream.dec(this.Label);
 		stream.ddu(this.EntryCount);
@@ -15,7 +15,7 @@ internal partial class TrainingSchedule
 	/// Fields are read in the order Save writes them: label, count, then each entry. Only
 	/// EntryCount entries are read, and the count is taken without a check against the 42 slots.
 	/// </summary>
-	internal void Load(BinaryStream stream, int version)
+	internal void Load(DataFile stream, int version)
 	{
 		this.Label = stream.ddl();
 		this.EntryCount = (int)stream.dde();
@@ -51,13 +51,13 @@ internal partial class TrainingSchedule
 		}
 		// ScheduleSummary is static, so every call overwrites the text shared by all schedules;
 		// the return value is that same string.
-		TrainingSchedule.ScheduleSummary = string.Format(Localizer.cri("SchedTotalHour", true, 0), totalHours);
+		TrainingSchedule.ScheduleSummary = string.Format(Localization.GetText("SchedTotalHour", true, 0), totalHours);
 		if (experienceHours > 0)
 		{
 			TrainingSchedule.ScheduleSummary += "\n";
-			TrainingSchedule.ScheduleSummary += string.Format(Localizer.cri("SchedTotalXP", true, 0), experienceHours);
+			TrainingSchedule.ScheduleSummary += string.Format(Localization.GetText("SchedTotalXP", true, 0), experienceHours);
 		}
-		string format = Localizer.cri("SchedDetail", true, 0);
+		string format = Localization.GetText("SchedDetail", true, 0);
 		for (int j = 0; j < this.EntryCount; j++)
 		{
 			TrainingSchedule.ScheduleEntry entry = this.Entries[j];
@@ -67,18 +67,18 @@ internal partial class TrainingSchedule
 			case SkillKind.djx:
 			case SkillKind.djz:
 				// For djx and djz, Num picks a key with two digits, so 3 gives "SkillName03".
-				arg = Localizer.cri("SkillName" + entry.Num.ToString("D2"), true, 0);
+				arg = Localization.GetText("SkillName" + entry.Num.ToString("D2"), true, 0);
 				break;
 			case SkillKind.djy:
 				// Num indexes TrainingNames for djy and SkillNames for bkb, so it must stay below
 				// 7 or 4 respectively.
-				arg = Localizer.cri(TrainingSchedule.TrainingNames[(int)entry.Num], true, 0);
+				arg = Localization.GetText(TrainingSchedule.TrainingNames[(int)entry.Num], true, 0);
 				break;
 			case SkillKind.bkb:
-				arg = Localizer.cri(TrainingSchedule.SkillNames[(int)entry.Num], true, 0);
+				arg = Localization.GetText(TrainingSchedule.SkillNames[(int)entry.Num], true, 0);
 				break;
 			case SkillKind.dka:
-				arg = Localizer.cri("JuniorTrain08", true, 0);
+				arg = Localization.GetText("JuniorTrain08", true, 0);
 				break;
 			default:
 				arg = "Error";
@@ -99,7 +99,7 @@ internal partial class TrainingSchedule
 
 	internal int EntryCount;
 
-	internal TrainingSchedule.ScheduleEntry[] Entries = ArrayUtil.bwx<TrainingSchedule.ScheduleEntry>(42);
+	internal TrainingSchedule.ScheduleEntry[] Entries = ArrayFactory.bwx<TrainingSchedule.ScheduleEntry>(42);
 
 	internal const int TrainingKindCount = 7;
 
@@ -130,7 +130,7 @@ internal partial class TrainingSchedule
 
 	internal partial class ScheduleEntry
 	{
-		internal int Save(BinaryStream stream)
+		internal int Save(DataFile stream)
 		{
 			// Mode and Amount are one byte each and Num is a short; Load reads the same order.
 			stream.ddz((byte)this.Mode);
@@ -139,7 +139,7 @@ internal partial class TrainingSchedule
 			return 0;
 		}
 
-		internal void Load(BinaryStream stream, int version)
+		internal void Load(DataFile stream, int version)
 		{
 			this.Mode = (SkillKind)stream.ddj();
 			this.Amount = stream.ddj();

@@ -1,8 +1,8 @@
 using UnityEngine;
 
-internal partial class WorldTourHandler : AssetLoader {
-    internal ShaderIds LastPanel;
-    internal LayoutItem LastTextureOwner;
+internal partial class WorldTourHandler : MenuSystem {
+    internal Drawable LastPanel;
+    internal MenuEntry LastTextureOwner;
     /// <summary>
     /// A single cache shared by all instances; see ReleaseResources.
     /// </summary>
@@ -12,441 +12,441 @@ internal partial class WorldTourHandler : AssetLoader {
         LastPanel = null;
         LastTextureOwner = null;
     }
-    public override bool HandleCommand(CommandContext context, CommandContext.CommandEntry entry, string keyword, string line, ref int pos, ColorParser parser) {
+    public override bool HandleCommand(MenuItem context, MenuItem.ActionEntry entry, string keyword, string line, ref int pos, Menu parser) {
         int paramCount = 0;    // Number of parameters to read from the script, to check that these are well present.
         int optionalCount = 0;    // Number of parameters to allow failure on.
         bool handled = true;
         // Reset first so that a parse failure from an earlier command does not trigger this
         // command's warning.
-        ParseState.Succeeded = true;
+        EvalContext.ParseOk = true;
         if (keyword == "updatecharsheet") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.UpdateCharSheet;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.UpdateCharSheet;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 0, 0);
         }
         else if (keyword == "startnewworldtour") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.StartNewWorldTour;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.StartNewWorldTour;
         }
         else if (keyword == "loadplayered") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.LoadPlayerEd;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.LoadPlayerEd;
             paramCount = 3;
         }
         else if (keyword == "getnbplayerfromcountry") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPlayerFromCountry;
-            entry.Args = CommandContext.CreateArgs(0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbPlayerFromCountry;
+            entry.Args = MenuItem.CreateArgs(0);
             pos = context.ParseFirst(entry.Args, line, pos, parser);
             pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
             pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
         }
         else if (keyword == "exportworldtour" || keyword == "importworldtour") {
             if (keyword == "exportworldtour") {
-                entry.Id = (CommandContext.CommandId)WorldTourAction.ExportWorldTour;
+                entry.Id = (MenuItem.ActionKind)WorldTourAction.ExportWorldTour;
             }
             else {
-                entry.Id = (CommandContext.CommandId)WorldTourAction.ImportWorldTour;
+                entry.Id = (MenuItem.ActionKind)WorldTourAction.ImportWorldTour;
             }
         }
         else if (keyword == "getplayerrankinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerRankInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPlayerRankInfo;
             paramCount = 10;
             optionalCount = 5;
         }
         else if (keyword == "get1sthumanrankpage") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetFirstHumanRankPage;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 5, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetFirstHumanRankPage;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 5, 0);
         }
         else if (keyword == "getplayeractivity") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerActivity;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPlayerActivity;
             paramCount = 7;
         }
         else if (keyword == "getplayerreview") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerReview;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPlayerReview;
             paramCount = 6;
         }
         else if (keyword == "playnextmatch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.PlayNextMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.PlayNextMatch;
         }
         else if (keyword == "sliderankedplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SlideRankedPlayer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.Slider, 4, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SlideRankedPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.Slider, 4, 0);
         }
         else if (keyword == "getnbteamracepage") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTeamRacePage;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbTeamRacePage;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 3, 0);
         }
         else if (keyword == "getnbtournament") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTournament;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbTournament;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 4, 0);
         }
         else if (keyword == "getdrawindex") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawIndex;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 5, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetDrawIndex;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 5, 0);
         }
         else if (keyword == "getnbretiredplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbRetiredPlayer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbRetiredPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 0, 0);
         }
         else if (keyword == "getdrawinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetDrawInfo;
             paramCount = 11;
         }
         else if (keyword == "getdrawslotinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDrawSlotInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetDrawSlotInfo;
             paramCount = 2;
         }
         else if (keyword == "getrallyforce") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetRallyForce;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 9, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetRallyForce;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 9, 0);
         }
         else if (keyword == "getheadtohead") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetHeadToHead;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetHeadToHead;
             paramCount = 6;
         }
         else if (keyword == "setdrawofplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetDrawOfPlayer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetDrawOfPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 7, 0);
         }
         else if (keyword == "slidecountry") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SlideCountry;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.Slider, 0, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SlideCountry;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.Slider, 0, 0);
         }
         else if (keyword == "gettournamentforweek") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTournamentForWeek;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 3);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTournamentForWeek;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 7, 3);
         }
         else if (keyword == "getweektournamentinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeekTournamentInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetWeekTournamentInfo;
             paramCount = 3;
         }
         else if (keyword == "getweektournamentinfobyslot") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeekTournamentInfoBySlot;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetWeekTournamentInfoBySlot;
             paramCount = 8;
             optionalCount = 2;
         }
         else if (keyword == "getdoublepartner") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetDoublePartner;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetDoublePartner;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 4, 0);
         }
         else if (keyword == "canentersingle") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.CanEnterSingle;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.CanEnterSingle;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 2, 0);
         }
         else if (keyword == "gettoursavinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTourSavInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTourSavInfo;
             paramCount = 3;
         }
         else if (keyword == "loadtour") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.LoadTour;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.LoadTour;
             paramCount = 1;
         }
         else if (keyword == "savetour") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SaveTour;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SaveTour;
             paramCount = 1;
         }
         else if (keyword == "deletetour") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.DeleteTour;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.DeleteTour;
             paramCount = 2;
         }
         else if (keyword == "getskillname") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSkillName;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetSkillName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "getcoachingvaluename") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCoachingValueName;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetCoachingValueName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "trainskill") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainSkill;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainSkill;
             paramCount = 3;
         }
         else if (keyword == "trainbody") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainBody;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainBody;
             paramCount = 3;
         }
         else if (keyword == "trainmental") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainMental;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainMental;
             paramCount = 3;
         }
         else if (keyword == "trainpractice") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainPractice;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainPractice;
             paramCount = 3;
         }
         else if (keyword == "trainbundle") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainBundle;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainBundle;
             paramCount = 3;
         }
         else if (keyword == "gettrainpartner") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainPartner;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTrainPartner;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 4, 0);
         }
         else if (keyword == "getpotential") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPotential;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 4, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPotential;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 4, 0);
         }
         else if (keyword == "toggleplanning") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TogglePlanning;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TogglePlanning;
             paramCount = 8;
         }
         else if (keyword == "getsponsorinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSponsorInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetSponsorInfo;
             paramCount = 2;
         }
         else if (keyword == "signsponsor") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SignSponsor;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SignSponsor;
             paramCount = 1;
         }
         else if (keyword == "getaccountinginfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetAccountingInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetAccountingInfo;
             paramCount = 5;
         }
         else if (keyword == "gopro") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GoPro;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GoPro;
             paramCount = 1;
         }
         else if (keyword == "getnbtrainer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbTrainer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbTrainer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "gettrainerinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainerInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTrainerInfo;
             paramCount = 4;
             optionalCount = 1;
         }
         else if (keyword == "hirefire") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.HireFire;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.HireFire;
             paramCount = 2;
         }
         else if (keyword == "toogleteamwagetravel") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ToggleTeamWageTravel;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ToggleTeamWageTravel;
             paramCount = 3;
         }
         else if (keyword == "gettrainingbonus") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainingBonus;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTrainingBonus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 2, 0);
         }
         else if (keyword == "getvolleystyletrainingbonus") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetVolleyStyleTrainingBonus;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetVolleyStyleTrainingBonus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "getteamcost") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTeamCost;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTeamCost;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "gettacticmalus") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTacticMalus;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTacticMalus;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 2, 0);
         }
         else if (keyword == "getenergymode") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEnergyMode;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetEnergyMode;
             paramCount = 3;
         }
         else if (keyword == "gethumantournum") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetHumanTourNum;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetHumanTourNum;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "traineravailable") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainerAvailable;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainerAvailable;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 3, 0);
         }
         else if (keyword == "getcoachinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCoachInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetCoachInfo;
             paramCount = 1;
         }
         else if (keyword == "getnbplayerlookingforcoach") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPlayerLookingForCoach;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 2, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbPlayerLookingForCoach;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 2, 0);
         }
         else if (keyword == "recruitplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.RecruitPlayer;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.RecruitPlayer;
             paramCount = 2;
         }
         else if (keyword == "releaseplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ReleasePlayer;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ReleasePlayer;
             paramCount = 2;
         }
         else if (keyword == "buyequipment") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.BuyEquipment;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.BuyEquipment;
             paramCount = 2;
         }
         else if (keyword == "getendofgamerankings") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEndOfGameRankings;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetEndOfGameRankings;
             paramCount = 3;
         }
         else if (keyword == "getendofgameentry") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEndOfGameEntry;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetEndOfGameEntry;
             paramCount = 4;
         }
         else if (keyword == "getstreakstats") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetStreakStats;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetStreakStats;
             paramCount = 5;
         }
         else if (keyword == "getplayertalent") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerTalent;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPlayerTalent;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 3, 0);
         }
         else if (keyword == "setcoachquality") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetCoachQuality;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetCoachQuality;
             paramCount = 2;
         }
         else if (keyword == "setdatafornewgame") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetDataForNewGame;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetDataForNewGame;
             paramCount = 0;
         }
         else if (keyword == "setplayertalent") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerTalent;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetPlayerTalent;
             paramCount = 3;
         }
         else if (keyword == "setplayerstartage") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerStartAge;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetPlayerStartAge;
             paramCount = 2;
         }
         else if (keyword == "setplayercountry") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerCountry;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetPlayerCountry;
             paramCount = 2;
         }
         else if (keyword == "setplayername") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetPlayerName;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetPlayerName;
             paramCount = 2;
         }
         else if (keyword == "getmaxdayinmonth") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetMaxDayInMonth;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetMaxDayInMonth;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "exportranktocsv") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportRankToCsv;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ExportRankToCsv;
             paramCount = 5;
             optionalCount = 1;
         }
         else if (keyword == "exportcharsheettocsv") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportCharSheetToCsv;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ExportCharSheetToCsv;
             paramCount = 1;
         }
         else if (keyword == "exportyearlystattocsv") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ExportYearlyStatToCsv;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ExportYearlyStatToCsv;
             paramCount = 3;
         }
         else if (keyword == "getweeklystat") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetWeeklyStat;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetWeeklyStat;
             paramCount = 5;
         }
         else if (keyword == "getplayeryearstat") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPlayerYearStat;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPlayerYearStat;
             paramCount = 5;
         }
         else if (keyword == "getpalmares") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetPalmares;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetPalmares;
             paramCount = 3;
         }
         else if (keyword == "viewallmatch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewAllMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ViewAllMatch;
         }
         else if (keyword == "viewnomatch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewNoMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ViewNoMatch;
         }
         else if (keyword == "viewtogglematch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ViewToggleMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ViewToggleMatch;
         }
         else if (keyword == "toggleviewmatch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.ToggleViewMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.ToggleViewMatch;
             paramCount = 2;
         }
         else if (keyword == "entermatchscore") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.EnterMatchScore;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.EnterMatchScore;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 0, 0);
         }
         else if (keyword == "getcacheheadtohead") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCacheHeadToHead;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetCacheHeadToHead;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 3, 0);
         }
         else if (keyword == "getnbfilteredplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbFilteredPlayer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 7, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbFilteredPlayer;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 7, 0);
         }
         else if (keyword == "geth2hdetail") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetH2HDetail;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetH2HDetail;
             paramCount = 4;
         }
         else if (keyword == "geth2hmatch") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetH2HMatch;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetH2HMatch;
             paramCount = 3;
         }
         else if (keyword == "getcareeryears") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetCareerYears;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetCareerYears;
             paramCount = 3;
         }
         else if (keyword == "getnboverallcontract") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbOverallContract;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 0, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbOverallContract;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 0, 0);
         }
         else if (keyword == "getcontractinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetContractInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetContractInfo;
             paramCount = 2;
         }
         else if (keyword == "swapplayerorder") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SwapPlayerOrder;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SwapPlayerOrder;
             paramCount = 2;
         }
         else if (keyword == "getotherqualies") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetOtherQualies;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetOtherQualies;
             paramCount = 3;
         }
         else if (keyword == "selecttournament") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SelectTournament;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SelectTournament;
             paramCount = 3;
         }
         else if (keyword == "getnbpastchampions") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetNbPastChampions;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 3, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbPastChampions;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 3, 0);
         }
         else if (keyword == "setactivepickplayer") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.SetActivePickPlayer;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.SetActivePickPlayer;
             paramCount = 1;
         }
         else if (keyword == "getrankperyear") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetRankPerYear;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetRankPerYear;
             paramCount = 6;
         }
         else if (keyword == "getseasonendinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSeasonEndInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetSeasonEndInfo;
             paramCount = 4;
         }
         else if (keyword == "unlock") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.Unlock;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.Unlock;
         }
         else if (keyword == "gettour1styear") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTour1stYear;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTour1stYear;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else if (keyword == "getsortedcountry") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetSortedCountry;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetSortedCountry;
             paramCount = 2;
         }
         else if (keyword == "startschedulerecording") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.StartScheduleRecording;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.StartScheduleRecording;
             // Both counts are 1, so the single argument may be left out. StartScheduleRecording
             // then sees Args.Count == 0 and clears the edited schedule.
             paramCount = optionalCount = 1;
         }
         else if (keyword == "gettrainingscheduleinfo") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetTrainingScheduleInfo;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTrainingScheduleInfo;
             paramCount = 2;
         }
         else if (keyword == "stopschedulerecording") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.StopScheduleRecording;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.StopScheduleRecording;
             paramCount = 2;
             optionalCount = 1;
         }
         else if (keyword == "renameschedulerecording") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.RenameScheduleRecording;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.RenameScheduleRecording;
             paramCount = 2;
         }
         else if (keyword == "trainschedule") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.TrainSchedule;
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.TrainSchedule;
             paramCount = 3;
             optionalCount = 1;
         }
         else if (keyword == "getequipment3dobjectname") {
-            entry.Id = (CommandContext.CommandId)WorldTourAction.GetEquipment3DObjectName;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, CommandContext.CommandId.None, 1, 0);
+            entry.Id = (MenuItem.ActionKind)WorldTourAction.GetEquipment3DObjectName;
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.None, 1, 0);
         }
         else {
             handled = false;
@@ -454,37 +454,37 @@ internal partial class WorldTourHandler : AssetLoader {
         // Branches that call ParseArgs or ParseNext themselves leave paramCount at 0, so their
         // arguments are not parsed a second time here.
         if (paramCount != 0) {
-            entry.Args = CommandContext.CreateArgs(0);
+            entry.Args = MenuItem.CreateArgs(0);
             int j;
             for (j = 0; j < paramCount; j++) {
                 pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
-                if (!ParseState.Succeeded) break;
+                if (!EvalContext.ParseOk) break;
             }
             // The loop stops at the first parameter that fails to parse, so j is how many were
             // read. A failure is forgiven when at least paramCount - optionalCount were read. For
             // getplayerrankinfo (10 parameters, 5 optional), a failure on the sixth leaves j = 5,
             // which passes; a failure on the fourth leaves j = 3 and keeps the warning.
-            if (j >= paramCount - optionalCount) ParseState.Succeeded = true;
+            if (j >= paramCount - optionalCount) EvalContext.ParseOk = true;
         }
         // The warning is only a log line; the entry is still kept and true is still returned for
         // handled keywords.
-        if (!ParseState.Succeeded) Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", keyword, parser.Name, parser.Line + 1, context.Item.Name);
+        if (!EvalContext.ParseOk) Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", keyword, parser.Name, parser.Line + 1, context.Item.Name);
         // Unknown keywords fall through to the base handler, which does its own parsing.
         if (!handled) return base.HandleCommand(context, entry, keyword, line, ref pos, parser);
         return true;
     }
-    public override bool RewriteCommand(CommandContext context, ref string keyword, string line, ref int pos, ColorParser parser, ref int first, ref int second, ref bool flag) {
+    public override bool RewriteCommand(MenuItem context, ref string keyword, string line, ref int pos, Menu parser, ref int first, ref int second, ref bool flag) {
         bool handled = true;
         // The command is rewritten to the base "image" command so the base class parses its
         // arguments. Mode records that the texture must be resolved as a flag later, in
         // LayoutItemTexture.
         if (keyword == "imageflag") {
-            context.Mode = CommandContext.ConsoleMode.ImageFlag;
+            context.Mode = MenuItem.ConsoleMode.ImageFlag;
             keyword = "image";
             handled = false;
         }
         else if (keyword == "drawlines") {
-            context.Mode = CommandContext.ConsoleMode.DrawLines;
+            context.Mode = MenuItem.ConsoleMode.DrawLines;
             // drawlines always takes exactly three parameters, parsed into Params.
             context.Params.Resize(3);
             pos = context.Params.ParseNext(line, pos, context, parser, 3, false);
@@ -495,27 +495,27 @@ internal partial class WorldTourHandler : AssetLoader {
         if (!handled) return base.RewriteCommand(context, ref keyword, line, ref pos, parser, ref first, ref second, ref flag);
         return true;
     }
-    public override bool LayoutItemTexture(CommandContext context, Vector2 origin, ref LayoutItem.LayoutItemFlag flags, bool refresh, ColorParser parser) {
+    public override bool LayoutItemTexture(MenuItem context, Vector2 origin, ref MenuEntry.LayoutItemFlag flags, bool refresh, Menu parser) {
         switch (context.Mode) {
-        case CommandContext.ConsoleMode.ImageFlag:
+        case MenuItem.ConsoleMode.ImageFlag:
             context.Params.Evaluate();
             // The value is clamped to a valid country index. A result of 0 may also mean the
             // argument was a country code rather than a number, so the text is checked next.
-            int countryIndex = Mathf.Clamp(context.Params.Source.ToInt(false), 0, CGame.Data.EntryCount - 1);
+            int countryIndex = Mathf.Clamp(context.Params.Source.ToInt(false), 0, CGame.WorldTour.EntryCount - 1);
             if (countryIndex == 0) {
                 string code = context.Params.Source.ToText(string.Empty, false);
                 // The text "0" is treated as index 0 and is not looked up as a code.
                 if (code != null && code != "0") {
-                    countryIndex = CGame.Data.FindCountry(code, Draw2.SortOrder.ByCode);
+                    countryIndex = CGame.WorldTour.FindCountry(code, Draw2.SortOrder.ByCode);
                 }
             }
-            Draw2.CountryInfo country = CGame.Data.Countries[countryIndex];
+            Draw2.CountryInfo country = CGame.WorldTour.Countries[countryIndex];
             CGame.CountryRef.SetCountry(country.Notes);
 
             // Display the flag if available.
             if (context.Item.Shaders != null) {
                 float scale = 1f;
-                ShaderIds.Slot slot = context.Item.Shaders.Slots[0];
+                Drawable.Slot slot = context.Item.Shaders.Slots[0];
                 if (slot.Texture != null) {
                     // Unload textures if we're switching to another flag so that the GC can collect them.
                     if (!slot.Texture.name.EndsWith(country.Title, System.StringComparison.OrdinalIgnoreCase) || (LastTextureOwner != null && LastTextureOwner != context.Item))
@@ -574,33 +574,33 @@ internal partial class WorldTourHandler : AssetLoader {
                     context.Item.Bounds.width = slot.Texture.width*scale;
                     context.Item.Bounds.height = slot.Texture.height*scale;
                     // Tells the caller the item's size changed so layout can run again.
-                    flags |= LayoutItem.LayoutItemFlag.SizeChanged;
+                    flags |= MenuEntry.LayoutItemFlag.SizeChanged;
                 }
             }
             // Returning true for zero-width items and false otherwise is what the caller receives
             // for flag images.
             if (context.Item.Bounds.width == 0f) return true;
             return false;
-        case CommandContext.ConsoleMode.DrawLines:
-            CGame.Data.DrawLines(context, origin, parser);
+        case MenuItem.ConsoleMode.DrawLines:
+            CGame.WorldTour.DrawLines(context, origin, parser);
             return true;
         default:
             return base.LayoutItemTexture(context, origin, ref flags, refresh, parser);
         }
     }
-    internal AssetLoader.SyncResult SyncCurrentTour(bool skipSave = false) {
+    internal MenuSystem.SyncResult SyncCurrentTour(bool skipSave = false) {
         // The current tour is saved before syncing, and reloaded after a sync reports Reloaded, so
         // synced data replaces the in-memory state. In trial mode, neither step runs unless
         // AppConstants.IsEnabled is set.
         if (!skipSave) {
             if (AppConstants.IsEnabled || !CGameSys.m_Trial) {
-                CGame.Data.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
+                CGame.WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }
         }
-        AssetLoader.SyncResult result = base.Sync(false);
-        if (result == AssetLoader.SyncResult.Reloaded) {
+        MenuSystem.SyncResult result = base.Sync(false);
+        if (result == MenuSystem.SyncResult.Reloaded) {
             if (AppConstants.IsEnabled || !CGameSys.m_Trial) {
-                CGame.Data.Load("WT_Current.Sav", false);
+                CGame.WorldTour.Load("WT_Current.Sav", false);
             }
         }
         return result;
@@ -620,76 +620,76 @@ internal partial class WorldTourHandler : AssetLoader {
         base.Release();
     }
     // Executes a specific command defined in this scriptset.
-    public override bool ExecuteAction(CommandContext context, ref int index, int current, ref bool blocked, ref int wait, CommandContext caller = null) {
-        CommandContext.CommandEntry command = context.Entries[index];
+    public override bool ExecuteAction(MenuItem context, ref int index, int current, ref bool blocked, ref int wait, MenuItem caller = null) {
+        MenuItem.ActionEntry command = context.Entries[index];
         int n;
         switch ((WorldTourAction)command.Id) {
         case WorldTourAction.StartNewWorldTour:
-            CGame.Data.StartNewTour(Draw2.MenuScreen.CharSheet);
+            CGame.WorldTour.StartNewTour(Draw2.MenuScreen.CharSheet);
             break;
         case WorldTourAction.LoadPlayerEd:
             n = command.Args.GetInt(0);
-            Player player = CGame.Data.GetPlayer(n);
-            TournamentEntry playerEntry = CGame.Data.GetEntrant(n);
+            Player player = CGame.WorldTour.GetPlayer(n);
+            TournamentEntry playerEntry = CGame.WorldTour.GetEntrant(n);
             string playerName = command.Args.GetString(1);
             Draw2.PlayerSex sex = (Draw2.PlayerSex)command.Args.GetInt(2);
             // The name is cleaned before it is used as the key for the profile and the preferences
             // section.
-            playerName = AssetLoader.CleanName(playerName);
+            playerName = MenuSystem.CleanName(playerName);
             player.LoadEdited(playerName, sex == Draw2.PlayerSex.Female ? Player.PlayerFlag.Female : Player.PlayerFlag.Male, false);
             player.LoadProfile(playerName, true);
             // The entrant's human flag is stored under the player's name in the preferences.
             Helpers.feb.SetBool(playerName, "Human", playerEntry.Human);
             break;
         case WorldTourAction.GetNbPlayerFromCountry:
-            int countryId = CGame.Data.FindCountry(command.Args.GetString(0), Draw2.SortOrder.ByCode);
-            int playerCount = CGame.Data.CountCountryPlayers(countryId, true, false);
+            int countryId = CGame.WorldTour.FindCountry(command.Args.GetString(0), Draw2.SortOrder.ByCode);
+            int playerCount = CGame.WorldTour.CountCountryPlayers(countryId, true, false);
             n = command.Args.GetInt(1);
             // The given player is added to the count when they are not already from that country.
-            if (CGame.Data.GetPlayer(n).Country != countryId) {
+            if (CGame.WorldTour.GetPlayer(n).Country != countryId) {
                 playerCount++;
             }
             command.Args.SetNumber((double)playerCount, -1);
             break;
         case WorldTourAction.ExportWorldTour:
-            CGame.Data.ExportTour(false, "WorldTour");
+            CGame.WorldTour.ExportTour(false, "WorldTour");
             break;
         case WorldTourAction.ImportWorldTour:
-            CGame.Data.ImportTour("WorldTour", true, -1);
+            CGame.WorldTour.ImportTour("WorldTour", true, -1);
             break;
         case WorldTourAction.GetPlayerRankInfo:
-            CGame.Data.GetPlayerRankInfo(command);
+            CGame.WorldTour.GetPlayerRankInfo(command);
             break;
         case WorldTourAction.GetFirstHumanRankPage:
-            CGame.Data.GetFirstHumanRankPage(command);
+            CGame.WorldTour.GetFirstHumanRankPage(command);
             break;
         case WorldTourAction.GetPlayerActivity:
-            CGame.Data.GetPlayerActivity(command);
+            CGame.WorldTour.GetPlayerActivity(command);
             break;
         case WorldTourAction.GetPlayerReview:
-            CGame.Data.GetPlayerReview(command);
+            CGame.WorldTour.GetPlayerReview(command);
             break;
         case WorldTourAction.PlayNextMatch:
             // Playing the next match only marks the save check as done here.
             CGame.SaveCheckDone = true;
             break;
         case WorldTourAction.SlideRankedPlayer:
-            CGame.Data.SlideRankedPlayer(context, ref index, current, ref blocked, ref wait);
+            CGame.WorldTour.SlideRankedPlayer(context, ref index, current, ref blocked, ref wait);
             break;
         case WorldTourAction.GetNbTeamRacePage:
             bool displayedOnly = command.Args.GetNumber(1) != 0d;
             // Race type is clamped to 0 or 1 so it always indexes one of the two pairing arrays.
             TourType raceType = (TourType)Mathf.Clamp(command.Args.GetInt(2), 0, 1);
             int pageCount = 0;
-            int pairingCount = CGame.Data.Pairings[(int)raceType].Length;
+            int pairingCount = CGame.WorldTour.Pairings[(int)raceType].Length;
             for (n = 0; n < pairingCount; n++) {
-                int pairedEntrant = CGame.Data.Pairings[(int)raceType][n].EntrantId;
+                int pairedEntrant = CGame.WorldTour.Pairings[(int)raceType][n].EntrantId;
                 // Unpaired slots (entrant -1) are never counted. When the second argument is
                 // nonzero, entrants whose first competition is not displayed are also skipped.
                 if (pairedEntrant == -1) {
                     continue;
                 }
-                if (displayedOnly && !CGame.Data.GetEntrant(pairedEntrant).Compet[0].DisplayFlag) {
+                if (displayedOnly && !CGame.WorldTour.GetEntrant(pairedEntrant).Compet[0].DisplayFlag) {
                     continue;
                 }
                 pageCount++;
@@ -697,22 +697,22 @@ internal partial class WorldTourHandler : AssetLoader {
             command.Args.SetNumber((double)pageCount, -1);
             break;
         case WorldTourAction.GetNbTournament:
-            CGame.Data.GetTournamentCount(command);
+            CGame.WorldTour.GetTournamentCount(command);
             break;
         case WorldTourAction.GetDrawIndex:
-            CGame.Data.GetDrawIndex(command);
+            CGame.WorldTour.GetDrawIndex(command);
             break;
         case WorldTourAction.GetNbRetiredPlayer:
-            command.Args.SetNumber((double)CGame.Data.GetRetiredPlayerCount(), -1);
+            command.Args.SetNumber((double)CGame.WorldTour.GetRetiredPlayerCount(), -1);
             break;
         case WorldTourAction.GetDrawInfo:
-            CGame.Data.LoadView(command);
+            CGame.WorldTour.LoadView(command);
             break;
         case WorldTourAction.GetDrawSlotInfo:
-            CGame.Data.GetDrawSlotInfo(command);
+            CGame.WorldTour.GetDrawSlotInfo(command);
             break;
         case WorldTourAction.GetRallyForce:
-            CGame.Data.GetRallyForce(command);
+            CGame.WorldTour.GetRallyForce(command);
             break;
         case WorldTourAction.GetHeadToHead:
             string h2hName = command.Args.GetString(0);
@@ -726,25 +726,25 @@ internal partial class WorldTourHandler : AssetLoader {
                 h2hKind = Draw2.ScheduleKind.All;
                 h2hSecond = -1;
             }
-            CGame.Data.GetHeadToHead(h2hName, h2hFirst, h2hSecond, h2hType, h2hKind, command);
+            CGame.WorldTour.GetHeadToHead(h2hName, h2hFirst, h2hSecond, h2hType, h2hKind, command);
             break;
         case WorldTourAction.SetDrawOfPlayer:
-            CGame.Data.SetDrawOfPlayer(command);
+            CGame.WorldTour.SetDrawOfPlayer(command);
             break;
         case WorldTourAction.SlideCountry:
-            CGame.Data.SelectByName(context, ref index, current, ref blocked, ref wait);
+            CGame.WorldTour.SelectByName(context, ref index, current, ref blocked, ref wait);
             break;
         case WorldTourAction.GetTournamentForWeek:
             int week = command.Args.GetInt(0);
             bool qualifiedOnly = command.Args.GetBool(1);
             // The entrant is clamped to -1 up to EntrantCount - 1, so -1 stays available.
-            int weekEntrant = Mathf.Clamp(command.Args.GetInt(2), -1, CGame.Data.EntrantCount - 1);
+            int weekEntrant = Mathf.Clamp(command.Args.GetInt(2), -1, CGame.WorldTour.EntrantCount - 1);
             int weekStart = command.Args.GetInt(4);
             // When the sixth argument is absent, the limit is -1.
             int weekLimit = command.Args.Count > 5 ? command.Args.GetInt(5) : -1;
             int weekFilter = command.Args.GetInt(6);
             TourType weekType = (TourType)Mathf.Clamp(command.Args.GetInt(3), -1, 1);
-            int qualifiedCount = CGame.Data.BuildQualifiedList(week, qualifiedOnly, weekEntrant, weekType, weekStart, weekLimit, weekFilter);
+            int qualifiedCount = CGame.WorldTour.BuildQualifiedList(week, qualifiedOnly, weekEntrant, weekType, weekStart, weekLimit, weekFilter);
             command.Args.SetNumber((double)qualifiedCount, -1);
             Binding weekBinding = command.Args.GetBinding(0);
             // The week is written back into the binding of the first argument after the list is
@@ -752,7 +752,7 @@ internal partial class WorldTourHandler : AssetLoader {
             weekBinding.SetValue((float)week);
             break;
         case WorldTourAction.GetWeekTournamentInfo:
-            CGame.Data.ApplyBankSlot(command);
+            CGame.WorldTour.ApplyBankSlot(command);
             break;
         case WorldTourAction.GetWeekTournamentInfoBySlot:
             int slotTour = command.Args.GetInt(0);
@@ -766,19 +766,19 @@ internal partial class WorldTourHandler : AssetLoader {
             TourType slotType = (TourType)Mathf.Clamp(command.Args.GetInt(5), -1, 1);
             // slotWeek is passed by ref and may change; the value returned is the one stored as
             // CurrentWeek.
-            int firstSlot = CGame.Data.FindWeekTournament(slotTour, ref slotWeek, slotIndex, true, slotType, slotLimit, slotFilter);
+            int firstSlot = CGame.WorldTour.FindWeekTournament(slotTour, ref slotWeek, slotIndex, true, slotType, slotLimit, slotFilter);
             // A first slot of 0 marks the first tournament of the week. The value is also used as
             // the index into SelectedIds2.
             Helpers.feb.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
             // Assign the week as well.
             Helpers.feb.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
-            CGame.Data.StoreWeekInfo(CGame.Data.SelectedIds2[firstSlot], slotTour, slotSection, byCountry);
+            CGame.WorldTour.StoreWeekInfo(CGame.WorldTour.SelectedIds2[firstSlot], slotTour, slotSection, byCountry);
             break;
         case WorldTourAction.GetDoublePartner:
-            CGame.Data.GetDoublePartner(command, 0);
+            CGame.WorldTour.GetDoublePartner(command, 0);
             break;
         case WorldTourAction.GetTrainPartner:
-            CGame.Data.GetTrainPartner(command, false);
+            CGame.WorldTour.GetTrainPartner(command, false);
             break;
         case WorldTourAction.CanEnterSingle:
             int singlePlayer = command.Args.GetInt(0);
@@ -786,8 +786,8 @@ internal partial class WorldTourHandler : AssetLoader {
             bool entered;
             // A winning placement is only checked when the season has started and the bank's week
             // is the current calendar week; otherwise the player counts as not entered.
-            if (CGame.Data.SeasonStarted && CGame.Data.Banks[bank].Week == CGame.Data.Calendar.Week) {
-                entered = CGame.Data.HasWinningPlacement(bank, CGame.Data.GetTournamentNumber(singlePlayer, -1), 0);
+            if (CGame.WorldTour.SeasonStarted && CGame.WorldTour.Banks[bank].Week == CGame.WorldTour.Calendar.Week) {
+                entered = CGame.WorldTour.HasWinningPlacement(bank, CGame.WorldTour.GetTournamentNumber(singlePlayer, -1), 0);
             }
             else {
                 entered = false;
@@ -796,7 +796,7 @@ internal partial class WorldTourHandler : AssetLoader {
             command.Args.SetBool(!entered, -1);
             break;
         case WorldTourAction.GetTourSavInfo:
-            CGame.Data.GetTourSaveInfo(command);
+            CGame.WorldTour.GetTourSaveInfo(command);
             break;
         case WorldTourAction.LoadTour:
         case WorldTourAction.SaveTour:
@@ -805,9 +805,9 @@ internal partial class WorldTourHandler : AssetLoader {
             // "Tour03.sav".
             string tourFile = tourSlot == -1 ? "WT_Current.Sav" : "Tour" + tourSlot.ToString("D2") + ".sav";
             if ((WorldTourAction)command.Id == WorldTourAction.LoadTour) {
-                CGame.Data.Load(tourFile, false);
+                CGame.WorldTour.Load(tourFile, false);
             } else {
-                CGame.Data.Save(tourFile, Draw2.SaveSlot.Current);
+                CGame.WorldTour.Save(tourFile, Draw2.SaveSlot.Current);
             }
             break;
         case WorldTourAction.DeleteTour:
@@ -816,12 +816,12 @@ internal partial class WorldTourHandler : AssetLoader {
             // The .match, .sav and .ini files with the same base name are deleted in turn. The
             // women's tour passes "WTA" to the save path, and the men's tour passes null.
             string deleteFile = deleteSlot == -1 ? "WT_Current.Sav" : "Tour" + deleteSlot.ToString("D2") + ".match";
-            string deletePath = CGameSys.GetSavePath(deleteFile, womensTour ? "WTA" : null);
-            BinaryStream.Delete(deletePath);
-            deletePath = BinaryStream.ChangeExtension(deletePath, ".sav");
-            BinaryStream.Delete(deletePath);
-            deletePath = BinaryStream.ChangeExtension(deletePath, ".ini");
-            BinaryStream.Delete(deletePath);
+            string deletePath = CGameSys.BuildProfilePath(deleteFile, womensTour ? "WTA" : null);
+            DataFile.Delete(deletePath);
+            deletePath = DataFile.ChangeExtension(deletePath, ".sav");
+            DataFile.Delete(deletePath);
+            deletePath = DataFile.ChangeExtension(deletePath, ".ini");
+            DataFile.Delete(deletePath);
             // After a delete, the space flag in the preferences is set to 1.
             Helpers.feb.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
             break;
@@ -834,7 +834,7 @@ internal partial class WorldTourHandler : AssetLoader {
                 // It means that we are not on a screen, so store the text ourselves.
                 string skillName = Player.SkillNames[n];
                 command.Args.Source.SetText(skillName);
-                AssetLoader.UpdateText(command.Args.Source, command.Args.Source.Text, 0f);
+                MenuSystem.UpdateText(command.Args.Source, command.Args.Source.Text, 0f);
             } else {
                 command.Args.SetString(Player.SkillNames[n], -1, false);
             }
@@ -851,63 +851,63 @@ internal partial class WorldTourHandler : AssetLoader {
             int trainAmount = command.Args.GetInt(2);
             // The skill kind is the action's offset from TrainSkill, so TrainSkill maps to 0,
             // TrainBody to 1 and so on. The action enum order must match SkillKind.
-            CGame.Data.RecordTraining((SkillKind)((int)command.Id - (int)WorldTourAction.TrainSkill), trainValue, trainAmount);
+            CGame.WorldTour.RecordTraining((SkillKind)((int)command.Id - (int)WorldTourAction.TrainSkill), trainValue, trainAmount);
             if ((WorldTourAction)command.Id == WorldTourAction.TrainSkill) {
                 // The first argument is reinterpreted per action: a clip for skill and mental
                 // training, an event kind for body and bundle training, and a raw int for
                 // practice.
-                CGame.Data.TrainSkill(trainPlayer, (AnimationClip2)trainValue, trainAmount, 1f, Draw2.TrainingFocus.None);
+                CGame.WorldTour.TrainSkill(trainPlayer, (AnimationClip2)trainValue, trainAmount, 1f, Draw2.TrainingFocus.None);
             } else if ((WorldTourAction)command.Id == WorldTourAction.TrainBody) {
-                CGame.Data.TrainBody(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
+                CGame.WorldTour.TrainBody(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
             } else if ((WorldTourAction)command.Id == WorldTourAction.TrainMental) {
-                CGame.Data.TrainMental(trainPlayer, (AnimationClip2)trainValue, trainAmount);
+                CGame.WorldTour.TrainMental(trainPlayer, (AnimationClip2)trainValue, trainAmount);
             } else if ((WorldTourAction)command.Id == WorldTourAction.TrainPractice) {
-                CGame.Data.TrainPractice(trainPlayer, trainValue, trainAmount);
+                CGame.WorldTour.TrainPractice(trainPlayer, trainValue, trainAmount);
             } else if ((WorldTourAction)command.Id == WorldTourAction.TrainBundle) {
-                CGame.Data.TrainBundle(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
+                CGame.WorldTour.TrainBundle(trainPlayer, (Draw2.EventKind)trainValue, trainAmount);
             }
             break;
         case WorldTourAction.GetPotential:
-            CGame.Data.GetPotential(command);
+            CGame.WorldTour.GetPotential(command);
             break;
         case WorldTourAction.TogglePlanning:
-            CGame.Data.TogglePlanning(command);
+            CGame.WorldTour.TogglePlanning(command);
             break;
         case WorldTourAction.GetSponsorInfo:
-            CGame.Data.GetSponsorInfo(command);
+            CGame.WorldTour.GetSponsorInfo(command);
             break;
         case WorldTourAction.SignSponsor:
-            CGame.Data.SignSponsor(CGame.Data.GetTournamentNumber(command.Args.GetInt(0), -1));
+            CGame.WorldTour.SignSponsor(CGame.WorldTour.GetTournamentNumber(command.Args.GetInt(0), -1));
             break;
         case WorldTourAction.GetAccountingInfo:
-            CGame.Data.GetAccountingInfo(command);
+            CGame.WorldTour.GetAccountingInfo(command);
             break;
         case WorldTourAction.GoPro:
-            CGame.Data.GoPro(command);
+            CGame.WorldTour.GoPro(command);
             break;
         case WorldTourAction.GetNbTrainer:
-            CGame.Data.GetTrainerCount(command);
+            CGame.WorldTour.GetTrainerCount(command);
             break;
         case WorldTourAction.GetTrainerInfo:
-            CGame.Data.GetTrainerInfo(command);
+            CGame.WorldTour.GetTrainerInfo(command);
             break;
         case WorldTourAction.HireFire:
-            CGame.Data.HireFire(command);
+            CGame.WorldTour.HireFire(command);
             break;
         case WorldTourAction.ToggleTeamWageTravel:
-            CGame.Data.ToggleTeamWageTravel(command);
+            CGame.WorldTour.ToggleTeamWageTravel(command);
             break;
         case WorldTourAction.GetTrainingBonus:
             int bonusIndex = command.Args.GetInt(0);
             StatKind bonusStat = (StatKind)command.Args.GetInt(1);
-            Player bonusPlayer = CGame.Data.GetPlayerAt(bonusIndex, -1);
+            Player bonusPlayer = CGame.WorldTour.GetPlayerAt(bonusIndex, -1);
             // The "g" format gives the shortest general form, such as 1.5 rather than 1.50.
-            float bonus = CGame.Data.GetStatValue(bonusPlayer, bonusStat, Draw2.ValueKind.Displayed);
+            float bonus = CGame.WorldTour.GetStatValue(bonusPlayer, bonusStat, Draw2.ValueKind.Displayed);
             command.Args.SetString(bonus.ToString("g"), -1, false);
             // We also want to trace the aging year.
             if (bonusStat == StatKind.Aging) {
-                TournamentEntry bonusEntry = CGame.Data.GetEntrantAt(bonusIndex, -1);
-                CoachRoster.CoachTournament coachSlot = CGame.Data.GetCoachSlot(bonusEntry);
+                TournamentEntry bonusEntry = CGame.WorldTour.GetEntrantAt(bonusIndex, -1);
+                CoachRoster.CoachTournament coachSlot = CGame.WorldTour.GetCoachSlot(bonusEntry);
                 // Coefficient = round(momentum + talent[13] * 0.3). Example: a momentum of 10 with
                 // a talent of 20 gives 16.
                 Helpers.feb.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
@@ -950,124 +950,124 @@ internal partial class WorldTourHandler : AssetLoader {
             break;
         case WorldTourAction.GetHumanTourNum:
             int humanIndex = command.Args.GetInt(0);
-            command.Args.SetNumber((double)CGame.Data.GetTournamentNumber(humanIndex, -1), -1);
+            command.Args.SetNumber((double)CGame.WorldTour.GetTournamentNumber(humanIndex, -1), -1);
             break;
         case WorldTourAction.TrainerAvailable:
             int trainer = command.Args.GetInt(0);
             int trainerWeek = command.Args.GetInt(2);
             SkillKind trainerSkill = (SkillKind)command.Args.GetInt(1);
-            command.Args.SetBool(CGame.Data.IsTrainerAvailable(trainer, trainerSkill, trainerWeek), -1);
+            command.Args.SetBool(CGame.WorldTour.IsTrainerAvailable(trainer, trainerSkill, trainerWeek), -1);
             break;
         case WorldTourAction.GetCoachInfo:
-            CGame.Data.GetCoachInfo(command);
+            CGame.WorldTour.GetCoachInfo(command);
             break;
         case WorldTourAction.GetNbPlayerLookingForCoach:
-            CGame.Data.GetPlayersLookingForCoach(command);
+            CGame.WorldTour.GetPlayersLookingForCoach(command);
             break;
         case WorldTourAction.RecruitPlayer:
-            CGame.Data.RecruitPlayer(command);
+            CGame.WorldTour.RecruitPlayer(command);
             break;
         case WorldTourAction.ReleasePlayer:
-            CGame.Data.ReleasePlayer(command);
+            CGame.WorldTour.ReleasePlayer(command);
             break;
         case WorldTourAction.BuyEquipment:
-            CGame.Data.BuyEquipment(command);
+            CGame.WorldTour.BuyEquipment(command);
             break;
         case WorldTourAction.GetEndOfGameRankings:
-            CGame.Data.GetEndOfGameRankings(command);
+            CGame.WorldTour.GetEndOfGameRankings(command);
             break;
         case WorldTourAction.GetEndOfGameEntry:
-            CGame.Data.GetEndOfGameEntry(command);
+            CGame.WorldTour.GetEndOfGameEntry(command);
             break;
         case WorldTourAction.GetStreakStats:
-            CGame.Data.GetStreakStats(command);
+            CGame.WorldTour.GetStreakStats(command);
             break;
         case WorldTourAction.GetPlayerTalent:
-            CGame.Data.GetPlayerTalent(command);
+            CGame.WorldTour.GetPlayerTalent(command);
             break;
         case WorldTourAction.SetCoachQuality:
-            CGame.Data.SetCoachQuality(command);
+            CGame.WorldTour.SetCoachQuality(command);
             break;
         case WorldTourAction.SetDataForNewGame:
-            CGame.Data.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
+            CGame.WorldTour.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
             break;
         case WorldTourAction.SetPlayerTalent:
-            CGame.Data.SetPlayerTalent(command);
+            CGame.WorldTour.SetPlayerTalent(command);
             break;
         case WorldTourAction.SetPlayerStartAge:
-            CGame.Data.SetPlayerStartAge(command);
+            CGame.WorldTour.SetPlayerStartAge(command);
             break;
         case WorldTourAction.SetPlayerCountry:
-            CGame.Data.SetPlayerCountry(command);
+            CGame.WorldTour.SetPlayerCountry(command);
             break;
         case WorldTourAction.SetPlayerName:
-            CGame.Data.SetPlayerName(command);
+            CGame.WorldTour.SetPlayerName(command);
             break;
         case WorldTourAction.GetMaxDayInMonth:
-            CGame.Data.GetMaxDayInMonth(command);
+            CGame.WorldTour.GetMaxDayInMonth(command);
             break;
         case WorldTourAction.ExportRankToCsv:
-            CGame.Data.ExportRankToCsv(command);
+            CGame.WorldTour.ExportRankToCsv(command);
             break;
         case WorldTourAction.ExportCharSheetToCsv:
-            CGame.Data.ExportCharSheetToCsv(command);
+            CGame.WorldTour.ExportCharSheetToCsv(command);
             break;
         case WorldTourAction.ExportYearlyStatToCsv:
-            CGame.Data.ExportYearlyStatToCsv(command);
+            CGame.WorldTour.ExportYearlyStatToCsv(command);
             break;
         case WorldTourAction.GetWeeklyStat:
-            CGame.Data.GetWeeklyStat(command);
+            CGame.WorldTour.GetWeeklyStat(command);
             break;
         case WorldTourAction.GetPlayerYearStat:
-            CGame.Data.GetPlayerYearStat(command);
+            CGame.WorldTour.GetPlayerYearStat(command);
             break;
         case WorldTourAction.GetPalmares:
-            CGame.Data.GetPalmares(command);
+            CGame.WorldTour.GetPalmares(command);
             break;
         case WorldTourAction.ViewAllMatch:
-            CGame.Data.SetMatchView(Draw2.ListKind.All, null);
+            CGame.WorldTour.SetMatchView(Draw2.ListKind.All, null);
             break;
         case WorldTourAction.ViewNoMatch:
-            CGame.Data.SetMatchView(Draw2.ListKind.None, null);
+            CGame.WorldTour.SetMatchView(Draw2.ListKind.None, null);
             break;
         case WorldTourAction.ViewToggleMatch:
-            CGame.Data.SetMatchView(Draw2.ListKind.Toggle, null);
+            CGame.WorldTour.SetMatchView(Draw2.ListKind.Toggle, null);
             break;
         case WorldTourAction.ToggleViewMatch:
-            CGame.Data.ToggleViewMatch(command);
+            CGame.WorldTour.ToggleViewMatch(command);
             break;
         case WorldTourAction.EnterMatchScore:
-            CGame.Data.EnterMatchScore(command);
+            CGame.WorldTour.EnterMatchScore(command);
             break;
         case WorldTourAction.GetCacheHeadToHead:
-            CGame.Data.GetCachedHeadToHead(command);
+            CGame.WorldTour.GetCachedHeadToHead(command);
             break;
         case WorldTourAction.GetH2HDetail:
-            CGame.Data.GetH2HDetail(command);
+            CGame.WorldTour.GetH2HDetail(command);
             break;
         case WorldTourAction.GetH2HMatch:
-            CGame.Data.GetH2HMatch(command);
+            CGame.WorldTour.GetH2HMatch(command);
             break;
         case WorldTourAction.GetCareerYears:
-            CGame.Data.GetCareerYears(command);
+            CGame.WorldTour.GetCareerYears(command);
             break;
         case WorldTourAction.GetNbOverallContract:
-            CGame.Data.GetOverallContractCount(command);
+            CGame.WorldTour.GetOverallContractCount(command);
             break;
         case WorldTourAction.GetContractInfo:
-            CGame.Data.GetContractInfo(command);
+            CGame.WorldTour.GetContractInfo(command);
             break;
         case WorldTourAction.SwapPlayerOrder:
-            CGame.Data.SwapPlayerOrder(command);
+            CGame.WorldTour.SwapPlayerOrder(command);
             break;
         case WorldTourAction.GetOtherQualies:
-            CGame.Data.ApplyPlannedSlot(command);
+            CGame.WorldTour.ApplyPlannedSlot(command);
             break;
         case WorldTourAction.SelectTournament:
-            CGame.Data.ApplyPlannedRace(command);
+            CGame.WorldTour.ApplyPlannedRace(command);
             break;
         case WorldTourAction.GetNbPastChampions:
-            CGame.Data.GetPastChampionCount(command);
+            CGame.WorldTour.GetPastChampionCount(command);
             break;
         case WorldTourAction.SetActivePickPlayer:
             int pickTimeout = command.Args.GetInt(0);
@@ -1075,51 +1075,51 @@ internal partial class WorldTourHandler : AssetLoader {
                 // A timeout of 0 means the default of 60 seconds.
                 pickTimeout = 60;
             }
-            CGame.Data.SetPickTimeout(Draw2.TimeUnit.Seconds, pickTimeout);
+            CGame.WorldTour.SetPickTimeout(Draw2.TimeUnit.Seconds, pickTimeout);
             break;
         case WorldTourAction.GetRankPerYear:
-            CGame.Data.GetRankPerYear(command);
+            CGame.WorldTour.GetRankPerYear(command);
             break;
         case WorldTourAction.GetSeasonEndInfo:
-            CGame.Data.GetSeasonEndInfo(command);
+            CGame.WorldTour.GetSeasonEndInfo(command);
             break;
         case WorldTourAction.Unlock:
-            // Unlock does nothing unless AssetLoader allows it.
-            if (AssetLoader.UnlockAllowed) {
-                CGame.Data.Unlock(false);
+            // Unlock does nothing unless MenuSystem allows it.
+            if (MenuSystem.UnlockAllowed) {
+                CGame.WorldTour.Unlock(false);
             }
             break;
         case WorldTourAction.GetTour1stYear:
             // The tour index is clamped to 0 or 1. If that tour's players were never loaded, the
             // tours are reset and reloaded before the first year is read.
             int tourIndex = Mathf.Clamp(command.Args.GetInt(0), 0, 1);
-            if (CGame.Data.TourPlayers[tourIndex] == null) {
-                CGame.Data.ResetTours();
-                CGame.Data.LoadIni(Helpers.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
-                CGame.Data.ApplyTour(!Helpers.IsWomensTour(tourIndex), false, true);
+            if (CGame.WorldTour.TourPlayers[tourIndex] == null) {
+                CGame.WorldTour.ResetTours();
+                CGame.WorldTour.LoadIni(Helpers.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
+                CGame.WorldTour.ApplyTour(!Helpers.IsWomensTour(tourIndex), false, true);
             }
-            command.Args.SetNumber((double)CGame.Data.FirstYears[tourIndex], -1);
+            command.Args.SetNumber((double)CGame.WorldTour.FirstYears[tourIndex], -1);
             break;
         case WorldTourAction.GetSortedCountry:
-            CGame.Data.GetSortedCountry(command);
+            CGame.WorldTour.GetSortedCountry(command);
             break;
         case WorldTourAction.GetNbFilteredPlayer:
-            CGame.Data.GetFilteredPlayerCount(command);
+            CGame.WorldTour.GetFilteredPlayerCount(command);
             break;
         case WorldTourAction.StartScheduleRecording:
-            CGame.Data.Panel = Draw2.PanelMode.Recording;
+            CGame.WorldTour.Panel = Draw2.PanelMode.Recording;
             if (command.Args.Count == 0) {
-                CGame.Data.EditedSchedule.EntryCount = 0;
+                CGame.WorldTour.EditedSchedule.EntryCount = 0;
             }
             break;
         case WorldTourAction.GetTrainingScheduleInfo:
-            ColorScheme.ConfigSection infoSection = Helpers.feb.GetSection(command.Args.GetString(0), true, true);
+            IniFile.IniSection infoSection = Helpers.feb.GetSection(command.Args.GetString(0), true, true);
             // The index is capped at 19. Negative values select the schedule being edited instead
             // of a stored one.
             int infoIndex = Mathf.Min(19, command.Args.GetInt(1));
             int totalHour;
             int totalXp;
-            Draw2 infoData = CGame.Data;
+            Draw2 infoData = CGame.WorldTour;
             TrainingSchedule infoSchedule = infoIndex < 0 ? infoData.EditedSchedule : infoData.Coaches[0].Staff[infoIndex];
             infoSection.SetString("Name", infoSchedule.Label, Helpers.feb);
             infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, Helpers.feb);
@@ -1128,7 +1128,7 @@ internal partial class WorldTourHandler : AssetLoader {
             infoSection.SetNumber("TotalXP", (double)totalXp, Helpers.feb);
             break;
         case WorldTourAction.StopScheduleRecording:
-            Draw2 stopData = CGame.Data;
+            Draw2 stopData = CGame.WorldTour;
             // A negative index stores nothing; the panel still returns to Idle.
             int stopIndex = Mathf.Min(19, command.Args.GetInt(0));
             // When no label is given, the stored schedule is labelled "---".
@@ -1140,10 +1140,10 @@ internal partial class WorldTourHandler : AssetLoader {
                 stopSchedule.CopyFrom(stopData.EditedSchedule);
                 stopSchedule.Label = stopLabel;
             }
-            CGame.Data.Panel = Draw2.PanelMode.Idle;
+            CGame.WorldTour.Panel = Draw2.PanelMode.Idle;
             break;
         case WorldTourAction.RenameScheduleRecording:
-            Draw2 renameData = CGame.Data;
+            Draw2 renameData = CGame.WorldTour;
             int renameIndex = Mathf.Min(19, command.Args.GetInt(0));
             // A negative index renames the schedule being edited.
             TrainingSchedule renameSchedule = renameIndex < 0 ? renameData.EditedSchedule : renameData.Coaches[0].Staff[renameIndex];
@@ -1153,7 +1153,7 @@ internal partial class WorldTourHandler : AssetLoader {
             int scheduleIndex = Mathf.Min(19, command.Args.GetInt(0));
             int schedulePlayer = command.Args.GetInt(1);
             // The presence of a third argument is passed as a flag; its value is not read.
-            CGame.Data.TrainSchedule(schedulePlayer, scheduleIndex, (command.Args.Count > 2));
+            CGame.WorldTour.TrainSchedule(schedulePlayer, scheduleIndex, (command.Args.Count > 2));
             break;
         case WorldTourAction.GetEquipment3DObjectName:
             // The index is clamped to 0 through 20. "<null>" is returned when there is no coach

@@ -1,0 +1,5 @@
+/// <summary>Camera follow mode ("[Camera]FollowMode", CameraController.eyd).</summary>
+internal enum DefaultMode
+{
+	fa, fb, fc, fd
+}

@@ -1,0 +1,7 @@
+internal partial class TrainingSchedule
+{
+	internal partial class ScheduleEntry
+	{
+		internal SkillKind Mode;
+	}
+}
