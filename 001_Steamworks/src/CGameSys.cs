@@ -1075,7 +1075,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         int modulus = 1;
         int checksum = 0;
         for (int k = 0; k < digits; k++) {
-            int digit = code[length];
+            int digit = code[length + k];
             if (digit >= 'a') {
                 digit += -61;
             } else if (digit >= 'A') {
@@ -1150,7 +1150,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                         m_KeyCrypt ^= keyValue;
                     }
                     if (m_TrialCheckFile == null) {
-                        SetTrialState(CheckCodeChecksum(m_UserCode, 26, 49, 4));
+                        SetTrialState(!CheckCodeChecksum(m_UserCode, 26, 49, 4));
                     }
                 }
             }

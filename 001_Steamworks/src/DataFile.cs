@@ -8,12 +8,12 @@ using System.Text;
 public class DataFile
 {
 	// Variables used to make Mods possible
-	public static ModList ModFolderList = null;
+	public static ModList ModFolderList = new ModList();	// empty until LoadModConfiguration (stays empty with -ModsIni #None#)
 	public static WorkshopItem2[] OrderedFolders = null;
 	public static List<WorkshopItem> PendingItems;
 	private static readonly string[] TextureExtensions = new string[] {".jpg", ".png", ".tga"};
 	private static ModList ModTextures = new ModList();
-	public static IniFile ConfigFile;
+	public static IniFile ConfigFile = new IniFile();
 
 	public class CachedTexture : ChainNode
 	{

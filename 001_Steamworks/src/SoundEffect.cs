@@ -26,4 +26,8 @@ public enum SoundEffect
 	vu		= 50,
 	vv		= 51,
 	vy		= 54,	// ball bounce: replaced by ua, ub or uc after the ball's speed
+	// No number in the code for these two: CourtInit (end of the game's init) plays the menus'
+	// first sound; bix (an online match gets ready) is SoundFxAc Sound28.
+	CourtInit	= fup,
+	bix		= 31,
 }

@@ -1,3 +1,3 @@
 // The loops LoopTracker watches; the values index its tables ("LoopGame", "LoopGuiRender",
 // "LoopGuiProcess", "LoopInit", "LoopTour").
-public enum @in { hqi = 1, hqj = 2, hqk = 3 }
+public enum @in { hqr = 0, hqi = 1, hqj = 2, hqk = 3, hqs = 4 }

@@ -3,7 +3,7 @@
 /// the strokes, 11 to 21 their "_Acc" (legs) variants, 22 to 30 the waiting and moving loops, 31 to
 /// 40 the reactions, 41 to 53 the officials and the crowd. Several names stand for one clip.
 /// </summary>
-internal enum ActionId : sbyte
+internal enum ActionId
 {
 	tz = -1, None = -1, Unset = -2,
 	// Strokes (Forehand, Forehand-2H, Forehand-Slice, Backhand-1H, Backhand-2H, Backhand-Slice,

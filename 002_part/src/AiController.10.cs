@@ -143,7 +143,7 @@ internal partial class AiController : BoneChain
 			Game.IsPaused = true;
 		}
 		Cooldown2 = CGameTe.GameClock + cooldown;
-		if (Pending && ball.BounceState != 0 && GameMode.CurrentPhase != MatchPhase.Online && CGameSys.m_DemoMode != DemoMode.Replay && CGameTe.ButtonBinding22.IsEnabled())
+		if (Pending && ball.BounceState != 0 && GameMode.CurrentPhase != MatchPhase.Online && CGameSys.m_DemoMode != DemoMode.Playback && CGameTe.ButtonBinding22.IsEnabled())
 		{
 			if (Phase != 0)
 			{
@@ -428,7 +428,7 @@ internal partial class AiController : BoneChain
 		{
 			Scalar pitch = shot.Stamina;
 			Scalar input = shot.Wind;
-			AdjustInputs(ref input, ref pitch, shot.Grip);
+			AdjustInputs(ref input, ref pitch, shot.Surface);
 			ball.LaunchBall((Scalar)0, -input * Toggles[HandIndex], true, ShotType.Topspin);
 		}
 		if (!passThrough)
@@ -473,7 +473,7 @@ internal partial class AiController : BoneChain
 			float speedValue = CGameTe.SoundToggle.IsEnabled() ? Mathf.Floor(Game.AimDistance.ToFloat() * 0.621f + 0.5f) : Mathf.Floor(Game.AimDistance.ToFloat() + 0.5f);
 			CGameTe.ButtonBinding01.SetValue(speedValue);
 			Display.SetValue(speedValue);
-			IniFile.IniSection section = Helpers.feb.GetSection(Display.Key, true, true);
+			IniFile.IniSection section = Helpers.feb.GetSection(Display.ItemSection, true, true);
 			section.SetNumber("StrikeSpin", (int)Game.Ball.SpinVector.Length(), Helpers.feb);
 			if (CGameSys.m_pDevMode.IsEnabled())
 			{
@@ -689,7 +689,7 @@ internal partial class AiController : BoneChain
 		boost /= window;
 		boost = MathUtil.Max(Tuning.Zero, boost - Tuning.Percent(40)) / (1 - Tuning.Percent(40));
 		boost = (5 + SmallStep * a.Accuracy + DampingFactor * MathUtil.Max(Tuning.One, a.Drop * Tuning.Percent(40))) * (1 - boost) * MathUtil.Min(Tuning.Percent(110), MathUtil.Sqrt(Unit));
-		if (a.Grip != GripKind.None)
+		if (a.Grip != 0)
 		{
 			boost >>= 1;
 		}

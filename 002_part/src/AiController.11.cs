@@ -764,7 +764,7 @@ internal partial class AiController : BoneChain {
 			shot.Speed = global::MathUtil.Min(shot.Speed, speedCap);
 		}
 		// shot.Spin is used here as a player index.
-		Scalar playerDepth = global::MathUtil.cld(Game.Players[shot.Spin].y);
+		Scalar playerDepth = global::MathUtil.cld(Game.Players[shot.Spin].PosY);
 		if (shot.Contact == ContactKind.Lob || shot.Contact == ContactKind.HighLob) {
 			Scalar margin = 1 + shot.Accuracy;
 			if (shot.Landing.y * Direction < -margin) {

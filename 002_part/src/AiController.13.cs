@@ -14,7 +14,7 @@ internal partial class AiController : BoneChain
         // The serve strikes once the timeline reaches Actions[8].InfoValues[0], brought forward by
         // half a fixed time step so the frame that straddles the contact point still counts; a
         // state of 4 or above means the ball is already struck or out of play.
-        if (Timeline.Current == ActionId.Serve && progress >= Actions[8].InfoValues[0] - (CGameTe.FallbackTimeStep >> 1) && (int)Game.State < 4)
+        if (Timeline.Action == ActionId.Serve && progress >= Actions[8].InfoValues[0] - (CGameTe.FallbackTimeStep >> 1) && (int)Game.State < 4)
         {
             Scalar                             risk;
             Scalar                             margin                         = (Scalar)0;
@@ -95,7 +95,7 @@ internal partial class AiController : BoneChain
                 break;
             }
             Game.State = PlayState.Struck;
-            Game.RecordAction(this, Game.ReplayFrame != 0 ? 6 : 5, CurrentAction, -1, 1, 0, 0, false);
+            Game.RecordAction(this, Game.ReplayFrame != 0 ? 6 : 5, CurrentMove, -1, 1, 0, 0, false);
             Cooldown2 = CGameTe.GameClock + 75;
             Scalar                         power;
             Scalar                         luckRoll;
@@ -399,7 +399,7 @@ internal partial class AiController : BoneChain
         {
             // The toss limit is 12 frames with the backhand override and 20 without.
             Scalar                         tossLimit                      = (Scalar)((!Game.HasBackhandOverride) ? 20 : 12);
-            Timeline.Queued = ActionId.Toss;
+            Timeline.cty = ActionId.Toss;
             ball.LastVelocity.Y = (Scalar)0;
             if ((int)Game.State != 0)
             {
@@ -408,7 +408,7 @@ internal partial class AiController : BoneChain
                     if (progress + CGameTe.FallbackTimeStep > Actions[23].Reach || progress <= Actions[23].InfoValues[0])
                     {
                         Game.State = PlayState.Tossed;
-                        Timeline.Queued = ActionId.Ready;
+                        Timeline.cty = ActionId.Ready;
                         Timeline.BeginTransition(ActionId.Ready, false, (Scalar)0);
                         BaseFrontCode = (BaseRightCode = (Scalar)0);
                     }
@@ -454,7 +454,7 @@ internal partial class AiController : BoneChain
         }
         // Only during the toss window between InfoValues[3] and InfoValues[2] does the ball fly
         // free; outside it the hand holds it.
-        if (!forced && Timeline.Current == ActionId.Toss && Timeline.Progress > Actions[23].InfoValues[3] && Timeline.Progress < Actions[23].InfoValues[2])
+        if (!forced && Timeline.Action == ActionId.Toss && Timeline.Progress > Actions[23].InfoValues[3] && Timeline.Progress < Actions[23].InfoValues[2])
         {
             // On the first frame of the window the ball is launched upward so it peaks for the
             // contact time; 978 acts as gravity in the kinematic solve, with drag shrinking the
@@ -676,7 +676,7 @@ internal partial class AiController : BoneChain
             snapshot.Location.Z = MathUtil.Max(CourtScene.ReferenceSpeed, pos.Z);
             PoolCursors[poolIndex]++;
             snapshot.Status.Set(((int)Game.Ball.Facing));
-            if (result == ShotSnapshot.ShotResult.Net)
+            if (result == ShotSnapshot.ShotResult.czh)
             {
                 // Net results are drawn 5 units to the near side of the net.
                 snapshot.Location.Y = MathUtil.clo( snapshot.Location.Y) * -5;

@@ -66,7 +66,7 @@ internal partial class AiController : BoneChain {
             (Scalar)0, (Scalar)0, (Scalar)0,
             (Scalar)0, (Scalar)0, (Scalar)0};
         Owner = new ShotSettings();
-        LastProbe = new MatchState();
+        LastProbe = UnityEngine.Vector3.zero;
         ShotTypeNames = new string[]{"ShortStrike", "Normal", "TopSpin", "ShortAcceleration", "Acceleration", "AttackLob", "DropShot", "Slice", "DefenseLob", "SafeStrike", "--Max--", "None"};
         // Each entry pairs a button with an axis of -1, 0 or 1. The last entry uses button 0 with
         // axis 2.

@@ -274,7 +274,7 @@ internal partial class AiController : BoneChain {
             Stretch = ModelScale.ToFloat();
             // Unit is 1 at 183 cm and is used to size the simple shadow.
             Unit = (Toggles[33] + 2) / 185;
-            if ((CGameTe.MainGame.Flags & ButtonMask.Bozo) != 0) {
+            if ((CGameTe.MainGame.lj & ButtonMask.Bozo) != 0) {
                 Bozo();
             }
         }
@@ -335,7 +335,7 @@ internal partial class AiController : BoneChain {
         if (!inMenu) {
             Root.SetActive(true);
             ((UnityEngine.Behaviour)MenuObject).enabled = false;
-        } else if (this.Animator.CurrentAction != ActionId.MenuPose && Root.activeSelf) {
+        } else if (this.Animator.ctp != ActionId.MenuPose && Root.activeSelf) {
             // Normal update mode lets the menu pose apply immediately. Line 282 then sets the
             // final mode for the menu or the match.
             this.Animator.Animator.updateMode = UnityEngine.AnimatorUpdateMode.Normal;
@@ -412,7 +412,7 @@ internal partial class AiController : BoneChain {
                                 }
                             }
                         }
-                        entry = ((SaveRecord)entry).Next as IniFile.IniEntry;
+                        entry = entry.ftd as IniFile.IniEntry;
                     }
                 } else {
                     UnityEngine.Debug.LogFormat("Warning: can't find DependOf Section from '{0}' in '{1}'\n", new object[]

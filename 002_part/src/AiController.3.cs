@@ -8,7 +8,7 @@ internal partial class AiController : BoneChain
 	{
 		// Outside the Custom phase and this demo mode, the current outfit is saved before anything
 		// is compared or rebuilt.
-		if (GameMode.fyf != GameMode.MatchPhase.Custom && CGameSys.m_DemoMode != DemoMode.cwq) SaveOutfit ();
+		if (GameMode.fyf != GameMode.MatchPhase.Custom && CGameSys.m_DemoMode != DemoMode.Playback) SaveOutfit ();
 		int i;
 		// The last three characters of AnimationState are dropped to form the preferences section
 		// name. Names of three characters or fewer are used whole.
@@ -235,7 +235,7 @@ internal partial class AiController : BoneChain
 				// alpha-aware mode, and the rest use the opaque mode.
 				if (noDel)
 					mode = ColorBlend.Return;
-				else if (ShaderIds.dib (SrcTex.format) || SrcTex2 != null)
+				else if (HasAlphaChannel (SrcTex.format) || SrcTex2 != null)
 					mode = ColorBlend.Base;
 				else
 					mode = ColorBlend.Opaque;
@@ -505,7 +505,7 @@ internal partial class AiController : BoneChain
 				CoachRoster.CoachTournament coachSlot = CGame.WorldTour.GetCoachSlot (OP);
 				fhq = Scalar.FromFloat (coachSlot.GetInjuryEfficiency ());
 				fnh = true;
-				CoachRoster Coa = CGame.WorldTour.Coaches [OP.get_CoachNum ()];
+				CoachRoster Coa = CGame.WorldTour.Coaches [OP.CoachNum];
 				if (!Coa.IsHumanCoached (Style.TourNum))
 				{
 					float Pts = CGame.WorldTour.ql (Dom, StatKind.ddx, Draw2.ValueKind.bka);
@@ -575,7 +575,7 @@ internal partial class AiController : BoneChain
 	internal void InitGameData ()
 	{
 		string str = string.Format ("InGame_p{0:D}", (Index + 1));
-		foz = Helpers.feb.dfy (MenuSystem.cqz (str), true);
+		foz = Helpers.feb.dfy (MenuSystem.Identity (str), true);
 		foz.IsDeleted = true;
 		foz.dfo ("InjuryNum", -1, Helpers.feb);
 		foz.dfn ("NameS", Style.btz, Helpers.feb);
@@ -643,7 +643,7 @@ internal partial class AiController : BoneChain
 						str = string.Format ("Coaching_{0:D}", i);
 						break;
 				}
-				fmy[i] = CGameSys.CreateTrackEntry (foz.fx, MenuSystem.cqz (str));
+				fmy[i] = CGameSys.CreateTrackEntry (foz.fx, MenuSystem.Identity (str));
 			}
 			fmy[i].bze (Limits[i]);
 		}
@@ -681,7 +681,7 @@ internal partial class AiController : BoneChain
 			{
 				string str = "Skill_" + ShotNames[z];
 				Helpers.feb.dgp (a,
-					MenuSystem.cqz (str), Mathf.Floor (fkz[z] + 0.5f));
+					MenuSystem.Identity (str), Mathf.Floor (fkz[z] + 0.5f));
 				NS += fkz[z] * fps[z];
 			}
 		}
@@ -850,7 +850,7 @@ internal partial class AiController : BoneChain
 
 			Timeline.ctx = ActionId.tz;
 			Timeline.QueuedBlend = false;
-			CurrentLane.ctx = CurrentLane.ctu = CurrentLane.cty = ActionId.None;
+			CurrentLane.ctx = CurrentLane.Action = CurrentLane.cty = ActionId.None;
 			CurrentLane.Progress = (Scalar)0;
 			SteerTimer = (Scalar)0;
 			CurrentLane.QueuedBlend = false;
@@ -873,9 +873,9 @@ internal partial class AiController : BoneChain
 
 		if (Audio != null)
 		{
-			Audio.ff.localRotation = Quaternion.Euler (0,
+			Audio.Anchor.localRotation = Quaternion.Euler (0,
 				1024
-				* (1 + Direction.cti) * .087890625f, 0);
+				* (1 + Direction.Sign) * .087890625f, 0);
 		}
 
 		UpdateSkillLevels (!a, false);

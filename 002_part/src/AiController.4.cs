@@ -474,8 +474,8 @@ internal partial class AiController : BoneChain {
             if (CurrentLane.Action == Timeline.Action) {
                 CurrentLane.Step(Actions);
             }
-            if (!isActive && Timeline.NextAction == ActionId.IdleReady) {
-                Timeline.NextAction = ActionId.None;
+            if (!isActive && Timeline.cty == ActionId.IdleReady) {
+                Timeline.cty = ActionId.None;
             }
             switch (Timeline.Step(Actions)) {
             case ActionResult.Finished:
@@ -489,9 +489,9 @@ internal partial class AiController : BoneChain {
                 Timeline.BeginTransition(isActive ? ActionId.IdleReady : ActionId.Idle, true, default(Scalar));
                 MotionPhase = PhaseKind.Recovering;
                 if (isActive && CGameTe.RandomFixedValue() < Tuning.Percent(50)) {
-                    Timeline.NextAction = ActionId.IdleReady;
+                    Timeline.cty = ActionId.IdleReady;
                 } else {
-                    Timeline.NextAction = ActionId.None;
+                    Timeline.cty = ActionId.None;
                 }
                 if (AimTimer < 0) {
                     AimTimer = NoTarget;
@@ -563,7 +563,7 @@ internal partial class AiController : BoneChain {
                         ActiveShot = action;
                         Timeline.BeginTransition(action, true, -lag);
                         MotionPhase = PhaseKind.Swinging;
-                        Timeline.NextAction = ActionId.None;
+                        Timeline.cty = ActionId.None;
                         Dashing = false;
                     }
                 }
@@ -833,57 +833,57 @@ internal partial class AiController : BoneChain {
         if (!skipReplay) {
             // The frame is recorded for replay before any animation changes, unless the caller
             // skips it.
-            CGameTe.ReplayController.Frames[Index].Set(this);
+            CGameTe.ReplayController.ActionCodecs[Index].Set(this);
         }
         PendingTransition transition;
         if (CurrentLane.Action == ActionId.None) {
             transition = Timeline.Transition;
             // With no footwork lane, the racket follows the body animation. It is restarted at the
             // body's current time so they stay in step.
-            if (Audio.State != 0 && Audio.State != RacketRig.RacketState.Follow) {
+            if (Audio.fdi != 0 && Audio.fdi != RacketRig.RacketState.Follow) {
                 Audio.SetState(RacketRig.RacketState.Follow);
                 float time = Animator.GetStateTime(false);
                 // A negative state time is taken as the end of the clip. It is set a little short
                 // so the clip is not treated as past its end.
                 if (time < 0f) {
-                    time = Actions[(int)Animator.CurrentAction].Length - 0.0001f;
+                    time = Actions[(int)Animator.ctp].Length - 0.0001f;
                 }
-                Audio.Animator.Play(Animator.CurrentAction, time, true, 0);
-                if (IsSpecialState(Animator.CurrentAction)) {
-                    Audio.Animator.SetSpeedParameter(transition.Speed, Animator.CurrentAction);
+                Audio.Animator.Play(Animator.ctp, time, true, 0);
+                if (IsSpecialState(Animator.ctp)) {
+                    Audio.Animator.SetSpeedParameter(transition.Speed, Animator.ctp);
                 }
             }
         } else {
             PendingTransition racketTransition = Timeline.Transition;
-            if (Audio.State != RacketRig.RacketState.Blend && Audio.State != RacketRig.RacketState.Locked) {
+            if (Audio.fdi != RacketRig.RacketState.Blend && Audio.fdi != RacketRig.RacketState.Locked) {
                 Audio.SetState(RacketRig.RacketState.Blend);
                 float time = Animator.GetStateTime(false);
                 if (time < 0f) {
-                    time = Actions[(int)Animator.CurrentAction].Length - 0.0001f;
+                    time = Actions[(int)Animator.ctp].Length - 0.0001f;
                 }
-                Audio.Animator.PlayInFixedTime(Animator.CurrentAction, time, 0);
+                Audio.Animator.PlayInFixedTime(Animator.ctp, time, 0);
             }
             if (racketTransition.Action != ActionId.None) {
                 // A new clip plays only if the action changed or its time has drifted by more than
                 // the set number of frames, so the crossfade does not restart every frame.
-                if (racketTransition.Action != Audio.Animator.CurrentAction || Mathf.Abs(racketTransition.Delay - Audio.Animator.GetStateTime(false)) > CGameSys.m_SecondByFrame * DefaultMinSaturation) {
+                if (racketTransition.Action != Audio.Animator.ctp || Mathf.Abs(racketTransition.Delay - Audio.Animator.GetStateTime(false)) > CGameSys.m_SecondByFrame * DefaultMinSaturation) {
                     Audio.Animator.Play(racketTransition.Action, racketTransition.Delay, racketTransition.Crossfade, 0);
                 }
                 racketTransition.Action = ActionId.None;
             }
-            if (IsSpecialState(Audio.Animator.CurrentAction)) {
-                Audio.Animator.SetSpeedParameter(racketTransition.Speed, Audio.Animator.CurrentAction);
+            if (IsSpecialState(Audio.Animator.ctp)) {
+                Audio.Animator.SetSpeedParameter(racketTransition.Speed, Audio.Animator.ctp);
             }
             transition = CurrentLane.Transition;
         }
         if (transition.Action != ActionId.None) {
-            if (transition.Action != Animator.CurrentAction || Mathf.Abs(transition.Delay - Animator.GetStateTime(false)) > CGameSys.m_SecondByFrame * DefaultMinSaturation) {
+            if (transition.Action != Animator.ctp || Mathf.Abs(transition.Delay - Animator.GetStateTime(false)) > CGameSys.m_SecondByFrame * DefaultMinSaturation) {
                 Animator.Play(transition.Action, transition.Delay, transition.Crossfade, 0);
             }
             transition.Action = ActionId.None;
         }
-        if (IsSpecialState(Animator.CurrentAction)) {
-            Animator.SetSpeedParameter(transition.Speed, Animator.CurrentAction);
+        if (IsSpecialState(Animator.ctp)) {
+            Animator.SetSpeedParameter(transition.Speed, Animator.ctp);
         }
     }
 }

@@ -173,13 +173,13 @@ internal partial class AiController : BoneChain
 		// Minimum time between brakes during phase cyb. It is compared against GameClock scaled by
 		// 1000.
 		Scalar wait = Tuning.Percent(30);
-		if (this.Timeline.ctu == ActionId.xn)
+		if (this.Timeline.Action == ActionId.xn)
 		{
 			wait = ((MathUtil.cld(this.ArcTarget.y) >= 1189) ? Tuning.Percent(20) : Tuning.Percent(5));
 		}
 		else if (MathUtil.cld(target.y - stop.y) > 350)
 		{
-			if (this.Timeline.ctu == ActionId.xh || this.Timeline.ctu == ActionId.xk)
+			if (this.Timeline.Action == ActionId.xh || this.Timeline.Action == ActionId.xk)
 			{
 				wait = Tuning.Percent(7);
 			}
@@ -413,7 +413,7 @@ internal partial class AiController : BoneChain
 		}
 		// The cyf flag makes the out-call evaluation happen once. It requires the ball in the air,
 		// heading to this side, and no less than 4 in Game.no.
-		if ((this.flh & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.Zero && ball.Side * this.Direction > Tuning.Zero && AiController.Game.no >= 4)
+		if ((this.flh & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.Zero && ball.Side * this.Direction > Tuning.Zero && (int)AiController.Game.no >= 4)
 		{
 			this.flh |= StateFlags.cyf;
 			Scalar margin;

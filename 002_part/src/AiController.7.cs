@@ -338,7 +338,7 @@ internal partial class AiController : BoneChain {
             if (m && a.Confidence * predPos * d.Direction < 0
                 && MathUtil.cld(a.Pos.y) >= 690
                 && MathUtil.cld(a.Bounds.y) >= 790
-                && (int)a.cxm == 0) {
+                && (int)a.Arc == 0) {
                 Scalar speedGap = (WheelGrip(AnimationClip2.dyt, true) - a.Control) * 100 * 20 / 20;
                 // A negative gap is remapped to a small negative value so the chance below stays
                 // bounded.
@@ -463,7 +463,7 @@ internal partial class AiController : BoneChain {
             // and dw 1389 give 1 - 200/400 = 0.5.
             Scalar dx = 1 - (1189 - du) / (dw - du);
             if (fqw[(int)fop] == ActionKind.specialCond) {
-                if ((int)a.cwc == 0 || a.cwc == ActionId.xg) {
+                if ((int)a.Action == 0 || a.Action == ActionId.xg) {
                     dv -= MathUtil.Min(Tuning.Percent(20), a.Volley / 2 + Tuning.Percent(5));
                 }
             }
@@ -517,7 +517,7 @@ internal partial class AiController : BoneChain {
             }
             // Only the first six action kinds are stored in cxl, so the record keeps the last
             // low-numbered kind tried before the fallback.
-            if ((int)fop <= 5) a.cxl = fop;
+            if ((int)fop <= 5) a.Move = fop;
             // Wind and Stamina are cleared before the fallback so its SetAction starts from the
             // same neutral state as the dummy copy above.
             a.Wind = a.Stamina = (Scalar)0;
@@ -531,19 +531,19 @@ internal partial class AiController : BoneChain {
         }
         // A speed-variant action sits 11 slots after its base id, so only ids below 11 are
         // promoted, and only when that variant has speed.
-        if (fop == ActionKind.specialSpeed && (int)a.cwc < 11
-            && Actions[(int)a.cwc + 11].HasSpeed()) {
-            a.cwc = (ActionId)((int)a.cwc + 11);
-            fic = a.cwc;
+        if (fop == ActionKind.specialSpeed && (int)a.Action < 11
+            && Actions[(int)a.Action + 11].HasSpeed()) {
+            a.Action = (ActionId)((int)a.Action + 11);
+            fic = a.Action;
             if (!b) {
                 fks = fic;
                 // The current lane is restarted only while it still plays the timeline's action,
                 // so a lane already on a different action is left alone.
-                if (CurrentLane.ctu == Timeline.ctu) {
-                    CurrentLane.ctu = a.cwc;
-                    CurrentLane.BeginTransition(a.cwc, false, -Actions[(int)a.cwc].InfoValues[0]);
+                if (CurrentLane.Action == Timeline.Action) {
+                    CurrentLane.Action = a.Action;
+                    CurrentLane.BeginTransition(a.Action, false, -Actions[(int)a.Action].InfoValues[0]);
                 }
-                Timeline.BeginTransition(a.cwc, false, -Actions[(int)a.cwc].InfoValues[0]);
+                Timeline.BeginTransition(a.Action, false, -Actions[(int)a.Action].InfoValues[0]);
             }
         }
         return dr;
@@ -557,7 +557,7 @@ internal partial class AiController : BoneChain {
         }
         bool b = fop == ActionKind.rBasA || fop == ActionKind.fwMinor;
         Scalar c = (Scalar)690;
-        if (a.cxm == ArcMode.cuh) c -= 200;
+        if (a.Arc == ArcMode.cuh) c -= 200;
         if (MathUtil.cld(PosY) < c && !b) return true;
         // Very deep balls or wide aims are treated as reachable with no further scoring.
         if (MathUtil.cld(a.Luck) > 1250 || MathUtil.cld(a.Confidence) > 600) return false;
@@ -595,7 +595,7 @@ internal partial class AiController : BoneChain {
         } else {
             i += 128;
         }
-        if (!a.IsLeftHanded && Timeline.ctu != ActionId.xk && Countdown >= 1) {
+        if (!a.IsLeftHanded && Timeline.Action != ActionId.xk && Countdown >= 1) {
             i -= BaseHeight;
         } else if (IsStyle(EventFlags.ebr)) {
             i -= 100;
@@ -641,8 +641,8 @@ internal partial class AiController : BoneChain {
         i += MathUtil.clq(Tuning.Zero, (Scalar)(-1500), (Scalar)1500, Limits[3] * Tuning.Hundredth);
         if (b) i -= 600;
         if (i < 0) {
-            if (a.cxm == ArcMode.cuh) i *= Tuning.Percent(60);
-            else if (a.cxm == ArcMode.cui) i *= Tuning.Percent(80);
+            if (a.Arc == ArcMode.cuh) i *= Tuning.Percent(60);
+            else if (a.Arc == ArcMode.cui) i *= Tuning.Percent(80);
         }
         // Out of range when the reach estimate takes the player's depth under 1189.
         if (MathUtil.cld(PosY) - i < 1189) {

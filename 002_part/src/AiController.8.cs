@@ -18,11 +18,11 @@ shot.Confidence = ball.Anchor4.x;
 shot.Luck = ball.Anchor4.y;
 shot.Spin = PickLowerLane();
 if (Game.ActionArgs[1] == 2 || Game.ActionArgs[1] == 3) {
-shot.cxm = ArcMode.cuh;
+shot.Arc = ArcMode.cuh;
 } else if (Game.ActionArgs[1] == 4) {
-shot.cxm = ArcMode.cui;
+shot.Arc = ArcMode.cui;
 } else {
-shot.cxm = ArcMode.cug;
+shot.Arc = ArcMode.cug;
 }
 shot.IsLeftHanded = foq == ActionKind.cuo || foq == ActionKind.cun || foq == ActionKind.cum;
 UpdateTarget(shot);
@@ -206,7 +206,7 @@ return CGameTe.RandomFixedValue() < a;
 }
 
 internal void RunStrike() {
-int action = (int)Timeline.ctu;
+int action = (int)Timeline.Action;
 Scalar progress = Timeline.Progress;
 BallController ball = Game.Ball;
 AiController active;
@@ -444,7 +444,7 @@ Scalar heightBefore = ball.GetTrajectoryPoint(AimTimer - 1, true).Pos.z;
 Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
 Scalar lowLimit = GetLowerBound();
 Scalar margin = BaseHeight * CGameTe.FallbackTimeStep;
-ActionId current = fkr == PhaseKind.cya ? Timeline.ctu : fic;
+ActionId current = fkr == PhaseKind.cya ? Timeline.Action : fic;
 if (current == ActionId.xl) {
 lowLimit = AdjustA * Tuning.Percent(90);
 } else if (current == ActionId.xm) {
@@ -463,7 +463,7 @@ moveForward = true;
 }
 } else if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && this.PosY * Direction < ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y * Direction) {
 Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
-int currentCode = (int)(fkr == PhaseKind.cya ? Timeline.ctu : fic);
+int currentCode = (int)(fkr == PhaseKind.cya ? Timeline.Action : fic);
 Scalar limit = currentCode == 7 ? AdjustB : AdjustA;
 if (heightAt > limit * Tuning.Percent(98)) {
 moveForward = true;
@@ -505,11 +505,11 @@ if (fkr == PhaseKind.cya || fic != ActionId.tz || Profile.Soul == PlayerRole.djw
 Scalar centerX = goal.x;
 Scalar slack = (Scalar)3;
 if (Profile.Soul != PlayerRole.djw) {
-ActionId current = fkr == PhaseKind.cya ? Timeline.ctu : fic;
+ActionId current = fkr == PhaseKind.cya ? Timeline.Action : fic;
 centerX -= bsc(current).x * Direction;
 } else if (Game.no == PlayState.wy) {
 slack = Tuning.Percent(75);
-if (Timeline.ctu != ActionId.yc) {
+if (Timeline.Action != ActionId.yc) {
 speed = Tuning.Percent(60);
 }
 }

@@ -34,7 +34,7 @@ partial class AiController : BoneChain
       } else if ((Profile.Soul != PlayerRole.Computer) && (mode & ActionKind2.Hurry) != 0) { brake *= Tuning.Percent(BaseHeight); }
       // Once the timeline is at or past Locked, input is ignored and the player is steered
       // automatically.
-      if (manual && Timeline.CurrentAction >= ActionId.Locked) { manual = false; }
+      if (manual && Timeline.Action >= ActionId.Locked) { manual = false; }
     } else {
       farPos = new FixedVector(0, this.PosY, 0); nearPos = farPos;
     }
@@ -78,7 +78,7 @@ partial class AiController : BoneChain
     } else {
       if (((Profile.Soul == PlayerRole.Human) && (AimTimer != NoTarget))) {
         FixedVector target = new FixedVector(ArcTarget.x, ArcTarget.y, 0);
-        if (SwingPhase == PhaseKind.Swinging) { target.x -= GetSwingOffset(Timeline.CurrentAction).x * Direction; }
+        if (SwingPhase == PhaseKind.Swinging) { target.x -= GetSwingOffset(Timeline.Action).x * Direction; }
         FixedVector offset = farPos - target;
         // When moving away from a target more than SmallStep off, braking returns to the default
         // 7.
@@ -195,7 +195,7 @@ partial class AiController : BoneChain
       speed = 0;
       Velocity2.x = Velocity2.y = 0;
     }
-    if (autoPosition && Timeline.CurrentAction < ActionId.Locked) {
+    if (autoPosition && Timeline.Action < ActionId.Locked) {
       if ((Direction * ball.Side > 0)
         && (this.PosY * Direction + 100 > ball.Y * Direction)
         && MathUtil.clf(ball.PreviousVelocity.y, this.PosY)
@@ -223,7 +223,7 @@ partial class AiController : BoneChain
         UpdateSwing(mode != ActionKind2.Default);
         if ((SwingPhase == PhaseKind.Swinging) && (AimTimer != NoTarget)) {
           // Starts the swing so it lines up with contact AimTimer ticks ahead.
-          Timeline.BeginTransition(Timeline.CurrentAction, true, -(Actions[(int)Timeline.CurrentAction].InfoValues[0] - AimTimer * CGameTe.FallbackTimeStep));
+          Timeline.BeginTransition(Timeline.Action, true, -(Actions[(int)Timeline.Action].InfoValues[0] - AimTimer * CGameTe.FallbackTimeStep));
         }
       }
       if ((bool)LastHit2) {
@@ -292,7 +292,7 @@ partial class AiController : BoneChain
       shot.Confidence = BaseLeftCode; shot.Wind = BaseRightCode; shot.Stamina = BaseFrontCode;
     }
     shot.Spin = PickLowerLane();
-    shot.Kind = ActionKind.Stroke;
+    shot.Move = ActionKind.Stroke;
     if ((Game.CrowdNoise != 0) && (Profile.Soul == PlayerRole.Human)) {
       if ((Phase == 2) && !(bool)Heading2) { shot.Wind += SpeedFactor(CGameTe.FallbackTimeStep * Frames); }
       else if ((Heading2 * Direction) < 0) {
@@ -301,7 +301,7 @@ partial class AiController : BoneChain
       }
     }
     if (command == SteerCommand.None) {
-      shot.Action = Timeline.CurrentAction;
+      shot.Action = Timeline.Action;
       // A stroke is chosen only from the idle range: overhead for high balls, otherwise forehand
       // or backhand by the ball's side relative to the hand, and a volley when the ball has not
       // bounced.
@@ -330,7 +330,7 @@ partial class AiController : BoneChain
     } else if (command == SteerCommand.Predicted) {
       shot.Action = PlannedAction == ActionId.Unset ? ActionId.None : PlannedAction;
     } else {
-      shot.Action = Timeline.CurrentAction;
+      shot.Action = Timeline.Action;
     }
     shot.Surface = GetSurface(shot.Action);
     if ((shot.Surface == SurfaceKind.Raised) || (shot.Surface == SurfaceKind.Sunken)) {

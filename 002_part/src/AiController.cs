@@ -280,7 +280,7 @@ internal partial class AiController : BoneChain
 		float num = bodyScale.ToFloat();
 		float num2 = racketScale.ToFloat();
 		// When bozo mode is off, the reciprocals are applied, which undoes an earlier enlargement.
-		if ((CGameTe.MainGame.Flags & ButtonMask.BozoMode) == 0)
+		if ((CGameTe.MainGame.lj & ButtonMask.BozoMode) == 0)
 		{
 			num = 1f / num;
 			num2 = 1f / num2;
@@ -380,7 +380,7 @@ internal partial class AiController : BoneChain
 		// The table path runs only without bozo scaling and with RealStrikeSpan at 0, or when a
 		// backhand override is set. A span of 2 skips the tables, and num stays 0 so the rig pass
 		// below measures every action.
-		if (((AiController.Game.Flags & ButtonMask.BozoMode) == 0 && strikeSpan == 0) || AiController.Game.HasBackhandOverride)
+		if (((AiController.Game.lj & ButtonMask.BozoMode) == 0 && strikeSpan == 0) || AiController.Game.HasBackhandOverride)
 		{
 			if (strikeSpan != 2)
 			{
@@ -443,8 +443,8 @@ internal partial class AiController : BoneChain
 			this.PosY = (this.PosX = 0);
 			this.SlowTimer = (this.SlowFactor = 0f);
 			this.Direction.Set(1);
-			this.Root.localPosition = Vector3.zero;
-			this.Root.localEulerAngles = new Vector3(0f, 180f, 0f);
+			this.Root.transform.localPosition = Vector3.zero;
+			this.Root.transform.localEulerAngles = new Vector3(0f, 180f, 0f);
 			FixedVector origin = new FixedVector(0, 0, 0);
 			FixedVector up = new FixedVector(0, 1, 0);
 			Scalar bodyScale;
@@ -466,7 +466,7 @@ internal partial class AiController : BoneChain
 					this.Animator.Animator.Update(0f);
 					// In bozo mode the racket bone is scaled up, so the offset is multiplied by
 					// the racket factor to undo that scaling.
-					Scalar racketFactor = ((AiController.Game.Flags & ButtonMask.BozoMode) != 0) ? racketScale : 1;
+					Scalar racketFactor = ((AiController.Game.lj & ButtonMask.BozoMode) != 0) ? racketScale : 1;
 					this.BoneToWorldFixed(this.BoneRacket, AiController.ForehandPosition * racketFactor, out this.StrikePoints[k]);
 					// The reach point is sampled at the second time stamp. The animator is only
 					// re-posed when that time differs from the first.
@@ -847,7 +847,7 @@ internal partial class AiController : BoneChain
 
 	internal static float DebugPrecision;
 
-	internal static MatchState LastProbe;
+	internal static Vector3 LastProbe;
 
 	internal static string[] ShotTypeNames;
 

@@ -466,13 +466,13 @@ internal class BallController : TweenObject {
 	/// 0.10 below the second.
 	/// </summary>
 	internal void LoadPhysicsSettings(IniFile settings, bool visualOnly = false) {
-		BallColor = Menu.diz(Helpers.feb.dgg("Display", "BallColor", "0xFFFFFFFF"));
+		BallColor = Menu.ParseHexColor(Helpers.feb.dgg("Display", "BallColor", "0xFFFFFFFF"));
 		Create("Ball", SceneObject.MaterialMode.cvu, false);
 		BallRenderer = Root.GetComponent<MeshRenderer>();
 		if (Material != null) Material.color = BallColor;
 		HoldingPlayer = null;
 		if (visualOnly) return;
-		CourtCurve.CalibrationPoint[] points = ArrayFactory.ed(4);
+		CourtCurve.CalibrationPoint[] points = ArrayFactory.bwx<CourtCurve.CalibrationPoint>(4);
 		for (int i = 0; i < 4; i++) {
 			points[i].Angle = new Scalar(DefaultCorTable[i][1]);
 			points[i].Time = new Scalar(DefaultCorTable[i][2]);
@@ -1198,7 +1198,7 @@ internal class BallController : TweenObject {
 
 	internal void Draw() {
 		if (m_Hidden) return;
-		if (Court.kq == MatchPhase.we && (Court.no < PlayState.xe) && !CGameTe.ReplayController.bgk) {
+		if (Court.kq == MatchPhase.we && (Court.no < PlayState.xe) && !CGameTe.ReplayController.IsReplaying) {
 			ScaleFactor = 1f;
 		} else {
 			ScaleFactor = Mathf.Pow(1.2f, SlowMotionSource.bza());
@@ -1222,7 +1222,7 @@ internal class BallController : TweenObject {
 				BlurMaterial = blur.GetComponent<MeshRenderer>().sharedMaterial;
 				blurBaseColor = BlurMaterial.color;
 			}
-			if (CGameTe.ReplayController.bgk && Mathf.Abs(CGameTe.ReplayController.bgr) < 0.4f && CGameTe.CameraController.bzb() == 7) count *= 2;
+			if (CGameTe.ReplayController.IsReplaying && Mathf.Abs(CGameTe.ReplayController.PlaybackRate) < 0.4f && CGameTe.CameraController.bzb() == 7) count *= 2;
 			if (count != motionBlurCount) {
 				if (count > motionBlurCount) {
 					for (int j = motionBlurCount; j < count; j++) {
@@ -1246,7 +1246,7 @@ internal class BallController : TweenObject {
 			blurBaseColor.a = Mathf.Clamp01(3f / count);
 			BlurMaterial.color = blurBaseColor;
 			float fade = CGameTe.FadeAlpha;
-			if (CGameTe.ReplayController.bgk && CGameTe.ReplayController.bgs < 0f) fade = 1f - fade;
+			if (CGameTe.ReplayController.IsReplaying && CGameTe.ReplayController.RateDelta < 0f) fade = 1f - fade;
 			int mode = ShadowMode.bzb();
 			for (int m = 0; m < count; m++) {
 				float phase;
@@ -1359,20 +1359,20 @@ internal class BallController : TweenObject {
 		CurrentRotation = Orientation;
 		Vector3 travel = ScreenPosition - Tuning.cmw(ref Snapshots[0].Pos);
 		float fade = CGameTe.FadeAlpha;
-		if (CGameTe.ReplayController.bgk && CGameTe.ReplayController.bgs < 0f) {
+		if (CGameTe.ReplayController.IsReplaying && CGameTe.ReplayController.RateDelta < 0f) {
 			fade = 1f - fade;
 		}
 		// The ball is drawn between frames using the fade fraction. When the next cached step
 		// exists, it leans toward that step instead of the previous snapshot. Jumps longer than
 		// 200 units are not smoothed.
-		if ((HoldingPlayer == null || CGameTe.ReplayController.bgk) && travel.sqrMagnitude < 40000f && fade < 1f) {
+		if ((HoldingPlayer == null || CGameTe.ReplayController.IsReplaying) && travel.sqrMagnitude < 40000f && fade < 1f) {
 			int index = 0;
 			Quaternion spinRotation;
 			if (ComputeSpinRotation(out spinRotation, AngularVelocity, fade - 1f)) {
 				CurrentRotation = spinRotation * CurrentRotation;
 			}
 			UseHeightBlend = true;
-			if (!CGameTe.ReplayController.bgk && TrajectoryCount > 0) {
+			if (!CGameTe.ReplayController.IsReplaying && TrajectoryCount > 0) {
 				if (Court.kq != MatchPhase.we || Court.no >= PlayState.xe) {
 					index = FindTrajectoryIndex(ElapsedTime + CGameTe.FallbackTimeStep, false, false);
 					if (index != -1) {
@@ -1514,7 +1514,7 @@ internal class BallController : TweenObject {
 
 	internal class CourtData {
 		// Fields
-		internal CourtCell[][][][][] Cells = ArrayFactory.er(16, 2, CourtSegmentCount, CellDepthCount, CellSliceCount);
+		internal CourtCell[][][][][] Cells = ArrayFactory.CreateJagged5D<CourtCell>(16, 2, CourtSegmentCount, CellDepthCount, CellSliceCount);
 		internal Scalar[] SegmentWeights;
 		internal Scalar[] Height;
 		internal int HeightIndex;

@@ -21,12 +21,12 @@ class BoneChain : TweenObject
         base.Release();
     }
     /// <summary>
-    /// The material mode passed to Create is always def; et only decides whether each node keeps
+    /// The material mode passed to Create is always hs; et only decides whether each node keeps
     /// its renderer materials.
     /// </summary>
-    internal void Build(string path, SceneObject.MaterialMode et = SceneObject.MaterialMode.def, bool isnp = false, bool isdicing = false)
+    internal void Build(string path, SceneObject.MaterialMode et = SceneObject.MaterialMode.hs, bool isnp = false, bool isdicing = false)
     {
-        Create(path, SceneObject.MaterialMode.def, isdicing);
+        Create(path, SceneObject.MaterialMode.hs, isdicing);
         var trfs = Root.GetComponentsInChildren<Transform>();
         Nodes    = new BoneNode[trfs.Length];
         for (int i = 0; i < trfs.Length; i++)
@@ -151,7 +151,7 @@ class BoneChain : TweenObject
         {
             BoneNode  bone = Nodes[i];
             Transform rB   = bone.Bone;
-            // Only nodes that kept materials, which happens only when Build ran with a non-def
+            // Only nodes that kept materials, which happens only when Build ran with a non-hs
             // mode, can be toggled.
             if (bone.Materials == null)
             {
@@ -250,12 +250,12 @@ class BoneChain : TweenObject
             Bone      = tr;
             BaseScale = tr.localScale;
             Scale = UniformScale = 1;
-            if (et != SceneObject.MaterialMode.def)
+            if (et != SceneObject.MaterialMode.hs)
             {
                 var rd = tr.GetComponent<Renderer>();
                 if (rd != null)
                 {
-                    Materials = et == SceneObject.MaterialMode.material ? rd.materials : rd.sharedMaterials;
+                    Materials = et == SceneObject.MaterialMode.cvv ? rd.materials : rd.sharedMaterials;
                 }
                 if (Materials != null)
                 {

@@ -16,6 +16,8 @@ internal partial class CGame : CGameSys
 
     //Current state of the game
     //=========================
+    internal enum StartGame { START_GAME_NEW }
+    internal StartGame m_StartGame;
     public bool m_LoadMenuWhenStartGame;
     public bool m_LoadTour;
 
@@ -83,7 +85,7 @@ internal partial class CGame : CGameSys
 
     internal void ReleaseResources()
     {
-        MenuSystem.ReleaseAll();
+        MenuSystem.CloseAllMenus();
         MenuManagerRef = null;
         base.ReleaseMenuManager();
     }
@@ -98,7 +100,7 @@ internal partial class CGame : CGameSys
     {
         // The player directory counts only when it exists on disk and there are no preferences,
         // the tour is being set up, or the team kind is Manager.
-        if (((Helpers.feb == null) || Helpers.feb.GetBool("WT_Intern", "InWT", false) || (CGameTe.CurrentKind == CGameTe.TeamKind.Manager)) &&
+        if (((Helpers.feb == null) || Helpers.feb.GetBool("WT_Intern", "InWT", false) || (CGameTe.eur == CGameTe.TeamKind.eqq)) &&
             (WorldTour != null) && (WorldTour.PlayerDirs[0] != null) && DataFile.FileExists(WorldTour.PlayerDirs[0], true))
             return WorldTour.PlayerDirs[0];
 
@@ -129,7 +131,7 @@ internal partial class CGame : CGameSys
             // custom court path never overwrites the current save.
             if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || MenuSystem.EnableSavingInDevMode) && !HasCustomSave)
             {
-                WorldTour.Save("WT_Current.Sav", SaveSlot.Current);
+                WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }
         }
 
@@ -152,7 +154,7 @@ internal partial class CGame : CGameSys
         // the existing menu manager.
         if (CGameSys.m_pMenuManager == null)
         {
-            CGameSys.m_pMenuManager = new WorldTourHandler();
+            CGameSys.m_pMenuManager = (MenuSystem.Instance as WorldTourHandler) ?? new WorldTourHandler();
             CGameSys.m_MaxDayTrial = -1;
             CGameSys.m_MaxPlayers = 4;
             CGameSys.m_NbMusic = 6;
@@ -180,7 +182,7 @@ internal partial class CGame : CGameSys
             return false;
 
         //Init achievements and stats stuff
-        SteamAchievements.Initialize(2, AchievementNames, StatsKeys, StoredSlots, (StatsVersionCallback)CGameSys.m_DataMode);
+        SteamAchievements.Initialize(2, AchievementNames, StatsKeys, StoredSlots, null);
         Debug.LogFormat("\n===> {0} Init <=== (Version: {1}; Build: {2})\n", SGamePath, CGameSys.m_GameVersion, CGameSys.GetVersionString());
 
         // This overwrites the field's initial value of 7; the default here is 9.
@@ -284,7 +286,7 @@ internal partial class CGame : CGameSys
                 if (CGameSys.m_Trial)
                     Helpers.feb.WriteFloat("WT_Static", "WTA", Helpers.Encode(2));
 
-                WorldTour.ResetToNormalGame(MenuScreen.NewGame);
+                WorldTour.ResetToNormalGame(Draw2.MenuScreen.NewGame);
 
                 // A value of 2 marks that the crash message was already shown. The message shows
                 // only once per crash, while later starts keep skipping the load until the flag is
@@ -308,10 +310,10 @@ internal partial class CGame : CGameSys
         // this start.
         if (lErrorMessage != null)
         {
-            Menu lpMessageBox = MenuSystem.GetMessageBox(lErrorMessage);
+            Menu lpMessageBox = MenuSystem.FindMenu(lErrorMessage);
 
             if (lpMessageBox != null)
-                MenuSystem.ShowMessageBox(lpMessageBox, MenuSystem.ActionKind.DefaultMessage);
+                MenuSystem.OpenMenu(lpMessageBox, MenuSystem.MenuOpenFlags.hfg);
         }
 
         if (SGamePath == null)

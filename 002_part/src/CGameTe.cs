@@ -5,7 +5,7 @@ internal partial class CGameTe : CGame {
     internal static int[] PlayerInputMap;
     internal static int[] ReserveSlots = new int[9];
     internal static int LastSoundHandle = -1;
-    internal static ButtonMapping[][] StrikeKeyBindings = ArrayFactory.eu(7, 10);
+    internal static ButtonMapping[][] StrikeKeyBindings = System.Array.ConvertAll(new int[7], device => ArrayFactory.bwx<ButtonMapping>(10));
     internal static bool[] AlternateStrikeYFlags = new bool[7];
     internal static float FadeAlpha;
     internal static bool OldDemoFormat;
@@ -182,7 +182,7 @@ internal partial class CGameTe : CGame {
         // before.
         ActiveCamera.ViewOffset.z = ActiveCamera.ViewOffset.z > 0f ? MainGame.NormalCamera.Dist : -MainGame.NormalCamera.Dist;
         ActiveCamera.ViewRotation.x = -MainGame.NormalCamera.Angle;
-        eua = (cg)Helpers.feb.dgi("3dEngine", "Shadow", 2, true);
+        ShadowQuality = Helpers.feb.dgi("3dEngine", "Shadow", 2, true);
     }
 
     public override bool ApplyResolution() {
@@ -196,12 +196,12 @@ internal partial class CGameTe : CGame {
                 for (int i = 0; i < 4; i++) {
                     AiController player = MainGame.Players[i];
                     if (player.Root != null) {
-                        float animTime = player.Animator.bcq(false);
+                        float animTime = player.Animator.GetStateTime(false);
                         player.RebuildModel(false);
                         if (player.Animator.ctp != ActionId.tz) {
-                            player.Animator.bcn(player.Animator.ctp, animTime, 0);
+                            player.Animator.PlayInFixedTime(player.Animator.ctp, animTime, 0);
                         }
-                        player.Animator.el.Update(0f);
+                        player.Animator.Animator.Update(0f);
                         player.bsk(-1);
                         player.SnapshotTargets();
                         player.CommitStarts();
@@ -233,7 +233,7 @@ internal partial class CGameTe : CGame {
     public override bool LoadSceneAsync(string sceneName) {
         if (base.LoadSceneAsync(sceneName)) {
             if (LoadingImage != null && sceneName != LoadingSceneName) {
-                LoadingImage.cia();
+                LoadingImage.Release();
                 LoadingImage = null;
             }
             LoadingSceneName = sceneName;
@@ -278,7 +278,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ShowFormattedMessage(string key, params object[] Params) {
-        ChatLog.bzg(string.Format(MenuSystem.cqy(key, true, false), Params));
+        ChatLog.bzg(string.Format(MenuSystem.GetLocalized(key, true, false), Params));
     }
 
     internal static void ShowRawMessage(string format, params object[] Params) {
@@ -286,7 +286,7 @@ internal partial class CGameTe : CGame {
     }
 
     public override bool IsFirstPlayerActive(int doubles) {
-        if (CGameSys.m_DemoMode == DemoMode.bck) {
+        if (CGameSys.m_DemoMode == DemoMode.Playback) {
             return false;
         }
         if (doubles != 0) {
@@ -296,7 +296,7 @@ internal partial class CGameTe : CGame {
         }
         for (int i = 0; i < CGameSys.m_NbPlayer; i++) {
             AiController player = MainGame.Players[i];
-            if (player.Profile.Soul != ek.djv) {
+            if (player.Profile.Soul != PlayerRole.djv) {
                 continue;
             }
             if (PlayerInputMap != null) {
@@ -318,7 +318,7 @@ internal partial class CGameTe : CGame {
         }
         // The base pause logic runs unless a pause menu is up without flag 512. In that case only
         // the flag is set.
-        if (CGameSys.m_Menu != hb.hhc || MenuSystem.hhy != null && ((int)MenuSystem.hhy.gep & 512) != 0) {
+        if (CGameSys.m_Menu != hb.hhc || MenuSystem.CurrentMenu != null && ((int)MenuSystem.CurrentMenu.gep & 512) != 0) {
             base.SetPause(pause, notify);
         } else {
             CGameSys.m_Pause = pause;
@@ -356,11 +356,11 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyEditSheetValue(MenuItem context, MenuItem.ActionEntry entry, int offset, ref bool changed, ref int repeat) {
-        IniFile.IniSection section = entry.hdn.fvq.Section;
+        IniFile.IniSection section = entry.hdn.Current.Section;
         float ratio;
-        float currentValue = entry.hdn.dkn(-1);
+        float currentValue = entry.hdn.GetFloat(-1);
         int step;
-        int slot = (int)entry.hdn.dkl(3);
+        int slot = (int)entry.hdn.GetDouble(3);
         // If a slider ratio is given and the context flag 65536 is set, it replaces the ratio
         // derived from the current value, and the offset is ignored.
         if (MenuSystem.hhk != -1f && ((int)context.gep & 65536) != 0) {
@@ -374,17 +374,17 @@ internal partial class CGameTe : CGame {
             ratio = currentValue;
             // This normalises the current value into 0..1 over the entry's range. A zero span
             // leaves the value unnormalised instead of dividing by zero.
-            ratio -= entry.hdn.dkn(0);
-            float span = entry.hdn.dkn(1) - entry.hdn.dkn(0);
+            ratio -= entry.hdn.GetFloat(0);
+            float span = entry.hdn.GetFloat(1) - entry.hdn.GetFloat(0);
             if (UnityEngine.Mathf.Abs(span) != 0f) {
                 ratio /= span;
             }
         }
         // The ratio becomes a step count rounded to nearest, then shifted by the key offset. For
         // example, 100 steps × 0.374 + 0.5 gives 37, and an offset of +1 makes it 38.
-        step = (int)(entry.hdn.dkl(2) * ratio + 0.5) + offset;
-        float newValue = ComputeSkillValue(section, Player.GetSkillIndex(entry.hdn.fvq.fx), currentValue, step, entry.hdn.dkm(0), entry.hdn.dkm(1), entry.hdn.dkm(2), slot);
-        entry.hdn.fvq.SetNumber(newValue);
+        step = (int)(entry.hdn.GetDouble(2) * ratio + 0.5) + offset;
+        float newValue = ComputeSkillValue(section, Player.GetSkillIndex(entry.hdn.Current.Key), currentValue, step, entry.hdn.GetInt(0), entry.hdn.GetInt(1), entry.hdn.GetInt(2), slot);
+        entry.hdn.Current.SetNumber(newValue);
     }
 
     internal static float ComputeSkillValue(IniFile.IniSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
@@ -553,8 +553,8 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyTrainingCaps(MenuItem.ActionEntry entry) {
-        IniFile.IniSection section = Helpers.feb.dfy(entry.hdn.dkr(0), false, false);
-        int slot = (int)entry.hdn.dkl(1);
+        IniFile.IniSection section = Helpers.feb.dfy(entry.hdn.GetString(0), false, false);
+        int slot = (int)entry.hdn.GetDouble(1);
         for (int i = 0; i < 42; i++) {
             if (Player.ehs[i] == 0) {
                 continue;
@@ -800,7 +800,7 @@ internal partial class CGameTe : CGame {
         // shown. IsSessionQuitting makes sure the second quit attempt goes through.
         if (CrashUploadRequest != null && CrashUploadRequest.uploadProgress < 1f && LoadingScreen != null && !IsSessionQuitting) {
             IsSessionQuitting = true;
-            if (MenuSystem.cow("CrashLogUploading", 0f, MenuSystem.ActionKind.hiv)) {
+            if (MenuSystem.OpenMenuByName("CrashLogUploading", 0f, MenuSystem.MenuOpenFlags.hfg)) {
                 UnityEngine.Application.CancelQuit();
                 return;
             }
@@ -841,7 +841,7 @@ internal partial class CGameTe : CGame {
         MainGame.gg(true);
         MainGame.Aim.bdd();
         GameMode.SaveCourtState(true);
-        CGameSys.m_pMenuManager.cqo();
+        CGameSys.m_pMenuManager.Unload();
         CGameSys.m_pMenuManager = null;
         ActiveCourtSetup = null;
         // Both events are released so that no thread stays blocked on them during teardown.
@@ -908,7 +908,7 @@ internal partial class CGameTe : CGame {
 
     internal static void RefreshCursorState() {
         bool canPlay = CGameSys.m_pCurrent.IsFirstPlayerActive(MainGame.Flags);
-        MenuSystem.cpj(canPlay ? MenuSystem.f.ib : MenuSystem.f.ie, false);
+        MenuSystem.SetCursorMode(canPlay ? MenuSystem.CursorMode.hfm : MenuSystem.CursorMode.hfo, false);
     }
 
     internal static void ResetProcessTime() {
@@ -1104,7 +1104,7 @@ internal partial class CGameTe : CGame {
                 CGame.SaveCheckDone = CGame.WorldTour.bbh();
                 LoopTracker.Exit(@in.hqs);
             } catch (System.Exception ex) {
-                LoopTracker.LogException("Crashing in Tour", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.LogException("Crashing in Tour", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
                 LoopTracker.TryEnter(@in.hqs);
             }
             // Setting IsWorkerFinished before the final Done signal is what ends the pumping loop
@@ -1130,7 +1130,7 @@ internal partial class CGameTe : CGame {
             LastCrashKind = LoopTracker.currentPhase;
             // The report is sent at once unless a CrashLog prompt could be opened. Otherwise the
             // prompt starts it.
-            if (LoadingScreen == null || !MenuSystem.cow("CrashLog", (LoopTracker.currentPhase == LoopTracker.LoopPhase.Exit ? 1f : 0f), MenuSystem.ActionKind.hiv)) {
+            if (LoadingScreen == null || !MenuSystem.OpenMenuByName("CrashLog", (LoopTracker.currentPhase == LoopTracker.LoopPhase.Exit ? 1f : 0f), MenuSystem.MenuOpenFlags.hfg)) {
                 StartCrashReport();
             }
             LoopTracker.currentPhase = LoopTracker.LoopPhase.Enter;
@@ -1140,11 +1140,11 @@ internal partial class CGameTe : CGame {
             if (eur == TeamKind.eqr) {
                 LoopTracker.Enter(@in.hqk);
                 try {
-                    bkx(PendingGameName, false);
+                    IsReadyToStart(PendingGameName, false);
                     eur = TeamKind.eqn;
                     LoopTracker.Exit(@in.hqk);
                 } catch (System.Exception ex) {
-                    LoopTracker.LogException("Crashed in StartGame()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                    LoopTracker.LogException("Crashed in StartGame()", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
                     LoopTracker.TryEnter(@in.hqk);
                 }
             }
@@ -1152,7 +1152,7 @@ internal partial class CGameTe : CGame {
         }
         int index;
         hb previousMenu = CGameSys.m_Menu;
-        Menu previousScreen = MenuSystem.hhy;
+        Menu previousScreen = MenuSystem.CurrentMenu;
         base.Update();
         if (eur == TeamKind.eqr) {
             return;
@@ -1226,7 +1226,7 @@ internal partial class CGameTe : CGame {
         if ((int)CGameSys.m_Menu <= 0 && GameMode.fyf == GameMode.MatchPhase.gd && !ReplayController.IsReplaying && !CGameSys.m_Pause && GameMode.fyg == GameMode.PeerStatus.hgr) {
             // A rally counts as in progress when the ball is still live, or within 1.5 s of the
             // last unpause. In-game chat keys are then held back.
-            inRally = MainGame.kq != MatchPhase.wf && (((int)MainGame.kq != 0 || MainGame.no != bp.wy || MainGame.ArrowFrame > 1000) && MainGame.Ball.BounceState < 2) || Helpers.CurrentTimeMs - LastPauseTime < 1500d;
+            inRally = MainGame.kq != MatchPhase.wf && (((int)MainGame.kq != 0 || MainGame.no != PlayState.wy || MainGame.ArrowFrame > 1000) && MainGame.Ball.BounceState < 2) || Helpers.CurrentTimeMs - LastPauseTime < 1500d;
             if (MainGame.kq != MatchPhase.we) {
                 // Opening a menu is also blocked until the autoback timer has reached 20 s, and
                 // the reason code is kept for the "can't" message.
@@ -1258,7 +1258,7 @@ internal partial class CGameTe : CGame {
                 allInputs = false;
             }
             bool canOpenStats = ((int)CGameSys.m_Menu <= 0 || MenuSystem.crb()) && blockReason == -1;
-            openMenu = InputBuffer.cjd(hq.abq);
+            openMenu = InputBuffer.cjd(hq.glc);
             if (InputBuffer.cjd(hq.abu)) {
                 if (canOpenStats) {
                     if (OpenMenu("MatchStat")) {
@@ -1318,7 +1318,7 @@ internal partial class CGameTe : CGame {
         }
         if (previousMenu == hb.hhc) {
             if (openMenu) {
-                if (CGameSys.m_Menu == hb.hha || MenuSystem.hhy != previousScreen) {
+                if (CGameSys.m_Menu == hb.hha || MenuSystem.CurrentMenu != previousScreen) {
                     openMenu = false;
                 }
             }
@@ -1342,7 +1342,7 @@ internal partial class CGameTe : CGame {
                 if (!(bool)GameClock) {
                     LastPauseTime -= 5000d;
                 }
-            } else if (MenuSystem.hhy != null && ((int)MenuSystem.hhy.gep & 512) != 0) {
+            } else if (MenuSystem.CurrentMenu != null && ((int)MenuSystem.CurrentMenu.gep & 512) != 0) {
                 IsMatchRunning = true;
             }
         } else {
@@ -1355,11 +1355,11 @@ internal partial class CGameTe : CGame {
             }
             index = 0;
             while (index < CGameSys.m_MaxPlayers) {
-                if (MainGame.Players[index].Profile.Soul == ek.djv) {
+                if (MainGame.Players[index].Profile.Soul == PlayerRole.djv) {
                     // Only the menu button (input 7) of local players opens the menu. When not
                     // every input is allowed, attached inputs 1 and 2 are ignored.
                     if (allInputs || (CGameSys.m_pInput[index] != CGameSys.m_pAttachedInput[1] && CGameSys.m_pInput[index] != CGameSys.m_pAttachedInput[2])) {
-                        if (((je)CGameSys.m_pInput[index]).cij(7) == ho.b.hcx) {
+                        if (((je)CGameSys.m_pInput[index]).cij(7) == ho.b.gkr) {
                             if (blockReason == -1) {
                                 openMenu = true;
                             } else {
@@ -1400,13 +1400,13 @@ internal partial class CGameTe : CGame {
             CGameSys.m_OnAnotherThread = false;
         }
         CGame.WorldTour.bbi();
-        if (CGameSys.m_BufferedSound != SoundEffect.bhr) {
+        if (CGameSys.m_BufferedSound != SoundEffect.bas) {
             CGameSys.PlaySoundEffect(CGameSys.m_BufferedSound, CGameSys.m_BufferSoundAllowDuplicate, 0, 0, -1, 0, 1f);
-            CGameSys.m_BufferedSound = SoundEffect.bhr;
+            CGameSys.m_BufferedSound = SoundEffect.bas;
         }
         if (CGameSys.m_DoScreenShot) {
             CGameSys.m_DoScreenShot = false;
-            base.StartCoroutine(CGameSys.m_pCurrent.CaptureScreenshotCoroutine(CGameSys.m_ScreenShotFileName, CGameSys.m_ScreenShotForCrashLog));
+            base.StartCoroutine(CGameSys.m_pCurrent.ScreenshotCoroutine(CGameSys.m_ScreenShotFileName, CGameSys.m_ScreenShotForCrashLog));
         }
         if (CGameSys.m_TimeScale == 0f) {
             if (CGameSys.m_Menu == hb.hhc && !MenuSystem.him && MenuSystem.hiu) {
@@ -1495,7 +1495,7 @@ internal partial class CGameTe : CGame {
                 index = 0;
                 while (index < 4) {
                     AiController player = MainGame.Players[index];
-                    if (player.Profile.Soul == ek.djv) {
+                    if (player.Profile.Soul == PlayerRole.djv) {
                         player.RebuildAnimations(true);
                     }
                     index++;
@@ -1530,7 +1530,7 @@ internal partial class CGameTe : CGame {
                 ShowFormattedMessage("LOD_0" + ((char)(49 + index)), new object[0]);
                 MainGame.jf(-111, false);
             }
-            if (CGameSys.m_DemoMode == DemoMode.bck) {
+            if (CGameSys.m_DemoMode == DemoMode.Playback) {
                 if (InputBuffer.cjj(hq.acs)) {
                     StartDemoMode(ReplayKind.bds, false, false, false, SkillFlags.bdu);
                 }
@@ -1607,13 +1607,13 @@ internal partial class CGameTe : CGame {
             UnityEngine.Debug.Log("Set Buffered Menu " + CGameSys.m_BufferedMenu);
             LoopTracker.Enter(@in.hqj);
             try {
-                MenuSystem.cox(CGameSys.m_BufferedMenu, MenuSystem.ActionKind.hiv);
-                if (((int)MenuSystem.hhy.gep & 512) == 0) {
+                MenuSystem.OpenMenu(CGameSys.m_BufferedMenu, MenuSystem.MenuOpenFlags.hfg);
+                if (((int)MenuSystem.CurrentMenu.gep & 512) == 0) {
                     IsMatchRunning = false;
                 }
                 LoopTracker.Exit(@in.hqj);
             } catch (System.Exception ex) {
-                LoopTracker.LogException("Crashed in CheckBufferedMenu()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.LogException("Crashed in CheckBufferedMenu()", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
                 LoopTracker.TryEnter(@in.hqj);
                 MenuSystem.cld = false;
             }
@@ -1633,8 +1633,8 @@ internal partial class CGameTe : CGame {
     private void ResetClavicleBones() {
         foreach (AiController player in MainGame.Players) {
             if (player.Root != null && player.Root.activeSelf) {
-                player.BoneClavicleL.Anchor.localPosition = player.ClavicleLPos;
-                player.BoneClavicleR.Anchor.localPosition = player.ClavicleRPos;
+                player.BoneClavicleL.Bone.localPosition = player.ClavicleLPos;
+                player.BoneClavicleR.Bone.localPosition = player.ClavicleRPos;
             }
         }
     }
@@ -1643,12 +1643,12 @@ internal partial class CGameTe : CGame {
         foreach (AiController player in MainGame.Players) {
             if (player.Root != null && player.Root.activeSelf) {
                 if (!ReplayController.IsReplaying || ReplayController.LoadedKeyFrame) {
-                    player.Audio.boy(fixedStep);
+                    player.Audio.Update(fixedStep);
                 }
                 if (!fixedStep) {
                     player.ApplyScales();
-                    player.BoneRacketVisible.Anchor.position = player.BoneRacketMesh.Anchor.position;
-                    player.BoneRacketVisible.Anchor.rotation = player.BoneRacketMesh.Anchor.rotation;
+                    player.BoneRacketVisible.Bone.position = player.BoneRacketMesh.Bone.position;
+                    player.BoneRacketVisible.Bone.rotation = player.BoneRacketMesh.Bone.rotation;
                     player.bsm();
                     player.SnapshotTargets();
                     if (player.fhw) {
@@ -1666,7 +1666,7 @@ internal partial class CGameTe : CGame {
     public override void OnPreRender() {
         base.OnPreRender();
         if (IsMatchRunning && MainGame.BallController.gk) {
-            CustomGui.cee(false, 1f);
+            CustomGui.ClearScreen(false, 1f);
         }
     }
 
@@ -1703,7 +1703,7 @@ internal partial class CGameTe : CGame {
             ProcessFixedStep();
             LoopTracker.Exit(@in.hqr);
         } catch (System.Exception ex) {
-            LoopTracker.LogException("Crashed in FixedUpdate()", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+            LoopTracker.LogException("Crashed in FixedUpdate()", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
             LoopTracker.TryEnter(@in.hqr);
         }
     }
@@ -1718,8 +1718,8 @@ internal partial class CGameTe : CGame {
             float remaining = UnityEngine.Time.fixedDeltaTime;
             int loopCount = 0;
             int stepCount = 0;
-            if (euc != ReplayKind.bdo && CGameSys.m_Fps.byw()) {
-                float fps = CGameSys.m_Fps.byv();
+            if (euc != ReplayKind.bdo && CGameSys.m_Fps.HasNewSample()) {
+                float fps = CGameSys.m_Fps.GetFrequency();
                 float target = (loopsPerFrame * fps / 15f);
                 // The tick rate per call is adapted to frame rate: target = loops × fps / 15,
                 // blended 66% toward it and kept within 3..12000. For example, 100 loops at 30 fps
@@ -1738,9 +1738,9 @@ internal partial class CGameTe : CGame {
                 // When the mode differs from bdo and no blocking menu is open, a positive
                 // CooldownTimer lets one call run loopsPerFrame ticks, which fast-forwards the
                 // match. Otherwise one tick runs.
-                if (euc != ReplayKind.bdo && (CGameSys.m_Menu <= hb.hha || MenuSystem.hhy == null || ((int)MenuSystem.hhy.gep & 512) != 0)) {
+                if (euc != ReplayKind.bdo && (CGameSys.m_Menu <= hb.hha || MenuSystem.CurrentMenu == null || ((int)MenuSystem.CurrentMenu.gep & 512) != 0)) {
                     loopCount = MainGame.CooldownTimer > 0 ? (int)loopsPerFrame : 1;
-                } else if (IsDemoSkipping && !ReplayController.IsReplaying && (((int)MainGame.kq >= 7 && (MainGame.Ball.BounceState >= (MainGame.Ball.HitSide != 0 ? 2 : 3) || MainGame.Ball.m_Hidden)) || MainGame.no < bp.wz)) {
+                } else if (IsDemoSkipping && !ReplayController.IsReplaying && (((int)MainGame.kq >= 7 && (MainGame.Ball.BounceState >= (MainGame.Ball.HitSide != 0 ? 2 : 3) || MainGame.Ball.m_Hidden)) || MainGame.no < PlayState.wz)) {
                     loopCount = 1000;
                 } else {
                     loopCount = 1;
@@ -1765,10 +1765,10 @@ internal partial class CGameTe : CGame {
                         while (i < 4) {
                             AiController player = MainGame.Players[i];
                             if (player.Profile.Soul != 0) {
-                                player.Animator.el.Update(UnityEngine.Time.fixedDeltaTime);
+                                player.Animator.Animator.Update(UnityEngine.Time.fixedDeltaTime);
                                 if ((int)player.Audio.fdi != 0) {
-                                    player.Audio.Animator.el.Update(UnityEngine.Time.fixedDeltaTime);
-                                    player.Audio.boy(false);
+                                    player.Audio.Animator.Animator.Update(UnityEngine.Time.fixedDeltaTime);
+                                    player.Audio.Update(false);
                                 }
                             }
                             i++;
@@ -1779,7 +1779,7 @@ internal partial class CGameTe : CGame {
                 i = 0;
                 while (i < 4) {
                     AiController player = MainGame.Players[i];
-                    if (player.Profile.Soul != ek.djv) {
+                    if (player.Profile.Soul != PlayerRole.djv) {
                         i++;
                         continue;
                     }
@@ -1827,7 +1827,7 @@ internal partial class CGameTe : CGame {
                         ReplayController.ApplySeek();
                     } else if (MainGame.UpdateFrame()) {
                         GameClock += SecondsPerTick;
-                        if (MainGame.kq == MatchPhase.wa || MainGame.kq == MatchPhase.wf || MainGame.kq == MatchPhase.wd || ((int)MainGame.kq == 0 && MainGame.no >= bp.wz)) {
+                        if (MainGame.kq == MatchPhase.wa || MainGame.kq == MatchPhase.wf || MainGame.kq == MatchPhase.wd || ((int)MainGame.kq == 0 && MainGame.no >= PlayState.wz)) {
                             HasPendingCameraReset = true;
                         } else {
                             ReplayController.PendingInputCount = 0;
@@ -1998,36 +1998,36 @@ internal partial class CGameTe : CGame {
                 background = IntroImage;
             }
             UnityEngine.Vector2 textSize = default(UnityEngine.Vector2);
-            CustomGui.cfc(hz.hhv);
-            CustomGui.cee(false, 1f);
+            CustomGui.BeginScreen(MenuLayer.hlf);
+            CustomGui.ClearScreen(false, 1f);
             // Loading screens are laid out on a 1280×720 virtual canvas, and the text margins are
             // 20 px.
             background.Draw(new UnityEngine.Rect(0f, 0f, 1280f, 720f), false);
-            CGameSys.m_DefaultFont.dkz(CGameSys.m_DefaultFontParam);
-            CGameSys.m_DefaultFont.ict.a = 0f;
+            CGameSys.m_DefaultFont.CopyFrom(CGameSys.m_DefaultFontParam);
+            CGameSys.m_DefaultFont.ShadowColor.a = 0f;
             CGameSys.m_DefaultFont.ico = 18f;
-            CGameSys.m_DefaultFont.exx = 24f;
+            CGameSys.m_DefaultFont.BaseSize = 24f;
             if (eur == TeamKind.eqs) {
-                CGameSys.m_DefaultFont.icv = CGameSys.m_DefaultFont.icw = CustomGui.e.hwl;
+                CGameSys.m_DefaultFont.icv = CGameSys.m_DefaultFont.icw = CustomGui.TextAlign.Center;
                 UnityEngine.GUI.color = new UnityEngine.Color(0, 0, 0, 0.8f);
-                CustomGui.cet(new UnityEngine.Rect(0, 335, 1280, 50), UnityEngine.Texture2D.whiteTexture);
+                CustomGui.DrawTexture(new UnityEngine.Rect(0, 335, 1280, 50), UnityEngine.Texture2D.whiteTexture);
                 UnityEngine.GUI.color = UnityEngine.Color.white;
-                CGameSys.m_DefaultFont.hxb = UnityEngine.Color.white;
+                CGameSys.m_DefaultFont.TextColor = UnityEngine.Color.white;
             } else {
-                CGameSys.m_DefaultFont.hxb = Menu.diz(Helpers.feb.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
-                CGameSys.m_DefaultFont.icv = (CustomGui.e)Helpers.feb.dgi("Menu", "LoadJustH", 0, true);
-                CGameSys.m_DefaultFont.icw = (CustomGui.e)Helpers.feb.dgi("Menu", "LoadJustV", 2, true);
+                CGameSys.m_DefaultFont.TextColor = Menu.ParseHexColor(Helpers.feb.dgg("Menu", "LoadColor", "0xFFFFFFFF"));
+                CGameSys.m_DefaultFont.icv = (CustomGui.TextAlign)Helpers.feb.dgi("Menu", "LoadJustH", 0, true);
+                CGameSys.m_DefaultFont.icw = (CustomGui.TextAlign)Helpers.feb.dgi("Menu", "LoadJustV", 2, true);
             }
-            CustomGui.ced(CGameSys.m_DefaultFont);
-            string text = MenuSystem.cqy(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
-            CustomGui.cgy(ref textSize, text);
+            CustomGui.SetFont(CGameSys.m_DefaultFont);
+            string text = MenuSystem.GetLocalized(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
+            CustomGui.LayoutText(out textSize, text);
             UnityEngine.Vector2 textPos = new UnityEngine.Vector2();
             switch (CGameSys.m_DefaultFont.icv) {
-                case CustomGui.e.hwk: {
+                case CustomGui.TextAlign.End: {
                         textPos.x = 1280f - 20f - textSize.x;
                         break;
                     }
-                case CustomGui.e.hwl: {
+                case CustomGui.TextAlign.Center: {
                         textPos.x = (1280f - textSize.x) * 0.5f;
                         break;
                     }
@@ -2037,11 +2037,11 @@ internal partial class CGameTe : CGame {
                     }
             }
             switch (CGameSys.m_DefaultFont.icw) {
-                case CustomGui.e.hwk: {
+                case CustomGui.TextAlign.End: {
                         textPos.y = 720f - 20f - textSize.y;
                         break;
                     }
-                case CustomGui.e.hwl: {
+                case CustomGui.TextAlign.Center: {
                         textPos.y = (720f - textSize.y) * 0.5f;
                         break;
                     }
@@ -2050,8 +2050,8 @@ internal partial class CGameTe : CGame {
                         break;
                     }
             }
-            CustomGui.cha(textPos);
-            CustomGui.chb(text, new object[0]);
+            CustomGui.SetTextPos(textPos);
+            CustomGui.PrintFormat(text, new object[0]);
             // The state advances one step per repaint, so the loading image is on screen before
             // the heavy init runs inside a later repaint.
             if (eur >= TeamKind.eqr) {
@@ -2066,7 +2066,7 @@ internal partial class CGameTe : CGame {
                 InitializeGame("Tennis Elbow Manager 2");
                 LoopTracker.Exit(@in.hqk);
             } catch (System.Exception ex) {
-                LoopTracker.LogException("Crashed in Init", ex, MenuItem.cnb() + CGame.WorldTour.DescribeState());
+                LoopTracker.LogException("Crashed in Init", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
                 LoopTracker.TryEnter(@in.hqk);
             }
             // InitializeGame may leave the state at eqr for a deferred start in Update. Otherwise
@@ -2076,7 +2076,7 @@ internal partial class CGameTe : CGame {
                 eur = TeamKind.eqn;
             }
             if (IntroImage != null) {
-                IntroImage.cia();
+                IntroImage.Release();
                 IntroImage = null;
             }
         }
@@ -2091,15 +2091,15 @@ internal partial class CGameTe : CGame {
             AiController player2 = MainGame.Players[1];
             float speed1 = player1.Velocity2.Length().ToFloat() * 3.6f;
             float speed2 = player2.Velocity2.Length().ToFloat() * 3.6f;
-            CGameSys.m_DefaultFont.dkz(CGameSys.m_DefaultFontParam);
-            CustomGui.ced(CGameSys.m_DefaultFont);
-            CustomGui.cha(CustomGui.cfx(UnityEngine.Vector2.zero));
-            if (CGameSys.m_Fps.byw()) {
+            CGameSys.m_DefaultFont.CopyFrom(CGameSys.m_DefaultFontParam);
+            CustomGui.SetFont(CGameSys.m_DefaultFont);
+            CustomGui.SetTextPos(CustomGui.FromScreenPoint(UnityEngine.Vector2.zero));
+            if (CGameSys.m_Fps.HasNewSample()) {
                 DebugText = string.Format("Fps: {0,2:f1}; TimeS: {1,2:f2}\nSpin: {2:f}; Preci: {3:f2}; BallDif: {4:f2}; Sweet: {5:f2}\nSpeedIn: {6:f}; OoC: {7:f1}; Serve: {8:g}\nSsId: {9:g}-{10} ; Speed: {11,2:f0} / {12,2:f0} ; Wz: {13:f}\nWanted: {14:f}; Got: {15:f}; Extra: {16:f1} / {17:f1} ; B{18:D}{19} / B{20:D}{21}",
-                                            CGameSys.m_Fps.byv(), UnityEngine.Time.timeScale,
+                                            CGameSys.m_Fps.GetFrequency(), UnityEngine.Time.timeScale,
                                             AiController.fgg, AiController.LastPrecision, AiController.LastDiff, AiController.LastSpot, AiController.LastSpin, AiController.LastLift, AiController.AnimState, AiController.SavedCounter, AiController.ShotTypeNames[(int)AiController.fgr], speed1, speed2, player1.BaseFrontCode.ToFloat(), AiController.LastSpeed, MainGame.AimDistance.ToFloat(), AiController.LastLongitudinalForce, AiController.LastLateralForce, player1.Phase, (player1.Heading2 > 0 ? 'u' : player1.Heading2 < 0 ? 'd' : 'c'), player2.Phase, (player2.Heading2 > 0 ? 'u' : player2.Heading2 < 0 ? 'd' : 'c'));
             }
-            CustomGui.chb(DebugText, new object[0]);
+            CustomGui.PrintFormat(DebugText, new object[0]);
         }
     }
 
@@ -2174,7 +2174,7 @@ internal partial class CGameTe : CGame {
             if (MainGame.HudAboveScreen != null) {
                 if (MenuSystem.hir) {
                     if (CGameSys.m_pDevMode.bzc()) {
-                        LoadingScreen.UpdateMenuState(Menu.LoadFlags.hye);
+                        LoadingScreen.RefreshCurrentMenu(Menu.LoadFlags.git);
                     }
                     MenuSystem.hir = false;
                 }
@@ -2182,23 +2182,23 @@ internal partial class CGameTe : CGame {
                 MenuSystem.cqv();
                 if (MainGame.CustomHudScreen != null) {
                     MenuSystem.cqi(MainGame.CustomHudScreen, false);
-                    MainGame.CustomHudScreen.djq(UnityEngine.Vector2.zero, false, true, true);
+                    MainGame.CustomHudScreen.Draw(UnityEngine.Vector2.zero, false, true, true);
                 }
                 MenuSystem.cqi(MainGame.HudAboveScreen, false);
-                MainGame.HudAboveScreen.djq(UnityEngine.Vector2.zero, false, true, inMenu);
+                MainGame.HudAboveScreen.Draw(UnityEngine.Vector2.zero, false, true, inMenu);
             }
         }
         if (CGameSys.m_Menu > hb.hha && GameMode.fyf == GameMode.MatchPhase.gd && MainGame.kq != MatchPhase.we && HudOverlay != null) {
             // The autoback countdown is shown in whole seconds, rounded: 2499 ms shows 2.
-            HudOverlay.hxa[0] = UnityEngine.Mathf.Floor((AutobackTimer / 1000f) + 0.5f);
-            HudOverlay.djq(UnityEngine.Vector2.zero, false, true, false);
+            HudOverlay.FallbackScales[0] = UnityEngine.Mathf.Floor((AutobackTimer / 1000f) + 0.5f);
+            HudOverlay.Draw(UnityEngine.Vector2.zero, false, true, false);
         }
     }
 
     internal static void UpdateCameras() {
         FadeAlpha = (CGameSys.m_Menu == hb.hhc &&
              ((MenuSystem.him || !MenuSystem.hiu) &&
-             (!ReplayController.IsReplaying && (CGameSys.m_DemoMode != DemoMode.bck || ReplayController.IsReplaying))) ||
+             (!ReplayController.IsReplaying && (CGameSys.m_DemoMode != DemoMode.Playback || ReplayController.IsReplaying))) ||
              (!IsMatchRunning || !DevModeToggle.bzc() || CGameSys.m_Pause)) ?
              1f :
              UnityEngine.Mathf.Clamp01((UnityEngine.Time.time - CGameSys.m_LastFixedTime) / UnityEngine.Time.fixedDeltaTime);
@@ -2259,7 +2259,7 @@ internal partial class CGameTe : CGame {
             Helpers.feb.dgp("OnlineRanking", "NbGiveUp", giveUpCount);
             Helpers.feb.dgp("OnlineRanking", "Mana", checksum);
             Helpers.feb.dgp("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
-            MenuSystem.cpr("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
+            MenuSystem.CopyIniSection("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
             RankingNeedsUpload = false;
         }
         if (!skipLevels) {
@@ -2522,13 +2522,13 @@ internal partial class CGameTe : CGame {
                 if (player.Profile.Soul != 0) {
                     if (visible) {
                         if (player.BoneRacket != null) {
-                            UnityEngine.Transform mirrorRacket = player.Audio.BoneRacket.Anchor;
+                            UnityEngine.Transform mirrorRacket = player.Audio.PivotBone.Bone;
                             UnityEngine.Vector3 racketPos = player.RacketLocalPos;
-                            player.BoneRacket.Anchor.localPosition = racketPos;
+                            player.BoneRacket.Bone.localPosition = racketPos;
                             mirrorRacket.localPosition = racketPos;
-                            UnityEngine.Transform mirrorRacketRot = player.Audio.BoneRacket.Anchor;
+                            UnityEngine.Transform mirrorRacketRot = player.Audio.PivotBone.Bone;
                             UnityEngine.Quaternion racketRot = player.RacketLocalRot;
-                            player.BoneRacket.Anchor.localRotation = racketRot;
+                            player.BoneRacket.Bone.localRotation = racketRot;
                             mirrorRacketRot.localRotation = racketRot;
                         }
                     }

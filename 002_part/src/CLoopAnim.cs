@@ -8,7 +8,7 @@ public class CLoopAnim : MonoBehaviour
 		// Restart just before the normalized state time reaches 1, so the clip never rests on its
 		// last frame.
 		if (Cycle.GetStateTime (true) > 0.999f) {
-			Cycle.PlayImmediate (Cycle.CurrentState, 0, 0);
+			Cycle.PlayImmediate (Cycle.ctp, 0, 0);
 		}
 	}
 }

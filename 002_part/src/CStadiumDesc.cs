@@ -94,7 +94,7 @@ public partial class CStadiumDesc : MonoBehaviour
 				name += v + "/";
 			}
 			name += m_Material.name;
-			m_Material.SetTexture (Drawable.MainTex, CustomGui.LoadTexture (name, true));
+			m_Material.SetTexture (Drawable.hyb[0], CustomGui.LoadTexture (name, true));
 		}
 		if (m_Sign != null) {
 			var cAd_column = Helpers.feb.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
@@ -279,7 +279,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			group.CacheRenderers ();
 		}
 
-		UnityEngine.Debug.LogFormat ("\tTotal Crowd Combine Time = {0}ms\n", ck.ElapsedMilliseconds ());
+		UnityEngine.Debug.LogFormat ("\tTotal Crowd Combine Time = {0}ms\n", ck.cyw ());
 
 		// Every seat must have consumed exactly one spectator slot.
 		Assert.IsTrue (nSeatZone == seatCount, string.Empty);
@@ -288,7 +288,7 @@ public partial class CStadiumDesc : MonoBehaviour
 	void OnDestroy ()
 	{
 		if (m_Material != null) {
-			m_Material.SetTexture (Drawable.MainTex, null);
+			m_Material.SetTexture (Drawable.hyb[0], null);
 		}
 	}
 
@@ -395,7 +395,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			return;
 		}
 		int childCount = m_SeatRoot.transform.childCount;
-		m_SeatZone = ArrayFactory.CreateArray<CSeatZone> (childCount);
+		m_SeatZone = ArrayFactory.bwx<CSeatZone> (childCount);
 		Debug.LogFormat ("Got {0} seat zones\n", childCount);
 		for (int z = 0; z < childCount; ++z) {
 			CSeatZone sZONE = m_SeatZone [z];
@@ -485,7 +485,7 @@ public partial class CStadiumDesc : MonoBehaviour
 					}
 				}
 				if (pass == 0) {
-					sZONE.m_Seat = ArrayFactory.CreateArray<CSeat> (nSeat);
+					sZONE.m_Seat = ArrayFactory.bwx<CSeat> (nSeat);
 					Debug.LogFormat ("Zone-{0}: {1} seats\n", z, nSeat);
 				} else {
 					Assert.IsTrue (nSeat == sZONE.m_Seat.Length, string.Empty);

@@ -42,6 +42,10 @@ internal partial class CameraController : TweenObject
 	internal float backupZoom;
 	internal float backupShiftX;
 	internal float backupShiftY;
+	/// <summary>Follow mode of the camera ("[Camera]FollowMode").</summary>
+	internal DefaultMode eyd;
+	/// <summary>Quarter turns of the view around the court: 2 when the camera looks from the far end.</summary>
+	internal int cti { get { return ViewOffset.z > 0f ? 2 : 0; } }
 	/// <summary>
 	/// historyA–D and the zoom range are set here so the controller works before any camera is
 	/// bound.

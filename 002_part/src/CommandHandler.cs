@@ -14,7 +14,7 @@ internal partial class CommandHandler : WorldTourHandler
 	{
 	}
 
-	public override bool HandleCommand(MenuItem context, MenuItem.ActionEntry entry, string command, string line, ref int position, Menu parser)
+	public override bool TryHandleEvent(MenuItem context, MenuItem.ActionEntry entry, string command, string line, ref int position, Menu parser)
 	{
 		int paramCount = 0;
 		int optionalCount = 0;
@@ -35,12 +35,12 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "updatecharsheet")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCharSheet;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "traincfg")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.TrainConfig;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.Config, 1, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.UpdateCfg, 1, 0);
 		}
 		else if (command == "autoretrain")
 		{
@@ -50,7 +50,7 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "resetstat")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.ResetStat;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deleteplayer")
 		{
@@ -68,7 +68,7 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "getnbgameelo")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetNbGameElo;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "updatehelper")
 		{
@@ -111,17 +111,17 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "getmatchlogname")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetMatchLogName;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "formatteamname")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.FormatTeamName;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "setintcmatch")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.SetInTcMatch;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deletetcmatch")
 		{
@@ -130,12 +130,12 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "loaddmoinfo")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.LoadDmoInfo;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "getdmoname")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetDmoName;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "demoskip")
 		{
@@ -146,7 +146,7 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "getcrashloguploadprogress")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetCrashLogUploadProgress;
-			position = context.cnq(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "sendcrashreport")
 		{
@@ -172,14 +172,14 @@ internal partial class CommandHandler : WorldTourHandler
 		// that set paramCount take this generic loop.
 		if (paramCount != 0)
 		{
-			entry.hdn = MenuItem.cnd(0);
+			entry.hdn = MenuItem.CreateActionChain(0);
 			int parsed = 0;
 			while (parsed < paramCount)
 			{
 				// Each parameter is parsed in turn, and parsing stops at the first one that clears
 				// EvalContext.ParseOk. The flag is set to true at entry so that a command with no
 				// parameters never warns.
-				position = entry.hdn.dky(line, position, context, parser, -2, false);
+				position = entry.hdn.ParseInto(line, position, context, parser, -2, false);
 				if (!EvalContext.ParseOk)
 				{
 					break;
@@ -199,9 +199,9 @@ internal partial class CommandHandler : WorldTourHandler
 			UnityEngine.Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", new object[]
 			{
 				command,
-				parser.fx,
-				parser.ial + 1,
-				context.hed.fx
+				parser.Name,
+				parser.ItemTotal + 1,
+				context.Display.Name
 			});
 		}
 		bool result;
@@ -209,7 +209,7 @@ internal partial class CommandHandler : WorldTourHandler
 		// success, even when the parameter warning above was logged.
 		if (!handled)
 		{
-			result = base.HandleCommand(context, entry, command, line, ref position, parser);
+			result = base.TryHandleEvent(context, entry, command, line, ref position, parser);
 		}
 		else
 		{
@@ -218,7 +218,7 @@ internal partial class CommandHandler : WorldTourHandler
 		return result;
 	}
 
-	public override bool RewriteCommand(MenuItem context, ref string keyword, string line, ref int position, Menu parser, ref int start, ref int end, ref bool modified)
+	public override bool TryHandleText(MenuItem context, ref string keyword, string line, ref int position, Menu parser, ref int start, ref int end, ref bool modified)
 	{
 		// imagecharsheet switches the item into CharSheet mode, which makes LayoutItemTexture draw
 		// the 3D character preview instead of the base texture.
@@ -226,27 +226,27 @@ internal partial class CommandHandler : WorldTourHandler
 		bool result;
 		if (handled)
 		{
-			context.hec = MenuItem.ConsoleMode.CharSheet;
-			context.hef.dkw(3);
+			context.Mode = MenuItem.ConsoleMode.CharSheet;
+			context.Params.EnsureNodes(2);
 			string text = Helpers.cxf(line, ref position, true, false);
 			// Width and height are read in order. A missing width skips the height as well, and
 			// either gap leaves the previous rect size in place.
 			if (text.Length > 0)
 			{
-				context.hed.cud.width = MenuSystem.hhx.dix(text);
+				context.Display.Bounds.width = MenuSystem.hhx.dix(text);
 				text = Helpers.cxf(line, ref position, true, false);
 				if (text.Length > 0)
 				{
-					context.hed.cud.height = MenuSystem.hhx.dix(text);
+					context.Display.Bounds.height = MenuSystem.hhx.dix(text);
 				}
 				else
 				{
 					UnityEngine.Debug.LogFormat("warning: not Height specified after '{0}' in Item '{1}/{2:D}/{3}'\n", new object[]
 					{
 						keyword,
-						parser.fx,
-						parser.ial + 1,
-						context.hed.fx
+						parser.Name,
+						parser.ItemTotal + 1,
+						context.Display.Name
 					});
 				}
 			}
@@ -255,16 +255,16 @@ internal partial class CommandHandler : WorldTourHandler
 				UnityEngine.Debug.LogFormat("warning: not Width specified after '{0}' in Item '{1}/{2:D}/{3}'\n", new object[]
 				{
 					keyword,
-					parser.fx,
-					parser.ial + 1,
-					context.hed.fx
+					parser.Name,
+					parser.ItemTotal + 1,
+					context.Display.Name
 				});
 			}
 			handled = true;
 		}
 		if (!handled)
 		{
-			result = base.RewriteCommand(context, ref keyword, line, ref position, parser, ref start, ref end, ref modified);
+			result = base.TryHandleText(context, ref keyword, line, ref position, parser, ref start, ref end, ref modified);
 		}
 		else
 		{
@@ -273,13 +273,13 @@ internal partial class CommandHandler : WorldTourHandler
 		return result;
 	}
 
-	public override bool LayoutItemTexture(MenuItem context, UnityEngine.Vector2 offset, ref MenuEntry.LayoutItemFlag flags, bool visible, Menu parser)
+	public override bool TryHandleDrag(MenuItem context, UnityEngine.Vector2 offset, ref MenuEntry.DisplayFlags flags, bool visible, Menu parser)
 	{
-		MenuItem.ConsoleMode mode = context.hec;
+		MenuItem.ConsoleMode mode = context.Mode;
 		bool result;
 		if (mode != MenuItem.ConsoleMode.CharSheet)
 		{
-			result = base.LayoutItemTexture(context, offset, ref flags, visible, parser);
+			result = base.TryHandleDrag(context, offset, ref flags, visible, parser);
 		}
 		else
 		{
@@ -287,8 +287,8 @@ internal partial class CommandHandler : WorldTourHandler
 			// player slot when the item is laid out.
 			AiController[] players = CGameTe.MainGame.Players;
 			AiController player = players[CommandHandler.SelectedCharIndex];
-			UnityEngine.Rect rect = context.hed.cud;
-			rect.position += offset + context.hed.exj;
+			UnityEngine.Rect rect = context.Display.Bounds;
+			rect.position += offset + context.Display.Offset;
 			UnityEngine.Camera camera = CGameSys.m_pCurrent.m_CameraMenu3D;
 			if (camera != null)
 			{
@@ -309,7 +309,7 @@ internal partial class CommandHandler : WorldTourHandler
 					// PrevHeight above 200, so a value of 250 adds 1.0 and only shifts the model
 					// down.
 					height += 2f * UnityEngine.Mathf.Max(0f, player.PrevHeight.ToFloat() - 200f) * 0.01f;
-					rect = CustomGui.cfs(rect);
+					rect = CustomGui.ToScreenRect(rect);
 					// Unity camera pixel rects count from the bottom of the screen, so the GUI
 					// rect's y is flipped against Screen.height.
 					rect.y = (float)UnityEngine.Screen.height - rect.yMax;
@@ -351,7 +351,7 @@ internal partial class CommandHandler : WorldTourHandler
 		return result;
 	}
 
-	internal void ResetAll()
+	public override void Unload()
 	{
 		this.ReleaseDmoData();
 		this.Shutdown();
@@ -360,10 +360,10 @@ internal partial class CommandHandler : WorldTourHandler
 	internal void ReleaseDmoData()
 	{
 		// The cached demo resource is released before the name table is cleared.
-		if (CommandHandler.LastPanel != null)
+		if (this.LastPanel != null)
 		{
-			((DmoResource)CommandHandler.LastPanel).cia();
-			CommandHandler.LastPanel = null;
+			this.LastPanel.Release();
+			this.LastPanel = null;
 		}
 		this.ReleaseResources();
 		// Every name is nulled so GetDmoName reports OutOfRange until loaddmoinfo runs again.
@@ -380,24 +380,24 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 	}
 
-	public override void UpdateMenuState(Menu.LoadFlags action)
+	public override void RefreshCurrentMenu(Menu.LoadFlags action)
 	{
-		base.UpdateMenuState(action);
+		base.RefreshCurrentMenu(action);
 		if (CGameTe.MainGame.HudAboveScreen != null)
 		{
 			// HUD screens are refreshed only outside menus, or while the loader flags show him
 			// unset and hiv set.
 			if ((int)CGameSys.m_Menu <= 0 || (!MenuSystem.him && MenuSystem.hiv))
 			{
-				MenuSystem.cqk(CGameTe.MainGame.HudAboveScreen, Menu.LoadFlags.Refresh);
-				MenuSystem.cqk(CGameTe.MainGame.CustomHudScreen, Menu.LoadFlags.Refresh);
+				MenuSystem.RefreshMenu(CGameTe.MainGame.HudAboveScreen, Menu.LoadFlags.git);
+				MenuSystem.RefreshMenu(CGameTe.MainGame.CustomHudScreen, Menu.LoadFlags.git);
 			}
 		}
 	}
 
-	public override bool ExecuteAction(MenuItem context, ref int index, int count, ref bool wait, ref int jump, MenuItem caller = null)
+	public override bool RunItemAction(MenuItem context, ref int index, int count, ref bool wait, ref int jump, MenuItem caller = null)
 	{
-		MenuItem.ActionEntry entry = context.hem[index];
+		MenuItem.ActionEntry entry = context.Actions[index];
 		GameCommandId command = (GameCommandId)entry.hdm;
 		switch (command)
 		{
@@ -436,11 +436,11 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.UpdateCharSheet:
 		{
-			string text = entry.hdn.dkr(-1);
+			string text = entry.hdn.GetString(-1);
 			// Taken modulo 4 to stay within the four player slots. A negative value survives %,
 			// hence the Max(0, …) on the next line. The stored index can still be negative,
 			// though.
-			CommandHandler.SelectedCharIndex = entry.hdn.dkm(0) % 4;
+			CommandHandler.SelectedCharIndex = entry.hdn.GetInt(0) % 4;
 			AiController player = CGameTe.MainGame.Players[UnityEngine.Mathf.Max(0, CommandHandler.SelectedCharIndex)];
 			player.AnimationState = text;
 			player.Style.bgk(player.AnimationState);
@@ -455,13 +455,13 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.ResetStat:
 		{
-			string name = entry.hdn.fvq.AsString(string.Empty, false);
+			string name = entry.hdn.Current.AsString(string.Empty, false);
 			CGameTe.MainGame.Players[0].SaveBasicStats(name);
 			return false;
 		}
 		case GameCommandId.DeletePlayer:
 		{
-			string fileName = entry.hdn.dkr(0);
+			string fileName = entry.hdn.GetString(0);
 			fileName = DataFile.dcg(fileName, ".Ini");
 			string path = CGameSys.BuildProfilePath(fileName, null);
 			DataFile.dca(path);
@@ -493,12 +493,12 @@ internal partial class CommandHandler : WorldTourHandler
 			// Example: 3 give-ups in 8 games gives (300 + 4) / 8 = 38. Zero games shows 0%, which
 			// avoids dividing by zero.
 			OnlineState.RankingText = string.Format("{0:D} -{1:D}%", nbGame, (nbGame != 0) ? ((nbGiveUp * 100 + (nbGame >> 1)) / nbGame) : 0);
-			entry.hdn.dks(OnlineState.RankingText, -1, false);
+			entry.hdn.SetString(OnlineState.RankingText, -1, false);
 			return false;
 		}
 		case GameCommandId.UpdateHelper:
 			// Computer profiles are only re-read from preferences offline and outside demo mode.
-			if ((int)GameMode.fyf <= 0 && CGameSys.m_DemoMode == DemoMode.None)
+			if ((int)GameMode.fyf <= 0 && CGameSys.m_DemoMode == DemoMode.bci)
 			{
 				for (int i = 0; i < 4; i++)
 				{
@@ -525,8 +525,8 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.UpdateSimpleSkill:
 		{
-			string name = entry.hdn.dkr(0);
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.dkm(1), 0, 3);
+			string name = entry.hdn.GetString(0);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(1), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
 			player.Load(name);
 			player.RefreshLevelPhase();
@@ -535,15 +535,15 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 		case GameCommandId.SetOutfitConfig:
 		{
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.dkm(0), 0, 3);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
-			CGame.WorldTour.um(player.Style, entry.hdn.dkr(1), Helpers.feb.dfy("Outfit_Shortcut", false, false), true);
+			CGame.WorldTour.um(player.Style, entry.hdn.GetString(1), Helpers.feb.dfy("Outfit_Shortcut", false, false), true);
 			player.Style.bhc(player.AnimationState, false);
 			return false;
 		}
 		case GameCommandId.GetOutfitConfig:
 		{
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.dkm(0), 0, 3);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
 			CGame.WorldTour.un(player.Style);
 			return false;
@@ -555,9 +555,9 @@ internal partial class CommandHandler : WorldTourHandler
 			player.RebuildAnimations(false);
 			// The action is clamped to -1..41. Any negative value plays Idle and turns off the
 			// looping component, so the animation is shown once.
-			ActionId action = (ActionId)UnityEngine.Mathf.Clamp(entry.hdn.dkm(0), -1, 41);
+			ActionId action = (ActionId)UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), -1, 41);
 			CGameTe.ero = (((int)action < 0) ? ActionId.Idle : action);
-			player.Animator.bcn(CGameTe.ero, 0f, 0);
+			player.Animator.PlayInFixedTime(CGameTe.ero, 0f, 0);
 			CLoopAnim component = ((UnityEngine.Component)CGameSys.m_pCurrent).GetComponent<CLoopAnim>();
 			if ((int)action >= 0)
 			{
@@ -581,8 +581,8 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 		case GameCommandId.UpdateCamera3D:
 		{
-			float height = entry.hdn.dkn(0);
-			float distance = entry.hdn.dkn(1);
+			float height = entry.hdn.GetFloat(0);
+			float distance = entry.hdn.GetFloat(1);
 			// Changing height, distance or camera mode away from the stored view drops the custom
 			// camera, unless AutoClearCustom is off.
 			if (CGameTe.ActiveCamera.exw != distance || CGameTe.ActiveCamera.exx != height || (int)CGameTe.erz != CGameTe.CameraController.bzb())
@@ -601,15 +601,15 @@ internal partial class CommandHandler : WorldTourHandler
 		case GameCommandId.GetMatchLogName:
 		{
 			int logIndex;
-			string path = CGameTe.GetMatchLogPath(entry.hdn.dko(0), out logIndex, true);
+			string path = CGameTe.GetMatchLogPath(entry.hdn.GetBool(0), out logIndex, true);
 			if (path != null)
 			{
-				entry.hdn.dks(path, -1, false);
+				entry.hdn.SetString(path, -1, false);
 			}
 			else
 			{
 				// -1 is returned to the script when no match log path exists.
-				entry.hdn.dkp(-1.0, -1);
+				entry.hdn.SetDouble(-1.0, -1);
 			}
 			return false;
 		}
@@ -632,14 +632,14 @@ internal partial class CommandHandler : WorldTourHandler
 				{
 					CommandHandler.ScoreKeys[k] = string.Format("Score0{0:D}", scene.GameScores2[k] + 1);
 				}
-				text += string.Format(" - {0}:{1}", MenuSystem.cqy(CommandHandler.ScoreKeys[0], true, false), MenuSystem.cqy(CommandHandler.ScoreKeys[1], true, false));
+				text += string.Format(" - {0}:{1}", MenuSystem.GetLocalized(CommandHandler.ScoreKeys[0], true, false), MenuSystem.GetLocalized(CommandHandler.ScoreKeys[1], true, false));
 				log.SetValue(text);
-				entry.hdn.dks(text, -1, false);
+				entry.hdn.SetString(text, -1, false);
 			}
 			else
 			{
 				// -1 is returned when no TrainingClub match exists.
-				entry.hdn.dkp(-1.0, -1);
+				entry.hdn.SetDouble(-1.0, -1);
 			}
 			return false;
 		case GameCommandId.DeleteTcMatch:
@@ -658,7 +658,7 @@ internal partial class CommandHandler : WorldTourHandler
 			int dmoCount = 0;
 			// Unless parameter 1 is nonzero, each file is test-started as a demo and unplayable
 			// ones are skipped. That check leaves m_DemoName set to the last file tried.
-			bool skipCheck = entry.hdn.dkl(1) != 0.0;
+			bool skipCheck = entry.hdn.GetDouble(1) != 0.0;
 			string folder = CGameSys.m_DataFolder + "Profiles/Demos/";
 			string[] files = DataFile.GetFilesInFolder(folder, "*.dmo", true, false, false);
 			foreach (string file in files)
@@ -690,12 +690,12 @@ internal partial class CommandHandler : WorldTourHandler
 				CommandHandler.DmoNames[row][column] = DataFile.dcg(DataFile.dci(file), string.Empty);
 				dmoCount++;
 			}
-			entry.hdn.dkp((double)dmoCount, -1);
+			entry.hdn.SetDouble((double)dmoCount, -1);
 			return false;
 		}
 		case GameCommandId.GetDmoName:
 		{
-			int dmoIndex = (int)entry.hdn.dkl(0);
+			int dmoIndex = (int)entry.hdn.GetDouble(0);
 			// The uint cast makes a negative index land beyond row 100 and report OutOfRange
 			// instead of throwing.
 			uint row = (uint)(dmoIndex / 1000);
@@ -706,7 +706,7 @@ internal partial class CommandHandler : WorldTourHandler
 					dmoIndex,
 					100000
 				});
-				entry.hdn.dks("OutOfRange", -1, false);
+				entry.hdn.SetString("OutOfRange", -1, false);
 			}
 			else
 			{
@@ -719,11 +719,11 @@ internal partial class CommandHandler : WorldTourHandler
 						dmoIndex,
 						100000
 					});
-					entry.hdn.dks("OutOfRange", -1, false);
+					entry.hdn.SetString("OutOfRange", -1, false);
 				}
 				else
 				{
-					entry.hdn.dks(CommandHandler.DmoNames[(int)row][dmoIndex], -1, false);
+					entry.hdn.SetString(CommandHandler.DmoNames[(int)row][dmoIndex], -1, false);
 				}
 			}
 			return false;
@@ -734,12 +734,12 @@ internal partial class CommandHandler : WorldTourHandler
 			// Boolean parameters 4 to 8 become skill bits 0 to 4 in order.
 			for (int m = 0; m < 5; m++)
 			{
-				if (entry.hdn.dko(4 + m))
+				if (entry.hdn.GetBool(4 + m))
 				{
 					skills = (skills | (SkillFlags)(1 << m));
 				}
 			}
-			CGameTe.StartDemoMode((ReplayKind)entry.hdn.dkm(0), entry.hdn.dko(1), entry.hdn.dko(2), entry.hdn.dko(3), skills);
+			CGameTe.StartDemoMode((ReplayKind)entry.hdn.GetInt(0), entry.hdn.GetBool(1), entry.hdn.GetBool(2), entry.hdn.GetBool(3), skills);
 			return false;
 		}
 		case GameCommandId.GetCrashLogUploadProgress:
@@ -751,15 +751,15 @@ internal partial class CommandHandler : WorldTourHandler
 			{
 				progress = 0f;
 			}
-			entry.hdn.dkp((double)progress, -1);
+			entry.hdn.SetDouble((double)progress, -1);
 			return false;
 		}
 		case GameCommandId.SendCrashReport:
 			// The report is sent only when both strings were given. Otherwise the pending crash is
 			// dismissed.
-			if (entry.hdn.icc == 2)
+			if (entry.hdn.NodeCount == 2)
 			{
-				CGameTe.StartCrashReport(entry.hdn.dkr(0), entry.hdn.dkr(1));
+				CGameTe.StartCrashReport(entry.hdn.GetString(0), entry.hdn.GetString(1));
 			}
 			else
 			{
@@ -767,12 +767,12 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			return false;
 		case GameCommandId.UpdateCourtLod:
-			CGameTe.MainGame.jf(entry.hdn.dkm(0), false);
+			CGameTe.MainGame.jf(entry.hdn.GetInt(0), false);
 			return false;
 		case GameCommandId.UpdateShadowCasting:
-			CGameTe.MainGame.jh(entry.hdn.dkm(0));
+			CGameTe.MainGame.jh(entry.hdn.GetInt(0));
 			return false;
 		}
-		return base.ExecuteAction(context, ref index, count, ref wait, ref jump, caller);
+		return base.RunItemAction(context, ref index, count, ref wait, ref jump, caller);
 	}
 }

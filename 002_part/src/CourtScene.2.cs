@@ -310,7 +310,7 @@ internal partial class CourtScene
 
         // The colour is applied on every call, including cached reuse, so a changed config setting
         // takes effect without a rebuild.
-        UnityEngine.Color lineColor = Menu.diz(Config.dgg("Data", "LinesColor", "0xF0F0F0F0"));
+        UnityEngine.Color lineColor = Menu.ParseHexColor(Config.dgg("Data", "LinesColor", "0xF0F0F0F0"));
 
         renderer.sharedMaterial.color = lineColor;
     }
@@ -494,7 +494,7 @@ internal partial class CourtScene
         // only stays a digit for indices 0 through 8.
         player.AnimationState += (char)(fileIndex + 49);
 
-        if (CGameSys.m_DemoMode == DemoMode.c)
+        if (CGameSys.m_DemoMode == DemoMode.Playback)
         {
             player.SetGruntIndex();
             return;
@@ -559,7 +559,7 @@ internal partial class CourtScene
         // keeps the current CourtIndex.
         if (GameMode.fyf != GameMode.MatchPhase.akm || GameMode.fyh)
         {
-            if (CGameSys.m_DemoMode != DemoMode.c)
+            if (CGameSys.m_DemoMode != DemoMode.bci)
                 CourtIndex = Helpers.feb.dgi(section, "Court", 7, true);
         }
     }

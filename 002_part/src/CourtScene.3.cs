@@ -149,7 +149,7 @@ internal partial class CourtScene
 					HideOppHelperMode = (GameMode.IsHost ? 0 : 1);
 				}
 			}
-			ArrayFactory.Clear<int>(ScoreCounts);
+			ArrayFactory.bxh<int>(ScoreCounts);
 			if (OnlineState.IsReady && CGameSys.m_Trial)
 			{
 				CourtIndex = 7;
@@ -418,11 +418,11 @@ internal partial class CourtScene
 		{
 			Animators[a1].Reset();
 		}
-		CGameTe.ActiveCamera.Zoom = (CGameTe.CourtCameras[0].Zoom = (CGameTe.CourtCameras[1].Zoom = 1f));
-		CGameTe.ActiveCamera.Roll = (CGameTe.CourtCameras[0].Roll = (CGameTe.CourtCameras[1].Roll = 0f));
-		CGameTe.ActiveCamera.Yaw = (CGameTe.CourtCameras[0].Yaw = (CGameTe.CourtCameras[1].Yaw = 0f));
-		CGameTe.ActiveCamera.Position.z = 0f - Mathf.Abs(CGameTe.ActiveCamera.Position.z);
-		CGameTe.ActiveCamera.Rotation.y = 0f;
+		CGameTe.ActiveCamera.zoomScale = (CGameTe.CourtCameras[0].zoomScale = (CGameTe.CourtCameras[1].zoomScale = 1f));
+		CGameTe.ActiveCamera.shiftY = (CGameTe.CourtCameras[0].shiftY = (CGameTe.CourtCameras[1].shiftY = 0f));
+		CGameTe.ActiveCamera.shiftX = (CGameTe.CourtCameras[0].shiftX = (CGameTe.CourtCameras[1].shiftX = 0f));
+		CGameTe.ActiveCamera.ViewOffset.z = 0f - Mathf.Abs(CGameTe.ActiveCamera.ViewOffset.z);
+		CGameTe.ActiveCamera.ViewRotation.y = 0f;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			Ball.LoadPhysicsSettings(Config, false);
@@ -529,10 +529,10 @@ internal partial class CourtScene
 				stats.ClearAll();
 			}
 		}
-		ArrayFactory.ClearAll<int>(GameScores);
-		ArrayFactory.Fill<int>(PointScores, -1);
-		ArrayFactory.Clear<int>(RallyLog);
-		ArrayFactory.Clear<int>(ErrorCounts);
+		ArrayFactory.ClearJagged<int>(GameScores);
+		ArrayFactory.FillJagged<int>(PointScores, -1);
+		ArrayFactory.bxh<int>(RallyLog);
+		ArrayFactory.bxh<int>(ErrorCounts);
 		GiveUpTeam = -1;
 		LastActionIndex = 0;
 		LastGameIndex = 0;
@@ -581,7 +581,7 @@ internal partial class CourtScene
 		UpdateSpeedDisplay();
 		kt = SoundEffect.bas;
 		CrowdCount = 1;
-		px = BallState.Idle;
+		px = BallState.bbo;
 		BaseSoundIndex = 0;
 		ElapsedTime = (BonusScore = 0);
 		MatchPhase phase = MatchPhase.Starting;
@@ -645,7 +645,7 @@ internal partial class CourtScene
 		}
 		else
 		{
-			px = BallState.Idle;
+			px = BallState.bbo;
 			IsLineVisible = false;
 		}
 		int humanSlot = -1;
@@ -787,7 +787,7 @@ internal partial class CourtScene
 			{
 				player6.Drag = MaterialsA[(int)Arcade];
 				player6.Mass = MaterialsB[(int)Arcade];
-				player6.Profile.Tiredness = IsDoubles;
+				player6.Profile.Tiredness = (byte)Helpers.cwi(IsDoubles);
 				if (player6.Profile.Soul == PlayerRole.Human)
 				{
 					if (CGameSys.m_DemoMode != DemoMode.Playback)
@@ -915,7 +915,7 @@ internal partial class CourtScene
 			if (player10.Profile.Soul != PlayerRole.None)
 			{
 				player10.PlayAnimation(-1, false);
-				player10.Animator.Controller.Update(0f);
+				player10.Animator.Animator.Update(0f);
 				player10.SnapshotTargets();
 				player10.CommitStarts();
 			}
@@ -942,8 +942,8 @@ internal partial class CourtScene
 			AnnounceScreen = MenuSystem.FindMenu("InGameAnnounce");
 			if (FxNumHandle == null)
 			{
-				FxNumHandle = CGameSys.LoadFx("Intern", "FxNum", -2f);
-				EndTimer = CGameSys.LoadFx("Intern", "FxSubNum", -2f);
+				FxNumHandle = CGameSys.CreateTrackEntry("Intern", "FxNum", -2f);
+				EndTimer = CGameSys.CreateTrackEntry("Intern", "FxSubNum", -2f);
 			}
 			MenuSystem.CurrentMenu = previous;
 			if (CGame.Current.TourScreen != Draw2.ScreenState.None)

@@ -101,9 +101,9 @@ internal partial class CourtScene {
                 Ball.PlaceBall(server.PosX + server.GetHandOffset(ActionId.ServeToss).x * server.Direction, (Scalar)(1250 * server.Direction), (Scalar)(120), false);
                 kq = MatchPhase.Rally;
                 server.Activity = PhaseKind.Feeding;
-                server.Timeline.BeginTransition(ActionId.ServeToss, false, -server.Actions[0].Offsets[0]);
+                server.Timeline.BeginTransition(ActionId.ServeToss, false, -server.Actions[0].InfoValues[0]);
                 server.PlayAnimation(false);
-                server.Animator.Controller.Update(0f);
+                server.Animator.Animator.Update(0f);
                 Ball.Side.Set(-server.Direction);
                 RecordAction(server, 0, ActionKind.Serve, -1, 1, 0, 0, false);
                 server.SlowTimer = server.SlowFactor = 0f;
@@ -409,7 +409,7 @@ internal partial class CourtScene {
         server.Activity = PhaseKind.Serving;
         receiver.Timeline.BeginTransition(ActionId.ReceiveReady, false, (Scalar)(0));
         if (HasBackhandOverride) {
-            server.Timeline.BeginTransition(ActionId.ServeAlternate, false, -server.Actions[23].Offsets[1]);
+            server.Timeline.BeginTransition(ActionId.ServeAlternate, false, -server.Actions[23].InfoValues[1]);
         } else {
             server.Timeline.BeginTransition(ActionId.ServeReady, false, (Scalar)(0));
         }
@@ -579,7 +579,7 @@ internal partial class CourtScene {
                     Helpers.feb.SetNumber("NW_Intern", "OtherQuit", 0f);
                 }
                 if (CGameTe.OpenMenu("MatchEnd")) {
-                    Helpers.feb.SetNumber("Intern", "Replay", CGameTe.ReplayController.RecordedFrames != 0 ? 1 : 0);
+                    Helpers.feb.SetNumber("Intern", "Replay", CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0);
                 }
                 CGameSys.m_pCurrent.Stop(null);
                 kq = MatchPhase.we;
@@ -603,7 +603,7 @@ internal partial class CourtScene {
                     if (player.Profile.Soul != PlayerRole.Human || (player.Activity != 0 && player.Activity != PhaseKind.Feeding)) {
                         continue;
                     }
-                    if ((int)player.Timeline.Current < CrowdSlots && player.Phase == 3) {
+                    if ((int)player.Timeline.Action < CrowdSlots && player.Phase == 3) {
                         CameraSettings.Set(-player.Direction);
                         // AnimationIndex holds the winning team; the stick direction relative to
                         // facing picks forward, back, left or right.
@@ -647,7 +647,7 @@ internal partial class CourtScene {
                 ApplyDemoFrame();
             } else {
                 HandleCheats(false);
-                if (CGameSys.m_DemoMode == DemoMode.Record) {
+                if (CGameSys.m_DemoMode == DemoMode.bcj) {
                     this.RecordFrame(false);
                 }
             }
@@ -693,7 +693,7 @@ internal partial class CourtScene {
                 Debug.LogFormat("HiDecel: {0:g}; CounterBalance: {1:g}\n", BottomFrame.ToFloat(), CounterBalance.ToFloat());
             }
             Debug.LogFormat("\n====== Frame {0:D} =====\n", CooldownTimer);
-            Debug.LogFormat("Ball : {0:f1} {1:f1} {2:f1} ; {3:f1} {4:f1} {5:f1}\n", Ball.X.ToFloat(), Ball.Y.ToFloat(), Ball.Z.ToFloat(), Ball.PreviousVelocity.x.ToFloat(), Ball.PreviousVelocity.y.ToFloat(), Ball.PreviousVelocity.z.ToFloat());
+            Debug.LogFormat("Ball : {0:f1} {1:f1} {2:f1} ; {3:f1} {4:f1} {5:f1}\n", Ball.X.ToFloat(), Ball.Y.ToFloat(), Ball.z.ToFloat(), Ball.PreviousVelocity.x.ToFloat(), Ball.PreviousVelocity.y.ToFloat(), Ball.PreviousVelocity.z.ToFloat());
             for (int i = 0; i < 4; i++) {
                 AiController player = Players[i];
                 if (player.Profile.Soul == 0) {

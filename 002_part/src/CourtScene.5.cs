@@ -489,7 +489,7 @@ internal partial class CourtScene
 			for (int animIndex = 0; animIndex < 5; animIndex++)
 			{
 				AnimationKey key = (AnimationKey)animIndex;
-				if (Animators[(int)key].ctu != ActionId.za)
+				if (Animators[(int)key].Action != ActionId.za)
 				{
 					this.iv(key, ActionId.za, true);
 				}
@@ -695,7 +695,7 @@ internal partial class CourtScene
 					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.feb.dgh("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
 					{
 						IniFile preferences = global::Helpers.feb;
-						preferences.dgp("Intern", "Replay", (double)(CGameTe.ReplayController.bgc != 0 ? 1 : 0));
+						preferences.dgp("Intern", "Replay", (double)(CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0));
 						global::Helpers.feb.dgp("Intern", "MatchBoardSet", (double)BallBoyCount);
 					}
 				}
@@ -844,7 +844,7 @@ internal partial class CourtScene
 				{
 					global::Helpers.feb.dgp("Intern", "Retired", 1.0);
 					Ladder[0] = NbSet;
-					this.ho(0, false);
+					this.EndMatch(0, false);
 					PendingCheat = ButtonMask.bax;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'r' && CheatBuffer[3] == 'u' && CheatBuffer[4] == 'n')
@@ -991,7 +991,7 @@ internal partial class CourtScene
 				return true;
 			}
 		}
-		if (this.ge() && this.gd(SkillFlags.bdy))
+		if (this.IsFirstGame() && this.gd(SkillFlags.bdy))
 		{
 			return true;
 		}

@@ -80,20 +80,20 @@ internal partial class CourtScene
       // another byte.
       if (((int)flags & 0xFF00) != 0)
         flags |= FrameFlag.HighByte;
-      stream.WriteByte((sbyte)flags);
+      stream.WriteSByte((sbyte)flags);
       if ((flags & FrameFlag.HighByte) != 0)
-        stream.WriteByte((sbyte)((int)flags >> 8));
+        stream.WriteSByte((sbyte)((int)flags >> 8));
     }
 
     if ((flags & FrameFlag.Injury) != 0)
     {
-      stream.WriteByte((sbyte)InjuredPlayer);
+      stream.WriteSByte((sbyte)InjuredPlayer);
       stream.WriteLong((long)Players[InjuredPlayer].Injury);
     }
 
     if ((flags & FrameFlag.Boost) != 0)
     {
-      stream.WriteByte((sbyte)BoostMask);
+      stream.WriteSByte((sbyte)BoostMask);
       for (int i = 0; i < 4; i++)
       {
         if ((BoostMask & 1 << i) != 0)
@@ -106,11 +106,11 @@ internal partial class CourtScene
           {
             if ((player.BoostMask & 1 << slot) != 0)
             {
-              stream.WriteByte((sbyte)player.Limits[slot]);
+              stream.WriteSByte((sbyte)player.Limits[slot]);
               if (slot == 9)
               {
-                stream.WriteByte((sbyte)player.Config.GetInt("XpBoostCost", 0, true));
-                stream.WriteByte((sbyte)player.Config.GetInt("XpBoostNbPoint", 0, true));
+                stream.WriteSByte((sbyte)player.Config.GetInt("XpBoostCost", 0, true));
+                stream.WriteSByte((sbyte)player.Config.GetInt("XpBoostNbPoint", 0, true));
               }
             }
           }
@@ -125,7 +125,7 @@ internal partial class CourtScene
     {
       stream.WriteLong((long)Ball.X);
       stream.WriteLong((long)Ball.Y);
-      stream.WriteLong((long)Ball.Z);
+      stream.WriteLong((long)Ball.z);
       for (int i = 0; i < 4; i++)
       {
         AiController player = Players[i];
@@ -169,7 +169,7 @@ internal partial class CourtScene
           stream.WriteInt(player.Accelerations[s]);
         }
         if ((flags & FrameFlag.Level) != 0)
-          stream.WriteByte(player.Profile.Level);
+          stream.WriteSByte(player.Profile.Level);
       }
     }
 
@@ -179,7 +179,7 @@ internal partial class CourtScene
     // This byte is written only in network play, yet the reader consumes it whenever IsFollowing
     // is set. Both conditions have to agree for the stream to stay aligned.
     if (GameMode.CurrentPhase == GameMode.MatchPhase.Network && (flags & FrameFlag.Level) != 0)
-      stream.WriteByte((sbyte)(OnlineState.ComputeSpeedRatio() * 255.99f));
+      stream.WriteSByte((sbyte)(OnlineState.ComputeSpeedRatio() * 255.99f));
 
     // This checks the stored FrameFlags, not the local flags built above. The point-start payload
     // is read back by ApplyDemoFrame whenever ExpectedServer is non-zero.
@@ -191,7 +191,7 @@ internal partial class CourtScene
       {
         AiController player = Players[i];
         if (player.Profile.Soul != PlayerRole.None)
-          stream.WriteByte((sbyte)player.LastAction);
+          stream.WriteSByte((sbyte)player.LastAction);
       }
       stream.WriteLong((long)CGameTe.GameClock);
       stream.WriteInt(LastActionIndex);
@@ -670,7 +670,7 @@ internal partial class CourtScene
         if (candidate.Cue == cue)
         {
           if (!ShowBallBoys)
-            CGameTe.ReplayController.UpdateSound(candidate.PlayedCue, delay, candidate.Index, volume);
+            CGameTe.ReplayController.QueueInput(candidate.PlayedCue, delay, candidate.Index, volume);
           return SoundEffect.bas;
         }
       }
@@ -963,9 +963,9 @@ internal partial class CourtScene
           continue;
         TournamentEntry entry = CGame.Coaching.GetEntry(player.Style.TourNum);
         CoachRoster.CoachTournament tournament = CGame.Coaching.GetTournament(entry);
-        ArrayFactory.Copy<int>(tournament.Stats.StatTable, stats.StatTable, 0);
-        ArrayFactory.Copy<int>(tournament.Stats.Dist, stats.Dist, 0);
-        ArrayFactory.Copy<int>(tournament.Stats.Ace, stats.Ace, 0);
+        ArrayFactory.bxm<int>(tournament.Stats.StatTable, stats.StatTable, 0);
+        ArrayFactory.bxm<int>(tournament.Stats.Dist, stats.Dist, 0);
+        ArrayFactory.bxm<int>(tournament.Stats.Ace, stats.Ace, 0);
         section += (char)('1' + entry.Mode);
         tournament.Stats.SaveStats(MenuSystem.ResolveSection(section), SaveScope.Total, true);
       }

@@ -1,5 +1,4 @@
 using System;
-using Bro;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -179,7 +178,7 @@ partial class CourtScene
 			AiController follow = this.Players[slot];
 			// The eye is taken from the head bone, offset by BaseStep scaled by the player's Unit.
 			follow.bps(follow.BoneHead, new FixedVector(Tuning.Zero, CourtScene.BaseStep * follow.Unit, Tuning.Zero), out eye);
-			if (follow.Timeline.ctu == ActionId.yc)
+			if (follow.Timeline.Action == ActionId.yc)
 			{
 				eye.x = follow.PosX.ToFloat();
 			}
@@ -258,7 +257,7 @@ partial class CourtScene
 				// Pitch eases faster (0.15) once it has risen more than a quarter of historyA[1]
 				// above the stored value. Otherwise it uses 0.05, and 0.01 during dead ball or
 				// replay.
-				blend = (((int)this.Ball.BounceState < 2 && !this.Ball.m_Hidden && !CGameTe.ReplayController.bgk) ? ((angle - follow.fjt < camera.historyA[1] * 0.25f) ? 0.05f : 0.15f) : 0.01f);
+				blend = (((int)this.Ball.BounceState < 2 && !this.Ball.m_Hidden && !CGameTe.ReplayController.IsReplaying) ? ((angle - follow.fjt < camera.historyA[1] * 0.25f) ? 0.05f : 0.15f) : 0.01f);
 			}
 			camera.ViewRotation.x = (follow.fjt = Mathf.Lerp(follow.fjt, angle, blend));
 			float step = (mode == CameraMode.beu) ? (camera.historyA[0] * 0.6f) : 0.5235988f;
@@ -277,7 +276,7 @@ partial class CourtScene
 				{
 					step -= Mathf.Max(pitchLimit, camera.ViewRotation.x);
 				}
-				blend = (((int)this.Ball.BounceState < 2 && !this.Ball.m_Hidden && !CGameTe.ReplayController.bgk) ? 0.1f : CourtScene.AttritionStep);
+				blend = (((int)this.Ball.BounceState < 2 && !this.Ball.m_Hidden && !CGameTe.ReplayController.IsReplaying) ? 0.1f : CourtScene.AttritionStep);
 				for (int l = 0; l < 3; l++)
 				{
 					camera.ViewOffset[l] = Mathf.Lerp(camera.ViewOffset[l], eyeTarget[l], (l == 0) ? 0.1f : blend);
@@ -305,7 +304,7 @@ partial class CourtScene
 		}
 		// A wide shot frames everyone: during replay, or outside phase wk when the phase is before
 		// we or MatchMode is 0.
-		bool wideShot = CGameTe.ReplayController.bgk || (this.kq != MatchPhase.wk && (this.kq < MatchPhase.we || this.MatchMode == 0));
+		bool wideShot = CGameTe.ReplayController.IsReplaying || (this.kq != MatchPhase.wk && (this.kq < MatchPhase.we || this.MatchMode == 0));
 		if ((int)mode >= 2)
 		{
 			ViewerKind viewer = (ViewerKind)CGameTe.ButtonBinding14.byz();
@@ -430,7 +429,7 @@ partial class CourtScene
 				AiController player = this.Players[n];
 				if (player.Profile.Soul != default(PlayerRole))
 				{
-					if (CGameTe.ReplayController.bgk)
+					if (CGameTe.ReplayController.IsReplaying)
 					{
 						world = Tuning.cmw(ref player.Anchor5);
 					}
@@ -496,7 +495,7 @@ partial class CourtScene
 				for (int pass = 0; pass < 2; pass++)
 				{
 					int sample;
-					if ((int)this.Ball.BounceState >= 2 || CGameTe.ReplayController.bgk || pass != 0)
+					if ((int)this.Ball.BounceState >= 2 || CGameTe.ReplayController.IsReplaying || pass != 0)
 					{
 						sample = 2;
 						world = Tuning.cmw(ref this.Ball.Position);
@@ -744,7 +743,7 @@ partial class CourtScene
 						{
 							height = player.Toggles[33].ToFloat();
 						}
-						if (CGameTe.ReplayController.bgk)
+						if (CGameTe.ReplayController.IsReplaying)
 						{
 							spot = player.Anchor5;
 						}
@@ -781,7 +780,7 @@ partial class CourtScene
 					for (int pass = 0; pass < 2; pass++)
 					{
 						int sample;
-						if ((int)this.Ball.BounceState >= 2 || CGameTe.ReplayController.bgk || pass != 0)
+						if ((int)this.Ball.BounceState >= 2 || CGameTe.ReplayController.IsReplaying || pass != 0)
 						{
 							sample = 2;
 							ballSpot = Tuning.cmw(ref this.Ball.Position);

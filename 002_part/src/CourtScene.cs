@@ -244,9 +244,9 @@ internal partial class CourtScene
 
     internal int[] ActionArgs = new int[7];
 
-    internal int[][] GameScores = ArrayFactory.Create2<int>(5, 2);
+    internal int[][] GameScores = ArrayFactory.bwy<int>(5, 2);
 
-    internal int[][] PointScores = ArrayFactory.Create2<int>(5, 2);
+    internal int[][] PointScores = ArrayFactory.bwy<int>(5, 2);
 
     internal int[] GameScores2 = new int[2];
 
@@ -278,13 +278,13 @@ internal partial class CourtScene
 
     internal int IsFault;
 
-    internal PlayerStats[][] CourtSlotGrid = ArrayFactory.CreateStats(6, 2);
+    internal PlayerStats[][] CourtSlotGrid = ArrayFactory.bwy<PlayerStats>(6, 2);
 
-    internal PlayerStats[][] CourtSlotTable = ArrayFactory.CreateStats(8, 2);
+    internal PlayerStats[][] CourtSlotTable = ArrayFactory.bwy<PlayerStats>(8, 2);
 
-    internal PlayerStats[] AverageStats = ArrayFactory.Create<PlayerStats>(2);
+    internal PlayerStats[] AverageStats = ArrayFactory.bwx<PlayerStats>(2);
 
-    internal PlayerStats[] BaselineStats = ArrayFactory.Create<PlayerStats>(2);
+    internal PlayerStats[] BaselineStats = ArrayFactory.bwx<PlayerStats>(2);
 
     internal float CameraAngle;
 
@@ -374,11 +374,11 @@ internal partial class CourtScene
 
     internal BallController Ball = new BallController();
 
-    internal AiController[] Players = ArrayFactory.Create<AiController>(4);
+    internal AiController[] Players = ArrayFactory.bwx<AiController>(4);
 
     internal FloatRect TextureSettings = new FloatRect();
 
-    internal MotionState[] Animators = ArrayFactory.Create<MotionState>(18);
+    internal MotionState[] Animators = ArrayFactory.bwx<MotionState>(18);
 
     internal Polarity Camera = new Polarity();
 
@@ -392,7 +392,7 @@ internal partial class CourtScene
 
     internal float ViewBorder;
 
-    internal Matrix4x4[] ViewMatrices = ArrayFactory.Create<Matrix4x4>(2);
+    internal Matrix4x4[] ViewMatrices = ArrayFactory.bwx<Matrix4x4>(2);
 
     internal GameObject CourtObject;
 
@@ -426,17 +426,17 @@ internal partial class CourtScene
 
     internal ArmAnimator[] CrowdAnimatorRigs = new ArmAnimator[8];
 
-    internal SceneObject[][][] CrowdMeshes = ArrayFactory.Create3<SceneObject>(2, 2, 8);
+    internal SceneObject[][][] CrowdMeshes = ArrayFactory.CreateJagged3D<SceneObject>(2, 2, 8);
 
     internal Placement[] Placements;
 
-    internal AnimationInfo[] CrowdPlacements = ArrayFactory.Create<AnimationInfo>(13);
+    internal AnimationInfo[] CrowdPlacements = ArrayFactory.bwx<AnimationInfo>(13);
 
     internal Stadium BallController = new Stadium();
 
     internal ScoreBoard Aim = new ScoreBoard();
 
-    internal ActionState[][] ButtonSlots = ArrayFactory.CreateStates(32, 2);
+    internal ActionState[][] ButtonSlots = ArrayFactory.bwy<ActionState>(32, 2);
 
     internal const int TotalLayers = 2;
 
@@ -503,6 +503,7 @@ internal partial class CourtScene
         NormalCamera.Focal = 1.4356f;
         NormalCamera.Lens.Set(1);
         kq = MatchPhase.we;
+        Ball.Court = this;
         for (int i = 0; i < 4; i++)
         {
             Players[i].Index = i;
@@ -610,8 +611,8 @@ internal partial class CourtScene
                     PlayerStands[m].Release();
                     LineJudgeChairs[m].Release();
                 }
-                ArrayFactory.ReleaseAll(LineJudgeAnimators);
-                ArrayFactory.ReleaseAll(CrowdAnimatorRigs);
+                ArrayFactory.bxh(LineJudgeAnimators);
+                ArrayFactory.bxh(CrowdAnimatorRigs);
             }
         }
         // Players are cleared on both partial and full clears, and always after the scene objects
@@ -652,7 +653,7 @@ internal partial class CourtScene
         int splitSetting = CGameTe.ButtonBinding06.GetInt();
         // A demo playing back never splits automatically. A forced split (setting 2) still
         // applies.
-        if (CGameSys.m_DemoMode == DemoMode.Playing && splitSetting == 1)
+        if (CGameSys.m_DemoMode == DemoMode.Playback && splitSetting == 1)
         {
             splitSetting = 0;
         }
@@ -749,7 +750,7 @@ internal partial class CourtScene
             CameraController mainCam = CGameTe.ActiveCamera;
             // Single view starts from NormalCamera and then reads back the main camera's real
             // values below, so HudLayer matches what is on screen.
-            HudLayer.CopyFrom(NormalCamera);
+            HudLayer.gc(NormalCamera);
             CGameTe.CourtCameras[1].SetVisible(false);
             if (!keepView)
             {

@@ -218,7 +218,7 @@ internal partial class Draw2
 				return this.ONGbtBnkAcceList(j - 1, Mode, Qual, Round, TrnNum, true);
 			}
 			Tournament bnkid = this.SelectEvent(j);
-			if (this.Categories[bnkid.Category].Type == CategoryKind.Winner2)
+			if (this.Categories[bnkid.Category].Kind == CategoryKind.Winner2)
 			{
 				int num3;
 				if (bnkid.DavisRound == 0 || bnkid.DavisRound > this.Stages[1].NbRound)
@@ -266,19 +266,19 @@ internal partial class Draw2
 	/// point and per-round field the draw page binds to. For Winner2 sub-draw steps it may move the
 	/// slider and call itself again, then return.
 	/// </summary>
-	internal void LoadView(CommandContext.CommandEntry ThisLink)
+	internal void LoadView(MenuItem.ActionEntry ThisLink)
 	{
-		bool flag = ThisLink.Data.GetBool(7);
-		this.State.TrnNum = ThisLink.Data.GetInt(0);
-		this.State.Sex = Mathf.Clamp(ThisLink.Data.GetInt(1), 0, 1);
-		this.State.Tour = (TourType)Mathf.Clamp(ThisLink.Data.GetInt(2), -1, 1);
-		this.State.NbScrollRound = ThisLink.Data.GetInt(3);
-		this.State.NbRound = ThisLink.Data.GetInt(4);
-		this.State.Qualif = ThisLink.Data.GetBool(5);
-		this.State.BPP = ThisLink.Data.GetInt(8);
-		this.State.Scroll = ThisLink.Data.GetInt(9);
-		int odds = ThisLink.Data.GetInt(10);
-		string label = ThisLink.Data.GetString(6);
+		bool flag = ThisLink.Parameters.GetBool(7);
+		this.State.TrnNum = ThisLink.Parameters.GetInt(0);
+		this.State.Sex = Mathf.Clamp(ThisLink.Parameters.GetInt(1), 0, 1);
+		this.State.Tour = (TourType)Mathf.Clamp(ThisLink.Parameters.GetInt(2), -1, 1);
+		this.State.NbScrollRound = ThisLink.Parameters.GetInt(3);
+		this.State.NbRound = ThisLink.Parameters.GetInt(4);
+		this.State.Qualif = ThisLink.Parameters.GetBool(5);
+		this.State.BPP = ThisLink.Parameters.GetInt(8);
+		this.State.Scroll = ThisLink.Parameters.GetInt(9);
+		int odds = ThisLink.Parameters.GetInt(10);
+		string label = ThisLink.Parameters.GetString(6);
 		this.State.Data = Helpers.feb.GetSection(label, true, false);
 		int pri;
 		int num4;
@@ -300,7 +300,7 @@ internal partial class Draw2
 		// Finals read the stage from the requested qualifying flag; other modes use the flag of
 		// the chosen bracket.
 		Stage bnkPattern = this.Stages[((this.State.Mode == DrawMode.Finals) ? this.State.Qualif : this.State.BnkAcce.Qualif) ? 1 : 0];
-		if (category.Type == CategoryKind.Runner)
+		if (category.Kind == CategoryKind.Runner)
 		{
 			if (this.State.Mode == DrawMode.YearEnd)
 			{
@@ -416,7 +416,7 @@ internal partial class Draw2
 						// otherwise, and the view is reloaded.
 						if (bnkid.DavisRound == 0 && this.State.SubDraw != 0)
 						{
-							UiWidgets.SliderBinding numberInput = ThisLink.Data.Child(0).ThisGui as UiWidgets.SliderBinding;
+							UiWidgets.SliderBinding numberInput = ThisLink.Parameters.Child(0).ThisGui as UiWidgets.SliderBinding;
 							if (numberInput != null)
 							{
 								if (!this.LastQualif || this.State.TrnNum < this.LastTrnNum)
@@ -456,7 +456,7 @@ internal partial class Draw2
 						// block, so the slider is pushed there the same way before reloading.
 						if (this.State.SubDraw >= num16)
 						{
-							UiWidgets.SliderBinding numberInput2 = ThisLink.Data.Child(0).ThisGui as UiWidgets.SliderBinding;
+							UiWidgets.SliderBinding numberInput2 = ThisLink.Parameters.Child(0).ThisGui as UiWidgets.SliderBinding;
 							if (numberInput2 != null)
 							{
 								if (this.LastQualif || this.State.TrnNum < this.LastTrnNum)
@@ -575,7 +575,7 @@ internal partial class Draw2
 						num14--;
 					}
 					this.State.Data.SetDouble("TrnYear", (double)num14, Helpers.feb);
-					if (category.Type == CategoryKind.Runner)
+					if (category.Kind == CategoryKind.Runner)
 					{
 						// Runner events have Draw / 2 - 1 group pages added in front of the
 						// knockout pages.
@@ -622,7 +622,7 @@ internal partial class Draw2
 		}
 		if (flag)
 		{
-			UiWidgets.SliderBinding numberInput3 = ThisLink.Data.Child(3).ThisGui as UiWidgets.SliderBinding;
+			UiWidgets.SliderBinding numberInput3 = ThisLink.Parameters.Child(3).ThisGui as UiWidgets.SliderBinding;
 			if (numberInput3 != null)
 			{
 				if (num17 != -1)
@@ -652,7 +652,7 @@ internal partial class Draw2
 		this.State.Data.SetDouble("NbRound", (double)(num7 - this.State.NbScrollRound), Helpers.feb);
 		this.State.Data.SetDouble("Loss", -1.0, Helpers.feb);
 		this.State.Data.SetDouble("PartnerNum", -1.0, Helpers.feb);
-		ThisLink.Data.Child(5).AddLink(qualif);
+		ThisLink.Parameters.Child(5).AddLink(qualif);
 		bool flag2 = false;
 		num = this.State.NbScrollRound;
 		if (this.State.CatType == CategoryKind.Winner2)
@@ -827,11 +827,11 @@ internal partial class Draw2
 			if (ba.Wo)
 			{
 				// A walkover replaces the whole score text, while retirement is added after it.
-				text = CGameSys.GetText("DB_WO", true, 0);
+				text = Localization.GetText("DB_WO", true, 0);
 			}
 			else if (ba.Retired)
 			{
-				text += CGameSys.GetText("DB_Retired", true, 0);
+				text += Localization.GetText("DB_Retired", true, 0);
 			}
 		}
 		return text;
@@ -969,7 +969,7 @@ internal partial class Draw2
 			}
 			return num6;
 		}
-		if (category.Type == CategoryKind.Runner && scroll < this.State.YeGrPartNum)
+		if (category.Kind == CategoryKind.Runner && scroll < this.State.YeGrPartNum)
 		{
 			if (rd + scroll * 2 >= this.State.YeGrPartNum * 2)
 			{

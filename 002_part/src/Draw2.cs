@@ -315,7 +315,7 @@ internal partial class Draw2
     internal int MenuFilter;
     internal int MenuSort;
     internal ScheduleState ScheduleInfo = new ScheduleState();
-    internal ScheduleEntry[] ScheduleEntries = ArrayFactory.bwx<ScheduleEntry>(4);
+    internal TrainingSchedule.ScheduleEntry[] ScheduleEntries = ArrayFactory.bwx<TrainingSchedule.ScheduleEntry>(4);
     internal Match2 PendingMatch;
     internal int[] PendingSlots;
     internal int HumanSide;
@@ -620,7 +620,7 @@ internal partial class Draw2
             file.WriteLong((long)player.Momentum);
             file.WriteLong((long)player.Focus);
             file.WriteSByte((sbyte)(int)player.Mood);
-            file.WriteBool(player.Ready);
+            file.WriteSByte(player.Ready.Sign);
             file.WriteLong((long)player.SecondLearnScale);
         }
         file.WriteInt(court.NbSet);
@@ -791,7 +791,7 @@ internal partial class Draw2
                 player.Momentum = (Scalar)file.ReadLong();
                 player.Focus = (Scalar)file.ReadLong();
                 player.Mood = (PlayerMood)file.ReadSByte();
-                player.Ready = file.ReadBool();
+                player.Ready.Set(file.ReadSByte());
                 // SecondLearnScale exists only from version 1. Version 0 files leave the current
                 // value in place.
                 if (version >= 1)
@@ -848,11 +848,11 @@ internal partial class Draw2
         if (CurrentPhase != MatchPhase.Practice && Helpers.feb.GetInt("Game", "Autosave", 3, true) >= 2)
         {
             DataFile.DeleteFile(CGameSys.BuildProfilePath("WT_Current.Sav", (string)null));
-            SaveGame("WT_Current.Sav", SaveSlot.Current);
+            Save("WT_Current.Sav", SaveSlot.Current);
         }
         // The stored set choice is clamped to 1..3. A missing key gives 1.
         int sets = Mathf.Clamp(Helpers.feb.GetInt("WT_Sav", setKey, 1, true), 1, 3);
-        Helpers.feb.SetValue("WT_Intern", "SetEntry", AssetLoader.GetKeyId(setKey));
+        Helpers.feb.SetValue("WT_Intern", "SetEntry", MenuSystem.GetKeyId(setKey));
         // For doubles the choice is capped by the category's set limit: NbDoubleSet before the
         // last round (Round above 1) and NbDoubleSetFinal in it. SetEntry is set to -1 when the
         // cap applies.

@@ -190,6 +190,8 @@ internal partial class OnlineState : GameMode
 
 	internal static string ServerNote;
 
+	internal static TrainingStage[] bjs;
+
 	private static readonly string[] LevelKeys;
 
 	private static readonly int[] LevelThresholds;
@@ -290,8 +292,8 @@ internal partial class OnlineState : GameMode
 	static OnlineState()
 	{
 		OnlineState.DefaultProfile = new OnlineState.PlayerProfile();
-		OnlineState.TeamStates = ArrayFactory.ee(64);
-		OnlineState.SavedTeamStates = ArrayFactory.ee(64);
+		OnlineState.TeamStates = ArrayFactory.bwx<OnlineState.TeamState>(64);
+		OnlineState.SavedTeamStates = ArrayFactory.bwx<OnlineState.TeamState>(64);
 		OnlineState.ScoreA = 0;
 		OnlineState.ElapsedTicks = 0;
 		OnlineState.FrameCounter = 0;
@@ -313,7 +315,7 @@ internal partial class OnlineState : GameMode
 		OnlineState.TimeScaleB = 0.0;
 		OnlineState.TimeScaleC = 0.0;
 		OnlineState.TimeScaleD = 0.0;
-		OnlineState.RankingTables = ArrayFactory.ef(64);
+		OnlineState.RankingTables = ArrayFactory.bwx<OnlineState.RankingTable>(64);
 		OnlineState.Progress = 0f;
 		OnlineState.ServerNote = string.Empty;
 		OnlineState.bjs = new TrainingStage[]

@@ -16,7 +16,7 @@ internal partial class RacketRig : BoneChain
     internal BoneNode PivotBone;
     internal BoneNode TwistBone;
     internal float Progress;
-    internal RacketRig(string path, SceneObject.MaterialMode et = SceneObject.MaterialMode.def)
+    internal RacketRig(string path, SceneObject.MaterialMode et = SceneObject.MaterialMode.hs)
     {
         this.Build(path, et);
         this.resPath = path;

@@ -21,7 +21,7 @@ internal class Schedule
 		{
 			return Key;
 		}
-		return CGameSys.GetText(Key, true, 0);
+		return Localization.GetText(Key, true, 0);
 	}
 
 	public override string ToString()

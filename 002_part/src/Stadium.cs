@@ -10,6 +10,9 @@ internal partial class Stadium
 	internal string SceneName = string.Empty;
 	internal uint Seed;
 
+	// 2D court picture or 3D stadium; ChangeMode switches it.
+	internal ViewKind fw;
+
 	// Dimensions
 	internal const int SlotCount = 8;
 	internal const int MaxSlots = 40;
@@ -181,7 +184,7 @@ internal partial class Stadium
 				MeshRenderer mr = g.GetComponent<MeshRenderer>();
 				
 				if (mr != null)
-					mr.material.SetTexture(Drawable.hyd, Texture2D.whiteTexture);
+					mr.material.SetTexture(Drawable.hyb[0], Texture2D.whiteTexture);
 			}
 		}
 
@@ -190,7 +193,7 @@ internal partial class Stadium
 			for(int v=0 ; v<2 ; v++)
 			{
 				Material ms = Backgrounds[v].GetComponent<MeshRenderer>().sharedMaterial;
-				ms.SetTexture(Drawable.hyd, null);
+				ms.SetTexture(Drawable.hyb[0], null);
 			}
 		}
 
@@ -238,7 +241,7 @@ internal partial class Stadium
 
 			if (GroundRenderer != null)
 			{
-				GroundRenderer.material.SetTexture (Drawable.hyd, texture);
+				GroundRenderer.material.SetTexture (Drawable.hyb[0], texture);
 				GroundRenderer.material.color = new Color (0.95f, 0.95f, 0.95f);
 				GroundRenderer.material.SetFloat("_Glossiness", glossiness);
 			}
@@ -329,7 +332,7 @@ internal partial class Stadium
 
 			// Shadow
 			MeshRenderer mr = Ground2d.GetComponent<MeshRenderer>();
-			Color c = Menu.diz(Ame.Config.dgg("Data", "ShadowColor", "0x90000000"));
+			Color c = Menu.ParseHexColor(Ame.Config.dgg("Data", "ShadowColor", "0x90000000"));
 			mr.sharedMaterial.color = c;
 		}
 
@@ -367,15 +370,15 @@ internal partial class Stadium
 			Transform g = Backgrounds[y];
 			float p = cam.ActiveCamera.farClipPlane - 0.01f;
 			
-			Vector3 v = cam.ff.localPosition + cam.ff.forward * p;
+			Vector3 v = cam.ActiveCamera.transform.localPosition + cam.ActiveCamera.transform.forward * p;
 			v.z *= n;
 			g.localPosition = v;
 			
 			// Faudrait pivoter pour que l'image soit symétrique meme sur un terrain dos à la maisonette
 			if (n < 0f)
-				g.localRotation = Quaternion.Euler (0, 180f, 0) * cam.ff.localRotation;
+				g.localRotation = Quaternion.Euler (0, 180f, 0) * cam.ActiveCamera.transform.localRotation;
 			else
-				g.localRotation = cam.ff.localRotation;
+				g.localRotation = cam.ActiveCamera.transform.localRotation;
 							
 			float w = Mathf.Tan (cam.ActiveCamera.fieldOfView * 0.5f * Mathf.Deg2Rad) * 2f * p;
 			g.localScale = new Vector3 (w * AspectRatio, w, 1f);
@@ -489,7 +492,7 @@ internal partial class Stadium
 		}
 
 		if (LoadedIndex >= 0)
-			Am.gj ();
+			Am.LoadCourt ();
 
 		if (instant)
 			SunEuler.y = -1000f;
@@ -513,8 +516,8 @@ internal partial class Stadium
 			}
 		}
 
-		Am.gh (false);
-		Am.jf (-111, false);
+		Am.SetupCameras (false);
+		Am.SetFrame (-111, false);
 
 		if (t || instant)
 			yield break;

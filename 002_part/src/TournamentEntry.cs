@@ -282,6 +282,6 @@ internal partial class TournamentEntry
 	/// </summary>
 	internal int GetRank(int index, TourType type)
 	{
-		return Compet[index].Rank[(int)type][0].bsj;
+		return Compet[index].Rank[(int)type][0].Pos;
 	}
 }

@@ -8,11 +8,25 @@ internal partial class WorldTourHandler : MenuSystem {
     /// </summary>
     private static TextureCache flagCache;
 
+    /// <summary>
+    /// The flag drawn through an item's picture (Drawable.dij), or null when the picture shows its
+    /// own texture.
+    /// </summary>
+    private static readonly System.Collections.Generic.Dictionary<Drawable, Texture2D> flagTextures = new System.Collections.Generic.Dictionary<Drawable, Texture2D>();
+    private static Texture2D FlagTexture(Drawable image) {
+        Texture2D texture;
+        flagTextures.TryGetValue(image, out texture);
+        return texture;
+    }
+    private static void SetFlagTexture(Drawable image, Texture2D texture) {
+        flagTextures[image] = texture;
+        image.dij(texture);
+    }
     internal WorldTourHandler() {
         LastPanel = null;
         LastTextureOwner = null;
     }
-    public override bool HandleCommand(MenuItem context, MenuItem.ActionEntry entry, string keyword, string line, ref int pos, Menu parser) {
+    public override bool TryHandleEvent(MenuItem context, MenuItem.ActionEntry entry, string keyword, string line, ref int pos, Menu parser) {
         int paramCount = 0;    // Number of parameters to read from the script, to check that these are well present.
         int optionalCount = 0;    // Number of parameters to allow failure on.
         bool handled = true;
@@ -32,10 +46,10 @@ internal partial class WorldTourHandler : MenuSystem {
         }
         else if (keyword == "getnbplayerfromcountry") {
             entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbPlayerFromCountry;
-            entry.Args = MenuItem.CreateArgs(0);
-            pos = context.ParseFirst(entry.Args, line, pos, parser);
-            pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
-            pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
+            entry.Args = MenuItem.CreateActionChain(0);
+            pos = context.ParseCfgTarget(entry.Args, line, pos, parser);
+            pos = entry.Args.ParseInto(line, pos, context, parser, -2, false);
+            pos = entry.Args.ParseInto(line, pos, context, parser, -2, false);
         }
         else if (keyword == "exportworldtour" || keyword == "importworldtour") {
             if (keyword == "exportworldtour") {
@@ -67,7 +81,7 @@ internal partial class WorldTourHandler : MenuSystem {
         }
         else if (keyword == "sliderankedplayer") {
             entry.Id = (MenuItem.ActionKind)WorldTourAction.SlideRankedPlayer;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.Slider, 4, 0);
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.SlideCfg, 4, 0);
         }
         else if (keyword == "getnbteamracepage") {
             entry.Id = (MenuItem.ActionKind)WorldTourAction.GetNbTeamRacePage;
@@ -107,7 +121,7 @@ internal partial class WorldTourHandler : MenuSystem {
         }
         else if (keyword == "slidecountry") {
             entry.Id = (MenuItem.ActionKind)WorldTourAction.SlideCountry;
-            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.Slider, 0, 0);
+            pos = context.ParseArgs(entry, keyword, line, pos, parser, MenuItem.ActionKind.SlideCfg, 0, 0);
         }
         else if (keyword == "gettournamentforweek") {
             entry.Id = (MenuItem.ActionKind)WorldTourAction.GetTournamentForWeek;
@@ -454,10 +468,10 @@ internal partial class WorldTourHandler : MenuSystem {
         // Branches that call ParseArgs or ParseNext themselves leave paramCount at 0, so their
         // arguments are not parsed a second time here.
         if (paramCount != 0) {
-            entry.Args = MenuItem.CreateArgs(0);
+            entry.Args = MenuItem.CreateActionChain(0);
             int j;
             for (j = 0; j < paramCount; j++) {
-                pos = entry.Args.ParseNext(line, pos, context, parser, -2, false);
+                pos = entry.Args.ParseInto(line, pos, context, parser, -2, false);
                 if (!EvalContext.ParseOk) break;
             }
             // The loop stops at the first parameter that fails to parse, so j is how many were
@@ -468,12 +482,12 @@ internal partial class WorldTourHandler : MenuSystem {
         }
         // The warning is only a log line; the entry is still kept and true is still returned for
         // handled keywords.
-        if (!EvalContext.ParseOk) Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", keyword, parser.Name, parser.Line + 1, context.Item.Name);
+        if (!EvalContext.ParseOk) Debug.LogFormat("warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", keyword, parser.Name, parser.ItemTotal + 1, context.Display.Name);
         // Unknown keywords fall through to the base handler, which does its own parsing.
-        if (!handled) return base.HandleCommand(context, entry, keyword, line, ref pos, parser);
+        if (!handled) return base.TryHandleEvent(context, entry, keyword, line, ref pos, parser);
         return true;
     }
-    public override bool RewriteCommand(MenuItem context, ref string keyword, string line, ref int pos, Menu parser, ref int first, ref int second, ref bool flag) {
+    public override bool TryHandleText(MenuItem context, ref string keyword, string line, ref int pos, Menu parser, ref int first, ref int second, ref bool flag) {
         bool handled = true;
         // The command is rewritten to the base "image" command so the base class parses its
         // arguments. Mode records that the texture must be resolved as a flag later, in
@@ -486,24 +500,24 @@ internal partial class WorldTourHandler : MenuSystem {
         else if (keyword == "drawlines") {
             context.Mode = MenuItem.ConsoleMode.DrawLines;
             // drawlines always takes exactly three parameters, parsed into Params.
-            context.Params.Resize(3);
-            pos = context.Params.ParseNext(line, pos, context, parser, 3, false);
+            context.Params.EnsureNodes(2);
+            pos = context.Params.ParseInto(line, pos, context, parser, 3, false);
         }
         else {
             handled = false;
         }
-        if (!handled) return base.RewriteCommand(context, ref keyword, line, ref pos, parser, ref first, ref second, ref flag);
+        if (!handled) return base.TryHandleText(context, ref keyword, line, ref pos, parser, ref first, ref second, ref flag);
         return true;
     }
-    public override bool LayoutItemTexture(MenuItem context, Vector2 origin, ref MenuEntry.LayoutItemFlag flags, bool refresh, Menu parser) {
+    public override bool TryHandleDrag(MenuItem context, Vector2 origin, ref MenuEntry.DisplayFlags flags, bool refresh, Menu parser) {
         switch (context.Mode) {
         case MenuItem.ConsoleMode.ImageFlag:
-            context.Params.Evaluate();
+            context.Params.ResolveVariables();
             // The value is clamped to a valid country index. A result of 0 may also mean the
             // argument was a country code rather than a number, so the text is checked next.
-            int countryIndex = Mathf.Clamp(context.Params.Source.ToInt(false), 0, CGame.WorldTour.EntryCount - 1);
+            int countryIndex = Mathf.Clamp(context.Params.Current.AsInt(false), 0, CGame.WorldTour.EntryCount - 1);
             if (countryIndex == 0) {
-                string code = context.Params.Source.ToText(string.Empty, false);
+                string code = context.Params.Current.AsString(string.Empty, false);
                 // The text "0" is treated as index 0 and is not looked up as a code.
                 if (code != null && code != "0") {
                     countryIndex = CGame.WorldTour.FindCountry(code, Draw2.SortOrder.ByCode);
@@ -513,23 +527,23 @@ internal partial class WorldTourHandler : MenuSystem {
             CGame.CountryRef.SetCountry(country.Notes);
 
             // Display the flag if available.
-            if (context.Item.Shaders != null) {
+            if (context.Display.Image != null) {
                 float scale = 1f;
-                Drawable.Slot slot = context.Item.Shaders.Slots[0];
-                if (slot.Texture != null) {
+                Drawable slot = context.Display.Image;
+                if (FlagTexture(slot) != null) {
                     // Unload textures if we're switching to another flag so that the GC can collect them.
-                    if (!slot.Texture.name.EndsWith(country.Title, System.StringComparison.OrdinalIgnoreCase) || (LastTextureOwner != null && LastTextureOwner != context.Item))
+                    if (!FlagTexture(slot).name.EndsWith(country.Title, System.StringComparison.OrdinalIgnoreCase) || (LastTextureOwner != null && LastTextureOwner != context.Display))
                     {
                         // The old texture width is kept so the item's width can be turned back
                         // into a scale factor. Max keeps the divisor above zero.
-                        scale = Mathf.Max(slot.Texture.width, 0.001f);
-                        if (slot.Texture != null) {
-                            slot.Texture = null;
+                        scale = Mathf.Max(FlagTexture(slot).width, 0.001f);
+                        if (FlagTexture(slot) != null) {
+                            SetFlagTexture(slot, null);
                         }
                     }
                 }
-                if (context.Item.Bounds.width != 0f) {
-                    if (LastTextureOwner != context.Item) {
+                if (context.Display.Bounds.width != 0f) {
+                    if (LastTextureOwner != context.Display) {
                         if (LastTextureOwner != null) {
                             // Restore the size.
                             scale = LastTextureOwner.Bounds.width/scale;
@@ -539,56 +553,56 @@ internal partial class WorldTourHandler : MenuSystem {
                         // The new owner starts from a scale of 1, so its own bounds width becomes
                         // the scale base below.
                         scale = 1f;
-                        if (slot.Texture != null) {
-                            slot.Texture = null;
+                        if (FlagTexture(slot) != null) {
+                            SetFlagTexture(slot, null);
                         }
                     }
                     // Ownership is tracked only for items with a nonzero width; zero-width items
                     // never become LastTextureOwner.
-                    LastTextureOwner = context.Item;
+                    LastTextureOwner = context.Display;
                 }
-                if (slot.Texture == null) {
+                if (FlagTexture(slot) == null) {
                     if (flagCache == null) {
                         // One static cache of six flag textures is shared by every handler
                         // instance. ReleaseResources clears it and sets it to null.
                         flagCache = new TextureCache(6);
                     }
                     // Path example: folder "Flags/" and title "FRA" give "Menu/Art/Flags/FRA".
-                    slot.Texture = flagCache.Load("Menu/Art/" + slot.Folder + country.Title, true);
-                    if (slot.Texture == null) {
+                    SetFlagTexture(slot, flagCache.Load("Menu/Art/" + slot.Name + country.Title, true));
+                    if (FlagTexture(slot) == null) {
                         // If the load fails, a white texture is used so the size calculation below
                         // still has a width and height.
-                        slot.Texture = Texture2D.whiteTexture;
+                        SetFlagTexture(slot, Texture2D.whiteTexture);
                     }
                     // Zero-width items keep their layout as it is; only a texture is assigned.
-                    if (context.Item.Bounds.width == 0f) return true;
+                    if (context.Display.Bounds.width == 0f) return true;
                     // The offset is folded into the position so the resize below starts from a
                     // zeroed offset.
-                    context.Item.Position += context.Item.Offset;
-                    context.Item.Offset = Vector2.zero;
-                    context.Item.Bounds.size -= context.Item.Bounds.position;
+                    context.Display.Position += context.Display.Offset;
+                    context.Display.Offset = Vector2.zero;
+                    context.Display.Bounds.size -= context.Display.Bounds.position;
                     // The item width divided by the old texture width gives the scale. The new
                     // size is the texture size times that scale. Example: width 64 over an old
                     // texture width of 32 gives a scale of 2, and a 40x30 flag becomes 80x60.
-                    scale = context.Item.Bounds.width/scale;
-                    context.Item.Bounds.width = slot.Texture.width*scale;
-                    context.Item.Bounds.height = slot.Texture.height*scale;
+                    scale = context.Display.Bounds.width/scale;
+                    context.Display.Bounds.width = FlagTexture(slot).width*scale;
+                    context.Display.Bounds.height = FlagTexture(slot).height*scale;
                     // Tells the caller the item's size changed so layout can run again.
-                    flags |= MenuEntry.LayoutItemFlag.SizeChanged;
+                    flags |= MenuEntry.DisplayFlags.gck;
                 }
             }
             // Returning true for zero-width items and false otherwise is what the caller receives
             // for flag images.
-            if (context.Item.Bounds.width == 0f) return true;
+            if (context.Display.Bounds.width == 0f) return true;
             return false;
         case MenuItem.ConsoleMode.DrawLines:
             CGame.WorldTour.DrawLines(context, origin, parser);
             return true;
         default:
-            return base.LayoutItemTexture(context, origin, ref flags, refresh, parser);
+            return base.TryHandleDrag(context, origin, ref flags, refresh, parser);
         }
     }
-    internal MenuSystem.SyncResult SyncCurrentTour(bool skipSave = false) {
+    internal MenuSystem.b SyncCurrentTour(bool skipSave = false) {
         // The current tour is saved before syncing, and reloaded after a sync reports Reloaded, so
         // synced data replaces the in-memory state. In trial mode, neither step runs unless
         // AppConstants.IsEnabled is set.
@@ -597,8 +611,8 @@ internal partial class WorldTourHandler : MenuSystem {
                 CGame.WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }
         }
-        MenuSystem.SyncResult result = base.Sync(false);
-        if (result == MenuSystem.SyncResult.Reloaded) {
+        MenuSystem.b result = base.SwitchProfile(false);
+        if (result == MenuSystem.b.hfa) {
             if (AppConstants.IsEnabled || !CGameSys.m_Trial) {
                 CGame.WorldTour.Load("WT_Current.Sav", false);
             }
@@ -608,7 +622,7 @@ internal partial class WorldTourHandler : MenuSystem {
     internal void Shutdown() {
         // Resources are released before the base is closed.
         ReleaseResources();
-        base.Close();
+        base.Unload();
     }
     internal void ReleaseResources() {
         // Clears the shared flag cache as well, so the next flag display creates a new cache.
@@ -617,11 +631,11 @@ internal partial class WorldTourHandler : MenuSystem {
             flagCache.Clear();
             flagCache = null;
         }
-        base.Release();
+        base.ReleaseMenus();
     }
     // Executes a specific command defined in this scriptset.
-    public override bool ExecuteAction(MenuItem context, ref int index, int current, ref bool blocked, ref int wait, MenuItem caller = null) {
-        MenuItem.ActionEntry command = context.Entries[index];
+    public override bool RunItemAction(MenuItem context, ref int index, int current, ref bool blocked, ref int wait, MenuItem caller = null) {
+        MenuItem.ActionEntry command = context.Actions[index];
         int n;
         switch ((WorldTourAction)command.Id) {
         case WorldTourAction.StartNewWorldTour:
@@ -649,7 +663,7 @@ internal partial class WorldTourHandler : MenuSystem {
             if (CGame.WorldTour.GetPlayer(n).Country != countryId) {
                 playerCount++;
             }
-            command.Args.SetNumber((double)playerCount, -1);
+            command.Args.SetDouble((double)playerCount, -1);
             break;
         case WorldTourAction.ExportWorldTour:
             CGame.WorldTour.ExportTour(false, "WorldTour");
@@ -677,7 +691,7 @@ internal partial class WorldTourHandler : MenuSystem {
             CGame.WorldTour.SlideRankedPlayer(context, ref index, current, ref blocked, ref wait);
             break;
         case WorldTourAction.GetNbTeamRacePage:
-            bool displayedOnly = command.Args.GetNumber(1) != 0d;
+            bool displayedOnly = command.Args.GetDouble(1) != 0d;
             // Race type is clamped to 0 or 1 so it always indexes one of the two pairing arrays.
             TourType raceType = (TourType)Mathf.Clamp(command.Args.GetInt(2), 0, 1);
             int pageCount = 0;
@@ -694,7 +708,7 @@ internal partial class WorldTourHandler : MenuSystem {
                 }
                 pageCount++;
             }
-            command.Args.SetNumber((double)pageCount, -1);
+            command.Args.SetDouble((double)pageCount, -1);
             break;
         case WorldTourAction.GetNbTournament:
             CGame.WorldTour.GetTournamentCount(command);
@@ -703,7 +717,7 @@ internal partial class WorldTourHandler : MenuSystem {
             CGame.WorldTour.GetDrawIndex(command);
             break;
         case WorldTourAction.GetNbRetiredPlayer:
-            command.Args.SetNumber((double)CGame.WorldTour.GetRetiredPlayerCount(), -1);
+            command.Args.SetDouble((double)CGame.WorldTour.GetRetiredPlayerCount(), -1);
             break;
         case WorldTourAction.GetDrawInfo:
             CGame.WorldTour.LoadView(command);
@@ -741,15 +755,15 @@ internal partial class WorldTourHandler : MenuSystem {
             int weekEntrant = Mathf.Clamp(command.Args.GetInt(2), -1, CGame.WorldTour.EntrantCount - 1);
             int weekStart = command.Args.GetInt(4);
             // When the sixth argument is absent, the limit is -1.
-            int weekLimit = command.Args.Count > 5 ? command.Args.GetInt(5) : -1;
+            int weekLimit = command.Args.NodeCount > 5 ? command.Args.GetInt(5) : -1;
             int weekFilter = command.Args.GetInt(6);
             TourType weekType = (TourType)Mathf.Clamp(command.Args.GetInt(3), -1, 1);
             int qualifiedCount = CGame.WorldTour.BuildQualifiedList(week, qualifiedOnly, weekEntrant, weekType, weekStart, weekLimit, weekFilter);
-            command.Args.SetNumber((double)qualifiedCount, -1);
-            Binding weekBinding = command.Args.GetBinding(0);
+            command.Args.SetDouble((double)qualifiedCount, -1);
+            ExprNode weekBinding = command.Args.GetNode(0);
             // The week is written back into the binding of the first argument after the list is
             // built.
-            weekBinding.SetValue((float)week);
+            weekBinding.SetFloat((float)week);
             break;
         case WorldTourAction.GetWeekTournamentInfo:
             CGame.WorldTour.ApplyBankSlot(command);
@@ -759,10 +773,10 @@ internal partial class WorldTourHandler : MenuSystem {
             int slotWeek = command.Args.GetInt(1);
             int slotIndex = command.Args.GetInt(2);
             // When the seventh argument is absent, the limit is -1.
-            int slotLimit = command.Args.Count > 6 ? command.Args.GetInt(6) : -1;
+            int slotLimit = command.Args.NodeCount > 6 ? command.Args.GetInt(6) : -1;
             int slotFilter = command.Args.GetInt(7);
             string slotSection = command.Args.GetString(3);
-            bool byCountry = command.Args.GetNumber(4) != 0d;
+            bool byCountry = command.Args.GetDouble(4) != 0d;
             TourType slotType = (TourType)Mathf.Clamp(command.Args.GetInt(5), -1, 1);
             // slotWeek is passed by ref and may change; the value returned is the one stored as
             // CurrentWeek.
@@ -811,7 +825,7 @@ internal partial class WorldTourHandler : MenuSystem {
             }
             break;
         case WorldTourAction.DeleteTour:
-            bool womensTour = command.Args.GetNumber(1) != 0d;
+            bool womensTour = command.Args.GetDouble(1) != 0d;
             int deleteSlot = command.Args.GetInt(0);
             // The .match, .sav and .ini files with the same base name are deleted in turn. The
             // women's tour passes "WTA" to the save path, and the men's tour passes null.
@@ -827,14 +841,14 @@ internal partial class WorldTourHandler : MenuSystem {
             break;
         case WorldTourAction.GetSkillName:
             // The skill index is clamped to 0 through 51.
-            n = Mathf.Clamp((int)command.Args.GetNumber(0), 0, 51);
+            n = Mathf.Clamp((int)command.Args.GetDouble(0), 0, 51);
             // With no screen, the text is set and refreshed on the source directly instead of
             // going through the argument result.
-            if (command.Args.Source.Screen == null) {
+            if (command.Args.Current.Section == null) {
                 // It means that we are not on a screen, so store the text ourselves.
                 string skillName = Player.SkillNames[n];
-                command.Args.Source.SetText(skillName);
-                MenuSystem.UpdateText(command.Args.Source, command.Args.Source.Text, 0f);
+                command.Args.Current.SetValue(skillName);
+                MenuSystem.SetMenuValue(command.Args.Current, command.Args.Current.Value, 0f);
             } else {
                 command.Args.SetString(Player.SkillNames[n], -1, false);
             }
@@ -918,39 +932,39 @@ internal partial class WorldTourHandler : MenuSystem {
             // The style is clamped to 0 through 9. The bonus is shown as a percentage, so 0.15
             // becomes 15.
             int volleyStyle = Mathf.Clamp(command.Args.GetInt(0), 0, 9);
-            command.Args.SetNumber((double)Mathf.Round(Draw2.VolleyStyleBonus[volleyStyle] * 100f), -1);
+            command.Args.SetDouble((double)Mathf.Round(Draw2.VolleyStyleBonus[volleyStyle] * 100f), -1);
             break;
         case WorldTourAction.GetTeamCost:
-            command.Args.SetNumber(0d, -1);
+            command.Args.SetDouble(0d, -1);
             break;
         case WorldTourAction.GetTacticMalus:
             int tactic = command.Args.GetInt(0);
             int opponentTactic = command.Args.GetInt(1);
             Assert.Check(false, string.Empty);
             // The malus is shown as the percentage that remains, so a malus of 0.2 gives 80.
-            command.Args.SetNumber((double)(100f - Draw2.TacticMalus[tactic, opponentTactic] * 100f), -1);
+            command.Args.SetDouble((double)(100f - Draw2.TacticMalus[tactic, opponentTactic] * 100f), -1);
             break;
         case WorldTourAction.GetEnergyMode:
             int energyMode = command.Args.GetInt(0);
-            Binding firstBinding = command.Args.GetBinding(1);
-            Binding secondBinding = command.Args.GetBinding(2);
-            UiWidgets.SliderBinding slider = firstBinding.Widget as UiWidgets.SliderBinding;
+            ExprNode firstBinding = command.Args.GetNode(1);
+            ExprNode secondBinding = command.Args.GetNode(2);
+            ExpressionEvaluator.TableNode slider = firstBinding.Data as ExpressionEvaluator.TableNode;
             if (slider != null) {
                 // Mode 0 means a ratio of 1. Other modes read column mode - 1, row 1 for the first
                 // slider. Floor(x + 0.5) rounds halves up, so 0.745 gives 75.
                 float firstRatio = energyMode != 0 ? Draw2.EnergyModeRatio[1, energyMode - 1] : 1f;
-                slider.Value.SetNumber((double)Mathf.Floor(firstRatio * 100f + 0.5f), -1);
+                slider.Lookup.SetDouble((double)Mathf.Floor(firstRatio * 100f + 0.5f), -1);
             }
-            slider = secondBinding.Widget as UiWidgets.SliderBinding;
+            slider = secondBinding.Data as ExpressionEvaluator.TableNode;
             if (slider != null) {
                 float secondRatio = energyMode != 0 ? Draw2.EnergyModeRatio[0, energyMode - 1] : 1f;
                 // The second slider shows the complement of row 0, so a ratio of 0.7 shows 30.
-                slider.Value.SetNumber((double)Mathf.Floor((1f - secondRatio) * 100f + 0.5f), -1);
+                slider.Lookup.SetDouble((double)Mathf.Floor((1f - secondRatio) * 100f + 0.5f), -1);
             }
             break;
         case WorldTourAction.GetHumanTourNum:
             int humanIndex = command.Args.GetInt(0);
-            command.Args.SetNumber((double)CGame.WorldTour.GetTournamentNumber(humanIndex, -1), -1);
+            command.Args.SetDouble((double)CGame.WorldTour.GetTournamentNumber(humanIndex, -1), -1);
             break;
         case WorldTourAction.TrainerAvailable:
             int trainer = command.Args.GetInt(0);
@@ -1098,7 +1112,7 @@ internal partial class WorldTourHandler : MenuSystem {
                 CGame.WorldTour.LoadIni(Helpers.IsWomensTour(tourIndex), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
                 CGame.WorldTour.ApplyTour(!Helpers.IsWomensTour(tourIndex), false, true);
             }
-            command.Args.SetNumber((double)CGame.WorldTour.FirstYears[tourIndex], -1);
+            command.Args.SetDouble((double)CGame.WorldTour.FirstYears[tourIndex], -1);
             break;
         case WorldTourAction.GetSortedCountry:
             CGame.WorldTour.GetSortedCountry(command);
@@ -1108,7 +1122,7 @@ internal partial class WorldTourHandler : MenuSystem {
             break;
         case WorldTourAction.StartScheduleRecording:
             CGame.WorldTour.Panel = Draw2.PanelMode.Recording;
-            if (command.Args.Count == 0) {
+            if (command.Args.NodeCount == 0) {
                 CGame.WorldTour.EditedSchedule.EntryCount = 0;
             }
             break;
@@ -1132,7 +1146,7 @@ internal partial class WorldTourHandler : MenuSystem {
             // A negative index stores nothing; the panel still returns to Idle.
             int stopIndex = Mathf.Min(19, command.Args.GetInt(0));
             // When no label is given, the stored schedule is labelled "---".
-            string stopLabel = command.Args.Count > 1 ? command.Args.GetString(1) : "---";
+            string stopLabel = command.Args.NodeCount > 1 ? command.Args.GetString(1) : "---";
             if (stopIndex >= 0) {
                 TrainingSchedule stopSchedule = stopData.Coaches[0].Staff[stopIndex];
                 // The edited schedule is copied into the stored slot, so further edits do not
@@ -1153,7 +1167,7 @@ internal partial class WorldTourHandler : MenuSystem {
             int scheduleIndex = Mathf.Min(19, command.Args.GetInt(0));
             int schedulePlayer = command.Args.GetInt(1);
             // The presence of a third argument is passed as a flag; its value is not read.
-            CGame.WorldTour.TrainSchedule(schedulePlayer, scheduleIndex, (command.Args.Count > 2));
+            CGame.WorldTour.TrainSchedule(schedulePlayer, scheduleIndex, (command.Args.NodeCount > 2));
             break;
         case WorldTourAction.GetEquipment3DObjectName:
             // The index is clamped to 0 through 20. "<null>" is returned when there is no coach
@@ -1163,7 +1177,7 @@ internal partial class WorldTourHandler : MenuSystem {
             command.Args.SetString((coachCenter != null && coachCenter.m_Equipment[equipmentIndex].m_On != null) ? coachCenter.m_Equipment[equipmentIndex].m_On.name : "<null>", -1, false);
             break;
         default:
-            return base.ExecuteAction(context, ref index, current, ref blocked, ref wait, caller);
+            return base.RunItemAction(context, ref index, current, ref blocked, ref wait, caller);
         }
         // Actions handled here return false; only unknown ids reach the base class.
         return false;

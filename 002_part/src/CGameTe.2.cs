@@ -1,0 +1,108 @@
+internal partial class CGameTe {
+    /// <summary>
+    /// Start-up state, stepped by OnGUI one repaint at a time: eqo and eqp show the intro, eqq runs
+    /// InitializeGame, eqr waits for Update to start the game named PendingGameName, eqs shows the
+    /// loading screen of a scene, and eqn is the game running.
+    /// </summary>
+    internal enum TeamKind { eqn, eqo, eqp, eqq, eqr, eqs }
+
+    internal static TeamKind eur = TeamKind.eqo;
+    internal static ReplayKind euc = ReplayKind.bdo;     // replay or demo mode in use
+    internal static ReplayKind eud = ReplayKind.bdo;     // mode to restore when a replay ends
+    internal static cj eri;                              // how demos are written (see StartDemoRecording)
+    internal static CameraMode erz;                      // camera in use ("Camera" setting)
+    internal static int ShadowQuality;                   // [3dEngine]Shadow
+    internal static ActionId ero;                        // animation played by "playanim"
+
+    /// <summary>
+    /// The init run by OnGUI behind the intro: the settings the game watches, the cameras and the
+    /// court markers, then CGame's init (menus, courts, world tour).
+    /// </summary>
+    internal bool InitializeGame(string gameName) {
+        ActiveCamera.BindCamera(UnityEngine.Camera.main);
+        CourtCameras[0] = ActiveCamera;
+        CourtCameras[1].BindCamera(m_SplitCam);
+        GameAudioListener = ActiveCamera.ActiveCamera.GetComponent<UnityEngine.AudioListener>();
+        DefaultCullingMask = ActiveCamera.ActiveCamera.cullingMask;
+        if (!InitializeGame2(gameName)) {
+            return false;
+        }
+        // The match clock counts milliseconds, one process frame per tick.
+        SecondsPerTick = Scalar.FromFloat(CGameSys.m_TimeByFrame);
+        SoundToggle = CGameSys.CreateTrackEntry("Game", "SpeedInMph", 0f);
+        LodSetting = CGameSys.CreateTrackEntry("Game", "LOD", 3f);
+        CameraController = CGameSys.CreateTrackEntry("Camera", "Camera", 0f);
+        CameraAperture = CGameSys.CreateTrackEntry("Camera", "Aperture", 0.5f);
+        DevModeToggle = CGameSys.CreateTrackEntry("3dEngine", "Interpolate", 1f);
+        ChatLog = CGameSys.CreateTrackEntry("Intern", "ChatMessage", 0f);
+        ButtonBinding01 = CGameSys.CreateTrackEntry("Intern", "ShotSpeed", 0f);
+        ButtonBinding02 = CGameSys.CreateTrackEntry("Intern", "BallSpeedKmh", 0f);
+        ButtonBinding03 = CGameSys.CreateTrackEntry("Intern", "BallSpeedMph", 0f);
+        ButtonBinding04 = CGameSys.CreateTrackEntry("Intern", "ReplaySpeed", 1f);
+        LodToggle = CGameSys.CreateTrackEntry("Intern", "ReplayPos", 0f);
+        ButtonBinding06 = CGameSys.CreateTrackEntry("Game", "SplitScreen", 1f);
+        ButtonBinding07 = CGameSys.CreateTrackEntry("Intern", "Fade", 0f);
+        ButtonBinding09 = CGameSys.CreateTrackEntry("Game", "SweetSpotSound", 1f);
+        ButtonBinding13 = CGameSys.CreateTrackEntry("Game", "ShowShotSpeed", 1f);
+        ButtonBinding14 = CGameSys.CreateTrackEntry("Camera", "Viewer", 0f);
+        ButtonBinding15 = CGameSys.CreateTrackEntry("Intern", "NbShot", 0f);
+        ButtonBinding16 = CGameSys.CreateTrackEntry("Game", "LogPauseTime", 0f);
+        ButtonBinding21 = CGameSys.CreateTrackEntry("Camera", "FollowMode", 0f);
+        ButtonBinding22 = CGameSys.CreateTrackEntry("Game", "AutoMove", 1f);
+        ButtonBinding23 = CGameSys.CreateTrackEntry("Game", "CallAllFaults", 0f);
+        ButtonBinding24 = CGameSys.CreateTrackEntry("Intern", "PointTime", 0f);
+        ButtonBinding25 = CGameSys.CreateTrackEntry("Intern", "MatchTime", 0f);
+        ButtonBinding26 = CGameSys.CreateTrackEntry("Intern", "DemoWaiting", 0f);
+        // Marker 0 points at the ball above the view, marker 1 at a player off its edges: the two
+        // halves of one picture, pinned at their centre.
+        UnityEngine.Texture2D markers = DataFile.LoadTexture("Menu/Art/Markers", true);
+        for (int i = 0; i < CourtSprites.Length; i++) {
+            CourtSprites[i] = new CourtSprite();
+            CourtSprites[i].TexCoords = new UnityEngine.Rect(i * markers.width * 0.5f, 0f, markers.width * 0.5f, markers.height);
+            CourtSprites[i].Pivot = CourtSprites[i].TexCoords.size * 0.5f;
+            CourtSprites[i].SetTexture(markers);
+        }
+        ReloadInputBindings();
+        UpdateCameraSettings();
+        return true;
+    }
+
+    /// <summary>
+    /// Ends the match in progress: demo and replay stop, the match is marked over and, with
+    /// openMenu, the menus come back. quitting is set when the application closes.
+    /// </summary>
+    internal bool SetQuitState(bool openMenu, bool quitting) {
+        EndReplay();
+        if (CGameSys.m_DemoMode == DemoMode.bcj) {
+            StopDemo();
+        }
+        MainGame.kq = MatchPhase.we;
+        IsMatchRunning = false;
+        UpdatePlayerFlags();
+        if (openMenu && !quitting) {
+            CGameSys.ShowMenuPage(MenuSystem.MainMenuName);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Starts the match set up in the ini section levelName (the last one when null). During the
+    /// start-up screens the start waits for Update, which calls again with check off.
+    /// </summary>
+    public override bool IsReadyToStart(string levelName = null, bool check = true) {
+        if (levelName != null) {
+            PendingGameName = levelName;
+        }
+        if (check && eur != TeamKind.eqn) {
+            eur = TeamKind.eqr;
+            return false;
+        }
+        ResetProcessTime();
+        GameClock = new Scalar(0);
+        MainGame.InitMatch(PendingGameName, false);
+        IsMatchRunning = true;
+        UpdatePlayerFlags();
+        return true;
+    }
+}
+
