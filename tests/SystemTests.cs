@@ -77,5 +77,94 @@ namespace Game.Tests
 			Assert.False(volume.UpdateVisibility());
 			Helpers.feb.SetBool("Sound", "SoundOn", true);
 		}
+
+		// Jobs 3-5 drive the menus as the start does: open a menu, point at a row and press keys. The
+		// values stand at x 880 (right-aligned), one row every 60 pixels from y 250.
+		static void Frames(int n = 20) { EngineHost.RunFrames(n); }
+		static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+		static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
+		static void PointAt(int row, float x = 860) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, 270 + row * 60); Frames(10); }
+		static void Press(KeyCode key, int frames = 20) { EngineHost.PressKey(key); Frames(frames); }
+
+		[Fact]
+		public void SettingsChangedInTheMenusAreSavedAndReadBack()
+		{
+			Assert.NotNull(Started.Value);
+			UsePaths();
+			Helpers.feb.SetBool("Sound", "SoundOn", true);
+			Helpers.feb.SetBool("Sound", "MusicOn", true);
+			Helpers.feb.SetDouble("Sound", "FxVolume", 1);
+			Open("Options");
+			PointAt(0);
+			EngineHost.Click(860, 270); // the Music check button
+			Frames();
+			PointAt(1);
+			Press(KeyCode.LeftArrow); // the effects volume slider, 10 steps
+			string screen = Shot();
+			Assert.Contains("\"Off\"", screen);
+			Assert.Contains("\"90%\"", screen);
+			Helpers.feb.Save(null); // as OnApplicationQuit does
+			IniFile saved = new IniFile(Helpers.feb.FilePath);
+			Assert.False(saved.GetBool("Sound", "MusicOn", true));
+			Assert.Equal(0.9, saved.GetDouble("Sound", "FxVolume", 0), 3);
+			PointAt(3);
+			Press(KeyCode.RightArrow); // language: French
+			Assert.Equal("French", Helpers.feb.GetString("Menu", "Language", null));
+			Assert.Contains("\"Musique\"", Shot());
+			Press(KeyCode.LeftArrow);
+			Assert.Contains("\"Music\"", Shot());
+			Open("Main");
+		}
+
+		[Fact]
+		public void AKeyIsBoundAndSavedAndEscapeCancelsTheCapture()
+		{
+			Assert.NotNull(Started.Value);
+			UsePaths();
+			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
+			Open("Keys");
+			PointAt(0);
+			Press(KeyCode.Return, 30);
+			Assert.Contains("\"Press a key\"", Shot());
+			Press(KeyCode.Escape, 30); // the code's answer: capture refused, old key back, menu stays
+			Assert.False(MenuSystem.IsWaitingInput);
+			Assert.Equal("UpArrow", Helpers.feb.GetString("Keys1", "Up", null));
+			Assert.Contains("\"Keys\"", Shot());
+			Press(KeyCode.Return, 30);
+			Press(KeyCode.K, 30);
+			Assert.Equal("K", Helpers.feb.GetString("Keys1", "Up", null));
+			Assert.Contains("\"K\"", Shot());
+			Helpers.feb.Save(null);
+			Assert.Equal("K", new IniFile(Helpers.feb.FilePath).GetString("Keys1", "Up", null));
+			Open("Main");
+		}
+
+		[Fact]
+		public void ASecondProfileIsCreatedAndSwitchedTo()
+		{
+			Assert.NotNull(Started.Value);
+			UsePaths();
+			Open("Profile");
+			PointAt(1, 640);
+			Press(KeyCode.Return, 40); // New profile: the name box (Return is taken after half a second)
+			EngineHost.TypeText("Bob");
+			Frames(2);
+			Press(KeyCode.Return);
+			string bob = Path.Combine(Run, "Profiles", "Bob.ini");
+			Assert.True(File.Exists(bob));
+			Assert.Equal("Bob", Helpers.feb.GetString("Game", "Profile", null));
+			Assert.Contains("\"Bob\"", Shot());
+			Helpers.feb.SetBool("Gui", "AltSkin", true); // a setting of Bob's own
+			PointAt(0);
+			Press(KeyCode.RightArrow); // cycle back to the default profile
+			Assert.Contains("\"Default\"", Shot());
+			Assert.False(Helpers.feb.GetBool("Gui", "AltSkin", false));
+			Assert.True(new IniFile(bob).GetBool("Gui", "AltSkin", false)); // Bob's ini written on the switch
+			Press(KeyCode.RightArrow);
+			Assert.Contains("\"Bob\"", Shot());
+			Assert.True(Helpers.feb.GetBool("Gui", "AltSkin", false)); // and read back
+			Press(KeyCode.RightArrow); // back to the default profile
+			Open("Main");
+		}
 	}
 }

@@ -49,6 +49,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public static je[] m_pInput;
     public static hb m_Menu;
     public static DemoMode m_DemoMode;
+    // Where the demo played back comes from: a file, or a live stream that may still grow.
+    public static StreamingMode m_DemoStreaming;
     public static MusicId m_CurrentMusic;
     public static SoundEffect m_BufferedSound;
     public UnityEngine.GUISkin m_MyGuiSkin;

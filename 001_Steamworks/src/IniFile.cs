@@ -398,7 +398,7 @@ public partial class IniFile {
               entry.Value = fileText.Substring(entry.ValueStart, pos - entry.ValueStart);
               pos = next;
             } else {
-              pos = FindNextLineStart(pos);
+              pos = FindNextLineStart(pos - 1); // pos - 1 is the key's terminator: the next line is kept
               entry.Value = "";
               // we can remove the entry without value
               if (merge) {

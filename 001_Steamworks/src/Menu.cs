@@ -39,6 +39,8 @@ public partial class Menu : ChainNode
     public int FirstItemIndex;
     public int LoadedGeneration;
     public int MenuEnterParam;
+    // Numbers handed to the menu by the game before OnEnter (InGameAnnounce: the cue and its target).
+    public int[] Args = new int[2];
     public int SourceLength;
     public float OverrideWidth;
     public float ShrinkLeft;

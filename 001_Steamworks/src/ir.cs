@@ -7,6 +7,10 @@ public class ir {
         }
         m_Watch.Start();
     }
+    // Stops and zeroes the timer.
+    public void Reset() {
+        m_Watch.Reset();
+    }
     public void Stop() {
         m_Watch.Stop();
     }

@@ -58,9 +58,9 @@ internal partial class AiController : BoneChain
 		// The left guide is twice the X spread wide and as deep as the near spread, while the
 		// right guide reuses that width with the far spread as its depth; both are padded by 2
 		// percent.
-		Vector3 scale = new Vector3(MathUtil.cld(shot.SeedState.SpreadX).ToFloat() * 2f * 1.02f, 1f, MathUtil.cld(shot.SeedState.SpreadNear).ToFloat() * 1.02f);
+		Vector3 scale = new Vector3(MathUtil.cld(shot.SeedState.Lateral).ToFloat() * 2f * 1.02f, 1f, MathUtil.cld(shot.SeedState.Backward).ToFloat() * 1.02f);
 		AimLeft.Anchor.localScale = scale;
-		scale.z = MathUtil.cld(shot.SeedState.SpreadFar).ToFloat() * 1.02f;
+		scale.z = MathUtil.cld(shot.SeedState.Forward).ToFloat() * 1.02f;
 		AimRight.Anchor.localScale = scale;
 		// Positions are scaled by 0.01 to world units, and the guides sit 0.03 above the ground.
 		Vector3 localPosition = new Vector3(shot.Confidence.ToFloat(), 0.03f, shot.Luck.ToFloat()) * 0.01f;
@@ -143,7 +143,7 @@ internal partial class AiController : BoneChain
 			Game.IsPaused = true;
 		}
 		Cooldown2 = CGameTe.GameClock + cooldown;
-		if (Pending && ball.BounceState != 0 && GameMode.CurrentPhase != MatchPhase.Online && CGameSys.m_DemoMode != DemoMode.Playback && CGameTe.ButtonBinding22.IsEnabled())
+		if (Pending && ball.BounceState != 0 && GameMode.fyf != GameMode.MatchPhase.Online && CGameSys.m_DemoMode != DemoMode.Playback && CGameTe.ButtonBinding22.IsEnabled())
 		{
 			if (Phase != 0)
 			{
@@ -274,9 +274,9 @@ internal partial class AiController : BoneChain
 					ball.LastVelocity.Z -= 350 - 200 / (shot.Lob + 1);
 					ball.LastVelocity.Y *= Tuning.Percent(BaseHeight) - Tuning.Percent(80) / (shot.Lob + 1);
 				}
-				else if (ball.Z < CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep))
+				else if (ball.z < CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep))
 				{
-					ball.LastVelocity.Z = -(MathUtil.Max(ball.Z - 60, ball.Z * Tuning.Percent(235) - (CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep)) + 20 * MathUtil.Floor(shot.Lob)) * (MathUtil.cld(ball.LastVelocity.Y) + 500) / 1500);
+					ball.LastVelocity.Z = -(MathUtil.Max(ball.z - 60, ball.z * Tuning.Percent(235) - (CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep)) + 20 * MathUtil.Floor(shot.Lob)) * (MathUtil.cld(ball.LastVelocity.Y) + 500) / 1500);
 				}
 				else
 				{
@@ -641,7 +641,7 @@ internal partial class AiController : BoneChain
 				ball.StartShadow(true);
 			}
 		}
-		if (!passThrough && GameMode.CurrentPhase == MatchPhase.Online && !Game.IsPaused2)
+		if (!passThrough && GameMode.fyf == GameMode.MatchPhase.Online && !Game.IsPaused2)
 		{
 			OnlineState.SetSetIndex(2);
 		}

@@ -230,11 +230,11 @@ internal partial class AiController : BoneChain
 		var ball = AiController.Game.Ball;
 		// The ball is skipped when hidden, when this player was the last actor, when it is another
 		// player's turn before phase 7, or when the ball is not moving toward this player's side.
-		if (ball.m_Hidden || AiController.Game.ActionArgs[0] == this.Index || ((int)AiController.Game.Phase < 7 && AiController.Game.ActiveIndex != this.Index || ball.PreviousVelocity.y * this.Direction <= 0))
+		if (ball.m_Hidden || AiController.Game.ActionArgs[0] == this.Index || ((int)AiController.Game.no < 7 && AiController.Game.ActiveIndex != this.Index || ball.PreviousVelocity.y * this.Direction <= 0))
 		{
 			return ContactResult.Miss;
 		}
-		if (ball.Side * this.Direction < 0 || (AiController.Game.MatchMode != 0 && ((ball.BounceState >= 2 || ball.HitSide != 0) && ((int)ReachMode == 0 || AiController.Game.HasBackhandOverride && AiController.Game.Flags == 3)) || ball.Z > this.Adjust))
+		if (ball.Side * this.Direction < 0 || (AiController.Game.MatchMode != 0 && ((ball.BounceState >= 2 || ball.HitSide != 0) && ((int)ReachMode == 0 || AiController.Game.HasBackhandOverride && AiController.Game.Flags == 3)) || ball.z > this.Adjust))
 		{
 			return ContactResult.Miss;
 		}
@@ -304,7 +304,7 @@ internal partial class AiController : BoneChain
 		// rally or add a touch.
 		if (AiController.Game.MatchMode == 0 || ball.BounceState < 2 && ball.HitSide < 2)
 		{
-			AiController.Game.Phase = PlayState.Rally;
+			AiController.Game.no = PlayState.Rally;
 			ball.TouchCount = ball.TouchCount + 1;
 		}
 		ball.LastBouncePoint = ball.Position;

@@ -14,7 +14,7 @@ internal partial class AiController : BoneChain
         // The serve strikes once the timeline reaches Actions[8].InfoValues[0], brought forward by
         // half a fixed time step so the frame that straddles the contact point still counts; a
         // state of 4 or above means the ball is already struck or out of play.
-        if (Timeline.Action == ActionId.Serve && progress >= Actions[8].InfoValues[0] - (CGameTe.FallbackTimeStep >> 1) && (int)Game.State < 4)
+        if (Timeline.Action == ActionId.Serve && progress >= Actions[8].InfoValues[0] - (CGameTe.FallbackTimeStep >> 1) && (int)Game.no < 4)
         {
             Scalar                             risk;
             Scalar                             margin                         = (Scalar)0;
@@ -94,7 +94,7 @@ internal partial class AiController : BoneChain
                 maxAngle -= DampingFactor + Stats[6] * (Tuning.Hundredth * SmallStep);
                 break;
             }
-            Game.State = PlayState.Struck;
+            Game.no = PlayState.xb;
             Game.RecordAction(this, Game.ReplayFrame != 0 ? 6 : 5, CurrentMove, -1, 1, 0, 0, false);
             Cooldown2 = CGameTe.GameClock + 75;
             Scalar                         power;
@@ -112,7 +112,7 @@ internal partial class AiController : BoneChain
             ball.LastBouncePoint.Y = ball.Y;
             FixedVector                    tossPoint                      = GetActionPoint(ActionId.Serve);
             Scalar                         tossHeight                     = tossPoint.Z;
-            ball.Z = tossHeight;
+            ball.z = tossHeight;
             ball.LastBouncePoint.Z = tossHeight;
             // Cue 9, 10 or 11 is chosen by power above 120 in steps of HandIndex, clamped to the
             // range 0 to 2.
@@ -349,12 +349,12 @@ internal partial class AiController : BoneChain
         {
             // Before contact, release the ball only once the toss point InfoValues[2] is reached
             // and the state is below 3, so it is released a single time per serve.
-            if (!(progress >= Actions[8].InfoValues[2]) || (int)Game.State >= 3)
+            if (!(progress >= Actions[8].InfoValues[2]) || (int)Game.no >= 3)
             {
                 return;
             }
             Game.ElapsedTime2 += 10f;
-            Game.State = PlayState.Released;
+            Game.no = PlayState.Released;
             CGameTe.ReplayController.Reset();
             ball.PlaceBall(Offset.X * Direction + PosX, Offset.Y * Direction + PosY, Offset.Z, true);
             if (BoneRacket != null)
@@ -380,13 +380,13 @@ internal partial class AiController : BoneChain
     {
         Scalar                         progress                       = Timeline.Progress;
         BallController                 ball                           = Game.Ball;
-        if ((int)Game.State > 1)
+        if ((int)Game.no > 1)
         {
             if (Phase != 0)
             {
                 UpdateMomentum(false);
             }
-            else if ((int)Game.State >= 4)
+            else if ((int)Game.no >= 4)
             {
                 StopMovement();
                 BaseLeftCode = (Scalar)0;
@@ -401,13 +401,13 @@ internal partial class AiController : BoneChain
             Scalar                         tossLimit                      = (Scalar)((!Game.HasBackhandOverride) ? 20 : 12);
             Timeline.cty = ActionId.Toss;
             ball.LastVelocity.Y = (Scalar)0;
-            if ((int)Game.State != 0)
+            if ((int)Game.no != 0)
             {
                 if (Game.ArrowFrame > tossLimit)
                 {
                     if (progress + CGameTe.FallbackTimeStep > Actions[23].Reach || progress <= Actions[23].InfoValues[0])
                     {
-                        Game.State = PlayState.Tossed;
+                        Game.no = PlayState.wz;
                         Timeline.cty = ActionId.Ready;
                         Timeline.BeginTransition(ActionId.Ready, false, (Scalar)0);
                         BaseFrontCode = (BaseRightCode = (Scalar)0);
@@ -448,7 +448,7 @@ internal partial class AiController : BoneChain
     {
         BallController                 ball                           = Game.Ball;
         ball.HoldingPlayer = null;
-        if ((int)Game.State >= 3 || BoneHandL == null)
+        if ((int)Game.no >= 3 || BoneHandL == null)
         {
             return;
         }
@@ -476,9 +476,9 @@ internal partial class AiController : BoneChain
             }
             // The ball stays in flight while it is falling or below the release height; otherwise
             // it snaps back to the hand.
-            if (ball.ElapsedTime != 0 || ball.Z < Velocity.Z * Tuning.Percent(50))
+            if (ball.ElapsedTime != 0 || ball.z < Velocity.Z * Tuning.Percent(50))
             {
-                if (ball.PreviousVelocity.Z < 0 || ball.Z < Velocity.Z)
+                if (ball.PreviousVelocity.Z < 0 || ball.z < Velocity.Z)
                 {
                     ball.UpdateBall();
                     return;

@@ -188,7 +188,7 @@ internal partial class AiController : BoneChain
 	internal ActionState[][] ButtonSlots { get { return ActionStates; } }
 	internal Scalar Composure { get { return Stats[(int)AnimationClip2.Control] * Tuning.Hundredth; } }
 	internal Scalar PressureFactor { get { return (1 - Composure * Tuning.Percent(50)) * StressLowering; } }
-	internal bool CanAct { get { return Timeline.CurrentAction < ActionId.Locked; } }
+	internal bool CanAct { get { return Timeline.Action < ActionId.Locked; } }
 	internal bool IsLocked { get { return !CanAct; } }
 	internal bool IsGuest { get { return Style.TourNum == -1; } }
 
@@ -295,9 +295,12 @@ internal partial class AiController : BoneChain
 		BoneToWorldFixed(node, local, out result);
 	}
 
-	internal void bps(BoneChain.BoneNode node, FixedVector local, out FixedVector result)
+	/// <summary>The bone point of GetBonePosition as floats, in the same court axes (cm, z up).</summary>
+	internal void bps(BoneChain.BoneNode node, FixedVector local, out Vector3 result)
 	{
-		GetBonePosition(node, local, out result);
+		FixedVector point;
+		GetBonePosition(node, local, out point);
+		result = Tuning.cmw(ref point);
 	}
 
 	/// <summary>Moves the aim so the stroke's strike point, not the body, meets the point.</summary>
@@ -714,7 +717,7 @@ internal partial class AiController : BoneChain
 	/// <summary>A lateral step changes the legs' loop to the side stepped.</summary>
 	internal void ApplyStep(int direction)
 	{
-		if (direction != 0 && CurrentLane.Action == ActionId.None && Timeline.CurrentAction >= ActionId.Idle && Timeline.CurrentAction < ActionId.Locked)
+		if (direction != 0 && CurrentLane.Action == ActionId.None && Timeline.Action >= ActionId.Idle && Timeline.Action < ActionId.Locked)
 		{
 			CurrentLane.BeginTransition(direction * Direction > 0 ? ActionId.StepRight : ActionId.StepLeft, true, default(Scalar));
 		}
@@ -776,7 +779,7 @@ internal partial class AiController : BoneChain
 	internal void bsy()
 	{
 		AimTimer = NoTarget;
-		Timeline.NextAction = ActionId.None;
+		Timeline.cty = ActionId.None;
 	}
 
 	/// <summary>The receiver takes the ready stance and faces the server.</summary>
@@ -865,7 +868,7 @@ internal partial class AiController : BoneChain
 		PlayAnimation(snap);
 	}
 
-	internal void RefreshPose(int frame, bool snap)
+	internal void PlayAnimation(int frame, bool snap)
 	{
 		UpdatePosition(frame);
 		UpdateFacing(frame, snap);
@@ -874,12 +877,12 @@ internal partial class AiController : BoneChain
 
 	internal void bsk(int frame)
 	{
-		RefreshPose(frame, true);
+		PlayAnimation(frame, true);
 	}
 
 	internal void ResetPlayerPose(bool snap)
 	{
-		RefreshPose(-1, snap);
+		PlayAnimation(-1, snap);
 	}
 
 	/// <summary>Lays the racket's visible copy on the racket bone after the pose.</summary>
@@ -896,7 +899,7 @@ internal partial class AiController : BoneChain
 	internal void bpz()
 	{
 		ApplyScales();
-		RefreshPose(-1, true);
+		PlayAnimation(-1, true);
 	}
 
 	internal void UnloadMesh()

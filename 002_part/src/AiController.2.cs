@@ -179,7 +179,7 @@ internal partial class AiController : BoneChain {
                 Toggles[HandIndex] = (Scalar)1;
             }
         }
-        if (GameMode.Phase == GameMode.MatchPhase.Career) {
+        if (GameMode.fyf == GameMode.MatchPhase.Career) {
             // In career mode the height is kept between 155 and MaxHeight.
             Toggles[33] = MathUtil.Clamp(Toggles[33], (Scalar)155, (Scalar)MaxHeight);
         }

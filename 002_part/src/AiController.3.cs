@@ -13,18 +13,18 @@ internal partial class AiController : BoneChain
 		// The last three characters of AnimationState are dropped to form the preferences section
 		// name. Names of three characters or fewer are used whole.
 		string str = AnimationState.Length > 3 ? AnimationState.Substring (0, AnimationState.Length - 3) : AnimationState;
-		Game.md = Helpers.feb.dgh (str, "WhiteOutfit", false);
+		Game.DarkMode = Helpers.feb.dgh (str, "WhiteOutfit", false);
 		// When the white-outfit flag is unchanged, the rebuild is skipped only if none of the 14
 		// outfit slots differ from the stored ones. The break leaves i below 14 as soon as one
 		// slot differs.
-		if (fht == Game.md) {
+		if (fht == Game.DarkMode) {
 			for (i = 0; i < 14; i++) {
 				if (IsOutfitChanged (Style.Outfit [i], i))
 					break;
 			}
 			if (i == 14) return false;
 		}
-		fht = Game.md;
+		fht = Game.DarkMode;
 		FloatRect Scre = new FloatRect ();
 		// The shoe-colour clash check below applies only to players whose Index has bit 2 set, and
 		// only under these game settings.
@@ -140,7 +140,7 @@ internal partial class AiController : BoneChain
 					AlphaOther = null;
 				if (DoubleOutfit && sec0.fx == "Shoes") {
 					NamedTint TmpCol2 = new NamedTint ();
-					Game.qz [Index & 1].LoadOutfitSlot (sec0, ref TmpCol2);
+					Game.Players [Index & 1].LoadOutfitSlot (sec0, ref TmpCol2);
 					// Two very dark shoe colours (brightness under 48) are lifted to 192.
 					// Otherwise, shoes nearly matching the partner's (same model and preset, close
 					// hue, saturation and brightness) are inverted so the two players can be told
@@ -409,12 +409,12 @@ internal partial class AiController : BoneChain
 			}
 		}
 
-		Scalar mulsp = Game.pn, h5 = Stats[Game.ow];
+		Scalar mulsp = Game.EdgeOffset, h5 = Stats[Game.IsFault];
 		// A non-zero pn blends this stat with its neighbour, and the sign picks which neighbour.
 		if ((bool)mulsp)
 		{
 			int h6 = mulsp < 0 ? -1 : 1;
-			h5 = MathUtil.Lerp (h5, Stats[Game.ow + h6], MathUtil.cld (mulsp));
+			h5 = MathUtil.Lerp (h5, Stats[Game.IsFault + h6], MathUtil.cld (mulsp));
 		}
 
 		h5 = 1 - MathUtil.Min ((Scalar)100, h5) / 100;
@@ -598,9 +598,9 @@ internal partial class AiController : BoneChain
 	internal void CheckPartnerLevels ()
 	{
 		// ((Index & 1) + 1) & 1 gives the opposite side's index, 0 or 1.
-		if (!Game.nw[((Index & 1) + 1) & 1])
+		if (!Game.Flags2[((Index & 1) + 1) & 1])
 		{
-			AiController PA = Game.qz[((Index & 1) + 1) & 1];
+			AiController PA = Game.Players[((Index & 1) + 1) & 1];
 			if (PA.Toggles[HandIndex] < 0)
 			{
 				Stats[31] -= SmallStep;
@@ -610,7 +610,7 @@ internal partial class AiController : BoneChain
 		IsAssisted = false;
 		for (var i = ((Index & 1) + 1) & 1; i < 4; i += 2)
 		{
-			AiController PB = Game.qz[i];
+			AiController PB = Game.Players[i];
 			if (PB.Profile.Soul == PlayerRole.djw)
 			{
 				if (PB.Profile.Level >= 3) IsAssisted = true;
@@ -781,7 +781,7 @@ internal partial class AiController : BoneChain
 	{
 		b = a * Tuning.Percent (100) + 9;
 		c = a * Tuning.Percent (120) + 9;
-		c = MathUtil.Max (new Scalar (9), c * Game.pj);
+		c = MathUtil.Max (new Scalar (9), c * Game.BottomFrame);
 	}
 
 	internal void Reset (bool a)
@@ -886,9 +886,9 @@ internal partial class AiController : BoneChain
 
 	internal void UpdateFormModifiers ()
 	{
-		bool id = Game.nw[(Index & 1) + 1 & 1];
+		bool id = Game.Flags2[(Index & 1) + 1 & 1];
 		so = ComputeScore (id ? 1 : 0, AnimationWeights,
-			(Scalar)0, Game.qz[id ? Index ^ 1 : (Index & 1) + 1 & 1], true);
+			(Scalar)0, Game.Players[id ? Index ^ 1 : (Index & 1) + 1 & 1], true);
 		Scalar grip = WheelGrip (AnimationClip2.dyr);
 		bzs = Tuning.Percent (BaseHeight) - grip * Tuning.Percent (75);
 		fhm = MathUtil.Lerp (Tuning.Zero, Tuning.Percent (SmallStep), (grip
@@ -897,13 +897,13 @@ internal partial class AiController : BoneChain
 		// Form below 1 raises bzl, and the effect is damped by skill 29. For example, form 0.8
 		// with skill 50 gives 0.2 × 50 / 100 × 5 = 0.5.
 		bzl = (1f - bzn.ToFloat ()) * 50f / (Style.Skill[29] + 50f) * 5f;
-		if (Gains[29] < Game.pl)
+		if (Gains[29] < Game.BallFrameA)
 		{
-			LearnScale = MathUtil.Min (SpeedRange, (Game.pl - Gains[29]) * Tuning.Hundredth);
+			LearnScale = MathUtil.Min (SpeedRange, (Game.BallFrameA - Gains[29]) * Tuning.Hundredth);
 			LearnScale += MinSpeed;
 			bzl += LearnScale.ToFloat () * PercentScale;
 			// The boost is halved while this side trails in oj.
-			if (Game.oj[Index & 1] < Game.oj[((Index & 1) + 1) & 1])
+			if (CourtScene.BoardIndices[Index & 1] < CourtScene.BoardIndices[((Index & 1) + 1) & 1])
 				LearnScale >>= 1;
 		}
 	}

@@ -82,9 +82,9 @@ internal partial class AiController : BoneChain {
         LeanTarget = Bonus2;
         // Position, velocity, input, heading and buttons are saved here and put back after the
         // loop, so the simulated sprint leaves the real player state as it was.
-        ButtonMask savedButtons = Game.Buttons;
+        ButtonMask savedButtons = Game.HeldButtons;
         // Confirm is cleared for the run so the simulated steps do not see it as pressed.
-        Game.Buttons &= ~ButtonMask.Confirm;
+        Game.HeldButtons &= ~ButtonMask.Confirm;
         Scalar savedX = PosX;
         Scalar savedY = PosY;
         Scalar savedVelX = Velocity2.x;
@@ -191,7 +191,7 @@ internal partial class AiController : BoneChain {
         Velocity2.y = savedVelY;
         Input = savedInput;
         Heading2 = savedHeading;
-        Game.Buttons = savedButtons;
+        Game.HeldButtons = savedButtons;
     }
     /// <summary>
     /// 影響力から計算する、能力値への影響率
@@ -332,7 +332,7 @@ internal partial class AiController : BoneChain {
     /// </summary>
     internal bool Feminize() {
         // Always forces this on. Otherwise it needs a tour number and any mode other than Never.
-        return Style.TourNum != -1 && Game.Feminization != CourtScene.FeminizeMode.Never || Game.Feminization == CourtScene.FeminizeMode.Always;
+        return Style.TourNum != -1 && Game.Feminize != CourtScene.FeminizeMode.Never || Game.Feminize == CourtScene.FeminizeMode.Always;
     }
     /// <summary>
     /// 運動能力の計算
@@ -378,7 +378,7 @@ internal partial class AiController : BoneChain {
             Fatigue = MathUtil.Max(Tuning.Percent(DampingFactor), Fatigue);
             break;
         case ServeFlag.PointWon:
-        case ServeFlag.Rally:
+        case ServeFlag.Opening:
             if (status == ServeFlag.PointWon) {
                 int[] score = Game.GameScores[Game.BallBoyCount];
                 if (score[0] + score[1] == 1) {
@@ -435,7 +435,7 @@ internal partial class AiController : BoneChain {
     internal void ApplyCostScaled(CostKind kind, Scalar amount) {
         Scalar boostRatio = Tuning.cmr(70);
         // No stamina is spent once the match is finished or during practice.
-        if (Game.State == PlayState.Finished || Game.Phase == MatchPhase.Practice) {
+        if (Game.no == PlayState.xe || Game.MatchMode == 0) {
             return;
         }
         amount *= Rates[(int)kind];
@@ -444,7 +444,7 @@ internal partial class AiController : BoneChain {
         Scalar wear = amount * Game.BallFrameB;
         // A small sprint cost during a rally, while still under 110% of MaxFatigue, turns into
         // exertion instead. Smaller costs and lower fatigue give more of it.
-        if (kind == CostKind.Sprint && Fatigue < MaxFatigue * Tuning.Percent(110) && amount < Tuning.Percent(BoostThreshold) && Game.Phase == MatchPhase.Rally) {
+        if (kind == CostKind.Sprint && Fatigue < MaxFatigue * Tuning.Percent(110) && amount < Tuning.Percent(BoostThreshold) && Game.kq == MatchPhase.Rally) {
             amount = 1 - amount * 8;
             amount *= 1 - Tuning.Percent(50) * MathUtil.Clamp(Fatigue / MaxFatigue, Tuning.Zero, Tuning.One);
             ApplyStatusScaled(ServeFlag.Exertion, amount);
@@ -464,7 +464,7 @@ internal partial class AiController : BoneChain {
         ActionId action = ActionId.None;
         // Active means this player is the one to act before play starts. It chooses the ready idle
         // in place of the plain idle.
-        bool isActive = Index == Game.ActiveIndex && Game.State < PlayState.InPlay;
+        bool isActive = Index == Game.ActiveIndex && Game.no < PlayState.Rally;
         DefaultPlan.CopyFrom(Timeline);
         if (!Game.IsPaused2) {
             UpdateInput(false);
@@ -677,7 +677,7 @@ internal partial class AiController : BoneChain {
                 // player is behind the bounce.
                 if (MathUtil.cld(PosY) >= 790) {
                     if (ball.Side * Direction > 0 && ball.BounceState < 2) {
-                        if (Game.State >= PlayState.PointOver && ball.BounceSteps[1] != -1 && PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[1], false).Pos.y * Direction + 50) {
+                        if (Game.no >= PlayState.xe && ball.BounceSteps[1] != -1 && PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[1], false).Pos.y * Direction + 50) {
                             runLimit = (Scalar)0;
                         } else {
                             runLimit = (lane.Action == ActionId.Run) ? (Scalar)3 : Tuning.Percent(400);
@@ -711,7 +711,7 @@ internal partial class AiController : BoneChain {
                     }
                 }
                 if (Velocity2.Length() > runLimit * Unit
-                    && (Velocity2.x * (ArcTarget.x - PosX) >= 0 || (Profile.Soul == PlayerRole.Computer && ball.Side * Direction < 0) || Game.Phase == MatchPhase.Practice)
+                    && (Velocity2.x * (ArcTarget.x - PosX) >= 0 || (Profile.Soul == PlayerRole.Computer && ball.Side * Direction < 0) || Game.MatchMode == 0)
                     && (!forehand || (ArcTarget.x - PosX) * Direction * Toggles[HandIndex] < -5)
                     && (!backhand || (PosX - ArcTarget.x) * Direction * Toggles[HandIndex] < -5)) {
                     action = ActionId.Run;
@@ -818,7 +818,7 @@ internal partial class AiController : BoneChain {
         UpdatePosition(-1);
         UpdateFacing(-1, false);
         if (!Game.IsPaused2 || Game.ShowNet) {
-            if (CGameTe.FastForward != 0) {
+            if (CGameTe.euc != ReplayKind.bdo) {
                 SlowTimer = (SlowFactor = 0f);
             } else {
                 SavedSteer = previousHeading;

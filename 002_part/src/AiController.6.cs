@@ -29,7 +29,7 @@ internal partial class AiController : BoneChain
 		// Index ^ 2 flips bit 1 of the index, so the partner is the slot two apart on the same
 		// team (0 with 2, 1 with 3).
 		AiController partner = AiController.Game.Players[this.Index ^ 2];
-		if (AiController.Game.Flags2[this.Index & 1] && AiController.Game.IsReady && partner.Profile.Soul != PlayerRole.Human && AiController.Game.CurrentPhase == MatchPhase.Serve)
+		if (AiController.Game.Flags2[this.Index & 1] && AiController.Game.IsReady && partner.Profile.Soul != PlayerRole.Human && AiController.Game.kq == MatchPhase.wk)
 		{
 			return false;
 		}

@@ -457,8 +457,8 @@ internal partial class AiController : BoneChain {
             Scalar ds = MathUtil.cld(MathUtil.clu(DefaultShotSettings.Pressure));
             Scalar dt = 1 - ds;
             Scalar du = MathUtil.cld(DefaultShotSettings.Luck);
-            Scalar dv = DefaultShotSettings.SeedState.hrs;
-            Scalar dw = du + DefaultShotSettings.SeedState.hrr * ds + DefaultShotSettings.SeedState.hrq * dt;
+            Scalar dv = DefaultShotSettings.SeedState.Margin;
+            Scalar dw = du + DefaultShotSettings.SeedState.Forward * ds + DefaultShotSettings.SeedState.Lateral * dt;
             // dx is the share of the path from du to dw that lies past the 1189 line, e.g. du 989
             // and dw 1389 give 1 - 200/400 = 0.5.
             Scalar dx = 1 - (1189 - du) / (dw - du);
@@ -481,8 +481,8 @@ internal partial class AiController : BoneChain {
                 if (fop != ActionKind.rSteady
                     && !b) {
                     Scalar dy = MathUtil.clt(DefaultShotSettings.Pressure);
-                    Scalar dz = MathUtil.cld(DefaultShotSettings.Confidence - DefaultShotSettings.SeedState.hrq * ds - dt * (dy > 0 ? DefaultShotSettings.SeedState.hrr : -DefaultShotSettings.SeedState.hrt));
-                    Scalar ea = MathUtil.cld(DefaultShotSettings.Confidence + DefaultShotSettings.SeedState.hrq * ds + dt * (dy < 0 ? DefaultShotSettings.SeedState.hrr : -DefaultShotSettings.SeedState.hrt));
+                    Scalar dz = MathUtil.cld(DefaultShotSettings.Confidence - DefaultShotSettings.SeedState.Lateral * ds - dt * (dy > 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
+                    Scalar ea = MathUtil.cld(DefaultShotSettings.Confidence + DefaultShotSettings.SeedState.Lateral * ds + dt * (dy < 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
                     Scalar eb = MathUtil.cld(DefaultShotSettings.Confidence);
                     Scalar ec = CourtScene.ChairFrameB;
                     defWid = MathUtil.Max(dz, ea);
@@ -498,7 +498,7 @@ internal partial class AiController : BoneChain {
                         }
                     }
                     if (dg > 0 && a.Volley > MathUtil.Lerp(Tuning.Percent(65), Tuning.Percent(35), wheel)) {
-                        dg *= 1 - MathUtil.Clamp((wheel + 1) * MathUtil.Min((Scalar)300, DefaultShotSettings.SeedState.hrq - 50) / 300, Tuning.Zero, Tuning.Percent(80));
+                        dg *= 1 - MathUtil.Clamp((wheel + 1) * MathUtil.Min((Scalar)300, DefaultShotSettings.SeedState.Lateral - 50) / 300, Tuning.Zero, Tuning.Percent(80));
                     }
                     if (ed > dg) {
                         eb = (defWid - eb) * (ed - dg);

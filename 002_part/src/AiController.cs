@@ -143,7 +143,7 @@ internal partial class AiController : BoneChain
 			{
 				// The effect angle is 65 when the player's direction matches the HUD side, and 90
 				// otherwise.
-				float angle = Tuning.cmz((this.Direction * AiController.Game.HudLayer.Side > 0) ? Tuning.Percent(65) : Tuning.Percent(90));
+				float angle = Tuning.cmz((this.Direction * AiController.Game.HudLayer.Lens > 0) ? Tuning.Percent(65) : Tuning.Percent(90));
 				this.SkidCount--;
 				this.LastSkidTick = CGameTe.GameClock.cly();
 				// The cue id is offset by the game count, and the x position is divided by 16.
@@ -158,7 +158,7 @@ internal partial class AiController : BoneChain
 	/// A full reset also releases the shadow and clears skins and action speeds. Pool cursors are
 	/// always cleared.
 	/// </summary>
-	internal void ResetState(bool full = false)
+	internal void Clear(bool full = false)
 	{
 		if (full)
 		{
@@ -633,7 +633,7 @@ internal partial class AiController : BoneChain
 			this.CurrentLane.CopyFrom(this.SavedLane);
 			// The pose is refreshed after restoring state, so the rig no longer shows the last
 			// calibration frame.
-			this.RefreshPose(-1, false);
+			this.PlayAnimation(-1, false);
 			// Shift is the difference between the two side reach widths, halved and signed by
 			// handedness. For example, widths 120 and 100 with toggle 1 give 10. ShiftHigh does
 			// the same for actions 9 and 10.

@@ -9,4 +9,10 @@ public partial class CCoachCenter
 		/// <summary>The "on" object under its serialized-style name (WorldTourHandler reads it).</summary>
 		internal UnityEngine.GameObject m_On => OnObject;
 	}
+
+	/// <summary>CGameTe.OnGameReady calls this after a resolution change: the FOV follows the new aspect.</summary>
+	internal void OnCoachCenterUpdate() { UpdateCameraFov(); }
+
+	/// <summary>CGameTe.OnSceneLoadStart calls this when the coach-centre menu is left.</summary>
+	internal void bjd() { Deactivate(); }
 }

@@ -77,7 +77,7 @@ public partial class CCoachCenter : CStadiumDesc
 
 	internal void UpdateEquipmentVisibility()
 	{
-		CoachRoster coachRoster = CGame.WorldTour.cmt[0];
+		CoachRoster coachRoster = CGame.WorldTour.Coaches[0];
 		for (int i = 0; i < this.m_Equipment.Length; i++)
 		{
 			CCoachCenter.CEquipement cequipement = this.m_Equipment[i];
@@ -106,7 +106,7 @@ public partial class CCoachCenter : CStadiumDesc
 
 	internal void WriteEquipmentState(IniFile.IniSection section)
 	{
-		CoachRoster coachRoster = CGame.WorldTour.cmt[0];
+		CoachRoster coachRoster = CGame.WorldTour.Coaches[0];
 		for (int i = 0; i < this.m_Equipment.Length; i++)
 		{
 			CCoachCenter.CEquipement cequipement = this.m_Equipment[i];

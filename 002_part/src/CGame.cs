@@ -129,7 +129,7 @@ internal partial class CGame : CGameSys
         {
             // In dev mode, saving happens only when MenuSystem allows it. A session that found a
             // custom court path never overwrites the current save.
-            if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || MenuSystem.EnableSavingInDevMode) && !HasCustomSave)
+            if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || MenuSystem.ExitRequested) && !HasCustomSave)
             {
                 WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }
@@ -169,7 +169,7 @@ internal partial class CGame : CGameSys
             CGameSys.m_pKeyForbidList = ForbiddenKeys;
         }
 
-        MenuSystem.IsMenuReady = true;
+        MenuSystem.FlagReserved = true;
         MenuManagerRef = CGameSys.m_pMenuManager as WorldTourHandler;
 
         CGameSys.m_AlternateTextEntry = "WT_Static";

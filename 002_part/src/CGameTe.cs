@@ -187,7 +187,7 @@ internal partial class CGameTe : CGame {
 
     public override bool ApplyResolution() {
         if (base.ApplyResolution()) {
-            MainGame.BallController.fs(GetStadiumType(), false);
+            MainGame.BallController.ChangeMode(GetStadiumType(), false);
             int meshLod = Helpers.feb.dgi("3dEngine", "MeshLOD", 1, true);
             if (meshLod != CGameSys.m_MeshLod) {
                 CGameSys.m_MeshLod = meshLod;
@@ -223,7 +223,7 @@ internal partial class CGameTe : CGame {
     public override void OnGameReady() {
         base.OnGameReady();
         if (MainGame.BallController.fw != ViewKind.bdl && MainGame.lk == CourtScene.ViewMode.Split && MainGame.Config != null) {
-            MainGame.gh(false);
+            MainGame.SetupCameras(false);
         }
         if (CGame.CoachCenter != null) {
             CGame.CoachCenter.OnCoachCenterUpdate();
@@ -363,13 +363,13 @@ internal partial class CGameTe : CGame {
         int slot = (int)entry.hdn.GetDouble(3);
         // If a slider ratio is given and the context flag 65536 is set, it replaces the ratio
         // derived from the current value, and the offset is ignored.
-        if (MenuSystem.hhk != -1f && ((int)context.gep & 65536) != 0) {
-            ratio = MenuSystem.hhk;
+        if (MenuSystem.AxisOverride != -1f && ((int)context.gep & 65536) != 0) {
+            ratio = MenuSystem.AxisOverride;
             offset = 0;
-            if (MenuSystem.hkb != 0) {
+            if (MenuSystem.AxisFrame != 0) {
                 repeat = 0;
             }
-            MenuSystem.hkb = 1;
+            MenuSystem.AxisFrame = 1;
         } else {
             ratio = currentValue;
             // This normalises the current value into 0..1 over the entry's range. A zero span
@@ -729,10 +729,10 @@ internal partial class CGameTe : CGame {
                         camera.ViewOffset.x = savedOffset.x;
                     }
                 }
-                // The sign of the distance and of the sideways offset follows HudLayer.hl, so the
+                // The sign of the distance and of the sideways offset follows HudLayer.Lens, so the
                 // camera ends up on that side of the court.
-                camera.ViewOffset.z = -UnityEngine.Mathf.Abs(camera.ViewOffset.z) * (int)MainGame.HudLayer.hl;
-                camera.ViewOffset.x = camera.shakeSpeed * (int)MainGame.HudLayer.hl;
+                camera.ViewOffset.z = -UnityEngine.Mathf.Abs(camera.ViewOffset.z) * (int)MainGame.HudLayer.Lens;
+                camera.ViewOffset.x = camera.shakeSpeed * (int)MainGame.HudLayer.Lens;
                 // Past a distance of 1980, the near clip grows with the distance from a reference
                 // point, in units of 0.01. Closer cameras use height × 0.01 − 6 clamped to 0.5..3,
                 // so a height of 700 gives 1.
@@ -750,14 +750,14 @@ internal partial class CGameTe : CGame {
             // Full field-of-view angles are stored at minimum zoom, half angles at zoom 1, and
             // their sines. For each pair, index 0 is horizontal, using the aspect ratio, and index
             // 1 is vertical.
-            camera.exp[0] = 2f * UnityEngine.Mathf.Atan(camera.m_AspectRatio * 0.5f / (camera.focalScale * camera.minZoom));
-            camera.exp[1] = 2f * UnityEngine.Mathf.Atan(0.5f / (camera.focalScale * camera.minZoom));
+            camera.historyC[0] = 2f * UnityEngine.Mathf.Atan(camera.m_AspectRatio * 0.5f / (camera.focalScale * camera.minZoom));
+            camera.historyC[1] = 2f * UnityEngine.Mathf.Atan(0.5f / (camera.focalScale * camera.minZoom));
             camera.historyA[0] = UnityEngine.Mathf.Atan(camera.m_AspectRatio * 0.5f / camera.focalScale);
             camera.historyA[1] = UnityEngine.Mathf.Atan(0.5f / camera.focalScale);
             camera.cullDistance = UnityEngine.Mathf.Atan(camera.m_AspectRatio * 0.5f / (camera.minZoom * camera.focalScale)) - camera.historyA[0];
             for (int i = 0; i < 2; i++) {
                 camera.historyB[i] = UnityEngine.Mathf.Sin(camera.historyA[i]);
-                camera.historyD[i] = UnityEngine.Mathf.Sin(camera.exp[i]);
+                camera.historyD[i] = UnityEngine.Mathf.Sin(camera.historyC[i]);
             }
             camera.ViewOffset.x = camera.savedPosition.x * 100f;
             camera.ViewRotation.y = camera.previousViewRotation.y;
@@ -783,7 +783,7 @@ internal partial class CGameTe : CGame {
         }
         if (refreshScene) {
             if (MainGame.Config != null) {
-                MainGame.gh(true);
+                MainGame.SetupCameras(true);
             }
         }
         if (!camera.IsTransitioning()) {
@@ -818,7 +818,7 @@ internal partial class CGameTe : CGame {
         }
         bool matchInProgress = MainGame.kq != MatchPhase.we;
         bool inTour = CGame.WorldTour.clh == Draw2.ScreenState.bwf;
-        bool canAutosave = CGame.WorldTour.cnc && Helpers.feb.dgi("Game", "Autosave", 3, true) > 0 && !Helpers.feb.dgh("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || MenuSystem.hiw) && !CGame.HasCustomSave;
+        bool canAutosave = CGame.WorldTour.cnc && Helpers.feb.dgi("Game", "Autosave", 3, true) > 0 && !Helpers.feb.dgh("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.dgh("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.bzc() || MenuSystem.ExitRequested) && !CGame.HasCustomSave;
         // The flag is cleared around the autosave and quit-state calls below, then set again
         // before teardown.
         IsShuttingDown = false;
@@ -836,9 +836,9 @@ internal partial class CGameTe : CGame {
             CGame.WorldTour.qf("WT_Current.Sav", Draw2.SaveSlot.hs);
         }
         IsShuttingDown = true;
-        MenuSystem.cpb();
-        MainGame.BallController.fl();
-        MainGame.gg(true);
+        MenuSystem.CommitEditSlots();
+        MainGame.BallController.ClearState();
+        MainGame.Clear(true);
         MainGame.Aim.bdd();
         GameMode.SaveCourtState(true);
         CGameSys.m_pMenuManager.Unload();
@@ -894,14 +894,14 @@ internal partial class CGameTe : CGame {
                 // Buttons are stored one lower than the default's numbering. The stored value is
                 // written back before the shift below.
                 binding.Button = Helpers.feb.dgi(section, key, defaults.Button - 1, true);
-                Helpers.feb.dgp(MenuSystem.cqz(section), MenuSystem.cqz(key), binding.Button);
+                Helpers.feb.dgp(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Button);
                 // Internal button numbers skip 3, so stored values of 3 and up move up by one.
                 if (binding.Button >= 3) {
                     binding.Button++;
                 }
                 key = string.Format("Strike{0:D}Axe", strike + 1);
                 binding.Axe = Helpers.feb.dgi(section, key, defaults.Axe, true);
-                Helpers.feb.dgp(MenuSystem.cqz(section), MenuSystem.cqz(key), binding.Axe);
+                Helpers.feb.dgp(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Axe);
             }
         }
     }
@@ -1188,7 +1188,7 @@ internal partial class CGameTe : CGame {
                 OnlineState.IsPending = false;
             }
             if (PendingSessionAction != 0) {
-                MainGame.ho(PendingSessionAction - 1, true);
+                MainGame.EndMatch(PendingSessionAction - 1, true);
                 PendingSessionAction = 0;
             }
             if (PendingConnectionAction != -1) {
@@ -1196,7 +1196,7 @@ internal partial class CGameTe : CGame {
                     Helpers.feb.dgp("NW_Intern", "Rejected", 1d);
                     Helpers.feb.dgp("NW_Intern", "CloseSession", 0d);
                     GameMode.CloseSession();
-                    MenuSystem.coq(true, true);
+                    MenuSystem.GoBack(true, true);
                 } else {
                     // A connection action of 0 resumes and 1 pauses, both without notifying the
                     // peer. Action 2 closes the session as rejected.
@@ -1257,7 +1257,7 @@ internal partial class CGameTe : CGame {
                 }
                 allInputs = false;
             }
-            bool canOpenStats = ((int)CGameSys.m_Menu <= 0 || MenuSystem.crb()) && blockReason == -1;
+            bool canOpenStats = ((int)CGameSys.m_Menu <= 0 || MenuSystem.IsBlocked()) && blockReason == -1;
             openMenu = InputBuffer.cjd(hq.glc);
             if (InputBuffer.cjd(hq.abu)) {
                 if (canOpenStats) {
@@ -1328,7 +1328,7 @@ internal partial class CGameTe : CGame {
                 AutobackTimer -= CGameSys.m_TimeByFrame;
                 if (AutobackTimer <= 0f) {
                     UnityEngine.Debug.LogFormat("\tAutoback: GS {0:D} ; OPS {1:D} ; Time {2:g}", MainGame.kq, GameMode.fyg, GameClock);
-                    MenuSystem.cot();
+                    MenuSystem.CloseAllMenus();
                     AutobackTimer = 0f;
                     CGameSys.m_Menu = hb.hha;
                 }
@@ -1409,7 +1409,7 @@ internal partial class CGameTe : CGame {
             base.StartCoroutine(CGameSys.m_pCurrent.ScreenshotCoroutine(CGameSys.m_ScreenShotFileName, CGameSys.m_ScreenShotForCrashLog));
         }
         if (CGameSys.m_TimeScale == 0f) {
-            if (CGameSys.m_Menu == hb.hhc && !MenuSystem.him && MenuSystem.hiu) {
+            if (CGameSys.m_Menu == hb.hhc && !MenuSystem.IsMenuActive && MenuSystem.CanShowGui) {
                 RenderCourt();
             }
             if (IsMatchRunning && !ReplayController.IsReplaying && !CGameSys.m_Pause && !CSteam.m_OverlayOn) {
@@ -1483,7 +1483,7 @@ internal partial class CGameTe : CGame {
                     Helpers.feb.dgn("Camera", "Custom", !customCamera);
                     UpdateCamera(null, -1f, -1f, true);
                 } else if (MainGame.Config != null) {
-                    MainGame.gh(true);
+                    MainGame.SetupCameras(true);
                 }
             }
             if (InputBuffer.cjd(hq.aef)) {
@@ -1502,7 +1502,7 @@ internal partial class CGameTe : CGame {
                 }
             }
             if (cameraChanged && MainGame.Config != null) {
-                MainGame.gh(true);
+                MainGame.SetupCameras(true);
             }
         }
         if (InputBuffer.ciq()) {
@@ -1528,7 +1528,7 @@ internal partial class CGameTe : CGame {
                 index = ((LodSetting.bzb() + 1) % 4);
                 LodSetting.bze(index);
                 ShowFormattedMessage("LOD_0" + ((char)(49 + index)), new object[0]);
-                MainGame.jf(-111, false);
+                MainGame.SetFrame(-111, false);
             }
             if (CGameSys.m_DemoMode == DemoMode.Playback) {
                 if (InputBuffer.cjj(hq.acs)) {
@@ -1560,7 +1560,7 @@ internal partial class CGameTe : CGame {
             }
         }
         if (openMenu) {
-            if ((int)CGameSys.m_Menu <= 0 || MenuSystem.crb()) {
+            if ((int)CGameSys.m_Menu <= 0 || MenuSystem.IsBlocked()) {
                 MainGame.Aim.Aiming = AimMode.cvm;
                 SetPause(false, 1);
                 SetCurrentMode(ReplayKind.bdo);
@@ -1573,7 +1573,7 @@ internal partial class CGameTe : CGame {
                 IsMatchRunning = false;
             }
         }
-        if ((int)CGameSys.m_Menu <= 0 || !MenuSystem.him && MenuSystem.hiu) {
+        if ((int)CGameSys.m_Menu <= 0 || !MenuSystem.IsMenuActive && MenuSystem.CanShowGui) {
             if (!CGameSys.m_Quitted) {
                 UpdateCameras();
             }
@@ -1615,7 +1615,7 @@ internal partial class CGameTe : CGame {
             } catch (System.Exception ex) {
                 LoopTracker.LogException("Crashed in CheckBufferedMenu()", ex, MenuItem.DescribeCurrentState() + CGame.WorldTour.DescribeState());
                 LoopTracker.TryEnter(@in.hqj);
-                MenuSystem.cld = false;
+                MenuSystem.IsRendering = false;
             }
             CGameSys.m_BufferedMenu = null;
             CGameSys.m_OnAnotherThread = onAnotherThread;
@@ -1827,7 +1827,7 @@ internal partial class CGameTe : CGame {
                         ReplayController.ApplySeek();
                     } else if (MainGame.UpdateFrame()) {
                         GameClock += SecondsPerTick;
-                        if (MainGame.kq == MatchPhase.wa || MainGame.kq == MatchPhase.wf || MainGame.kq == MatchPhase.wd || ((int)MainGame.kq == 0 && MainGame.no >= PlayState.wz)) {
+                        if (MainGame.kq == MatchPhase.Rally || MainGame.kq == MatchPhase.wf || MainGame.kq == MatchPhase.wd || ((int)MainGame.kq == 0 && MainGame.no >= PlayState.wz)) {
                             HasPendingCameraReset = true;
                         } else {
                             ReplayController.PendingInputCount = 0;
@@ -1882,7 +1882,7 @@ internal partial class CGameTe : CGame {
                                     }
                                 }
                                 if (MainGame.ShouldCallTimeout()) {
-                                    if (IsDemoRecording && !MainGame.ge()) {
+                                    if (IsDemoRecording && !MainGame.IsFirstGame()) {
                                         DemoStoredScore = MainGame.GameScores[MainGame.BallBoyCount][0] + MainGame.GameScores[MainGame.BallBoyCount][1];
                                     } else {
                                         if (IsDemoLoopEnabled) {
@@ -1919,7 +1919,7 @@ internal partial class CGameTe : CGame {
 
     private void RenderCourt() {
         if (euc == ReplayKind.bdo && eur == TeamKind.eqn) {
-            if (CGameSys.m_Menu <= hb.hha || !MenuSystem.him && MenuSystem.hiu) {
+            if (CGameSys.m_Menu <= hb.hha || !MenuSystem.IsMenuActive && MenuSystem.CanShowGui) {
                 if (SecondaryGame.IsPaused2 && !ReplayController.IsReplaying) {
                     if (!IsMatchRunning) {
                         SecondaryGame.NormalCamera.gc(MainGame.NormalCamera);
@@ -1969,7 +1969,7 @@ internal partial class CGameTe : CGame {
             MainGame.ji(true);
             IsCapturingCourt = false;
             string courtIni = "[Data]\n" + Helpers.cyh("Boards", MainGame.BallController.fx, 0);
-            UnityEngine.Light light = MainGame.BallController.fq();
+            UnityEngine.Light light = MainGame.BallController.GetShadowingLight();
             if (light != null) {
                 courtIni += Helpers.cyi("LightRotX", light.transform.localEulerAngles.x, 0) + Helpers.cyi("LightRotY", light.transform.localEulerAngles.y, 0);
             }
@@ -2170,21 +2170,21 @@ internal partial class CGameTe : CGame {
                 DrawPlayerMarkers(ActiveCamera);
             }
         }
-        if (CGameSys.m_Menu <= hb.hha || (!MenuSystem.him && MenuSystem.hiv)) {
+        if (CGameSys.m_Menu <= hb.hha || (!MenuSystem.IsMenuActive && MenuSystem.IsInMenuGroup)) {
             if (MainGame.HudAboveScreen != null) {
-                if (MenuSystem.hir) {
+                if (MenuSystem.PendingFocus) {
                     if (CGameSys.m_pDevMode.bzc()) {
                         LoadingScreen.RefreshCurrentMenu(Menu.LoadFlags.git);
                     }
-                    MenuSystem.hir = false;
+                    MenuSystem.PendingFocus = false;
                 }
                 bool inMenu = CGameSys.m_Menu > hb.hha;
-                MenuSystem.cqv();
+                MenuSystem.ResetLayoutCache();
                 if (MainGame.CustomHudScreen != null) {
-                    MenuSystem.cqi(MainGame.CustomHudScreen, false);
+                    MenuSystem.UpdateMenuLayout(MainGame.CustomHudScreen, false);
                     MainGame.CustomHudScreen.Draw(UnityEngine.Vector2.zero, false, true, true);
                 }
-                MenuSystem.cqi(MainGame.HudAboveScreen, false);
+                MenuSystem.UpdateMenuLayout(MainGame.HudAboveScreen, false);
                 MainGame.HudAboveScreen.Draw(UnityEngine.Vector2.zero, false, true, inMenu);
             }
         }
@@ -2197,7 +2197,7 @@ internal partial class CGameTe : CGame {
 
     internal static void UpdateCameras() {
         FadeAlpha = (CGameSys.m_Menu == hb.hhc &&
-             ((MenuSystem.him || !MenuSystem.hiu) &&
+             ((MenuSystem.IsMenuActive || !MenuSystem.CanShowGui) &&
              (!ReplayController.IsReplaying && (CGameSys.m_DemoMode != DemoMode.Playback || ReplayController.IsReplaying))) ||
              (!IsMatchRunning || !DevModeToggle.bzc() || CGameSys.m_Pause)) ?
              1f :
@@ -2537,7 +2537,7 @@ internal partial class CGameTe : CGame {
                 }
             }
             if (!visible) {
-                MainGame.BallController.fh(0f, true);
+                MainGame.BallController.SetBlend(0f, true);
             }
         }
     }
@@ -2567,7 +2567,7 @@ internal partial class CGameTe : CGame {
                 }
             case ReplayKind.bdn:
             case ReplayKind.bdq: {
-                    MainGame.mk = flags;
+                    MainGame.Skills = flags;
                     IsDemoRecording = recording;
                     IsDemoLoopEnabled = loop;
                     IsDemoSkipping = skipping;

@@ -39,8 +39,8 @@ public partial class CStadiumDesc : MonoBehaviour
 	internal TextMeshPro []			SpeedUnitLabels;
 	internal TextMeshPro []			MatchTimeLabels;
 
-	static Schedule			ms_SpeedMphBoard;
-	static Schedule			ms_SpeedKmhBoard;
+	static LanguageEntry			ms_SpeedMphBoard;
+	static LanguageEntry			ms_SpeedKmhBoard;
 
 
 	public CSeatZone []m_SeatZone;
@@ -57,8 +57,8 @@ public partial class CStadiumDesc : MonoBehaviour
 		if (m_Type == GroundType.MenuOnly) { return; }
 		
 		if (ms_SpeedMphBoard == null) {
-			ms_SpeedMphBoard = MenuSystem.LoadText ("SpeedMphBoard", true);
-			ms_SpeedKmhBoard = MenuSystem.LoadText ("SpeedKmhBoard", true);
+			ms_SpeedMphBoard = MenuSystem.GetTextLayout ("SpeedMphBoard", true);
+			ms_SpeedKmhBoard = MenuSystem.GetTextLayout ("SpeedKmhBoard", true);
 		}
 		if (m_ServeSpeed != null) {
 			ServeSpeedLabels = new TextMeshPro [m_ServeSpeed.Length];
@@ -98,7 +98,7 @@ public partial class CStadiumDesc : MonoBehaviour
 		}
 		if (m_Sign != null) {
 			var cAd_column = Helpers.feb.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
-			Color c = Menu.Parse (cAd_column == "0" ? "0x0" : cAd_column);
+			Color c = Menu.ParseHexColor (cAd_column == "0" ? "0x0" : cAd_column);
 			if (c.a > 0) {
 				var mesh = m_Sign.GetComponent <MeshRenderer> ();
 				mesh.sharedMaterial.color = c;

@@ -3,6 +3,9 @@ internal partial class CoachRoster
 	/// <summary>The staff member's specialty (1..5).</summary>
 	internal StatKind Specialty;
 
+	/// <summary>Goals the coached players reached (saved as FirstWeek, beside ReserveRank, the goals missed).</summary>
+	internal short GoalsReached { get { return FirstWeek; } set { FirstWeek = value; } }
+
 	internal partial class CoachPlan
 	{
 		internal ei Result;
@@ -36,6 +39,19 @@ internal partial class CoachRoster
 			internal PlayerRole Soul;
 
 			internal AutoPosKind AutoPos;
+
+			// The names the match code reads these under (AiController, CourtScene, Draw2).
+			internal int[][] Shots => StatTable;
+			internal int[][] ShotCounts => StatTable;
+			internal int[][] cwg => StatTable;
+			/// <summary>Tiredness 0..250 (AiController scales it by LargeStep).</summary>
+			internal byte dkr => Tiredness;
+			internal float dks { get { return BallDiffScale; } set { BallDiffScale = value; } }
+			/// <summary>Tiredness on: the shot timing follows the stamina bonus rather than the swing countdown.</summary>
+			internal bool dku => UseTiredness;
+			internal bool IsAuto => UseTiredness;
+			internal void bed(string section, ed side, bool statsOnly = false) { SaveStats(section, side, statsOnly); }
+			internal int bea(DataFile stream) { return Write(stream); }
 		}
 	}
 }

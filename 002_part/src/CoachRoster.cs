@@ -56,15 +56,15 @@ internal partial class CoachRoster
 
 	internal string Title = string.Empty;
 
-	internal TrainingSchedule[] Staff = ArrayFactory.eb(20);
+	internal TrainingSchedule[] Staff = ArrayFactory.bwx<TrainingSchedule>(20);
 
 	internal CoachRoster.MemberSlot[] Members = ArrayFactory.bwx<CoachRoster.MemberSlot>(31);
 
 	public CoachRoster()
 	{
-		this.Tournaments = ArrayFactory.dv(9);
+		this.Tournaments = ArrayFactory.bwx<CoachRoster.CoachTournament>(9);
 		this.RatingGrid = ArrayFactory.bwy<int>(Draw2.MaxYear2, 6);
-		this.Plans = ArrayFactory.dx(10 * Draw2.MaxYear2);
+		this.Plans = ArrayFactory.bwx<CoachRoster.CoachPlan>(10 * Draw2.MaxYear2);
 		this.Reset(-1, false, true);
 	}
 
@@ -210,7 +210,7 @@ internal partial class CoachRoster
 		{
 			this.Title = "Coach";
 			this.CountryId = (useDefaults ? 0 : CGame.WorldTour.uh("Fr", Draw2.SortOrder.bwu));
-			this.Specialty = (StatKind)(useDefaults ? 1 : (Draw2.tj(5) + 1));
+			this.Specialty = (StatKind)(useDefaults ? 1 : (CGame.WorldTour.RandomInt(5) + 1));
 			this.TechniqueWeight = 0.75f;
 			this.FitnessWeight = 0.5f;
 			this.MentalWeight = 0.25f;
@@ -380,7 +380,7 @@ internal partial class CoachRoster
 			entry.CurrentLocation = CGame.WorldTour.Countries[(int)venue.Country].Zone;
 			if (entry.TrainingSurface == -1)
 			{
-				entry.TrainingSurface = venue.Ground;
+				entry.TrainingSurface = (short)venue.Ground;
 			}
 		}
 		else
@@ -404,7 +404,7 @@ internal partial class CoachRoster
 		tour.ConditionRating = player.Skill[25];
 		tour.RestWeeks = (player.bhe() ? 7 : 8);
 		tour.RecoverWeeks = 0;
-		ArrayFactory.bxh<int>(tour.RoundScores);
+		ArrayFactory.Clear<int>(tour.RoundScores);
 		// Replays up to two past years of results from the week before now, going round the
 		// 52-week ring, to fill the entrant's counts. Results carrying the bkv flag, and those
 		// outside categories of TypeRank 0, are left out.
@@ -703,8 +703,8 @@ internal partial class CoachRoster
 	{
 		public CoachTournament()
 		{
-			this.HistoryGrid = ArrayFactory.bwz<int>(Draw2.MaxYear2, 2, 8);
-			this.Matches = ArrayFactory.eh(2, 52 * Draw2.MaxYear2);
+			this.HistoryGrid = ArrayFactory.CreateJagged3D<int>(Draw2.MaxYear2, 2, 8);
+			this.Matches = ArrayFactory.bwy<MatchResult>(2, 52 * Draw2.MaxYear2);
 		}
 
 		internal void ResetState()
@@ -714,8 +714,8 @@ internal partial class CoachRoster
 			this.MaxExertion = (this.Exertion = -1f);
 			this.PlayEfficiency = 1f;
 			this.RecoveryLoad = 0f;
-			ArrayFactory.bxh<short>(this.SkillGridA);
-			ArrayFactory.bxh<short>(this.SkillGridB);
+			ArrayFactory.Clear<short>(this.SkillGridA);
+			ArrayFactory.Clear<short>(this.SkillGridB);
 		}
 
 		/// <summary>
@@ -1212,7 +1212,7 @@ internal partial class CoachRoster
 
 		internal int RecoverWeeks;
 
-		internal CoachRoster.CoachTournament.TournamentSlot[] TournamentSlots = ArrayFactory.dw(53);
+		internal CoachRoster.CoachTournament.TournamentSlot[] TournamentSlots = ArrayFactory.bwx<CoachRoster.CoachTournament.TournamentSlot>(53);
 
 		internal int[,] RoundScores = new int[3 + Draw2.MaxYear2, 13];
 
@@ -1428,10 +1428,10 @@ internal partial class CoachRoster
 						string name = str + "Out";
 						string name2 = str + "%";
 						string name3 = str + "Wr";
-						Helpers.feb.dgp(section, MenuSystem.cqz(str), (double)this.StatTable[i][(int)side]);
-						Helpers.feb.dgp(section, MenuSystem.cqz(name), (double)this.StatTable[i][(int)side + 2]);
-						Helpers.feb.dgp(section, MenuSystem.cqz(name3), (double)this.StatTable[i][(int)side + 4]);
-						Helpers.feb.dgp(section, MenuSystem.cqz(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
+						Helpers.feb.dgp(section, MenuSystem.Identity(str), (double)this.StatTable[i][(int)side]);
+						Helpers.feb.dgp(section, MenuSystem.Identity(name), (double)this.StatTable[i][(int)side + 2]);
+						Helpers.feb.dgp(section, MenuSystem.Identity(name3), (double)this.StatTable[i][(int)side + 4]);
+						Helpers.feb.dgp(section, MenuSystem.Identity(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
 						CoachRoster.CoachTournament.MatchStatistics.Totals[1] += this.StatTable[i][(int)side];
 						// Row 5 is left out of the error total.
 						if (i != 5)

@@ -233,11 +233,11 @@ internal partial class CommandHandler : WorldTourHandler
 			// either gap leaves the previous rect size in place.
 			if (text.Length > 0)
 			{
-				context.Display.Bounds.width = MenuSystem.hhx.dix(text);
+				context.Display.Bounds.width = MenuSystem.FocusedMenu.EvalFloat(text);
 				text = Helpers.cxf(line, ref position, true, false);
 				if (text.Length > 0)
 				{
-					context.Display.Bounds.height = MenuSystem.hhx.dix(text);
+					context.Display.Bounds.height = MenuSystem.FocusedMenu.EvalFloat(text);
 				}
 				else
 				{
@@ -385,9 +385,9 @@ internal partial class CommandHandler : WorldTourHandler
 		base.RefreshCurrentMenu(action);
 		if (CGameTe.MainGame.HudAboveScreen != null)
 		{
-			// HUD screens are refreshed only outside menus, or while the loader flags show him
-			// unset and hiv set.
-			if ((int)CGameSys.m_Menu <= 0 || (!MenuSystem.him && MenuSystem.hiv))
+			// HUD screens are refreshed only outside menus, or while no menu covers the screen (IsMenuActive
+			// unset) and the menu group is in-game (IsInMenuGroup).
+			if ((int)CGameSys.m_Menu <= 0 || (!MenuSystem.IsMenuActive && MenuSystem.IsInMenuGroup))
 			{
 				MenuSystem.RefreshMenu(CGameTe.MainGame.HudAboveScreen, Menu.LoadFlags.git);
 				MenuSystem.RefreshMenu(CGameTe.MainGame.CustomHudScreen, Menu.LoadFlags.git);
@@ -419,7 +419,7 @@ internal partial class CommandHandler : WorldTourHandler
 				}
 				else
 				{
-					CGameTe.MainGame.ho(1, true);
+					CGameTe.MainGame.EndMatch(1, true);
 				}
 				OnlineState.SetActive(9, true);
 			}
@@ -569,9 +569,9 @@ internal partial class CommandHandler : WorldTourHandler
 				((UnityEngine.Behaviour)component).enabled = false;
 			}
 			// AnimAuthor records the action's author text when it has one, and -1 otherwise.
-			if (player.Actions[(int)CGameTe.ero].ctm != null)
+			if (player.Actions[(int)CGameTe.ero].Author != null)
 			{
-				Helpers.feb.dgm("Intern", "AnimAuthor", player.Actions[(int)CGameTe.ero].ctm);
+				Helpers.feb.dgm("Intern", "AnimAuthor", player.Actions[(int)CGameTe.ero].Author);
 			}
 			else
 			{
@@ -585,7 +585,7 @@ internal partial class CommandHandler : WorldTourHandler
 			float distance = entry.hdn.GetFloat(1);
 			// Changing height, distance or camera mode away from the stored view drops the custom
 			// camera, unless AutoClearCustom is off.
-			if (CGameTe.ActiveCamera.exw != distance || CGameTe.ActiveCamera.exx != height || (int)CGameTe.erz != CGameTe.CameraController.bzb())
+			if (CGameTe.ActiveCamera.fovSmoothing != distance || CGameTe.ActiveCamera.shakeAmount != height || (int)CGameTe.erz != CGameTe.CameraController.bzb())
 			{
 				if (Helpers.feb.dgh("Camera", "AutoClearCustom", true))
 				{
@@ -596,7 +596,7 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		}
 		case GameCommandId.UpdateCrowdDensity:
-			CGameTe.MainGame.BallController.fg(false);
+			CGameTe.MainGame.BallController.Initialize(false);
 			return false;
 		case GameCommandId.GetMatchLogName:
 		{
@@ -617,7 +617,7 @@ internal partial class CommandHandler : WorldTourHandler
 			CGameTe.MainGame.FormatScoreText(entry);
 			return false;
 		case GameCommandId.SetInTcMatch:
-			if (CGame.WorldTour.on("TrainingClub", false))
+			if (CGame.WorldTour.LoadMatchFromFile("TrainingClub", false))
 			{
 				CourtScene scene = CGameTe.MainGame;
 				IniFile.IniEntry log = CGameTe.ChatLog.fvq;
@@ -767,10 +767,10 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			return false;
 		case GameCommandId.UpdateCourtLod:
-			CGameTe.MainGame.jf(entry.hdn.GetInt(0), false);
+			CGameTe.MainGame.SetFrame(entry.hdn.GetInt(0), false);
 			return false;
 		case GameCommandId.UpdateShadowCasting:
-			CGameTe.MainGame.jh(entry.hdn.GetInt(0));
+			CGameTe.MainGame.SetCameraMode(entry.hdn.GetInt(0));
 			return false;
 		}
 		return base.RunItemAction(context, ref index, count, ref wait, ref jump, caller);

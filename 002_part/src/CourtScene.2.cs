@@ -503,8 +503,8 @@ internal partial class CourtScene
         player.Load(player.AnimationState);
         player.RefreshLevelPhase();
 
-        player.Style.btz = CGame.dom.uz(player.Style.Name, 16);
-        player.Style.bua = CGame.dom.uz(player.Style.Name, 8);
+        player.Style.btz = CGame.WorldTour.uz(player.Style.Name, 16);
+        player.Style.bua = CGame.WorldTour.uz(player.Style.Name, 8);
 
         int spaceIndex = player.Style.Name.IndexOf(' ');
 

@@ -5,25 +5,25 @@ internal partial class CourtScene
 {
 	internal void InitMatch(string levelName, bool reload)
 	{
-		if (CGame.Current.TourScreen != Draw2.ScreenState.None)
+		if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 		{
-			CGame.Current.TourScreen = Draw2.ScreenState.Tour;
+			CGame.WorldTour.TourScreen = Draw2.ScreenState.Tour;
 		}
 		Clear(false);
 		lk = ViewMode.Normal;
-		if (GameMode.Current != GameMode.MatchPhase.Network || GameMode.IsHost)
+		if (GameMode.fyf != GameMode.MatchPhase.Network || GameMode.IsHost)
 		{
 			if (CGameSys.m_DemoMode != DemoMode.Playback)
 			{
 				// A network match reads the player setup from NW_Intern, not from the level's own
 				// section.
-				Flags = Helpers.feb.GetInt((GameMode.Current == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
+				Flags = Helpers.feb.GetInt((GameMode.fyf == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
 				FlagCount = Helpers.feb.GetInt(levelName, "GamesPerSet", 6, true);
-				lm = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "lm", 0, true);
+				lm = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "TieInLastSet", 0, true);
 				Arcade = (ArcadeMode)Helpers.feb.GetInt("Network", "Arcade", 0, true);
 				PlayerOneScore = Helpers.feb.GetInt("Network", "Preview", 0, true);
 				IsDoubles = Helpers.feb.GetBool("Network", "Tiredness", false);
-				if (CGameSys.m_Trial && GameMode.Current != GameMode.MatchPhase.Network && CGame.Current.TourScreen != Draw2.ScreenState.Tour)
+				if (CGameSys.m_Trial && GameMode.fyf != GameMode.MatchPhase.Network && CGame.WorldTour.TourScreen != Draw2.ScreenState.Tour)
 				{
 					NbSet = 1;
 				}
@@ -53,7 +53,7 @@ internal partial class CourtScene
 			GameType = Helpers.feb.GetInt("Intern", "GameType", 1, true);
 			DarkMode = Helpers.feb.GetBool(levelName, "WhiteOutfit", false);
 			LastHit = Helpers.feb.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
-			BallFrameA = ((CGame.Current.TourScreen == Draw2.ScreenState.Tour) ? Scalar.FromFloat(CGame.Current.TourFactor) : Tuning.Zero);
+			BallFrameA = ((CGame.WorldTour.TourScreen == Draw2.ScreenState.Tour) ? Scalar.FromFloat(CGame.WorldTour.TourFactor) : Tuning.Zero);
 		}
 		else
 		{
@@ -110,7 +110,7 @@ internal partial class CourtScene
 				}
 			}
 			// Trial builds force court 7 unless the game is unlocked or a demo is playing back.
-			if (CGameSys.m_Trial && (CGame.Current.TourScreen != Draw2.ScreenState.Tour || hasHuman) && !Helpers.IsUnlocked && CGameSys.m_DemoMode != DemoMode.Playback)
+			if (CGameSys.m_Trial && (CGame.WorldTour.TourScreen != Draw2.ScreenState.Tour || hasHuman) && !Helpers.IsUnlocked && CGameSys.m_DemoMode != DemoMode.Playback)
 			{
 				CourtIndex = 7;
 			}
@@ -120,7 +120,7 @@ internal partial class CourtScene
 				AiController.BaseAcceleration = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerReturner", "0"));
 				// This setting is given as a percent, so it is divided by 100 and negated.
 				AiController.Bonus = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerServer", "0")) / 100;
-				SkillMode = ((CGame.Current.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)Helpers.feb.GetInt("TrainingClub", "SkillMode", 0, true)));
+				SkillMode = ((CGame.WorldTour.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)Helpers.feb.GetInt("TrainingClub", "SkillMode", 0, true)));
 				Feminize = (FeminizeMode)Helpers.feb.GetInt("TrainingClub", "Feminize", 1, true);
 				CounterBalance = new Scalar(Helpers.feb.GetString("Game", "SpeedConversion", "0.50"));
 			}
@@ -182,7 +182,7 @@ internal partial class CourtScene
 					player2.CheckPartnerLevels();
 				}
 			}
-			if (CGame.Current.TourScreen == Draw2.ScreenState.Tour && hasHuman && CGameSys.m_Trial)
+			if (CGame.WorldTour.TourScreen == Draw2.ScreenState.Tour && hasHuman && CGameSys.m_Trial)
 			{
 				NbSet = 1;
 			}
@@ -441,7 +441,7 @@ internal partial class CourtScene
 				CounterBalance *= MathUtil.Clamp(new Scalar(Config.GetString("Physics", "SpeedConversion", "1")), Tuning.Percent(75), Tuning.Percent(115));
 			}
 			float[] weights = new float[43];
-			CGame.Current.FillSurfaceWeights(weights, ScratchX.ToFloat());
+			CGame.WorldTour.FillSurfaceWeights(weights, ScratchX.ToFloat());
 			for (int a2 = 0; a2 < 43; a2++)
 			{
 				AiController.AnimationWeights[a2] = Scalar.FromFloat(weights[a2]);
@@ -467,7 +467,7 @@ internal partial class CourtScene
 		IsServing = Helpers.feb.GetBool("Game", "SwapChairUmpire", true);
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
-			if (GameMode.Current != GameMode.MatchPhase.Network)
+			if (GameMode.fyf != GameMode.MatchPhase.Network)
 			{
 				ServeTarget = Helpers.feb.GetInt("Game", "NbTieBreakPoint", 7, true);
 				LightLevel = Helpers.feb.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
@@ -493,9 +493,9 @@ internal partial class CourtScene
 			FlagFrame = new Scalar(Helpers.feb.GetString("MtRun", "MaxSpeed", "2"));
 			AiAcceleration = new Scalar(Helpers.feb.GetString("MtRun", "AiAcceleration", "1"));
 			AiMaxSpeed = new Scalar(Helpers.feb.GetString("MtRun", "AiMaxSpeed", "1"));
-			if (CGame.Current.TourScreen != Draw2.ScreenState.None)
+			if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 			{
-				BallController.Alpha = Mathf.Min(0.99f, CGame.Current.Alpha);
+				BallController.Alpha = Mathf.Min(0.99f, CGame.WorldTour.Alpha);
 			}
 			else
 			{
@@ -586,7 +586,7 @@ internal partial class CourtScene
 		ElapsedTime = (BonusScore = 0);
 		MatchPhase phase = MatchPhase.Starting;
 		bool resumeTour = Helpers.feb.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
-		bool trainingMatch = GameMode.Current != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.feb.GetInt("Intern", "TcMatch", -1, false) == -2;
+		bool trainingMatch = GameMode.fyf != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.feb.GetInt("Intern", "TcMatch", -1, false) == -2;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			DemoPending = false;
@@ -602,21 +602,21 @@ internal partial class CourtScene
 			int savedSets = NbSet;
 			if (DemoPending)
 			{
-				CGame.Current.ReadMatchData(CGameSys.m_pDemoFile, CGameSys.m_DemoName, false);
+				CGame.WorldTour.ReadMatchData(CGameSys.m_pDemoFile, CGameSys.m_DemoName, false);
 				DemoPending = false;
 			}
 			else
 			{
 				if (trainingMatch)
 				{
-					CGame.Current.LoadMatchFromFile("TrainingClub", false);
+					CGame.WorldTour.LoadMatchFromFile("TrainingClub", false);
 				}
 				else
 				{
 					// The in-match save flag is cleared before the load, so the next start does
 					// not resume the same match again.
 					Helpers.feb.SetValue("WT_Sav", "InMatch", 0.0);
-					CGame.Current.LoadMatchFromFile("LastLoaded.match", true);
+					CGame.WorldTour.LoadMatchFromFile("LastLoaded.match", true);
 				}
 				NbSet = savedSets;
 			}
@@ -677,7 +677,7 @@ internal partial class CourtScene
 			Players[3].Profile.Soul = PlayerRole.None;
 			Flags2[1] = false;
 		}
-		bool keepNames = CGame.Current.TourScreen != Draw2.ScreenState.None && CGame.Current.IsTeamLocked;
+		bool keepNames = CGame.WorldTour.TourScreen != Draw2.ScreenState.None && CGame.WorldTour.IsTeamLocked;
 		for (int team = 0; team < 2; team++)
 		{
 			if (!keepNames)
@@ -764,7 +764,7 @@ internal partial class CourtScene
 		for (int a9 = 0; a9 < 4; a9++)
 		{
 			AiController player6 = Players[a9];
-			player6.Settings.Store("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
+			player6.Settings.dfo("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
 			if (player6.Profile.Soul == PlayerRole.None)
 			{
 				continue;
@@ -783,7 +783,7 @@ internal partial class CourtScene
 			player6.ArcTarget.x = player6.PosX;
 			player6.BaseDrag = player6.Drag;
 			player6.BaseMass = player6.Mass;
-			if (GameMode.Current == GameMode.MatchPhase.Network)
+			if (GameMode.fyf == GameMode.MatchPhase.Network)
 			{
 				player6.Drag = MaterialsA[(int)Arcade];
 				player6.Mass = MaterialsB[(int)Arcade];
@@ -819,13 +819,13 @@ internal partial class CourtScene
 				player6.Mass *= Tuning.Percent(90);
 			}
 		}
-		if (CGameSys.m_DemoMode != DemoMode.Playback && humanSlot != -1 && CGame.Current.TourScreen == Draw2.ScreenState.None)
+		if (CGameSys.m_DemoMode != DemoMode.Playback && humanSlot != -1 && CGame.WorldTour.TourScreen == Draw2.ScreenState.None)
 		{
 			SyncPlayerSides(humanSlot);
 		}
 		kq = MatchPhase.Starting;
-		HasBackhandOverride = GameMode.Current == GameMode.MatchPhase.Network || IsFollowing;
-		if (CGame.Current.TourScreen == Draw2.ScreenState.Tour)
+		HasBackhandOverride = GameMode.fyf == GameMode.MatchPhase.Network || IsFollowing;
+		if (CGame.WorldTour.TourScreen == Draw2.ScreenState.Tour)
 		{
 			int[] ranks = new int[2];
 			Scalar[] ratings = new Scalar[2] { (Scalar)0, (Scalar)0 };
@@ -895,6 +895,7 @@ internal partial class CourtScene
 		}
 		BallController.ChangeMode(CGameTe.GetStadiumType(), true);
 		ResetAllPlayers();
+		CGameTe.ReplayController.InitializeReplay(Players);
 		BuildCourtMesh(false);
 		CrowdNoise = (HasBackhandOverride ? GameMode.DefaultCrowdNoise : 0);
 		for (int b3 = 0; b3 < 4; b3++)
@@ -946,10 +947,10 @@ internal partial class CourtScene
 				EndTimer = CGameSys.CreateTrackEntry("Intern", "FxSubNum", -2f);
 			}
 			MenuSystem.CurrentMenu = previous;
-			if (CGame.Current.TourScreen != Draw2.ScreenState.None)
+			if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 			{
-				Draw2.Tournament tournament = CGame.Current.Banks[Helpers.feb.GetInt("WT_Intern", "TrnNum", 0, true)];
-				Draw2.TournamentCategory category = CGame.Current.Categories[(int)tournament.Category];
+				Draw2.Tournament tournament = CGame.WorldTour.Banks[Helpers.feb.GetInt("WT_Intern", "TrnNum", 0, true)];
+				Draw2.TournamentCategory category = CGame.WorldTour.Categories[(int)tournament.Category];
 				CGameTe.MainGame.CourtId = ((tournament.CustomHud.Length > 0) ? tournament.CustomHud : category.CustomHud);
 			}
 			else

@@ -105,7 +105,7 @@ internal partial class CourtScene {
                 server.PlayAnimation(false);
                 server.Animator.Animator.Update(0f);
                 Ball.Side.Set(-server.Direction);
-                RecordAction(server, 0, ActionKind.Serve, -1, 1, 0, 0, false);
+                RecordAction(server, 0, AiController.ActionKind.Serve, -1, 1, 0, 0, false);
                 server.SlowTimer = server.SlowFactor = 0f;
                 // The receiver is the other team's first slot; its doubles partner is receiver+2.
                 int receiver = (serverIndex & 1) ^ 1;
@@ -163,7 +163,7 @@ internal partial class CourtScene {
         // A forced collection between points keeps the pause off the rally frames; the frame timer
         // reset then hides the time it took.
         System.GC.Collect();
-        CGameSys.ResetFrameTimer();
+        CGameSys.ResetGameClock();
     }
 
     internal void UpdateRankings() {
@@ -448,7 +448,7 @@ internal partial class CourtScene {
 
     internal bool UpdateFrame() {
         if (!IsPaused2) {
-            if (GameMode.Current == GameMode.MatchPhase.Online) {
+            if (GameMode.fyf == GameMode.MatchPhase.Online) {
                 // Online action slots form a ring indexed by the frame counter masked with
                 // CrowdSlots, so the slot about to be reused is cleared first.
                 foreach (ActionState slot in ButtonSlots[CooldownTimer & CrowdSlots]) {
@@ -470,13 +470,13 @@ internal partial class CourtScene {
                 // 5 points in skill 26, capped at 100, and GiveUpTeam is cleared so no match is
                 // awarded.
                 if (injured.Style.TourNum != -1) {
-                    TournamentEntry entry = CGame.Database.FindEntry(injured.Style.TourNum);
+                    TournamentEntry entry = CGame.WorldTour.FindEntry(injured.Style.TourNum);
                     if (entry.Human) {
                         bool retire = !Helpers.feb.GetBool("WT_Intern", "TrainWhenInjured", false);
                         if (!retire) {
-                            Player record = CGame.Database.FindPlayer(injured.Style.TourNum);
+                            Player record = CGame.WorldTour.FindPlayer(injured.Style.TourNum);
                             record.Skill[26] = Mathf.Min(100f, record.Skill[26] + 5f);
-                            injured.FitnessScale = Scalar.FromFloat(CGame.Database.FindCareer(entry).ComputeFitness());
+                            injured.FitnessScale = Scalar.FromFloat(CGame.WorldTour.FindCareer(entry).ComputeFitness());
                             GiveUpTeam = -1;
                         }
                     }
@@ -564,8 +564,8 @@ internal partial class CourtScene {
             if (CGameTe.GameClock >= LocalSeed) {
                 // OtherQuit records why an online match ended: codes 2 to 4 for the special
                 // trial-time values, otherwise whether the other side gave up.
-                if (GameMode.Current == GameMode.MatchPhase.Online || GameMode.Current == GameMode.MatchPhase.Lan) {
-                    if (GameMode.Current == GameMode.MatchPhase.Lan && CGameTe.TrialTimeLeft == -3f) {
+                if (GameMode.fyf == GameMode.MatchPhase.Online || GameMode.fyf == GameMode.MatchPhase.Lan) {
+                    if (GameMode.fyf == GameMode.MatchPhase.Lan && CGameTe.TrialTimeLeft == -3f) {
                         Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 2ul);
                     } else if (CGameTe.TrialTimeLeft == 0f) {
                         Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 3ul);
@@ -669,7 +669,7 @@ internal partial class CourtScene {
             }
         }
         this.UpdateClock();
-        if (!IsPaused2 && CrowdNoise != 0 && GameMode.Current == GameMode.MatchPhase.Online && kq != MatchPhase.wd && kq != MatchPhase.we) {
+        if (!IsPaused2 && CrowdNoise != 0 && GameMode.fyf == GameMode.MatchPhase.Online && kq != MatchPhase.wd && kq != MatchPhase.we) {
         } else if (!IsPaused2 || ShowNet) {
             UpdateHudStats();
         }

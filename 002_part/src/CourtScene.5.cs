@@ -619,11 +619,11 @@ internal partial class CourtScene
 		{
 			ks = ResolveSkillType(cue, -1);
 			AudioDeadline = -1;
-			if (global::ig.hoy != null)
+			if (SoundEngine.CurrentClip != null)
 			{
 				// The deadline follows the clip length in ms when a clip exists, else 2 s plus a
 				// share of PointFrames.
-				AudioDeadline = (CGameTe.GameClock.cly() + (int)(global::ig.hoy.length * 1000f));
+				AudioDeadline = (CGameTe.GameClock.cly() + (int)(SoundEngine.CurrentClip.length * 1000f));
 			}
 			if (AudioDeadline < 0)
 			{
@@ -756,7 +756,7 @@ internal partial class CourtScene
 			}
 			CGameTe.ShowRawMessage(CheatBuffer);
 		}
-		else if (global::hr.ciq() || force)
+		else if (InputBuffer.ciq() || force)
 		{
 			if (!force)
 			{

@@ -178,7 +178,7 @@ internal partial class CourtScene
 
     // This byte is written only in network play, yet the reader consumes it whenever IsFollowing
     // is set. Both conditions have to agree for the stream to stay aligned.
-    if (GameMode.CurrentPhase == GameMode.MatchPhase.Network && (flags & FrameFlag.Level) != 0)
+    if (GameMode.fyf == GameMode.MatchPhase.Network && (flags & FrameFlag.Level) != 0)
       stream.WriteSByte((sbyte)(OnlineState.ComputeSpeedRatio() * 255.99f));
 
     // This checks the stored FrameFlags, not the local flags built above. The point-start payload
@@ -195,7 +195,7 @@ internal partial class CourtScene
       }
       stream.WriteLong((long)CGameTe.GameClock);
       stream.WriteInt(LastActionIndex);
-      if (GameMode.CurrentPhase == GameMode.MatchPhase.Network)
+      if (GameMode.fyf == GameMode.MatchPhase.Network)
         stream.WriteInt(LocalSeed);
       stream.WriteInt((int)CGameSys.m_Random.State1);
       stream.WriteInt((int)CGameSys.m_Random.State2);
@@ -218,7 +218,7 @@ internal partial class CourtScene
   internal void EndDemo()
   {
     if (MatchMode == 0)
-      MenuSystem.RequestExit = true;
+      MenuSystem.ExitRequested = true;
     else if (kq != MatchPhase.wd && kq != MatchPhase.we)
       EndMatch(1, true);
     CGameSys.m_DemoMode = DemoMode.Finished;
@@ -545,8 +545,8 @@ internal partial class CourtScene
         if (player.Profile.Soul != PlayerRole.None)
         {
           ActionId action = (ActionId)stream.ReadByte();
-          Assert.IsTrue(CGameTe.OldDemoFormat || player.LastAction == action, string.Empty);
-          player.LastAction = (ActionId)Mathf.Clamp((int)action, 0, 21);
+          Assert.IsTrue(CGameTe.OldDemoFormat || player.LastAction == (int)action, string.Empty);
+          player.LastAction = Mathf.Clamp((int)action, 0, 21);
         }
       }
       bool resynced = false;
@@ -714,7 +714,7 @@ internal partial class CourtScene
     return CGameTe.PlaySound(cue, 0, true, 0, target, volume);
   }
 
-  internal void RecordAction(AiController player, int stat, ActionKind kind, int direction = -1, int count = 1, int spin = 0, int power = 0, bool lob = false)
+  internal void RecordAction(AiController player, int stat, AiController.ActionKind kind, int direction = -1, int count = 1, int spin = 0, int power = 0, bool lob = false)
   {
     if (player != null)
     {
@@ -736,7 +736,7 @@ internal partial class CourtScene
 
   internal void RecordIdleAction()
   {
-    RecordAction(null, 0, ActionKind.Idle, -1, -1, 0, 0, false);
+    RecordAction(null, 0, AiController.ActionKind.Idle, -1, -1, 0, 0, false);
   }
 
   internal void UpdateStatistics(bool updateHistory = false)
@@ -784,7 +784,7 @@ internal partial class CourtScene
     string scoreLine = string.Empty;
     for (int set = 0; set <= BallBoyCount; set++)
     {
-      string section = MenuSystem.ResolveSection("StatTeam1Set" + (char)('1' + set));
+      string section = MenuSystem.Identity("StatTeam1Set" + (char)('1' + set));
       if (PointScores[set][0] != -1)
         text = string.Format("{0:D}/{1:D}({2:D})", GameScores[set][0], GameScores[set][1], PointScores[set][0]);
       else if (PointScores[set][1] != -1)
@@ -808,7 +808,7 @@ internal partial class CourtScene
       {
         Helpers.feb.SetNumber(section, "Score", GameScores[set][team]);
         if (set == BallBoyCount && team == GiveUpTeam)
-          Helpers.feb.SetString(section, "ScoreSmall", MenuSystem.GetText("EOM_Retired", true, false));
+          Helpers.feb.SetString(section, "ScoreSmall", MenuSystem.GetLocalized("EOM_Retired", true, false));
         else if (PointScores[set][team] != -1)
           Helpers.feb.SetNumber(section, "ScoreSmall", PointScores[set][team]);
         else
@@ -816,13 +816,13 @@ internal partial class CourtScene
         // The section switches to team 2 after team 0, so the loop writes each team's own per-set
         // section.
         if (team == 0)
-          section = MenuSystem.ResolveSection("StatTeam2Set" + (char)('1' + set));
+          section = MenuSystem.Identity("StatTeam2Set" + (char)('1' + set));
       }
     }
 
     for (int team = 0; team < 2; team++)
     {
-      string section = MenuSystem.ResolveSection("StatTeam" + (char)('1' + team));
+      string section = MenuSystem.Identity("StatTeam" + (char)('1' + team));
       // The XOR picks the local player's ranking for the local side and the opponent's values for
       // the other side.
       Helpers.feb.SetNumber(section, "EloLevel", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "Level", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherLevel", 0, true));
@@ -847,7 +847,7 @@ internal partial class CourtScene
       // Players are saved to consecutive sections numbered by count, skipping empty slots, so
       // p1..pN can differ from the slot index.
       string section = "InGame_p" + (char)('1' + savedPlayers);
-      Players[i].SavePlayer(MenuSystem.ResolveSection(section), SaveScope.Match, true);
+      Players[i].SavePlayer(MenuSystem.Identity(section), ed.bag, true);
       savedPlayers++;
     }
     Helpers.feb.SetNumber("Intern", "NbStatPlayer", savedPlayers);
@@ -957,17 +957,17 @@ internal partial class CourtScene
       }
 
       string section = LevelName + "_p";
-      if (CGame.Coaching.Mode != 0)
+      if (CGame.WorldTour.Mode != 0)
       {
-        if (!CGame.Coaching.HasTournament(player.Style.TourNum))
+        if (!CGame.WorldTour.HasTournament(player.Style.TourNum))
           continue;
-        TournamentEntry entry = CGame.Coaching.GetEntry(player.Style.TourNum);
-        CoachRoster.CoachTournament tournament = CGame.Coaching.GetTournament(entry);
+        TournamentEntry entry = CGame.WorldTour.GetEntry(player.Style.TourNum);
+        CoachRoster.CoachTournament tournament = CGame.WorldTour.GetTournament(entry);
         ArrayFactory.bxm<int>(tournament.Stats.StatTable, stats.StatTable, 0);
         ArrayFactory.bxm<int>(tournament.Stats.Dist, stats.Dist, 0);
         ArrayFactory.bxm<int>(tournament.Stats.Ace, stats.Ace, 0);
         section += (char)('1' + entry.Mode);
-        tournament.Stats.SaveStats(MenuSystem.ResolveSection(section), SaveScope.Total, true);
+        tournament.Stats.SaveStats(MenuSystem.Identity(section), ed.dgi, true);
       }
       else
       {
@@ -977,7 +977,7 @@ internal partial class CourtScene
         Scalar mass = player.Mass;
         player.Drag = player.BaseDrag;
         player.Mass = player.BaseMass;
-        player.SavePlayer(MenuSystem.ResolveSection(section), SaveScope.Total, local);
+        player.SavePlayer(MenuSystem.Identity(section), ed.dgi, local);
         player.Drag = drag;
         player.Mass = mass;
       }

@@ -989,7 +989,7 @@ partial class CourtScene
 		this.lk = mode;
 		if (this.HudScreen != null)
 		{
-			this.HudScreen.djq(Vector2.zero, true, true, false);
+			this.HudScreen.Draw(Vector2.zero, true, true, false);
 		}
 	}
 }

@@ -336,7 +336,7 @@ internal partial class CourtScene
     {
         int slot = (int)key;
         MotionState state = Animators[slot];
-        if (!restart && state.ctu == action)
+        if (!restart && state.Action == action)
         {
             return;
         }
@@ -514,7 +514,7 @@ internal partial class CourtScene
     internal void ix()
     {
         AnimationKey key = Ball.Y * Ball.Side > 640 ? AnimationKey.baa : AnimationKey.zy;
-        if (Animators[(int)key].ctu != ActionId.za)
+        if (Animators[(int)key].Action != ActionId.za)
         {
             iv(key, ActionId.za, false);
         }

@@ -454,7 +454,7 @@ internal partial class CourtScene
 
     private static readonly string[] BoardNames;
 
-    private static readonly int[] BoardIndices;
+    internal static readonly int[] BoardIndices;
 
     private static readonly Scalar[] ClipFrames;
 
@@ -637,7 +637,7 @@ internal partial class CourtScene
             if (Players[i].Profile.Soul == PlayerRole.Human)
             {
                 // In Career, guest humans do not count toward a split screen.
-                if (GameMode.Phase == GameMode.MatchPhase.Career && Players[i].IsGuest)
+                if (GameMode.fyf == GameMode.MatchPhase.Career && Players[i].IsGuest)
                 {
                     continue;
                 }
@@ -659,7 +659,7 @@ internal partial class CourtScene
         }
         // Setting 2 forces a split. Setting 1 splits only when humans are on both sides, and in
         // Career only when IsFlagSet() also holds.
-        bool splitScreen = splitSetting == 2 || (splitSetting == 1 && humanSides == 3 && (GameMode.Phase != GameMode.MatchPhase.Career || IsFlagSet()));
+        bool splitScreen = splitSetting == 2 || (splitSetting == 1 && humanSides == 3 && (GameMode.fyf != GameMode.MatchPhase.Career || IsFlagSet()));
         // ScreenScale is 4:3 over the display ratio. For example, a 16:9 display gives 1.333 /
         // 1.778 = 0.75.
         ScreenScale = 4f / 3f / CustomGui.m_Ratio;
@@ -758,7 +758,7 @@ internal partial class CourtScene
             }
             mainCam.ActiveCamera.rect = new Rect(0f, 0f, 1f, 1f);
             // Career without team play and without the flag uses the panorama view mode.
-            lk = ((GameMode.Phase == GameMode.MatchPhase.Career && !GameMode.IsTeamPlay && !IsFlagSet()) ? ViewMode.Panorama : ViewMode.Normal);
+            lk = ((GameMode.fyf == GameMode.MatchPhase.Career && !GameMode.IsTeamPlay && !IsFlagSet()) ? ViewMode.Panorama : ViewMode.Normal);
             CameraMode mode = (CameraMode)CGameTe.CameraController.GetInt();
             // "still" means the shake speed is below 0.1.
             bool still = Mathf.Abs(mainCam.shakeSpeed) < 0.1f;

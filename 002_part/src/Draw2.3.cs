@@ -416,7 +416,7 @@ internal partial class Draw2
 						// otherwise, and the view is reloaded.
 						if (bnkid.DavisRound == 0 && this.State.SubDraw != 0)
 						{
-							UiWidgets.SliderBinding numberInput = ThisLink.Parameters.Child(0).ThisGui as UiWidgets.SliderBinding;
+							ExpressionEvaluator.TableNode numberInput = ThisLink.Parameters.GetNode(0).Data as ExpressionEvaluator.TableNode;
 							if (numberInput != null)
 							{
 								if (!this.LastQualif || this.State.TrnNum < this.LastTrnNum)
@@ -430,7 +430,7 @@ internal partial class Draw2
 									Assert.Check(num4 > this.State.SubDraw, string.Empty);
 									this.State.TrnNum += num4 - this.State.SubDraw;
 								}
-								numberInput.NumberInputData.SetFloat((double)this.State.TrnNum, -1);
+								numberInput.Lookup.SetDouble((double)this.State.TrnNum, -1);
 								this.LoadView(ThisLink);
 								return;
 							}
@@ -456,7 +456,7 @@ internal partial class Draw2
 						// block, so the slider is pushed there the same way before reloading.
 						if (this.State.SubDraw >= num16)
 						{
-							UiWidgets.SliderBinding numberInput2 = ThisLink.Parameters.Child(0).ThisGui as UiWidgets.SliderBinding;
+							ExpressionEvaluator.TableNode numberInput2 = ThisLink.Parameters.GetNode(0).Data as ExpressionEvaluator.TableNode;
 							if (numberInput2 != null)
 							{
 								if (this.LastQualif || this.State.TrnNum < this.LastTrnNum)
@@ -474,7 +474,7 @@ internal partial class Draw2
 									Assert.Check(num4 > this.State.SubDraw, string.Empty);
 									this.State.TrnNum += num4 - this.State.SubDraw;
 								}
-								numberInput2.NumberInputData.SetFloat((double)this.State.TrnNum, -1);
+								numberInput2.Lookup.SetDouble((double)this.State.TrnNum, -1);
 								this.LoadView(ThisLink);
 								return;
 							}
@@ -622,7 +622,7 @@ internal partial class Draw2
 		}
 		if (flag)
 		{
-			UiWidgets.SliderBinding numberInput3 = ThisLink.Parameters.Child(3).ThisGui as UiWidgets.SliderBinding;
+			ExpressionEvaluator.TableNode numberInput3 = ThisLink.Parameters.GetNode(3).Data as ExpressionEvaluator.TableNode;
 			if (numberInput3 != null)
 			{
 				if (num17 != -1)
@@ -644,7 +644,7 @@ internal partial class Draw2
 				{
 					this.State.NbScrollRound = Mathf.Max(0, num7 - this.State.NbRound);
 				}
-				numberInput3.NumberInputData.SetFloat((double)this.State.NbScrollRound, -1);
+				numberInput3.Lookup.SetDouble((double)this.State.NbScrollRound, -1);
 			}
 		}
 		this.State.Data.SetDouble("NbTotalRound", (double)this.State.TrueNbDrawPage, Helpers.feb);
@@ -652,7 +652,7 @@ internal partial class Draw2
 		this.State.Data.SetDouble("NbRound", (double)(num7 - this.State.NbScrollRound), Helpers.feb);
 		this.State.Data.SetDouble("Loss", -1.0, Helpers.feb);
 		this.State.Data.SetDouble("PartnerNum", -1.0, Helpers.feb);
-		ThisLink.Parameters.Child(5).AddLink(qualif);
+		ThisLink.Parameters.GetNode(5).SetBool(qualif);
 		bool flag2 = false;
 		num = this.State.NbScrollRound;
 		if (this.State.CatType == CategoryKind.Winner2)

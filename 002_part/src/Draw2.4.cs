@@ -13,7 +13,7 @@ internal partial class Draw2
 	{
 		// While the menu state is not Normal, only a trial save may open a dialog; every other
 		// request is dropped without a trace.
-		if (this.MenuStateHolder.Mode != MenuMode.Normal && kind != Draw2.ChangeKind.TrialSave)
+		if (this.MenuStateHolder.Mode != Draw2.MenuState.Normal && kind != Draw2.ChangeKind.TrialSave)
 		{
 			return;
 		}
@@ -61,7 +61,7 @@ internal partial class Draw2
 		bool showTeam = false;
 		// MenuArgs is shared static state, so it is cleared first to keep values from the previous
 		// dialog out of this one.
-		global::ArrayFactory.Clear<float>(Draw2.MenuArgs);
+		global::ArrayFactory.bxh<float>(Draw2.MenuArgs);
 		switch (kind)
 		{
 		default:
@@ -272,7 +272,7 @@ internal partial class Draw2
 			Helpers.feb.SetUnsigned(tableName, "PlaneClass", (ulong)coach.PlaneClass);
 			Helpers.feb.SetUnsigned(tableName, "HotelStar", (ulong)coach.HotelStar);
 			Helpers.feb.SetBool(tableName, "HaveCash", coach.Cash > 0f);
-			Helpers.feb.SetBool(tableName, "GoWithCoach", coach.WithCoach);
+			Helpers.feb.SetBool(tableName, "GoWithCoach", coach.OptionA);
 			Helpers.feb.SetNumber(tableName, "Cash", (double)coach.Cash);
 			showTeam = true;
 			break;
@@ -431,7 +431,7 @@ internal partial class Draw2
 				for (slot = 21; slot >= 0; slot--)
 				{
 					string slotName = string.Format("Tour{0:00}.sav", slot);
-					string fileName = CGameSys.GetSavePath(slotName, (!this.m_WTA) ? null : "WTA");
+					string fileName = CGameSys.BuildProfilePath(slotName, (!this.m_WTA) ? null : "WTA");
 					if (!DataFile.FileExists(fileName, true))
 					{
 						break;
@@ -452,7 +452,7 @@ internal partial class Draw2
 			TournamentEntry snapshotEntry = this.GetEntrantAt(entrant, -1);
 			// The file suffix is a digit counting from '1': mode 0 gives "_p1".
 			string saveFileName = this.TourName + "_p" + (char)(49 + snapshotEntry.Mode);
-			this.ExportEntrant(snapshotEntry, global::MenuSystem.GetDataPath(saveFileName), true);
+			this.ExportEntrant(snapshotEntry, CGameSys.BuildProfilePath(saveFileName, null), true);
 			Draw2.MenuArgs[0] = (float)(snapshotEntry.Mode + 1);
 			showTeam = true;
 			break;
@@ -471,10 +471,10 @@ internal partial class Draw2
 			string teamName = (compet == 1 && partner != -1) ? (player.ShortName + " / " + this.GetPlayer(partner).ShortName) : player.Name;
 			Helpers.feb.SetString(tableName, "TeamName", teamName);
 		}
-		global::Assert.IsTrue(!global::MenuSystem.IsBusy && (CGame.SaveCheckDone || dontWait), string.Empty);
+		global::Assert.IsTrue(!global::MenuSystem.IsRunning && (CGame.SaveCheckDone || dontWait), string.Empty);
 		// A wrong call is logged and forced to return without waiting, rather than blocking while
 		// assets load or the save check is unfinished.
-		if (global::MenuSystem.IsBusy || (!CGame.SaveCheckDone && !dontWait))
+		if (global::MenuSystem.IsRunning || (!CGame.SaveCheckDone && !dontWait))
 		{
 			global::UnityEngine.Debug.LogWarningFormat("Warning: wrong call of WaitForMenu with {0} ; setting 'DontWait'", new object[]
 			{
@@ -487,7 +487,7 @@ internal partial class Draw2
 		{
 			// MenuArgs is copied into the menu before the wait, so the dialog reads it while it
 			// opens.
-			global::ArrayFactory.CopyTo<float>(menu.Values, Draw2.MenuArgs, 0);
+			global::ArrayFactory.bxm<float>(menu.FallbackScales, Draw2.MenuArgs, 0);
 			if (dontWait)
 			{
 				return;
@@ -501,7 +501,7 @@ internal partial class Draw2
 					return;
 				}
 			}
-			while (menu.Opening != null || menu.Closing != null);
+			while (menu.Previous != null || menu.Next != null);
 		}
 		else
 		{
@@ -516,7 +516,7 @@ internal partial class Draw2
 			CGame.PendingFlag = true;
 			return;
 		case Draw2.ChangeKind.TournamentResult:
-			CGameSys.PlayMusic(MusicKind.Victory, false);
+			CGameSys.PlayMusic(MusicId.Win, false);
 			CGame.PendingFlag = true;
 			return;
 		case Draw2.ChangeKind.CompetitionStart:
@@ -530,9 +530,9 @@ internal partial class Draw2
 			// values set before opening serve as defaults.
 			coach.PlaneClass = (byte)Helpers.feb.GetInt("WT_Intern", "PlaneClass", (int)coach.PlaneClass, true);
 			coach.HotelStar = (byte)Helpers.feb.GetInt("WT_Intern", "HotelStar", (int)coach.HotelStar, true);
-			coach.WithCoach = Helpers.feb.GetBool("WT_Intern", "GoWithCoach", coach.WithCoach);
-			coach.TravelSet = true;
-			if (coach.WithCoach)
+			coach.OptionA = Helpers.feb.GetBool("WT_Intern", "GoWithCoach", coach.OptionA);
+			coach.OptionB = true;
+			if (coach.OptionA)
 			{
 				// A trip with the coach claims ProgressState for this group; it must either be
 				// free (-2) or already hold this group.
@@ -550,7 +550,7 @@ internal partial class Draw2
 
 	internal static Menu FindMenu(string menuName)
 	{
-		Menu menu = global::MenuSystem.LoadMenu(menuName);
+		Menu menu = global::MenuSystem.FindMenu(menuName);
 		if (menu != null)
 		{
 			CGameSys.m_BufferedMenu = menu;
@@ -565,28 +565,28 @@ internal partial class Draw2
 	/// </summary>
 	internal void SelectByName(MenuItem context, ref int index, int direction, ref bool handled, ref int resetState)
 	{
-		MenuItem.ActionEntry entry = context.Entries[index];
-		int current = Mathf.Clamp((int)entry.Args.GetNumber(-1), 0, CGame.WorldTour.EntryCount - 1);
+		MenuItem.ActionEntry entry = context.Actions[index];
+		int current = Mathf.Clamp((int)entry.Parameters.GetDouble(-1), 0, CGame.WorldTour.EntryCount - 1);
 		bool byTitle = false;
 		int found = -1;
-		if (global::MenuSystem.PointerRatio != -1f && ((int)context.Flags & 65536) != 0)
+		if (global::MenuSystem.AxisOverride != -1f && ((int)context.Flags & 65536) != 0)
 		{
 			// The pointer ratio maps 0..1 across the entries and is capped at the last index, so a
 			// ratio of exactly 1 stays in range.
-			found = Mathf.Min((int)(global::MenuSystem.PointerRatio * (float)this.EntryCount), this.EntryCount - 1);
-			if (global::MenuSystem.PointerState != 0)
+			found = Mathf.Min((int)(global::MenuSystem.AxisOverride * (float)this.EntryCount), this.EntryCount - 1);
+			if (global::MenuSystem.AxisFrame != 0)
 			{
 				resetState = 0;
 			}
-			global::MenuSystem.PointerState = 1;
-			entry.Args.SetText(this.Countries[found].Title, -1, false);
+			global::MenuSystem.AxisFrame = 1;
+			entry.Parameters.SetString(this.Countries[found].Title, -1, false);
 			return;
 		}
 		// Index 0 may mean the argument holds a title rather than a number. In that case the title
 		// is resolved and written back in title form.
 		if (current == 0)
 		{
-			string text = entry.Args.GetText(-1);
+			string text = entry.Parameters.GetString(-1);
 			if (text != null && text != "0")
 			{
 				byTitle = true;
@@ -627,10 +627,10 @@ internal partial class Draw2
 		{
 			if (byTitle)
 			{
-				entry.Args.SetText(this.Countries[found].Title, -1, false);
+				entry.Parameters.SetString(this.Countries[found].Title, -1, false);
 				return;
 			}
-			entry.Args.SetNumber((double)found, -1);
+			entry.Parameters.SetDouble((double)found, -1);
 		}
 	}
 
@@ -778,9 +778,9 @@ internal partial class Draw2
 
 	internal void ApplyBankSlot(MenuItem.ActionEntry entry)
 	{
-		int slot = entry.Args.GetInt(0);
-		int level = Mathf.Clamp(entry.Args.GetInt(1), -1, this.EntrantCount - 1);
-		string tableName = entry.Args.GetText(2);
+		int slot = entry.Parameters.GetInt(0);
+		int level = Mathf.Clamp(entry.Parameters.GetInt(1), -1, this.EntrantCount - 1);
+		string tableName = entry.Parameters.GetString(2);
 		// Slots outside 0..44 clear the table by setting BnkNum to -1.
 		if (slot < 0 || slot >= 45)
 		{
@@ -792,8 +792,8 @@ internal partial class Draw2
 
 	internal void ApplyPlannedSlot(MenuItem.ActionEntry entry)
 	{
-		int slot = entry.Args.GetInt(0);
-		string tableName = entry.Args.GetText(2);
+		int slot = entry.Parameters.GetInt(0);
+		string tableName = entry.Parameters.GetString(2);
 		IniFile.IniSection section = Helpers.feb.GetSection(tableName, true, false);
 		section.SetBool("FirstOfWeek", slot == 0, Helpers.feb);
 		if ((uint)slot >= 45u || this.PlannedSlots[slot] == -1)
@@ -850,9 +850,9 @@ internal partial class Draw2
 
 	internal void ApplyPlannedRace(MenuItem.ActionEntry entry)
 	{
-		int entrantIndex = Mathf.Clamp(entry.Args.GetInt(0), 0, this.EntrantCount - 1);
-		int competMask = entry.Args.GetInt(1);
-		int eventIndex = entry.Args.GetInt(2);
+		int entrantIndex = Mathf.Clamp(entry.Parameters.GetInt(0), 0, this.EntrantCount - 1);
+		int competMask = entry.Parameters.GetInt(1);
+		int eventIndex = entry.Parameters.GetInt(2);
 		TournamentEntry tournamentEntry = this.GetEntrantAt(entrantIndex, -1);
 		for (int i = 0; i < 2; i++)
 		{

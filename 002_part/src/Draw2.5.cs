@@ -33,7 +33,7 @@ internal partial class Draw2
 		// 1 yet. Entry counts start at -1 and refusal counts at zero.
 		ArrayFactory.Fill<int>(this.Assignments[0], -1, -1);
 		ArrayFactory.Fill<int>(this.Assignments[1], -1, -1);
-		ArrayFactory.FillAll<int>(this.EntryCounts, -1);
+		ArrayFactory.Fill<int>(this.EntryCounts, -1);
 		ArrayFactory.Clear<int>(this.RefusalCounts);
 		// The calendar pauses only in weeks 50 and 51; entrants in their last year are skipped
 		// while it is paused.
@@ -91,7 +91,7 @@ internal partial class Draw2
 		}
 		for (int disc = 0; disc < 2; disc++)
 		{
-			for (int b = 0; b < this.BracketCount; b++)
+			for (int b = 0; b < Draw2.BracketCount; b++)
 			{
 				Draw2.Bracket bracket = this.Brackets[b][disc];
 				if (bracket.BnkNum != -1)
@@ -107,7 +107,7 @@ internal partial class Draw2
 					}
 				}
 			}
-			for (int slot = 0; slot < this.BracketCount; slot++)
+			for (int slot = 0; slot < Draw2.BracketCount; slot++)
 			{
 				Draw2.Bracket source = this.QualifyingBrackets[slot][disc];
 				if (source.BnkNum == -1)
@@ -117,7 +117,7 @@ internal partial class Draw2
 				int target = -1;
 				// A target is the first free main slot or the slot already holding this event's
 				// qualifying draw, so that draw and its main draw can share the slot.
-				for (int k = 0; k < this.BracketCount; k++)
+				for (int k = 0; k < Draw2.BracketCount; k++)
 				{
 					if (this.Brackets[k][disc].BnkNum == -1 || k == (int)source.SetIndex)
 					{
@@ -231,9 +231,9 @@ internal partial class Draw2
 					bracket.NbRound = source.NbRound;
 					bracket.NbMatch = source.NbMatch;
 					bracket.Draw = source.Draw;
-					ArrayFactory.Copy<short>(bracket.Standings, source.Standings, 0);
-					ArrayFactory.Copy<short>(bracket.Ground, source.Ground, 0);
-					ArrayFactory.Copy<sbyte>(bracket.Seed, source.Seed, 0);
+					ArrayFactory.bxm<short>(bracket.Standings, source.Standings, 0);
+					ArrayFactory.bxm<short>(bracket.Ground, source.Ground, 0);
+					ArrayFactory.bxm<sbyte>(bracket.Seed, source.Seed, 0);
 					// In Team events the doubles partner comes from the bracket's own Partner
 					// table, not from the entrants' stored pairing.
 					if (category.Kind == Draw2.CategoryKind.Team && disc == 1)
@@ -353,7 +353,7 @@ internal partial class Draw2
 				this.Banks[k].BracketSlots[disc][0] = this.Banks[k].BracketSlots[disc][1] = -1;
 			}
 			int eventSlot;
-			for (eventSlot = 0; eventSlot < this.BracketCount; eventSlot++)
+			for (eventSlot = 0; eventSlot < Draw2.BracketCount; eventSlot++)
 			{
 				if (this.EventIds[eventSlot] == -1)
 				{
@@ -407,7 +407,7 @@ internal partial class Draw2
 						int k;
 						// An event with qualifying links to the main slot that already holds its
 						// qualifying draw through SetIndex.
-						for (k = 0; k < this.BracketCount; k++)
+						for (k = 0; k < Draw2.BracketCount; k++)
 						{
 							if (this.Brackets[k][disc].BnkNum == bracket.BnkNum)
 							{
@@ -415,7 +415,7 @@ internal partial class Draw2
 								break;
 							}
 						}
-						Assert.Check(k < this.BracketCount, string.Empty);
+						Assert.Check(k < Draw2.BracketCount, string.Empty);
 					}
 					bracket.NbRound = bracket.Round = tournament.NbRound[disc];
 					bracket.NbMatch = (short)(1 << (int)(bracket.NbRound - 1));
@@ -448,7 +448,7 @@ internal partial class Draw2
 				tournament.BracketSlots[disc][1] = bracket.SetIndex;
 			}
 			// Slots not used this week are released.
-			for (; eventSlot < this.BracketCount; eventSlot++)
+			for (; eventSlot < Draw2.BracketCount; eventSlot++)
 			{
 				this.QualifyingBrackets[eventSlot][disc].BnkNum = -1;
 			}
@@ -476,7 +476,7 @@ internal partial class Draw2
 		float available = 0f;
 		// The estimate uses the singles slots only and skips junior events. It totals the places
 		// needed against the players on average left over per event.
-		for (int k = 0; k < this.BracketCount; k++)
+		for (int k = 0; k < Draw2.BracketCount; k++)
 		{
 			Draw2.Bracket bracket = this.QualifyingBrackets[k][0];
 			if (bracket.BnkNum == -1)
@@ -564,7 +564,7 @@ internal partial class Draw2
 						{
 							continue;
 						}
-						for (int k = 0; k < this.BracketCount; k++)
+						for (int k = 0; k < Draw2.BracketCount; k++)
 						{
 							Draw2.Bracket bracket = this.QualifyingBrackets[k][disc];
 							if (bracket.BnkNum == -1 || bracket.Qualif)
@@ -650,7 +650,7 @@ internal partial class Draw2
 								{
 									break;
 								}
-								if (this.HasConflict(k + this.BracketCount, disc, entrant, (int)bracket.BnkNum))
+								if (this.HasConflict(k + Draw2.BracketCount, disc, entrant, (int)bracket.BnkNum))
 								{
 									break;
 								}
@@ -757,7 +757,7 @@ internal partial class Draw2
 						}
 						// Only the preferred bracket is tried when there is one. Once a ForcedRank
 						// event forces the entry, no other bracket is tried.
-						for (int k = start; k < this.BracketCount; k++)
+						for (int k = start; k < Draw2.BracketCount; k++)
 						{
 							Draw2.Bracket bracket = this.QualifyingBrackets[k][disc];
 							if (forced)
@@ -963,13 +963,13 @@ internal partial class Draw2
 										}
 										if (partnerCoach.DrawIndex == -1)
 										{
-											partnerCoach.DrawIndex = (int)bracket.SetIndex;
+											partnerCoach.DrawIndex = (short)bracket.SetIndex;
 											partnerCoach.CourtSide = (byte)disc;
 										}
 										else
 										{
 											Assert.Check(disc == 1, string.Empty);
-											partnerCoach.LastMatchWeek = (int)bracket.SetIndex;
+											partnerCoach.LastMatchWeek = (short)bracket.SetIndex;
 										}
 										if (outcome != Draw2.MatchOutcome.None)
 										{
@@ -1012,7 +1012,7 @@ internal partial class Draw2
 									else
 									{
 										TournamentEntry humanPartner = this.GetEntrant((int)entrant.Partner[1]);
-										if (this.HasConflict(k + this.BracketCount, disc, humanPartner, (int)bracket.BnkNum))
+										if (this.HasConflict(k + Draw2.BracketCount, disc, humanPartner, (int)bracket.BnkNum))
 										{
 											break;
 										}
@@ -1028,7 +1028,7 @@ internal partial class Draw2
 					}
 				}
 			}
-			for (int k = 0; k < this.BracketCount; k++)
+			for (int k = 0; k < Draw2.BracketCount; k++)
 			{
 				Draw2.Bracket source = this.QualifyingBrackets[k][disc];
 				// Each slot is topped up in three passes: the entry list, then its qualifying
@@ -1191,7 +1191,7 @@ internal partial class Draw2
 										// pairing range, an unpartnered player is skipped.
 										// Otherwise the current pairings are broken so a new
 										// partner can be found.
-										if (kind != Draw2.SlotKind.Qualif || rank <= this.MaxPairings >> (int)(sbyte)category.Tour || this.IsHumanPlayer((int)entrant.Partner[0]) || this.IsHumanPlayer((int)entrant.Partner[1]))
+										if (kind != Draw2.SlotKind.Qualif || rank <= Draw2.MaxPairings >> (int)(sbyte)category.Tour || this.IsHumanPlayer((int)entrant.Partner[0]) || this.IsHumanPlayer((int)entrant.Partner[1]))
 										{
 											continue;
 										}
@@ -1453,7 +1453,7 @@ internal partial class Draw2
 			// brackets that have not started.
 			for (int pass = 1; pass >= 0; pass--)
 			{
-				for (int k = 0; k < this.BracketCount; k++)
+				for (int k = 0; k < Draw2.BracketCount; k++)
 				{
 					Draw2.Bracket bracket = this.Brackets[k][disc];
 					if (bracket.Qualif != (pass != 0))

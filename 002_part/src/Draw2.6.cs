@@ -112,9 +112,9 @@ internal partial class Draw2
 
 		public TournamentCategory()
 		{
-			this.RoundScores = ArrayFactory.Create4D<short>(2, 2, 2, 0x9);
+			this.RoundScores = ArrayFactory.CreateJagged4D<short>(2, 2, 2, 0x9);
 			this.Bonuses = new short[2];
-			this.Qualif = ArrayFactory.CreateArray<Draw2.TournamentCategory.QualifRule>(2);
+			this.Qualif = ArrayFactory.bwx<Draw2.TournamentCategory.QualifRule>(2);
 			this.TieInLastSet = new TieBreak[2];
 			this.Taxes = new sbyte[2];
 			this.Weights = new long[2, 2, 2];
@@ -210,7 +210,7 @@ internal partial class Draw2
 
 		internal sbyte Bracket;
 
-		internal sbyte[][] Score = ArrayFactory.Create2D<sbyte>(5, 3);
+		internal sbyte[][] Score = ArrayFactory.bwy<sbyte>(5, 3);
 
 		internal bool Host
 		{
@@ -370,7 +370,7 @@ internal partial class Draw2
 			this.Bracket = (sbyte)(num >> 5 & 7);
 			// Rows at index b and above are not present in the bit stream, so they are filled with
 			// -1 to mark them empty instead of keeping values from an earlier match.
-			ArrayFactory.Fill2D<sbyte>(this.Score, -1);
+			ArrayFactory.FillJagged<sbyte>(this.Score, -1);
 			for (int i = 0; i < b; i++)
 			{
 				for (int j = 0; j < 3; j++)
@@ -384,13 +384,13 @@ internal partial class Draw2
 		internal void CopyFrom(Draw2.Match2 a)
 		{
 			this.Flags = a.Flags;
-			ArrayFactory.Copy<short>(this.Player, a.Player, 0);
+			ArrayFactory.bxm<short>(this.Player, a.Player, 0);
 			this.Round = a.Round;
 			this.Winner = a.Winner;
 			this.Bracket = a.Bracket;
 			for (int i = 0; i < this.Score.Length; i++)
 			{
-				ArrayFactory.Copy<sbyte>(this.Score[i], a.Score[i], 0);
+				ArrayFactory.bxm<sbyte>(this.Score[i], a.Score[i], 0);
 			}
 		}
 
@@ -407,7 +407,7 @@ internal partial class Draw2
 
 	internal partial class Bracket
 	{
-		internal Draw2.Match2[] Match = ArrayFactory.CreateMatches(0x82);
+		internal Draw2.Match2[] Match = ArrayFactory.bwx<Draw2.Match2>(0x82);
 
 		internal short[] Standings = new short[8];
 
@@ -435,7 +435,7 @@ internal partial class Draw2
 
 		internal short Draw;
 
-		internal short[][] Rank = ArrayFactory.Create2D<short>(0x80, 2);
+		internal short[][] Rank = ArrayFactory.bwy<short>(0x80, 2);
 
 		internal Draw2.PairRecord[] Records;
 
@@ -704,9 +704,9 @@ internal partial class Draw2
 		internal void Clear()
 		{
 			this.Gain = 0;
-			ArrayFactory.Clear<short>(this.Wins);
-			ArrayFactory.Clear<short>(this.Losses);
-			ArrayFactory.Clear<byte>(this.Streaks);
+			ArrayFactory.bxh<short>(this.Wins);
+			ArrayFactory.bxh<short>(this.Losses);
+			ArrayFactory.bxh<byte>(this.Streaks);
 		}
 
 		internal int Save(DataFile a)
@@ -735,9 +735,9 @@ internal partial class Draw2
 
 	internal partial class CompetSlot
 	{
-		internal Draw2.RankEntry[][] Rank = ArrayFactory.CreateRankEntries(2, 2);
+		internal Draw2.RankEntry[][] Rank = ArrayFactory.bwy<Draw2.RankEntry>(2, 2);
 
-		internal Draw2.PerformanceLog[][] RoundStats = ArrayFactory.CreatePerformanceLogs(2, 2);
+		internal Draw2.PerformanceLog[][] RoundStats = ArrayFactory.bwy<Draw2.PerformanceLog>(2, 2);
 
 		internal sbyte[,] Outcomes = new sbyte[2, 2];
 
@@ -1025,16 +1025,16 @@ internal partial class Draw2
 
 		public Stage()
 		{
-			this.Match = ArrayFactory.CreateMatches(0x80);
+			this.Match = ArrayFactory.bwx<Draw2.Match2>(0x80);
 			this.TopSeeds = new short[8];
 			this.Placings = new short[7];
-			this.Team = ArrayFactory.CreateTeams(0x80);
+			this.Team = ArrayFactory.bwx<Draw2.Stage.TeamEntry>(0x80);
 			this.Roles = new Draw2.Stage.TeamRole[2];
-			this.TeamScores = ArrayFactory.Create2D<short>(2, 0x80);
+			this.TeamScores = ArrayFactory.bwy<short>(2, 0x80);
 			// TeamMatches and TeamPoints have MaxYear2 - 1 rows. Changing MaxYear2 changes the
 			// size of the saved stage and breaks loading of existing saves.
-			this.TeamMatches = ArrayFactory.CreateMatchGrid(Draw2.MaxYear2 - 1, 0x80);
-			this.TeamPoints = ArrayFactory.Create2D<short>(Draw2.MaxYear2 - 1, 0x80);
+			this.TeamMatches = ArrayFactory.bwy<Draw2.Match2>(Draw2.MaxYear2 - 1, 0x80);
+			this.TeamPoints = ArrayFactory.bwy<short>(Draw2.MaxYear2 - 1, 0x80);
 		}
 
 		/// <summary>
@@ -1345,6 +1345,24 @@ internal partial class Draw2
 			return num;
 		}
 
+		/// <summary>The week counted from the career start (52 a year): the stamp coach records keep.</summary>
+		internal int btp
+		{
+			get
+			{
+				return this.WeekOffset * 52 + this.Week;
+			}
+		}
+
+		/// <summary>The career's tick count, as the 8 hex digits that name its match log.</summary>
+		internal uint btt
+		{
+			get
+			{
+				return this.TickCount;
+			}
+		}
+
 		internal void UpdateLastWeek()
 		{
 			// Week 0 after the first season is recorded as week 52 of the previous season rather
@@ -1355,6 +1373,9 @@ internal partial class Draw2
 
 	internal class MenuState
 	{
+		/// <summary>The Mode of a normal game (Draw2 resets Mode to it); other modes only allow a trial save.</summary>
+		internal const int Normal = 0;
+
 		internal int Mode;
 
 		internal int Compet;
@@ -1647,7 +1668,7 @@ internal partial class Draw2
 		/// <summary>
 		/// 52 by 2 by 2 results, each saved as 7 bytes, all written by Save whether filled or not.
 		/// </summary>
-		internal Draw2.RoundResult[][][] Results = ArrayFactory.CreateRoundResults(0x34, 2, 2, false);
+		internal Draw2.RoundResult[][][] Results = ArrayFactory.CreateJagged3D<Draw2.RoundResult>(0x34, 2, 2);
 
 		public ResultsGrid()
 		{

@@ -655,7 +655,7 @@ internal partial class Draw2
         // Reset before the header check so a rejected or failing file leaves no stale give-up team
         // or phase. The saved values replace these near the end.
         court.GiveUpTeam = -1;
-        court.Phase = global::MatchPhase.Idle;
+        court.Phase = global::MatchPhase.we;
         if (fileHeader == MatchHeader)
         {
             int id = file.ReadInt();
@@ -852,7 +852,7 @@ internal partial class Draw2
         }
         // The stored set choice is clamped to 1..3. A missing key gives 1.
         int sets = Mathf.Clamp(Helpers.feb.GetInt("WT_Sav", setKey, 1, true), 1, 3);
-        Helpers.feb.SetValue("WT_Intern", "SetEntry", MenuSystem.GetKeyId(setKey));
+        Helpers.feb.SetString("WT_Intern", "SetEntry", setKey);
         // For doubles the choice is capped by the category's set limit: NbDoubleSet before the
         // last round (Round above 1) and NbDoubleSetFinal in it. SetEntry is set to -1 when the
         // cap applies.

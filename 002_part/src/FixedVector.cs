@@ -63,6 +63,18 @@ public struct FixedVector
 		set { this.z = value; }
 	}
 
+	/// <summary>Component by index: 0 is x, 1 is y, 2 is z.</summary>
+	public Scalar this[int index]
+	{
+		get { return index == 0 ? this.x : (index == 1 ? this.y : this.z); }
+		set
+		{
+			if (index == 0) this.x = value;
+			else if (index == 1) this.y = value;
+			else this.z = value;
+		}
+	}
+
 	/// <summary>
 	/// Size in bytes of a vector in the replay stream: three 16-bit tenths.
 	/// </summary>

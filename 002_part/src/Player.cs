@@ -36,6 +36,9 @@ internal class Player
 	/// <summary>Skill kind: 0 not budgeted, 1 plain 0..100, 2 scored through ScoreToPercent.</summary>
 	internal static readonly int[] ehs = new int[SkillCount];
 
+	/// <summary>ehs under the name CourtScene reads it by.</summary>
+	internal static int[] SkillKinds => ehs;
+
 	/// <summary>Names of the match statistic rows (MatchStatistics.StatTable).</summary>
 	internal static readonly string[] ehm = new string[] { "Forehand", "Backhand", "Volley", "Smash", "Lob", "Return", "Serve" };
 

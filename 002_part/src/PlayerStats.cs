@@ -8,6 +8,10 @@ internal class PlayerStats
 
 	internal Scalar[] Values = new Scalar[Count];
 
+	// The names the match code reads the counters under (AiController, Draw2).
+	internal Scalar[] he => Values;
+	internal Scalar[] Counters => Values;
+
 	internal void ClearAll()
 	{
 		for (int i = 0; i < Count; i++)

@@ -693,7 +693,7 @@ internal partial class ReplayRecorder
 			AiController player = scene.Players[i];
 			if ((byte)player.Profile.Soul != 0)
 			{
-				if (CGameTe.euc == ReplayKind.bdo || (scene.kq == ReplayKind.bdo && player.Index == scene.FaultPlayer))
+				if (CGameTe.euc == ReplayKind.bdo || (scene.kq == MatchPhase.Rally && player.Index == scene.FaultPlayer))
 				{
 					activeMask |= 1 << i;
 				}
@@ -1112,7 +1112,7 @@ internal partial class ReplayRecorder
 		internal void Set(AiController player)
 		{
 			CourtScene scene = CGameTe.MainGame;
-			bool limited = scene.kq == ReplayKind.bdo && (int)scene.no < 3;
+			bool limited = scene.kq == MatchPhase.Rally && (int)scene.no < 3;
 			this.bfg = player.CurrentLane.Action;
 			if (!limited || player.Timeline.Transition.Action != ActionId.tz)
 			{

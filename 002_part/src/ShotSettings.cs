@@ -1,6 +1,6 @@
 internal partial class ShotSettings {
     internal ActionId Action;
-    internal ActionKind Move;
+    internal AiController.ActionKind Move;
     internal ArcMode Arc;
     internal ContactKind Contact;
     internal SurfaceKind Surface;

@@ -578,7 +578,7 @@ internal partial class WorldTourHandler : MenuSystem {
                     if (context.Display.Bounds.width == 0f) return true;
                     // The offset is folded into the position so the resize below starts from a
                     // zeroed offset.
-                    context.Display.Position += context.Display.Offset;
+                    context.Display.Bounds.position += context.Display.Offset;
                     context.Display.Offset = Vector2.zero;
                     context.Display.Bounds.size -= context.Display.Bounds.position;
                     // The item width divided by the old texture width gives the scale. The new
@@ -649,7 +649,7 @@ internal partial class WorldTourHandler : MenuSystem {
             Draw2.PlayerSex sex = (Draw2.PlayerSex)command.Args.GetInt(2);
             // The name is cleaned before it is used as the key for the profile and the preferences
             // section.
-            playerName = MenuSystem.CleanName(playerName);
+            playerName = MenuSystem.Identity(playerName);
             player.LoadEdited(playerName, sex == Draw2.PlayerSex.Female ? Player.PlayerFlag.Female : Player.PlayerFlag.Male, false);
             player.LoadProfile(playerName, true);
             // The entrant's human flag is stored under the player's name in the preferences.
@@ -1099,7 +1099,7 @@ internal partial class WorldTourHandler : MenuSystem {
             break;
         case WorldTourAction.Unlock:
             // Unlock does nothing unless MenuSystem allows it.
-            if (MenuSystem.UnlockAllowed) {
+            if (MenuSystem.IsLatestBuild) {
                 CGame.WorldTour.Unlock(false);
             }
             break;

@@ -195,7 +195,7 @@ namespace UnityEngine
         private readonly List<MeshTopology> m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
 
         public Mesh() { }
-        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); } }
+        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public int vertexCount => m_Vertices.Length;
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
@@ -226,19 +226,19 @@ namespace UnityEngine
             m_Indices[submesh] = (int[])indices.Clone();
             m_Topology[submesh] = topology;
         }
-        public Bounds bounds
+        // As in Unity, setting the vertices recalculates the bounds; RecalculateBounds does it again.
+        public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
+        private Bounds m_Bounds;
+        public void RecalculateBounds()
         {
-            get
-            {
-                if (m_Vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-                Vector3 min = m_Vertices[0], max = m_Vertices[0];
-                foreach (Vector3 v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
+            if (m_Vertices.Length == 0) { m_Bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
+            Vector3 min = m_Vertices[0], max = m_Vertices[0];
+            foreach (Vector3 v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
+            m_Bounds = new Bounds((min + max) * 0.5f, max - min);
         }
         public void Clear()
         {
-            m_Vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; uv = new Vector2[0]; uv2 = new Vector2[0];
+            m_Vertices = new Vector3[0]; m_Bounds = new Bounds(Vector3.zero, Vector3.zero); normals = new Vector3[0]; tangents = new Vector4[0]; uv = new Vector2[0]; uv2 = new Vector2[0];
             colors = new Color[0];
             m_Indices.Clear(); m_Indices.Add(new int[0]); m_Topology.Clear(); m_Topology.Add(MeshTopology.Triangles);
         }

@@ -1,0 +1,185 @@
+// The 001 services from the shared start (SystemTests' one start a process): sound and music, screenshots,
+// licence and trial, crash report, mods, privacy.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	using Xunit;
+
+	public class ServicesTests
+	{
+		// SystemTests' start (run once a process) and its run folder, reused here.
+		static CGameSys Start()
+		{
+			CGameSys sys = ((Lazy<CGameSys>)Field("Started")).Value;
+			typeof(SystemTests).GetMethod("UsePaths", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
+			return sys;
+		}
+		static object Field(string name) => typeof(SystemTests).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		static string Run => (string)Field("Run");
+
+		static string Screen() => string.Join("\n", EngineHost.Screen());
+
+		static void BackToMain()
+		{
+			MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+			EngineHost.RunFrames(2);
+		}
+
+		static void Press(params KeyCode[] keys)
+		{
+			foreach (KeyCode key in keys) { EngineHost.PressKey(key); EngineHost.RunFrames(3); }
+		}
+
+		static string Logged(Action action)
+		{
+			TextWriter log = EngineHost.Log;
+			StringWriter w = new StringWriter();
+			EngineHost.Log = w;
+			try { action(); } finally { EngineHost.Log = log; }
+			return w.ToString();
+		}
+
+		[Fact]
+		public void MenusPlayTheMenuMusicAndTheirEffects()
+		{
+			Start();
+			BackToMain();
+			Assert.Equal(MusicId.bas, CGameSys.m_CurrentMusic); // a menu without ForceMusic: the "Menu" slot
+			AudioSource music = SoundEngine.MusicChannel().Source;
+			Assert.Contains(music.clip.name, new[] { "MenuTheme1", "MenuTheme2" }); // Music.ini [Menu]
+			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
+			CGameSys.PlaySoundEffect(SoundEffect.fuq, false);
+			Assert.Equal("MenuMove", SoundEngine.CurrentClip.name); // Sound.ini [Menu] Sound02
+		}
+
+		[Fact]
+		public void ScreenshotIsWrittenToTheRunFolder()
+		{
+			CGameSys sys = Start();
+			string path = DataFile.EnsureExtension(DataFile.GetUniqueFileName("Test_Screenshot.png"), ".jpg");
+			Assert.StartsWith(Path.GetFullPath(Run), Path.GetFullPath(path));
+			sys.CaptureScreenshot(path, false);
+			EngineHost.RunFrames(3);
+			byte[] image = File.ReadAllBytes(path);
+			Assert.Equal(new byte[] { 0xFF, 0xD8 }, image[..2]); // JPEG
+		}
+
+		[Fact]
+		public void KeyRequestAndVersionCheckFailOverHttpAndStayTrial()
+		{
+			Start();
+			Menu register = MenuSystem.FindMenu("Register");
+			MenuSystem.OpenMenu(register);
+			EngineHost.RunFrames(2);
+			Press(KeyCode.DownArrow, KeyCode.Return); // "Request a key"
+			EngineHost.RunFrames(20);
+			MenuItem request = register.FindItem("RequestKey");
+			Assert.Equal(3, request.Actions[0].Parameters.GetInt(-1)); // no "MG-Sign" reply
+			Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return); // "Check for a new version"
+			EngineHost.RunFrames(20);
+			MenuItem version = register.FindItem("CheckVersion");
+			Assert.Equal((int)MenuSystem.VersionResult.hft, version.Actions[0].Parameters.GetInt(-1));
+			Assert.False(MenuSystem.IsLatestBuild);
+			Assert.False(File.Exists(Path.Combine(Run, "Key.txt")));
+			Assert.Equal(MenuSystem.KeyResult.hfw, MenuSystem.RequestKey(false)); // no key file
+			Assert.True(CGameSys.m_Trial);
+			BackToMain();
+		}
+
+		[Fact]
+		public void AnInvalidKeyStaysTrial()
+		{
+			Start();
+			string key = Path.Combine(Run, "Key.txt");
+			File.WriteAllText(key, "Tester\r\ntester@example.com\r\nABCDEFGHIJKLMNOPQRSTUVWXYZ0123\r\n");
+			try
+			{
+				Assert.True(CGameSys.CheckTrialStatus(true));
+				Assert.Equal(MenuSystem.KeyResult.hfz, MenuSystem.RequestKey(false));
+				Assert.True(CGameSys.m_Trial);
+			}
+			finally { File.Delete(key); }
+			Assert.True(CGameSys.CheckTrialStatus(true));
+		}
+
+		[Fact]
+		public void ACrashInTheMenuLoopTakesAScreenshotAndShowsTheCrashMenu()
+		{
+			Start();
+			Directory.CreateDirectory(Path.Combine(Run, "Menu"));
+			File.WriteAllText(Path.Combine(Run, "Menu", "CrashTest.menu"), "Item Boom\n{\nPos 640 300 Center\nText Quit\nOnAction\n{\nCrash\n}\n}\n");
+			Menu test = new Menu();
+			test.LoadMenu("CrashTest.menu");
+			MenuSystem.OpenMenu(test);
+			EngineHost.RunFrames(2);
+			string log = Logged(() => { EngineHost.PressKey(KeyCode.Return); EngineHost.RunFrames(4); });
+			Assert.Contains("Crashing in Menu Process", log);
+			Assert.Equal(LoopTracker.LoopPhase.Exit, LoopTracker.currentPhase);
+			Assert.NotNull(CGameSys.m_CrashScreenshot); // the crash screenshot, for the report
+			LoopTracker.currentPhase = LoopTracker.LoopPhase.Enter; // what the game does once it took the crash in hand
+			CGameSys.m_CrashScreenshot = null;
+			EngineHost.RunFrames(2);
+			Assert.Contains("The game met an error", Screen()); // Crash.menu drawn over the menus
+			LoopTracker.LastLoopTime = -99999; // no crash any more: the overlay ends (the other tests run on)
+			BackToMain();
+		}
+
+		[Fact]
+		public void AModOverridesASettingATextAndAMenu()
+		{
+			Start();
+			string mod = Path.Combine(Run, "Mods", "Tester");
+			Directory.CreateDirectory(Path.Combine(mod, "Specifics", "Ini"));
+			Directory.CreateDirectory(Path.Combine(mod, "Text"));
+			Directory.CreateDirectory(Path.Combine(mod, "Menu"));
+			File.WriteAllText(Path.Combine(mod, "Specifics", "Ini", "Music_Mod.ini"), "[Menu]\nTracks = ModTheme\n");
+			File.WriteAllText(Path.Combine(mod, "Text", "lang_French_Mod.Txt"), "Title Menu du mod\n");
+			File.WriteAllText(Path.Combine(mod, "Menu", "Extras.menu"), "Item ModItem\n{\nPos 640 200 Center\nText Title\n}\n");
+			try
+			{
+				DataFile.LoadModConfiguration(); // Mods.ini: Load = <All>
+				Assert.Equal("ModTheme", new IniFile("Specifics/Ini/Music.ini").GetString("Menu", "Tracks", null));
+				MenuSystem.ShowTextPopup("French", 0, "Text");
+				Assert.Equal("Menu du mod", Localization.GetText("Title"));
+				Menu extras = new Menu();
+				extras.LoadMenu("Extras.menu");
+				Assert.NotNull(extras.FindItem("ModItem"));
+			}
+			finally
+			{
+				Directory.Delete(Path.Combine(Run, "Mods", "Tester"), true);
+				DataFile.LoadModConfiguration();
+				MenuSystem.ShowTextPopup("English", 0, "Text");
+			}
+			Assert.Equal("Main menu", Localization.GetText("Title"));
+		}
+
+		[Fact]
+		public void AModIniIsMergedIntoItsBase()
+		{
+			Start();
+			File.WriteAllText(Path.Combine(Run, "Merge.ini"), "[A]\nKeep = 1\nChange = 2\nDrop = 3\n");
+			File.WriteAllText(Path.Combine(Run, "Merge_Mod.ini"), "[A]\nChange = 5\nDrop\n[B]\nNew = 6\n");
+			IniFile ini = new IniFile("Merge.ini");
+			ini.Load(DataFile.GetPersistentPath() + "Merge_Mod.ini", true, true);
+			Assert.Equal(1, ini.GetInt("A", "Keep", 0, true));
+			Assert.Equal(5, ini.GetInt("A", "Change", 0, true));
+			Assert.Null(ini.GetString("A", "Drop", null)); // a key alone (no "=") is deleted
+			Assert.Equal(6, ini.GetInt("B", "New", 0, true));
+		}
+
+		[Fact]
+		public void ThePrivacyPageIsAskedForAndItsFailureHandled()
+		{
+			Start();
+			MenuItem privacy = MenuSystem.FindMenu("Extras").FindItem("Privacy");
+			string log = Logged(() => { MenuSystem.ExecuteItems(privacy); EngineHost.RunFrames(1); });
+			Assert.Contains("Failed to get data privacy url", log); // no network: Unity's privacy service can't be reached
+			Assert.False(PrivacyManager.PrivacyRequestPending);
+		}
+	}
+}
