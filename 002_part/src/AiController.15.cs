@@ -170,7 +170,6 @@ internal partial class AiController : BoneChain
 	internal Scalar TargetFatigue = (Scalar)1;
 	internal Scalar TargetBoost = (Scalar)1;
 	internal Scalar Injury;
-	internal Scalar FitnessScale = (Scalar)1;
 	internal Scalar Recovery;
 	internal Scalar Energy;
 	internal Scalar Pressure;

@@ -28,7 +28,7 @@ internal partial class AiController : BoneChain
 		FloatRect Scre = new FloatRect ();
 		// The shoe-colour clash check below applies only to players whose Index has bit 2 set, and
 		// only under these game settings.
-		bool DoubleOutfit = Game.lv && Game.kq != MatchPhase.we && (Index & 2) != 0;
+		bool DoubleOutfit = Game.Flags2[Index & 1] && Game.kq != MatchPhase.we && (Index & 2) != 0;
 		for (i = 0; i < Nodes.Length; i++) {
 			BoneChain.BoneNode node = Nodes [i];
 			// Every bone goes back to its base scale and loses its scale link before materials are

@@ -5,8 +5,8 @@ public partial class CCoachCenter : CStadiumDesc
 {
 	private void Start()
 	{
-		CGameTe.MainGame.sc.gl = (CGame.CoachCenter = this);
-		CGameTe.MainGame.jh(-1);
+		CGameTe.MainGame.BallController.Desc = (CGame.CoachCenter = this);
+		CGameTe.MainGame.SetCameraMode(-1);
 		this.coachCamera = this.m_Extra.GetComponentInChildren<Camera>();
 		// Focal length of a screen of height 1 at the FOV set up in the scene. Example: 60 degrees
 		// gives 0.5 / tan(30 degrees), about 0.866.
@@ -37,12 +37,12 @@ public partial class CCoachCenter : CStadiumDesc
 	{
 		this.savedQualityLevel = QualitySettings.GetQualityLevel();
 		this.savedShadowDistance = QualitySettings.shadowDistance;
-		CGameTe.ActiveCamera.exi.enabled = (CGameTe.GameAudioListener.enabled = false);
+		CGameTe.ActiveCamera.ActiveCamera.enabled = (CGameTe.GameAudioListener.enabled = false);
 		QualitySettings.shadowDistance = 1000f;
 		base.gameObject.SetActive(true);
 		this.m_Extra.SetActive(true);
-		CGameTe.MainGame.jf(-1, true);
-		MenuSystem.hiu = false;
+		CGameTe.MainGame.SetFrame(-1, true);
+		MenuSystem.CanShowGui = false;
 		CGameTe.eur = CGameTe.TeamKind.eqn;
 		this.UpdateEquipmentVisibility();
 		this.UpdateCameraFov();
@@ -55,7 +55,7 @@ public partial class CCoachCenter : CStadiumDesc
 
 	internal void Deactivate()
 	{
-		CGameTe.ActiveCamera.exi.enabled = (CGameTe.GameAudioListener.enabled = true);
+		CGameTe.ActiveCamera.ActiveCamera.enabled = (CGameTe.GameAudioListener.enabled = true);
 		// Restores the shadow distance only if the quality level is unchanged since Set, so a
 		// level picked in between keeps its own distance.
 		if (QualitySettings.GetQualityLevel() == this.savedQualityLevel)
@@ -64,7 +64,7 @@ public partial class CCoachCenter : CStadiumDesc
 		}
 		base.gameObject.SetActive(false);
 		this.m_Extra.SetActive(false);
-		CGameTe.MainGame.jf(-111, true);
+		CGameTe.MainGame.SetFrame(-111, true);
 		if (this.m_SkyboxMaterialFor2dCourt != null)
 		{
 			// The current skybox is stored before the 2D court skybox replaces it, and Set puts it

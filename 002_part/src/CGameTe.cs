@@ -1665,7 +1665,7 @@ internal partial class CGameTe : CGame {
 
     public override void OnPreRender() {
         base.OnPreRender();
-        if (IsMatchRunning && MainGame.BallController.gk) {
+        if (IsMatchRunning && MainGame.BallController.Flag) {
             CustomGui.ClearScreen(false, 1f);
         }
     }
@@ -1968,7 +1968,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.Object.Destroy(renderTarget);
             MainGame.ji(true);
             IsCapturingCourt = false;
-            string courtIni = "[Data]\n" + Helpers.cyh("Boards", MainGame.BallController.fx, 0);
+            string courtIni = "[Data]\n" + Helpers.cyh("Boards", MainGame.Config.dgg("Data", "Boards", string.Empty), 0);
             UnityEngine.Light light = MainGame.BallController.GetShadowingLight();
             if (light != null) {
                 courtIni += Helpers.cyi("LightRotX", light.transform.localEulerAngles.x, 0) + Helpers.cyi("LightRotY", light.transform.localEulerAngles.y, 0);

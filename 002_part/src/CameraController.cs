@@ -120,7 +120,7 @@ internal partial class CameraController : TweenObject
 		Update (1, true);
 		// Starting at 0 runs the blend; 1 already exceeds the 0.5 s fade, so the change is
 		// instant.
-		transitionTime = a || MenuSystem.SkipTransitions ? 0 : 1;
+		transitionTime = a || MenuSystem.IsSwitching ? 0 : 1;
 		savedPosition = Anchor.localPosition;
 		savedRotation = Anchor.localRotation;
 		savedFieldOfView = ActiveCamera.fieldOfView;

@@ -439,7 +439,7 @@ internal partial class CourtScene
                 Players[slot].fmo.bze(MathUtil.Clamp(player.Fatigue, Tuning.Zero, Tuning.One).ToFloat());
                 // The lerp factor runs from -1 at Limits[0] = 0 through 0 at 50 to 1 at 100, so it
                 // extrapolates beyond the two ends.
-                Players[slot].fmp.bze(UnityEngine.Mathf.Sqrt(player.Boost.ToFloat()) * UnityEngine.Mathf.Lerp(Draw2.cgm[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
+                Players[slot].fmp.bze(UnityEngine.Mathf.Sqrt(player.Boost.ToFloat()) * UnityEngine.Mathf.Lerp(Draw2.EnergyModeRatio[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
                 Players[slot].fmq.bze(player.Stats[24].ToFloat());
                 
                 // Effort is doubled and boosted by up to 1.5x at low bzl. The boost fades linearly

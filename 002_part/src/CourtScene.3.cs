@@ -677,7 +677,7 @@ internal partial class CourtScene
 			Players[3].Profile.Soul = PlayerRole.None;
 			Flags2[1] = false;
 		}
-		bool keepNames = CGame.WorldTour.TourScreen != Draw2.ScreenState.None && CGame.WorldTour.IsTeamLocked;
+		bool keepNames = CGame.WorldTour.TourScreen != Draw2.ScreenState.None && CGame.WorldTour.CountryMatch;
 		for (int team = 0; team < 2; team++)
 		{
 			if (!keepNames)

@@ -309,9 +309,9 @@ internal partial class CourtScene {
         no = PlayState.wy;
         CooldownTimer = 0;
         if (newGame) {
-            if (CGameTe.PendingMode != ReplayKind.None) {
-                CGameTe.SetCurrentMode(CGameTe.PendingMode);
-                CGameTe.PendingMode = ReplayKind.None;
+            if (CGameTe.eud != ReplayKind.bdo) {
+                CGameTe.SetCurrentMode(CGameTe.eud);
+                CGameTe.eud = ReplayKind.bdo;
             }
             ReplayFrame = 0;
             // In doubles the exact receiver slot serves; in singles the team's first slot does.
@@ -470,13 +470,13 @@ internal partial class CourtScene {
                 // 5 points in skill 26, capped at 100, and GiveUpTeam is cleared so no match is
                 // awarded.
                 if (injured.Style.TourNum != -1) {
-                    TournamentEntry entry = CGame.WorldTour.FindEntry(injured.Style.TourNum);
+                    TournamentEntry entry = CGame.WorldTour.GetEntrant(injured.Style.TourNum);
                     if (entry.Human) {
                         bool retire = !Helpers.feb.GetBool("WT_Intern", "TrainWhenInjured", false);
                         if (!retire) {
-                            Player record = CGame.WorldTour.FindPlayer(injured.Style.TourNum);
+                            Player record = CGame.WorldTour.GetPlayer(injured.Style.TourNum);
                             record.Skill[26] = Mathf.Min(100f, record.Skill[26] + 5f);
-                            injured.FitnessScale = Scalar.FromFloat(CGame.WorldTour.FindCareer(entry).ComputeFitness());
+                            injured.fhq = Scalar.FromFloat(CGame.WorldTour.GetCoachSlot(entry).GetInjuryEfficiency());
                             GiveUpTeam = -1;
                         }
                     }

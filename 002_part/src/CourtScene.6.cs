@@ -200,7 +200,7 @@ internal partial class CourtScene
       stream.WriteInt((int)CGameSys.m_Random.State1);
       stream.WriteInt((int)CGameSys.m_Random.State2);
       stream.WriteInt((int)CGameSys.m_Random.State3);
-      if ((int)CGameTe.ConnectionLevel >= 2)
+      if ((int)CGameTe.eri >= 2)
         stream.Flush();
     }
 
@@ -212,7 +212,7 @@ internal partial class CourtScene
     // Commit is skipped on the end-of-demo frame, so a give-up only commits during a running
     // recording.
     if (GiveUpTeam != -1 && !endOfDemo)
-      CGameSys.m_pCurrent.Commit();
+      (CGameSys.m_pCurrent as CGameTe).StopDemo();
   }
 
   internal void EndDemo()
@@ -957,12 +957,12 @@ internal partial class CourtScene
       }
 
       string section = LevelName + "_p";
-      if (CGame.WorldTour.Mode != 0)
+      if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
       {
-        if (!CGame.WorldTour.HasTournament(player.Style.TourNum))
+        if (!CGame.WorldTour.IsHumanPlayer(player.Style.TourNum))
           continue;
-        TournamentEntry entry = CGame.WorldTour.GetEntry(player.Style.TourNum);
-        CoachRoster.CoachTournament tournament = CGame.WorldTour.GetTournament(entry);
+        TournamentEntry entry = CGame.WorldTour.GetEntrant(player.Style.TourNum);
+        CoachRoster.CoachTournament tournament = CGame.WorldTour.GetCoachSlot(entry);
         ArrayFactory.bxm<int>(tournament.Stats.StatTable, stats.StatTable, 0);
         ArrayFactory.bxm<int>(tournament.Stats.Dist, stats.Dist, 0);
         ArrayFactory.bxm<int>(tournament.Stats.Ace, stats.Ace, 0);

@@ -231,7 +231,7 @@ internal partial class Draw2
 					pairing.BestPos = (short)entrantIndex;
 					pairing.BestPoints = results[week].Partner;
 				}
-				pairing.CountedPoints = 0;
+				pairing.PeakPoint = 0;
 				pairing.TotalPoint = 0;
 				pairing.Tier = 0;
 				int lowestIndex = -1;
@@ -351,7 +351,7 @@ internal partial class Draw2
 					}
 					results[bestWeek].Set(MatchResult.DrawFlag.Counted, DrawPhase.YearToDate);
 					pairing.TotalPoint += (ushort)bestPoints;
-					pairing.CountedPoints += (ushort)bestPoints;
+					pairing.PeakPoint += (ushort)bestPoints;
 				}
 				if (!updateExisting)
 				{
@@ -432,7 +432,7 @@ internal partial class Draw2
 			{
 				Pairing previous = Pairings[(int)tour][Orderings[0][i - 1].Ranks[(int)tour][1][1]];
 				// Pairs tied on total, counted points and tier share the earlier pair's position.
-				if (current.TotalPoint == previous.TotalPoint && current.CountedPoints == previous.CountedPoints && current.Tier == previous.Tier)
+				if (current.TotalPoint == previous.TotalPoint && current.PeakPoint == previous.PeakPoint && current.Tier == previous.Tier)
 				{
 					current.Pos = previous.Pos;
 				}

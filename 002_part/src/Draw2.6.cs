@@ -28,14 +28,14 @@ internal partial class Draw2
 			}
 			else
 			{
-				// The loop counts i by 2 and then indexes Ranges at i * 2 and i * 2 + 1, so it
-				// reads pairs at offsets 0, 4, 8 and so on. The first pair whose lower bound is at
-				// or below the year decides the result alone; later pairs are not checked.
+				// Ranges holds RangeCount values, read as (first, last) year pairs. The first pair
+				// whose lower bound is at or below the year decides the result alone; later pairs
+				// are not checked.
 				for (int i = 0; i < (int)this.RangeCount; i += 2)
 				{
-					if (a >= (int)this.Ranges[i * 2])
+					if (a >= (int)this.Ranges[i])
 					{
-						return a <= (int)this.Ranges[i * 2 + 1];
+						return a <= (int)this.Ranges[i + 1];
 					}
 				}
 				// A year below every checked lower bound is rejected.

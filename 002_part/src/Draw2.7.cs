@@ -870,10 +870,19 @@ internal partial class Draw2
 	/// <summary>Starts a new career on the current tour data and opens the given screen.</summary>
 	internal void StartNewTour(MenuScreen screen)
 	{
+		int player = NewPlayer;
 		ResetToNormalGame(screen);
 		Coaches[CurrentTour].Reset(0, false, false);
 		CareerBegun = true;
 		TourScreen = ScreenState.Menu;
+		// The player readied by setdatafornewgame (and edited by setplayer*) is the first one
+		// the human coaches.
+		if (player >= 0 && player < EntrantCount2)
+		{
+			Coaches[CurrentTour].EnterTournament(player);
+			RefreshTrainingBudget(0);
+		}
+		NewPlayer = -1;
 	}
 
 	private void ResetCalendar()
@@ -1332,7 +1341,6 @@ internal partial class Draw2
 		TournamentCategory category = Categories[tournament.Category];
 		Helpers.feb.SetString(section, "TrnName", tournament.Name);
 		Helpers.feb.SetDouble(section, "Ground", (double)MapGround(tournament.Ground));
-		Helpers.feb.SetDouble(section, "NbSet", (double)(bracket.Round == 1 ? category.NbSetFinal : category.NbSetRound));
 		Helpers.feb.SetDouble(section, "TieInLastSet", (double)(int)category.TieInLastSet[compet]);
 	}
 }
@@ -1353,8 +1361,13 @@ internal partial class Draw2
 		{
 			return false;
 		}
-		TourScreen = ScreenState.Tour;
-		PlayDay();
+		if (!PlayDay())
+		{
+			// A human match was left (saved for later, or the game is closing): the day goes
+			// on from that match at the next "playnextmatch".
+			TourScreen = ScreenState.Menu;
+			return false;
+		}
 		Calendar.DayOfWeek++;
 		Calendar.TickCount++;
 		if (Calendar.DayOfWeek < DaysPerWeek)
@@ -1365,6 +1378,8 @@ internal partial class Draw2
 		ProcessWeek(Calendar.Week + 1);
 		UpdateRankings(RankingMode.Weekly);
 		Coaches[CurrentTour].SettleAllWages();
+		PaySponsors();
+		RefreshTrainingBudget(0);
 		TourScreen = ScreenState.Menu;
 		IsDirty = true;
 		return false;
@@ -1385,17 +1400,26 @@ internal partial class Draw2
 		Helpers.feb.SetDouble("WT_Intern", "DayOfWeek", (double)Calendar.DayOfWeek);
 	}
 
-	/// <summary>Plays the next round of every draw (main and qualifying) that has rounds left.</summary>
-	private void PlayDay()
+	/// <summary>
+	/// Plays the next round of every draw (main and qualifying) that has rounds left. Returns
+	/// false when a human match was left unfinished; dayCursor and resumeMatch keep the place, so
+	/// the next call goes on from that match.
+	/// </summary>
+	private bool PlayDay()
 	{
-		for (int k = 0; k < BracketCount; k++)
+		for (int i = Mathf.Max(0, dayCursor); i < BracketCount * 4; i++)
 		{
-			for (int d = 0; d < 2; d++)
+			int k = i >> 2;
+			int d = (i >> 1) & 1;
+			Bracket bracket = (i & 1) == 0 ? QualifyingBrackets[k][d] : Brackets[k][d];
+			if (!PlayRound(bracket, d, k))
 			{
-				PlayRound(QualifyingBrackets[k][d], d);
-				PlayRound(Brackets[k][d], d);
+				dayCursor = i;
+				return false;
 			}
 		}
+		dayCursor = -1;
+		return true;
 	}
 
 	/// <summary>
@@ -1416,11 +1440,11 @@ internal partial class Draw2
 	/// the winners' area after the last round). A missing opponent is a bye; a missing player on
 	/// both sides leaves the next slot empty.
 	/// </summary>
-	private void PlayRound(Bracket bracket, int disc)
+	private bool PlayRound(Bracket bracket, int disc, int k)
 	{
 		if (bracket.BnkNum < 0 || bracket.Round <= 0 || bracket.Draw <= 1)
 		{
-			return;
+			return true;
 		}
 		if (bracket.Standings[1] == 0)
 		{
@@ -1434,7 +1458,13 @@ internal partial class Draw2
 		{
 			sets = bracket.Round == 1 ? category.NbDoubleSetFinal : category.NbDoubleSet;
 		}
-		for (int m = bracket.Standings[round]; m < bracket.Standings[round + 1]; m++)
+		int first = bracket.Standings[round];
+		if (resumeMatch >= 0)
+		{
+			first = resumeMatch;
+			resumeMatch = -1;
+		}
+		for (int m = first; m < bracket.Standings[round + 1]; m++)
 		{
 			Match2 match = bracket.Match[m];
 			int a = match.Player[0];
@@ -1447,7 +1477,12 @@ internal partial class Draw2
 			}
 			else
 			{
-				winner = PlayCpuMatch(match, a, b, sets);
+				winner = HasHuman(bracket, m, disc) ? PlayHumanMatch(k, match, disc, a, b, sets) : PlayCpuMatch(match, a, b, sets);
+				if (winner < 0)
+				{
+					resumeMatch = m;
+					return false;
+				}
 				int loser = winner == 0 ? b : a;
 				TournamentEntry lost = GetEntrant(loser);
 				lost.Compet[disc].LostRound = (sbyte)bracket.Round;
@@ -1475,6 +1510,7 @@ internal partial class Draw2
 				GetEntrant(champion).Compet[disc].Playing = false;
 			}
 		}
+		return true;
 	}
 
 	/// <summary>

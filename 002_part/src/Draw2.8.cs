@@ -113,19 +113,12 @@ internal partial class Draw2
 	{
 		CoachRoster.CoachTournament coach = GetCoachSlot(entry);
 		coach.GroupKey = (short)bank;
-		coach.TeamRank = coach.GroupKey;
 	}
 
 	/// <summary>Charges an expense of a kind to a coached player's cash and accounts.</summary>
 	internal void rh(CoachRoster.CoachTournament coach, dw kind, int amount)
 	{
 		Book(coach, (int)kind, -amount);
-	}
-
-	/// <summary>Credits an income of a kind to a coached player's cash and accounts.</summary>
-	internal void Credit(CoachRoster.CoachTournament coach, dw kind, int amount)
-	{
-		Book(coach, (int)kind, amount);
 	}
 
 	/// <summary>
@@ -154,7 +147,7 @@ internal partial class Draw2
 		coach.NbObjectiveDone++;
 		if (bonus > 0)
 		{
-			Credit(coach, dw.Sponsor, bonus);
+			Book(coach, (int)dw.Sponsor, bonus);
 		}
 		Player player = GetPlayer(entry.TourNum);
 		player.Motivation = Mathf.Min(2f, player.Motivation + (motivation < 0f ? 0.1f : motivation));
@@ -395,8 +388,9 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Readies a coached player whose draw starts this week: the week's slot holds the event, his
-	/// group moves to it (ro) and he is marked as travelling; the match tactic follows his style.
+	/// Readies a coached player whose draw starts this week: the week's slot holds the event and,
+	/// when the event is elsewhere, he leaves the coach centre for its zone and is marked as
+	/// travelling (RefreshCoach then pays the trip and moves his group).
 	/// </summary>
 	internal void PrepareCoach(TournamentEntry entrant)
 	{
@@ -406,7 +400,9 @@ internal partial class Draw2
 		weekSlot.IsWithdrawn = false;
 		if (entrant.Seed >= 0 && coach.GroupKey != entrant.Seed)
 		{
-			entrant.CurrentLocation = entrant.Seed;
+			// As EnterTournament does, the location is the zone of the event's country.
+			Tournament venue = Banks[entrant.Seed];
+			entrant.CurrentLocation = venue.Country >= 0 ? Countries[venue.Country].Zone : (short)-1;
 			entrant.InCoachCenter = false;
 			coach.HasTravelled = true;
 		}

@@ -1872,3 +1872,157 @@ internal partial class Draw2
 		WriteCsv(command.Args.GetString(2), text);
 	}
 }
+
+internal partial class Draw2
+{
+	// ---------------- Human matches in the week driver ----------------
+
+	/// <summary>Where the human's match stands while the tour worker waits for it.</summary>
+	internal enum HumanMatchState
+	{
+		None,
+		Waiting,
+		Simulated
+	}
+
+	internal Match2 humanMatch;
+	internal HumanMatchState humanMatchState;
+	/// <summary>The day's draw being played when a human match was left (PlayDay), -1 none.</summary>
+	private int dayCursor = -1;
+	/// <summary>The match of that draw's round to go on from, -1 none.</summary>
+	private int resumeMatch = -1;
+
+	/// <summary>Whether a human plays match m of a draw (either side, or a doubles partner).</summary>
+	private bool HasHuman(Bracket bracket, int m, int disc)
+	{
+		for (int side = 0; side < 2; side++)
+		{
+			int slot = (m << 1) + side;
+			if (IsHumanPlayer(bracket.Match[m].Player[side]) || (disc == 1 && slot < bracket.Partner.Length && IsHumanPlayer(bracket.Partner[slot])))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// A human's draw match, run from the tour worker: the match is set up for the court
+	/// (PrepareMatch), the career's match dialog (WT_WorldTourStart, whose "startgame WorldTour"
+	/// starts it) is opened and the worker waits, parked in CGameTe.WaitForWorker, until the match
+	/// is over; the court's score then goes back into the draw (FinishMatch). Without the dialog,
+	/// or when the player has the score entered (entermatchscore), the computer decides it.
+	/// Returns the winning side, or -1 when the match was left (saved for later, game closing).
+	/// </summary>
+	internal int PlayHumanMatch(int k, Match2 match, int disc, int a, int b, int sets)
+	{
+		bool swap = !IsHumanPlayer(a) && (IsHumanPlayer(b) || disc == 1);
+		int human = swap ? b : a;
+		if (global::MenuSystem.FindMenu(MenuPaths[(int)ChangeKind.WorldTourStart]) == null)
+		{
+			return PlayCpuMatch(match, a, b, sets);
+		}
+		humanMatch = match;
+		humanMatchState = HumanMatchState.Waiting;
+		PendingMatch = match;
+		PendingSlots = new int[] { k, disc };
+		CurrentPhase = MatchPhase.Tour;
+		TourName = "WorldTour";
+		Helpers.feb.SetDouble("Intern", "Winner", -1d);
+		Helpers.feb.SetDouble("Intern", "Played", 1d);
+		PrepareMatch(k, match, disc, swap, "NbSet");
+		Bracket bracket = Brackets[k][disc];
+		OpenRaceMenu(ChangeKind.WorldTourStart, bracket.BnkNum, disc, human, 0f, 0f, false);
+		CourtScene court = CGameTe.MainGame;
+		int courtWinner = -1;
+		while (humanMatchState == HumanMatchState.Waiting)
+		{
+			courtWinner = Helpers.feb.GetInt("Intern", "Winner", -1, true);
+			if (courtWinner >= 0 && court.kq == global::MatchPhase.we)
+			{
+				break;
+			}
+			// Stop("SaveMatch") stored the match to LastLoaded.match and went back to the menus.
+			if (courtWinner < 0 && TourScreen == ScreenState.Menu && Helpers.feb.GetBool("WT_Sav", "InMatch", false))
+			{
+				humanMatchState = HumanMatchState.None;
+				return -1;
+			}
+			if (!CGameTe.WaitForWorker(null, true))
+			{
+				humanMatchState = HumanMatchState.None;
+				return -1;
+			}
+		}
+		int winner;
+		if (humanMatchState == HumanMatchState.Simulated)
+		{
+			// The court set up by PrepareMatch is left unplayed.
+			court.kq = global::MatchPhase.we;
+			winner = PlayCpuMatch(match, a, b, sets);
+		}
+		else
+		{
+			int[] games = new int[2];
+			int[] points = new int[2];
+			int first = swap ? 1 : 0;
+			FinishMatch(k, match, disc, games, points, first, first ^ 1);
+			winner = swap ? courtWinner ^ 1 : courtWinner;
+		}
+		humanMatch = null;
+		humanMatchState = HumanMatchState.None;
+		PendingMatch = null;
+		CurrentPhase = MatchPhase.None;
+		TourScreen = ScreenState.Menu;
+		return winner;
+	}
+}
+
+internal partial class Draw2
+{
+	// ---------------- Training budget of the character sheet ----------------
+
+	/// <summary>The training budget the character sheet spends (CGameTe.ApplyEditSheetValue).</summary>
+	internal ScheduleState cnx
+	{
+		get
+		{
+			return ScheduleInfo;
+		}
+	}
+
+	/// <summary>Per skill, the lowest value the sheet may set: the player's real skill.</summary>
+	internal float[] cny = new float[Player.SkillCount];
+
+	/// <summary>Hours of training a day gives.</summary>
+	internal const int HoursPerDay = 6;
+
+	/// <summary>
+	/// Readies the budget for a coached player: six hours for each day of the week left that he
+	/// does not play, bought at the rate Train gives for his talent, the coach's technique and
+	/// his energy; the sheet's floors are his skills.
+	/// </summary>
+	internal void RefreshTrainingBudget(int tourIndex)
+	{
+		int id = GetTournamentNumber(tourIndex, -1);
+		ScheduleState budget = ScheduleInfo;
+		if (id < 0)
+		{
+			budget.NbTrainingHour = budget.NbTrainingDay = 0f;
+			return;
+		}
+		TournamentEntry entry = GetEntrant(id);
+		Player player = GetPlayer(id);
+		int days = IsEngaged(entry, false) ? 0 : DaysPerWeek - Calendar.DayOfWeek;
+		budget.NbTrainingHour = days * HoursPerDay;
+		budget.NbTrainingDay = days;
+		budget.bwk = 0.04f * (1f + AverageOf(player.Talent) / 100f) * (0.5f + Roster.TechniqueWeight) * GetCoachSlot(entry).GetEnergyFactor();
+		budget.bwl = string.Empty;
+		for (int i = 0; i < Player.SkillCount; i++)
+		{
+			cny[i] = player.Skill[i];
+		}
+		Helpers.feb.SetDouble("WT_Intern", "NbTrainingHour", (double)budget.NbTrainingHour);
+		Helpers.feb.SetDouble("WT_Intern", "NbTrainingDay", (double)budget.NbTrainingDay);
+	}
+}

@@ -565,7 +565,7 @@ internal partial class Draw2
         file.WriteLong((long)CGameTe.GameClock);
         file.WriteInt(court.LastActionIndex);
         file.WriteInt(court.LastGameIndex);
-        file.WriteSByte((sbyte)(int)court.Ball.Possession);
+        file.WriteSByte((sbyte)(int)court.Ball.Side);
         file.WriteInt(court.ActiveServes);
         file.WriteInt(court.LeftSide);
         file.WriteInt(court.ReceiverSlot);
@@ -628,10 +628,10 @@ internal partial class Draw2
         // Offset by one so that a give-up team of -1 is stored as 0. ReadMatchData subtracts the
         // one again.
         file.WriteSByte((sbyte)(court.GiveUpTeam + 1));
-        file.WriteSByte((sbyte)court.Phase);
+        file.WriteSByte((sbyte)court.kq);
         file.WriteUInt(court.BallController.Seed);
-        file.WriteFloat(court.BallController.Speed);
-        file.WriteInt((int)court.ServeFlag);
+        file.WriteFloat(court.BallController.Alpha);
+        file.WriteInt((int)court.PendingStatus);
         for (int i = 0; i < 2; i++)
         {
             file.WriteSByte((sbyte)court.ScoreCounts[i]);
@@ -655,7 +655,7 @@ internal partial class Draw2
         // Reset before the header check so a rejected or failing file leaves no stale give-up team
         // or phase. The saved values replace these near the end.
         court.GiveUpTeam = -1;
-        court.Phase = global::MatchPhase.we;
+        court.kq = global::MatchPhase.we;
         if (fileHeader == MatchHeader)
         {
             int id = file.ReadInt();
@@ -708,7 +708,7 @@ internal partial class Draw2
             CGameTe.GameClock = (Scalar)file.ReadLong();
             court.LastActionIndex = file.ReadInt();
             court.LastGameIndex = file.ReadInt();
-            court.Ball.Possession.Set(file.ReadSByte());
+            court.Ball.Side.Set(file.ReadSByte());
             court.ActiveServes = file.ReadInt();
             court.LeftSide = file.ReadInt();
             court.ReceiverSlot = file.ReadInt();
@@ -729,9 +729,9 @@ internal partial class Draw2
                 court.LeftSide = (court.LeftSide + 1) & 3;
             }
             // Possession 0 is not kept after loading and is forced to side 1.
-            if ((int)court.Ball.Possession == 0)
+            if ((int)court.Ball.Side == 0)
             {
-                court.Ball.Possession.Set(1);
+                court.Ball.Side.Set(1);
             }
             for (int i = 0; i < 4; i++)
             {
@@ -804,10 +804,10 @@ internal partial class Draw2
             // Stored plus one in SaveMatch so that -1 (no give-up team) fits as 0 in the signed
             // byte.
             court.GiveUpTeam = file.ReadSByte() - 1;
-            court.Phase = (global::MatchPhase)file.ReadSByte();
+            court.kq = (global::MatchPhase)file.ReadSByte();
             court.BallController.Seed = file.ReadUInt();
-            court.BallController.Speed = file.ReadFloat();
-            court.ServeFlag = (ServeFlag)file.ReadInt();
+            court.BallController.Alpha = file.ReadFloat();
+            court.PendingStatus = (ServeFlag)file.ReadInt();
             for (int i = 0; i < 2; i++)
             {
                 court.ScoreCounts[i] = file.ReadSByte();
@@ -839,7 +839,7 @@ internal partial class Draw2
         int[] players = new int[] { match.Player[swap ? 1 : 0], match.Player[swap ? 0 : 1] };
         TournamentEntry entry0 = GetEntrant(players[0]);
         TournamentEntry entry1 = GetEntrant(players[1]);
-        court.Phase = global::MatchPhase.Starting;
+        court.kq = global::MatchPhase.Starting;
         TourScreen = ScreenState.InMatch;
         court.DarkMode = Helpers.feb.GetBool(TourName, "WhiteOutfit", false);
         // The career is autosaved before the match starts, except in practice, when the Autosave
@@ -1006,8 +1006,8 @@ internal partial class Draw2
         CourtScene court = CGameTe.MainGame;
         games[first] = court.Ladder[0];
         games[second] = court.Ladder[1];
-        points[first] = court.CourtSlotGrid[5][0].Counters[19].GetInt();
-        points[second] = court.CourtSlotGrid[5][1].Counters[19].GetInt();
+        points[first] = court.CourtSlotGrid[5][0].Counters[19].cly();
+        points[second] = court.CourtSlotGrid[5][1].Counters[19].cly();
         // Covers every set up to the last one reached (BallBoyCount is used as the last set index,
         // inclusive). Column 2 stores the tie-break points of whichever side has a value other
         // than -1, which marks a set with no tie-break for that side.

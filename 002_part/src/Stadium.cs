@@ -466,13 +466,13 @@ internal partial class Stadium
 					else
 					if (LoadedIndex >= 0)
 					{
-						bool c = MenuSystem.hiu;
-						MenuSystem.hiu = false;
+						bool c = MenuSystem.CanShowGui;
+						MenuSystem.CanShowGui = false;
 						SceneManager.LoadScene (MeshName);
 
 						yield return null;
 
-						MenuSystem.hiu = c;
+						MenuSystem.CanShowGui = c;
 					}
 				}
 			}

@@ -697,7 +697,7 @@ internal partial class WorldTourHandler : MenuSystem {
             int pageCount = 0;
             int pairingCount = CGame.WorldTour.Pairings[(int)raceType].Length;
             for (n = 0; n < pairingCount; n++) {
-                int pairedEntrant = CGame.WorldTour.Pairings[(int)raceType][n].EntrantId;
+                int pairedEntrant = CGame.WorldTour.Pairings[(int)raceType][n].BestPos;
                 // Unpaired slots (entrant -1) are never counted. When the second argument is
                 // nonzero, entrants whose first competition is not displayed are also skipped.
                 if (pairedEntrant == -1) {

@@ -182,7 +182,8 @@ namespace UnityEngine
         public Color GetColor(string n) => m_Props.TryGetValue(Id(n), out object v) && v is Color c ? c : Color.white;
         public void SetTexture(int id, Texture value) { m_Props[id] = value; }
         public void SetTexture(string n, Texture value) { m_Props[Id(n)] = value; }
-        public Texture GetTexture(string n) => m_Props.TryGetValue(Id(n), out object v) ? v as Texture : null;
+        public Texture GetTexture(string n) => GetTexture(Id(n));
+        public Texture GetTexture(int id) => m_Props.TryGetValue(id, out object v) ? v as Texture : null;
         /// <summary>No shader source is known, so a material has the properties that were set on it.</summary>
         public bool HasProperty(string n) => m_Props.ContainsKey(Id(n));
         internal override Object CloneAsset() => new Material(this);
@@ -454,6 +455,12 @@ namespace UnityEngine
         public static float ambientIntensity { get; set; } = 1f;
         public static float reflectionIntensity { get; set; } = 1f;
         public static Material skybox { get; set; }
+    }
+
+    public static class DynamicGI
+    {
+        /// <summary>Nothing is lit here, so there is no environment lighting to recompute from RenderSettings.</summary>
+        public static void UpdateEnvironment() { }
     }
 }
 
