@@ -6,6 +6,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 
 public static class Program
 {
@@ -17,16 +18,28 @@ public static class Program
         EngineHost.SetPersistentDataPath(run);
         EngineHost.SetScreenSize(1280, 720);
 
-        // The scene: the game object with its component and the objects its inspector fields point at.
+        // The scene: the game object with its components and the objects its inspector fields point at.
         GameObject background = EngineHost.CreateGameObject("Background3D");
         background.AddComponent<MeshFilter>().sharedMesh = Resources.Load<Mesh>("Quad");
         background.AddComponent<MeshRenderer>();
-        Camera backgroundCamera = EngineHost.CreateGameObject("CameraBackground").AddComponent<Camera>();
+        GUISkin skin = Resources.Load<GUISkin>("Gui/GameSkin");
+        Camera court = Camera3D("Main Camera", "MainCamera"), split = Camera3D("Split Camera", "Untagged");
+        court.gameObject.AddComponent<AudioListener>();
         GameObject game = EngineHost.CreateGameObject("Game");
-        CGameSys sys = game.AddComponent<CGameSys>();
-        sys.m_MyGuiSkin = Resources.Load<GUISkin>("Gui/GameSkin");
-        sys.m_Background3D = new[] { background };
-        sys.m_CameraBackground = backgroundCamera;
+        // CGameTe is internal to the game's assembly: like Unity's scene loader, the start finds it by name.
+        CGameSys te = (CGameSys)game.AddComponent(Type.GetType("CGameTe, Game", true));
+        te.m_MyGuiSkin = skin;
+        te.m_Background3D = new[] { background };
+        te.m_CameraBackground = EngineHost.CreateGameObject("CameraBackground").AddComponent<Camera>();
+        te.m_CameraMenu3D = EngineHost.CreateGameObject("CameraMenu3D").AddComponent<Camera>();
+        Set(te, "m_SplitCam", split);
+        Set(te, "m_PostProcessingOutdoor", Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor"));
+        Set(te, "m_PostProcessingIndoor", Resources.Load<PostProcessingProfile>("PostProcessing/Indoor"));
+        game.AddComponent<CLoopAnim>().enabled = false; // "playanim" turns it on
+        CustomGui gui = game.AddComponent<CustomGui>();
+        gui.m_MyGuiSkin = skin;
+        gui.m_Camera = court;
+        gui.m_MainMenu = true;
 
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
@@ -50,6 +63,20 @@ public static class Program
             }
         }
         return Quit();
+    }
+
+    /// <summary>A court camera with the post-processing the game switches between indoor and outdoor.</summary>
+    private static Camera Camera3D(string name, string tag)
+    {
+        GameObject go = EngineHost.CreateGameObject(name);
+        go.tag = tag;
+        go.AddComponent<PostProcessingBehaviour>().profile = Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor");
+        return go.AddComponent<Camera>();
+    }
+
+    private static void Set(object component, string field, object value)
+    {
+        component.GetType().GetField(field).SetValue(component, value);
     }
 
     private static int Quit()

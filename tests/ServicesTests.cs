@@ -1,5 +1,5 @@
-// The 001 services from the shared start (SystemTests' one start a process): sound and music, screenshots,
-// licence and trial, crash report, mods, privacy.
+// The services from the shared start (SystemTests' one CGameTe start a process): sound and music, screenshots,
+// licence and trial, crash report, mods, privacy, the online rating file.
 using System;
 using System.IO;
 using System.Reflection;
@@ -14,7 +14,8 @@ namespace Game.Tests
 		// SystemTests' start (run once a process) and its run folder, reused here.
 		static CGameSys Start()
 		{
-			CGameSys sys = ((Lazy<CGameSys>)Field("Started")).Value;
+			object started = Field("Started");
+			CGameSys sys = (CGameSys)started.GetType().GetProperty("Value").GetValue(started);
 			typeof(SystemTests).GetMethod("UsePaths", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 			return sys;
 		}
@@ -54,18 +55,20 @@ namespace Game.Tests
 			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
 			CGameSys.PlaySoundEffect(SoundEffect.fuq, false);
 			Assert.Equal("MenuMove", SoundEngine.CurrentClip.name); // Sound.ini [Menu] Sound02
+			CGameTe.PlaySound(SoundEffect.ud); // a match cue: effect 7 (+ the court's base sound, 0 by default)
+			Assert.Equal("Hit", SoundEngine.CurrentClip.name); // Sound.ini [SoundFxAc] Sound04
 		}
 
 		[Fact]
-		public void ScreenshotIsWrittenToTheRunFolder()
+		public void TheScreenshotKeyWritesImagesToTheRunFolder()
 		{
-			CGameSys sys = Start();
-			string path = DataFile.EnsureExtension(DataFile.GetUniqueFileName("Test_Screenshot.png"), ".jpg");
-			Assert.StartsWith(Path.GetFullPath(Run), Path.GetFullPath(path));
-			sys.CaptureScreenshot(path, false);
+			Start();
+			BackToMain();
+			Press(KeyCode.F12); // [Keys0] Screenshot = F12
 			EngineHost.RunFrames(3);
-			byte[] image = File.ReadAllBytes(path);
-			Assert.Equal(new byte[] { 0xFF, 0xD8 }, image[..2]); // JPEG
+			string jpg = Directory.GetFiles(Run, "*_Screenshot*.jpg")[0], png = Path.ChangeExtension(jpg, ".png");
+			Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(jpg)[..2]); // JPEG
+			Assert.Equal(new byte[] { 0x89, (byte)'P' }, File.ReadAllBytes(png)[..2]); // PNG
 		}
 
 		[Fact]
@@ -107,7 +110,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ACrashInTheMenuLoopTakesAScreenshotAndShowsTheCrashMenu()
+		public void ACrashInTheMenuLoopAsksBeforeSendingAndTheSendingFails()
 		{
 			Start();
 			Directory.CreateDirectory(Path.Combine(Run, "Menu"));
@@ -116,14 +119,15 @@ namespace Game.Tests
 			test.LoadMenu("CrashTest.menu");
 			MenuSystem.OpenMenu(test);
 			EngineHost.RunFrames(2);
-			string log = Logged(() => { EngineHost.PressKey(KeyCode.Return); EngineHost.RunFrames(4); });
+			string log = Logged(() => { EngineHost.PressKey(KeyCode.Return); EngineHost.RunFrames(10); });
 			Assert.Contains("Crashing in Menu Process", log);
-			Assert.Equal(LoopTracker.LoopPhase.Exit, LoopTracker.currentPhase);
-			Assert.NotNull(CGameSys.m_CrashScreenshot); // the crash screenshot, for the report
-			LoopTracker.currentPhase = LoopTracker.LoopPhase.Enter; // what the game does once it took the crash in hand
-			CGameSys.m_CrashScreenshot = null;
-			EngineHost.RunFrames(2);
-			Assert.Contains("The game met an error", Screen()); // Crash.menu drawn over the menus
+			Assert.Equal("CrashLog", MenuSystem.CurrentMenu.Name); // the prompt, over the 001 crash overlay
+			Assert.Contains("The game met an error: send a report?", Screen());
+			Assert.Null(CGameTe.CrashUploadRequest); // nothing sent yet
+			log = Logged(() => { Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return); EngineHost.RunFrames(60); }); // "Send the report"
+			Assert.True(CGameTe.CrashUploadRequest.isError); // no network: the code logs the error and goes on
+			Assert.Contains(CGameTe.CrashUploadRequest.error, log);
+			Assert.False(CGameTe.IsCrashUploading);
 			LoopTracker.LastLoopTime = -99999; // no crash any more: the overlay ends (the other tests run on)
 			BackToMain();
 		}
@@ -180,6 +184,23 @@ namespace Game.Tests
 			string log = Logged(() => { MenuSystem.ExecuteItems(privacy); EngineHost.RunFrames(1); });
 			Assert.Contains("Failed to get data privacy url", log); // no network: Unity's privacy service can't be reached
 			Assert.False(PrivacyManager.PrivacyRequestPending);
+		}
+
+		[Fact]
+		public void AQuitPenaltyRewritesTheRatingFileWithItsChecksum()
+		{
+			Start();
+			Helpers.feb.SetDouble("OnlineRanking", "Elo", 1500);
+			Helpers.feb.SetDouble("OnlineRanking", "NbGame", 20);
+			Helpers.feb.SetDouble("OnlineRanking", "NbGiveUp", 2);
+			Helpers.feb.SetDouble("NW_Intern", "QuitPenalty", -40);
+			CGameTe.ApplyQuitPenalty();
+			IniFile mana = new IniFile(Path.Combine(Run, "Profiles", "Mana.dat"), true);
+			Assert.Equal(1460, mana.GetInt("OnlineRanking", "Elo", 0, true));
+			Assert.Equal(1, mana.GetInt("OnlineRanking", "NbGiveUp", 0, true));
+			Assert.Equal(((1460 + 1) * (20 + 1) + 1) & 0xFFFF ^ 4664, mana.GetInt("OnlineRanking", "Mana", 0, true));
+			Assert.Equal(2, mana.GetInt("OnlineRanking", "Level", 0, true)); // 1460: under Pro (1800), over Junior (1300)
+			Assert.Equal(0, Helpers.feb.GetInt("NW_Intern", "QuitPenalty", 0, true));
 		}
 	}
 }

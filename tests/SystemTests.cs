@@ -1,8 +1,11 @@
-// The start of the 001 system part: CGameSys driven through the stand-in engine with data/ and a
-// temporary run folder, as example/Program.cs does.
+// The start: CGameTe, the game's component, in the scene example/Program.cs builds, driven through the
+// stand-in engine with data/ and a temporary run folder. One test a job of PLAN 1-5 (start, menus,
+// settings, key bindings, profiles) and the rules they rest on; each leaves the game at the main menu.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)] // the engine stand-in and the game keep static state
 
@@ -13,23 +16,50 @@ namespace Game.Tests
 	public class SystemTests
 	{
 		static readonly string Run = Path.Combine(Path.GetTempPath(), "SystemTests-" + Environment.ProcessId);
+		static string s_Intro, s_Log; // the first frame's drawing, and the log of the start
 
-		// The start runs once per process (CGameSys and MenuSystem keep static state).
+		// The start runs once per process (the game keeps static state), on the scene of example/Program.cs.
 		static readonly Lazy<CGameSys> Started = new Lazy<CGameSys>(() =>
 		{
 			string root = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "Game.csproj"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
 			if (Directory.Exists(Run)) Directory.Delete(Run, true);
 			UsePaths(root);
+			TextWriter log = EngineHost.Log;
+			EngineHost.Log = new StringWriter();
 			GameObject background = EngineHost.CreateGameObject("Background3D");
 			background.AddComponent<MeshFilter>().sharedMesh = Resources.Load<Mesh>("Quad");
-			CGameSys sys = EngineHost.CreateGameObject("Game").AddComponent<CGameSys>();
-			sys.m_MyGuiSkin = Resources.Load<GUISkin>("Gui/GameSkin");
-			sys.m_Background3D = new[] { background };
-			sys.m_CameraBackground = EngineHost.CreateGameObject("CameraBackground").AddComponent<Camera>();
+			GUISkin skin = Resources.Load<GUISkin>("Gui/GameSkin");
+			Camera court = Camera3D("Main Camera", "MainCamera");
+			court.gameObject.AddComponent<AudioListener>();
+			CGameTe te = EngineHost.CreateGameObject("Game").AddComponent<CGameTe>();
+			te.m_MyGuiSkin = skin;
+			te.m_Background3D = new[] { background };
+			te.m_CameraBackground = EngineHost.CreateGameObject("CameraBackground").AddComponent<Camera>();
+			te.m_CameraMenu3D = EngineHost.CreateGameObject("CameraMenu3D").AddComponent<Camera>();
+			te.m_SplitCam = Camera3D("Split Camera", "Untagged");
+			te.m_PostProcessingOutdoor = Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor");
+			te.m_PostProcessingIndoor = Resources.Load<PostProcessingProfile>("PostProcessing/Indoor");
+			te.gameObject.AddComponent<CLoopAnim>().enabled = false;
+			CustomGui gui = te.gameObject.AddComponent<CustomGui>();
+			gui.m_MyGuiSkin = skin;
+			gui.m_Camera = court;
+			gui.m_MainMenu = true;
+			EngineHost.RunFrames(1);
+			s_Intro = Shot();
 			EngineHost.RunFrames(60);
-			return sys;
+			s_Log = EngineHost.Log.ToString();
+			EngineHost.Log = log;
+			return te;
 		});
+
+		static Camera Camera3D(string name, string tag)
+		{
+			GameObject go = EngineHost.CreateGameObject(name);
+			go.tag = tag;
+			go.AddComponent<PostProcessingBehaviour>().profile = Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor");
+			return go.AddComponent<Camera>();
+		}
 
 		static string s_Root;
 		static void UsePaths(string root = null)
@@ -40,14 +70,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void StartShowsTheMainMenu()
+		public void StartGoesThroughTheIntroToTheMainMenu()
 		{
 			Assert.NotNull(Started.Value);
-			string screen = string.Join("\n", EngineHost.Screen());
+			Assert.Contains("\"Intro\"", s_Intro); // the intro screen, drawn before the init runs
+			Assert.Contains("\"Loading...\"", s_Intro);
+			Assert.Equal(CGameTe.TeamKind.eqn, CGameTe.eur); // init done, the game running
+			string screen = Shot();
 			Assert.Contains("\"Main menu\"", screen);
 			Assert.Contains("\"Options\"", screen);
 			Assert.Contains("\"Quit\"", screen);
-			Assert.True(File.Exists(Path.Combine(Run, "MyGame.ini"))); // first run: Default.ini copied in
+			Assert.Contains("\"Trial version\"", screen);
+			Assert.Contains("\tTrial version", s_Log);
+			Assert.True(File.Exists(Path.Combine(Run, "Tennis.Ini"))); // first run: Default.ini copied in
+		}
+
+		[Fact]
+		public void TheGamesCommandHandlerParsesTheMenuScripts()
+		{
+			Assert.NotNull(Started.Value);
+			UsePaths();
+			Assert.IsType<CommandHandler>(CGameSys.m_pMenuManager);
+			Directory.CreateDirectory(Path.Combine(Run, "Menu"));
+			File.WriteAllText(Path.Combine(Run, "Menu", "HandlerTest.menu"), "Item Stats\n{\nText Quit\nOnAction\n{\nUpdateStats\n}\n}\n");
+			Menu test = new Menu();
+			test.LoadMenu("HandlerTest.menu");
+			Assert.Equal((MenuItem.ActionKind)GameCommandId.UpdateStats, test.FindItem("Stats").Actions[0].Kind);
 		}
 
 		[Fact]
@@ -85,6 +133,32 @@ namespace Game.Tests
 		static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 		static void PointAt(int row, float x = 860) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, 270 + row * 60); Frames(10); }
 		static void Press(KeyCode key, int frames = 20) { EngineHost.PressKey(key); Frames(frames); }
+		static void Click(float x, float y) { EngineHost.Click(x, y); Frames(); }
+		static string Selected() { return Array.Find(EngineHost.Screen().ToArray(), l => l.StartsWith("Label  \"▶\"")); } // the selection marker
+
+		[Fact]
+		public void MenusAreWalkedByKeysAndMouse()
+		{
+			Assert.NotNull(Started.Value);
+			UsePaths();
+			Open("Main");
+			EngineHost.MouseMove(640, 320); // the pointer over Options selects it
+			Frames();
+			Assert.Contains(", 300, ", Selected());
+			Press(KeyCode.DownArrow);
+			Assert.Contains(", 360, ", Selected()); // Keys
+			Press(KeyCode.Return);
+			Assert.Equal("Keys", MenuSystem.CurrentMenu.Name);
+			Assert.Contains("\"UpArrow\"", Shot());
+			Click(640, 580); // Back
+			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
+			Click(640, 440); // Profile
+			Assert.Equal("Profile", MenuSystem.CurrentMenu.Name);
+			Assert.Contains("\"New profile\"", Shot());
+			Press(KeyCode.Escape); // the menu's back item
+			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
+			Assert.Contains("\"Main menu\"", Shot());
+		}
 
 		[Fact]
 		public void SettingsChangedInTheMenusAreSavedAndReadBack()
@@ -136,7 +210,18 @@ namespace Game.Tests
 			Assert.Contains("\"K\"", Shot());
 			Helpers.feb.Save(null);
 			Assert.Equal("K", new IniFile(Helpers.feb.FilePath).GetString("Keys1", "Up", null));
-			Open("Main");
+			Click(640, 580); // Back: the bindings are read again (UpdateControllers)
+			je input = CGameSys.m_pInput[0]; // player 1's device, that the match input reads
+			Assert.Equal(KeyCode.K, input.bis[0].gku);
+			Press(KeyCode.K, 1);
+			Assert.Equal(1f, input.cii(0));
+			AiController player = CGameTe.MainGame.Players[0];
+			player.UpdatePlayerInput(input);
+			Assert.True(player.InputY > 0); // K pushes player 1 up the court
+			Frames();
+			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
+			CGameSys.m_pCurrent.ReloadInputBindings();
+			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
 		}
 
 		[Fact]

@@ -51,11 +51,9 @@ public static class ArrayFactory
     // 2 dimensions: T[aW][aH]
     public static T[][] bwy<T>(int aW, int aH) where T : new()
     {
-        // Only the row arrays are built; leaves hold default(T) despite the new() constraint. For
-        // example, (2, 3) gives two rows of three defaults.
         var lArray = new T[aW][];
         for (int i = 0; i < aW; ++i)
-            lArray[i] = new T[aH];
+            lArray[i] = bwx<T>(aH);
         return lArray;
     }
 

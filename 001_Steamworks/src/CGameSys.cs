@@ -921,7 +921,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         InputBuffer.ciy(Helpers.feb);
         Helpers.feb.Save(null);
         if (m_pIniDft != null && !m_pIniDft.Equals(DataFile.GetFileName(Helpers.feb.FilePath), System.StringComparison.OrdinalIgnoreCase)) {
-            IniFile defaultIni = OpenIniFile();
+            IniFile defaultIni = OpenIniFile(m_pIniDft);
             defaultIni.SetDouble("Game", "ProfileStartUp", Helpers.feb.GetInt("Game", "ProfileStartUp", 0, true));
             defaultIni.Save(null);
         }

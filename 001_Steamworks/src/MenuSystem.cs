@@ -1796,7 +1796,7 @@ public partial class MenuSystem
         string path;
 
         if (profileRoot)
-            path = CGameSys.m_Profile;
+            path = CGameSys.m_DataFolder;
         else if (fileName.IndexOf('/') < 0)
         {
             // path relative to the profile directory

@@ -169,7 +169,7 @@ internal partial class CGame : CGameSys
             CGameSys.m_pKeyForbidList = ForbiddenKeys;
         }
 
-        MenuSystem.FlagReserved = true;
+        MenuSystem.CanShowGui = true;
         MenuManagerRef = CGameSys.m_pMenuManager as WorldTourHandler;
 
         CGameSys.m_AlternateTextEntry = "WT_Static";

@@ -19,6 +19,7 @@ internal partial class CGameTe {
     /// court markers, then CGame's init (menus, courts, world tour).
     /// </summary>
     internal bool InitializeGame(string gameName) {
+        AiController.Game = MainGame; // the scene the players simulate (SecondaryGame only while that one runs)
         ActiveCamera.BindCamera(UnityEngine.Camera.main);
         CourtCameras[0] = ActiveCamera;
         CourtCameras[1].BindCamera(m_SplitCam);
@@ -29,6 +30,9 @@ internal partial class CGameTe {
         }
         // The match clock counts milliseconds, one process frame per tick.
         SecondsPerTick = Scalar.FromFloat(CGameSys.m_TimeByFrame);
+        // The simulation's steps per second and the length of one step in seconds.
+        PendingMenuAction = (int)CGameSys.m_ProcessFps;
+        FallbackTimeStep = Tuning.One / PendingMenuAction;
         SoundToggle = CGameSys.CreateTrackEntry("Game", "SpeedInMph", 0f);
         LodSetting = CGameSys.CreateTrackEntry("Game", "LOD", 3f);
         CameraController = CGameSys.CreateTrackEntry("Camera", "Camera", 0f);

@@ -1949,7 +1949,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.RenderTexture previousTarget = UnityEngine.RenderTexture.active;
             // The capture renders into an off-screen texture for one frame, reads it back and
             // saves it as PNG. The target, aspect and antialiasing are then restored.
-            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(Helpers.feb.dgi("3dEngine", "RenderTexW", 8192, true), Helpers.feb.dgi("3dEngine", "RenderTexW", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
+            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(Helpers.feb.dgi("3dEngine", "RenderTexW", 8192, true), Helpers.feb.dgi("3dEngine", "RenderTexH", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
             ActiveCamera.ActiveCamera.targetTexture = renderTarget;
             UnityEngine.RenderTexture.active = renderTarget;
             ActiveCamera.ActiveCamera.aspect = aspectRatio;

@@ -40,7 +40,7 @@ internal partial class CommandHandler : WorldTourHandler
 		else if (command == "traincfg")
 		{
 			entry.hdm = (MenuItem.ActionKind)GameCommandId.TrainConfig;
-			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.UpdateCfg, 1, 0);
+			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.SlideCfg, 1, 0);
 		}
 		else if (command == "autoretrain")
 		{

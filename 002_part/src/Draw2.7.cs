@@ -627,6 +627,7 @@ internal partial class Draw2
 			}
 			// Starting ranking points, used for the rankings before the first week is played.
 			p.Results[0][0].Points[p.Junior ? 1 : 0][0] = (short)s.GetInt("Points", 0);
+			p.Results[0][0].Seed = (short)(p.Results[0][0].Points[p.Junior ? 1 : 0][0] > 0 ? 0 : -1); // counted as the first event's
 			list.Add(p);
 		}
 		return list.ToArray();
@@ -736,7 +737,7 @@ internal partial class Draw2
 			SelectedIds[MatchCount++] = (short)i;
 			ApplySkills(Players[i], true, -1f);
 		}
-		MatchCount2 = MatchCount;
+		MatchCount2 = Array.FindAll(Players, p => p.Junior).Length; // the junior ranking's slots (GetStartingSlot)
 		EntrantCount3 = count;
 		InactiveCount = 0;
 		QualifierCount = BankCount;
@@ -1375,6 +1376,7 @@ internal partial class Draw2
 			return true;
 		}
 		UpdateDraws(null, UpdateKind.Full, true);
+		PayPrizes(Mathf.Clamp(Calendar.Week, 0, 51));
 		ProcessWeek(Calendar.Week + 1);
 		UpdateRankings(RankingMode.Weekly);
 		Coaches[CurrentTour].SettleAllWages();
@@ -1383,6 +1385,34 @@ internal partial class Draw2
 		TourScreen = ScreenState.Menu;
 		IsDirty = true;
 		return false;
+	}
+
+	/// <summary>
+	/// Pays the prize money of the draws a player finished this week (lost or won): the week's
+	/// Gain goes into his prize totals (PriCare), and a coached player's cash is booked the prize
+	/// less the category's taxes (the same sum the prize report shows).
+	/// </summary>
+	private void PayPrizes(int week)
+	{
+		for (int i = 0; i < EntrantCount2; i++)
+		{
+			for (int d = 0; d < 2; d++)
+			{
+				MatchResult result = Players[i].Results[d][week];
+				if (result.Seed < 0 || Entrants[i].Compet[d].LostRound < 0)
+				{
+					continue;
+				}
+				Players[i].PriCare[d * 2] += result.Gain;
+				Players[i].PriCare[4] += result.Gain;
+				if (Entrants[i].Human)
+				{
+					TournamentCategory category = Categories[Banks[result.Seed].Category];
+					int taxes = (int)(result.Gain * category.Taxes[result.HasFlag(MatchResult.DrawFlag.Qualif) ? 1 : 0] / 100f + 0.99f);
+					Book(GetCoachSlot(Entrants[i]), BookPrize, result.Gain - taxes);
+				}
+			}
+		}
 	}
 
 	/// <summary>
@@ -1401,17 +1431,18 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Plays the next round of every draw (main and qualifying) that has rounds left. Returns
-	/// false when a human match was left unfinished; dayCursor and resumeMatch keep the place, so
-	/// the next call goes on from that match.
+	/// Plays the next round of every draw of the week (main and qualifying draws, in Brackets;
+	/// QualifyingBrackets hold the next week's draws ProcessWeek prepares) that has rounds left.
+	/// Returns false when a human match was left unfinished; dayCursor and resumeMatch keep the
+	/// place, so the next call goes on from that match.
 	/// </summary>
 	private bool PlayDay()
 	{
-		for (int i = Mathf.Max(0, dayCursor); i < BracketCount * 4; i++)
+		for (int i = Mathf.Max(0, dayCursor); i < BracketCount * 2; i++)
 		{
-			int k = i >> 2;
-			int d = (i >> 1) & 1;
-			Bracket bracket = (i & 1) == 0 ? QualifyingBrackets[k][d] : Brackets[k][d];
+			int k = i >> 1;
+			int d = i & 1;
+			Bracket bracket = Brackets[k][d];
 			if (!PlayRound(bracket, d, k))
 			{
 				dayCursor = i;
@@ -1620,7 +1651,7 @@ internal partial class Draw2
 			{
 				result.Set(MatchResult.DrawFlag.Qualif);
 			}
-			if (final || entry.Compet[disc].LostRound >= 0)
+			if ((final || entry.Compet[disc].LostRound >= 0) && index != 0) // the ranking leaves out Finished results with LostRound 0
 			{
 				result.Set(MatchResult.DrawFlag.Finished);
 			}
@@ -1918,20 +1949,20 @@ internal partial class Draw2
 		return -1;
 	}
 
-	/// <summary>Travel distance to an event: 0 at home, 1 in the same zone, 2 farther.</summary>
+	/// <summary>
+	/// Travel distance to an event: 0 at home, 1 in the same zone, 2 farther. The entrant's
+	/// CurrentLocation is the zone he is in (-1: at home).
+	/// </summary>
 	internal float GetDistance(TournamentEntry entrant, bool fromHome, int bank)
 	{
 		int country = GetPlayer(entrant.TourNum).Country;
-		if (!fromHome && entrant.CurrentLocation >= 0 && entrant.CurrentLocation < BankCount)
-		{
-			country = Banks[entrant.CurrentLocation].Country;
-		}
 		int target = Banks[bank].Country;
-		if (target < 0 || target == country)
+		if (target < 0 || (target == country && (fromHome || entrant.CurrentLocation < 0)))
 		{
 			return 0f;
 		}
-		return country >= 0 && Countries[country].Zone == Countries[target].Zone ? 1f : 2f;
+		int zone = !fromHome && entrant.CurrentLocation >= 0 ? entrant.CurrentLocation : (country >= 0 ? Countries[country].Zone : -1);
+		return zone == Countries[target].Zone ? 1f : 2f;
 	}
 
 	/// <summary>The event an entrant is booked on (its Seed), -1 when none.</summary>

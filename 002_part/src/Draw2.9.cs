@@ -554,6 +554,7 @@ internal partial class Draw2
 			roster.Members[slot].Num = -1;
 			roster.Members[slot].PayFor = roster.Members[slot].TravelWith = 0;
 			roster.Members[slot].AssignKey = -1;
+			roster.PendingDrops--; // the hired staff count, lowered too when SettleMemberWages lets one go
 			command.Args.SetBool(false, -1);
 			return;
 		}
@@ -567,6 +568,7 @@ internal partial class Draw2
 		member.Num = (sbyte)staff;
 		member.PayFor = member.TravelWith = (short)(1 << Mathf.Min(tourIndex, roster.ActiveTourCount - 1));
 		member.AssignKey = -1;
+		roster.PendingDrops++;
 		command.Args.SetBool(true, -1);
 	}
 
@@ -720,7 +722,6 @@ internal partial class Draw2
 		CoachRoster.CoachTournament leaving = roster.Tournaments[index];
 		TournamentEntry entry = GetEntrant(leaving.TourNum);
 		entry.Human = false;
-		entry.CoachNum = -1;
 		entry.Mode = 0;
 		// The later records move down one place; their players' Mode and the staff masks follow.
 		for (int i = index; i < roster.ActiveTourCount - 1; i++)

@@ -65,8 +65,8 @@ namespace UnityEngine
         /// <summary>What the last repaint drew, one line per text or box, in drawing order.</summary>
         public static IList<string> Screen() => s_Screen.AsReadOnly();
 
-        /// <summary>Runs n frames of the player loop.</summary>
-        public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
+        /// <summary>Runs n frames of the player loop; none after the frame in which Application.Quit was called.</summary>
+        public static void RunFrames(int n) { for (int i = 0; i < n && !QuitRequested; i++) Frame(); }
 
         /// <summary>
         /// Ends the run: OnApplicationQuit to every active behaviour, then OnDestroy as the scene is torn down.

@@ -56,7 +56,9 @@ namespace UnityEngine
 
         internal static void QueueClick(float x, float y)
         {
-            Step s = StepForPress();
+            QueueMove(x, y); // the pointer is over the spot a frame before the button goes down there
+            Step s = new Step();
+            s_Queue.Add(s);
             s.Move = new Vector2(x, y);
             s.Down.Add(KeyCode.Mouse0);
             Step up = new Step();

@@ -1,0 +1,163 @@
+// The rules a match rests on: CourtScene's scoring (hk, as StartPoint calls it for a point won)
+// through deuce, a tie-break and a set, and BallController's flight, bounce point and line call.
+namespace Game.Tests {
+using System.IO;
+using UnityEngine;
+using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+
+public class MatchTests : System.IDisposable
+{
+    static readonly string Dir = Path.Combine(Path.GetTempPath(), "MatchTests");
+    static readonly System.Reflection.FieldInfo CodeIndex = typeof(Localization).GetField("CodeIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+    readonly string m_Run = Application.persistentDataPath;
+    readonly bool m_OwnIni, m_OwnIndex;
+
+    // The rules need the settings ini and the text index; where no game has started, stand-ins for
+    // them live only for the test, so the one started game of the process finds them as it left them.
+    public MatchTests()
+    {
+        m_OwnIni = Helpers.feb == null;
+        m_OwnIndex = CodeIndex.GetValue(null) == null;
+        if (m_OwnIni)
+        {
+            Directory.CreateDirectory(Dir);
+            EngineHost.SetPersistentDataPath(Dir);
+            File.WriteAllText(Path.Combine(Dir, "MatchTests.ini"), "[Intern]\r\n");
+            Helpers.feb = new IniFile("MatchTests.ini", false);
+        }
+        // The score labels are looked up by code; with no language loaded the code itself is used.
+        if (m_OwnIndex) CodeIndex.SetValue(null, new System.Collections.Generic.Dictionary<string, LanguageEntry>());
+    }
+
+    public void Dispose()
+    {
+        if (m_OwnIni) { Helpers.feb = null; if (m_Run != null) EngineHost.SetPersistentDataPath(m_Run); }
+        if (m_OwnIndex) CodeIndex.SetValue(null, null);
+    }
+
+    // A match of two sets to win, six games a set, tie-break at six all, team 0's slot 0 serving.
+    static CourtScene NewMatch()
+    {
+        var scene = new CourtScene();
+        scene.MatchMode = 1;
+        scene.FlagCount = 6;
+        scene.NbSet = 2;
+        scene.ExtraGameCount = scene.NbSet * 2 - 2;
+        scene.ServeTarget = 7;
+        scene.LightLevel = 10;
+        scene.lm = TieBreak.Normal;
+        scene.ReceiverSlot = 0;
+        scene.LeftSide = 1;
+        scene.GiveUpTeam = -1;
+        return scene;
+    }
+
+    static void Points(CourtScene scene, int team, int count)
+    {
+        for (int i = 0; i < count; i++) scene.hk(team, true);
+    }
+
+    [Fact]
+    public void GameGoesThroughDeuceAndAdvantage()
+    {
+        var scene = NewMatch();
+        for (int i = 0; i < 3; i++) { scene.hk(0, true); scene.hk(1, true); }
+        Assert.Equal(3, scene.GameScores2[0]);
+        Assert.Equal(3, scene.GameScores2[1]);
+        Assert.Equal(1, scene.DeuceCount);
+        scene.hk(0, true);                      // advantage team 0
+        Assert.Equal(4, scene.GameScores2[0]);
+        scene.hk(1, true);                      // back to deuce
+        Assert.Equal(3, scene.GameScores2[0]);
+        Assert.Equal(3, scene.GameScores2[1]);
+        scene.hk(1, true);                      // advantage team 1
+        scene.hk(1, true);                      // game team 1
+        Assert.Equal(0, scene.GameScores2[0]);
+        Assert.Equal(0, scene.GameScores2[1]);
+        Assert.Equal(1, scene.GameScores[0][1]);
+        Assert.Equal(0, scene.GameScores[0][0]);
+        Assert.Equal(1, scene.ReceiverSlot);    // the serve went to the other team
+        Assert.Equal(2, scene.LeftSide);
+        Assert.Equal(MenuSystem.GetLocalized("Score01", true, false), Helpers.feb.GetString("StatTeam1Set0", "Score", null));
+    }
+
+    [Fact]
+    public void SetIsWonBySixGamesWithTwoClear()
+    {
+        var scene = NewMatch();
+        scene.GameScores[0][0] = 5;
+        scene.GameScores[0][1] = 5;
+        Points(scene, 0, 4);                    // 6-5: the set goes on
+        Assert.Equal(0, scene.Ladder[0]);
+        Assert.Equal(6, scene.GameScores[0][0]);
+        Points(scene, 0, 4);                    // 7-5: set team 0
+        Assert.Equal(1, scene.Ladder[0]);
+        Assert.Equal(1, scene.BallBoyCount);    // the second set begins
+        Assert.Equal(0, scene.GameScores[1][0] + scene.GameScores[1][1]);
+        Assert.NotEqual(MatchPhase.wd, scene.kq);
+    }
+
+    [Fact]
+    public void TieBreakAtSixAllDecidesTheSet()
+    {
+        var scene = NewMatch();
+        scene.GameScores[0][0] = 5;
+        scene.GameScores[0][1] = 6;
+        Points(scene, 0, 4);                    // 6-6: tie-break to 7
+        Assert.Equal(3, scene.ActiveServes);
+        Assert.Equal(2, scene.MatchMode);
+        int firstServer = scene.ReceiverSlot;
+        scene.hk(0, true);                      // 1-0: the serve changes after the first point
+        Assert.NotEqual(firstServer, scene.ReceiverSlot);
+        for (int i = 0; i < 5; i++) { scene.hk(1, true); scene.hk(0, true); }
+        scene.hk(1, true);                      // 6-6 in the tie-break: no one two clear
+        Assert.Equal(6, scene.GameScores2[0]);
+        Assert.Equal(6, scene.GameScores2[1]);
+        Assert.Equal(0, scene.Ladder[0] + scene.Ladder[1]);
+        Points(scene, 1, 2);                    // 6-8: tie-break and set to team 1
+        Assert.Equal(1, scene.Ladder[1]);
+        Assert.Equal(6, scene.PointScores[0][0]);
+        Assert.Equal(8, scene.PointScores[0][1]);
+        Assert.Equal(7, scene.GameScores[0][1]);
+        Assert.Equal(0, scene.ActiveServes);
+        Assert.Equal(1, scene.MatchMode);
+        Assert.Equal(1, scene.BallBoyCount);
+    }
+
+    [Fact]
+    public void BallFlightClearsTheNetAndBouncesInTheFarCourt()
+    {
+        var ball = NewMatch().Ball;
+        var start = new FixedVector(0, -1100, 100);
+        var velocity = new FixedVector(0, 2000, 400);
+        var spin = new FixedVector(0, 0, 0);
+        var landing = new FixedVector(0, 0, 0);
+        ball.SimulateTrajectory(0, ref landing, ref start, ref velocity, ref spin, false, true);
+        Assert.True(landing.y > 0 && landing.y < CourtScene.WideCourtDepth);
+        Assert.True(landing.x == 0);
+        Assert.True(landing.z > 0);             // clearance over the net where it crossed
+    }
+
+    [Fact]
+    public void LineCallInOnTheLineAndOut()
+    {
+        var scene = NewMatch();
+        var ball = scene.Ball;
+        ball.Side.Set(1);
+        scene.Players[0].Direction.Set(1);
+        scene.no = PlayState.Rally;
+        var inside = new FixedVector(100, 500, 0);
+        var onLine = new FixedVector(413, 1190, 0);  // the ball's radius still touches the lines
+        var wide = new FixedVector(420, 500, 0);
+        var longBall = new FixedVector(0, 1195, 0);
+        var ownSide = new FixedVector(0, -500, 0);
+        Assert.False(ball.CheckBoundaries(ref inside));
+        Assert.False(ball.CheckBoundaries(ref onLine));
+        Assert.True(ball.CheckBoundaries(ref wide));
+        Assert.True(ball.CheckBoundaries(ref longBall));
+        Assert.True(ball.CheckBoundaries(ref ownSide));
+        scene.Flags2[0] = true;                      // doubles: the alleys are in
+        Assert.False(ball.CheckBoundaries(ref wide));
+    }
+}
+}
