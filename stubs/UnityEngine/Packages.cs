@@ -67,29 +67,16 @@ namespace UnityEngine.PostProcessing
 namespace UnityEngine.Analytics
 {
     /// <summary>
-    /// Unity Analytics' data-privacy calls. The page address is asked of Unity's opt-out service over HTTP;
-    /// without a network the request fails and the failure callback gets the error.
+    /// Unity Analytics' data-privacy calls. Analytics is an outside service that the stand-in does not
+    /// rebuild: there is no service to ask, so each call ends in its failure path, as with no network.
     /// </summary>
     public static class DataPrivacy
     {
-        private const string TokenUrl = "https://data-optout-service.uca.cloud.unity3d.com/token";
-        private const string OptOutUrl = "https://data-optout-service.uca.cloud.unity3d.com/player/opt_out";
-
-        private static string Request(string url, string method, string json, out string error)
-        {
-            HttpContent body = json != null ? new StringContent(json, Encoding.UTF8, "application/json") : null;
-            byte[] data = WebClient.Fetch(url, method, body, out error, out long code);
-            return Encoding.UTF8.GetString(data);
-        }
-
-        private static string Identity() => "{\"appid\":\"" + Application.productName + "\",\"userid\":\"" + SystemInfo.deviceUniqueIdentifier + "\",\"deviceid\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}";
+        private const string NoService = "no analytics service in the stand-in";
 
         public static void FetchPrivacyUrl(Action<string> success, Action<string> failure = null)
         {
-            string reply = Request(TokenUrl, "POST", Identity(), out string error);
-            string url = error == null ? JsonField(reply, "url") : null;
-            if (url != null) success?.Invoke(url);
-            else failure?.Invoke(error ?? "Unexpected reply: " + reply);
+            failure?.Invoke(NoService);
         }
 
         public static void GetDataPrivacyUrl(Action<string> success, Action<string> failure = null) { FetchPrivacyUrl(success, failure); }
@@ -97,34 +84,13 @@ namespace UnityEngine.Analytics
         /// <summary>Reads the player's analytics opt-out state; when it can't be fetched nothing changes.</summary>
         public static void FetchOptOutStatus(Action<bool> optOutAction = null)
         {
-            string reply = Request(OptOutUrl + "?deviceid=" + SystemInfo.deviceUniqueIdentifier, "GET", null, out string error);
-            if (error != null) { Debug.LogWarning("Failed to get opt-out status: " + error); return; }
-            optOutAction?.Invoke(JsonField(reply, "analytics") == "true");
+            Debug.LogWarning("Failed to get opt-out status: " + NoService);
         }
 
         /// <summary>The prompt is the privacy page: it is opened the same way.</summary>
         public static void DataPrivacyPrompt(Action<string> failure)
         {
             FetchPrivacyUrl(Application.OpenURL, failure);
-        }
-
-        private static string JsonField(string json, string field)
-        {
-            string key = "\"" + field + "\"";
-            int k = json.IndexOf(key, StringComparison.Ordinal);
-            if (k < 0) return null;
-            int colon = json.IndexOf(':', k + key.Length);
-            if (colon < 0) return null;
-            int i = colon + 1;
-            while (i < json.Length && char.IsWhiteSpace(json[i])) i++;
-            if (i < json.Length && json[i] == '"')
-            {
-                int end = json.IndexOf('"', i + 1);
-                return end > i ? json.Substring(i + 1, end - i - 1).Replace("\\/", "/") : null;
-            }
-            int stop = i;
-            while (stop < json.Length && json[stop] != ',' && json[stop] != '}') stop++;
-            return json.Substring(i, stop - i).Trim();
         }
     }
 }
