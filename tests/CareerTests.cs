@@ -128,5 +128,166 @@ public class CareerTests : System.IDisposable
             Assert.Equal(-1, (int)roster.Members[0].Num);
         }
     }
+
+    // Jobs 6-9 through the career menus (data/Menu/Career*.menu) of the started game, as a user:
+    // point and click; each test leaves the game at the main menu.
+    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
+    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
+    static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
+
+    // From the main menu: Career, New career, Start the career; back on the career screen.
+    static Draw2 NewCareerFromTheMenus()
+    {
+        Open("Main");
+        Click(640, 260);
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        Click(640, 370);
+        Assert.Equal("CareerNew", MenuSystem.CurrentMenu.Name);
+        Click(640, 440);
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        return CGame.WorldTour;
+    }
+
+    [Fact]
+    public void ANewCareerIsStartedFromTheMenus()
+    {
+        lock (Gate)
+        {
+            Draw2 tour = NewCareerFromTheMenus();
+            Assert.True(tour.CareerBegun);
+            Assert.Equal(1, tour.Coaches[0].ActiveTourCount);
+            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+            Assert.True(tour.Entrants[coach.TourNum].Human);
+            string screen = Shot();
+            Assert.Contains("\"" + tour.Players[coach.TourNum].Name + "\"", screen); // the player
+            Assert.Contains("\"" + (tour.Calendar.Week + 1) + "\"", screen); // the week
+            Assert.Contains("\"" + coach.Cash + "\"", screen); // the money
+            Open("Main");
+        }
+    }
+
+    [Fact]
+    public void NextWeekAdvancesTheCareerFromTheMenus()
+    {
+        lock (Gate)
+        {
+            Draw2 tour = NewCareerFromTheMenus();
+            CoachRoster roster = tour.Coaches[0];
+            CoachRoster.CoachTournament coach = roster.Tournaments[0];
+            roster.Members[0].Num = 0; // a staff member on the payroll
+            roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
+            int cash = coach.Cash;
+            int week = tour.Calendar.Week;
+            for (int i = 0; i < 3; i++)
+            {
+                Click(640, 420); // Next week: the tour worker plays the week's days, one a frame
+                for (int f = 0; f < 100 && CGame.SaveCheckDone; f++)
+                {
+                    Frames(1);
+                }
+                Assert.False(CGame.SaveCheckDone);
+                Frames();
+            }
+            Assert.Equal(week + 3, tour.Calendar.Week);
+            Assert.Contains("\"" + (week + 4) + "\"", Shot());
+            Assert.Contains(tour.Players, p => System.Array.Exists(p.Results[0], r => r.Seed >= 0)); // the week's draws were played
+            Assert.Contains(tour.Entrants, e => e.Compet[0].Rank[0][0].Pos != e.TourNum); // the rankings moved
+            Assert.True(coach.Cash < cash); // wages paid
+            Open("Main");
+        }
+    }
+
+    [Fact]
+    public void CareerFilesAreSavedLoadedDeletedExportedAndImported()
+    {
+        lock (Gate)
+        {
+            Draw2 tour = NewCareerFromTheMenus();
+            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+            string slot = CGameSys.BuildProfilePath("Tour03.sav", null);
+            string export = CGameSys.BuildProfilePath("WorldTour.sav", "Export");
+            File.Delete(slot);
+            coach.Cash = 4321;
+            tour.Calendar.Week = 7;
+            short rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos;
+            Helpers.feb.SetDouble("WT_Intern", "Slot", 3);
+            Click(640, 470); // Career files
+            Assert.Equal("CareerFiles", MenuSystem.CurrentMenu.Name);
+            Assert.Contains("\"Empty\"", Shot());
+            Click(640, 290); // Save
+            Assert.True(File.Exists(slot));
+            Frames();
+            Assert.Contains("\"8\"", Shot()); // the slot's week
+            Click(640, 440); // Export
+            Assert.True(File.Exists(export));
+            coach.Cash = 1;
+            tour.Calendar.Week = 2;
+            Click(640, 340); // Load
+            Assert.Equal(7, tour.Calendar.Week);
+            Assert.Equal(4321, tour.Coaches[0].Tournaments[0].Cash);
+            Assert.Equal(rank, tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos); // the same ranking
+            tour.Calendar.Week = 2;
+            Click(640, 490); // Import
+            Assert.Equal(7, tour.Calendar.Week);
+            Click(640, 390); // Delete
+            Assert.False(File.Exists(slot));
+            TextWriter log = EngineHost.Log;
+            EngineHost.Log = new StringWriter();
+            Click(640, 340); // Load a missing slot
+            using (BinaryWriter damaged = new BinaryWriter(File.Create(slot)))
+            {
+                damaged.Write("Not a career");
+            }
+            Click(640, 340); // and a damaged one
+            string said = EngineHost.Log.ToString();
+            EngineHost.Log = log;
+            File.Delete(slot);
+            Assert.True(said.Contains("can't find tour file"), said);
+            Assert.Contains("Header doesn't match", said);
+            Assert.Equal(7, tour.Calendar.Week); // the career in hand is kept
+            Open("Main");
+        }
+    }
+
+    [Fact]
+    public void StaffPlayersTrainingEquipmentAndSponsorFromTheMenus()
+    {
+        lock (Gate)
+        {
+            Draw2 tour = NewCareerFromTheMenus();
+            CoachRoster roster = tour.Coaches[0];
+            roster.Tournaments[0].Cash = 100000;
+            Click(640, 520); // Management
+            Assert.Equal("CareerTeam", MenuSystem.CurrentMenu.Name);
+            int staff = Helpers.feb.GetInt("WT_Staff", "Num", -1, false);
+            Click(1060, 120); // hire the staff member shown
+            Click(640, 180); // recruit a player
+            Click(640, 290); // record a training schedule and follow it
+            Click(640, 350); // buy equipment 1
+            Click(640, 410); // sign the sponsor
+            Frames();
+            Assert.NotEqual(-1, roster.FindMemberIndex(staff));
+            Assert.Equal(2, roster.ActiveTourCount);
+            Assert.Equal(3, roster.Staff[0].EntryCount);
+            Assert.True(roster.HasFlag((EquipmentType)1));
+            Assert.True(roster.Tournaments[0].SponsorWage > 0);
+            string screen = Shot();
+            Assert.Contains("\"2\"", screen); // players
+            Assert.Contains("\"3\"", screen); // schedule steps
+            Assert.Contains("\"-5000\"", screen); // equipment spent
+            Assert.Contains("\"" + roster.Tournaments[0].SponsorWage + "\"", screen);
+            Assert.True(tour.Save("TeamTest.sav", Draw2.SaveSlot.Current));
+            tour.StartNewTour(Draw2.MenuScreen.CharSheet);
+            Assert.True(tour.Load("TeamTest.sav", false));
+            roster = tour.Coaches[0];
+            Assert.NotEqual(-1, roster.FindMemberIndex(staff));
+            Assert.Equal(2, roster.ActiveTourCount);
+            Assert.Equal(3, roster.Staff[0].EntryCount);
+            Assert.True(roster.HasFlag((EquipmentType)1));
+            Assert.True(roster.Tournaments[0].SponsorWage > 0);
+            Open("Main");
+        }
+    }
 }
 }

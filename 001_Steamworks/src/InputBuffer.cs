@@ -196,8 +196,4 @@ public static class InputBuffer {
     public static bool cis(KeyCode key) {
         return Input.GetKeyDown(key);
     }
-    // The same tables and formatting under the names MenuItem uses.
-    public static Dictionary<string, KeyCode> KeyCodesByName => gos;
-    public static Dictionary<KeyCode, string> NamesByKeyCode => gor;
-    public static string FormatKey(string keyName, int modifier) => cja(keyName, modifier);
 }

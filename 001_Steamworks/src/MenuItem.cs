@@ -3084,12 +3084,12 @@ public partial class MenuItem {
                         }
 
                         // A name that parses to a key code with no display name shows
-                        // "<KeyNotFound>". Names that do not parse at all are passed to FormatKey
+                        // "<KeyNotFound>". Names that do not parse at all are passed to cja
                         // as they are.
-                        if (InputBuffer.KeyCodesByName.TryGetValue(keyName, out keyCode) && !InputBuffer.NamesByKeyCode.TryGetValue(keyCode, out keyName)) {
+                        if (InputBuffer.gos.TryGetValue(keyName, out keyCode) && !InputBuffer.gor.TryGetValue(keyCode, out keyName)) {
                             keyName = "<KeyNotFound>";
                         } else {
-                            keyName = InputBuffer.FormatKey(keyName, modifier);
+                            keyName = InputBuffer.cja(keyName, modifier);
                         }
 
                         valueText += keyName;

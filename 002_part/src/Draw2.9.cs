@@ -508,7 +508,7 @@ internal partial class Draw2
 	/// <summary>
 	/// args: list index, section, hired only (0/1), [coached player]; the staff member's values go
 	/// to section (Num, Name, NameS, Remarks, WeeklyWage, Plane, Hotel, Specialty, Stat, Measure0..2,
-	/// Hired, PaidFor, TravelWith for the coached player). result: his number (-1 none).
+	/// Hired, PaidFor, TravelWith for the coached player).
 	/// </summary>
 	internal void GetTrainerInfo(MenuItem.ActionEntry command)
 	{
@@ -536,12 +536,11 @@ internal partial class Draw2
 			s.SetBool("PaidFor", slot != -1 && (Roster.Members[slot].PayFor & (1 << mode)) != 0, Helpers.feb);
 			s.SetBool("TravelWith", slot != -1 && (Roster.Members[slot].TravelWith & (1 << mode)) != 0, Helpers.feb);
 		}
-		command.Args.SetDouble((double)staff, -1);
 	}
 
 	/// <summary>
 	/// args: staff number, coached player. A hired member is fired; otherwise he is hired into a
-	/// free slot, paid by and travelling with that player. result: true when he is now hired.
+	/// free slot, paid by and travelling with that player.
 	/// </summary>
 	internal void HireFire(MenuItem.ActionEntry command)
 	{
@@ -555,13 +554,11 @@ internal partial class Draw2
 			roster.Members[slot].PayFor = roster.Members[slot].TravelWith = 0;
 			roster.Members[slot].AssignKey = -1;
 			roster.PendingDrops--; // the hired staff count, lowered too when SettleMemberWages lets one go
-			command.Args.SetBool(false, -1);
 			return;
 		}
 		slot = roster.FindMemberIndex(-1);
 		if (!IsStaffValid(staff) || slot == -1 || slot == 30 || roster.ActiveTourCount == 0)
 		{
-			command.Args.SetBool(false, -1);
 			return;
 		}
 		CoachRoster.MemberSlot member = roster.Members[slot];
@@ -569,7 +566,6 @@ internal partial class Draw2
 		member.PayFor = member.TravelWith = (short)(1 << Mathf.Min(tourIndex, roster.ActiveTourCount - 1));
 		member.AssignKey = -1;
 		roster.PendingDrops++;
-		command.Args.SetBool(true, -1);
 	}
 
 	/// <summary>args: staff number, coached player, 0 wage / 1 travel: flips that player's share.</summary>
@@ -687,8 +683,7 @@ internal partial class Draw2
 
 	/// <summary>
 	/// args: player (entrant number; a negative value -n picks the n-th of the last
-	/// getnbplayerlookingforcoach list), percent of his earnings for the coach. result: true when
-	/// he joined.
+	/// getnbplayerlookingforcoach list), percent of his earnings for the coach.
 	/// </summary>
 	internal void RecruitPlayer(MenuItem.ActionEntry command)
 	{
@@ -700,14 +695,12 @@ internal partial class Draw2
 		CoachRoster roster = Roster;
 		if (id < 0 || id >= EntrantCount2 || Entrants[id].Human || roster.ActiveTourCount >= roster.Tournaments.Length)
 		{
-			command.Args.SetBool(false, -1);
 			return;
 		}
 		roster.EnterTournament(id);
 		CoachRoster.CoachTournament coach = roster.Tournaments[roster.ActiveTourCount - 1];
 		coach.PercentForCoach = (byte)Mathf.Clamp(command.Args.GetInt(1), 0, 100);
 		Players[id].CoachWeek = Calendar.Week;
-		command.Args.SetBool(true, -1);
 	}
 
 	/// <summary>args: coached player, 1 to keep his staff shares on the others. Ends his contract.</summary>
@@ -884,7 +877,7 @@ internal partial class Draw2
 
 	/// <summary>
 	/// args: equipment (0..20), coached player who pays. Buys a coach-centre equipment: its flag
-	/// is set for the coach and its price booked. result: true when bought.
+	/// is set for the coach and its price booked.
 	/// </summary>
 	internal void BuyEquipment(MenuItem.ActionEntry command)
 	{
@@ -893,7 +886,6 @@ internal partial class Draw2
 		CoachRoster roster = Roster;
 		if (coach == null || roster.HasFlag((EquipmentType)kind) || coach.Cash < EquipmentPrices[kind])
 		{
-			command.Args.SetBool(false, -1);
 			return;
 		}
 		roster.FlagMask |= 1 << kind;
@@ -901,9 +893,8 @@ internal partial class Draw2
 		CCoachCenter center = CGame.CoachCenter;
 		if (center != null)
 		{
-			center.Set();
+			center.UpdateEquipmentVisibility();
 		}
-		command.Args.SetBool(true, -1);
 	}
 
 	/// <summary>
@@ -985,7 +976,7 @@ internal partial class Draw2
 
 	/// <summary>
 	/// args: section, position, tour, format, period, [first position of the page, ...]: the player
-	/// at that ranking position (WritePlayer values). result: his number (-1 none).
+	/// at that ranking position (WritePlayer values).
 	/// </summary>
 	internal void GetPlayerRankInfo(MenuItem.ActionEntry command)
 	{
@@ -993,7 +984,6 @@ internal partial class Draw2
 		int position = command.Args.GetInt(1) + (command.Args.NodeCount > 5 ? command.Args.GetInt(5) : 0);
 		int id = RankedAt(tour, Mathf.Clamp(command.Args.GetInt(3), 0, 1), Mathf.Clamp(command.Args.GetInt(4), 0, 1), position);
 		WritePlayer(Table(command.Args.GetString(0)), id);
-		command.Args.SetDouble((double)id, -1);
 	}
 
 	/// <summary>args: tour, format, period, page size, -; result: the page of the first coached player.</summary>
@@ -1026,7 +1016,7 @@ internal partial class Draw2
 
 	/// <summary>
 	/// args: player, format, week (-1 this one), section, -, -, -: what he does that week (Activity:
-	/// 0 nothing, 1 training, 2 rest, 3 an event; TrnName, Partner). result: Activity.
+	/// 0 nothing, 1 training, 2 rest, 3 an event; TrnName, Partner).
 	/// </summary>
 	internal void GetPlayerActivity(MenuItem.ActionEntry command)
 	{
@@ -1055,7 +1045,6 @@ internal partial class Draw2
 			}
 		}
 		s.SetNumber("Activity", (double)activity, Helpers.feb);
-		command.Args.SetDouble((double)activity, -1);
 	}
 
 	/// <summary>args: player, section, -, -, -, -: the player's review (WritePlayer values, Age, skills average).</summary>
@@ -1372,20 +1361,16 @@ internal partial class Draw2
 
 	/// <summary>
 	/// args: coached player, event, format (0/1), ...: the player plans (or drops) the event. The
-	/// plan is the event's Skipped flag for that format, which the week's entries read. result:
-	/// true when planned.
+	/// plan is the event's Skipped flag for that format, which the week's entries read.
 	/// </summary>
 	internal void TogglePlanning(MenuItem.ActionEntry command)
 	{
 		int bank = command.Args.GetInt(1);
 		int format = Mathf.Clamp(command.Args.GetInt(2), 0, 1);
-		if (bank < 0 || bank >= BankCount)
+		if (bank >= 0 && bank < BankCount)
 		{
-			command.Args.SetBool(false, -1);
-			return;
+			Banks[bank].Skipped[format] = !Banks[bank].Skipped[format];
 		}
-		Banks[bank].Skipped[format] = !Banks[bank].Skipped[format];
-		command.Args.SetBool(!Banks[bank].Skipped[format], -1);
 	}
 
 	// ---------------- Season and career summaries ----------------
@@ -1440,7 +1425,6 @@ internal partial class Draw2
 		s.SetNumber("BestRank", (double)best, Helpers.feb);
 		s.SetNumber("NbYear", (double)(Calendar.GetYear() - Calendar.StartYear + 1), Helpers.feb);
 		s.SetNumber("Format", (double)format, Helpers.feb);
-		command.Args.SetDouble((double)Roster.ActiveTourCount, -1);
 	}
 
 	/// <summary>args: coached player, section, tour, format: his career line (WritePlayer values, year figures).</summary>
@@ -1521,7 +1505,7 @@ internal partial class Draw2
 		WriteYear(Table(command.Args.GetString(3)), id, Mathf.Clamp(command.Args.GetInt(1), 0, 1));
 	}
 
-	/// <summary>args: player, n, section: his n-th title this year (TrnName, Week, Format). result: his titles.</summary>
+	/// <summary>args: player, n, section: his n-th title this year (TrnName, Week, Format).</summary>
 	internal void GetPalmares(MenuItem.ActionEntry command)
 	{
 		int id = command.Args.GetInt(0);
@@ -1546,10 +1530,9 @@ internal partial class Draw2
 				}
 			}
 		}
-		command.Args.SetDouble((double)count, -1);
 	}
 
-	/// <summary>args: player, year index (0 the first season), section, -, -, -: RankPerYear. result: the rank.</summary>
+	/// <summary>args: player, year index (0 the first season), section, -, -, -: RankPerYear.</summary>
 	internal void GetRankPerYear(MenuItem.ActionEntry command)
 	{
 		int id = command.Args.GetInt(0);
@@ -1558,10 +1541,9 @@ internal partial class Draw2
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		s.SetNumber("Rank", (double)rank, Helpers.feb);
 		s.SetNumber("Year", (double)(Calendar.StartYear + year), Helpers.feb);
-		command.Args.SetDouble((double)rank, -1);
 	}
 
-	/// <summary>args: player (-1 the career), section, -: FirstYear, Year, NbYear. result: NbYear.</summary>
+	/// <summary>args: player (-1 the career), section, -: FirstYear, Year, NbYear.</summary>
 	internal void GetCareerYears(MenuItem.ActionEntry command)
 	{
 		IniFile.IniSection s = Table(command.Args.GetString(1));
@@ -1570,7 +1552,6 @@ internal partial class Draw2
 		s.SetNumber("Year", (double)Calendar.GetYear(), Helpers.feb);
 		s.SetNumber("LastYear", (double)Calendar.EndYear, Helpers.feb);
 		s.SetNumber("NbYear", (double)years, Helpers.feb);
-		command.Args.SetDouble((double)years, -1);
 	}
 
 	/// <summary>args: coached player, section, tour, format: his season (WritePlayer values, year figures, GoalRank, GoalDone).</summary>
@@ -1606,7 +1587,7 @@ internal partial class Draw2
 		command.Args.SetDouble((double)count, -1);
 	}
 
-	/// <summary>args: n, section: the n-th country in name order (Num, Title, Name, Code). result: its number.</summary>
+	/// <summary>args: n, section: the n-th country in name order (Num, Title, Name, Code).</summary>
 	internal void GetSortedCountry(MenuItem.ActionEntry command)
 	{
 		int n = command.Args.GetInt(0);
@@ -1625,7 +1606,6 @@ internal partial class Draw2
 			s.SetString("Name", Countries[country].Notes, Helpers.feb);
 			s.SetString("Code", Countries[country].Code, Helpers.feb);
 		}
-		command.Args.SetDouble((double)country, -1);
 	}
 
 	/// <summary>
@@ -1832,7 +1812,7 @@ internal partial class Draw2
 			RankEntry rank = Entrants[id].Compet[format].Rank[(int)tour][period];
 			text.AppendFormat("{0};{1};{2};{3}\n", i + 1, Players[id].Name, Countries[Players[id].Country].Title, rank.TotalPoint);
 		}
-		command.Args.SetBool(WriteCsv(command.Args.GetString(0), text), -1);
+		WriteCsv(command.Args.GetString(0), text);
 	}
 
 	/// <summary>args: player: his skills as CSV (file named after him).</summary>

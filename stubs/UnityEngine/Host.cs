@@ -111,7 +111,6 @@ namespace UnityEngine
             ResumeCoroutines(Phase.EndOfFrame);
             ProcessDestroys();
             SceneManagement.SceneManager.ApplyPendingLoad();
-            Input.EndFrame();
         }
 
         private static void RunGui()

@@ -24,6 +24,8 @@ namespace UnityEngine
         private static bool s_Reset;
         // Host (GUI) coordinates: y down from the top of the screen.
         internal static Vector2 s_Mouse;
+        // How far the pointer moved this frame (host coordinates).
+        private static Vector2 s_MouseDelta;
 
         // The press goes into the last queued step if that one only releases keys, else into a new step.
         private static Step StepForPress()
@@ -74,10 +76,11 @@ namespace UnityEngine
             s_Events.Clear();
             s_InputString = string.Empty;
             s_Reset = false;
+            s_MouseDelta = Vector2.zero;
             if (s_Queue.Count == 0) return;
             Step step = s_Queue[0];
             s_Queue.RemoveAt(0);
-            if (step.Move.HasValue) s_Mouse = step.Move.Value;
+            if (step.Move.HasValue) { s_MouseDelta = step.Move.Value - s_Mouse; s_Mouse = step.Move.Value; }
             foreach (KeyCode k in step.Up)
             {
                 if (!s_Held.Remove(k)) continue;
@@ -106,8 +109,6 @@ namespace UnityEngine
             return e;
         }
 
-        internal static void EndFrame() { }
-
         internal static List<Event> TakeEvents()
         {
             List<Event> list = new List<Event>(s_Events);
@@ -126,9 +127,16 @@ namespace UnityEngine
         public static string inputString => s_Reset ? string.Empty : s_InputString;
         /// <summary>Screen pixels, y up from the bottom, as in Unity.</summary>
         public static Vector3 mousePosition => new Vector3(s_Mouse.x, Screen.height - s_Mouse.y, 0f);
-        /// <summary>No axes are fed by the host, so every axis reads 0.</summary>
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
+        /// <summary>"Mouse X"/"Mouse Y": the pointer's move this frame at Unity's default sensitivity 0.1 (y up).
+        /// The host feeds no wheel and no joystick, so every other axis reads 0.</summary>
+        public static float GetAxis(string axisName)
+        {
+            if (s_Reset) return 0f;
+            if (axisName == "Mouse X") return s_MouseDelta.x * 0.1f;
+            if (axisName == "Mouse Y") return -s_MouseDelta.y * 0.1f;
+            return 0f;
+        }
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         /// <summary>No joysticks are attached to the stand-in.</summary>
         public static string[] GetJoystickNames() => new string[0];
         /// <summary>Buttons and axes read as released for the rest of this frame.</summary>
