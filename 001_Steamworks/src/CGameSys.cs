@@ -1388,9 +1388,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         public bool bzc() => GetBool();
         public bool IsEnabled() => GetBool();
         public bool IsOn() => GetBool();
-        public bool DevModeEnabled() => GetBool();
         public double GetValue() => GetDouble();
-        public double GetLevel() => GetDouble();
         public double Get() => GetDouble();
         public double byz() => GetDouble();
         public void bze(double value) => SetDouble(value);
@@ -1400,7 +1398,6 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         public void Trigger(double value) => SetDouble(value);
         public void bzf(bool value) => SetBool(value);
         public void bzg(string value) => SetString(value);
-        public void SetCountry(string value) => SetString(value);
     }
     struct LanguageEntry {
         public UnityEngine.SystemLanguage Language;

@@ -952,7 +952,6 @@ public partial class IniFile {
   public bool SetFloat(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
   public bool SetValue(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
   public bool WriteFloat(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
-  public bool WriteToAndCloseFile(string path = null) { return Save(path); }
 
   // Flag a section as deleted (or not), creating it if needed.
   public IniSection SetSectionFlag(string sectionName, bool deleted = true, bool create = true) {

@@ -129,7 +129,7 @@ internal partial class CGame : CGameSys
         {
             // In dev mode, saving happens only when MenuSystem allows it. A session that found a
             // custom court path never overwrites the current save.
-            if (((CGameSys.m_pDevMode.DevModeEnabled() == false) || MenuSystem.ExitRequested) && !HasCustomSave)
+            if (((CGameSys.m_pDevMode.bzc() == false) || MenuSystem.ExitRequested) && !HasCustomSave)
             {
                 WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }
@@ -261,7 +261,7 @@ internal partial class CGame : CGameSys
                 // the process, the next start sees it still set and skips the load.
                 Helpers.feb.WriteBool("Game", "SaveCorrupted", true);
 
-                Helpers.feb.WriteToAndCloseFile(null);
+                Helpers.feb.Save(null);
 
                 WorldTour.Load("WT_Current.Sav", true);
 
@@ -269,7 +269,7 @@ internal partial class CGame : CGameSys
                 // the next start will try the save normally.
                 Helpers.feb.WriteBool("Game", "SaveCorrupted", false);
 
-                Helpers.feb.WriteToAndCloseFile(null);
+                Helpers.feb.Save(null);
 
                 // A locked career is opened read-only, and the player is told why.
                 if (WorldTour.Locked)//Show message for finished career
