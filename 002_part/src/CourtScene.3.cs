@@ -410,7 +410,7 @@ internal partial class CourtScene
 				player3.Stats[21] = (player3.Stats[22] = (player3.Stats[9] = (player3.Stats[BackhandTalentSlot] = (player3.Stats[CrowdSlots] = player3.Stats[19]))));
 			}
 		}
-		CourtPrefix = GetCourtPrefix(CourtIndex);
+		CourtPrefix = GetCourtPath(CourtIndex);
 		Config = new IniFile(CourtPrefix + "Court.Ini", true);
 		Ball.Facing.Set(1);
 		HudLayer.Lens.Set(1);

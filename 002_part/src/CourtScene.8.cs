@@ -321,13 +321,6 @@ internal partial class CourtScene
         }
     }
 
-    /// <summary>Prefix of a court's files and settings: Court01..., CustomCourt01... above the base courts.</summary>
-    internal static string GetCourtPrefix(int index)
-    {
-        int baseCourts = Helpers.feb.GetInt("Intern", "AutoNbBaseCourt", 8, true);
-        return (index > baseCourts ? "CustomCourt" : "Court") + (index > baseCourts ? index - baseCourts : index).ToString("D2");
-    }
-
     /// <summary>
     /// Plays action on a line judge; the three first judges also drive the mirrored judge five
     /// slots on. restart plays it even when it is already running.
