@@ -159,5 +159,26 @@ public class MatchTests : System.IDisposable
         scene.Flags2[0] = true;                      // doubles: the alleys are in
         Assert.False(ball.CheckBoundaries(ref wide));
     }
+    [Fact]
+    public void MatchFileSavesAndResumesTheScore()
+    {
+        CourtScene court = CGameTe.MainGame;
+        court.GameScores[0][0] = 4; court.GameScores[0][1] = 3;
+        court.GameScores2[0] = 2; court.GameScores2[1] = 3;
+        court.ReceiverSlot = 1; court.NbSet = 1; court.DeuceCount = 2;
+        Draw2 tour = CGame.WorldTour ?? new Draw2();   // the started game's tour, else a blank one
+        string path = Path.Combine(Path.GetTempPath(), "MatchTests-Round.match");
+        DataFile file = DataFile.OpenForWrite(path);
+        Assert.True(tour.SaveMatch(file));
+        file.Close();
+        court.GameScores[0][0] = court.GameScores[0][1] = court.GameScores2[0] = court.GameScores2[1] = court.ReceiverSlot = court.DeuceCount = 0;
+        file = DataFile.OpenFile(path, FileAccess.Read, false);
+        Assert.True(tour.ReadMatchData(file, path, false));
+        file.Close();
+        Assert.Equal(new[] { 4, 3 }, court.GameScores[0]);
+        Assert.Equal(new[] { 2, 3 }, court.GameScores2);
+        Assert.Equal(1, court.ReceiverSlot);
+        Assert.Equal(2, court.DeuceCount);
+    }
 }
 }

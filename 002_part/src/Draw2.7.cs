@@ -2021,10 +2021,10 @@ internal partial class Draw2
 		return seed >= 0 && seed < BankCount && Banks[seed].Week == (week > 52 ? week - 52 : week);
 	}
 
-	/// <summary>Whether an entrant plays a draw this week (singles or doubles).</summary>
+	/// <summary>Whether an entrant is still in a draw this week (singles or doubles): not yet out of it.</summary>
 	internal bool IsEngaged(TournamentEntry entrant, bool singlesOnly)
 	{
-		return entrant.Compet[0].Form != -1 || (!singlesOnly && entrant.Compet[1].Form != -1);
+		return (entrant.Compet[0].Form != -1 && entrant.Compet[0].LostRound == -1) || (!singlesOnly && entrant.Compet[1].Form != -1 && entrant.Compet[1].LostRound == -1);
 	}
 
 	/// <summary>
@@ -2098,10 +2098,10 @@ internal partial class Draw2
 		return IsResting(playerId, false, true) ? MatchOutcome.Refused : MatchOutcome.Accepted;
 	}
 
-	/// <summary>Refreshes an entrant's rating from its player's skills.</summary>
+	/// <summary>Refreshes a coached player's rating (index among the coached players) from his skills.</summary>
 	internal void UpdateEntrant(int index, bool clamp)
 	{
-		ApplySkills(GetPlayer(index), clamp, -1f);
+		ApplySkills(GetPlayerAt(index, -1), clamp, -1f);
 	}
 
 	/// <summary>Readies a Winner2 draw: its match offsets, all rounds still to play.</summary>

@@ -174,7 +174,7 @@ internal partial class Draw2
     internal int EntryCount;
     internal int Year;
     internal int Week;
-    internal int EntrantCount;
+    internal int EntrantCount { get { return Coaches[CurrentTour].ActiveTourCount; } } // the coached players
     internal int Day;
     internal int EntrantCount2;
     internal int MatchCount;
