@@ -199,6 +199,47 @@ public class CareerTests : System.IDisposable
     }
 
     [Fact]
+    public void AHumanEntersAnEventAndTheComputerDecidesHisMatches()
+    {
+        lock (Gate)
+        {
+            Draw2 tour = NewCareerFromTheMenus();
+            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+            Player player = tour.Players[coach.TourNum];
+            Click(640, 555); // Enter an event: next week's events
+            Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
+            int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+            Assert.True(bank >= 0);
+            Click(640, 230); // the first one
+            Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+            Assert.Equal(bank, (int)tour.Entrants[coach.TourNum].Seed);
+            int week = tour.Banks[bank].Week;
+            int dialogs = 0;
+            for (int i = 0; i < 20 && tour.Calendar.Week <= week; i++)
+            {
+                Click(640, 420); // Next week; each of his matches opens the match dialog
+                for (int f = 0; f < 200 && CGame.SaveCheckDone; f++)
+                {
+                    Frames(1);
+                    if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_WorldTourStart")
+                    {
+                        dialogs++;
+                        Click(640, 375); // Let the computer play it
+                    }
+                }
+                Assert.False(CGame.SaveCheckDone);
+            }
+            Assert.True(dialogs > 0);
+            Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+            MatchResult result = player.Results[0][week];
+            Assert.Equal(bank, (int)result.Seed); // he played the event
+            Assert.True(result.Gain > 0 && player.PriCare[4] >= result.Gain); // its prize money
+            Assert.True(coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account
+            Open("Main");
+        }
+    }
+
+    [Fact]
     public void CareerFilesAreSavedLoadedDeletedExportedAndImported()
     {
         lock (Gate)

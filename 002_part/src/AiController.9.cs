@@ -7,7 +7,7 @@ partial class AiController : BoneChain
   /// </summary>
   internal Scalar ComputeMovement(ActionKind2 mode = ActionKind2.Default, bool autoPosition = false, bool previewOnly = false) {
     int stepDir = 0; var maxSpeed = GetRecoveryRate(); Scalar accel, grip, speed, inputLength; Scalar brake = 7; ComputeReach(out accel, out grip);
-    bool manual = mode == ActionKind2.None || mode == ActionKind2.Passive || mode == ActionKind2.Simulate; // Simulate: SimulateRun steers by Input
+    bool manual = mode == ActionKind2.None || mode == ActionKind2.Passive;
     BallController ball = Game.Ball;
     FixedVector dir = Velocity2; Scalar currentSpeed = dir.Normalize(); Scalar limitX = 800, limitY = BaseHeight;
     if ((Velocity2.x > 0 || this.PosX > 0) && MathUtil.cld(this.PosY) < 640) { limitX = CourtScene.AltBaseScale + 100; }

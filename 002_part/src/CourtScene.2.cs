@@ -321,7 +321,7 @@ internal partial class CourtScene
         {
             AiController player = Players[index];
 
-            if (player.Profile.Soul == PlayerRole.djw)
+            if (player.Profile.Soul == PlayerRole.None)
                 continue;
 
             player.RebuildModel(false);

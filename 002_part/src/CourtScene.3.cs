@@ -412,6 +412,7 @@ internal partial class CourtScene
 		}
 		CourtPrefix = GetCourtPath(CourtIndex);
 		Config = new IniFile(CourtPrefix + "Court.Ini", true);
+		CGameTe.ActiveCourtSetup = Config; // the active court's setup: its model sections and [PlayerBones] (all keys default)
 		Ball.Facing.Set(1);
 		HudLayer.Lens.Set(1);
 		for (int a1 = 0; a1 < 18; a1++)

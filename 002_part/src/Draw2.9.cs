@@ -602,7 +602,7 @@ internal partial class Draw2
 
 	// ---------------- Coach ----------------
 
-	/// <summary>args: section: the coach's profile (Title, Country, Specialty, weights, counts).</summary>
+	/// <summary>args: section: the coach's profile (Title, Country, Specialty, weights, counts) and, with the coach centre loaded, its equipment.</summary>
 	internal void GetCoachInfo(MenuItem.ActionEntry command)
 	{
 		CoachRoster roster = Roster;
@@ -627,6 +627,10 @@ internal partial class Draw2
 		s.SetNumber("NbStaff", (double)staff, Helpers.feb);
 		s.SetNumber("GoalsReached", (double)roster.GoalsReached, Helpers.feb);
 		s.SetNumber("Confidence", (double)roster.Confidence, Helpers.feb);
+		if (CGame.CoachCenter != null)
+		{
+			CGame.CoachCenter.WriteEquipmentState(s); // the coach centre's equipment: owned, screen place, requirement
+		}
 	}
 
 	/// <summary>args: quality (0 technique, 1 fitness, 2 mental, 3 endurance, 4 consistency), percent.</summary>

@@ -90,8 +90,8 @@ internal class Player
 
 	internal NamedTint[] Outfit = ArrayFactory.bwx<NamedTint>(OutfitCount);
 
-	/// <summary>Outfit index per outfit slot; 255 means none.</summary>
-	internal byte[] CurrentOutfit = new byte[OutfitCount];
+	/// <summary>Outfit index per outfit slot; 255 means none. The animations index it by their group (fy, 21 groups).</summary>
+	internal byte[] CurrentOutfit = new byte[(int)fy.efr + 1];
 
 	internal int AssistLevel;
 

@@ -81,7 +81,7 @@ namespace UnityEngine
                 for (uint n = 0; n < 256; n++) { uint c = n; for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1; s_Crc[n] = c; }
             }
             uint crc = 0xFFFFFFFFu;
-            foreach (byte b in Encoding.UTF8.GetBytes(name)) crc = s_Crc[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty)) crc = s_Crc[(crc ^ b) & 0xFF] ^ (crc >> 8); // null hashes as the empty name: 0
             return (int)(crc ^ 0xFFFFFFFFu);
         }
 
@@ -107,7 +107,15 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_Current.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : default;
         /// <summary>Transitions end at once here, so there is never a next state.</summary>
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
+        /// <summary>The layer names a stand-in prefab gives (its "m_Layers" line), else Unity's defaults.</summary>
+        internal string[] m_Layers;
+        public string GetLayerName(int layerIndex) => m_Layers != null && layerIndex < m_Layers.Length ? m_Layers[layerIndex] : layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
+        /// <summary>Each instance keeps its own states and parameters (the prefab's controller and layers are shared).</summary>
+        internal override Object CloneAsset()
+        {
+            Animator a = new Animator { runtimeAnimatorController = runtimeAnimatorController, updateMode = updateMode, speed = speed, m_Layers = m_Layers };
+            return a;
+        }
 
         /// <summary>Advances every layer's state time by deltaTime (times speed).</summary>
         public void Update(float deltaTime)

@@ -30,6 +30,7 @@ namespace UnityEngine
     {
         private static readonly string[] s_TextExt = { ".txt", ".bytes", ".ini", ".def", ".Txt", ".TXT", ".xml", ".json", ".csv", ".html", ".htm", ".yaml", ".fnt" };
         private static readonly string[] s_ImageExt = { ".png", ".jpg", ".jpeg", ".tga", ".PNG", ".JPG" };
+        private static readonly string[] s_PrefabExt = { ".prefab" };
         private static readonly string[] s_AudioExt = { ".ogg", ".wav", ".mp3" };
         private static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
@@ -131,6 +132,9 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject))
             {
+                // A prefab described by a "<path>.prefab" text file is built from it (Prefabs.cs).
+                string desc = FindFile(path, s_PrefabExt);
+                if (desc != null && IsExt(desc, s_PrefabExt)) return Prefabs.Build(name, File.ReadAllLines(desc));
                 // A prefab named after an engine component (e.g. "AudioSource") is that component's prefab.
                 GameObject prefab = new GameObject(name, false);
                 Type single = typeof(Component).Assembly.GetType("UnityEngine." + name);
