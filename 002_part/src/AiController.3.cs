@@ -826,7 +826,7 @@ internal partial class AiController : BoneChain
 		Adjust = AdjustA;
 		LastPrecisionValue = (Scalar)0;
 		fmn = (Conditions)(1 << (byte)Style.Style);
-		ArrayFactory.bxh<GhostFrame> (Ghost);
+		Ghost = ArrayFactory.bwx<GhostFrame> (Ghost.Length);
 		foreach (ActionState[] row in ActionStates) foreach (ActionState slot in row) slot.ResetAll();
 		Frames = Stage = 0;
 		fot = Bonus3 = false;
