@@ -1685,6 +1685,14 @@ internal partial class Draw2
 			Calendar.Week = 0;
 			Calendar.WeekOffset++;
 			Progress.SeasonCount++;
+			for (int i = 0; i < EntrantCount2; i++)
+			{
+				for (int d = 0; d < 4; d += 2) // this year's prizes become last year's (PriCare 0 -> 1, 2 -> 3)
+				{
+					Players[i].PriCare[d + 1] = Players[i].PriCare[d];
+					Players[i].PriCare[d] = 0;
+				}
+			}
 		}
 		int week = Calendar.Week;
 		for (int i = 0; i < EntrantCount2; i++)
