@@ -894,7 +894,6 @@ internal partial class CourtScene
 			BallShadowObject = new SceneObject("BallShadow", SceneObject.MaterialMode.Transparent, false);
 			BallShadowObject.SetVisible(false);
 		}
-		BallController.Load(Helpers.feb.GetInt(levelName, "Stadium", -1, true));
 		BallController.ChangeMode(CGameTe.GetStadiumType(), true);
 		ResetAllPlayers();
 		CGameTe.ReplayController.InitializeReplay(Players);

@@ -4,7 +4,7 @@
 //   Child <name> [<parent>]        a child object under <parent> (by name; default the root)
 //   Add <Type> [<object>]          a component on <object> (default the root); the lines after it fill it
 //   <field> = <value>              a field or property of that component: text, number, bool (0/1), a
-//                                  clip (a placeholder clip of that name), a comma list (texts, clips, or
+//                                  clip or material (a placeholder of that name), a comma list (texts, clips, or
 //                                  an animator controller holding those clips)
 //   + <array> <f> = <v> | <f> = <v> an element added to an array field, its fields filled the same way
 // Placeholder clips run 30 frames at 30 fps (whole numbers, as Unity's imported clips).
@@ -84,6 +84,7 @@ namespace UnityEngine
             if (type == typeof(bool)) return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
             if (type == typeof(int)) return int.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
             if (type == typeof(float)) return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = value };
             if (type == typeof(AnimationClip)) return value.Length == 0 ? null : new AnimationClip { name = value, frameRate = 30f, length = 1f };
             string[] list = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < list.Length; i++) list[i] = list[i].Trim();
