@@ -1387,15 +1387,12 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         public int bzb() => GetInt();
         public bool bzc() => GetBool();
         public bool IsEnabled() => GetBool();
-        public bool IsOn() => GetBool();
         public double GetValue() => GetDouble();
-        public double Get() => GetDouble();
         public double byz() => GetDouble();
         public void bze(double value) => SetDouble(value);
         public void SetValue(double value) => SetDouble(value);
         public void Set(double value) => SetDouble(value);
         public void Restart(double value) => SetDouble(value);
-        public void Trigger(double value) => SetDouble(value);
         public void bzf(bool value) => SetBool(value);
         public void bzg(string value) => SetString(value);
     }

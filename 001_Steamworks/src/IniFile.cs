@@ -103,7 +103,6 @@ public partial class IniFile {
     public int dfk(string key, int defaultValue, bool warn = true) { return GetInt(key, defaultValue, warn); }
     public float dfl(string key, float defaultValue, bool warn = true) { return GetFloat(key, defaultValue, warn); }
     public bool dfn(string key, string value, IniFile ini) { return SetString(key, value, ini); }
-    public bool SetText(string key, string value, IniFile ini) { return SetString(key, value, ini); }
     public bool dfo(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
     public bool SetNumber(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
     public bool SetValue(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
@@ -936,7 +935,6 @@ public partial class IniFile {
   // Other names the callers use for the members above.
   public string gkf { get { return FilePath; } }
   public IniSection dfy(string name, bool create = false, bool ignoreParent = false) { return GetSection(name, create, ignoreParent); }
-  public IniSection FindSection(string name, bool create = false, bool ignoreParent = false) { return GetSection(name, create, ignoreParent); }
   public string dgg(string sectionName, string key, string defaultValue) { return GetString(sectionName, key, defaultValue); }
   public bool dgh(string sectionName, string key, bool defaultValue) { return GetBool(sectionName, key, defaultValue); }
   public int dgi(string sectionName, string key, int defaultValue = 0, bool warn = true) { return GetInt(sectionName, key, defaultValue, warn); }

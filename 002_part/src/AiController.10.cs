@@ -482,7 +482,7 @@ internal partial class AiController : BoneChain
 				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), Helpers.feb);
 				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), Helpers.feb);
 				section.SetNumber("StrikeID", StrikeId, Helpers.feb);
-				section.SetText("StrikeName", ShotTypeNames[(int)CurrentMove], Helpers.feb);
+				section.SetString("StrikeName", ShotTypeNames[(int)CurrentMove], Helpers.feb);
 				section.SetNumber("Precision", (int)(shot.Drop * 100), Helpers.feb);
 				if (LastPrecisionValue != 0)
 				{
@@ -490,7 +490,7 @@ internal partial class AiController : BoneChain
 				}
 				else
 				{
-					section.SetText("DeltaPrecision", "--", Helpers.feb);
+					section.SetString("DeltaPrecision", "--", Helpers.feb);
 				}
 			}
 		}

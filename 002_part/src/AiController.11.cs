@@ -46,7 +46,7 @@ internal partial class AiController : BoneChain {
 		}
 		// Only auto-profile players get the timing bonus. Below HitWindow the divisor rises
 		// linearly to 1.25; above it, the divisor grows further from 1.25.
-		if (Profile.IsAuto && (bool)Bonus2) {
+		if (Profile.UseTiredness && (bool)Bonus2) {
 			if (Bonus2 < HitWindow) {
 				factor = 1 + global::Tuning.Percent(25) * Bonus2 / HitWindow;
 			} else {
@@ -96,7 +96,7 @@ internal partial class AiController : BoneChain {
 		if (Phase == 3) {
 			// Manual swing timing in phase 3. Countdown 1 is the ideal hit; remaining is early
 			// (positive) or late (negative).
-			if (!Profile.IsAuto && Countdown <= Armed) {
+			if (!Profile.UseTiredness && Countdown <= Armed) {
 				Scalar remaining = Countdown - 1;
 				if (!(bool)Armed) {
 					// With Armed zero only the raw remaining is used. Power changes by 50% per

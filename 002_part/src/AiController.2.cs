@@ -185,7 +185,7 @@ internal partial class AiController : BoneChain {
         }
         int variant = 1;
         string modelName = string.Concat(Profile.Female ? "PlayerFemale" : "PlayerMale", variant.ToString("D2"));
-        ModelConfig = CGameTe.ActiveCourtSetup.FindSection(modelName, false, false);
+        ModelConfig = CGameTe.ActiveCourtSetup.GetSection(modelName, false, false);
         if (ModelConfig != null) {
             modelName = ModelConfig.GetString("Model", modelName, true);
         }
@@ -389,7 +389,7 @@ internal partial class AiController : BoneChain {
         if (sectionModel != null) {
             string strVarDependOf;
             if ((strVarDependOf = sectionModel.GetString("DependOf", (string)null, true)) != null) {
-                IniFile.IniSection dependency = dbRoot.FindSection(strVarDependOf, false, false);
+                IniFile.IniSection dependency = dbRoot.GetSection(strVarDependOf, false, false);
                 if (dependency != null) {
                     NamedTint dependencyTint = new NamedTint();
                     LoadOutfitSlot(dependency, ref dependencyTint);

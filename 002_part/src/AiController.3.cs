@@ -750,7 +750,7 @@ internal partial class AiController : BoneChain
 
 	internal void SaveBasicStats (string a)
 	{
-		ArrayFactory.ClearJagged<int> (Profile.cwg);
+		ArrayFactory.ClearJagged<int> (Profile.StatTable);
 		ArrayFactory.bxh<int> (Profile.Ace);
 		ArrayFactory.bxh<int> (Profile.Dist);
 		Profile.bed (a, ed.dgi, true);
@@ -763,7 +763,7 @@ internal partial class AiController : BoneChain
 
 	internal Scalar GetRecoveryRate ()
 	{
-		if (Profile.dku && (bool)Bonus2)
+		if (Profile.UseTiredness && (bool)Bonus2)
 		{
 			Scalar b = Bonus2 * Tuning.Percent (16);
 			b += MathUtil.Max (Tuning.Zero, Tuning.Percent (SmallStep) * (Tuning.gwg - Boost) << 1);

@@ -41,15 +41,10 @@ internal partial class CoachRoster
 			internal AutoPosKind AutoPos;
 
 			// The names the match code reads these under (AiController, CourtScene, Draw2).
-			internal int[][] Shots => StatTable;
 			internal int[][] ShotCounts => StatTable;
-			internal int[][] cwg => StatTable;
 			/// <summary>Tiredness 0..250 (AiController scales it by LargeStep).</summary>
 			internal byte dkr => Tiredness;
 			internal float dks { get { return BallDiffScale; } set { BallDiffScale = value; } }
-			/// <summary>Tiredness on: the shot timing follows the stamina bonus rather than the swing countdown.</summary>
-			internal bool dku => UseTiredness;
-			internal bool IsAuto => UseTiredness;
 			internal void bed(string section, ed side, bool statsOnly = false) { SaveStats(section, side, statsOnly); }
 			internal int bea(DataFile stream) { return Write(stream); }
 		}

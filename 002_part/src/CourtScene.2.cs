@@ -430,7 +430,7 @@ internal partial class CourtScene
             if (Flags2[slot & 1] && Players[((slot & 1) + 2)].PosX * HudLayer.Lens < Players[(slot & 1)].PosX * HudLayer.Lens)
                 slot ^= 2;
 
-            if (player.Profile.Soul == PlayerRole.djw || !player.Profile.dku)
+            if (player.Profile.Soul == PlayerRole.djw || !player.Profile.UseTiredness)
             {
                 Players[slot].fmo.bze(2D);
             }

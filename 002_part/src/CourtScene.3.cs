@@ -569,9 +569,9 @@ internal partial class CourtScene
 			player4.Profile.Ace[0] = 0;
 			for (int a4 = 0; a4 < 7; a4++)
 			{
-				player4.Profile.Shots[a4][0] = 0;
-				player4.Profile.Shots[a4][2] = 0;
-				player4.Profile.Shots[a4][4] = 0;
+				player4.Profile.StatTable[a4][0] = 0;
+				player4.Profile.StatTable[a4][2] = 0;
+				player4.Profile.StatTable[a4][4] = 0;
 			}
 			player4.BaseDrag = player4.Drag;
 			player4.BaseMass = player4.Mass;

@@ -929,7 +929,7 @@ internal partial class CourtScene
 		}
 		if ((int)hitter.fkq == 0)
 		{
-			hitter.Profile.cwg[ActionArgs[1]][2]++;
+			hitter.Profile.StatTable[ActionArgs[1]][2]++;
 		}
 	}
 
