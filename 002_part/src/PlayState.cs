@@ -1,18 +1,19 @@
 /// <summary>
-/// State of the current point on CourtScene (field no): the serve steps from 0, then the rally.
-/// Callers compare the numbers (below 7 only the active player may hit).
+/// State of the current point on CourtScene (field no): 0 while the receiver takes position, then the
+/// serve steps, then the rally. Callers compare the numbers: the toss starts only from a state other
+/// than 0, the ball is released below 3, struck from 4, and below 7 only the active player may hit.
 /// </summary>
 internal enum PlayState : sbyte
 {
-	AwaitingPlayer = -1, // the human receiver takes position before the serve
-	wy = 0,              // ready to serve
-	wz = 1,              // toss begun
-	Released = 2,        // ball released from the hand
-	xb = 3,              // serve struck, ball on its way to the service box
-	Bounced = 4,
-	Let = 5,
-	xe = 6,              // point over
-	xh = 9,
-	xk = 12,
-	Rally = 13           // returned at least once
+	AwaitingPlayer = 0,  // the human receiver takes position before the serve
+	wy = 1,              // ready to serve
+	wz = 2,              // toss begun
+	Released = 3,        // ball released from the hand
+	xb = 4,              // serve struck, ball on its way to the service box
+	Bounced = 5,
+	Let = 6,
+	xe = 7,              // point over
+	xh = 10,
+	xk = 13,
+	Rally = 14           // returned at least once
 }
