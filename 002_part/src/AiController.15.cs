@@ -790,7 +790,7 @@ internal partial class AiController : BoneChain
 		Timeline.BeginTransition(ActionId.ReceiveReady, false, default(Scalar));
 	}
 
-	/// <summary>The computer's choice for the point (the game loop's bsf).</summary>
+	/// <summary>The per-step update of a player in play (UpdateAi): input, its animation timeline, the computer's planned stroke.</summary>
 	internal void bsf()
 	{
 		UpdateAi();

@@ -649,6 +649,8 @@ internal partial class AiController : BoneChain
 		}
 		if (fmz == null)
 			fmz = CGameSys.CreateTrackEntry (foz.fx, "CoachingMalus");
+		if (Display == null)
+			Display = CGameSys.CreateTrackEntry (foz.fx, "StrikeSpeed");
 		fmz.bze (fnb.ToFloat ());
 	}
 

@@ -471,6 +471,9 @@ internal class BallController : TweenObject {
 		BallRenderer = Root.GetComponent<MeshRenderer>();
 		if (Material != null) Material.color = BallColor;
 		HoldingPlayer = null;
+		// The ball's display settings: motion blur (0 off, 1 on, 2 long), a real cast shadow instead of the blob, the size cheat.
+		if (ShadowMode == null) { ShadowMode = CGameSys.CreateTrackEntry("Display", "MotionBlur", 0f); MotionMode = CGameSys.CreateTrackEntry("Display", "BallShadow", 0f); }
+		if (SlowMotionSource == null) SlowMotionSource = CGameSys.CreateTrackEntry("Intern", "BallSize", 0f);
 		if (visualOnly) return;
 		CourtCurve.CalibrationPoint[] points = ArrayFactory.bwx<CourtCurve.CalibrationPoint>(4);
 		for (int i = 0; i < 4; i++) {

@@ -737,6 +737,7 @@ internal partial class CourtScene {
                     player.UpdateMovement();
                 }
             }
+            player.bsf();
             if (player.Index == FaultPlayer) {
                 player.ApplyHold(false);
             }

@@ -314,6 +314,7 @@ internal partial class CourtScene
 			else
 			{
 				current.UpdateMovement();
+				current.bsf();
 			}
 			current.Racket(false);
 		}
