@@ -443,7 +443,7 @@ internal partial class AiController : BoneChain
 			}
 			else
 			{
-				Game.RecordAction(this, ActionCode(shot.Action), CurrentMove, quality, 1, (ActionTimer * 1000).cly(), PosY.cly(), shot.IsTwoHanded);
+				Game.RecordAction(this, GetActionSurfaceCode(shot.Action), CurrentMove, quality, 1, (ActionTimer * 1000).cly(), PosY.cly(), shot.IsTwoHanded);
 				Fall = fall;
 			}
 			Strike = ball.BounceState == 0;

@@ -108,7 +108,7 @@ internal partial class AiController : BoneChain
 		progress = progress / limit;
 		var ball = AiController.Game.Ball;
 		int i, j;
-		var start = GetSwingStart(this.Timeline.Action);
+		var start = GetActionExtent(this.Timeline.Action);
 		start.x *= this.Direction;
 		start.y *= this.Direction;
 		var end = GetSwingEnd(this.Timeline.Action);

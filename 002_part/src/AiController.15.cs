@@ -219,11 +219,6 @@ internal partial class AiController : BoneChain
 		SetBoneActive(name, active, suffix);
 	}
 
-	internal int ActionCode(ActionId action)
-	{
-		return GetActionSurfaceCode(action);
-	}
-
 	// ---- Stroke geometry ----
 
 	/// <summary>The strike point of a stroke, local to the player (x towards the hand side).</summary>
@@ -232,30 +227,15 @@ internal partial class AiController : BoneChain
 		return action == ActionId.None ? new FixedVector(0, 0, 0) : StrikePoints[(int)action % 11];
 	}
 
-	internal FixedVector bsc(ActionId action)
-	{
-		return GetActionOffset(action);
-	}
-
 	/// <summary>The stroke's return position without the racket's push (the near end of its reach).</summary>
 	internal FixedVector GetActionExtent(ActionId action)
 	{
 		return action == ActionId.None ? new FixedVector(0, 0, 0) : BasePoints[(int)action % 11];
 	}
 
-	internal FixedVector GetSwingStart(ActionId action)
-	{
-		return GetActionExtent(action);
-	}
-
 	internal FixedVector GetSwingEnd(ActionId action)
 	{
 		return action == ActionId.None ? new FixedVector(0, 0, 0) : ReachPoints[(int)action % 11];
-	}
-
-	internal FixedVector GetSwingOffset(ActionId action)
-	{
-		return GetActionOffset(action);
 	}
 
 	/// <summary>The hand holding the ball: the bounce hand before the serve, else the throw hand.</summary>

@@ -974,8 +974,8 @@ internal partial class AiController : BoneChain
 		}
 		ActionId fallback = (ActionId)(backhand ? (3 + this.Toggles[31].cly()) : this.Toggles[32].cly());
 		Scalar aimX = this.ArcTarget.x;
-		aimX += this.bsc(this.fic).x * this.Direction;
-		aimX -= this.bsc(fallback).x * this.Direction;
+		aimX += this.GetActionOffset(this.fic).x * this.Direction;
+		aimX -= this.GetActionOffset(fallback).x * this.Direction;
 		Scalar reachDistance = MathUtil.Sqrt(MathUtil.clh(aimX - this.PosX) + MathUtil.clh(this.ArcTarget.y - this.PosY));
 		// Power is clamped between 250 and the magnitude of Limits[7]. A negative Limits[7] means
 		// the backhand.
@@ -1054,8 +1054,8 @@ internal partial class AiController : BoneChain
 		{
 			// Swaps the old action's contact offset for the new one so the player's aim point
 			// stays on the same ball position.
-			this.ArcTarget.x += this.bsc(this.fic).x * this.Direction;
-			this.ArcTarget.x -= this.bsc(action).x * this.Direction;
+			this.ArcTarget.x += this.GetActionOffset(this.fic).x * this.Direction;
+			this.ArcTarget.x -= this.GetActionOffset(action).x * this.Direction;
 			this.bsa(action, this.Cursor.Pos, ref this.ArcTarget);
 			this.fic = action;
 			// Cursor is cleared after a chosen action. A failed first try also clears it, but a

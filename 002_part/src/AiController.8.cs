@@ -506,7 +506,7 @@ Scalar centerX = goal.x;
 Scalar slack = (Scalar)3;
 if (Profile.Soul != PlayerRole.djw) {
 ActionId current = fkr == PhaseKind.cya ? Timeline.Action : fic;
-centerX -= bsc(current).x * Direction;
+centerX -= GetActionOffset(current).x * Direction;
 } else if (Game.no == PlayState.wy) {
 slack = Tuning.Percent(75);
 if (Timeline.Action != ActionId.yc) {

@@ -78,7 +78,7 @@ partial class AiController : BoneChain
     } else {
       if (((Profile.Soul == PlayerRole.Human) && (AimTimer != NoTarget))) {
         FixedVector target = new FixedVector(ArcTarget.x, ArcTarget.y, 0);
-        if (SwingPhase == PhaseKind.Swinging) { target.x -= GetSwingOffset(Timeline.Action).x * Direction; }
+        if (SwingPhase == PhaseKind.Swinging) { target.x -= GetActionOffset(Timeline.Action).x * Direction; }
         FixedVector offset = farPos - target;
         // When moving away from a target more than SmallStep off, braking returns to the default
         // 7.
@@ -392,7 +392,7 @@ partial class AiController : BoneChain
       if (LastScore < 0) offset += MathUtil.Min(25, -LastScore * Tuning.Percent(50) * LastHit);
       shot.Pos = ArcTarget;
     } else {
-      offset = shot.Target.x - (this.PosX + GetSwingOffset(shot.Action).x * Direction);
+      offset = shot.Target.x - (this.PosX + GetActionOffset(shot.Action).x * Direction);
       shot.Pos = Anchor5;
       shot.Landing = Velocity2;
     }
