@@ -180,5 +180,47 @@ public class MatchTests : System.IDisposable
         Assert.Equal(1, court.ReceiverSlot);
         Assert.Equal(2, court.DeuceCount);
     }
+
+}
+
+public class MatchPlayTests
+{
+    // PLAN 10 from the start: "Play a match" on the main menu, the human's button pressed over the
+    // frames; both players strike, points and games are scored and shown, the last point of the
+    // set ends the match and the MatchEnd menu shows the score; Continue leads back to the main menu.
+    [Fact]
+    public void APlainMatchIsPlayedFromTheMenuToItsEnd()
+    {
+        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.NotNull(started.GetType().GetProperty("Value").GetValue(started));
+        typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
+        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.RunFrames(5);
+        EngineHost.MouseMove(640, 200);                 // "Play a match", the first item
+        EngineHost.RunFrames(10);
+        EngineHost.PressKey(KeyCode.Return);
+        EngineHost.RunFrames(20);
+        CourtScene court = CGameTe.MainGame;
+        Assert.True(CGameTe.IsMatchRunning);
+        int[] strikes = new int[2];
+        for (int i = 0; i < 400 && (court.GameScores[0][0] + court.GameScores[0][1] == 0 || strikes[0] == 0 || strikes[1] == 0); i++)
+        {
+            EngineHost.PressKey(KeyCode.LeftAlt);         // the strike button of Keys1
+            EngineHost.RunFrames(50);
+            for (int p = 0; p < 2; p++) strikes[p] = System.Linq.Enumerable.Sum(court.Players[p].Profile.StatTable, row => row[0]);
+        }
+        Assert.True(strikes[0] > 0 && strikes[1] > 0);  // the human's and the computer's strokes
+        Assert.True(court.GameScores[0][0] + court.GameScores[0][1] > 0);
+        Assert.Contains(string.Format("\"{0}/{1}\"", court.GameScores[0][0], court.GameScores[0][1]), string.Join("\n", EngineHost.Screen()));
+        while (court.kq != MatchPhase.wd) court.hk(0, true);   // the rest of the set to side 0, as StartPoint scores it
+        EngineHost.RunFrames(400);
+        string end = string.Join("\n", EngineHost.Screen());
+        Assert.Contains("\"Match over\"", end);
+        Assert.Contains(string.Format("\"{0}/{1}\"", court.GameScores[0][0], court.GameScores[0][1]), end);
+        CGameSys.m_pCurrent.Stop(null);                 // Continue: StopGame
+        EngineHost.RunFrames(5);
+        Assert.False(CGameTe.IsMatchRunning);
+        Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));
+    }
 }
 }

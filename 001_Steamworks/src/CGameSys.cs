@@ -713,6 +713,11 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public virtual bool Stop(string mode = null) {
         return true;
     }
+    /// <summary>The ended game is left: back to the title menu.</summary>
+    public void CloseGame() {
+        MenuSystem.CloseAllMenus();
+        ShowMenuPage(MenuSystem.MainMenuName);
+    }
     public virtual bool CanQuit() {
         return true;
     }

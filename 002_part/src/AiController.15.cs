@@ -77,7 +77,6 @@ internal partial class AiController : BoneChain
 	internal ActionKind ShotKind { get { return CurrentMove; } set { CurrentMove = value; } }
 	internal ActionKind PreviousMove = ActionKind.None;
 	internal ActionKind LastMove { get { return PreviousMove; } }
-	internal ActionKind Kind = ActionKind.None;
 	internal int ActionVariant;
 
 	// What the player is doing in the point.
@@ -463,7 +462,7 @@ internal partial class AiController : BoneChain
 		BallController ball = Game.Ball;
 		FixedVector flat = new FixedVector(targetX - origin.x, targetY - origin.y, (Scalar)0);
 		Scalar distance = flat.Normalize();
-		Scalar horizontal = MathUtil.Max((Scalar)5, speed);
+		Scalar horizontal = MathUtil.Max((Scalar)5, speed) / CourtScene.NetFrameA; // km/h to cm/s
 		Scalar low = -horizontal;
 		Scalar high = horizontal * 2;
 		FixedVector landing = new FixedVector();

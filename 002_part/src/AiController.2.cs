@@ -324,6 +324,7 @@ internal partial class AiController : BoneChain {
         }
         SnapshotTargets();
         RebuildAnimations(dynamicMeshChanged);
+        CalibrateStrikePoints();
         // Layers and probes are switched only when the menu/match mode flips or the mesh was
         // rebuilt.
         if (inMenu ^ MenuMode || dynamicMeshChanged) {

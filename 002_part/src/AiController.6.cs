@@ -856,21 +856,21 @@ internal partial class AiController : BoneChain
 		{
 			kind = ActionKind.Default;
 		}
-		this.Kind = kind;
+		this.fop = kind;
 		this.Phase = AiController.Costs[(int)kind];
 		this.Heading2 = (Scalar)(-AiController.CourtDirectionOffsets[(int)kind] * this.Direction);
 		if (variant >= 0)
 		{
 			this.ActionVariant = variant;
 		}
-		if (this.Kind == ActionKind.Slice)
+		if (this.fop == ActionKind.Slice)
 		{
 			Scalar spread = this.Stats[18] * Tuning.Hundredth;
 			// Slice stamina is capped at 90 and drive wind at 50.
 			settings.Stamina = MathUtil.Min(this.ComputeSpread(spread) + this.ComputeOffset(spread, settings.Volley * Tuning.Percent(95)), (Scalar)90);
 			return;
 		}
-		if (this.Kind == ActionKind.Drive)
+		if (this.fop == ActionKind.Drive)
 		{
 			settings.Wind = MathUtil.Min(20 + this.SpeedFactor(settings.Volley), (Scalar)50);
 		}

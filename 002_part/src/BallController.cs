@@ -550,6 +550,28 @@ internal class BallController : TweenObject {
 				stream.Close();
 			}
 		}
+		BuildCourtHeights();
+	}
+
+	/// <summary>
+	/// Fills what the shot code reads of CourtStore when no cache file is valid: the 16 contact
+	/// heights, 20 cm apart from the ball's resting height, and HeightIndex, the first of them from
+	/// which a flat drive (no lift, no spin) struck from the baseline clears the net, found with
+	/// the same flight model as play. The cells stay as they are: nothing reads them, so no file
+	/// is written (a saved table would have to hold every cell).
+	/// </summary>
+	internal void BuildCourtHeights() {
+		CourtStore.Height = new Scalar[HeightSampleCount];
+		CourtStore.HeightIndex = HeightSampleCount - 1;
+		FixedVector landing = new FixedVector();
+		FixedVector spin = new FixedVector();
+		for (int i = HeightSampleCount - 1; i >= 0; i--) {
+			CourtStore.Height[i] = CourtScene.ChairFrameA + 20 * i;
+			FixedVector origin = new FixedVector((Scalar)0, (Scalar)(-1189), CourtStore.Height[i]);
+			FixedVector velocity = new FixedVector((Scalar)0, (Scalar)3000, (Scalar)0);
+			SimulateTrajectory(0, ref landing, ref origin, ref velocity, ref spin, true, true);
+			if (i > 0 && landing.z != -200 && landing.z > 0) CourtStore.HeightIndex = i;
+		}
 	}
 
 	[System.Diagnostics.DebuggerHidden]

@@ -76,6 +76,8 @@ internal partial class CGameTe {
     /// openMenu, the menus come back. quitting is set when the application closes.
     /// </summary>
     internal bool SetQuitState(bool openMenu, bool quitting) {
+        // At the match's own end (wd) its MatchEnd menu is open and stays.
+        bool ended = MainGame.kq == MatchPhase.wd;
         EndReplay();
         if (CGameSys.m_DemoMode == DemoMode.bcj) {
             StopDemo();
@@ -83,7 +85,7 @@ internal partial class CGameTe {
         MainGame.kq = MatchPhase.we;
         IsMatchRunning = false;
         UpdatePlayerFlags();
-        if (openMenu && !quitting) {
+        if (openMenu && !quitting && !ended) {
             CGameSys.ShowMenuPage(MenuSystem.MainMenuName);
         }
         return true;

@@ -2124,7 +2124,7 @@ internal partial class CGameTe : CGame {
             }
             return SetQuitState(true, false);
         } else {
-            base.Stop(reason);
+            base.CloseGame();
             return true;
         }
     }

@@ -427,6 +427,7 @@ internal partial class CourtScene
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			Ball.LoadPhysicsSettings(Config, false);
+			Ball.LoadCourtCache("Ini/Court.Cache"); // court-independent (its header holds only the ball's FrameStep, ServeLine, DragFactor)
 			ScratchX = new Scalar(Config.GetString("Physics", "SurfaceSpeed", "0"));
 			BottomFrame = new Scalar(Config.GetString("Physics", "HiDeceleration", "0.65"));
 			BreakPoints = Config.GetInt("Physics", "Sound", CourtIndex, true) - 1;

@@ -94,10 +94,11 @@ internal partial class CourtScene
         // 10.97 m), whose difference is WideCourtWidth.
         BaseDelay = new Scalar("411.5");
         AltBaseScale = BaseDelay + WideCourtWidth;
-        // The ball's radius (6.7 cm ball): bounce height, line call margin, lowest contact height.
+        // The ball's radius (6.7 cm ball): bounce height, line call margin, lowest contact height;
+        // in metres for the spin ratio, which compares it with the flight speed in m/s.
         ChairFrameA = new Scalar("3.35");
         ChairFrameB = ChairFrameA;
-        SpeedOffset = ChairFrameA;
+        SpeedOffset = new Scalar("0.0335");
         ReferenceSpeed = ChairFrameA;
         // Net height at the centre (0.914 m) and at the posts (1.07 m).
         SpeedSumA = new Scalar("91.4");
@@ -227,6 +228,7 @@ internal partial class CourtScene
             ln = ca.ChangeEnds;
         }
         ReportScores();
+        UpdateStatistics(false); // the set score shown by the HUD
         UpdateBoardState(true);
     }
 
@@ -527,14 +529,19 @@ internal partial class CourtScene
         overlayY = (clip.y + 1f) * 240f;
     }
 
-    /// <summary>The recorded actions of the rally are dropped.</summary>
+    /// <summary>
+    /// A new strike: the judges drop the calls of the last shot and watch again. The recorded
+    /// action (ActionArgs) stays: its hitter may not strike again and its fault is still called.
+    /// </summary>
     internal void ClearActions()
     {
-        for (int i = 0; i < ActionArgs.Length; i++)
+        for (int i = 0; i < 5; i++)
         {
-            ActionArgs[i] = -1;
+            if (Animators[i].Action != ActionId.za)
+            {
+                iv((AnimationKey)i, ActionId.za, true);
+            }
         }
-        LastHit = 0;
     }
 
     /// <summary>Frames left before the server may move, while the receiver takes position.</summary>

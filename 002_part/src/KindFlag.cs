@@ -1,2 +1,5 @@
-/// <summary>A planned approach of the computer (AiController.fms).</summary>
-internal enum KindFlag { None = 0, cyv = 1, Short = 2, Wide = 3 }
+/// <summary>
+/// The input combo in progress (AiController.fms): an index into AiController.MoveSteps (0 to 2),
+/// or None (cyv) when no combo is in progress.
+/// </summary>
+internal enum KindFlag { None = -1, cyv = -1, Short = 1, Wide = 2 }

@@ -1,7 +1,8 @@
 /// <summary>
 /// State of the current point on CourtScene (field no): 0 while the receiver takes position, then the
 /// serve steps, then the rally. Callers compare the numbers: the toss starts only from a state other
-/// than 0, the ball is released below 3, struck from 4, and below 7 only the active player may hit.
+/// than 0, the ball is released below 3 and struck below 4; bounces count above xe, the point's start;
+/// below 7 only the receiver may hit the served ball.
 /// </summary>
 internal enum PlayState : sbyte
 {
@@ -9,10 +10,10 @@ internal enum PlayState : sbyte
 	wy = 1,              // ready to serve
 	wz = 2,              // toss begun
 	Released = 3,        // ball released from the hand
-	xb = 4,              // serve struck, ball on its way to the service box
-	Bounced = 5,
-	Let = 6,
-	xe = 7,              // point over
+	xe = 4,              // a point starts or is over: no serve in flight
+	xb = 5,              // serve struck, ball on its way to the service box
+	Bounced = 6,         // the serve bounced
+	Let = 7,             // a let or fault: the serve is taken again
 	xh = 10,
 	xk = 13,
 	Rally = 14           // returned at least once

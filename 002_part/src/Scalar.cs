@@ -191,6 +191,8 @@ public struct Scalar
 
 	public static Scalar operator /(Scalar a, Scalar b)
 	{
+		// A zero divisor saturates, as fixed-point division does, rather than throwing.
+		if (b.ty == 0) return new Scalar(a.ty < 0 ? long.MinValue : long.MaxValue);
 		return new Scalar((long)(((Int128)a.ty << FractionBits) / b.ty));
 	}
 
