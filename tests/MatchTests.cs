@@ -5,34 +5,14 @@ using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
 
-public class MatchTests : System.IDisposable
+public class MatchTests
 {
-    static readonly string Dir = Path.Combine(Path.GetTempPath(), "MatchTests");
-    static readonly System.Reflection.FieldInfo CodeIndex = typeof(Localization).GetField("CodeIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-    readonly string m_Run = Application.persistentDataPath;
-    readonly bool m_OwnIni, m_OwnIndex;
-
-    // The rules need the settings ini and the text index; where no game has started, stand-ins for
-    // them live only for the test, so the one started game of the process finds them as it left them.
+    // The rules run beside the one started game of the process (its settings ini and texts).
     public MatchTests()
     {
-        m_OwnIni = Helpers.feb == null;
-        m_OwnIndex = CodeIndex.GetValue(null) == null;
-        if (m_OwnIni)
-        {
-            Directory.CreateDirectory(Dir);
-            EngineHost.SetPersistentDataPath(Dir);
-            File.WriteAllText(Path.Combine(Dir, "MatchTests.ini"), "[Intern]\r\n");
-            Helpers.feb = new IniFile("MatchTests.ini", false);
-        }
-        // The score labels are looked up by code; with no language loaded the code itself is used.
-        if (m_OwnIndex) CodeIndex.SetValue(null, new System.Collections.Generic.Dictionary<string, LanguageEntry>());
-    }
-
-    public void Dispose()
-    {
-        if (m_OwnIni) { Helpers.feb = null; if (m_Run != null) EngineHost.SetPersistentDataPath(m_Run); }
-        if (m_OwnIndex) CodeIndex.SetValue(null, null);
+        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.NotNull(started.GetType().GetProperty("Value").GetValue(started));
+        typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
     }
 
     // A match of two sets to win, six games a set, tie-break at six all, team 0's slot 0 serving.

@@ -716,7 +716,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     /// <summary>The ended game is left: back to the title menu.</summary>
     public void CloseGame() {
         MenuSystem.CloseAllMenus();
-        ShowMenuPage(MenuSystem.MainMenuName);
+        MenuSystem.OpenMenu(MenuSystem.FindMenu(MenuSystem.MainMenuName));
     }
     public virtual bool CanQuit() {
         return true;

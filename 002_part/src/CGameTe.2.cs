@@ -86,7 +86,7 @@ internal partial class CGameTe {
         IsMatchRunning = false;
         UpdatePlayerFlags();
         if (openMenu && !quitting && !ended) {
-            CGameSys.ShowMenuPage(MenuSystem.MainMenuName);
+            CGameSys.m_pCurrent.CloseGame();
         }
         return true;
     }
