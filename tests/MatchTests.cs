@@ -202,5 +202,21 @@ public class MatchPlayTests
         Assert.False(CGameTe.IsMatchRunning);
         Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));
     }
+
+    // PLAN 11: a pause keeps the game's random sequence where it was (SetPause saves the state and
+    // the resume restores it), so draws made while paused do not change the match.
+    [Fact]
+    public void APauseKeepsTheMatchRandomSequence()
+    {
+        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        CGameSys sys = (CGameSys)started.GetType().GetProperty("Value").GetValue(started);
+        sys.SetPause(false, 1);
+        sys.SetPause(true, 1);
+        uint next = CGameSys.m_Random.NextUInt();
+        CGameSys.m_Random.NextUInt();                   // a draw while paused
+        sys.SetPause(false, 1);
+        Assert.False(CGameSys.m_Pause);
+        Assert.Equal(next, CGameSys.m_Random.NextUInt());
+    }
 }
 }

@@ -316,6 +316,7 @@ internal partial class CGameTe : CGame {
         if (ReplayController.IsReplaying) {
             return;
         }
+        bool wasPaused = CGameSys.m_Pause;
         // The base pause logic runs unless a pause menu is up without flag 512. In that case only
         // the flag is set.
         if (CGameSys.m_Menu != hb.hhc || MenuSystem.CurrentMenu != null && ((int)MenuSystem.CurrentMenu.gep & 512) != 0) {
@@ -325,7 +326,7 @@ internal partial class CGameTe : CGame {
         }
         Helpers.feb.dgp("Intern", "IG_Message", pause ? 0 : -1);
         // The random generator is switched over only when the pause state actually changes.
-        if (pause != CGameSys.m_Pause) {
+        if (pause != wasPaused) {
             if (notify != -1) {
                 notify = 1;
             }
