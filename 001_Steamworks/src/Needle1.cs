@@ -427,9 +427,10 @@ public class TausRandom {
   }
   
   /// <summary>
-  /// New seed from the clock for the first word; the other two keep the usual constants.
+  /// Initializes again from the three words it holds (the masks and shifts, and valid words), so a
+  /// state set word by word (a demo's seeds, OpenDemoFile) goes on as it was written.
   /// </summary>
-  public void Reseed() => this.Initialize((uint)System.DateTime.Now.Ticks, 613566701, 858993401);
+  public void Reseed() => this.Initialize(this.State1, this.State2, this.State3);
   
   public void RestoreState() {
 	  this.State1 = this.SavedState1;

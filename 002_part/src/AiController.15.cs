@@ -520,7 +520,8 @@ internal partial class AiController : BoneChain
 	/// </summary>
 	internal void UpdatePlayerInput(je input)
 	{
-		if (input == null)
+		// A demo played back gives the pads itself (ReadPad); the device is not read.
+		if (input == null || CGameSys.m_DemoMode == DemoMode.Playback)
 		{
 			return;
 		}
@@ -565,6 +566,18 @@ internal partial class AiController : BoneChain
 		frame.StartValue = BaseLeftCode;
 		frame.EndValue = BaseRightCode;
 		frame.Duration = BaseFrontCode;
+	}
+
+	/// <summary>
+	/// A demo played back (ReadFrame): the read input of this step is the recorded pad's, its
+	/// steering signs and its button, as UpdatePlayerInput would have read it.
+	/// </summary>
+	internal void ReadPad()
+	{
+		InputX = Input * Direction;
+		InputY = Heading2 * Direction;
+		StrikeAxe = InputY > 0 ? 1 : (InputY < 0 ? -1 : 0);
+		ReadReplayInput(false);
 	}
 
 	/// <summary>The forward axis of the strike read last (-1, 0 or 1).</summary>

@@ -28,6 +28,7 @@ internal partial class CGameTe {
         if (!InitializeGame2(gameName)) {
             return false;
         }
+        ActiveCourtSetup = new IniFile(CourtScene.GetCourtPath(1) + "Court.Ini", true); // the first court's model sections, for the menus' players until a match loads its own
         // The match clock counts milliseconds, one process frame per tick.
         SecondsPerTick = Scalar.FromFloat(CGameSys.m_TimeByFrame);
         // The simulation's steps per second and the length of one step in seconds.
@@ -79,7 +80,7 @@ internal partial class CGameTe {
         // At the match's own end (wd) its MatchEnd menu is open and stays.
         bool ended = MainGame.kq == MatchPhase.wd;
         EndReplay();
-        if (CGameSys.m_DemoMode == DemoMode.bcj) {
+        if (CGameSys.m_pDemoFile != null) {
             StopDemo();
         }
         MainGame.kq = MatchPhase.we;
@@ -105,7 +106,16 @@ internal partial class CGameTe {
         }
         ResetProcessTime();
         GameClock = new Scalar(0);
+        // A name that is a playable demo (checked as loaddmoinfo checks it) is played back: its
+        // state is read before the match is set up. Any other match is recorded (StartDemoRecording).
+        CGameSys.m_DemoName = PendingGameName;
+        if (TryStartDemoPlayback(true) && TryStartDemoPlayback()) {
+            CGameSys.m_DemoMode = DemoMode.Playback;
+        }
         MainGame.InitMatch(PendingGameName, false);
+        if (CGameSys.m_DemoMode != DemoMode.Playback) {
+            StartDemoRecording();
+        }
         IsMatchRunning = true;
         UpdatePlayerFlags();
         return true;

@@ -424,10 +424,10 @@ internal partial class CourtScene
 		CGameTe.ActiveCamera.shiftX = (CGameTe.CourtCameras[0].shiftX = (CGameTe.CourtCameras[1].shiftX = 0f));
 		CGameTe.ActiveCamera.ViewOffset.z = 0f - Mathf.Abs(CGameTe.ActiveCamera.ViewOffset.z);
 		CGameTe.ActiveCamera.ViewRotation.y = 0f;
+		Ball.LoadCourtCache("Ini/Court.Cache"); // court-independent (its header holds only the ball's FrameStep, ServeLine, DragFactor), a played-back demo needs it too
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			Ball.LoadPhysicsSettings(Config, false);
-			Ball.LoadCourtCache("Ini/Court.Cache"); // court-independent (its header holds only the ball's FrameStep, ServeLine, DragFactor)
 			ScratchX = new Scalar(Config.GetString("Physics", "SurfaceSpeed", "0"));
 			BottomFrame = new Scalar(Config.GetString("Physics", "HiDeceleration", "0.65"));
 			BreakPoints = Config.GetInt("Physics", "Sound", CourtIndex, true) - 1;

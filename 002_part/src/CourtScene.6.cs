@@ -260,6 +260,7 @@ internal partial class CourtScene
         player.Input = (Scalar)pad.AxisX;
         player.Heading2 = (Scalar)pad.AxisY;
         player.Phase = pad.Button;
+        player.ReadPad();
         string sectionName = "InGame_p" + (char)('1' + i);
         IniFile.IniSection section = Helpers.feb.GetSection(sectionName, false, true);
         if (!ReferenceEquals(section, null))

@@ -161,6 +161,19 @@ internal partial class Draw2
 	}
 
 	/// <summary>
+	/// Puts entrant id on court slot of the tour match in hand (PrepareMatch): the slot's player
+	/// section of the level (TourName_p1.._p4, which CourtScene.LoadPlayerLevel reads) gets the
+	/// player with his skills and tour number, played by the human's controller when he is a
+	/// human entrant and by the computer otherwise.
+	/// </summary>
+	internal void SetCourtPlayer(int slot, int id)
+	{
+		string section = TourName + "_p" + (char)('1' + slot);
+		GetPlayer(id).LoadProfile(section, true);
+		Helpers.feb.SetDouble(section, "Soul", (double)(IsHumanPlayer(id) ? PlayerRole.Human : PlayerRole.Computer));
+	}
+
+	/// <summary>
 	/// setoutfitcfg: pastes the outfit kept in the shortcut section (written by un) onto the
 	/// player and writes it into the player's preferences section, which the caller reads back.
 	/// reset clears the slots the shortcut does not name. Nothing is pasted before a copy exists.

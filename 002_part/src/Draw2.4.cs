@@ -173,6 +173,7 @@ internal partial class Draw2
 			// Two players per side: compet 0 gives 2 and compet 1 gives 4.
 			Helpers.feb.SetNumber("Intern", "NbPlayer", (double)(2 + compet * 2));
 			Helpers.feb.SetNumber("WT_Intern", "Tour", (double)category.Tour);
+			Helpers.feb.SetNumber(tableName, "TrnNum", (double)eventIndex); // the event the court's HUD is read from
 			break;
 		case Draw2.ChangeKind.PrizeReport:
 		{

@@ -611,7 +611,7 @@ internal partial class Draw2
 			p.Female = wta;
 			p.Country = (short)Mathf.Max(0, FindIndex(s.GetString("Country", string.Empty), SortOrder.ByCode));
 			p.Junior = s.GetBool("Junior", false);
-			p.Style = (EventFlags)Mathf.Clamp(s.GetInt("Style", 0), 0, 9);
+			p.Style = (EventFlags)Mathf.Clamp(s.GetInt("Style", 0), 0, (int)EventFlags.Quick);
 			p.StyleBias = s.GetFloat("StyleBias", 0f);
 			p.Activity = s.GetFloat("Activity", 1f);
 			p.Motivation = s.GetFloat("Motivation", 1f);
@@ -1343,6 +1343,7 @@ internal partial class Draw2
 		Helpers.feb.SetString(section, "TrnName", tournament.Name);
 		Helpers.feb.SetDouble(section, "Ground", (double)MapGround(tournament.Ground));
 		Helpers.feb.SetDouble(section, "TieInLastSet", (double)(int)category.TieInLastSet[compet]);
+		Helpers.feb.SetDouble(section, "PlayerCfg", (double)(compet * 3)); // doubles: both teams of two
 	}
 }
 

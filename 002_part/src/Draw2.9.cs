@@ -1907,6 +1907,15 @@ internal partial class Draw2
 		{
 			return PlayCpuMatch(match, a, b, sets);
 		}
+		// The end screen of his last match (MatchEnd runs the game under it) is left first:
+		// setting up this one would take the court from under it.
+		while (CGameTe.IsMatchRunning)
+		{
+			if (!CGameTe.WaitForWorker(null, true))
+			{
+				return -1;
+			}
+		}
 		humanMatch = match;
 		humanMatchState = HumanMatchState.Waiting;
 		PendingMatch = match;
@@ -1916,8 +1925,7 @@ internal partial class Draw2
 		Helpers.feb.SetDouble("Intern", "Winner", -1d);
 		Helpers.feb.SetDouble("Intern", "Played", 1d);
 		PrepareMatch(k, match, disc, swap, "NbSet");
-		Bracket bracket = Brackets[k][disc];
-		OpenRaceMenu(ChangeKind.WorldTourStart, bracket.BnkNum, disc, human, 0f, 0f, false);
+		OpenRaceMenu(ChangeKind.WorldTourStart, k, disc, human, 0f, 0f, false);
 		CourtScene court = CGameTe.MainGame;
 		int courtWinner = -1;
 		while (humanMatchState == HumanMatchState.Waiting)

@@ -907,6 +907,7 @@ internal partial class Draw2
             {
                 id = players[i];
             }
+            SetCourtPlayer(i, id);
             // A human's entrant Mode names the controller they use. The slot's old controller is
             // recorded so it can be handed to the slot that Mode vacated.
             if (IsHumanPlayer(id) && CGameTe.ReserveSlots[i] != GetEntrant(id).Mode)

@@ -321,8 +321,9 @@ internal class Player
 	}
 
 	/// <summary>
-	/// Loads the player from a preferences section: identity, style, skills (keys ehl), talents
-	/// (Talent_NN), height/weight and the outfit. skills false keeps the current skills.
+	/// Loads the player from a preferences section: identity, style, tour number (TourNum, -1
+	/// none), skills (keys ehl), talents (Talent_NN), height/weight and the outfit. skills false
+	/// keeps the current skills.
 	/// </summary>
 	internal void Load(string section, bool skills)
 	{
@@ -332,13 +333,14 @@ internal class Player
 		Female = ini.GetBool(section, "Female", Female);
 		Junior = ini.GetBool(section, "Junior", Junior);
 		JuniorNbDay = ini.GetInt(section, "JuniorNbDay", JuniorNbDay, false);
-		Style = (EventFlags)Mathf.Clamp(ini.GetInt(section, "Style", (int)Style, false), 0, 9);
+		Style = (EventFlags)Mathf.Clamp(ini.GetInt(section, "Style", (int)Style, false), 0, (int)EventFlags.Quick);
 		StyleBias = ini.GetFloat(section, "StyleBias", StyleBias);
 		AssistLevel = Mathf.Clamp(ini.GetInt(section, "AssistLevel", AssistLevel, false), 0, 3);
 		ServeStyle = ini.GetInt(section, "ServeStyle", ServeStyle, false);
 		ServiceStyles[0] = ini.GetInt(section, "ServiceStyle", ServiceStyles[0], false);
 		ServiceStyles[1] = ini.GetInt(section, "ServiceStyle2", ServiceStyles[1], false);
 		Grunt = ini.GetInt(section, "Grunt", Grunt, false);
+		TourNum = ini.GetInt(section, "TourNum", -1, false);
 		if (skills)
 		{
 			for (int i = 0; i < SkillCount; i++)
@@ -442,6 +444,7 @@ internal class Player
 		ini.SetDouble(section, "ServiceStyle", ServiceStyles[0]);
 		ini.SetDouble(section, "ServiceStyle2", ServiceStyles[1]);
 		ini.SetDouble(section, "Grunt", Grunt);
+		ini.SetDouble(section, "TourNum", TourNum);
 		ini.SetDouble(section, "Height", Talent[33]);
 		ini.SetDouble(section, "Weight", Talent[34]);
 		ini.SetDouble(section, "Hand", Talent[30]);
@@ -471,7 +474,9 @@ internal class Player
 		{
 			Helpers.feb.Load(path, false, true);
 		}
+		int tourNum = TourNum; // a player file names no tour player: he stays the one he is
 		Load(name, !keepSkills);
+		TourNum = tourNum;
 		SetName(Helpers.feb.GetString(name, "Name", name));
 		Female = sex == PlayerFlag.Female;
 	}

@@ -1,0 +1,118 @@
+// PLAN 10, the career half: a human's draw match in the career is played on the court (the match
+// dialog's "Play the match": Draw2.PrepareMatch, StartGame WorldTour, CourtScene.InitMatch) and its
+// score goes back into the draw (Draw2.FinishMatch), through the menus of the one started game.
+namespace Game.Tests {
+using System.IO;
+using UnityEngine;
+using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+
+public class CareerMatchTests : System.IDisposable
+{
+    static CareerMatchTests()
+    {
+        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
+    }
+
+    // The test's career is made in a tour of its own (empty, as a trial start builds it); the
+    // game's tour and its autosave, which the match start writes, are put back after it.
+    readonly Draw2 gameTour = CGame.WorldTour;
+    readonly string autosave = CGameSys.BuildProfilePath("WT_Current.Sav", null);
+    readonly byte[] gameSave;
+
+    public CareerMatchTests()
+    {
+        gameSave = File.Exists(autosave) ? File.ReadAllBytes(autosave) : null;
+    }
+
+    public void Dispose()
+    {
+        CGame.WorldTour = gameTour;
+        if (gameSave != null) File.WriteAllBytes(autosave, gameSave);
+        else File.Delete(autosave);
+    }
+
+    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
+    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
+    static string Current() { return MenuSystem.CurrentMenu != null ? MenuSystem.CurrentMenu.Name : null; }
+
+    [Fact]
+    public void AHumanPlaysHisCareerMatchAndItsResultLandsInTheDraw()
+    {
+        CGame.WorldTour = new Draw2();
+        CGame.WorldTour.StartEmptyYear();
+        Assert.True(MenuSystem.OpenMenuByName("Main"));
+        Frames();
+        Click(640, 260); // Career
+        Click(640, 370); // New career
+        Click(640, 440); // Start the career
+        Assert.Equal("Career", Current());
+        Draw2 tour = CGame.WorldTour;
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        int human = coach.TourNum;
+        Click(640, 555); // Enter an event
+        Click(640, 230); // the first one of next week
+        Assert.Equal("Career", Current());
+        int bank = tour.Entrants[human].Seed;
+        Assert.True(bank >= 0);
+        int week = tour.Banks[bank].Week;
+        // Next week until his first match's dialog opens; "Play the match" starts it on the court.
+        for (int i = 0; i < 20 && !CGameTe.IsMatchRunning; i++)
+        {
+            Click(640, 420);
+            for (int f = 0; f < 200 && CGame.SaveCheckDone && !CGameTe.IsMatchRunning; f++)
+            {
+                Frames(1);
+                if (Current() == "WT_WorldTourStart")
+                {
+                    Click(640, 315);
+                }
+            }
+        }
+        Assert.True(CGameTe.IsMatchRunning);
+        Assert.Equal(Draw2.ScreenState.Tour, tour.TourScreen);
+        Draw2.Match2 match = tour.humanMatch;
+        Assert.NotNull(match);
+        CourtScene court = CGameTe.MainGame;
+        Assert.Equal(1, court.NbSet); // trial: one set
+        Assert.Equal(human, court.Players[0].Style.TourNum); // the career's players on court
+        Assert.Equal(PlayerRole.Human, court.Players[0].Profile.Soul);
+        Assert.Equal(match.Player[match.Player[0] == human ? 1 : 0], court.Players[1].Style.TourNum);
+        Assert.Equal(PlayerRole.Computer, court.Players[1].Profile.Soul);
+        int[] strikes = new int[2];
+        for (int i = 0; i < 400 && (strikes[0] == 0 || strikes[1] == 0); i++)
+        {
+            EngineHost.PressKey(KeyCode.LeftAlt); // the human's strike button (Keys1)
+            Frames(50);
+            for (int p = 0; p < 2; p++) strikes[p] = System.Linq.Enumerable.Sum(court.Players[p].Profile.StatTable, row => row[0]);
+        }
+        Assert.True(strikes[0] > 0 && strikes[1] > 0);
+        while (court.kq != MatchPhase.wd) court.hk(0, true); // the rest of the set to the human
+        Frames(400);
+        Assert.Contains("\"Match over\"", Shot());
+        // The court's score went into the draw (FinishMatch) as the end screen opened: he won.
+        int side = match.Player[0] == human ? 0 : 1;
+        int opponent = match.Player[side ^ 1];
+        Assert.Null(tour.humanMatch);
+        Assert.Equal(side, (int)match.Winner);
+        Assert.Equal(court.GameScores[0][0], match.Score[0][side]);
+        Assert.Equal(court.GameScores[0][1], match.Score[0][side ^ 1]);
+        Assert.True(match.Score[0][side] >= 6 && match.Score[0][side ^ 1] < match.Score[0][side]);
+        CGameSys.m_pCurrent.Stop(null); // Continue
+        // The week goes on: any later match of his is left to the computer.
+        for (int f = 0; f < 400 && CGame.SaveCheckDone; f++)
+        {
+            Frames(1);
+            if (Current() == "WT_WorldTourStart") Click(640, 375);
+        }
+        Assert.False(CGame.SaveCheckDone);
+        Assert.Equal(Draw2.ScreenState.Menu, tour.TourScreen);
+        // The week's results: his event, and the win over that opponent.
+        Assert.True(tour.HeadToHead[human, opponent] > 0);
+        Assert.Equal(bank, (int)tour.Players[human].Results[0][week].Seed);
+        Assert.True(MenuSystem.OpenMenuByName("Main"));
+        Frames();
+    }
+}
+}
