@@ -151,55 +151,6 @@ namespace Game.Tests
 		}
 	}
 
-	// PLAN 12 from the start: a plain match from the main menu, a point played; the in-game menu's
-	// Replay runs the point again (the position moves on), "Back to the match" stops it and the
-	// match goes on at the same score. Leaves the main menu. Skipped until the point is recorded
-	// (CGameTe's WaitForFixedUpdateLoop started) and the judges' slots hold officials' clips (41..53).
-	public class ReplayPlayTests
-	{
-		[Fact(Skip = "needs the replay recorder started and the judges' actions in 41..53 (see the comment above)")]
-		public void APointIsReplayedFromTheInGameMenuAndTheMatchGoesOn()
-		{
-			object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-			Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
-			typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
-			MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
-			EngineHost.RunFrames(5);
-			EngineHost.MouseMove(640, 200);               // "Play a match"
-			EngineHost.RunFrames(10);
-			EngineHost.PressKey(KeyCode.Return);
-			EngineHost.RunFrames(20);
-			CourtScene court = CGameTe.MainGame;
-			for (int i = 0; i < 100 && court.GameScores2[0] + court.GameScores2[1] == 0; i++)
-			{
-				EngineHost.PressKey(KeyCode.LeftAlt);
-				EngineHost.RunFrames(50);
-			}
-			int[] score = (int[])court.GameScores2.Clone();
-			Assert.True(score[0] + score[1] > 0);
-			EngineHost.PressKey(KeyCode.Escape);          // the in-game menu
-			EngineHost.RunFrames(20);
-			Assert.Contains("\"Replay\"", string.Join("\n", EngineHost.Screen()));
-			EngineHost.Click(640, 560);                   // Replay
-			EngineHost.RunFrames(20);
-			Assert.True(CGameTe.ReplayController.IsReplaying);
-			double position = CGameTe.LodToggle.bza();
-			EngineHost.RunFrames(20);
-			Assert.True(CGameTe.LodToggle.bza() > position);
-			EngineHost.Click(640, 700);                   // Back to the match
-			EngineHost.RunFrames(20);
-			Assert.False(CGameTe.ReplayController.IsReplaying);
-			EngineHost.Click(640, 320);                   // Resume
-			EngineHost.RunFrames(10);
-			Assert.True(CGameTe.IsMatchRunning);
-			Assert.Equal(score, court.GameScores2);
-			CGameSys.m_pCurrent.Stop(null);
-			EngineHost.RunFrames(5);
-			Assert.False(CGameTe.IsMatchRunning);
-			Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));
-		}
-	}
-
 	// The character sheet (data/Menu/CharSheet.menu, reached from Extras) in the one started game of the
 	// test process (SystemTests' start): a skill raised with the keys spends the sheet's points, the
 	// player is saved to its file, its statistics reset, and the file deleted. Leaves the main menu.
@@ -230,7 +181,10 @@ namespace Game.Tests
 			Assert.True(MenuSystem.OpenMenuByName("CharSheet"));
 			EngineHost.RunFrames(20);
 			Assert.Equal(5, Helpers.feb.GetInt("Intern", "EditSheet", 0, false)); // the sheet spends what is left of the maximum
-			Press(KeyCode.DownArrow, 2); // the file name, Load, then the first skill
+			EngineHost.Click(640, 190); // Load: the preview player is rebuilt (updatecharsheet) from the first court's model sections
+			EngineHost.RunFrames(12);
+			Assert.NotNull(CGameTe.MainGame.Players[0].ModelConfig);
+			Press(KeyCode.DownArrow); // the first skill
 			Press(KeyCode.RightArrow, 3);
 			Assert.Equal(3.0, Helpers.feb.GetDouble("Sheet_p1", "Skill00", -1), 3);
 			double points = Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1);
