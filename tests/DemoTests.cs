@@ -62,10 +62,10 @@ public class DemoTests
         Assert.Equal((Scalar)3, played.Players[1].Drag);
     }
 
-    // Left skipped: the playback drifts from the recording in about one run of six (the human's strike
-    // state kept by UpdatePlayerInput, e.g. CurrentMove, is not in the demo's pads). The game is left
-    // at the main menu whatever the outcome.
-    [Fact(Skip = "playback drifts from the recording in about one run of six: the human's strike state is not in the pads")]
+    // A plain match is recorded while the human's strike button is pressed, then played back from
+    // the Extras menu: the same points give the same score. The game is left at the main menu
+    // whatever the outcome.
+    [Fact]
     public void AMatchRecordedAsADemoPlaysBackToTheSameScore()
     {
         try { RecordAndPlayBack(); }

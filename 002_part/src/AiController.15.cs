@@ -558,6 +558,7 @@ internal partial class AiController : BoneChain
 			}
 		}
 		StrikeAxe = axe;
+		ReadPhase = Phase;
 		GhostFrame frame = Ghost[Game.CooldownTimer & 0x1f];
 		frame.DirectionX = (sbyte)(InputX > 0 ? 1 : (InputX < 0 ? -1 : 0));
 		frame.DirectionY = (sbyte)axe;
@@ -577,11 +578,15 @@ internal partial class AiController : BoneChain
 		InputX = Input * Direction;
 		InputY = Heading2 * Direction;
 		StrikeAxe = InputY > 0 ? 1 : (InputY < 0 ? -1 : 0);
+		ReadPhase = Phase;
 		ReadReplayInput(false);
 	}
 
 	/// <summary>The forward axis of the strike read last (-1, 0 or 1).</summary>
 	internal int StrikeAxe;
+
+	/// <summary>The strike button read last (Phase as the device or the demo's pad gave it).</summary>
+	internal int ReadPhase;
 
 	private static int FindStrike(ButtonMapping[] bindings, int button, int axe)
 	{
@@ -786,6 +791,13 @@ internal partial class AiController : BoneChain
 	internal void bsf()
 	{
 		UpdateAi();
+		// The stroke choice (TryAction: SetAction) writes Phase and Heading2; a human's pad keeps the
+		// read input, as a demo records it (RecordFrame) and plays it back at the step's start (ReadFrame).
+		if (Profile.Soul == PlayerRole.Human)
+		{
+			Phase = ReadPhase;
+			PollInput(false);
+		}
 	}
 
 	/// <summary>Shows where the last shot aimed (the aim marks).</summary>
