@@ -3,7 +3,7 @@
 [System.Flags]
 internal enum ActionKind2
 {
-	Default = 0, cyh = 0,
-	None = 1, Passive = 2, Simulate = 2, Idle = 3, Stand = 4, cyi = 6,
+	Default = 0,
+	None = 1, cyh = 1, Passive = 2, Simulate = 2, Idle = 3, Stand = 4, cyi = 6,
 	Hurry = 8, cyj = 8, Snap = 16, cyk = 16, LockX = 32, cym = 32, LockY = 64
 }

@@ -657,7 +657,8 @@ internal partial class AiController : BoneChain
 	internal void ResetMovement()
 	{
 		AimTimer = NoTarget;
-		Flags &= ~(StateFlags.Tracking | StateFlags.Steering);
+		// cyd (a target taken) goes too: the computer looks for the coming ball again (UpdateMovement).
+		Flags &= ~(StateFlags.cyc | StateFlags.cyd | StateFlags.Tracking | StateFlags.Steering);
 		fnn = AiMode.None;
 		ManeuverTimer = BrakeTime = (Scalar)0;
 	}
