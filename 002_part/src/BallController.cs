@@ -530,8 +530,8 @@ internal class BallController : TweenObject {
 
 	/// <summary>
 	/// The cache is loaded only if its header matches this controller's FrameStep, ServeLine and
-	/// DragFactor at format 2, and its length is exact. Otherwise CourtStore keeps its current
-	/// contents without notice.
+	/// DragFactor at format 2, and its length is exact. Otherwise the heights the shot code reads
+	/// are built (BuildCourtHeights).
 	/// </summary>
 	internal void LoadCourtCache(string path) {
 		if (path != null) {
