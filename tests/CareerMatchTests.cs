@@ -10,8 +10,7 @@ public class CareerMatchTests : System.IDisposable
 {
     static CareerMatchTests()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
+        Assert.NotNull(SystemTests.StartedGame());
     }
 
     // The test's career is made in a tour of its own (empty, as a trial start builds it); the

@@ -11,8 +11,7 @@ public class CareerTests : System.IDisposable
     // settings, profile folder and data (data/Ini) are the game's own.
     static CareerTests()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
+        Assert.NotNull(SystemTests.StartedGame());
     }
 
     static readonly object Gate = new object();

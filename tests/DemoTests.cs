@@ -10,9 +10,7 @@ public class DemoTests
 {
     public DemoTests()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(started.GetType().GetProperty("Value").GetValue(started));
-        typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
+        Assert.NotNull(SystemTests.StartedGame());
     }
 
     // The score as the HUD and MatchEnd show it: games of the set, then the points of the game.

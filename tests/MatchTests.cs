@@ -10,9 +10,7 @@ public class MatchTests
     // The rules run beside the one started game of the process (its settings ini and texts).
     public MatchTests()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(started.GetType().GetProperty("Value").GetValue(started));
-        typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
+        Assert.NotNull(SystemTests.StartedGame());
     }
 
     // A match of two sets to win, six games a set, tie-break at six all, team 0's slot 0 serving.
@@ -171,9 +169,7 @@ public class MatchPlayTests
     [Fact]
     public void APlainMatchIsPlayedFromTheMenuToItsEnd()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(started.GetType().GetProperty("Value").GetValue(started));
-        typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
+        Assert.NotNull(SystemTests.StartedGame());
         MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
         EngineHost.RunFrames(5);
         EngineHost.MouseMove(640, 200);                 // "Play a match", the first item
@@ -208,8 +204,7 @@ public class MatchPlayTests
     [Fact]
     public void APauseKeepsTheMatchRandomSequence()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        CGameSys sys = (CGameSys)started.GetType().GetProperty("Value").GetValue(started);
+        CGameSys sys = SystemTests.StartedGame();
         sys.SetPause(false, 1);
         sys.SetPause(true, 1);
         uint next = CGameSys.m_Random.NextUInt();

@@ -158,8 +158,7 @@ namespace Game.Tests
 	{
 		static CharacterSheetTests()
 		{
-			object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-			Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
+			Assert.NotNull(SystemTests.StartedGame());
 		}
 
 		static void Press(KeyCode key, int count = 1)
@@ -174,7 +173,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkillIsRaisedSavedResetAndThePlayerFileDeleted()
 		{
-			typeof(SystemTests).GetMethod("UsePaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null });
+			SystemTests.UsePaths();
 			Helpers.feb.SetString("Intern", "SheetFile", "SheetTest");
 			string file = CGameSys.BuildProfilePath("SheetTest.Ini", null);
 			EngineHost.MouseMove(0, 0);

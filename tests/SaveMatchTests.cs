@@ -11,8 +11,7 @@ public class SaveMatchTests
 {
     static SaveMatchTests()
     {
-        object started = typeof(SystemTests).GetField("Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.NotNull(((System.Lazy<CGameSys>)started).Value);
+        Assert.NotNull(SystemTests.StartedGame());
     }
 
     static void Frames(int n = 20) { EngineHost.RunFrames(n); }

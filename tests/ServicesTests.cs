@@ -2,7 +2,6 @@
 // licence and trial, crash report, mods, privacy, the online rating file.
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 
 namespace Game.Tests
@@ -12,15 +11,8 @@ namespace Game.Tests
 	public class ServicesTests
 	{
 		// SystemTests' start (run once a process) and its run folder, reused here.
-		static CGameSys Start()
-		{
-			object started = Field("Started");
-			CGameSys sys = (CGameSys)started.GetType().GetProperty("Value").GetValue(started);
-			typeof(SystemTests).GetMethod("UsePaths", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
-			return sys;
-		}
-		static object Field(string name) => typeof(SystemTests).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		static string Run => (string)Field("Run");
+		static CGameSys Start() => SystemTests.StartedGame();
+		static string Run => SystemTests.Run;
 
 		static string Screen() => string.Join("\n", EngineHost.Screen());
 

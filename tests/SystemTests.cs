@@ -15,11 +15,11 @@ namespace Game.Tests
 
 	public class SystemTests
 	{
-		static readonly string Run = Path.Combine(Path.GetTempPath(), "SystemTests-" + Environment.ProcessId);
+		internal static readonly string Run = Path.Combine(Path.GetTempPath(), "SystemTests-" + Environment.ProcessId);
 		static string s_Intro, s_Log; // the first frame's drawing, and the log of the start
 
 		// The start runs once per process (the game keeps static state), on the scene of example/Program.cs.
-		static readonly Lazy<CGameSys> Started = new Lazy<CGameSys>(() =>
+		internal static readonly Lazy<CGameSys> Started = new Lazy<CGameSys>(() =>
 		{
 			string root = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "Game.csproj"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
@@ -61,8 +61,16 @@ namespace Game.Tests
 			return go.AddComponent<Camera>();
 		}
 
+		// The other test classes' way in: the one started game, with the run folder's paths set again.
+		internal static CGameSys StartedGame()
+		{
+			CGameSys sys = Started.Value;
+			UsePaths();
+			return sys;
+		}
+
 		static string s_Root;
-		static void UsePaths(string root = null)
+		internal static void UsePaths(string root = null)
 		{
 			s_Root = root ?? s_Root;
 			EngineHost.SetDataPath(Path.Combine(s_Root, "data"));
