@@ -14,7 +14,37 @@ public static class Program
     {
         string run = "run";
         for (int i = 0; i + 1 < args.Length; i++) if (args[i] == "--run") run = args[i + 1];
-        EngineHost.SetDataPath(Path.Combine(FindRoot(), "data"));
+        Start(FindRoot(), run);
+
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) continue;
+            string arg = w.Length > 1 ? w[1] : string.Empty;
+            switch (w[0])
+            {
+                case "frames": EngineHost.RunFrames(int.Parse(arg)); break;
+                case "key":
+                    if (Enum.TryParse(arg, true, out KeyCode key)) EngineHost.PressKey(key);
+                    else Console.WriteLine("unknown key " + arg);
+                    break;
+                case "type": EngineHost.TypeText(arg); break;
+                case "mouse": { float[] p = Point(arg); EngineHost.MouseMove(p[0], p[1]); break; }
+                case "click": { float[] p = Point(arg); EngineHost.Click(p[0], p[1]); break; }
+                case "screen": foreach (string s in EngineHost.Screen()) Console.WriteLine(s); break;
+                case "quit": return Quit();
+                default: Console.WriteLine("unknown command " + w[0]); break;
+            }
+        }
+        return Quit();
+    }
+
+    /// <summary>The Unity player's part before the first frame: the stand-in's data folder (root/data) and run
+    /// folder, the screen, and the scene's objects with the game's component; returns that component.</summary>
+    public static CGameSys Start(string root, string run)
+    {
+        EngineHost.SetDataPath(Path.Combine(root, "data"));
         EngineHost.SetPersistentDataPath(run);
         EngineHost.SetScreenSize(1280, 720);
 
@@ -40,29 +70,7 @@ public static class Program
         gui.m_MyGuiSkin = skin;
         gui.m_Camera = court;
         gui.m_MainMenu = true;
-
-        string line;
-        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
-        {
-            string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0) continue;
-            string arg = w.Length > 1 ? w[1] : string.Empty;
-            switch (w[0])
-            {
-                case "frames": EngineHost.RunFrames(int.Parse(arg)); break;
-                case "key":
-                    if (Enum.TryParse(arg, true, out KeyCode key)) EngineHost.PressKey(key);
-                    else Console.WriteLine("unknown key " + arg);
-                    break;
-                case "type": EngineHost.TypeText(arg); break;
-                case "mouse": { float[] p = Point(arg); EngineHost.MouseMove(p[0], p[1]); break; }
-                case "click": { float[] p = Point(arg); EngineHost.Click(p[0], p[1]); break; }
-                case "screen": foreach (string s in EngineHost.Screen()) Console.WriteLine(s); break;
-                case "quit": return Quit();
-                default: Console.WriteLine("unknown command " + w[0]); break;
-            }
-        }
-        return Quit();
+        return te;
     }
 
     /// <summary>A court camera with the post-processing the game switches between indoor and outdoor.</summary>

@@ -1,11 +1,10 @@
-// The start: CGameTe, the game's component, in the scene example/Program.cs builds, driven through the
+// The start: CGameTe, the game's component, in the scene example/Program.cs builds (Program.Start), driven through the
 // stand-in engine with data/ and a temporary run folder. One test a job of PLAN 1-5 (start, menus,
 // settings, key bindings, profiles) and the rules they rest on; each leaves the game at the main menu.
 using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.PostProcessing;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)] // the engine stand-in and the game keep static state
 
@@ -24,27 +23,10 @@ namespace Game.Tests
 			string root = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "Game.csproj"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
 			if (Directory.Exists(Run)) Directory.Delete(Run, true);
-			UsePaths(root);
+			s_Root = root;
 			TextWriter log = EngineHost.Log;
 			EngineHost.Log = new StringWriter();
-			GameObject background = EngineHost.CreateGameObject("Background3D");
-			background.AddComponent<MeshFilter>().sharedMesh = Resources.Load<Mesh>("Quad");
-			GUISkin skin = Resources.Load<GUISkin>("Gui/GameSkin");
-			Camera court = Camera3D("Main Camera", "MainCamera");
-			court.gameObject.AddComponent<AudioListener>();
-			CGameTe te = EngineHost.CreateGameObject("Game").AddComponent<CGameTe>();
-			te.m_MyGuiSkin = skin;
-			te.m_Background3D = new[] { background };
-			te.m_CameraBackground = EngineHost.CreateGameObject("CameraBackground").AddComponent<Camera>();
-			te.m_CameraMenu3D = EngineHost.CreateGameObject("CameraMenu3D").AddComponent<Camera>();
-			te.m_SplitCam = Camera3D("Split Camera", "Untagged");
-			te.m_PostProcessingOutdoor = Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor");
-			te.m_PostProcessingIndoor = Resources.Load<PostProcessingProfile>("PostProcessing/Indoor");
-			te.gameObject.AddComponent<CLoopAnim>().enabled = false;
-			CustomGui gui = te.gameObject.AddComponent<CustomGui>();
-			gui.m_MyGuiSkin = skin;
-			gui.m_Camera = court;
-			gui.m_MainMenu = true;
+			CGameSys te = Program.Start(root, Run); // the start's own scene
 			EngineHost.RunFrames(1);
 			s_Intro = Shot();
 			EngineHost.RunFrames(60);
@@ -52,14 +34,6 @@ namespace Game.Tests
 			EngineHost.Log = log;
 			return te;
 		});
-
-		static Camera Camera3D(string name, string tag)
-		{
-			GameObject go = EngineHost.CreateGameObject(name);
-			go.tag = tag;
-			go.AddComponent<PostProcessingBehaviour>().profile = Resources.Load<PostProcessingProfile>("PostProcessing/Outdoor");
-			return go.AddComponent<Camera>();
-		}
 
 		// The other test classes' way in: the one started game, with the run folder's paths set again.
 		internal static CGameSys StartedGame()
@@ -70,9 +44,8 @@ namespace Game.Tests
 		}
 
 		static string s_Root;
-		internal static void UsePaths(string root = null)
+		internal static void UsePaths()
 		{
-			s_Root = root ?? s_Root;
 			EngineHost.SetDataPath(Path.Combine(s_Root, "data"));
 			EngineHost.SetPersistentDataPath(Run);
 		}

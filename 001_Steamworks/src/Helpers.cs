@@ -301,8 +301,7 @@ public static class Helpers
 		if (pos < 0)
 			return string.Empty;
 		if (skipBlanks)
-			while (pos < s.Length && (s[pos] == ' ' || s[pos] == '\t'))
-				pos++;
+			SkipBlanks(s, ref pos);
 		int start = pos;
 		string token;
 		if (pos < s.Length && s[pos] == '"')
@@ -323,6 +322,12 @@ public static class Helpers
 		return lower ? token.ToLowerInvariant() : token;
 	}
 
+	static void SkipBlanks(string s, ref int pos)
+	{
+		while (pos < s.Length && (s[pos] == ' ' || s[pos] == '\t'))
+			pos++;
+	}
+
 	// MenuItem's name for cxf.
 	public static string ReadToken(string s, ref int pos, bool skipBlanks = true, bool lower = false) => cxf(s, ref pos, skipBlanks, lower);
 
@@ -338,8 +343,7 @@ public static class Helpers
 		if (pos < 0)
 			return string.Empty;
 		if (skipBlanks)
-			while (pos < s.Length && (s[pos] == ' ' || s[pos] == '\t'))
-				pos++;
+			SkipBlanks(s, ref pos);
 		int start = pos;
 		while (pos < s.Length && s[pos] != stop && s[pos] != '\n' && s[pos] != '\r')
 			pos++;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// outfit, style, country, name, tour number and the 52-week results history per format.
 /// A player is read from a settings section (a player file `name.Ini` loaded into the
 /// preferences, or a section of the tour data) and saved to one; the career file and the
-/// `.match` file carry it as a binary record (see /work/scratch/player-data.md).
+/// `.match` file carry it as a binary record.
 /// </summary>
 internal class Player
 {
