@@ -23,6 +23,14 @@ namespace Game.Tests
 			list.RemoveAt(0);
 			Assert.Same(c, list.First);
 			Assert.Equal(1, list.Count);
+			ChainNode d = new ChainNode(), e = new ChainNode();
+			d.AttachToTail(c);
+			e.InsertAfter(c);
+			Assert.Equal(new ChainNode[] { c, e, d }, Items(list));
+			Assert.Same(d, list.GetLast());
+			e.Unlink();
+			Assert.Same(d, c.Next);
+			Assert.Null(e.Next);
 		}
 
 		static List<ChainNode> Items(ModList list)

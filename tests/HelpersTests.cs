@@ -77,25 +77,6 @@ namespace Game.Tests
 	public class ListLinkAndArrayTests
 	{
 		[Fact]
-		public void NodesLinkUnlinkAndKeepOrder()
-		{
-			ChainNode a = new ChainNode(), b = new ChainNode(), c = new ChainNode();
-			b.AttachToTail(a);
-			c.InsertAfter(a);
-			Assert.Same(c, a.ftd);
-			Assert.Same(b, c.ftd);
-			Assert.Same(c, b.ftc);
-			c.Unlink();
-			Assert.Same(b, a.Next);
-			Assert.Null(c.Next);
-			ModList list = new ModList();
-			list.Add(a);
-			Assert.Same(b, list.GetLast());
-			Assert.Same(a, list.fte);
-			Assert.Equal(1, list.ftf);
-		}
-
-		[Fact]
 		public void ArrayShapes()
 		{
 			ChainNode[] nodes = ArrayFactory.bwx<ChainNode>(3);

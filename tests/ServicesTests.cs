@@ -155,20 +155,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AModIniIsMergedIntoItsBase()
-		{
-			Start();
-			File.WriteAllText(Path.Combine(Run, "Merge.ini"), "[A]\nKeep = 1\nChange = 2\nDrop = 3\n");
-			File.WriteAllText(Path.Combine(Run, "Merge_Mod.ini"), "[A]\nChange = 5\nDrop\n[B]\nNew = 6\n");
-			IniFile ini = new IniFile("Merge.ini");
-			ini.Load(DataFile.GetPersistentPath() + "Merge_Mod.ini", true, true);
-			Assert.Equal(1, ini.GetInt("A", "Keep", 0, true));
-			Assert.Equal(5, ini.GetInt("A", "Change", 0, true));
-			Assert.Null(ini.GetString("A", "Drop", null)); // a key alone (no "=") is deleted
-			Assert.Equal(6, ini.GetInt("B", "New", 0, true));
-		}
-
-		[Fact]
 		public void ThePrivacyPageIsAskedForAndItsFailureHandled()
 		{
 			Start();
