@@ -1,5 +1,5 @@
 // The services from the shared start (SystemTests' one CGameTe start a process): sound and music, screenshots,
-// licence and trial, crash report, mods, privacy, the online rating file.
+// licence and trial, Steam, crash report, mods, privacy, the online rating file.
 using System;
 using System.IO;
 using UnityEngine;
@@ -152,6 +152,44 @@ namespace Game.Tests
 				MenuSystem.ShowTextPopup("English", 0, "Text");
 			}
 			Assert.Equal("Main menu", Localization.GetText("Title"));
+		}
+
+		[Fact]
+		public void SteamStoresStatsAndAchievementsAndRefusesTheLicence()
+		{
+			CGame game = (CGame)Start();
+			// Behind the key check: what CheckTrialStatus does for a key naming the Steam store, then
+			// CGame's set-up of the achievements.
+			Environment.SetEnvironmentVariable("SteamAppId", CGameSys.m_SteamAppIdNum.ToString());
+			GameObject steam = new GameObject("SteamManager");
+			steam.AddComponent<SteamManager>();
+			steam.AddComponent<CSteam>();
+			try
+			{
+				Assert.True(SteamManager.Initialized);
+				string said = Logged(() =>
+				{
+					SteamAchievements.Initialize(2, CGame.AchievementNames, CGame.StatsKeys, game.StoredSlots, null);
+					EngineHost.RunFrames(2); // the stats request answered through RunCallbacks
+					SteamAchievements.SetIntStat(j.EAchievementStat.NbAce, 7, true);
+					SteamAchievements.UnlockAchievement(j.EAchievement.NbAce_1);
+					CSteam.BeginAuthSessionWithTicket();
+					EngineHost.RunFrames(2);
+				});
+				Assert.Contains("Received stats and achievements from Steam", said);
+				Assert.True(Steamworks.SteamUserStats.GetStat("NbAce", out int aces) && aces == 7);
+				Assert.True(Steamworks.SteamUserStats.GetAchievement("NbAce_1", out bool unlocked) && unlocked);
+				Assert.Contains("k_EUserHasLicenseResultDoesNotHaveLicense", said); // the licence refused
+				Assert.Contains("Auth NoTicket", said); // and the auth session
+				Assert.Equal(0, CSteam.RefreshWorkshopItems()); // no workshop items
+			}
+			finally
+			{
+				UnityEngine.Object.Destroy(steam);
+				EngineHost.RunFrames(1);
+				typeof(SteamManager).GetField("s_Initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+				Environment.SetEnvironmentVariable("SteamAppId", null);
+			}
 		}
 
 		[Fact]
