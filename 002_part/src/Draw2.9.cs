@@ -198,9 +198,15 @@ internal partial class Draw2
 		Helpers.feb.SetDouble("WT_Intern", "NG_Player", (double)NewPlayer);
 	}
 
+	/// <summary>The player of an entrant number, null when there is none (a number out of range).</summary>
+	private Player PlayerOf(int id)
+	{
+		return id >= 0 && id < EntrantCount2 ? Players[id] : null;
+	}
+
 	private Player EditedPlayer(int index)
 	{
-		return GetPlayer(index < 0 ? NewPlayer : index);
+		return PlayerOf(index < 0 ? NewPlayer : index);
 	}
 
 	/// <summary>args: player (-1 the new one), name.</summary>
@@ -386,7 +392,7 @@ internal partial class Draw2
 	/// <summary>args: player, skill (-1 the average), section; result: the level he can reach.</summary>
 	internal void GetPotential(MenuItem.ActionEntry command)
 	{
-		Player player = GetPlayer(command.Args.GetInt(0));
+		Player player = PlayerOf(command.Args.GetInt(0));
 		int skill = command.Args.GetInt(1);
 		float total = 0f;
 		int count = 0;
@@ -1172,8 +1178,8 @@ internal partial class Draw2
 	/// <summary>args: player, opponent, section, ...: Chance (percent per set) and both Levels. result: Chance.</summary>
 	internal void GetRallyForce(MenuItem.ActionEntry command)
 	{
-		int a = command.Args.GetInt(0);
-		int b = command.Args.GetInt(1);
+		int a = PlayerOf(command.Args.GetInt(0)) != null ? command.Args.GetInt(0) : -1;
+		int b = PlayerOf(command.Args.GetInt(1)) != null ? command.Args.GetInt(1) : -1;
 		float chance = Mathf.Round(GetWinChance(a, b) * 100f);
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		s.SetNumber("Chance", (double)chance, Helpers.feb);
@@ -1822,7 +1828,7 @@ internal partial class Draw2
 	/// <summary>args: player: his skills as CSV (file named after him).</summary>
 	internal void ExportCharSheetToCsv(MenuItem.ActionEntry command)
 	{
-		Player player = GetPlayer(command.Args.GetInt(0));
+		Player player = PlayerOf(command.Args.GetInt(0));
 		if (player == null)
 		{
 			return;

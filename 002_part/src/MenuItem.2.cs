@@ -7,14 +7,9 @@ public partial class MenuItem {
     public enum ConsoleMode { None, ImageFlag, DrawLines, CharSheet }
 
     public ConsoleMode Mode;
-    private EvalContext m_Params;
+    // The item's own value chain: its bound setting (a flag's country) and the kind's arguments.
     public EvalContext Params {
-        get {
-            if (m_Params == null) {
-                m_Params = MenuItem.CreateActionChain(0);
-            }
-            return m_Params;
-        }
+        get { return ActionChain; }
     }
 
     // The names the game's handlers use for the action fields and for ParseActionParams.
