@@ -130,13 +130,13 @@ public class CareerTests : System.IDisposable
 
     // Jobs 6-9 through the career menus (data/Menu/Career*.menu) of the started game, as a user:
     // point and click; each test leaves the game at the main menu.
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
-    static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
+    internal static void Frames(int n = 20) { EngineHost.RunFrames(n); }
+    internal static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+    internal static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
+    internal static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 
     // From the main menu: Career, New career, Start the career; back on the career screen.
-    static Draw2 NewCareerFromTheMenus()
+    internal static Draw2 NewCareerFromTheMenus()
     {
         Open("Main");
         Click(640, 260);
