@@ -57,6 +57,7 @@ public class CareerRecordTests
         Press(KeyCode.Return, 592, 130); // the player number
         Type(top.ToString());
         Assert.Contains("\"" + tour.Players[top].Name + "\"", Shot());
+        Assert.Contains("Texture  \"" + tour.Countries[tour.Players[top].Country].Title + "\"  (610, 160, ", Shot()); // his flag
         int[] year = Year(tour, top);
         Assert.True(year[0] > 0);
         Assert.Equal(year[0].ToString(), Cfg("WT_Year", "NbTournament"));

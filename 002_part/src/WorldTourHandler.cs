@@ -576,10 +576,8 @@ internal partial class WorldTourHandler : MenuSystem {
                     }
                     // Zero-width items keep their layout as it is; only a texture is assigned.
                     if (context.Display.Bounds.width == 0f) return true;
-                    // The offset is folded into the position so the resize below starts from a
-                    // zeroed offset.
-                    context.Display.Bounds.position += context.Display.Offset;
-                    context.Display.Offset = Vector2.zero;
+                    // The item's place is its Offset (Pos) and stays; Bounds holds the picture's
+                    // own rectangle inside it.
                     context.Display.Bounds.size -= context.Display.Bounds.position;
                     // The item width divided by the old texture width gives the scale. The new
                     // size is the texture size times that scale. Example: width 64 over an old
