@@ -158,7 +158,7 @@ namespace Game.Tests
 			Press(KeyCode.Return);
 			Assert.Equal("Keys", MenuSystem.CurrentMenu.Name);
 			Assert.Contains("\"UpArrow\"", Shot());
-			Click(640, 580); // Back
+			Click(640, 650); // Back
 			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
 			Click(640, 440); // Profile
 			Assert.Equal("Profile", MenuSystem.CurrentMenu.Name);
@@ -205,7 +205,7 @@ namespace Game.Tests
 			UsePaths();
 			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
 			Open("Keys");
-			PointAt(0);
+			EngineHost.MouseMove(400, 180); Frames(10); // Keys1 Up
 			Press(KeyCode.Return, 30);
 			Assert.Contains("\"Press a key\"", Shot());
 			Press(KeyCode.Escape, 30); // the code's answer: capture refused, old key back, menu stays
@@ -218,7 +218,7 @@ namespace Game.Tests
 			Assert.Contains("\"K\"", Shot());
 			Helpers.feb.Save(null);
 			Assert.Equal("K", new IniFile(Helpers.feb.FilePath).GetString("Keys1", "Up", null));
-			Click(640, 580); // Back: the bindings are read again (UpdateControllers)
+			Click(640, 650); // Back: the bindings are read again (UpdateControllers)
 			je input = CGameSys.m_pInput[0]; // player 1's device, that the match input reads
 			Assert.Equal(KeyCode.K, input.bis[0].gku);
 			Press(KeyCode.K, 1);

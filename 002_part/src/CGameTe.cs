@@ -857,6 +857,10 @@ internal partial class CGameTe : CGame {
 
     private void Start() {
         UnityEngine.Debug.LogFormat("Start - CGameTe\n");
+        // The game's key list, read by the bindings of InitGame: as many buttons as a device has slots (je).
+        CGameSys.m_pJoyIniString = DefaultKeyMappings;
+        CGameSys.m_pKeyIniString = DefaultKeyboardMappings;
+        CGameSys.m_NbInputButtons = 14;
         LoopTracker.Enter(@in.hqk);
         try {
             base.LoadConfiguration("Tennis.Ini");

@@ -198,7 +198,12 @@ namespace UnityEngine
         internal static void SetSize(int w, int h) { s_Width = w; s_Height = h; }
         public static int width => s_Width;
         public static int height => s_Height;
-        public static bool fullScreen { get; set; }
+        /// <summary>Kept in the player's own preference between runs, as the Unity player keeps the screen mode.</summary>
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode", 0) != 0; }
+            set { PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", value ? 1 : 0); }
+        }
         public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
         /// <summary>The desktop's resolution (the largest in the list).</summary>
         public static Resolution currentResolution => s_Resolutions[s_Resolutions.Length - 1];
