@@ -3964,6 +3964,12 @@ public partial class MenuSystem
             keepGoing &= EndEdit();
             if (IsEditing)
                 return true;
+            // A click that closed the editor acts on the menu gone back to once its hover is drawn.
+            if (ReopenEditor)
+            {
+                ForceHoverRefresh = true;
+                return keepGoing;
+            }
         }
 
         if (InputCooldown > 0) InputCooldown--;
