@@ -41,7 +41,7 @@ namespace Game.Tests
 		{
 			Start();
 			BackToMain();
-			Assert.Equal(MusicId.bas, CGameSys.m_CurrentMusic); // a menu without ForceMusic: the "Menu" slot
+			Assert.Equal(MusicId.Menu, CGameSys.m_CurrentMusic); // a menu without ForceMusic: the "Menu" slot
 			AudioSource music = SoundEngine.MusicChannel().Source;
 			Assert.Contains(music.clip.name, new[] { "MenuTheme1", "MenuTheme2" }); // Music.ini [Menu]
 			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);

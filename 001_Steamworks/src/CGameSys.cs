@@ -51,7 +51,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public static DemoMode m_DemoMode;
     // Where the demo played back comes from: a file, or a live stream that may still grow.
     public static StreamingMode m_DemoStreaming;
-    public static MusicId m_CurrentMusic;
+    public static MusicId m_CurrentMusic = MusicId.bas;
     public static SoundEffect m_BufferedSound;
     public UnityEngine.GUISkin m_MyGuiSkin;
     public static Steamworks.AppId_t m_SteamAppID;

@@ -871,7 +871,7 @@ public partial class MenuSystem
             else if (menu.ian != MusicId.ht)
                 music = menu.ian;
             else
-                music = (CGameSys.m_CurrentMusic != MusicId.fvj || CurrentMenu == null || menu == CurrentMenu) ? MusicId.bas : MusicId.fvj;
+                music = (CGameSys.m_CurrentMusic != MusicId.fvj || CurrentMenu == null || menu == CurrentMenu) ? MusicId.Menu : MusicId.fvj;
 
             if (CGameSys.m_CurrentMusic != music)
                 CGameSys.PlayMusic(music, fromMenu);
