@@ -29,6 +29,7 @@ internal partial class CGameTe {
             return false;
         }
         ActiveCourtSetup = new IniFile(CourtScene.GetCourtPath(1) + "Court.Ini", true); // the first court's model sections, for the menus' players until a match loads its own
+        foreach (AiController player in MainGame.Players) player.InitGameData(); // their in-game sections (updatesimpleskill writes there), as a match sets them up
         // The match clock counts milliseconds, one process frame per tick.
         SecondsPerTick = Scalar.FromFloat(CGameSys.m_TimeByFrame);
         // The simulation's steps per second and the length of one step in seconds.

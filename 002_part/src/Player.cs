@@ -387,7 +387,7 @@ internal class Player
 			else
 			{
 				tint.Name = name;
-				tint.Num = (ushort)Mathf.Max(1, ini.GetInt(section, key + "Num", tint.Num != 0 ? tint.Num : 1, false));
+				tint.Num = (ushort)Mathf.Max(1, ini.GetInt(section, key + "Num", tint.Num != 0 && !tint.IsEmpty() ? tint.Num : 1, false));
 				tint.Hue = (ushort)(4096f * ini.GetFloat(section, key + "Hue", tint.Hue * 360f / 4096f) / 360f);
 				tint.Preset = (sbyte)ini.GetInt(section, key + "Preset", tint.Preset, false);
 				tint.Saturation = (byte)(100f * ini.GetFloat(section, key + "Saturation", tint.Saturation / 100f));
@@ -415,7 +415,7 @@ internal class Player
 			}
 			ini.SetString(section, key, tint.Name);
 			ini.SetDouble(section, key + "Num", tint.Num);
-			ini.SetDouble(section, key + "Hue", tint.Hue * 360f / 4096f);
+			ini.SetDouble(section, key + "Hue", Mathf.Round(tint.Hue * 360f / 4096f)); // whole degrees, as set: 4096ths of 120 give 119.97
 			ini.SetDouble(section, key + "Preset", tint.Preset);
 			ini.SetDouble(section, key + "Saturation", tint.Saturation / 100f);
 			ini.SetDouble(section, key + "Brightness", tint.Brightness / 100f);
