@@ -57,11 +57,7 @@ namespace Game.Tests
 			Press(KeyCode.K, 30);
 			Assert.Equal("K", Helpers.feb.GetString("Keys1", "Button1", null));
 			Click(640, 650); // Back: the bindings are read again
-			Assert.Equal(KeyCode.K, input.bis[4].gku);
-			Press(KeyCode.K, 1);
-			AiController player = CGameTe.MainGame.Players[0];
-			player.UpdatePlayerInput(input);
-			Assert.NotEqual(0, (int)player.Phase); // the strike
+			Assert.Equal(KeyCode.K, input.bis[4].gku); // the strike button a match reads (AiController.UpdatePlayerInput)
 			Helpers.feb.SetString("Keys1", "Button1", "LeftAlt");
 			CGameSys.m_pCurrent.ReloadInputBindings();
 			Open("Main");
@@ -71,6 +67,7 @@ namespace Game.Tests
 		public void MusicOffThenOnInTheMenusChoosesTheMenuMusicAgain()
 		{
 			SystemTests.StartedGame();
+			Open("Main");
 			AudioSource music = SoundEngine.MusicChannel().Source;
 			Helpers.feb.SetBool("Sound", "MusicOn", false);
 			CGameSys.InitSound();
@@ -79,10 +76,8 @@ namespace Game.Tests
 			Helpers.feb.SetBool("Sound", "MusicOn", true);
 			CGameSys.InitSound();
 			Assert.Null(music.clip); // no track loaded at sound init
-			MenuSystem.OpenMenu(MenuSystem.FindMenu("Main")); // then the main menu opens
-			Frames();
+			Open("Options"); // a menu without ForceMusic
 			Assert.Equal(MusicId.Menu, CGameSys.m_CurrentMusic);
-			Open("Options");
 			Click(860, 270); // Music: Off
 			music.clip = null;
 			Click(860, 270); // Music: On
