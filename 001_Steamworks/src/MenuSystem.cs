@@ -871,7 +871,7 @@ public partial class MenuSystem
             else if (menu.ian != MusicId.ht)
                 music = menu.ian;
             else
-                music = (CGameSys.m_CurrentMusic != MusicId.fvj || CurrentMenu == null || menu == CurrentMenu) ? MusicId.bas : MusicId.fvj;
+                music = (CGameSys.m_CurrentMusic != MusicId.fvj || CurrentMenu == null || menu == CurrentMenu) ? MusicId.Menu : MusicId.fvj;
 
             if (CGameSys.m_CurrentMusic != music)
                 CGameSys.PlayMusic(music, fromMenu);
@@ -3964,6 +3964,12 @@ public partial class MenuSystem
             keepGoing &= EndEdit();
             if (IsEditing)
                 return true;
+            // A click that closed the editor acts on the menu gone back to once its hover is drawn.
+            if (ReopenEditor)
+            {
+                ForceHoverRefresh = true;
+                return keepGoing;
+            }
         }
 
         if (InputCooldown > 0) InputCooldown--;
