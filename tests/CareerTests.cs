@@ -14,7 +14,7 @@ public class CareerTests : System.IDisposable
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    static readonly object Gate = new object();
+    internal static readonly object Gate = new object();
 
     // Each test works on its own career; the game's own one is put back after it.
     readonly Draw2 gameTour = CGame.WorldTour;
@@ -136,7 +136,7 @@ public class CareerTests : System.IDisposable
     static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 
     // From the main menu: Career, New career, Start the career; back on the career screen.
-    static Draw2 NewCareerFromTheMenus()
+    internal static Draw2 NewCareerFromTheMenus()
     {
         Open("Main");
         Click(640, 260);

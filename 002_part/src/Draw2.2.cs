@@ -905,10 +905,11 @@ internal partial class Draw2
 		return string.Format(" ; Year = {0}; Week = {1} ; DayOfWeek = {2} ; LastTrnBnk = Ini.{3}/{4}-{5}/{6} (may not be the crashing one)", Calendar.ReportWeek, Calendar.Week, Calendar.DayOfWeek, (object)lastEvent != null ? lastEvent.Id : -1, lastEventIndex, lastEvent, m_WTA ? "WTA" : "ATP");
 	}
 
+	/// <summary>The event of a bank number; none (null) for -1, a draw slot without an event (LoadView).</summary>
 	internal Tournament SelectEvent(int index)
 	{
 		lastEventIndex = index;
-		lastEvent = Banks[index];
+		lastEvent = index >= 0 ? Banks[index] : null;
 		return lastEvent;
 	}
 

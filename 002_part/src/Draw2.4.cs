@@ -794,6 +794,7 @@ internal partial class Draw2
 	internal void ApplyPlannedSlot(MenuItem.ActionEntry entry)
 	{
 		int slot = entry.Parameters.GetInt(0);
+		this.ListQualifyingDraws();
 		string tableName = entry.Parameters.GetString(2);
 		IniFile.IniSection section = Helpers.feb.GetSection(tableName, true, false);
 		section.SetBool("FirstOfWeek", slot == 0, Helpers.feb);

@@ -95,10 +95,7 @@ internal partial class Draw2
 	/// <summary>Accounting columns of CoachTournament.RoundScores (row = year since the start).</summary>
 	internal const int BookPrize = 0;
 	internal const int BookSponsor = 1;
-	internal const int BookStaff = 2;
-	internal const int BookTravel = 3;
 	internal const int BookEquipment = 4;
-	internal const int BookCoach = 5;
 
 	internal TrainingSchedule EditedSchedule = new TrainingSchedule();
 	internal PanelMode Panel;
@@ -777,12 +774,23 @@ internal partial class Draw2
 		command.Args.SetDouble((double)Roster.ActiveTourCount, -1);
 	}
 
+	/// <summary>
+	/// args: coached player, section: the coached player (null when there is none) and his table,
+	/// where key is set to value(coach), or to -1 when there is no such player.
+	/// </summary>
+	private CoachRoster.CoachTournament CoachedTable(MenuItem.ActionEntry command, string key, Func<CoachRoster.CoachTournament, double> value, out IniFile.IniSection s)
+	{
+		CoachRoster.CoachTournament coach = CoachedAt(command.Args.GetInt(0));
+		s = Table(command.Args.GetString(1));
+		s.SetNumber(key, coach != null ? value(coach) : -1d, Helpers.feb);
+		return coach;
+	}
+
 	/// <summary>args: coached player, section (Name, Num, PercentForCoach, Weeks, Cash, GoalRank, GoalDone).</summary>
 	internal void GetContractInfo(MenuItem.ActionEntry command)
 	{
-		CoachRoster.CoachTournament coach = CoachedAt(command.Args.GetInt(0));
-		IniFile.IniSection s = Table(command.Args.GetString(1));
-		s.SetNumber("Num", coach != null ? (double)coach.TourNum : -1d, Helpers.feb);
+		IniFile.IniSection s;
+		CoachRoster.CoachTournament coach = CoachedTable(command, "Num", c => c.TourNum, out s);
 		if (coach == null)
 		{
 			return;
@@ -829,9 +837,8 @@ internal partial class Draw2
 	/// </summary>
 	internal void GetSponsorInfo(MenuItem.ActionEntry command)
 	{
-		CoachRoster.CoachTournament coach = CoachedAt(command.Args.GetInt(0));
-		IniFile.IniSection s = Table(command.Args.GetString(1));
-		s.SetNumber("Sponsor", coach != null ? (double)coach.Sponsor : -1d, Helpers.feb);
+		IniFile.IniSection s;
+		CoachRoster.CoachTournament coach = CoachedTable(command, "Sponsor", c => c.Sponsor, out s);
 		if (coach == null)
 		{
 			return;
@@ -947,6 +954,20 @@ internal partial class Draw2
 		return Orderings[0][position].Ranks[(int)tour][format][period];
 	}
 
+	/// <summary>The n-th entrant of the ranking from country (-1 any country), -1 past the end.</summary>
+	private int RankedAt(TourType tour, int format, int period, int n, int country)
+	{
+		for (int i = 0; i < EntrantCount2; i++)
+		{
+			int id = RankedAt(tour, format, period, country < 0 ? n : i);
+			if (country < 0 || (id >= 0 && Players[id].Country == country && n-- == 0))
+			{
+				return id;
+			}
+		}
+		return -1;
+	}
+
 	private void WritePlayer(IniFile.IniSection s, int id)
 	{
 		s.SetNumber("Num", (double)id, Helpers.feb);
@@ -979,14 +1000,15 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// args: section, position, tour, format, period, [first position of the page, ...]: the player
-	/// at that ranking position (WritePlayer values).
+	/// args: section, position, tour, format, period, [first position of the page, country (-1
+	/// any), ...]: the player at that ranking position (WritePlayer values); with a country, the
+	/// positions count that country's players only.
 	/// </summary>
 	internal void GetPlayerRankInfo(MenuItem.ActionEntry command)
 	{
 		TourType tour = (TourType)Mathf.Clamp(command.Args.GetInt(2), 0, 1);
 		int position = command.Args.GetInt(1) + (command.Args.NodeCount > 5 ? command.Args.GetInt(5) : 0);
-		int id = RankedAt(tour, Mathf.Clamp(command.Args.GetInt(3), 0, 1), Mathf.Clamp(command.Args.GetInt(4), 0, 1), position);
+		int id = RankedAt(tour, Mathf.Clamp(command.Args.GetInt(3), 0, 1), Mathf.Clamp(command.Args.GetInt(4), 0, 1), position, command.Args.NodeCount > 6 ? command.Args.GetInt(6) : -1);
 		WritePlayer(Table(command.Args.GetString(0)), id);
 	}
 
@@ -1008,14 +1030,24 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Slider over the ranking: moves the position (the item's value) by direction, within the
-	/// players ranked.
+	/// Slider over the ranking. args: min, max, steps (the slider's, unused), tour, format, country
+	/// (-1 any), page size: moves the position (the item's value) by a page in direction, within
+	/// the players ranked from that country.
 	/// </summary>
 	internal void SlideRankedPlayer(MenuItem context, ref int index, int direction, ref bool handled, ref int resetState)
 	{
 		MenuItem.ActionEntry entry = context.Actions[index];
-		int position = (int)entry.Parameters.GetDouble(-1) + direction;
-		entry.Parameters.SetDouble((double)Mathf.Clamp(position, 0, Mathf.Max(0, EntrantCount2 - 1)), -1);
+		TourType tour = (TourType)Mathf.Clamp(entry.Parameters.GetInt(3), 0, 1);
+		int format = Mathf.Clamp(entry.Parameters.GetInt(4), 0, 1);
+		int country = entry.Parameters.GetInt(5);
+		int page = Mathf.Max(1, entry.Parameters.GetInt(6));
+		int last = 0;
+		while (RankedAt(tour, format, 0, last + 1, country) >= 0)
+		{
+			last++;
+		}
+		int position = (int)entry.Parameters.GetDouble(-1) + direction * page;
+		entry.Parameters.SetDouble((double)Mathf.Clamp(position, 0, last - last % page), -1);
 	}
 
 	/// <summary>
@@ -1144,15 +1176,42 @@ internal partial class Draw2
 		return count;
 	}
 
-	/// <summary>args: place in the viewed draw (getdrawinfo), section: the player there (WritePlayer values, Seed).</summary>
+	/// <summary>
+	/// PlannedSlots (getotherqualies): the week's qualifying draws held in the draw slots, singles
+	/// as their slot and doubles as their slot + 45, ended by -1.
+	/// </summary>
+	internal void ListQualifyingDraws()
+	{
+		int n = 0;
+		for (int d = 0; d < 2; d++)
+		{
+			for (int k = 0; k < BracketCount && n < PlannedSlots.Length - 1; k++)
+			{
+				if (Brackets[k][d].BnkNum >= 0 && Brackets[k][d].Qualif)
+				{
+					PlannedSlots[n++] = d * BracketCount + k;
+				}
+			}
+		}
+		PlannedSlots[n] = -1;
+	}
+
+	/// <summary>
+	/// args: place in the viewed draw (getdrawinfo; the places of the later rounds follow the first
+	/// round's), section: the player there (WritePlayer values, Seed) and his match there (Score,
+	/// Won: 1 won, 0 lost, -1 not played).
+	/// </summary>
 	internal void GetDrawSlotInfo(MenuItem.ActionEntry command)
 	{
 		Bracket bracket = State.BnkAcce;
 		int place = command.Args.GetInt(0);
 		IniFile.IniSection s = Table(command.Args.GetString(1));
-		int id = bracket != null && place >= 0 && place < bracket.Draw ? bracket.GetPlayer(place) : -1;
-		WritePlayer(s, id);
-		s.SetNumber("Seed", bracket != null && place >= 0 && place < bracket.Seed.Length ? (double)bracket.Seed[place] : 0d, Helpers.feb);
+		bool valid = bracket != null && bracket.BnkNum >= 0 && place >= 0 && place < bracket.NbMatch * 2;
+		WritePlayer(s, valid ? bracket.GetPlayer(place) : -1);
+		s.SetNumber("Seed", valid && place < bracket.Seed.Length ? (double)bracket.Seed[place] : 0d, Helpers.feb);
+		Match2 match = valid ? bracket.Match[place >> 1] : null;
+		s.SetString("Score", match != null && match.Winner != -1 ? FormatScore(match, true) : string.Empty, Helpers.feb);
+		s.SetNumber("Won", match != null && match.Winner != -1 ? (double)(match.Winner == (place & 1) ? 1 : 0) : -1d, Helpers.feb);
 	}
 
 	/// <summary>The chance (0..1) that entrant a beats entrant b, as PlayCpuMatch draws each set.</summary>
@@ -1183,8 +1242,9 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Writes Won/Lost of first against second (-1 against everyone) to section; ScheduleKind.All
-	/// is the same count here (HeadToHead holds matches of every format).
+	/// Writes Won/Lost of first against second (-1 against everyone) to section (getheadtohead has
+	/// no result); ScheduleKind.All is the same count here (HeadToHead holds matches of every
+	/// format).
 	/// </summary>
 	internal void GetHeadToHead(string section, int first, int second, TourType type, ScheduleKind kind, MenuItem.ActionEntry command)
 	{
@@ -1204,7 +1264,6 @@ internal partial class Draw2
 		IniFile.IniSection s = Table(section);
 		s.SetNumber("Won", (double)won, Helpers.feb);
 		s.SetNumber("Lost", (double)lost, Helpers.feb);
-		command.Args.SetDouble((double)(won + lost), -1);
 	}
 
 	/// <summary>args: player, opponent, -; result: the player's wins against him.</summary>
@@ -1216,7 +1275,10 @@ internal partial class Draw2
 		command.Args.SetDouble(valid ? (double)HeadToHead[a, b] : 0d, -1);
 	}
 
-	/// <summary>The weeks of this year both players spent in the same event (format 0 then 1).</summary>
+	/// <summary>
+	/// The weeks of this year both players spent in the same event (format 0 then 1): results of the
+	/// event held that week or of its qualifying draw (week 0's result holds the starting points).
+	/// </summary>
 	private List<int> SharedEvents(int a, int b)
 	{
 		List<int> weeks = new List<int>();
@@ -1229,7 +1291,7 @@ internal partial class Draw2
 			for (int w = 0; w < WeekCount; w++)
 			{
 				MatchResult ra = Players[a].Results[f][w];
-				if (ra.Seed >= 0 && ra.Seed == Players[b].Results[f][w].Seed)
+				if (ra.Seed >= 0 && ra.Seed == Players[b].Results[f][w].Seed && (Banks[ra.Seed].Week == w || ra.HasFlag(MatchResult.DrawFlag.Qualif)))
 				{
 					weeks.Add(f * WeekCount + w);
 				}
@@ -1238,10 +1300,10 @@ internal partial class Draw2
 		return weeks;
 	}
 
-	/// <summary>args: player, opponent, -; result: the events of this year they both played.</summary>
+	/// <summary>args: player, opponent, section: NbEvent, the events of this year they both played.</summary>
 	internal void GetH2HMatch(MenuItem.ActionEntry command)
 	{
-		command.Args.SetDouble((double)SharedEvents(command.Args.GetInt(0), command.Args.GetInt(1)).Count, -1);
+		Table(command.Args.GetString(2)).SetNumber("NbEvent", (double)SharedEvents(command.Args.GetInt(0), command.Args.GetInt(1)).Count, Helpers.feb);
 	}
 
 	/// <summary>args: player, opponent, n, section: the n-th shared event (TrnName, Week, Format, Round0, Round1).</summary>
@@ -1260,18 +1322,20 @@ internal partial class Draw2
 		int f = weeks[n] / WeekCount;
 		int w = weeks[n] % WeekCount;
 		s.SetString("TrnName", Banks[Players[a].Results[f][w].Seed].Name, Helpers.feb);
-		s.SetNumber("Week", (double)(w + 1), Helpers.feb);
+		s.SetNumber("Week", (double)w, Helpers.feb);
 		s.SetNumber("Format", (double)f, Helpers.feb);
 		s.SetNumber("Round0", (double)Players[a].Results[f][w].LostRound, Helpers.feb);
 		s.SetNumber("Round1", (double)Players[b].Results[f][w].LostRound, Helpers.feb);
 	}
 
 	/// <summary>
-	/// args: player, format, -, ...: points the draw view (getdrawinfo) at the draw he plays in
-	/// this week. result: the draw slot, -1 when he plays none.
+	/// args: player, format, -, ...: points the draw view (getdrawinfo) at the season's draws under
+	/// way and at the one he plays in this week. result: that draw's event (getdrawinfo's first
+	/// argument), -1 when he plays none.
 	/// </summary>
 	internal void SetDrawOfPlayer(MenuItem.ActionEntry command)
 	{
+		State.Mode = DrawMode.OnGoing;
 		int id = command.Args.GetInt(0);
 		int format = Mathf.Clamp(command.Args.GetInt(1), 0, 1);
 		int found = -1;
@@ -1291,13 +1355,14 @@ internal partial class Draw2
 				}
 			}
 		}
+		int bank = found != -1 ? (State.Qualif ? QualifyingBrackets[found][format] : Brackets[found][format]).BnkNum : -1;
 		if (found != -1)
 		{
 			SelectedBank = found;
-			State.TrnNum = found;
+			State.TrnNum = bank;
 			State.Sex = format;
 		}
-		command.Args.SetDouble((double)found, -1);
+		command.Args.SetDouble((double)bank, -1);
 	}
 
 	/// <summary>
@@ -1582,7 +1647,7 @@ internal partial class Draw2
 		int count = 0;
 		for (int i = 0; i < EntrantCount2 && bank >= 0 && bank < BankCount; i++)
 		{
-			MatchResult r = Players[i].Results[format][Mathf.Clamp(Banks[bank].Week - 1, 0, WeekCount - 1)];
+			MatchResult r = Players[i].Results[format][Mathf.Clamp(Banks[bank].Week, 0, WeekCount - 1)];
 			if (r.Seed == bank && r.LostRound == 0 && !r.HasFlag(MatchResult.DrawFlag.Qualif))
 			{
 				count++;
