@@ -73,6 +73,7 @@ public class CareerScreensTests
             int[] ofCountry = Enumerable.Range(0, tour.EntrantCount2).Select(i => RankedAt(tour, i)).Where(id => tour.Players[id].Country == country).ToArray();
             Assert.Equal(0, Value("WT_Rankings", "Pos")); // the page follows the filter
             Assert.Equal(ofCountry.Length, Value("WT_Rankings", "Count"));
+            Assert.Equal(ofCountry.Length, Value("WT_Rankings", "FromCountry"));
             for (int i = 0; i < 5; i++)
             {
                 Assert.Equal(i < ofCountry.Length ? ofCountry[i] : -1, Value("WT_Rank" + i, "Num"));
