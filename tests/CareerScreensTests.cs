@@ -118,12 +118,22 @@ public class CareerScreensTests
             Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
             Click(1050, 580); // Back
             NextWeek();
-            NextWeek(); // the event is played
+            tour.bbh(); // its first days are played
+            tour.bbh();
             Click(1100, 420);
-            Assert.NotEqual(bank, Value("WT_Draws", "Bank"));
-            Assert.Contains("\"" + tour.Banks[Value("WT_Draws", "Bank")].Name + "\"", Shot());
+            Assert.NotEqual(bank, Value("WT_Draws", "Bank")); // the coming week's event
             Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow); // back to its week: it has a champion, its draw is over
+            Slide(540, 100, KeyCode.LeftArrow); // back to its week: its first matches' scores
+            Assert.Equal(bank, Value("WT_Draws", "Bank"));
+            Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
+            Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
+            Assert.Equal(0, Value("WT_Draws", "Champions"));
+            Click(1050, 580);
+            NextWeek(); // the rest of the week: it has a champion, its draw is over
+            Click(1100, 420);
+            Slide(540, 100, KeyCode.LeftArrow);
+            Slide(540, 100, KeyCode.LeftArrow);
+            Slide(540, 100, KeyCode.LeftArrow);
             Assert.Equal(bank, Value("WT_Draws", "Bank"));
             Assert.Equal(1, Value("WT_Draws", "Champions"));
             Assert.Equal(-1, Value("WT_Slot0", "Num"));
