@@ -21,10 +21,12 @@ public class CareerScreensTests
     static int Value(string section, string key) { return Helpers.feb.GetInt(section, key, -99, false); }
     static string Text(string section, string key) { return Helpers.feb.GetString(section, key, string.Empty); }
 
+    // Next week; the worker thread parked again and the week published to the menus.
     static void NextWeek()
     {
         Click(640, 420);
-        for (int f = 0; f < 200 && CGame.SaveCheckDone; f++)
+        Draw2 tour = CGame.WorldTour;
+        for (int f = 0; f < 2000 && (CGame.SaveCheckDone || tour.IsMenuBusy || Value("WT_Intern", "Week") != tour.Calendar.Week + 1); f++)
         {
             Frames(1);
         }
@@ -118,7 +120,7 @@ public class CareerScreensTests
             Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
             Click(1050, 580); // Back
             NextWeek();
-            tour.bbh(); // its first days are played
+            tour.bbh(); // its first days are played (the worker is parked)
             tour.bbh();
             Click(1100, 420);
             Assert.NotEqual(bank, Value("WT_Draws", "Bank")); // the coming week's event
