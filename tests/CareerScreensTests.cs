@@ -118,6 +118,7 @@ public class CareerScreensTests
                 Assert.Contains("\"" + tour.Players[bracket.GetPlayer(m)].Name + "\"", screen);
             }
             Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
+            Assert.Equal(bank, Value("WT_Planned", "BnkNum")); // its qualifying draw, played this week
             Click(1050, 580); // Back
             NextWeek();
             tour.bbh(); // its first days are played (the worker is parked)
@@ -139,6 +140,7 @@ public class CareerScreensTests
             Assert.Equal(bank, Value("WT_Draws", "Bank"));
             Assert.Equal(1, Value("WT_Draws", "Champions"));
             Assert.Equal(-1, Value("WT_Slot0", "Num"));
+            Assert.Equal(-1, Value("WT_Planned", "BnkNum")); // no qualifying draw left for it
             MenuSystem.OpenMenuByName("Main");
             Frames();
         }

@@ -181,7 +181,7 @@ public class CareerTests : System.IDisposable
             for (int i = 0; i < 3; i++)
             {
                 Click(640, 420); // Next week: the tour worker plays the week's days, one a frame
-                for (int f = 0; f < 100 && CGame.SaveCheckDone; f++)
+                for (int f = 0; f < 100 && (CGame.SaveCheckDone || tour.IsMenuBusy); f++) // till the worker thread parks
                 {
                     Frames(1);
                 }

@@ -1177,8 +1177,8 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// PlannedSlots (getotherqualies): the week's qualifying draws held in the draw slots, singles
-	/// as their slot and doubles as their slot + 45, ended by -1.
+	/// PlannedSlots (getotherqualies): the qualifying draws held in the draw slots for events still
+	/// to come, singles as their slot and doubles as their slot + 45, ended by -1.
 	/// </summary>
 	internal void ListQualifyingDraws()
 	{
@@ -1187,7 +1187,7 @@ internal partial class Draw2
 		{
 			for (int k = 0; k < BracketCount && n < PlannedSlots.Length - 1; k++)
 			{
-				if (Brackets[k][d].BnkNum >= 0 && Brackets[k][d].Qualif)
+				if (Brackets[k][d].BnkNum >= 0 && Brackets[k][d].Qualif && Banks[Brackets[k][d].BnkNum].Week > Calendar.Week)
 				{
 					PlannedSlots[n++] = d * BracketCount + k;
 				}
