@@ -51,7 +51,7 @@ public class CareerRecordTests
     {
         Draw2 tour = CareerWeeksIn(3);
         int top = System.Array.FindIndex(tour.Players, p => p.Results[0][tour.Calendar.Week - 1].Seed >= 0); // played last week
-        Click(1100, 415); // Player's record: the coached player's first
+        Click(1100, 515); // Player's record: the coached player's first
         Assert.Equal("CareerRecord", MenuSystem.CurrentMenu.Name);
         Assert.Contains("\"" + tour.Players[tour.Coaches[0].Tournaments[0].TourNum].Name + "\"", Shot());
         Press(KeyCode.Return, 592, 130); // the player number
@@ -112,7 +112,7 @@ public class CareerRecordTests
         roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
         Competitor trainer = tour.Competitors[0];
         Helpers.feb.SetDouble("WT_Training", "Stat", (double)trainer.dkk);
-        Click(1100, 465); // Team and training
+        Click(1100, 565); // Team and training
         Assert.Equal("CareerTraining", MenuSystem.CurrentMenu.Name);
         Assert.Contains("\"" + trainer.Name + "\"", Shot());
         Assert.Equal("2", Cfg("WT_Training", "NbContract"));

@@ -14,7 +14,7 @@ public class CareerTests : System.IDisposable
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    static readonly object Gate = new object();
+    internal static readonly object Gate = new object();
 
     // Each test works on its own career; the game's own one is put back after it.
     readonly Draw2 gameTour = CGame.WorldTour;
@@ -110,7 +110,7 @@ public class CareerTests : System.IDisposable
             for (int i = 0; i < 3; i++)
             {
                 Click(640, 420); // Next week: the tour worker plays the week's days, one a frame
-                for (int f = 0; f < 100 && CGame.SaveCheckDone; f++)
+                for (int f = 0; f < 100 && (CGame.SaveCheckDone || tour.IsMenuBusy); f++) // till the worker thread parks
                 {
                     Frames(1);
                 }
