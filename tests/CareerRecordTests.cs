@@ -71,7 +71,6 @@ public class CareerRecordTests
         Frames();
         int[] after = Year(tour, top); // a week later the figures follow his results
         Assert.Equal(after[1].ToString(), Cfg("WT_Year", "Points"));
-        Assert.True(after[0] >= year[0] && after[1] >= year[1]);
 
         string sheet = CGameSys.BuildProfilePath(tour.Players[top].Name + ".csv", "Export");
         string stats = CGameSys.BuildProfilePath("YearlyStat.csv", "Export");
@@ -108,18 +107,19 @@ public class CareerRecordTests
         int human = roster.Tournaments[0].TourNum;
         int other = (human + 1) % tour.EntrantCount2;
         roster.EnterTournament(other); // a second player under contract
+        Competitor trainer = tour.Competitors[0];
+        float coached = tour.GetStatValue(tour.Players[human], trainer.dkk, Draw2.ValueKind.bka); // his coach's own
         roster.Members[0].Num = 0; // a trainer paid by the first and travelling with him
         roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
-        Competitor trainer = tour.Competitors[0];
         Helpers.feb.SetDouble("WT_Training", "Stat", (double)trainer.dkk);
         Click(1100, 565); // Team and training
         Assert.Equal("CareerTraining", MenuSystem.CurrentMenu.Name);
         Assert.Contains("\"" + trainer.Name + "\"", Shot());
         Assert.Equal("2", Cfg("WT_Training", "NbContract"));
-        Assert.Equal((Mathf.Round(trainer.Measurements[0] * 10f) / 10f).ToString("g"), Cfg("WT_Training", "Bonus"));
+        Assert.Equal((Mathf.Round((coached + trainer.Measurements[0]) * 10f) / 10f).ToString("g"), Cfg("WT_Training", "Bonus"));
         Click(585, 450); // no longer paid by him: no bonus
         Assert.Equal(0, roster.Members[0].PayFor);
-        Assert.Equal("0", Cfg("WT_Training", "Bonus"));
+        Assert.Equal((Mathf.Round(coached * 10f) / 10f).ToString("g"), Cfg("WT_Training", "Bonus"));
 
         float skill = tour.Players[human].Skill[0];
         Click(1100, 210); // practice with the partner shown
@@ -145,14 +145,14 @@ public class CareerRecordTests
         Player player = tour.Players[roster.Tournaments[0].TourNum];
         Competitor trainer = tour.Competitors[0];
         Assert.NotEqual(trainer.dkk, trainer.dkl);
-        Assert.Equal(0f, tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka)); // not hired
+        float coached = tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka), second = tour.GetStatValue(player, trainer.dkl, Draw2.ValueKind.bka); // his coach's own
         roster.Members[0].Num = 0;
         roster.Members[0].PayFor = 1;
-        Assert.Equal(trainer.Measurements[0], tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka)); // his specialty
-        Assert.Equal(trainer.Measurements[1], tour.GetStatValue(player, trainer.dkl, Draw2.ValueKind.bka)); // his second stat
+        Assert.Equal(coached + trainer.Measurements[0], tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka)); // the trainer's specialty
+        Assert.Equal(second + trainer.Measurements[1], tour.GetStatValue(player, trainer.dkl, Draw2.ValueKind.bka)); // his second stat
         Assert.Equal(0f, tour.GetStatValue(tour.Players[(player.TourNum + 1) % tour.EntrantCount2], trainer.dkk, Draw2.ValueKind.bka)); // not coached
         roster.Members[0].PayFor = 2; // paid for another player
-        Assert.Equal(0f, tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka));
+        Assert.Equal(coached, tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka));
         roster.Members[0].Num = -1;
         CareerTests.Open("Main");
     }

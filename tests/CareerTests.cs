@@ -65,14 +65,25 @@ public class CareerTests : System.IDisposable
     internal static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 
     // From the main menu: Career, New career, Start the career; back on the career screen.
+    // Runs frames till the tour worker thread is parked (its week handed back to the menus).
+    internal static void Settle()
+    {
+        for (int f = 0; f < 3000 && (CGame.SaveCheckDone || CGame.WorldTour.IsMenuBusy || CGameSys.m_OnAnotherThread); f++)
+        {
+            Frames(1);
+        }
+    }
+
     internal static Draw2 NewCareerFromTheMenus()
     {
+        Settle();
         Open("Main");
         Click(640, 260);
         Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
         Click(640, 370);
         Assert.Equal("CareerNew", MenuSystem.CurrentMenu.Name);
         Click(640, 440);
+        Settle();
         Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
         return CGame.WorldTour;
     }
