@@ -189,6 +189,19 @@ internal partial class AiController : BoneChain {
             new ShotAnimation(){bsl = global::fy.efq, AnimationName = null},
             new ShotAnimation(){bsl = global::fy.efr, AnimationName = null}};
         AnimLists = new CAnimList[41][];
+        AnimHashes = new int[AnimNames.Length];
+        LayerHashes = ArrayFactory.bwy<int>(2, AnimNames.Length);
+        Assert.Check(AnimNames.Length == 54, string.Empty);
+        for (int i = 0; i < AnimNames.Length; i++) {
+            AnimHashes[i] = UnityEngine.Animator.StringToHash(AnimNames[i]);
+            LayerHashes[0][i] = UnityEngine.Animator.StringToHash("Base." + AnimNames[i]);
+            LayerHashes[1][i] = UnityEngine.Animator.StringToHash("Legs." + AnimNames[i]);
+        }
+        SpeedHashes = new int[AnimNames.Length];
+        for (int i = 0; i < SpeedHashes.Length; i++) {
+            SpeedHashes[i] = UnityEngine.Animator.StringToHash("Speed" + AnimNames[i]);
+        }
+        SpeedHash = UnityEngine.Animator.StringToHash("Speed");
         // The bones are listed by name, and each gets a ParentIndex and a blend weight between 0
         // and 1.
         BoneOverrides = new BoneSetting[]{

@@ -1,19 +1,7 @@
 internal partial class AiController : BoneChain {
     internal void RebuildAnimations(bool force = false) {
-        if (AnimHashes == null) {
-            AnimHashes = new int[AnimNames.Length];
-            LayerHashes = ArrayFactory.bwy<int>(2, AnimNames.Length);
-            Assert.Check(AnimNames.Length == 54, string.Empty);
-            for (int i = 0; i < AnimNames.Length; i++) {
-                AnimHashes[i] = UnityEngine.Animator.StringToHash(AnimNames[i]);
-                LayerHashes[0][i] = UnityEngine.Animator.StringToHash("Base." + AnimNames[i]);
-                LayerHashes[1][i] = UnityEngine.Animator.StringToHash("Legs." + AnimNames[i]);
-            }
-            SpeedHashes = new int[AnimNames.Length];
-            for (int i = 0; i < SpeedHashes.Length; i++) {
-                SpeedHashes[i] = UnityEngine.Animator.StringToHash("Speed" + AnimNames[i]);
-            }
-            SpeedHash = UnityEngine.Animator.StringToHash("Speed");
+        // The hash tables are built with the names (static constructor): the judges play before any player's rebuild.
+        if (AnimLists[0] == null) {
             for (ActionId action = ActionId.Stance; (int)action < 41; action++)
             {
                 if (IsActionDisabled(action)) {

@@ -894,7 +894,11 @@ internal partial class CourtScene
 			}
 			BallShadowObject = new SceneObject("BallShadow", SceneObject.MaterialMode.Transparent, false);
 			BallShadowObject.SetVisible(false);
+			Aim.Pointer = new SceneObject("Aiming", SceneObject.MaterialMode.Transparent, true); // the human's aiming markers, on the aim marks' model
+			Aim.Center = new SceneObject("Aiming", SceneObject.MaterialMode.Transparent, true);
+			Aim.Arrow = new SceneObject("Aiming", SceneObject.MaterialMode.Transparent, true);
 		}
+		BallController.Load(Helpers.feb.GetInt(levelName, "Stadium", -1, true)); // the level's stadium, as SetupCourt reads it
 		BallController.ChangeMode(CGameTe.GetStadiumType(), true);
 		ResetAllPlayers();
 		CGameTe.ReplayController.InitializeReplay(Players);
