@@ -32,6 +32,8 @@ internal enum ActionId
 	// Reactions: input is ignored from Locked on.
 	Locked = 31, LoseBack = 31, LoseForward = 32, Stumble = 33, LoseLeft = 33, WinLeft = 34, LoseRight = 35,
 	WinBack = 36, WinForward = 37, WinRight = 39,
-	// Officials and crowd.
-	am = 41, yx = 41, awq = 41, za = 41, zb = 44, zc = 45, zd = 46, Sit = 47, zk = 53
+	// Officials and crowd, in AnimNames' order: JudgeDown yy, JudgeGoDown yz, JudgeGoUp za, JudgeIn zb,
+	// JudgeOutLeft zc, JudgeOutRight zd (45/46 as BallController's line calls), JudgeChairGoDown Sit, ...,
+	// CrowdIdle zk.
+	am = 41, yx = 41, awq = 41, yy = 41, yz = 42, za = 43, zb = 44, zc = 45, zd = 46, Sit = 47, zk = 53
 }

@@ -857,6 +857,7 @@ internal partial class CGameTe : CGame {
 
     private void Start() {
         UnityEngine.Debug.LogFormat("Start - CGameTe\n");
+        base.StartCoroutine(WaitForFixedUpdateLoop()); // the point recorder, after each fixed step
         LoopTracker.Enter(@in.hqk);
         try {
             base.LoadConfiguration("Tennis.Ini");

@@ -153,9 +153,9 @@ internal partial class CourtScene {
             if (MatchMode != 0 || (i != 1 && i != 4)) {
                 if (i == 4) {
                     AnimationKey key = (AnimationKey)(i + (Players[FaultPlayer].Direction > 0 ? 5 : 0));
-                    this.iv(key, ActionId.Idle, false);
+                    this.iv(key, ActionId.yz, false);
                 } else {
-                    this.iv((AnimationKey)i, ActionId.Idle, true);
+                    this.iv((AnimationKey)i, ActionId.yz, true);
                 }
             }
         }

@@ -324,8 +324,9 @@ internal partial class CourtScene
     }
 
     /// <summary>
-    /// Plays action on a line judge; the three first judges also drive the mirrored judge five
-    /// slots on. restart plays it even when it is already running.
+    /// Plays action on a line judge. restart plays it even when it is already running, and also on
+    /// the mirrored judge five slots on (left and right swapped): without it only the judge of one
+    /// end is played (the baseline and service line calls, the receiver's service line judge).
     /// </summary>
     internal void iv(AnimationKey key, ActionId action, bool restart)
     {
@@ -340,7 +341,7 @@ internal partial class CourtScene
         {
             LineJudgeAnimators[slot].Play(action, 0f, !restart, 0);
         }
-        if (slot <= 2 && LineJudgeAnimators[slot + 5] != null)
+        if (restart && slot < 5 && LineJudgeAnimators[slot + 5] != null)
         {
             ActionId mirrored = iu(action);
             Animators[slot + 5].BeginTransition(mirrored, !restart, new Scalar());
@@ -509,9 +510,9 @@ internal partial class CourtScene
     internal void ix()
     {
         AnimationKey key = Ball.Y * Ball.Side > 640 ? AnimationKey.baa : AnimationKey.zy;
-        if (Animators[(int)key].Action != ActionId.za)
+        if (Animators[(int)key].Action != ActionId.yy)
         {
-            iv(key, ActionId.za, false);
+            iv(key, ActionId.yy, false);
         }
     }
 
@@ -537,9 +538,9 @@ internal partial class CourtScene
     {
         for (int i = 0; i < 5; i++)
         {
-            if (Animators[i].Action != ActionId.za)
+            if (Animators[i].Action != ActionId.yy)
             {
-                iv((AnimationKey)i, ActionId.za, true);
+                iv((AnimationKey)i, ActionId.yy, true);
             }
         }
     }

@@ -1174,11 +1174,11 @@ internal partial class CourtScene
             MotionState state = Animators[(int)key];
             if (BallController.fw == ViewKind.bdl)
             {
-                state.Action = ActionId.Stand;
+                state.Action = ActionId.za;
             }
             else
             {
-                state.Action = ActionId.Idle;
+                state.Action = ActionId.yz;
             }
             // In match mode 0, slots 1 and 4 sit and the rest stand idle.
             if (MatchMode == 0)
@@ -1189,7 +1189,7 @@ internal partial class CourtScene
                     continue;
                 }
             }
-            iv(key, ActionId.Idle, true);
+            iv(key, ActionId.yz, true);
         }
         if (NetPost == null)
         {
