@@ -1180,7 +1180,7 @@ internal partial class CourtScene
             {
                 state.Action = ActionId.yz;
             }
-            // In match mode 0, slots 1 and 4 sit and the rest stand idle.
+            // In match mode 0 (practice), slots 1 and 4 sit and the rest get down to watch.
             if (MatchMode == 0)
             {
                 if (i == 1 || i == 4)
