@@ -17,7 +17,7 @@ public class CourtTests
 
     static void Frames(int n = 20) { EngineHost.RunFrames(n); }
     static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(x, y); Frames(5); EngineHost.Click(x, y); Frames(); }
+    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
 
     // The 2D court chosen in Options (ToggleCfg, then UpdateVideo's ChangeMode), then "Play a match".
     static CourtScene StartAMatchOnThe2dCourt()
