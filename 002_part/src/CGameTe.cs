@@ -861,6 +861,7 @@ internal partial class CGameTe : CGame {
         CGameSys.m_pJoyIniString = DefaultKeyMappings;
         CGameSys.m_pKeyIniString = DefaultKeyboardMappings;
         CGameSys.m_NbInputButtons = 14;
+        base.StartCoroutine(WaitForFixedUpdateLoop()); // the point recorder, after each fixed step
         LoopTracker.Enter(@in.hqk);
         try {
             base.LoadConfiguration("Tennis.Ini");
