@@ -103,13 +103,13 @@ public class CourtTests
         if (Directory.Exists(run)) Directory.Delete(run, true);
         // Options, "3D stadium" Off; "Play a match"; the in-game menu's "Quit the match", Continue;
         // Options, Music Off; quit.
-        string keys = "frames 200\nkey DownArrow\nframes 5\nkey Return\nframes 30\n"
+        string keys = "frames 200\nkey DownArrow\nframes 5\nkey DownArrow\nframes 5\nkey Return\nframes 30\n"
             + string.Concat(System.Linq.Enumerable.Repeat("key DownArrow\nframes 5\n", 4)) + "key Return\nframes 30\n"
-            + "key Escape\nframes 30\nkey UpArrow\nframes 5\nkey Return\nframes 100\nkey Escape\nframes 10\n"
+            + "key Escape\nframes 30\nkey UpArrow\nframes 5\nkey UpArrow\nframes 5\nkey Return\nframes 100\nkey Escape\nframes 10\n"
             + string.Concat(System.Linq.Enumerable.Repeat("key DownArrow\nframes 5\n", 3)) + "key Return\nframes 460\nscreen\n"
             + "mouse 640 500\nframes 5\nkey Return\nframes 30\nmouse 640 320\nframes 5\nkey Return\nframes 30\n"
             + "mouse 860 270\nframes 5\nkey Return\nframes 30\nquit\n";
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", "run --project example -- --run \"" + run + "\"")
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(System.AppContext.BaseDirectory, "Example.dll") + "\" --run \"" + run + "\"") // the start, built beside the tests
         {
             WorkingDirectory = root, UseShellExecute = false,
             RedirectStandardInput = true, RedirectStandardOutput = true // the game logs to standard output
