@@ -190,24 +190,6 @@ internal partial class AiController : BoneChain
 	internal bool IsLocked { get { return !CanAct; } }
 	internal bool IsGuest { get { return Style.TourNum == -1; } }
 
-	// Sweet spot and hand positions read from the animation info files.
-	internal ref FixedVector fjc { get { return ref CustomSweetSpot; } }
-	internal ref FixedVector fjd { get { return ref CustomSweetDir; } }
-	internal ref FixedVector fix { get { return ref ThrowHandPos; } }
-	internal ref FixedVector fiy { get { return ref ThrowHandDir; } }
-	internal ref FixedVector fja { get { return ref BounceHandPos; } }
-	internal ref FixedVector fjb { get { return ref BounceHandDir; } }
-
-	internal static CAnimList.CAnimInfo bqe(ActionId action, string name, out string accelerationName, string source, string fallback = null, bool quiet = false)
-	{
-		return FindAnim(action, name, out accelerationName, source, fallback, quiet);
-	}
-
-	internal static ActionId bqd(ActionId action)
-	{
-		return GetBaseAction(action);
-	}
-
 	internal BoneChain.BoneNode FindCharacterSegment(string name)
 	{
 		return FindBone(name);
@@ -220,16 +202,22 @@ internal partial class AiController : BoneChain
 
 	// ---- Stroke geometry ----
 
-	/// <summary>The strike point of a stroke, local to the player (x towards the hand side).</summary>
+	/// <summary>
+	/// Where the ball meets a stroke, local to the player (x towards the hand side): the racket's
+	/// hand end as calibrated (BasePoints), which EvaluateContact's reach about the body
+	/// (Anchor3/BackReach, 75) admits; the sweet spot (StrikePoints, about 114 to the side) lies
+	/// beyond it.
+	/// </summary>
 	internal FixedVector GetActionOffset(ActionId action)
 	{
-		return action == ActionId.None ? new FixedVector(0, 0, 0) : StrikePoints[(int)action % 11];
+		return action == ActionId.None ? new FixedVector(0, 0, 0) : BasePoints[(int)action % 11];
 	}
 
-	/// <summary>The stroke's return position without the racket's push (the near end of its reach).</summary>
+	/// <summary>The stroke's sweet spot (StrikePoints): the far end of its reach (ApplySteering) and
+	/// the start of the swept racket (DetectOverlap).</summary>
 	internal FixedVector GetActionExtent(ActionId action)
 	{
-		return action == ActionId.None ? new FixedVector(0, 0, 0) : BasePoints[(int)action % 11];
+		return action == ActionId.None ? new FixedVector(0, 0, 0) : StrikePoints[(int)action % 11];
 	}
 
 	internal FixedVector GetSwingEnd(ActionId action)
@@ -313,13 +301,16 @@ internal partial class AiController : BoneChain
 
 	/// <summary>
 	/// The stroke for a ball met at point with the body at lead: a smash above AdjustC, else a
-	/// forehand or backhand by the side of the hand, a volley when the ball has not bounced.
+	/// forehand or backhand by the side of the hand, a volley when the ball has not bounced. The
+	/// forehand is on the side of its calibrated strike points (x against the hand toggle), its
+	/// stroke Toggles[32], the backhand's 3 + Toggles[31], as CalibrateStrikePoints and the
+	/// alternate stroke of TryFindTarget pair them.
 	/// </summary>
 	internal ActionId ChooseAction(ref FixedVector point, ref FixedVector lead)
 	{
 		BallController ball = Game.Ball;
 		int side = Direction * Toggles[HandIndex].cly();
-		bool forehand = lead.x * side < point.x * side;
+		bool forehand = point.x * side < lead.x * side;
 		ActionId action;
 		if (point.z > AdjustC)
 		{
@@ -331,11 +322,11 @@ internal partial class AiController : BoneChain
 		}
 		else if (forehand)
 		{
-			action = PrefersSlice() ? ActionId.ForehandSlice : ActionId.ForehandFlat + Toggles[31].cly();
+			action = PrefersSlice() ? ActionId.ForehandSlice : (ActionId)Toggles[32].cly();
 		}
 		else
 		{
-			action = PrefersSlice() ? ActionId.BackhandSlice : (ActionId)MathUtil.Max((Scalar)3, Toggles[32]).cly();
+			action = PrefersSlice() ? ActionId.BackhandSlice : (ActionId)(3 + Toggles[31].cly());
 		}
 		if (HasAltClips() && Actions[(int)action + 11].HasSpeed())
 		{
