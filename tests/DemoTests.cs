@@ -60,6 +60,23 @@ public class DemoTests
         Assert.Equal((Scalar)3, played.Players[1].Drag);
     }
 
+    // "Watch the last match" with no demo recorded: OpenDemoFile's own answer, and no match starts.
+    [Fact]
+    public void WatchingTheLastMatchWithoutADemoStartsNoMatch()
+    {
+        string demo = Path.Combine(CGameSys.m_DataFolder + CGameTe.DemosFolder, "LastGame.dmo");
+        if (File.Exists(demo)) File.Delete(demo);
+        var log = EngineHost.Log;
+        EngineHost.Log = new StringWriter();
+        try { Choose("Extras", 510); }
+        finally { string said = EngineHost.Log.ToString(); EngineHost.Log = log; Assert.Contains("can't find Demo file", said); }
+        Assert.False(CGameTe.IsMatchRunning);
+        Assert.Equal(DemoMode.bci, CGameSys.m_DemoMode);
+        Assert.False(File.Exists(demo));               // nothing recorded over it
+        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.RunFrames(5);
+    }
+
     // A plain match is recorded while the human's strike button is pressed, then played back from
     // the Extras menu: the same points give the same score. The game is left at the main menu
     // whatever the outcome.

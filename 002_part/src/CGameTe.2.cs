@@ -106,10 +106,15 @@ internal partial class CGameTe {
         }
         ResetProcessTime();
         GameClock = new Scalar(0);
-        // A name that is a playable demo (checked as loaddmoinfo checks it) is played back: its
-        // state is read before the match is set up. Any other match is recorded (StartDemoRecording).
+        // A name that is a playable demo (checked as loaddmoinfo checks it), or the recording's own
+        // name (LastGame, StartDemoRecording), is played back: its state is read before the match is
+        // set up; a demo that can't be opened gets OpenDemoFile's own answer and no match starts.
+        // Any other match is recorded (StartDemoRecording).
         CGameSys.m_DemoName = PendingGameName;
-        if (TryStartDemoPlayback(true) && TryStartDemoPlayback()) {
+        if (PendingGameName == "LastGame" || TryStartDemoPlayback(true)) {
+            if (!TryStartDemoPlayback()) {
+                return false;
+            }
             CGameSys.m_DemoMode = DemoMode.Playback;
         }
         MainGame.InitMatch(PendingGameName, false);
