@@ -137,81 +137,110 @@ public class MatchTests
         scene.Flags2[0] = true;                      // doubles: the alleys are in
         Assert.False(ball.CheckBoundaries(ref wide));
     }
-    [Fact]
-    public void MatchFileSavesAndResumesTheScore()
-    {
-        CourtScene court = CGameTe.MainGame;
-        court.GameScores[0][0] = 4; court.GameScores[0][1] = 3;
-        court.GameScores2[0] = 2; court.GameScores2[1] = 3;
-        court.ReceiverSlot = 1; court.NbSet = 1; court.DeuceCount = 2;
-        Draw2 tour = CGame.WorldTour ?? new Draw2();   // the started game's tour, else a blank one
-        string path = Path.Combine(Path.GetTempPath(), "MatchTests-Round.match");
-        DataFile file = DataFile.OpenForWrite(path);
-        Assert.True(tour.SaveMatch(file));
-        file.Close();
-        court.GameScores[0][0] = court.GameScores[0][1] = court.GameScores2[0] = court.GameScores2[1] = court.ReceiverSlot = court.DeuceCount = 0;
-        file = DataFile.OpenFile(path, FileAccess.Read, false);
-        Assert.True(tour.ReadMatchData(file, path, false));
-        file.Close();
-        Assert.Equal(new[] { 4, 3 }, court.GameScores[0]);
-        Assert.Equal(new[] { 2, 3 }, court.GameScores2);
-        Assert.Equal(1, court.ReceiverSlot);
-        Assert.Equal(2, court.DeuceCount);
-    }
-
 }
 
 public class MatchPlayTests
 {
-    // PLAN 10 from the start: "Play a match" on the main menu, the human's button pressed over the
-    // frames; both players strike, points and games are scored and shown, the last point of the
-    // set ends the match and the MatchEnd menu shows the score; Continue leads back to the main menu.
+    // Plays the running match with the keys as a player does: the human's strike button (LeftAlt,
+    // Keys1) every few frames and the arrows towards the strike point of the coming ball, to the
+    // match's end. Returns the longest rally (the ball's touches after the serve).
+    internal static int PlayToTheEnd(CourtScene court)
+    {
+        int longest = 0;
+        for (int f = 0; f < 60000 && court.kq != MatchPhase.wd && court.kq != MatchPhase.we; f++)
+        {
+            AiController human = court.Players[0];
+            Scalar dx = human.ArcTarget.x - human.PosX;
+            if (f % 5 == 0) EngineHost.PressKey(KeyCode.LeftAlt);
+            if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 15)
+                EngineHost.PressKey(dx * human.Direction > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow);
+            EngineHost.RunFrames(1);
+            longest = System.Math.Max(longest, court.Ball.TouchCount);
+        }
+        return longest;
+    }
+
+    internal static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+
+    // PLAN 10 from the start: "Play a match" on the main menu with two games a set, played with the
+    // keys against the computer to its end: rallies of several strokes, the MatchEnd menu with the
+    // score, the statistics counted where the points are decided and shown by the statistics menus;
+    // Continue leads back to the main menu.
     [Fact]
     public void APlainMatchIsPlayedFromTheMenuToItsEnd()
     {
         Assert.NotNull(SystemTests.StartedGame());
-        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
-        EngineHost.RunFrames(5);
-        EngineHost.MouseMove(640, 200);                 // "Play a match", the first item
-        EngineHost.RunFrames(10);
-        EngineHost.PressKey(KeyCode.Return);
-        EngineHost.RunFrames(20);
+        Helpers.feb.SetValue("TrainingClub", "GamesPerSet", 2.0);
+        try
+        {
+            MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+            EngineHost.RunFrames(5);
+            EngineHost.MouseMove(640, 200);                 // "Play a match", the first item
+            EngineHost.RunFrames(10);
+            EngineHost.PressKey(KeyCode.Return);
+            EngineHost.RunFrames(20);
+        }
+        finally { Helpers.feb.SetValue("TrainingClub", "GamesPerSet", 6.0); }
         CourtScene court = CGameTe.MainGame;
         Assert.True(CGameTe.IsMatchRunning);
-        int[] strikes = new int[2];
-        for (int i = 0; i < 400 && (court.GameScores[0][0] + court.GameScores[0][1] == 0 || strikes[0] == 0 || strikes[1] == 0); i++)
-        {
-            EngineHost.PressKey(KeyCode.LeftAlt);         // the strike button of Keys1
-            EngineHost.RunFrames(50);
-            for (int p = 0; p < 2; p++) strikes[p] = System.Linq.Enumerable.Sum(court.Players[p].Profile.StatTable, row => row[0]);
-        }
-        Assert.True(strikes[0] > 0 && strikes[1] > 0);  // the human's and the computer's strokes
-        Assert.True(court.GameScores[0][0] + court.GameScores[0][1] > 0);
-        Assert.Contains(string.Format("\"{0}/{1}\"", court.GameScores[0][0], court.GameScores[0][1]), string.Join("\n", EngineHost.Screen()));
-        while (court.kq != MatchPhase.wd) court.hk(0, true);   // the rest of the set to side 0, as StartPoint scores it
+        Assert.Equal(2, court.FlagCount);
+        Assert.True(PlayToTheEnd(court) >= 3);             // serve, return and on
+        AiController[] players = { court.Players[0], court.Players[1] };
+        foreach (AiController p in players)
+            Assert.True(System.Linq.Enumerable.Sum(p.Profile.StatTable, row => row[0]) > 0);   // each side's strokes
         EngineHost.RunFrames(400);
-        string end = string.Join("\n", EngineHost.Screen());
-        Assert.Contains("\"Match over\"", end);
-        Assert.Contains(string.Format("\"{0}/{1}\"", court.GameScores[0][0], court.GameScores[0][1]), end);
+        Assert.Contains("\"Match over\"", Shot());
+        int[] games = court.GameScores[0];
+        Assert.Contains(string.Format("\"{0}/{1}", games[0], games[1]), Shot());
+        Assert.True(System.Math.Max(games[0], games[1]) >= 2);
+        // Every point went to one side (FinishMatch's Counters[19]); a side won the games it took.
+        int[] won = { court.CourtSlotGrid[5][0].Counters[19].cly(), court.CourtSlotGrid[5][1].Counters[19].cly() };
+        Assert.True(won[0] >= 4 * games[0] && won[1] >= 4 * games[1]);
+        int aces = players[0].Profile.Ace[0] + players[1].Profile.Ace[0];
+        int winners = System.Linq.Enumerable.Sum(players, p => System.Linq.Enumerable.Sum(p.Profile.StatTable, row => row[4]));
+        Assert.True(winners >= aces && winners > 0);
+        MenuSystem.OpenMenuByName("MatchStat");
+        EngineHost.RunFrames(20);
+        string stat = Shot();
+        Assert.Contains("\"Points won\"", stat);
+        Assert.Contains(string.Format("\"{0}\"", won[0]), stat);
+        MenuSystem.OpenMenuByName("PlayerStat");
+        EngineHost.RunFrames(20);
+        stat = Shot();
+        Assert.Contains("\"Aces\"", stat);
+        Assert.Contains(string.Format("\"{0}\"", players[1].Profile.Ace[0]), stat);
+        Assert.DoesNotMatch("\"[0-9]+[.][0-9]+\"", stat);   // the boost bonus as a whole number
         CGameSys.m_pCurrent.Stop(null);                 // Continue: StopGame
         EngineHost.RunFrames(5);
         Assert.False(CGameTe.IsMatchRunning);
-        Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));
+        Assert.Contains("\"Main menu\"", Shot());
     }
 
-    // PLAN 11: a pause keeps the game's random sequence where it was (SetPause saves the state and
-    // the resume restores it), so draws made while paused do not change the match.
+    // PLAN 11: Escape opens the in-game menu, which stops the match: the clock and the score stay
+    // where they were while it is open; Resume goes on from there.
     [Fact]
-    public void APauseKeepsTheMatchRandomSequence()
+    public void TheInGameMenuPausesTheMatch()
     {
-        CGameSys sys = SystemTests.StartedGame();
-        sys.SetPause(false, 1);
-        sys.SetPause(true, 1);
-        uint next = CGameSys.m_Random.NextUInt();
-        CGameSys.m_Random.NextUInt();                   // a draw while paused
-        sys.SetPause(false, 1);
-        Assert.False(CGameSys.m_Pause);
-        Assert.Equal(next, CGameSys.m_Random.NextUInt());
+        Assert.NotNull(SystemTests.StartedGame());
+        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.RunFrames(5);
+        EngineHost.Click(640, 200);                     // Play a match
+        EngineHost.RunFrames(300);
+        CourtScene court = CGameTe.MainGame;
+        EngineHost.PressKey(KeyCode.Escape);            // Keys0 Menu
+        EngineHost.RunFrames(5);
+        Assert.Contains("\"Pause\"", Shot());
+        Scalar clock = CGameTe.GameClock;
+        string score = court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null);
+        EngineHost.RunFrames(3000);
+        Assert.Equal(clock, CGameTe.GameClock);
+        Assert.Equal(score, court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null));
+        EngineHost.Click(640, 300);                     // Resume
+        EngineHost.RunFrames(100);
+        Assert.True(CGameTe.GameClock > clock);
+        CGameSys.m_pCurrent.Stop(null);
+        EngineHost.RunFrames(5);
+        Assert.Contains("\"Main menu\"", Shot());
     }
 }
 }

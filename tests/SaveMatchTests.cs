@@ -1,7 +1,8 @@
 // PLAN 11, quit and save: a match is left through the in-game menu (Escape opens "InGame"): "Quit the
 // match" (GiveUp) ends it in the MatchEnd menu, "Save and quit" (StopGame SaveMatch) stores it to
 // TrainingClub.match and goes back to the main menu, whose "Resume the saved match" (SetInTcMatch,
-// /Intern/TcMatch -2, StartGame TrainingClub) starts it again at the saved score.
+// /Intern/TcMatch -2, StartGame TrainingClub) starts it again at the saved score
+// (games, points, server and deuces).
 namespace Game.Tests {
 using System.IO;
 using UnityEngine;
@@ -56,7 +57,9 @@ public class SaveMatchTests
             EngineHost.PressKey(KeyCode.Escape);           // back to the match
             Frames();
             for (int i = 0; i < 5; i++) court.hk(1, true);  // a game and 15-0 to side 1, as StartPoint scores them
+            court.DeuceCount = 2;
             int[] games = (int[])court.GameScores[0].Clone(), points = (int[])court.GameScores2.Clone();
+            int server = court.ReceiverSlot;
             EngineHost.PressKey(KeyCode.Escape);
             Frames();
             Click(640, 440);                                // Save and quit: StopGame SaveMatch
@@ -67,6 +70,8 @@ public class SaveMatchTests
             Assert.True(CGameTe.IsMatchRunning);
             Assert.Equal(games, court.GameScores[0]);
             Assert.Equal(points, court.GameScores2);
+            Assert.Equal(server, court.ReceiverSlot);
+            Assert.Equal(2, court.DeuceCount);
             Assert.Contains(string.Format("\"{0}/{1}\"", games[0], games[1]), Shot());
             EngineHost.PressKey(KeyCode.Escape);
             Frames();

@@ -591,7 +591,7 @@ internal partial class AiController : BoneChain
 		fng = false;
 		fnd = (Scalar)0;
 		fnb = fnc;
-		foz.dfo ("XpBoostBonus", fna.ToFloat (), Helpers.feb);
+		foz.dfo ("XpBoostBonus", Mathf.Round (fna.ToFloat ()), Helpers.feb);
 		foz.dfo ("CoachingMalusStart", fnc.ToFloat (), Helpers.feb);
 	}
 

@@ -370,6 +370,19 @@ internal partial class CourtScene
 		{
 			side = winner;
 		}
+		// The point's statistics: won by side (the match's total is FinishMatch's Counters[19]); a
+		// ball in that the other side never played back is the last hitter's winner, an ace when
+		// it was the serve (no touch yet).
+		AiController last = Players[ActionArgs[0]];
+		CourtSlotGrid[BallBoyCount][side].Values[19]++;
+		if (Ball.HitSide == 0 && (last.Index & 1) == side)
+		{
+			last.Profile.StatTable[ActionArgs[1]][4]++;
+			if (Ball.TouchCount == 0)
+			{
+				last.Profile.Ace[0]++;
+			}
+		}
 		bool wasWaiting = kq == MatchPhase.wf;
 		// The next point time is kept when an automatic restart arrives while already waiting, so
 		// a pending delay is not pushed back; the cue adds 500 to 1500 ms for longer applause.
