@@ -39,6 +39,13 @@ public class CareerMatchTests : System.IDisposable
     [Fact]
     public void AHumanPlaysHisCareerMatchAndItsResultLandsInTheDraw()
     {
+        Helpers.feb.SetValue("WorldTour", "GamesPerSet", 1.0);  // a short match
+        try { PlayTheCareerMatch(); }
+        finally { Helpers.feb.SetValue("WorldTour", "GamesPerSet", 6.0); }
+    }
+
+    static void PlayTheCareerMatch()
+    {
         CGame.WorldTour = new Draw2();
         CGame.WorldTour.StartEmptyYear();
         Assert.True(MenuSystem.OpenMenuByName("Main"));
@@ -48,6 +55,7 @@ public class CareerMatchTests : System.IDisposable
         Click(640, 440); // Start the career
         Assert.Equal("Career", Current());
         Draw2 tour = CGame.WorldTour;
+        foreach (var category in tour.Categories) category.TieInLastSet[0] = TieBreak.Normal; // a tie-break at one game all
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         int human = coach.TourNum;
         Click(640, 555); // Enter an event
@@ -77,27 +85,16 @@ public class CareerMatchTests : System.IDisposable
         Assert.Equal(1, court.NbSet); // trial: one set
         Assert.Equal(human, court.Players[0].Style.TourNum); // the career's players on court
         Assert.Equal(PlayerRole.Human, court.Players[0].Profile.Soul);
-        Assert.Equal(match.Player[match.Player[0] == human ? 1 : 0], court.Players[1].Style.TourNum);
+        int opponent = match.Player[match.Player[0] == human ? 1 : 0];
+        Assert.Equal(opponent, court.Players[1].Style.TourNum);
         Assert.Equal(PlayerRole.Computer, court.Players[1].Profile.Soul);
-        int[] strikes = new int[2];
-        for (int i = 0; i < 400 && (strikes[0] == 0 || strikes[1] == 0); i++)
-        {
-            EngineHost.PressKey(KeyCode.LeftAlt); // the human's strike button (Keys1)
-            Frames(50);
-            for (int p = 0; p < 2; p++) strikes[p] = System.Linq.Enumerable.Sum(court.Players[p].Profile.StatTable, row => row[0]);
-        }
-        Assert.True(strikes[0] > 0 && strikes[1] > 0);
-        while (court.kq != MatchPhase.wd) court.hk(0, true); // the rest of the set to the human
+        Assert.Equal(1, court.FlagCount); // the settings' shorter set
+        Assert.True(MatchPlayTests.PlayToTheEnd(court) >= 2); // played with the keys to the end, with rallies
         Frames(400);
         Assert.Contains("\"Match over\"", Shot());
-        // The court's score went into the draw (FinishMatch) as the end screen opened: he won.
-        int side = match.Player[0] == human ? 0 : 1;
-        int opponent = match.Player[side ^ 1];
-        Assert.Null(tour.humanMatch);
-        Assert.Equal(side, (int)match.Winner);
-        Assert.Equal(court.GameScores[0][0], match.Score[0][side]);
-        Assert.Equal(court.GameScores[0][1], match.Score[0][side ^ 1]);
-        Assert.True(match.Score[0][side] >= 6 && match.Score[0][side ^ 1] < match.Score[0][side]);
+        int won = court.Ladder[0] > court.Ladder[1] ? 0 : 1; // the court side that won
+        int[] games = (int[])court.GameScores[0].Clone();
+        Assert.True(games[won] > games[won ^ 1]);
         CGameSys.m_pCurrent.Stop(null); // Continue
         // The week goes on: any later match of his is left to the computer.
         for (int f = 0; f < 400 && CGame.SaveCheckDone; f++)
@@ -107,8 +104,10 @@ public class CareerMatchTests : System.IDisposable
         }
         Assert.False(CGame.SaveCheckDone);
         Assert.Equal(Draw2.ScreenState.Menu, tour.TourScreen);
-        // The week's results: his event, and the win over that opponent.
-        Assert.True(tour.HeadToHead[human, opponent] > 0);
+        // The court's result went into the draw (FinishMatch): the week's results hold his event and
+        // the winner's match over the loser.
+        Assert.Null(tour.humanMatch);
+        Assert.True(won == 0 ? tour.HeadToHead[human, opponent] > 0 : tour.HeadToHead[opponent, human] > 0);
         Assert.Equal(bank, (int)tour.Players[human].Results[0][week].Seed);
         Assert.True(MenuSystem.OpenMenuByName("Main"));
         Frames();

@@ -73,8 +73,7 @@ public class DemoTests
         Assert.False(CGameTe.IsMatchRunning);
         Assert.Equal(DemoMode.bci, CGameSys.m_DemoMode);
         Assert.False(File.Exists(demo));               // nothing recorded over it
-        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
-        EngineHost.RunFrames(5);
+        Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));   // back to the menus
     }
 
     // A plain match is recorded while the human's strike button is pressed, then played back from

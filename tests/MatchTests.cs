@@ -151,8 +151,9 @@ public class MatchPlayTests
         {
             AiController human = court.Players[0];
             Scalar dx = human.ArcTarget.x - human.PosX;
-            if (f % 5 == 0) EngineHost.PressKey(KeyCode.LeftAlt);
-            if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 15)
+            // One key a frame: each press is down over one frame and up over the next.
+            if (f % 3 == 0) EngineHost.PressKey(KeyCode.LeftAlt);
+            else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 15)
                 EngineHost.PressKey(dx * human.Direction > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow);
             EngineHost.RunFrames(1);
             longest = System.Math.Max(longest, court.Ball.TouchCount);

@@ -108,11 +108,12 @@ internal partial class CGameTe {
         GameClock = new Scalar(0);
         // A name that is a playable demo (checked as loaddmoinfo checks it), or the recording's own
         // name (LastGame, StartDemoRecording), is played back: its state is read before the match is
-        // set up; a demo that can't be opened gets OpenDemoFile's own answer and no match starts.
-        // Any other match is recorded (StartDemoRecording).
+        // set up; a demo that can't be opened gets OpenDemoFile's own answer, no match starts and
+        // the menus (closed by StartGame) come back. Any other match is recorded (StartDemoRecording).
         CGameSys.m_DemoName = PendingGameName;
         if (PendingGameName == "LastGame" || TryStartDemoPlayback(true)) {
             if (!TryStartDemoPlayback()) {
+                CGameSys.m_pCurrent.CloseGame();
                 return false;
             }
             CGameSys.m_DemoMode = DemoMode.Playback;
