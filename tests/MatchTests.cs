@@ -102,6 +102,19 @@ public class MatchTests
         Assert.Equal(1, scene.BallBoyCount);
     }
 
+    // A human receiver's depth for the next serve (SetTargetPosition, at the serve) blends where he
+    // stood towards the return depth (840): it stays between the two, never inside the service box.
+    [Fact]
+    public void AHumanReceiversDepthBlendsTowardsTheReturnDepth()
+    {
+        var scene = NewMatch();
+        AiController receiver = scene.Players[scene.ActiveIndex];
+        receiver.Profile.Soul = PlayerRole.Human;
+        receiver.PosY = (Scalar)1439;
+        scene.SetTargetPosition(false);
+        Assert.InRange(receiver.Speeds[scene.ReplayFrame], 841, 1438);
+    }
+
     [Fact]
     public void BallFlightClearsTheNetAndBouncesInTheFarCourt()
     {
