@@ -68,7 +68,10 @@ public class CourtTests
         EngineHost.PressKey(KeyCode.End);                  // the last frame
         Frames(5);
         Assert.Equal(1f, CGameTe.LodToggle.bza());
-        Click(640, 700);                                   // Back to the match: StopReplay
+        EngineHost.MouseMove(0, 0);
+        Frames(2);
+        EngineHost.Click(640, 700);                        // Back to the match: StopReplay
+        for (int f = 0; f < 30 && (replay.IsReplaying || !CGameTe.IsMatchRunning); f++) Frames(1);
         Assert.False(replay.IsReplaying);
         Assert.True(CGameTe.IsMatchRunning);
         Assert.Equal(points, court.GameScores2);
