@@ -67,6 +67,10 @@ public class CareerMatchTests : System.IDisposable
                 {
                     Click(640, 315);
                 }
+                else if (Current() == "WT_TravelPlan")
+                {
+                    Click(640, 470); // the travel plan before his event: Continue
+                }
             }
         }
         Assert.True(CGameTe.IsMatchRunning);

@@ -125,6 +125,8 @@ public class CareerTests : System.IDisposable
             coach.Cash = 0;
             roster.SettleAllWages();
             Assert.Equal(-1, (int)roster.Members[0].Num);
+            Assert.Equal("WT_SetTimer", CGameSys.m_BufferedMenu.Name); // the release notice, left unopened:
+            CGameSys.m_BufferedMenu = null; // called off the tour worker, nothing waits for it
         }
     }
 
@@ -224,6 +226,10 @@ public class CareerTests : System.IDisposable
                     {
                         dialogs++;
                         Click(640, 375); // Let the computer play it
+                    }
+                    else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
+                    {
+                        Click(640, 470); // the travel plan before his event: Continue
                     }
                 }
                 Assert.False(CGame.SaveCheckDone);

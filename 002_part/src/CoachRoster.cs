@@ -363,7 +363,9 @@ internal partial class CoachRoster
 		tour.Objective = -1;
 		tour.InjuryNum = tour.Sponsor = -1;
 		tour.InjuryGravity = InjurySeverity.dgc;
+		tour.ResetState(); // no injury, full energy (Exertion over MaxExertion)
 		tour.SponsorNbWeek = 0;
+		tour.SponsorWage = 0;
 		tour.SeedRank = -1;
 		tour.LastMatchWeek = -1;
 		tour.DrawIndex = tour.LastMatchWeek;

@@ -846,6 +846,10 @@ internal partial class Draw2
 								{
 									entry.BestRank[format] = rank.Pos;
 								}
+								if (format == 0)
+								{
+									player.BestRank = entry.BestRank[0]; // the singles best, read under the player's name
+								}
 							}
 						}
 					}

@@ -727,6 +727,7 @@ internal partial class Draw2
 			entry.TourNum = (short)i;
 			entry.Seed = -1;
 			entry.Partner[0] = entry.Partner[1] = -1;
+			entry.BestRank[0] = entry.BestRank[1] = -1; // none yet
 			entry.Active = true;
 			for (int d = 0; d < 2; d++)
 			{
@@ -775,16 +776,11 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Clamps a player's skills to 0..100; with level 0 or more the skills are scaled so their
-	/// average is level. The average is the entrant's Rating, which decides computer matches.
+	/// average (his level, GetLevel) is level.
 	/// </summary>
 	internal void ApplySkills(Player player, bool clamp, float level)
 	{
-		float total = 0f;
-		for (int i = 0; i < Player.SkillCount; i++)
-		{
-			total += player.Skill[i];
-		}
-		float average = total / Player.SkillCount;
+		float average = AverageOf(player.Skill);
 		if (level >= 0f && average > 0f)
 		{
 			float scale = level / average;
@@ -792,7 +788,6 @@ internal partial class Draw2
 			{
 				player.Skill[i] *= scale;
 			}
-			average = level;
 		}
 		if (clamp)
 		{
@@ -801,11 +796,12 @@ internal partial class Draw2
 				player.Skill[i] = Mathf.Clamp(player.Skill[i], 0f, 100f);
 			}
 		}
-		TournamentEntry entry = player.TourNum >= 0 && Entrants != null && player.TourNum < Entrants.Length ? Entrants[player.TourNum] : null;
-		if (entry != null)
-		{
-			entry.Rating = average;
-		}
+	}
+
+	/// <summary>A player's level: the average of his skills, which decides computer matches.</summary>
+	internal float GetLevel(int id)
+	{
+		return AverageOf(GetPlayer(id).Skill);
 	}
 
 	// ---------------- Random draws ----------------
@@ -1331,7 +1327,7 @@ internal partial class Draw2
 			Player player = GetPlayer(roster.Tournaments[i].TourNum);
 			TournamentEntry entry = GetEntrant(roster.Tournaments[i].TourNum);
 			Helpers.feb.SetString(section, "Player" + i, player.Name);
-			Helpers.feb.SetDouble(section, "Rank" + i, (double)entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos);
+			Helpers.feb.SetDouble(section, "Rank" + i, (double)(entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos + 1)); // shown from 1
 		}
 		if (playersOnly || compet < 0 || PendingMatch == null || PendingSlots == null)
 		{
@@ -1378,6 +1374,11 @@ internal partial class Draw2
 		}
 		UpdateDraws(null, UpdateKind.Full, true);
 		PayPrizes(Mathf.Clamp(Calendar.Week, 0, 51));
+		for (int i = 0; i < EntrantCount2; i++)
+		{
+			UpdateInjury(i);
+			BlendProspectSkills(i);
+		}
 		ProcessWeek(Calendar.Week + 1);
 		UpdateRankings(RankingMode.Weekly);
 		Coaches[CurrentTour].SettleAllWages();
@@ -1414,6 +1415,75 @@ internal partial class Draw2
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The week's injury step for entrant id, from the tour's injury profiles (Injury.N). A player
+	/// who played or trained this week may get hurt: a profile is drawn by its Weight, and it
+	/// strikes with a chance per thousand from its IrMin (rested) to its IrMax (worn out, fatigue
+	/// 200). A computer player then sits out (Incapacitated) and heals each week with a chance of
+	/// one in the profiles' average weeks. A coached player's injury is kept in his coach slot: it
+	/// lasts NbWeekMin..NbWeekMax weeks (Exertion the days left of MaxExertion), he plays at the
+	/// profile's PlayEfficiency, and a profile below 0.7 is a major injury, which keeps him from
+	/// events (Incapacitated) for its first third.
+	/// </summary>
+	private void UpdateInjury(int id)
+	{
+		TournamentEntry entry = Entrants[id];
+		CoachRoster.CoachTournament coach = entry.Human ? GetCoachSlot(entry) : null;
+		int week = Mathf.Clamp(Calendar.Week, 0, WeekCount - 1);
+		if (coach != null && coach.IsInjured())
+		{
+			coach.Exertion -= DaysPerWeek;
+			if (coach.Exertion <= 0f)
+			{
+				coach.InjuryGravity = InjurySeverity.dgc;
+				coach.InjuryNum = -1;
+				coach.Exertion = coach.MaxExertion = -1f;
+				coach.PlayEfficiency = 1f;
+				coach.RecoveryLoad = 0f;
+			}
+			entry.Incapacitated = GetInjuryDays(id, true, false) > 0;
+			return;
+		}
+		float weights = 0f, weeks = 0f;
+		for (int i = 0; i < ProfileCount; i++)
+		{
+			weights += Profiles[i].Weight;
+			weeks += Profiles[i].Weight * (Profiles[i].NbWeekMin + Profiles[i].NbWeekMax) / 2f;
+		}
+		if (entry.Incapacitated)
+		{
+			entry.Incapacitated = RandomUnit() * weeks > weights;
+			return;
+		}
+		bool busy = Players[id].Results[0][week].Seed >= 0 || Players[id].Results[1][week].Seed >= 0 || (entry.NbTrainingHour > 0 && !IsEngaged(entry, false));
+		if (!entry.Active || !busy || weights <= 0f)
+		{
+			return;
+		}
+		PlayerProfile profile = Profiles[0];
+		for (float pick = RandomUnit() * weights; pick >= profile.Weight && profile.Num + 1 < ProfileCount; profile = Profiles[profile.Num + 1])
+		{
+			pick -= profile.Weight;
+		}
+		if (RandomUnit() * 1000f >= Mathf.Lerp(profile.IrMin, profile.IrMax, entry.Fatigue / 200f))
+		{
+			return;
+		}
+		Debug.LogFormat("Injury: {0} (Injury.{1})", Players[id].Name, profile.Num);
+		if (coach == null)
+		{
+			entry.Incapacitated = true;
+			return;
+		}
+		bool major = profile.PlayEfficiency < 0.7f;
+		coach.InjuryNum = (sbyte)profile.Num;
+		coach.InjuryGravity = major ? InjurySeverity.Major : InjurySeverity.Minor;
+		coach.Exertion = coach.MaxExertion = (profile.NbWeekMin + RandomInt(Mathf.Max(0, profile.NbWeekMax - profile.NbWeekMin) + 1)) * DaysPerWeek;
+		coach.PlayEfficiency = profile.PlayEfficiency;
+		coach.RecoveryLoad = 1f - profile.PlayEfficiency;
+		entry.Incapacitated = GetInjuryDays(id, true, false) > 0;
 	}
 
 	/// <summary>
@@ -1547,17 +1617,12 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Decides a computer match between entrants a and b: each set goes to a side with a chance
-	/// from the sides' ratings, form and morale; games are drawn to match (6-x, 7-5, or 7-6 with a
+	/// from the sides' levels, form and morale (GetWinChance); games are drawn to match (6-x, 7-5, or 7-6 with a
 	/// tie-break). Returns the winning side (0 or 1) and fills the match score.
 	/// </summary>
 	internal int PlayCpuMatch(Match2 match, int a, int b, int sets)
 	{
-		TournamentEntry ea = GetEntrant(a);
-		TournamentEntry eb = GetEntrant(b);
-		float strengthA = Mathf.Max(1f, ea.Rating + ea.Form + ea.Morale * 0.05f - ea.Fatigue * 0.05f);
-		float strengthB = Mathf.Max(1f, eb.Rating + eb.Form + eb.Morale * 0.05f - eb.Fatigue * 0.05f);
-		// A 10% rating edge gives about a 62% chance per set.
-		float chanceA = 1f / (1f + Mathf.Pow(strengthB / strengthA, 5f));
+		float chanceA = GetWinChance(a, b);
 		int needed = Mathf.Max(1, sets) / 2 + 1;
 		MatchSummary.Clear();
 		for (int s = 0; s < match.Score.Length; s++)
@@ -2107,10 +2172,25 @@ internal partial class Draw2
 		return IsResting(playerId, false, true) ? MatchOutcome.Refused : MatchOutcome.Accepted;
 	}
 
-	/// <summary>Refreshes a coached player's rating (index among the coached players) from his skills.</summary>
+	/// <summary>
+	/// The week's training of a coached player (index among the coached players): unless he
+	/// played an event this week or is kept from events by an injury, he trains his week plan
+	/// (the hours per skill of the schedule he follows, WeekLoads) again.
+	/// </summary>
 	internal void UpdateEntrant(int index, bool clamp)
 	{
-		ApplySkills(GetPlayerAt(index, -1), clamp, -1f);
+		int id = GetTournamentNumber(index, -1);
+		TournamentEntry entry = GetEntrant(id);
+		int week = Mathf.Clamp(Calendar.Week, 0, WeekCount - 1);
+		float[] plan = GetCoachSlot(entry).WeekLoads;
+		for (int skill = 0; skill < plan.Length && !entry.Incapacitated && Players[id].Results[0][week].Seed < 0; skill++)
+		{
+			if (plan[skill] > 0f)
+			{
+				Train(index, skill, 1, plan[skill]);
+			}
+		}
+		ApplySkills(Players[id], clamp, -1f);
 	}
 
 	/// <summary>Readies a Winner2 draw: its match offsets, all rounds still to play.</summary>

@@ -170,6 +170,7 @@ internal partial class Draw2
 	/// </summary>
 	internal void SetDataForNewGame(MenuScreen screen)
 	{
+		ResetTours(); // the players as the tour data has them, not as the last career left them
 		ResetToNormalGame(screen);
 		NewPlayer = -1;
 		for (int i = EntrantCount2 - 1; i >= 0 && NewPlayer == -1; i--)
@@ -192,6 +193,7 @@ internal partial class Draw2
 				player.Results[d][w].Reset();
 			}
 		}
+		InitializeSkills(player, false); // a newcomer: his skills' shape, at a beginner's level
 		Helpers.feb.SetString("WT_Intern", "NG_Name", player.Name);
 		Helpers.feb.SetString("WT_Intern", "NG_Country", Countries[player.Country].Title ?? string.Empty);
 		Helpers.feb.SetDouble("WT_Intern", "NG_Age", (double)AdultAge);
@@ -293,7 +295,8 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Hours of work on one skill: the gain per hour grows with the player's talent for it and
-	/// the coach's technique, shrinks as the skill nears 100, and costs energy (Exertion).
+	/// the coach's technique, shrinks as the skill nears 100 and with the energy an injury takes.
+	/// While a schedule is followed (bookingPlan) the hours also go into his week plan (WeekLoads).
 	/// </summary>
 	private void Train(int tourIndex, int skill, int hours, float factor)
 	{
@@ -308,7 +311,10 @@ internal partial class Draw2
 		float talent = player.Talent[skill % Player.TalentCount];
 		float rate = 0.04f * (1f + talent / 100f) * (0.5f + Roster.TechniqueWeight) * factor * coach.GetEnergyFactor();
 		player.Skill[skill] = Mathf.Min(100f, player.Skill[skill] + hours * rate * (1f - player.Skill[skill] / 110f));
-		coach.Exertion += hours;
+		if (bookingPlan)
+		{
+			coach.WeekLoads[skill] += hours * factor;
+		}
 		entry.NbTrainingHour = (sbyte)Mathf.Clamp(entry.NbTrainingHour + hours, 0, 127);
 		entry.Fatigue = (byte)Mathf.Clamp(entry.Fatigue + hours, 0, 255);
 		ApplySkills(player, true, -1f);
@@ -351,10 +357,21 @@ internal partial class Draw2
 		}
 	}
 
-	/// <summary>Gives a coached player a whole stored schedule (index 0..19; -1 the edited one).</summary>
+	private bool bookingPlan;
+
+	/// <summary>
+	/// Gives a coached player a whole stored schedule (index 0..19; -1 the edited one), which
+	/// becomes his week plan: the weekly step (UpdateEntrant) trains it again each week.
+	/// </summary>
 	internal void TrainSchedule(int tourIndex, int scheduleIndex, bool record)
 	{
 		TrainingSchedule schedule = scheduleIndex < 0 ? EditedSchedule : Roster.Staff[scheduleIndex];
+		CoachRoster.CoachTournament plan = CoachedAt(tourIndex);
+		if (plan != null)
+		{
+			Array.Clear(plan.WeekLoads, 0, plan.WeekLoads.Length);
+		}
+		bookingPlan = plan != null;
 		for (int i = 0; i < schedule.EntryCount; i++)
 		{
 			TrainingSchedule.ScheduleEntry entry = schedule.Entries[i];
@@ -381,6 +398,7 @@ internal partial class Draw2
 				break;
 			}
 		}
+		bookingPlan = false;
 	}
 
 	/// <summary>args: player, skill (-1 the average), section; result: the level he can reach.</summary>
@@ -463,7 +481,7 @@ internal partial class Draw2
 			{
 				continue;
 			}
-			float gap = Mathf.Abs(other.Rating - Entrants[id].Rating);
+			float gap = Mathf.Abs(GetLevel(i) - GetLevel(id));
 			if (gap < bestGap)
 			{
 				bestGap = gap;
@@ -681,7 +699,7 @@ internal partial class Draw2
 			}
 			lookingForCoach.Add(i);
 		}
-		lookingForCoach.Sort((a, b) => Entrants[a].Rating.CompareTo(Entrants[b].Rating) * -1);
+		lookingForCoach.Sort((a, b) => GetLevel(b).CompareTo(GetLevel(a)));
 		command.Args.SetDouble((double)lookingForCoach.Count, -1);
 	}
 
@@ -965,17 +983,17 @@ internal partial class Draw2
 		s.SetBool("Junior", player.Junior, Helpers.feb);
 		s.SetBool("Retired", !entry.Active, Helpers.feb);
 		s.SetNumber("Style", (double)(int)player.Style, Helpers.feb);
-		s.SetNumber("Level", (double)Mathf.Round(entry.Rating), Helpers.feb);
+		s.SetNumber("Level", (double)Mathf.Round(GetLevel(id)), Helpers.feb);
 		for (int f = 0; f < 2; f++)
 		{
 			RankEntry rank = entry.Compet[f].Rank[(int)tour][0];
 			string suffix = f == 0 ? string.Empty : "D";
-			s.SetNumber("Rank" + suffix, (double)rank.Pos, Helpers.feb);
+			s.SetNumber("Rank" + suffix, (double)(rank.Pos + 1), Helpers.feb); // positions count from 0, ranks from 1
 			s.SetNumber("PrevRank" + suffix, (double)rank.PrevPos, Helpers.feb);
 			s.SetNumber("Points" + suffix, (double)rank.TotalPoint, Helpers.feb);
 			s.SetNumber("RacePoints" + suffix, (double)entry.Compet[f].Rank[(int)tour][1].TotalPoint, Helpers.feb);
 		}
-		s.SetNumber("BestRank", (double)player.BestRank, Helpers.feb);
+		s.SetNumber("BestRank", (double)(player.BestRank + 1), Helpers.feb);
 	}
 
 	/// <summary>
@@ -998,7 +1016,7 @@ internal partial class Draw2
 		for (int i = 0; i < EntrantCount2; i++)
 		{
 			int id = RankedAt(tour, Mathf.Clamp(command.Args.GetInt(1), 0, 1), Mathf.Clamp(command.Args.GetInt(2), 0, 1), i);
-			if (id >= 0 && Entrants[id].Human)
+			if (id >= 0 && Roster.ActiveTourCount > 0 && id == Roster.Tournaments[0].TourNum) // the first under contract
 			{
 				command.Args.SetDouble((double)(i / pageSize), -1);
 				return;
@@ -1164,8 +1182,8 @@ internal partial class Draw2
 		{
 			return ea != null ? 1f : 0f;
 		}
-		float strengthA = Mathf.Max(1f, ea.Rating + ea.Form + ea.Morale * 0.05f - ea.Fatigue * 0.05f);
-		float strengthB = Mathf.Max(1f, eb.Rating + eb.Form + eb.Morale * 0.05f - eb.Fatigue * 0.05f);
+		float strengthA = Mathf.Max(1f, GetLevel(a) + ea.Form + ea.Morale * 0.05f - ea.Fatigue * 0.05f);
+		float strengthB = Mathf.Max(1f, GetLevel(b) + eb.Form + eb.Morale * 0.05f - eb.Fatigue * 0.05f);
 		return 1f / (1f + Mathf.Pow(strengthB / strengthA, 5f));
 	}
 
@@ -1177,8 +1195,8 @@ internal partial class Draw2
 		float chance = Mathf.Round(GetWinChance(a, b) * 100f);
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		s.SetNumber("Chance", (double)chance, Helpers.feb);
-		s.SetNumber("Level0", a >= 0 ? (double)Mathf.Round(GetEntrant(a).Rating) : 0d, Helpers.feb);
-		s.SetNumber("Level1", b >= 0 ? (double)Mathf.Round(GetEntrant(b).Rating) : 0d, Helpers.feb);
+		s.SetNumber("Level0", a >= 0 ? (double)Mathf.Round(GetLevel(a)) : 0d, Helpers.feb);
+		s.SetNumber("Level1", b >= 0 ? (double)Mathf.Round(GetLevel(b)) : 0d, Helpers.feb);
 		command.Args.SetDouble((double)chance, -1);
 	}
 
@@ -1426,7 +1444,7 @@ internal partial class Draw2
 			best = Mathf.Min(best, player.BestRank);
 		}
 		s.SetNumber("NbPlayer", (double)Roster.ActiveTourCount, Helpers.feb);
-		s.SetNumber("BestRank", (double)best, Helpers.feb);
+		s.SetNumber("BestRank", (double)(best + 1), Helpers.feb);
 		s.SetNumber("NbYear", (double)(Calendar.GetYear() - Calendar.StartYear + 1), Helpers.feb);
 		s.SetNumber("Format", (double)format, Helpers.feb);
 	}

@@ -463,16 +463,21 @@ internal class Player
 	}
 
 	/// <summary>
-	/// Takes a player made in the editor: the player file `name.Ini` in the profile folder is
-	/// merged into the preferences and its section `name` is read with skills; sex comes from
-	/// the caller. keepSkills true keeps the tour player's skills.
+	/// Takes a player made in the editor: the player file `name.Ini` in the profile folder is read
+	/// on its own (merged into the preferences it would mark them as a mod's, never saved) and
+	/// its section `name` is copied into the preferences' section and read with skills; sex comes
+	/// from the caller. keepSkills true keeps the tour player's skills.
 	/// </summary>
 	internal void LoadEdited(string name, PlayerFlag sex, bool keepSkills)
 	{
 		string path = CGameSys.BuildProfilePath(DataFile.EnsureExtension(name, ".Ini"), null);
-		if (DataFile.FileExists(path, true))
+		IniFile.IniSection edited = DataFile.FileExists(path, true) ? new IniFile(path, false).GetSection(name) : null;
+		if (edited != null)
 		{
-			Helpers.feb.Load(path, false, true);
+			foreach (IniFile.IniEntry e in edited.Entries.Values)
+			{
+				Helpers.feb.SetString(name, e.Key, e.AsString());
+			}
 		}
 		int tourNum = TourNum; // a player file names no tour player: he stays the one he is
 		Load(name, !keepSkills);
