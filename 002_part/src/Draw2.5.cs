@@ -506,12 +506,11 @@ internal partial class Draw2
 				}
 			}
 		}
-		// If no event counts, events is zero and this division gives a non-finite value, which
-		// then passes into minTopPresence.
-		available /= (float)events;
+		// A week with no event counted (none with a rank cutoff) needs no one: the minimum stays 5%.
+		available /= (float)UnityEngine.Mathf.Max(1, events);
 		// The minimum chance that a top player enters is 5% plus the share of needed places in
 		// available players; for example 100 needed of 400 available gives 0.30.
-		float minTopPresence = 0.05f + (float)needed / available;
+		float minTopPresence = 0.05f + (events > 0 ? (float)needed / available : 0f);
 		UnityEngine.Debug.LogFormat("Need {0} players ; Available = {1:#.}/{2} ; MinTopPresence = {3}", new object[] { needed, available, this.MatchCount, minTopPresence });
 		for (int disc = 0; disc < 2; disc++)
 		{

@@ -1427,7 +1427,7 @@ internal partial class Draw2
 	/// profile's PlayEfficiency, and a profile below 0.7 is a major injury, which keeps him from
 	/// events (Incapacitated) for its first third.
 	/// </summary>
-	private void UpdateInjury(int id)
+	internal void UpdateInjury(int id)
 	{
 		TournamentEntry entry = Entrants[id];
 		CoachRoster.CoachTournament coach = entry.Human ? GetCoachSlot(entry) : null;

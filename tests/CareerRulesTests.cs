@@ -1,0 +1,165 @@
+// The career's weekly rules on the shipped tour data (data/Ini): computer matches follow the
+// players' levels, the injury step, the training step, and the ranks the career screen shows.
+namespace Game.Tests {
+using UnityEngine;
+using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+
+public class CareerRulesTests : System.IDisposable
+{
+    static CareerRulesTests()
+    {
+        Assert.NotNull(SystemTests.StartedGame());
+    }
+
+    readonly Draw2 gameTour = CGame.WorldTour;
+
+    public void Dispose()
+    {
+        CGame.WorldTour = gameTour;
+    }
+
+    static Draw2 NewCareer()
+    {
+        Draw2 tour = new Draw2();
+        CGame.WorldTour = tour;
+        tour.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
+        tour.StartNewTour(Draw2.MenuScreen.CharSheet);
+        return tour;
+    }
+
+    static void PlayWeek(Draw2 tour)
+    {
+        for (int calls = 0; tour.bbh() && calls < Draw2.DaysPerWeek; calls++)
+        {
+        }
+    }
+
+    [Fact]
+    public void LevelsDecideComputerMatches()
+    {
+        Draw2 tour = NewCareer();
+        PlayWeek(tour); // the week's step spends the entrants' Rating, which decides nothing
+        int strong = 0, weak = 0;
+        for (int i = 0; i < tour.EntrantCount2; i++)
+        {
+            if (tour.GetLevel(i) > tour.GetLevel(strong)) strong = i;
+            if (tour.GetLevel(i) < tour.GetLevel(weak)) weak = i;
+        }
+        Assert.True(tour.GetLevel(strong) > tour.GetLevel(weak) * 1.2f);
+        Draw2.Match2 match = tour.Brackets[0][0].Match[0];
+        int wins = 0;
+        for (int m = 0; m < 100; m++)
+        {
+            wins += tour.PlayCpuMatch(match, strong, weak, 3) == 0 ? 1 : 0;
+        }
+        Assert.True(wins >= 80, wins + " wins of 100");
+        for (int s = 0; s < Player.SkillCount; s++) tour.Players[weak].Skill[s] = 100f; // trained up
+        Assert.True(tour.GetWinChance(weak, strong) > 0.7f);
+    }
+
+    [Fact]
+    public void TheInjuryStepKeepsAPlayerFromEventsUntilHeHeals()
+    {
+        Draw2 tour = NewCareer();
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        int human = coach.TourNum;
+        TournamentEntry entry = tour.Entrants[human];
+        tour.ProfileCount = 1; // the tour's worst injury only, as likely as the data allows
+        Draw2.PlayerProfile profile = tour.Profiles[3];
+        tour.Profiles[0] = profile;
+        profile.Num = 0;
+        profile.IrMin = profile.IrMax = 255;
+        entry.NbTrainingHour = 6; // he trained this week
+        for (int i = 0; i < 200 && !coach.IsInjured(); i++) tour.UpdateInjury(human);
+        Assert.Equal(InjurySeverity.Major, coach.InjuryGravity);
+        Assert.True(entry.Incapacitated && tour.IsResting(human, false, true));
+        Assert.Equal(profile.PlayEfficiency, coach.GetInjuryEfficiency(), 3);
+        int weeks = (int)coach.MaxExertion / Draw2.DaysPerWeek;
+        Assert.InRange(weeks, profile.NbWeekMin, profile.NbWeekMax);
+        for (int w = 0; w < weeks; w++)
+        {
+            Assert.True(coach.IsInjured());
+            tour.UpdateInjury(human);
+        }
+        Assert.False(coach.IsInjured() || entry.Incapacitated);
+        Assert.Equal(1f, coach.GetInjuryEfficiency());
+        // A computer player in this week's event: hurt, he rests (no events) until he heals.
+        int cpu = human == 0 ? 1 : 0;
+        tour.Players[cpu].Results[0][tour.Calendar.Week].Seed = 0;
+        for (int i = 0; i < 200 && !tour.Entrants[cpu].Incapacitated; i++) tour.UpdateInjury(cpu);
+        Assert.True(tour.IsResting(cpu, false, false));
+        for (int i = 0; i < 200 && tour.Entrants[cpu].Incapacitated; i++) tour.UpdateInjury(cpu);
+        Assert.False(tour.Entrants[cpu].Incapacitated);
+    }
+
+    [Fact]
+    public void TheFollowedScheduleIsTrainedEachWeek()
+    {
+        Draw2 tour = NewCareer();
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        Player player = tour.Players[coach.TourNum];
+        TrainingSchedule plan = tour.Coaches[0].Staff[0];
+        plan.EntryCount = 1;
+        plan.Entries[0].Mode = SkillKind.djx; // 6 hours on skill 0
+        plan.Entries[0].Num = 0;
+        plan.Entries[0].Amount = 6;
+        tour.TrainSchedule(0, 0, false);
+        Assert.Equal(6f, coach.WeekLoads[0]);
+        float skill = player.Skill[0];
+        float level = tour.GetLevel(coach.TourNum);
+        PlayWeek(tour);
+        float trained = player.Skill[0];
+        Assert.True(trained > skill);
+        PlayWeek(tour);
+        Assert.True(player.Skill[0] > trained);
+        Assert.True(tour.GetLevel(coach.TourNum) > level);
+        tour.Entrants[coach.TourNum].Incapacitated = true; // kept from events: no training either
+        trained = player.Skill[0];
+        tour.UpdateEntrant(0, false);
+        Assert.Equal(trained, player.Skill[0]);
+    }
+
+    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
+    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
+    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
+
+    // From the main menu, as a user: a new career with a typed name, then the career screen's rank
+    // (positions count from 0, ranks from 1) is the contract player's, also once a better player
+    // is recruited.
+    [Fact]
+    public void TheCareerScreenShowsTheTypedNameAndTheContractPlayersRank()
+    {
+        Assert.True(MenuSystem.OpenMenuByName("Main"));
+        Frames();
+        Click(640, 260); // Career
+        Click(640, 370); // New career
+        Assert.Equal("CareerNew", MenuSystem.CurrentMenu.Name);
+        EngineHost.MouseMove(900, 170); // on the name
+        Frames(2);
+        EngineHost.PressKey(KeyCode.Return); // the name box
+        Frames(40);
+        EngineHost.TypeText("Zed Rules");
+        Frames(2);
+        EngineHost.PressKey(KeyCode.Return);
+        Frames(40);
+        Assert.Equal("CareerNew", MenuSystem.CurrentMenu.Name);
+        Assert.Contains("\"Zed Rules\"", Shot()); // kept when the box closes (the menu is entered again)
+        Click(640, 440); // Start the career
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        Draw2 tour = CGame.WorldTour;
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        Assert.Equal("Zed Rules", tour.Players[coach.TourNum].Name);
+        Assert.Equal(0, coach.SponsorWage); // nothing left from an earlier career's sponsor
+        int rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos + 1;
+        Assert.Contains("\"" + rank + "\"", Shot());
+        tour.Coaches[0].Tournaments[0].Cash = 100000;
+        tour.Coaches[0].EnterTournament(tour.Orderings[0][0].Ranks[0][0][0]); // the best ranked player joins him
+        Assert.True(MenuSystem.OpenMenuByName("Career"));
+        Frames();
+        Assert.Equal(coach.TourNum, Helpers.feb.GetInt("WT_Rank", "Num", -1, false));
+        Assert.Contains("\"" + rank + "\"", Shot());
+        Assert.True(MenuSystem.OpenMenuByName("Main"));
+        Frames();
+    }
+}
+}
