@@ -123,12 +123,13 @@ public class CareerRulesTests : System.IDisposable
     static string Shot() { return string.Join("\n", EngineHost.Screen()); }
     static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
 
-    // From the main menu, as a user: a new career with a typed name, then the career screen's rank
-    // (positions count from 0, ranks from 1) is the contract player's, also once a better player
-    // is recruited.
+    // From the main menu, as a user: a new career with a typed name and no sponsor wage, then the
+    // career screen's rank (positions count from 0, ranks from 1) is the contract player's, also
+    // once a better player is recruited; the team screen's hire button.
     [Fact]
-    public void TheCareerScreenShowsTheTypedNameAndTheContractPlayersRank()
+    public void ANewCareerShowsTheTypedNameTheContractPlayersRankAndTheHireState()
     {
+        CGame.WorldTour.Coaches[0].Tournaments[0].SponsorWage = 777; // an earlier career's sponsor
         Assert.True(MenuSystem.OpenMenuByName("Main"));
         Frames();
         Click(640, 260); // Career
@@ -158,6 +159,11 @@ public class CareerRulesTests : System.IDisposable
         Frames();
         Assert.Equal(coach.TourNum, Helpers.feb.GetInt("WT_Rank", "Num", -1, false));
         Assert.Contains("\"" + rank + "\"", Shot());
+        Assert.True(MenuSystem.OpenMenuByName("CareerTeam")); // the staff member shown: Off until hired
+        Frames();
+        Assert.Contains("\"Off\"", Shot());
+        Click(1060, 120);
+        Assert.Contains("\"On\"", Shot());
         Assert.True(MenuSystem.OpenMenuByName("Main"));
         Frames();
     }

@@ -1081,9 +1081,10 @@ internal partial class CGameTe : CGame {
         if (message != null && CGameSys.m_BufferedMenu != null) {
             UnityEngine.Debug.Log(message);
         }
-        WorkerDoneEvent.Set();
+        // Idle before Done is signalled, so the main thread's step after this pass (bbi) sees it.
         CGame.WorldTour.IsMenuBusy = false;
         IsWaitingForWorker = waiting;
+        WorkerDoneEvent.Set();
         WorkerStartEvent.WaitOne();
         IsWaitingForWorker = false;
         CGame.WorldTour.IsMenuBusy = true;
