@@ -481,14 +481,28 @@ internal partial class Draw2
 		return values;
 	}
 
+	/// <summary>
+	/// Reads the numbered sections prefix + "0", "1", ... up to the first missing one, each into a
+	/// new record (its Section and Index set) through read.
+	/// </summary>
+	private static T[] ReadSections<T>(IniFile ini, string prefix, Action<T, IniFile.IniSection> read) where T : SaveRecord, new()
+	{
+		List<T> list = new List<T>();
+		for (IniFile.IniSection s; (s = ini.GetSection(prefix + list.Count)) != null;)
+		{
+			T record = new T();
+			record.Section = s.Name;
+			record.Index = list.Count;
+			read(record, s);
+			list.Add(record);
+		}
+		return list.ToArray();
+	}
+
 	private TournamentCategory[] LoadCategories(IniFile ini)
 	{
-		List<TournamentCategory> list = new List<TournamentCategory>();
-		for (IniFile.IniSection s; (s = ini.GetSection("Category." + list.Count)) != null;)
+		return ReadSections<TournamentCategory>(ini, "Category.", (c, s) =>
 		{
-			TournamentCategory c = new TournamentCategory();
-			c.Section = s.Name;
-			c.Index = list.Count;
 			c.Type = s.GetString("Type", s.Name);
 			c.Format = new Schedule(s.GetString("Format", c.Type));
 			c.Cup = s.GetString("Cup", string.Empty);
@@ -539,21 +553,15 @@ internal partial class Draw2
 					}
 				}
 			}
-			list.Add(c);
-		}
-		return list.ToArray();
+		});
 	}
 
 	private Tournament[] LoadTournaments(IniFile ini, int categoryCount)
 	{
-		List<Tournament> list = new List<Tournament>();
-		for (IniFile.IniSection s; (s = ini.GetSection("Tournament." + list.Count)) != null;)
+		return ReadSections<Tournament>(ini, "Tournament.", (t, s) =>
 		{
-			Tournament t = new Tournament();
-			t.Section = s.Name;
-			t.Index = list.Count;
 			t.Name = s.GetString("Name", s.Name);
-			t.Id = s.GetInt("Id", list.Count);
+			t.Id = s.GetInt("Id", t.Index);
 			t.Week = Mathf.Clamp(s.GetInt("Week", 1), 1, 52);
 			t.Category = Mathf.Clamp(s.GetInt("Category", 0), 0, Mathf.Max(0, categoryCount - 1));
 			t.Country = (short)FindIndex(s.GetString("Country", string.Empty), SortOrder.ByCode);
@@ -584,9 +592,7 @@ internal partial class Draw2
 				t.BracketSlots[d][0] = t.BracketSlots[d][1] = -1;
 				t.Records[d] = ArrayFactory.bwx<PairRecord>(Mathf.Max(1, t.NbRound[d]));
 			}
-			list.Add(t);
-		}
-		return list.ToArray();
+		});
 	}
 
 	/// <summary>Rounds of a knockout draw: 32 players give 5 rounds; no draw gives 0.</summary>
@@ -1111,27 +1117,15 @@ internal partial class Draw2
 			}
 			return false;
 		}
-		DataFile f = DataFile.OpenFile(path, System.IO.FileAccess.Read, false);
-		if (f == null)
-		{
-			return false;
-		}
+		DataFile f = null;
 		try
 		{
-			if (f.ReadString() != SaveHeaderV2)
+			int[] versions;
+			f = OpenCareer(path, true, out versions);
+			if (f == null)
 			{
-				Debug.LogFormat("Warning: can't load tour file '{0}'; Header doesn't match\n", path);
 				return false;
 			}
-			long start = f.GetPosition();
-			f.Seek(f.GetLength() - 8);
-			f.Seek(f.ReadLong());
-			int[] versions = new int[f.ReadInt()];
-			for (int i = 0; i < versions.Length; i++)
-			{
-				versions[i] = f.ReadInt();
-			}
-			f.Seek(start);
 			int v = 0;
 			header.Load(f, versions[v++]);
 			ReadCareer(f, versions, ref v);
@@ -1144,12 +1138,57 @@ internal partial class Draw2
 		}
 		finally
 		{
-			f.Close();
+			if (f != null)
+			{
+				f.Close();
+			}
 		}
 		PlayerDirs[0] = path;
 		IsDirty = false;
 		lastRealtime = Time.realtimeSinceStartup;
 		return true;
+	}
+
+	/// <summary>
+	/// Opens a career file written by Save and reads its trailer, the records' versions (a table
+	/// whose position is the file's last eight bytes). Returns the file at its header record, or
+	/// null when it is missing or not a career file (then reported when report is set).
+	/// </summary>
+	private DataFile OpenCareer(string path, bool report, out int[] versions)
+	{
+		versions = null;
+		DataFile f = DataFile.FileExists(path, true) ? DataFile.OpenFile(path, System.IO.FileAccess.Read, false) : null;
+		if (f == null)
+		{
+			return null;
+		}
+		try
+		{
+			if (f.ReadString() != SaveHeaderV2)
+			{
+				if (report)
+				{
+					Debug.LogFormat("Warning: can't load tour file '{0}'; Header doesn't match\n", path);
+				}
+				f.Close();
+				return null;
+			}
+			long start = f.GetPosition();
+			f.Seek(f.GetLength() - 8);
+			f.Seek(f.ReadLong());
+			versions = new int[f.ReadInt()];
+			for (int i = 0; i < versions.Length; i++)
+			{
+				versions[i] = f.ReadInt();
+			}
+			f.Seek(start);
+			return f;
+		}
+		catch
+		{
+			f.Close();
+			throw;
+		}
 	}
 
 	private void ReadCareer(DataFile f, int[] versions, ref int v)

@@ -1765,29 +1765,17 @@ internal partial class Draw2
 	/// <summary>The header of a career file, null when it is missing or not a career file.</summary>
 	internal TournamentHeader ReadHeader(string path)
 	{
-		if (!DataFile.FileExists(path, true))
-		{
-			return null;
-		}
-		DataFile f = DataFile.OpenFile(path, System.IO.FileAccess.Read, false);
-		if (f == null)
-		{
-			return null;
-		}
+		DataFile f = null;
 		try
 		{
-			if (f.ReadString() != SaveHeaderV2)
+			int[] versions;
+			f = OpenCareer(path, false, out versions);
+			if (f == null)
 			{
 				return null;
 			}
-			long start = f.GetPosition();
-			f.Seek(f.GetLength() - 8);
-			f.Seek(f.ReadLong());
-			int count = f.ReadInt();
-			int version = count > 0 ? f.ReadInt() : 0;
-			f.Seek(start);
 			TournamentHeader info = new TournamentHeader();
-			info.Load(f, version);
+			info.Load(f, versions.Length > 0 ? versions[0] : 0);
 			return info;
 		}
 		catch (Exception)
@@ -1796,7 +1784,10 @@ internal partial class Draw2
 		}
 		finally
 		{
-			f.Close();
+			if (f != null)
+			{
+				f.Close();
+			}
 		}
 	}
 
