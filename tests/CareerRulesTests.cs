@@ -143,13 +143,23 @@ public class CareerRulesTests : System.IDisposable
         Frames(2);
         EngineHost.PressKey(KeyCode.Return);
         Frames(40);
+        EngineHost.PressKey(KeyCode.DownArrow); // the country box
+        Frames(5);
+        EngineHost.PressKey(KeyCode.Return);
+        Frames(40);
+        EngineHost.TypeText("FRA");
+        Frames(2);
+        EngineHost.PressKey(KeyCode.Return);
+        Frames(40);
         Assert.Equal("CareerNew", MenuSystem.CurrentMenu.Name);
-        Assert.Contains("\"Zed Rules\"", Shot()); // kept when the box closes (the menu is entered again)
+        Assert.Contains("\"Zed Rules\"", Shot()); // kept when a box closes (the menu is entered again)
         Click(640, 440); // Start the career
         Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
         Draw2 tour = CGame.WorldTour;
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         Assert.Equal("Zed Rules", tour.Players[coach.TourNum].Name);
+        Assert.Equal("FRA", tour.Countries[tour.Players[coach.TourNum].Country].Title);
+        Assert.Contains("\"FRA\"", Shot());
         Assert.Equal(0, coach.SponsorWage); // nothing left from an earlier career's sponsor
         int rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos + 1;
         Assert.Contains("\"" + rank + "\"", Shot());
