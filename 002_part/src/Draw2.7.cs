@@ -2214,7 +2214,8 @@ internal partial class Draw2
 	/// <summary>
 	/// The week's training of a coached player (index among the coached players): unless he
 	/// played an event this week or is kept from events by an injury, he trains his week plan
-	/// (the hours per skill of the schedule he follows, WeekLoads) again.
+	/// (the hours per skill of the schedule he follows, WeekLoads) again; they are his training
+	/// hours of the week (NbTrainingHour).
 	/// </summary>
 	internal void UpdateEntrant(int index, bool clamp)
 	{
@@ -2222,12 +2223,18 @@ internal partial class Draw2
 		TournamentEntry entry = GetEntrant(id);
 		int week = Mathf.Clamp(Calendar.Week, 0, WeekCount - 1);
 		float[] plan = GetCoachSlot(entry).WeekLoads;
+		float hours = 0f;
 		for (int skill = 0; skill < plan.Length && !entry.Incapacitated && Players[id].Results[0][week].Seed < 0; skill++)
 		{
 			if (plan[skill] > 0f)
 			{
 				Train(index, skill, 1, plan[skill]);
+				hours += plan[skill];
 			}
+		}
+		if (hours > 0f)
+		{
+			entry.NbTrainingHour = (sbyte)Mathf.Clamp(Mathf.RoundToInt(hours), 1, 127); // his week's hours, which tire him (ProcessWeek)
 		}
 		ApplySkills(Players[id], clamp, -1f);
 	}
