@@ -481,14 +481,28 @@ internal partial class Draw2
 		return values;
 	}
 
+	/// <summary>
+	/// Reads the numbered sections prefix + "0", "1", ... up to the first missing one, each into a
+	/// new record (its Section and Index set) through read.
+	/// </summary>
+	private static T[] ReadSections<T>(IniFile ini, string prefix, Action<T, IniFile.IniSection> read) where T : SaveRecord, new()
+	{
+		List<T> list = new List<T>();
+		for (IniFile.IniSection s; (s = ini.GetSection(prefix + list.Count)) != null;)
+		{
+			T record = new T();
+			record.Section = s.Name;
+			record.Index = list.Count;
+			read(record, s);
+			list.Add(record);
+		}
+		return list.ToArray();
+	}
+
 	private TournamentCategory[] LoadCategories(IniFile ini)
 	{
-		List<TournamentCategory> list = new List<TournamentCategory>();
-		for (IniFile.IniSection s; (s = ini.GetSection("Category." + list.Count)) != null;)
+		return ReadSections<TournamentCategory>(ini, "Category.", (c, s) =>
 		{
-			TournamentCategory c = new TournamentCategory();
-			c.Section = s.Name;
-			c.Index = list.Count;
 			c.Type = s.GetString("Type", s.Name);
 			c.Format = new Schedule(s.GetString("Format", c.Type));
 			c.Cup = s.GetString("Cup", string.Empty);
@@ -539,21 +553,15 @@ internal partial class Draw2
 					}
 				}
 			}
-			list.Add(c);
-		}
-		return list.ToArray();
+		});
 	}
 
 	private Tournament[] LoadTournaments(IniFile ini, int categoryCount)
 	{
-		List<Tournament> list = new List<Tournament>();
-		for (IniFile.IniSection s; (s = ini.GetSection("Tournament." + list.Count)) != null;)
+		return ReadSections<Tournament>(ini, "Tournament.", (t, s) =>
 		{
-			Tournament t = new Tournament();
-			t.Section = s.Name;
-			t.Index = list.Count;
 			t.Name = s.GetString("Name", s.Name);
-			t.Id = s.GetInt("Id", list.Count);
+			t.Id = s.GetInt("Id", t.Index);
 			t.Week = Mathf.Clamp(s.GetInt("Week", 1), 1, 52);
 			t.Category = Mathf.Clamp(s.GetInt("Category", 0), 0, Mathf.Max(0, categoryCount - 1));
 			t.Country = (short)FindIndex(s.GetString("Country", string.Empty), SortOrder.ByCode);
@@ -584,9 +592,7 @@ internal partial class Draw2
 				t.BracketSlots[d][0] = t.BracketSlots[d][1] = -1;
 				t.Records[d] = ArrayFactory.bwx<PairRecord>(Mathf.Max(1, t.NbRound[d]));
 			}
-			list.Add(t);
-		}
-		return list.ToArray();
+		});
 	}
 
 	/// <summary>Rounds of a knockout draw: 32 players give 5 rounds; no draw gives 0.</summary>
@@ -727,6 +733,7 @@ internal partial class Draw2
 			entry.TourNum = (short)i;
 			entry.Seed = -1;
 			entry.Partner[0] = entry.Partner[1] = -1;
+			entry.BestRank[0] = entry.BestRank[1] = -1; // none yet
 			entry.Active = true;
 			for (int d = 0; d < 2; d++)
 			{
@@ -775,16 +782,11 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Clamps a player's skills to 0..100; with level 0 or more the skills are scaled so their
-	/// average is level. The average is the entrant's Rating, which decides computer matches.
+	/// average (his level, GetLevel) is level.
 	/// </summary>
 	internal void ApplySkills(Player player, bool clamp, float level)
 	{
-		float total = 0f;
-		for (int i = 0; i < Player.SkillCount; i++)
-		{
-			total += player.Skill[i];
-		}
-		float average = total / Player.SkillCount;
+		float average = AverageOf(player.Skill);
 		if (level >= 0f && average > 0f)
 		{
 			float scale = level / average;
@@ -792,7 +794,6 @@ internal partial class Draw2
 			{
 				player.Skill[i] *= scale;
 			}
-			average = level;
 		}
 		if (clamp)
 		{
@@ -801,11 +802,12 @@ internal partial class Draw2
 				player.Skill[i] = Mathf.Clamp(player.Skill[i], 0f, 100f);
 			}
 		}
-		TournamentEntry entry = player.TourNum >= 0 && Entrants != null && player.TourNum < Entrants.Length ? Entrants[player.TourNum] : null;
-		if (entry != null)
-		{
-			entry.Rating = average;
-		}
+	}
+
+	/// <summary>A player's level: the average of his skills, which decides computer matches.</summary>
+	internal float GetLevel(int id)
+	{
+		return AverageOf(GetPlayer(id).Skill);
 	}
 
 	// ---------------- Random draws ----------------
@@ -1115,27 +1117,15 @@ internal partial class Draw2
 			}
 			return false;
 		}
-		DataFile f = DataFile.OpenFile(path, System.IO.FileAccess.Read, false);
-		if (f == null)
-		{
-			return false;
-		}
+		DataFile f = null;
 		try
 		{
-			if (f.ReadString() != SaveHeaderV2)
+			int[] versions;
+			f = OpenCareer(path, true, out versions);
+			if (f == null)
 			{
-				Debug.LogFormat("Warning: can't load tour file '{0}'; Header doesn't match\n", path);
 				return false;
 			}
-			long start = f.GetPosition();
-			f.Seek(f.GetLength() - 8);
-			f.Seek(f.ReadLong());
-			int[] versions = new int[f.ReadInt()];
-			for (int i = 0; i < versions.Length; i++)
-			{
-				versions[i] = f.ReadInt();
-			}
-			f.Seek(start);
 			int v = 0;
 			header.Load(f, versions[v++]);
 			ReadCareer(f, versions, ref v);
@@ -1148,12 +1138,57 @@ internal partial class Draw2
 		}
 		finally
 		{
-			f.Close();
+			if (f != null)
+			{
+				f.Close();
+			}
 		}
 		PlayerDirs[0] = path;
 		IsDirty = false;
 		lastRealtime = Time.realtimeSinceStartup;
 		return true;
+	}
+
+	/// <summary>
+	/// Opens a career file written by Save and reads its trailer, the records' versions (a table
+	/// whose position is the file's last eight bytes). Returns the file at its header record, or
+	/// null when it is missing or not a career file (then reported when report is set).
+	/// </summary>
+	private DataFile OpenCareer(string path, bool report, out int[] versions)
+	{
+		versions = null;
+		DataFile f = DataFile.FileExists(path, true) ? DataFile.OpenFile(path, System.IO.FileAccess.Read, false) : null;
+		if (f == null)
+		{
+			return null;
+		}
+		try
+		{
+			if (f.ReadString() != SaveHeaderV2)
+			{
+				if (report)
+				{
+					Debug.LogFormat("Warning: can't load tour file '{0}'; Header doesn't match\n", path);
+				}
+				f.Close();
+				return null;
+			}
+			long start = f.GetPosition();
+			f.Seek(f.GetLength() - 8);
+			f.Seek(f.ReadLong());
+			versions = new int[f.ReadInt()];
+			for (int i = 0; i < versions.Length; i++)
+			{
+				versions[i] = f.ReadInt();
+			}
+			f.Seek(start);
+			return f;
+		}
+		catch
+		{
+			f.Close();
+			throw;
+		}
 	}
 
 	private void ReadCareer(DataFile f, int[] versions, ref int v)
@@ -1331,7 +1366,7 @@ internal partial class Draw2
 			Player player = GetPlayer(roster.Tournaments[i].TourNum);
 			TournamentEntry entry = GetEntrant(roster.Tournaments[i].TourNum);
 			Helpers.feb.SetString(section, "Player" + i, player.Name);
-			Helpers.feb.SetDouble(section, "Rank" + i, (double)entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos);
+			Helpers.feb.SetDouble(section, "Rank" + i, (double)(entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos + 1)); // shown from 1
 		}
 		if (playersOnly || compet < 0 || PendingMatch == null || PendingSlots == null)
 		{
@@ -1378,6 +1413,11 @@ internal partial class Draw2
 		}
 		UpdateDraws(null, UpdateKind.Full, true);
 		PayPrizes(Mathf.Clamp(Calendar.Week, 0, 51));
+		for (int i = 0; i < EntrantCount2; i++)
+		{
+			UpdateInjury(i);
+			BlendProspectSkills(i);
+		}
 		ProcessWeek(Calendar.Week + 1);
 		UpdateRankings(RankingMode.Weekly);
 		Coaches[CurrentTour].SettleAllWages();
@@ -1414,6 +1454,75 @@ internal partial class Draw2
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The week's injury step for entrant id, from the tour's injury profiles (Injury.N). A player
+	/// who played or trained this week may get hurt: a profile is drawn by its Weight, and it
+	/// strikes with a chance per thousand from its IrMin (rested) to its IrMax (worn out, fatigue
+	/// 200). A computer player then sits out (Incapacitated) and heals each week with a chance of
+	/// one in the profiles' average weeks. A coached player's injury is kept in his coach slot: it
+	/// lasts NbWeekMin..NbWeekMax weeks (Exertion the days left of MaxExertion), he plays at the
+	/// profile's PlayEfficiency, and a profile below 0.7 is a major injury, which keeps him from
+	/// events (Incapacitated) for its first third.
+	/// </summary>
+	internal void UpdateInjury(int id)
+	{
+		TournamentEntry entry = Entrants[id];
+		CoachRoster.CoachTournament coach = entry.Human ? GetCoachSlot(entry) : null;
+		int week = Mathf.Clamp(Calendar.Week, 0, WeekCount - 1);
+		if (coach != null && coach.IsInjured())
+		{
+			coach.Exertion -= DaysPerWeek;
+			if (coach.Exertion <= 0f)
+			{
+				coach.InjuryGravity = InjurySeverity.dgc;
+				coach.InjuryNum = -1;
+				coach.Exertion = coach.MaxExertion = -1f;
+				coach.PlayEfficiency = 1f;
+				coach.RecoveryLoad = 0f;
+			}
+			entry.Incapacitated = GetInjuryDays(id, true, false) > 0;
+			return;
+		}
+		float weights = 0f, weeks = 0f;
+		for (int i = 0; i < ProfileCount; i++)
+		{
+			weights += Profiles[i].Weight;
+			weeks += Profiles[i].Weight * (Profiles[i].NbWeekMin + Profiles[i].NbWeekMax) / 2f;
+		}
+		if (entry.Incapacitated)
+		{
+			entry.Incapacitated = RandomUnit() * weeks > weights;
+			return;
+		}
+		bool busy = Players[id].Results[0][week].Seed >= 0 || Players[id].Results[1][week].Seed >= 0 || (entry.NbTrainingHour > 0 && !IsEngaged(entry, false));
+		if (!entry.Active || !busy || weights <= 0f)
+		{
+			return;
+		}
+		PlayerProfile profile = Profiles[0];
+		for (float pick = RandomUnit() * weights; pick >= profile.Weight && profile.Num + 1 < ProfileCount; profile = Profiles[profile.Num + 1])
+		{
+			pick -= profile.Weight;
+		}
+		if (RandomUnit() * 1000f >= Mathf.Lerp(profile.IrMin, profile.IrMax, entry.Fatigue / 200f))
+		{
+			return;
+		}
+		Debug.LogFormat("Injury: {0} (Injury.{1})", Players[id].Name, profile.Num);
+		if (coach == null)
+		{
+			entry.Incapacitated = true;
+			return;
+		}
+		bool major = profile.PlayEfficiency < 0.7f;
+		coach.InjuryNum = (sbyte)profile.Num;
+		coach.InjuryGravity = major ? InjurySeverity.Major : InjurySeverity.Minor;
+		coach.Exertion = coach.MaxExertion = (profile.NbWeekMin + RandomInt(Mathf.Max(0, profile.NbWeekMax - profile.NbWeekMin) + 1)) * DaysPerWeek;
+		coach.PlayEfficiency = profile.PlayEfficiency;
+		coach.RecoveryLoad = 1f - profile.PlayEfficiency;
+		entry.Incapacitated = GetInjuryDays(id, true, false) > 0;
 	}
 
 	/// <summary>
@@ -1547,17 +1656,12 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Decides a computer match between entrants a and b: each set goes to a side with a chance
-	/// from the sides' ratings, form and morale; games are drawn to match (6-x, 7-5, or 7-6 with a
+	/// from the sides' levels, form and morale (GetWinChance); games are drawn to match (6-x, 7-5, or 7-6 with a
 	/// tie-break). Returns the winning side (0 or 1) and fills the match score.
 	/// </summary>
 	internal int PlayCpuMatch(Match2 match, int a, int b, int sets)
 	{
-		TournamentEntry ea = GetEntrant(a);
-		TournamentEntry eb = GetEntrant(b);
-		float strengthA = Mathf.Max(1f, ea.Rating + ea.Form + ea.Morale * 0.05f - ea.Fatigue * 0.05f);
-		float strengthB = Mathf.Max(1f, eb.Rating + eb.Form + eb.Morale * 0.05f - eb.Fatigue * 0.05f);
-		// A 10% rating edge gives about a 62% chance per set.
-		float chanceA = 1f / (1f + Mathf.Pow(strengthB / strengthA, 5f));
+		float chanceA = GetWinChance(a, b);
 		int needed = Mathf.Max(1, sets) / 2 + 1;
 		MatchSummary.Clear();
 		for (int s = 0; s < match.Score.Length; s++)
@@ -2107,10 +2211,32 @@ internal partial class Draw2
 		return IsResting(playerId, false, true) ? MatchOutcome.Refused : MatchOutcome.Accepted;
 	}
 
-	/// <summary>Refreshes a coached player's rating (index among the coached players) from his skills.</summary>
+	/// <summary>
+	/// The week's training of a coached player (index among the coached players): unless he
+	/// played an event this week or is kept from events by an injury, he trains his week plan
+	/// (the hours per skill of the schedule he follows, WeekLoads) again; they are his training
+	/// hours of the week (NbTrainingHour).
+	/// </summary>
 	internal void UpdateEntrant(int index, bool clamp)
 	{
-		ApplySkills(GetPlayerAt(index, -1), clamp, -1f);
+		int id = GetTournamentNumber(index, -1);
+		TournamentEntry entry = GetEntrant(id);
+		int week = Mathf.Clamp(Calendar.Week, 0, WeekCount - 1);
+		float[] plan = GetCoachSlot(entry).WeekLoads;
+		float hours = 0f;
+		for (int skill = 0; skill < plan.Length && !entry.Incapacitated && Players[id].Results[0][week].Seed < 0; skill++)
+		{
+			if (plan[skill] > 0f)
+			{
+				Train(index, skill, 1, plan[skill]);
+				hours += plan[skill];
+			}
+		}
+		if (hours > 0f)
+		{
+			entry.NbTrainingHour = (sbyte)Mathf.Clamp(Mathf.RoundToInt(hours), 1, 127); // his week's hours, which tire him (ProcessWeek)
+		}
+		ApplySkills(Players[id], clamp, -1f);
 	}
 
 	/// <summary>Readies a Winner2 draw: its match offsets, all rounds still to play.</summary>
