@@ -339,7 +339,6 @@ internal partial class CoachRoster
 		Assert.bxt(this.ActiveTourCount < this.Tournaments.Length, string.Empty);
 		CoachRoster.CoachTournament tour = this.Tournaments[this.ActiveTourCount];
 		Player player = CGame.WorldTour.GetPlayer(playerNum);
-		tour.ResetState();
 		tour.TourNum = playerNum;
 		tour.Stats.Female = CGame.WorldTour.m_WTA;
 		tour.Stats.Soul = PlayerRole.djw;
