@@ -237,6 +237,7 @@ public class MatchPlayTests
     {
         Assert.NotNull(SystemTests.StartedGame());
         MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.MouseMove(0, 0);                     // a click where the pointer already stands is not a new one
         EngineHost.RunFrames(5);
         EngineHost.Click(640, 200);                     // Play a match
         EngineHost.RunFrames(300);
