@@ -18,14 +18,7 @@ public class CareerRulesTests : System.IDisposable
         CGame.WorldTour = gameTour;
     }
 
-    static Draw2 NewCareer()
-    {
-        Draw2 tour = new Draw2();
-        CGame.WorldTour = tour;
-        tour.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
-        tour.StartNewTour(Draw2.MenuScreen.CharSheet);
-        return tour;
-    }
+    static Draw2 NewCareer() { return CareerTests.NewCareer(); }
 
     static void PlayWeek(Draw2 tour)
     {

@@ -25,7 +25,7 @@ public class CareerTests : System.IDisposable
     }
 
     // A new career on the men's data, its first player coached by the human.
-    static Draw2 NewCareer()
+    internal static Draw2 NewCareer()
     {
         Draw2 tour = new Draw2();
         CGame.WorldTour = tour;
