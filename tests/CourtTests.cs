@@ -55,6 +55,7 @@ public class CourtTests
             EngineHost.PressKey(KeyCode.LeftAlt);          // the human's strike button (Keys1)
             Frames(50);
         }
+        for (int f = 0; f < 900 && court.kq != MatchPhase.wf; f++) Frames(1);   // the point over
         int[] points = (int[])court.GameScores2.Clone(), games = (int[])court.GameScores[0].Clone();
         EngineHost.PressKey(KeyCode.R);                    // Keys0 Replay
         Frames(30);

@@ -155,8 +155,9 @@ public class MatchTests
 public class MatchPlayTests
 {
     // Plays the running match with the keys as a player does: the human's strike button (LeftAlt,
-    // Keys1) every few frames and the arrows towards the strike point of the coming ball, to the
-    // match's end. Returns the longest rally (the ball's touches after the serve).
+    // Keys1) every few frames and the arrows towards the strike point of the coming ball (the human's
+    // ArcTarget) until it is within his reach, to the match's end. Returns the longest rally (the
+    // ball's touches after the serve).
     internal static int PlayToTheEnd(CourtScene court)
     {
         int longest = 0;
@@ -166,7 +167,7 @@ public class MatchPlayTests
             Scalar dx = human.ArcTarget.x - human.PosX;
             // One key a frame: each press is down over one frame and up over the next.
             if (f % 3 == 0) EngineHost.PressKey(KeyCode.LeftAlt);
-            else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 15)
+            else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 60)
                 EngineHost.PressKey(dx * human.Direction > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow);
             EngineHost.RunFrames(1);
             longest = System.Math.Max(longest, court.Ball.TouchCount);

@@ -606,12 +606,27 @@ internal partial class AiController : BoneChain
 			return;
 		}
 		PollInput(serving);
-		if (Phase != 0 && !serving && (Flags & StateFlags.Tracking) == 0 && Game.Ball.Side * Direction > 0 && TryFindTarget() && AimTimer != NoTarget)
+		if (Phase != 0 && !serving && (Flags & StateFlags.Tracking) == 0 && Game.Ball.Side * Direction > 0 && TrackBall())
 		{
 			Flags |= StateFlags.Tracking;
 			FixedVector target = new FixedVector(PosX, PosY, (Scalar)0);
 			PlannedShot = ChooseAction(ref ArcTarget, ref target);
 		}
+	}
+
+	/// <summary>
+	/// The human's target on the coming ball: TryFindTarget's place for the body, put back by the
+	/// stroke's offset to the strike point, which the human's own steering (AutoPos, ApplySteering,
+	/// UpdateAi) takes ArcTarget for. False when there is none.
+	/// </summary>
+	private bool TrackBall()
+	{
+		if (!TryFindTarget() || AimTimer == NoTarget)
+		{
+			return false;
+		}
+		ArcTarget.x += GetActionOffset(CurrentAction).x * Direction;
+		return true;
 	}
 
 	/// <summary>The steering of the read input, in court axes for this player's side.</summary>
@@ -724,7 +739,7 @@ internal partial class AiController : BoneChain
 		{
 			return;
 		}
-		if (Game.Ball.Side * Direction < 0 || !TryFindTarget())
+		if (Game.Ball.Side * Direction < 0 || !TrackBall())
 		{
 			ResetSwing();
 			return;

@@ -518,6 +518,8 @@ internal partial class AiController : BoneChain
 		RefreshLevelPhase ();
 
 		for (int i = 0; i < 35; i++) Toggles[i] = Scalar.FromFloat (Style.Talent[i]);
+		// As in the menus' profiles, only a hand of -1 is left-handed (a tour player's unset 0 too is right-handed).
+		if (Toggles[HandIndex] != -1) Toggles[HandIndex] = (Scalar)1;
 
 		LevelBonus = new Scalar ((int)Profile.dkr) / LargeStep;
 		Drag = Scalar.FromFloat (Profile.dks);
