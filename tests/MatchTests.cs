@@ -238,6 +238,7 @@ public class MatchPlayTests
     {
         Assert.NotNull(SystemTests.StartedGame());
         MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.MouseMove(0, 0);                     // from the corner: a click on the item under a resting mouse is lost
         EngineHost.RunFrames(5);
         EngineHost.Click(640, 200);                     // Play a match
         EngineHost.RunFrames(300);
