@@ -1,6 +1,6 @@
 // The start: does what the Unity player does for the game's scene, with the stand-in engine (stubs/),
 // then reads commands on standard input, one a line:
-//   frames N | key NAME (a KeyCode name) | type TEXT | mouse X Y | click X Y | screen | quit
+//   frames N | key NAME (a KeyCode name) | hold NAME | release NAME | type TEXT | mouse X Y | click X Y | screen | quit
 // Input given by key/type/mouse/click is seen during the next frame run. Options: --run DIR (the
 // writable run folder, Application.persistentDataPath; default "run" in the current directory).
 using System;
@@ -28,6 +28,12 @@ public static class Program
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key)) EngineHost.PressKey(key);
                     else Console.WriteLine("unknown key " + arg);
+                    break;
+                case "hold":
+                case "release":
+                    if (!Enum.TryParse(arg, true, out KeyCode held)) Console.WriteLine("unknown key " + arg);
+                    else if (w[0] == "hold") EngineHost.HoldKey(held);
+                    else EngineHost.ReleaseKey(held);
                     break;
                 case "type": EngineHost.TypeText(arg); break;
                 case "mouse": { float[] p = Point(arg); EngineHost.MouseMove(p[0], p[1]); break; }

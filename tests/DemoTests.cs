@@ -60,7 +60,8 @@ public class DemoTests
         Assert.Equal((Scalar)3, played.Players[1].Drag);
     }
 
-    // "Watch the last match" with no demo recorded: OpenDemoFile's own answer, and no match starts.
+    // "Watch the last match" with no demo recorded: OpenDemoFile's own answer, no match starts and no
+    // court is drawn before the menus are back.
     [Fact]
     public void WatchingTheLastMatchWithoutADemoStartsNoMatch()
     {
@@ -69,7 +70,7 @@ public class DemoTests
         var log = EngineHost.Log;
         EngineHost.Log = new StringWriter();
         try { Choose("Extras", 510); }
-        finally { string said = EngineHost.Log.ToString(); EngineHost.Log = log; Assert.Contains("can't find Demo file", said); }
+        finally { string said = EngineHost.Log.ToString(); EngineHost.Log = log; Assert.Contains("can't find Demo file", said); Assert.DoesNotContain("Exception", said); }
         Assert.False(CGameTe.IsMatchRunning);
         Assert.Equal(DemoMode.bci, CGameSys.m_DemoMode);
         Assert.False(File.Exists(demo));               // nothing recorded over it

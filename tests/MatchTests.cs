@@ -129,6 +129,20 @@ public class MatchTests
         Assert.True(landing.z > 0);             // clearance over the net where it crossed
     }
 
+    // A struck ball lands where the shot aims: the solve allows for the spin's sideways curve.
+    [Fact]
+    public void ASpunShotLandsOnItsTarget()
+    {
+        var scene = NewMatch();
+        CourtScene game = AiController.Game;
+        AiController.Game = scene;
+        Scalar x = 200, y = 900, power = 30, spin = 1;     // spin 1: the lift axis, a curving ball
+        FixedVector velocity;
+        try { scene.Players[0].SolveContact(new FixedVector(0, -1100, 100), out velocity, ref x, ref y, 100, ref power, ref spin, SurfaceKind.Hard, 1, ContactKind.Normal, false, true); }
+        finally { AiController.Game = game; }
+        Assert.True(MathUtil.cld(x - 200) < 20 && MathUtil.cld(y - 900) < 20);
+    }
+
     [Fact]
     public void LineCallInOnTheLineAndOut()
     {

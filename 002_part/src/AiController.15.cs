@@ -446,42 +446,54 @@ internal partial class AiController : BoneChain
 	/// <summary>
 	/// Finds the launch velocity from origin that lands the ball at (targetX, targetY) with the
 	/// horizontal speed asked, through the ball's own flight model (a bisection on the vertical
-	/// speed), raised until it clears the net. The cell returned records the launch.
+	/// speed, aimed beside the target by the spin's sideways curve), raised until it clears the
+	/// net. The cell returned records the launch.
 	/// </summary>
 	internal BallController.CourtCell SolveContact(FixedVector origin, out FixedVector velocity, ref Scalar targetX, ref Scalar targetY, Scalar speed, ref Scalar power, ref Scalar spin, SurfaceKind surface, Scalar precision, ContactKind contact, bool serving, bool bounced)
 	{
 		BallController ball = Game.Ball;
-		FixedVector flat = new FixedVector(targetX - origin.x, targetY - origin.y, (Scalar)0);
-		Scalar distance = flat.Normalize();
 		Scalar horizontal = MathUtil.Max((Scalar)5, speed) / CourtScene.NetFrameA; // km/h to cm/s
-		Scalar low = -horizontal;
-		Scalar high = horizontal * 2;
+		FixedVector flat = new FixedVector();
 		FixedVector landing = new FixedVector();
 		FixedVector spinVector = new FixedVector();
 		ShotType type = serving ? ShotType.Serve : ShotType.Normal;
-		velocity = flat * horizontal;
-		for (int i = 0; i < 16; i++)
+		Scalar aimX = targetX;
+		Scalar aimY = targetY;
+		Scalar distance = (Scalar)0;
+		velocity = flat;
+		// Each pass aims beside the target by the last pass's sideways miss.
+		for (int pass = 0; pass < 3; pass++)
 		{
-			velocity = flat * horizontal;
-			velocity.z = (low + high) >> 1;
-			ball.ComputeLaunchState(power, spin, true, type, ref origin, ref velocity, ref spinVector);
-			ball.SimulateTrajectory(0, ref landing, ref origin, ref velocity, ref spinVector, false, true);
-			Scalar reached = (landing - origin) * flat;
-			if (reached < distance)
+			flat = new FixedVector(aimX - origin.x, aimY - origin.y, (Scalar)0);
+			distance = flat.Normalize();
+			Scalar low = -horizontal;
+			Scalar high = horizontal * 2;
+			for (int i = 0; i < 16; i++)
 			{
-				low = velocity.z;
+				velocity = flat * horizontal;
+				velocity.z = (low + high) >> 1;
+				ball.ComputeLaunchState(power, spin, true, type, ref origin, ref velocity, ref spinVector);
+				ball.SimulateTrajectory(0, ref landing, ref origin, ref velocity, ref spinVector, false, true);
+				Scalar reached = (landing - origin) * flat;
+				if (reached < distance)
+				{
+					low = velocity.z;
+				}
+				else
+				{
+					high = velocity.z;
+				}
 			}
-			else
+			// A ball that crosses the net below it is lifted step by step.
+			for (int i = 0; i < 8 && MathUtil.clg(origin.y, targetY) && landing.z != -200 && landing.z < 5; i++)
 			{
-				high = velocity.z;
+				velocity.z += horizontal * Tuning.Percent(5);
+				ball.ComputeLaunchState(power, spin, true, type, ref origin, ref velocity, ref spinVector);
+				ball.SimulateTrajectory(0, ref landing, ref origin, ref velocity, ref spinVector, false, true);
 			}
-		}
-		// A ball that crosses the net below it is lifted step by step.
-		for (int i = 0; i < 8 && MathUtil.clg(origin.y, targetY) && landing.z != -200 && landing.z < 5; i++)
-		{
-			velocity.z += horizontal * Tuning.Percent(5);
-			ball.ComputeLaunchState(power, spin, true, type, ref origin, ref velocity, ref spinVector);
-			ball.SimulateTrajectory(0, ref landing, ref origin, ref velocity, ref spinVector, false, true);
+			Scalar miss = (landing.x - targetX) * flat.y - (landing.y - targetY) * flat.x;
+			aimX -= miss * flat.y;
+			aimY += miss * flat.x;
 		}
 		targetX = landing.x;
 		targetY = landing.y;

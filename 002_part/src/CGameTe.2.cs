@@ -110,11 +110,13 @@ internal partial class CGameTe {
         // A name that is a playable demo (checked as loaddmoinfo checks it), or the recording's own
         // name (LastGame, StartDemoRecording), is played back: its state is read before the match is
         // set up; a demo that can't be opened gets OpenDemoFile's own answer, no match starts and
-        // the menus (closed by StartGame) come back. Any other match is recorded (StartDemoRecording).
+        // the menus (closed by StartGame) come back, active at once so that the next frame draws no
+        // court. Any other match is recorded (StartDemoRecording).
         CGameSys.m_DemoName = PendingGameName;
         if (PendingGameName == "LastGame" || TryStartDemoPlayback(true)) {
             if (!TryStartDemoPlayback()) {
                 CGameSys.m_pCurrent.CloseGame();
+                MenuSystem.IsMenuActive = true;
                 return false;
             }
             CGameSys.m_DemoMode = DemoMode.Playback;

@@ -58,6 +58,8 @@ namespace UnityEngine
 
         // ---- input fed by the host ----
         public static void PressKey(KeyCode key) { Input.QueuePress(key); }
+        public static void HoldKey(KeyCode key) { Input.QueueHold(key); }
+        public static void ReleaseKey(KeyCode key) { Input.QueueRelease(key); }
         public static void TypeText(string text) { Input.QueueText(text); }
         public static void MouseMove(float x, float y) { Input.QueueMove(x, y); }
         public static void Click(float x, float y) { Input.QueueClick(x, y); }

@@ -42,7 +42,15 @@ namespace UnityEngine
 
         internal static void QueuePress(KeyCode key)
         {
-            StepForPress().Down.Add(key);
+            QueueHold(key);
+            QueueRelease(key);
+        }
+
+        // A held key goes down with the next step and stays down until it is released.
+        internal static void QueueHold(KeyCode key) { StepForPress().Down.Add(key); }
+
+        internal static void QueueRelease(KeyCode key)
+        {
             Step up = new Step();
             up.Up.Add(key);
             s_Queue.Add(up);
