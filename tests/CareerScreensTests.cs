@@ -147,6 +147,45 @@ public class CareerScreensTests
     }
 
     [Fact]
+    public void TheMatchViewShowsEachDaysScores()
+    {
+        lock (CareerTests.Gate)
+        {
+            Draw2 tour = CareerWeeksIn();
+            Click(1100, 420);
+            int bank = Value("WT_Draws", "Bank"); // the coming week's event
+            Click(1050, 580);
+            NextWeek();
+            int week = tour.Calendar.Week;
+            try
+            {
+                Click(1100, 420);
+                Click(440, 630); // All matches
+                Click(1050, 580);
+                NextWeek(); // one day: the menus come back with its scores
+                Assert.Equal(week, tour.Calendar.Week);
+                Assert.Equal(1, tour.Calendar.DayOfWeek);
+                Click(1100, 420);
+                Slide(540, 100, KeyCode.LeftArrow);
+                Slide(540, 100, KeyCode.LeftArrow);
+                Assert.Equal(bank, Value("WT_Draws", "Bank"));
+                Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
+                Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
+                Click(640, 680); // Toggle the matches: none
+                Click(1050, 580);
+                NextWeek(); // the rest of the week
+                Assert.Equal(week + 1, tour.Calendar.Week);
+            }
+            finally
+            {
+                Helpers.feb.SetDouble("CpuMatch", "ListKind", 0d);
+                MenuSystem.OpenMenuByName("Main");
+                Frames();
+            }
+        }
+    }
+
+    [Fact]
     public void TwoPlayersAreComparedHeadToHead()
     {
         lock (CareerTests.Gate)

@@ -1390,7 +1390,8 @@ internal partial class Draw2
 	/// One pass of the tour worker (CGameTe.TourWorkerLoop): plays one day of every running draw.
 	/// After the last day the week is closed: the week's results are recorded, next week's draws
 	/// are built (ProcessWeek), the calendar moves on, rankings and wages are updated. Returns true
-	/// while the days of the week go on and false once the week is done (the menus take over).
+	/// while the days of the week go on and false once the week is done (the menus take over),
+	/// or after each day while the match view is on.
 	/// </summary>
 	internal bool bbh()
 	{
@@ -1409,7 +1410,9 @@ internal partial class Draw2
 		Calendar.TickCount++;
 		if (Calendar.DayOfWeek < DaysPerWeek)
 		{
-			return true;
+			// With the match view on (CpuMatch/ListKind, SetMatchView) the menus take over after
+			// each day, so the day's scores are seen on the draw screen; "playnextmatch" plays on.
+			return Helpers.feb.GetInt("CpuMatch", "ListKind", 0, true) == (int)ListKind.None;
 		}
 		UpdateDraws(null, UpdateKind.Full, true);
 		PayPrizes(Mathf.Clamp(Calendar.Week, 0, 51));
