@@ -270,6 +270,7 @@ public class CareerTests : System.IDisposable
             Assert.Contains("\"" + roster.Tournaments[0].SponsorWage + "\"", screen);
             Assert.True(tour.Save("TeamTest.sav", Draw2.SaveSlot.Current));
             tour.StartNewTour(Draw2.MenuScreen.CharSheet);
+            Assert.Equal(0, tour.Coaches[0].Staff[0].EntryCount); // a new career records no schedule of the last
             Assert.True(tour.Load("TeamTest.sav", false));
             roster = tour.Coaches[0];
             Assert.NotEqual(-1, roster.FindMemberIndex(staff));

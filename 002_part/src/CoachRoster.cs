@@ -235,6 +235,8 @@ internal partial class CoachRoster
 		{
 			this.Members[i].Num = -1;
 		}
+		// No training schedule is recorded yet.
+		this.Staff = ArrayFactory.bwx<TrainingSchedule>(20);
 		if (coachNum == -1)
 		{
 			return;
