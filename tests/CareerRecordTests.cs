@@ -156,5 +156,32 @@ public class CareerRecordTests
         roster.Members[0].Num = -1;
         CareerTests.Open("Main");
     }
+
+    // The record's small values: a skill's name (not its text key), no title name past his titles,
+    // no event name for a week he played none (not the week shown before).
+    [Fact]
+    public void TheRecordShowsSkillNamesAndNothingForNoTitleOrNoEvent()
+    {
+        Draw2 tour = CareerWeeksIn(2);
+        int top = System.Array.FindIndex(tour.Players, p => p.Results[0][0].Seed >= 0 || p.Results[0][1].Seed >= 0);
+        int played = tour.Players[top].Results[0][0].Seed >= 0 ? 0 : 1;
+        int idle = System.Array.FindIndex(tour.Players[top].Results[0], r => r.Seed < 0);
+        Click(1100, 515); // Player's record
+        Helpers.feb.SetDouble("WT_Record", "Player", top);
+        Helpers.feb.SetDouble("WT_Record", "Skill", 5);
+        Helpers.feb.SetDouble("WT_Record", "Title", 19);
+        Helpers.feb.SetDouble("WT_Record", "Week", played + 1);
+        Frames();
+        string name = tour.Banks[tour.Players[top].Results[0][played].Seed].Name;
+        Assert.Contains("\"" + name + "\"", Shot());
+        Assert.Contains("\"Skill 6\"", Shot());
+        Assert.DoesNotContain("\"Skill05\"", Shot());
+        Assert.DoesNotContain(EngineHost.Screen(), l => l.Contains(", 536, ") && l.Contains("Label") && float.Parse(l.Substring(l.IndexOf('(') + 1).Split(',')[0]) < 640f); // no 20th title
+        Helpers.feb.SetDouble("WT_Record", "Week", idle + 1);
+        Frames();
+        Assert.DoesNotContain("\"" + name + "\"", Shot());
+        Assert.DoesNotContain(EngineHost.Screen(), l => l.Contains(", 612, ") && l.Contains("Label") && float.Parse(l.Substring(l.IndexOf('(') + 1).Split(',')[0]) < 640f);
+        CareerTests.Open("Main");
+    }
 }
 }

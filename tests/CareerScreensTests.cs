@@ -204,5 +204,72 @@ public class CareerScreensTests
             Frames();
         }
     }
+
+    // The rankings' count of doubles teams is of the teams the rankings hold, not of every record of
+    // the table; the last page shows only the players left; a junior among the singles shows his
+    // singles rank and points.
+    [Fact]
+    public void TheRankingsCountTheTeamsEndOnTheLastPlayersAndRankJuniorsAmongTheSingles()
+    {
+        lock (CareerTests.Gate)
+        {
+            Draw2 tour = CareerWeeksIn();
+            int teams = tour.Players.Select((p, id) => p.Results[1].Where(r => r.Partner > id).Select(r => r.Partner).Distinct().Count()).Sum();
+            Click(1100, 370); // Rankings
+            Assert.InRange(Value("WT_Rankings", "Teams"), 0, teams); // at most the teams that played
+            int last = (tour.EntrantCount2 - 1) / 5 * 5;
+            Assert.NotEqual(4, tour.EntrantCount2 - 1 - last); // the last page is short
+            Helpers.feb.SetDouble("WT_Rankings", "Pos", last - 5); // the page before, then the last
+            Frames();
+            Helpers.feb.SetDouble("WT_Rankings", "Pos", last);
+            Frames();
+            string screen = Shot();
+            Assert.Contains("\"" + tour.Players[RankedAt(tour, tour.EntrantCount2 - 1)].Name + "\"", screen);
+            Assert.DoesNotContain("\"" + tour.Players[RankedAt(tour, last - 1)].Name + "\"", screen); // no row of the page before
+            int position = Enumerable.Range(0, tour.EntrantCount2).First(i => tour.Players[RankedAt(tour, i)].Junior);
+            Helpers.feb.SetDouble("WT_Rankings", "Pos", position);
+            Frames();
+            Draw2.RankEntry singles = tour.Entrants[RankedAt(tour, position)].Compet[0].Rank[0][0];
+            Assert.Equal(singles.Pos + 1, Value("WT_Rank0", "Rank"));
+            Assert.Equal(singles.TotalPoint, Value("WT_Rank0", "Points"));
+            Helpers.feb.SetDouble("WT_Rankings", "Pos", 0);
+            MenuSystem.OpenMenuByName("Main");
+            Frames();
+        }
+    }
+
+    // The draw screen: the bracket lines drawn in their box (700, 230; 300 by 320) beside the 8
+    // places shown, no seed for the unseeded; head to head of a player with himself: no shared event.
+    [Fact]
+    public void TheDrawsLinesAndSeedsAndHeadToHeadWithHimself()
+    {
+        lock (CareerTests.Gate)
+        {
+            Draw2 tour = CareerWeeksIn();
+            Click(1100, 420); // Draws and matches
+            Assert.Equal("CareerDraw", MenuSystem.CurrentMenu.Name);
+            string[] lines = EngineHost.Screen().Where(l => l.StartsWith("Texture  \"\"")).ToArray();
+            Assert.Equal(4 * (4 + 2), lines.Length); // 3 rounds: 4 then 2 joins of 4 lines each
+            foreach (string line in lines)
+            {
+                float[] r = line.Substring(line.IndexOf('(') + 1).TrimEnd(')').Split(',').Select(float.Parse).ToArray();
+                Assert.InRange(r[0], 700f, 1000f);
+                Assert.InRange(r[1], 230f, 550f);
+            }
+            Assert.Equal("-1", Text("WT_Slot0", "Seed")); // unseeded
+            Assert.DoesNotContain("\"-1\"", Shot());
+            Click(1050, 580); // Back
+            int most = Enumerable.Range(0, tour.EntrantCount2).OrderByDescending(i => tour.Players[RankedAt(tour, i)].Results[0].Count(r => r.Seed >= 0)).First(); // who played the most events
+            Helpers.feb.SetDouble("WT_H2H", "PosB", most);
+            Click(1100, 470); // Head to head
+            Helpers.feb.SetDouble("WT_H2H", "PosA", most);
+            Frames();
+            Assert.Equal(Value("WT_A", "Num"), Value("WT_B", "Num"));
+            Assert.Equal(0, Value("WT_H2H", "NbEvent"));
+            Assert.Equal(-1, Value("WT_H2H0", "Week"));
+            MenuSystem.OpenMenuByName("Main");
+            Frames();
+        }
+    }
 }
 }

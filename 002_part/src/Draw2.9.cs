@@ -992,7 +992,8 @@ internal partial class Draw2
 		return -1;
 	}
 
-	private void WritePlayer(IniFile.IniSection s, int id)
+	/// <summary>The player's values in section s; rank and points of the given tour (Any: his own).</summary>
+	private void WritePlayer(IniFile.IniSection s, int id, TourType tour = TourType.Any)
 	{
 		s.SetNumber("Num", (double)id, Helpers.feb);
 		if (id < 0)
@@ -1001,7 +1002,7 @@ internal partial class Draw2
 		}
 		Player player = Players[id];
 		TournamentEntry entry = Entrants[id];
-		TourType tour = TourOf(player);
+		tour = tour == TourType.Any ? TourOf(player) : tour;
 		s.SetString("Name", player.Name, Helpers.feb);
 		s.SetString("ShortName", player.ShortName, Helpers.feb);
 		s.SetString("Country", Countries[player.Country].Title ?? string.Empty, Helpers.feb);
@@ -1033,7 +1034,7 @@ internal partial class Draw2
 		TourType tour = (TourType)Mathf.Clamp(command.Args.GetInt(2), 0, 1);
 		int position = command.Args.GetInt(1) + (command.Args.NodeCount > 5 ? command.Args.GetInt(5) : 0);
 		int id = RankedAt(tour, Mathf.Clamp(command.Args.GetInt(3), 0, 1), Mathf.Clamp(command.Args.GetInt(4), 0, 1), position, command.Args.NodeCount > 6 ? command.Args.GetInt(6) : -1);
-		WritePlayer(Table(command.Args.GetString(0)), id);
+		WritePlayer(Table(command.Args.GetString(0)), id, tour);
 	}
 
 	/// <summary>args: tour, format, period, page size, -; result: the page of the first coached player.</summary>
@@ -1302,11 +1303,12 @@ internal partial class Draw2
 	/// <summary>
 	/// The weeks of this year both players spent in the same event (format 0 then 1): results of the
 	/// event held that week or of its qualifying draw (week 0's result holds the starting points).
+	/// A player shares none with himself.
 	/// </summary>
 	private List<int> SharedEvents(int a, int b)
 	{
 		List<int> weeks = new List<int>();
-		if (a < 0 || b < 0 || a >= EntrantCount2 || b >= EntrantCount2)
+		if (a < 0 || b < 0 || a >= EntrantCount2 || b >= EntrantCount2 || a == b)
 		{
 			return weeks;
 		}
@@ -1785,6 +1787,7 @@ internal partial class Draw2
 	internal void DrawLines(MenuItem context, Vector2 origin, Menu parser)
 	{
 		Rect r = context.Display.Bounds;
+		r.position = origin + context.Display.Offset; // the item's place (Pos); Bounds gives the box's size (Image)
 		int columns = Mathf.Max(1, context.Params.GetInt(0));
 		int rows = Mathf.Max(1, context.Params.GetInt(1));
 		float width = Mathf.Max(1f, context.Params.GetFloat(2));
@@ -1796,10 +1799,10 @@ internal partial class Draw2
 			float rowHeight = r.height / Mathf.Max(1, matches);
 			for (int m = 0; m + 1 < matches; m += 2)
 			{
-				float x0 = origin.x + r.x + columnWidth * (c + 1) - columnWidth * 0.1f;
-				float x1 = origin.x + r.x + columnWidth * (c + 1);
-				float y0 = origin.y + r.y + rowHeight * (m + 0.5f);
-				float y1 = origin.y + r.y + rowHeight * (m + 1.5f);
+				float x0 = r.x + columnWidth * (c + 1) - columnWidth * 0.1f;
+				float x1 = r.x + columnWidth * (c + 1);
+				float y0 = r.y + rowHeight * (m + 0.5f);
+				float y1 = r.y + rowHeight * (m + 1.5f);
 				CustomGui.DrawLine(new Vector2(x0, y0), new Vector2(x1, y0), color, width);
 				CustomGui.DrawLine(new Vector2(x0, y1), new Vector2(x1, y1), color, width);
 				CustomGui.DrawLine(new Vector2(x1, y0), new Vector2(x1, y1), color, width);

@@ -499,9 +499,9 @@ internal partial class WorldTourHandler : MenuSystem {
         }
         else if (keyword == "drawlines") {
             context.Mode = MenuItem.ConsoleMode.DrawLines;
-            // drawlines always takes exactly three parameters, parsed into Params.
+            // drawlines always takes exactly three parameters, parsed into Params' slots 0 to 2.
             context.Params.EnsureNodes(2);
-            pos = context.Params.ParseInto(line, pos, context, parser, 3, false);
+            for (int slot = 0; slot < 3; slot++) pos = context.Params.ParseInto(line, pos, context, parser, slot, false);
         }
         else {
             handled = false;
@@ -696,9 +696,10 @@ internal partial class WorldTourHandler : MenuSystem {
             int pairingCount = CGame.WorldTour.Pairings[(int)raceType].Length;
             for (n = 0; n < pairingCount; n++) {
                 int pairedEntrant = CGame.WorldTour.Pairings[(int)raceType][n].BestPos;
-                // Unpaired slots (entrant -1) are never counted. When the second argument is
-                // nonzero, entrants whose first competition is not displayed are also skipped.
-                if (pairedEntrant == -1) {
+                // Unpaired slots (entrant -1) and records no team has filled (no points: the
+                // rankings reset a team without points) are never counted. When the second argument
+                // is nonzero, entrants whose first competition is not displayed are also skipped.
+                if (pairedEntrant == -1 || CGame.WorldTour.Pairings[(int)raceType][n].TotalPoint == 0) {
                     continue;
                 }
                 if (displayedOnly && !CGame.WorldTour.GetEntrant(pairedEntrant).Compet[0].DisplayFlag) {
@@ -844,11 +845,11 @@ internal partial class WorldTourHandler : MenuSystem {
             // going through the argument result.
             if (command.Args.Current.Section == null) {
                 // It means that we are not on a screen, so store the text ourselves.
-                string skillName = Player.SkillNames[n];
+                string skillName = Localization.GetText(Player.SkillNames[n], true, 0);
                 command.Args.Current.SetValue(skillName);
                 MenuSystem.SetMenuValue(command.Args.Current, command.Args.Current.Value, 0f);
             } else {
-                command.Args.SetString(Player.SkillNames[n], -1, false);
+                command.Args.SetString(Localization.GetText(Player.SkillNames[n], true, 0), -1, false);
             }
             break;
         case WorldTourAction.GetCoachingValueName:
