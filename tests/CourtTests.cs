@@ -52,7 +52,7 @@ public class CourtTests
         CourtScene court = StartAMatchOnThe2dCourt();
         for (int i = 0; i < 6; i++)
         {
-            EngineHost.PressKey(KeyCode.LeftAlt);          // the human's strike button (Keys1)
+            EngineHost.PressKey(KeyCode.LeftShift);        // the human's strike button (Keys1)
             Frames(50);
         }
         for (int f = 0; f < 900 && court.kq != MatchPhase.wf; f++) Frames(1);   // the point over

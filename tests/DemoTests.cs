@@ -99,7 +99,7 @@ public class DemoTests
         string demo = CGameSys.m_DemoName;
         for (int i = 0; i < 400 && court.GameScores[0][0] + court.GameScores[0][1] == 0; i++)
         {
-            EngineHost.PressKey(KeyCode.LeftAlt);         // the human's strike button
+            EngineHost.PressKey(KeyCode.LeftShift);       // the human's strike button
             EngineHost.RunFrames(50);
         }
         EngineHost.RunFrames(30);

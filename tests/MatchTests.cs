@@ -168,7 +168,7 @@ public class MatchTests
 
 public class MatchPlayTests
 {
-    // Plays the running match with the keys as a player does: the human's strike button (LeftAlt,
+    // Plays the running match with the keys as a player does: the human's strike button (LeftShift,
     // Keys1) every few frames and the arrows towards the strike point of the coming ball (the human's
     // ArcTarget) until it is within his reach, to the match's end. Returns the longest rally (the
     // ball's touches after the serve).
@@ -180,7 +180,7 @@ public class MatchPlayTests
             AiController human = court.Players[0];
             Scalar dx = human.ArcTarget.x - human.PosX;
             // One key a frame: each press is down over one frame and up over the next.
-            if (f % 3 == 0) EngineHost.PressKey(KeyCode.LeftAlt);
+            if (f % 3 == 0) EngineHost.PressKey(KeyCode.LeftShift);
             else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 60)
                 EngineHost.PressKey(dx * human.Direction > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow);
             EngineHost.RunFrames(1);
@@ -268,6 +268,44 @@ public class MatchPlayTests
         EngineHost.Click(640, 300);                     // Resume
         EngineHost.RunFrames(100);
         Assert.True(CGameTe.GameClock > clock);
+        CGameSys.m_pCurrent.Stop(null);
+        EngineHost.RunFrames(5);
+        Assert.Contains("\"Main menu\"", Shot());
+    }
+
+    // One key, one action: the settings' keys (Keys1 the code's own list, Keys2, and the hotkeys of Keys0
+    // without a modifier) are each another key; in a match Escape opens the in-game menu while the strike
+    // button (Keys1 Button1, a modifier key) is held.
+    [Fact]
+    public void EachDefaultKeyIsOneActionAndAHeldStrikeButtonLetsEscapeThrough()
+    {
+        Assert.NotNull(SystemTests.StartedGame());
+        var keys = new System.Collections.Generic.List<string>();
+        for (int k = 0; k < CGameTe.DefaultKeyboardMappings.Length; k += 2)
+        {
+            Assert.Equal(CGameTe.DefaultKeyboardMappings[k + 1], Helpers.feb.GetString("Keys1", CGameTe.DefaultKeyboardMappings[k], null));
+            keys.Add(CGameTe.DefaultKeyboardMappings[k + 1]);
+            keys.Add(Helpers.feb.GetString("Keys2", CGameTe.DefaultKeyboardMappings[k], null));
+        }
+        for (int i = 0; i < InputBuffer.gog.Length; i++)
+        {
+            string key = Helpers.feb.GetString("Keys0", InputBuffer.gog[i], InputBuffer.goh[i * 2]);
+            if (key != "None" && key.IndexOf(' ') < 0) keys.Add(key);
+        }
+        Assert.Equal(System.Linq.Enumerable.Distinct(keys), keys);
+        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.MouseMove(0, 0);
+        EngineHost.RunFrames(5);
+        EngineHost.Click(640, 200);                     // Play a match
+        EngineHost.RunFrames(300);
+        KeyCode strike = CGameSys.m_pInput[0].bis[4].gku;   // Keys1 Button1, as the match reads it
+        Assert.Equal(KeyCode.LeftShift, strike);
+        EngineHost.HoldKey(strike);
+        EngineHost.RunFrames(5);
+        EngineHost.PressKey(KeyCode.Escape);            // Keys0 Menu
+        EngineHost.RunFrames(5);
+        EngineHost.ReleaseKey(strike);
+        Assert.Contains("\"Pause\"", Shot());
         CGameSys.m_pCurrent.Stop(null);
         EngineHost.RunFrames(5);
         Assert.Contains("\"Main menu\"", Shot());

@@ -58,7 +58,8 @@ namespace Game.Tests
 			Assert.Equal("K", Helpers.feb.GetString("Keys1", "Button1", null));
 			Click(640, 650); // Back: the bindings are read again
 			Assert.Equal(KeyCode.K, input.bis[4].gku); // the strike button a match reads (AiController.UpdatePlayerInput)
-			Helpers.feb.SetString("Keys1", "Button1", "LeftAlt");
+			Helpers.feb.SetString("Keys1", "Button1", "LeftShift");
+			Helpers.feb.SetString("Keys2", "Button7", "K"); // K's place, that the capture gave the old key
 			CGameSys.m_pCurrent.ReloadInputBindings();
 			Open("Main");
 		}

@@ -201,6 +201,7 @@ namespace Game.Tests
 			Assert.True(player.InputY > 0); // K pushes player 1 up the court
 			Frames();
 			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
+			Helpers.feb.SetString("Keys2", "Button7", "K"); // K's place, that the capture gave the old key
 			CGameSys.m_pCurrent.ReloadInputBindings();
 			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
 		}

@@ -37,13 +37,13 @@ public static class InputBuffer {
     };
     // Default value of each hotkey, then what it does.
     public static readonly string[] goh = new string[144] {
-        "LeftShift", "camera moves faster (dev)",
-        "LeftControl", "camera moves slower (dev)",
+        "RightShift", "camera moves faster (dev)",
+        "RightControl", "camera moves slower (dev)",
         "Escape", "menu",
         "R", "instant replay",
-        "V", "view",
+        "Space", "view",
         "U", "speed units",
-        "S", "match statistics",
+        "Insert", "match statistics",
         "Home", "replay: first frame",
         "End", "replay: last frame",
         "Alpha1", "replay speed 1", "Alpha2", "replay speed 2", "Alpha3", "replay speed 3",
@@ -163,7 +163,21 @@ public static class InputBuffer {
     // Hotkey pressed this frame, with its modifier.
     public static bool cjd(hq slot) {
         KeyCode key = s_SlotKey[(int)slot];
-        return gox == 0 && key != KeyCode.None && Input.GetKeyDown(key) && (gou == s_SlotModifier[(int)slot] || cjb(key));
+        return gox == 0 && key != KeyCode.None && Input.GetKeyDown(key) && ModifierMatches(slot);
+    }
+    // The held modifier is the slot's, or one that no hotkey of this key takes (a held button, e.g. the
+    // strike button LeftShift, does not swallow the plain key).
+    private static bool ModifierMatches(hq slot) {
+        KeyCode key = s_SlotKey[(int)slot];
+        if (gou == s_SlotModifier[(int)slot] || cjb(key)) {
+            return true;
+        }
+        for (int i = 0; i < s_SlotKey.Length; i++) {
+            if (s_SlotKey[i] == key && s_SlotModifier[i] == gou) {
+                return false;
+            }
+        }
+        return s_SlotModifier[(int)slot] == 0;
     }
     // Hotkey pressed this frame, whatever modifier is held (also during a key capture).
     public static bool cjh(hq slot) {
@@ -173,7 +187,7 @@ public static class InputBuffer {
     // Hotkey held down, with its modifier.
     public static bool cjj(hq slot) {
         KeyCode key = s_SlotKey[(int)slot];
-        return gox == 0 && key != KeyCode.None && Input.GetKey(key) && (gou == s_SlotModifier[(int)slot] || cjb(key));
+        return gox == 0 && key != KeyCode.None && Input.GetKey(key) && ModifierMatches(slot);
     }
     public static float cje(string axis) {
         return Input.GetAxis(axis);
