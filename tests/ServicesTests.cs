@@ -154,6 +154,50 @@ namespace Game.Tests
 			Assert.Equal("Main menu", Localization.GetText("Title"));
 		}
 
+		// A menu track in a mod folder (asked for as "file:///" + its absolute path) loads with its length from
+		// its file, and the menu music is chosen once a track: the clip stays while it plays, the next is chosen
+		// when it has ended. Without the mod, the data's track (a silent placeholder) has its file's length too.
+		[Fact]
+		public void AMusicFileLoadsWithItsLengthAndTheMenuMusicIsChosenOnceATrack()
+		{
+			Start();
+			string mod = Path.Combine(Run, "Mods", "Tester");
+			Directory.CreateDirectory(Path.Combine(mod, "Music"));
+			using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(mod, "Music", "MenuTheme1.wav"))))
+			{
+				w.Write("RIFF".ToCharArray()); w.Write(36 + 16000); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+				w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
+				w.Write("data".ToCharArray()); w.Write(16000); w.Write(new byte[16000]); // 2 s, 8 kHz, mono, 8 bits
+			}
+			File.Copy(Path.Combine(mod, "Music", "MenuTheme1.wav"), Path.Combine(mod, "Music", "MenuTheme2.wav"));
+			try
+			{
+				DataFile.LoadModConfiguration();
+				CGameSys.m_CurrentMusic = MusicId.bas;
+				SoundEngine.MusicChannel().Source.clip = null; // no track plays: the menu chooses one
+				Helpers.feb.SetBool("Sound", "MusicOn", true);
+				CGameSys.InitSound();
+				BackToMain();
+				AudioClip first = SoundEngine.MusicChannel().Source.clip;
+				Assert.StartsWith(Path.Combine(mod, "Music"), first.name);
+				Assert.Equal(2f, first.length, 3);
+				EngineHost.RunFrames(60); // 1 s
+				Assert.Same(first, SoundEngine.MusicChannel().Source.clip);
+				EngineHost.RunFrames(70); // past its end
+				Assert.NotSame(first, SoundEngine.MusicChannel().Source.clip);
+				Assert.Equal(2f, SoundEngine.MusicChannel().Source.clip.length, 3);
+			}
+			finally
+			{
+				Directory.Delete(mod, true);
+				DataFile.LoadModConfiguration();
+			}
+			CGameSys.m_CurrentMusic = MusicId.bas;
+			SoundEngine.MusicChannel().Source.clip = null;
+			BackToMain();
+			Assert.Equal(60f, SoundEngine.MusicChannel().Source.clip.length, 1); // data/Music/MenuTheme1/2.ogg
+		}
+
 		[Fact]
 		public void SteamStoresStatsAndAchievementsAndRefusesTheLicence()
 		{

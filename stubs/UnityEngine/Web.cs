@@ -23,7 +23,8 @@ namespace UnityEngine
                 Uri uri = new Uri(url);
                 if (uri.IsFile)
                 {
-                    string path = uri.LocalPath;
+                    // "file:///" + an absolute path, as the game asks for a file: Unity reads the path, not a network (UNC) share.
+                    string path = uri.IsUnc && url.StartsWith("file:////", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(url.Substring(8)) : uri.LocalPath;
                     if (!File.Exists(path)) { error = "Cannot connect to destination host"; return new byte[0]; }
                     return File.ReadAllBytes(path);
                 }
