@@ -112,7 +112,7 @@ public class CareerMatchTests : System.IDisposable
         // the winner's match over the loser.
         Assert.Null(tour.humanMatch);
         Assert.True(won == 0 ? tour.HeadToHead[human, opponent] > 0 : tour.HeadToHead[opponent, human] > 0);
-        Assert.Equal(bank, (int)tour.Players[human].Results[0][week].Seed);
+        Assert.Equal(bank, (int)tour.Players[human].Results[0][week - 1].Seed);
         Assert.True(MenuSystem.OpenMenuByName("Main"));
         Frames();
     }

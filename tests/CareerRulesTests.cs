@@ -112,6 +112,36 @@ public class CareerRulesTests : System.IDisposable
         Assert.Equal(trained, player.Skill[0]);
     }
 
+    // A career from the menus, 20 weeks: each week's main draws are full (the tour's events take
+    // the players by their presence and the entry step tops them up), and the five best players
+    // play most of the weeks that hold events.
+    [Fact]
+    public void EachWeeksDrawsFillAndTheBestPlayersPlayMostWeeks()
+    {
+        lock (CareerTests.Gate)
+        {
+            Draw2 tour = CareerTests.NewCareerFromTheMenus();
+            int[] best = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.Range(0, tour.EntrantCount2), i => tour.GetLevel(i)), 5));
+            int weeks = 0, played = 0;
+            for (int w = 0; w < 20; w++)
+            {
+                PlayWeek(tour);
+                int draws = 0;
+                foreach (Draw2.Bracket[] slot in tour.Brackets)
+                {
+                    if (slot[0].BnkNum < 0 || slot[0].Qualif) continue;
+                    draws++;
+                    for (int m = 0; m < slot[0].Draw; m++) Assert.True(slot[0].GetPlayer(m) >= 0, tour.Banks[slot[0].BnkNum].Name + " is short");
+                }
+                weeks += draws > 0 ? best.Length : 0;
+                foreach (int i in best) played += draws > 0 && tour.Players[i].Results[0][tour.Calendar.Week - 1].Seed >= 0 ? 1 : 0;
+            }
+            Assert.True(weeks > 0 && played * 2 > weeks, played + " of " + weeks);
+            Assert.True(MenuSystem.OpenMenuByName("Main"));
+            Frames();
+        }
+    }
+
     static void Frames(int n = 20) { EngineHost.RunFrames(n); }
     static string Shot() { return string.Join("\n", EngineHost.Screen()); }
     static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }

@@ -118,29 +118,21 @@ public class CareerScreensTests
                 Assert.Contains("\"" + tour.Players[bracket.GetPlayer(m)].Name + "\"", screen);
             }
             Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
-            Assert.Equal(bank, Value("WT_Planned", "BnkNum")); // its qualifying draw, played this week
             Click(1050, 580); // Back
-            NextWeek();
             tour.bbh(); // its first days are played (the worker is parked)
             tour.bbh();
             Click(1100, 420);
-            Assert.NotEqual(bank, Value("WT_Draws", "Bank")); // the coming week's event
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow); // back to its week: its first matches' scores
-            Assert.Equal(bank, Value("WT_Draws", "Bank"));
+            Assert.Equal(bank, Value("WT_Draws", "Bank")); // the week's event: its first matches' scores
             Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
             Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
             Assert.Equal(0, Value("WT_Draws", "Champions"));
             Click(1050, 580);
             NextWeek(); // the rest of the week: it has a champion, its draw is over
             Click(1100, 420);
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow);
+            Slide(540, 100, KeyCode.LeftArrow); // back to its week
             Assert.Equal(bank, Value("WT_Draws", "Bank"));
             Assert.Equal(1, Value("WT_Draws", "Champions"));
-            Assert.Equal(-1, Value("WT_Slot0", "Num"));
-            Assert.Equal(-1, Value("WT_Planned", "BnkNum")); // no qualifying draw left for it
+            Assert.True(Value("WT_Slot0", "Num") >= 0); // its played draw, kept till the next week's draws are made
             MenuSystem.OpenMenuByName("Main");
             Frames();
         }
@@ -196,9 +188,9 @@ public class CareerScreensTests
             Assert.Equal(won, Value("WT_H2HAll", "Won"));
             Assert.Equal(lost, Value("WT_H2HAll", "Lost"));
             // The events of the year both played (not week 0's starting points), and the first.
-            int[] shared = Enumerable.Range(0, Draw2.WeekCount).Where(w => tour.Players[a].Results[0][w].Seed >= 0 && tour.Players[a].Results[0][w].Seed == tour.Players[b].Results[0][w].Seed && tour.Banks[tour.Players[a].Results[0][w].Seed].Week == w).ToArray();
+            int[] shared = Enumerable.Range(0, Draw2.WeekCount).Where(w => tour.Players[a].Results[0][w].Seed >= 0 && tour.Players[a].Results[0][w].Seed == tour.Players[b].Results[0][w].Seed && tour.Banks[tour.Players[a].Results[0][w].Seed].Week == w + 1).ToArray(); // row w: week w + 1
             Assert.Equal(shared.Length, Value("WT_H2H", "NbEvent"));
-            Assert.Equal(shared.Length > 0 ? shared[0] : -1, Value("WT_H2H0", "Week"));
+            Assert.Equal(shared.Length > 0 ? shared[0] + 1 : -1, Value("WT_H2H0", "Week"));
             Assert.Equal(-1, Value("WT_H2H2", "Week")); // past the shared events
             MenuSystem.OpenMenuByName("Main");
             Frames();

@@ -168,6 +168,7 @@ public class CareerTests : System.IDisposable
                     if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_WorldTourStart")
                     {
                         dialogs++;
+                        Assert.Equal(week, tour.Calendar.Week + 1); // in the week the career shows for the event
                         Click(640, 375); // Let the computer play it
                     }
                     else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
@@ -179,7 +180,7 @@ public class CareerTests : System.IDisposable
             }
             Assert.True(dialogs > 0);
             Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-            MatchResult result = player.Results[0][week];
+            MatchResult result = player.Results[0][week - 1]; // the week shown while it was played (results row Calendar.Week)
             Assert.Equal(bank, (int)result.Seed); // he played the event
             Assert.True(result.Gain > 0 && player.PriCare[4] >= result.Gain); // its prize money
             Assert.True(coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account

@@ -896,6 +896,7 @@ internal partial class Draw2
 		Calendar.StartYear = FirstYears[m_WTA ? 1 : 0];
 		Calendar.EndYear = Calendar.StartYear + MaxYear2 - 1;
 		Calendar.IsPaused = false;
+		Calendar.IsLeap = false;
 		Calendar.UpdateLastWeek();
 		Calendar.ReportWeek = (ushort)Calendar.GetYear();
 	}
@@ -1388,15 +1389,21 @@ internal partial class Draw2
 
 	/// <summary>
 	/// One pass of the tour worker (CGameTe.TourWorkerLoop): plays one day of every running draw.
-	/// After the last day the week is closed: the week's results are recorded, next week's draws
-	/// are built (ProcessWeek), the calendar moves on, rankings and wages are updated. Returns true
-	/// while the days of the week go on and false once the week is done (the menus take over).
+	/// The week begins with its draws (ProcessWeek(Calendar.Week + 1), the week shown; it sets
+	/// Calendar.IsLeap once they are made, kept in the save). After the last day the week is
+	/// closed: the week's results are recorded, the calendar moves on, rankings and wages are
+	/// updated. Returns true while the days of the week go on and false once the week is done
+	/// (the menus take over).
 	/// </summary>
 	internal bool bbh()
 	{
 		if (!CareerBegun || Players == null)
 		{
 			return false;
+		}
+		if (!Calendar.IsLeap)
+		{
+			ProcessWeek(Calendar.Week + 1);
 		}
 		if (!PlayDay())
 		{
@@ -1418,7 +1425,7 @@ internal partial class Draw2
 			UpdateInjury(i);
 			BlendProspectSkills(i);
 		}
-		ProcessWeek(Calendar.Week + 1);
+		NextWeek();
 		UpdateRankings(RankingMode.Weekly);
 		Coaches[CurrentTour].SettleAllWages();
 		PaySponsors();
@@ -1764,9 +1771,8 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Ends the week ProcessWeek has just prepared: the played draws are cleared for reuse, the
-	/// entrants' week state is reset and the calendar moves to the next week (a new season after
-	/// week 52, whose results rows start empty).
+	/// Ends ProcessWeek: the entrants out of last week's draws are freed for reuse and the inactive
+	/// players counted.
 	/// </summary>
 	internal void FinishWeek()
 	{
@@ -1783,6 +1789,22 @@ internal partial class Draw2
 				}
 			}
 		}
+		InactiveCount = 0;
+		for (int i = 0; i < EntrantCount2; i++)
+		{
+			if (!Entrants[i].Active)
+			{
+				InactiveCount++;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Closes the week: the calendar moves to the next week (a new season after week 52, whose
+	/// results rows start empty) and its draws are yet to be made.
+	/// </summary>
+	private void NextWeek()
+	{
 		Calendar.DayOfWeek = 0;
 		Calendar.Week++;
 		if (Calendar.Week >= WeekCount)
@@ -1807,14 +1829,7 @@ internal partial class Draw2
 				Players[i].Results[d][week].Reset();
 			}
 		}
-		InactiveCount = 0;
-		for (int i = 0; i < EntrantCount2; i++)
-		{
-			if (!Entrants[i].Active)
-			{
-				InactiveCount++;
-			}
-		}
+		Calendar.IsLeap = false;
 		Calendar.UpdateLastWeek();
 		Calendar.ReportWeek = (ushort)Calendar.GetYear();
 	}
@@ -1842,7 +1857,8 @@ internal partial class Draw2
 	}
 
 	/// <summary>
-	/// Lists into ids the events of the year starting in week (or weekAfter, when not -1) that
+	/// Lists into ids the events of the year starting in week (or weekAfter, when not -1: those
+	/// whose category has a qualifying draw for disc, which ProcessWeek makes that week) that
 	/// hold a draw for disc (2: either), of the tour given (Any: all), of category filter and in
 	/// country filter2 (-1: any). The list ends with -1; returns how many were found.
 	/// </summary>
@@ -1852,7 +1868,7 @@ internal partial class Draw2
 		for (int b = 0; b < BankCount && count < ids.Length - 1; b++)
 		{
 			Tournament t = Banks[b];
-			if (t.Week != week && (weekAfter == -1 || t.Week != weekAfter))
+			if (t.Week != week && (weekAfter == -1 || t.Week != weekAfter || Categories[t.Category].Qualif[disc & 1].Draw == 0))
 			{
 				continue;
 			}

@@ -1315,7 +1315,7 @@ internal partial class Draw2
 			for (int w = 0; w < WeekCount; w++)
 			{
 				MatchResult ra = Players[a].Results[f][w];
-				if (ra.Seed >= 0 && ra.Seed == Players[b].Results[f][w].Seed && (Banks[ra.Seed].Week == w || ra.HasFlag(MatchResult.DrawFlag.Qualif)))
+				if (ra.Seed >= 0 && ra.Seed == Players[b].Results[f][w].Seed && (Banks[ra.Seed].Week == w + 1 || ra.HasFlag(MatchResult.DrawFlag.Qualif)))
 				{
 					weeks.Add(f * WeekCount + w);
 				}
@@ -1346,7 +1346,7 @@ internal partial class Draw2
 		int f = weeks[n] / WeekCount;
 		int w = weeks[n] % WeekCount;
 		s.SetString("TrnName", Banks[Players[a].Results[f][w].Seed].Name, Helpers.feb);
-		s.SetNumber("Week", (double)w, Helpers.feb);
+		s.SetNumber("Week", (double)(w + 1), Helpers.feb);
 		s.SetNumber("Format", (double)f, Helpers.feb);
 		s.SetNumber("Round0", (double)Players[a].Results[f][w].LostRound, Helpers.feb);
 		s.SetNumber("Round1", (double)Players[b].Results[f][w].LostRound, Helpers.feb);
@@ -1671,7 +1671,7 @@ internal partial class Draw2
 		int count = 0;
 		for (int i = 0; i < EntrantCount2 && bank >= 0 && bank < BankCount; i++)
 		{
-			MatchResult r = Players[i].Results[format][Mathf.Clamp(Banks[bank].Week, 0, WeekCount - 1)];
+			MatchResult r = Players[i].Results[format][Mathf.Clamp(Banks[bank].Week - 1, 0, WeekCount - 1)];
 			if (r.Seed == bank && r.LostRound == 0 && !r.HasFlag(MatchResult.DrawFlag.Qualif))
 			{
 				count++;

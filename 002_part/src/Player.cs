@@ -279,21 +279,21 @@ internal class Player
 	}
 
 	/// <summary>
-	/// How much the player likes a surface: talents 0..3 hold the liking per ground (-1..1);
-	/// ground -2 asks for the best of them.
+	/// How much the player likes a surface: talents 0..3 hold the liking per ground (-1..1, 0
+	/// none), given as it is; ground -2 asks for the best of them.
 	/// </summary>
 	internal float GetPreference(int ground)
 	{
 		if (ground >= 0)
 		{
-			return 1f + Talent[Mathf.Min(ground, 3)] * 0.25f;
+			return Talent[Mathf.Min(ground, 3)];
 		}
 		float best = Talent[0];
 		for (int i = 1; i < 4; i++)
 		{
 			best = Mathf.Max(best, Talent[i]);
 		}
-		return 1f + best * 0.25f;
+		return best;
 	}
 
 	internal void bhd(int week)
