@@ -179,6 +179,7 @@ public class CareerTests : System.IDisposable
                 Assert.False(CGame.SaveCheckDone);
             }
             Assert.True(dialogs > 0);
+            Assert.NotEqual(bank, (int)coach.TournamentSlots[week - 1].Tournament); // the week before his event is not planned with it
             Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
             MatchResult result = player.Results[0][week - 1]; // the week shown while it was played (results row Calendar.Week)
             Assert.Equal(bank, (int)result.Seed); // he played the event

@@ -395,7 +395,7 @@ internal partial class Draw2
 	internal void PrepareCoach(TournamentEntry entrant)
 	{
 		CoachRoster.CoachTournament coach = GetCoachSlot(entrant);
-		CoachRoster.CoachTournament.TournamentSlot weekSlot = coach.TournamentSlots[Mathf.Clamp(Calendar.Week, 0, coach.TournamentSlots.Length - 1)];
+		CoachRoster.CoachTournament.TournamentSlot weekSlot = coach.TournamentSlots[Mathf.Clamp(Calendar.Week + 1, 0, coach.TournamentSlots.Length - 1)];
 		weekSlot.Tournament = entrant.Seed;
 		weekSlot.IsWithdrawn = false;
 		if (entrant.Seed >= 0 && coach.GroupKey != entrant.Seed)
