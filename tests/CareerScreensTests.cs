@@ -144,22 +144,18 @@ public class CareerScreensTests
         lock (CareerTests.Gate)
         {
             Draw2 tour = CareerWeeksIn();
-            Click(1100, 420);
-            int bank = Value("WT_Draws", "Bank"); // the coming week's event
-            Click(1050, 580);
             NextWeek();
             int week = tour.Calendar.Week;
             try
             {
                 Click(1100, 420);
+                int bank = Value("WT_Draws", "Bank"); // the week's event
                 Click(440, 630); // All matches
                 Click(1050, 580);
                 NextWeek(); // one day: the menus come back with its scores
                 Assert.Equal(week, tour.Calendar.Week);
                 Assert.Equal(1, tour.Calendar.DayOfWeek);
                 Click(1100, 420);
-                Slide(540, 100, KeyCode.LeftArrow);
-                Slide(540, 100, KeyCode.LeftArrow);
                 Assert.Equal(bank, Value("WT_Draws", "Bank"));
                 Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
                 Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
