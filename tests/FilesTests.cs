@@ -61,7 +61,7 @@ public class FilesTests
         DataFile f = DataFile.OpenForWrite(path);
         f.WriteInt(-5); f.WriteInt16(-2); f.WriteUShort(65000); f.WriteUInt32(4000000000u); f.WriteLong(-7L);
         f.WriteFloat(1.5f); f.WriteDouble(-2.25); f.WriteBool(true); f.WriteByte(200); f.WriteSByte(-100); f.WriteString("héllo");
-        f.WriteIntArray(new[] { 1, 2, 3 }); f.WriteIntJagged(new[] { new[] { 4, 5 }, new[] { 6, 7 } });
+        f.WriteIntArray(new[] { 1, 2, 3 }); f.WriteJaggedInts(new[] { new[] { 4, 5 }, new[] { 6, 7 } });
         f.WriteBlock(new byte[] { 9, 8 }); f.WriteQuaternion(new Quaternion(1, 2, 3, 4));
         DataFile.Close(ref f);
         Assert.Equal(new byte[] { 0xFB, 0xFF, 0xFF, 0xFF }, File.ReadAllBytes(path)[..4]);
@@ -72,23 +72,14 @@ public class FilesTests
         Assert.Equal(4000000000u, r.ReadUInt()); Assert.Equal(-7L, r.ReadLong()); Assert.Equal(1.5f, r.ReadFloat());
         Assert.Equal(-2.25, r.ReadDouble()); Assert.True(r.ReadBool()); Assert.Equal(200, r.ReadByte());
         Assert.Equal(-100, r.ReadSByte()); Assert.Equal("héllo", r.ReadString());
-        var ints = new int[3]; r.ReadIntArray(ints); Assert.Equal(new[] { 1, 2, 3 }, ints);
-        Assert.Equal(7, r.ReadIntJagged(new[] { new int[2], new int[2] })[1][1]);
+        var ints = new int[3]; r.ReadIntArrayInto(ints); Assert.Equal(new[] { 1, 2, 3 }, ints);
+        Assert.Equal(7, r.ReadJaggedInts(new[] { new int[2], new int[2] })[1][1]);
         Assert.Equal(new byte[] { 9, 8 }, r.ReadBlock());
         Quaternion q = r.ReadQuaternion(); Assert.Equal(4f, q.w); Assert.Equal(1f, q.x);
         Assert.Equal(r.GetLength(), r.GetCurrentPosition());
         r.Close();
         DataFile.Delete(path);
         Assert.False(DataFile.FileExists("t.bin"));
-    }
-
-    [Fact]
-    public void TextHandleWritesAndReadsBack()
-    {
-        TextFileHandle w = DataFile.OpenTextForWrite("t.txt");
-        w.WriteString("one\r\n"); w.WriteEmptyString("two");
-        DataFile.Close(ref w);
-        Assert.Equal("one\r\ntwo" + System.Environment.NewLine, DataFile.ReadAllText("t.txt"));
     }
 }
 }

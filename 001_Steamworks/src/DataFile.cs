@@ -1533,9 +1533,6 @@ public class DataFile
 	public void dec(string value) { WriteString (value); }
 	public Scalar[] deg(int count) { return ReadIds (count); }
 	public void deh(Scalar[] ids) { WriteIds (ids); }
-	public int[] ReadIntArray(int[] values) { return ReadIntArrayInto (values); }
-	public int[][] ReadIntJagged(int[][] values) { return ReadJaggedInts (values); }
-	public void WriteIntJagged(int[][] values) { WriteJaggedInts (values); }
 
 	// Trims the blanks around a name, e.g. a section name read from "[ Shoes ]".
 	public static string TrimName(string name)

@@ -507,7 +507,7 @@ internal partial class Draw2
 			}
 		}
 		// A week with no event counted (none with a rank cutoff) needs no one: the minimum stays 5%.
-		available /= (float)UnityEngine.Mathf.Max(1, events);
+		available /= (float)events;
 		// The minimum chance that a top player enters is 5% plus the share of needed places in
 		// available players; for example 100 needed of 400 available gives 0.30.
 		float minTopPresence = 0.05f + (events > 0 ? (float)needed / available : 0f);

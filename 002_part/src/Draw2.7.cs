@@ -1510,7 +1510,6 @@ internal partial class Draw2
 		{
 			return;
 		}
-		Debug.LogFormat("Injury: {0} (Injury.{1})", Players[id].Name, profile.Num);
 		if (coach == null)
 		{
 			entry.Incapacitated = true;

@@ -65,7 +65,6 @@ namespace UnityEngine
         public static string persistentDataPath => s_PersistentDataPath;
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static string productName { get; set; } = "Game";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         /// <summary>The log file's path when EngineHost.Log writes to a file, else empty (as Unity when not logging to a file).</summary>
@@ -201,8 +200,8 @@ namespace UnityEngine
         /// <summary>Kept in the player's own preference between runs, as the Unity player keeps the screen mode.</summary>
         public static bool fullScreen
         {
-            get { return PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode", 0) != 0; }
-            set { PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", value ? 1 : 0); }
+            get { return PlayerPrefs.GetInt("Screen.fullScreen", 0) != 0; }
+            set { PlayerPrefs.SetInt("Screen.fullScreen", value ? 1 : 0); }
         }
         public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
         /// <summary>The desktop's resolution (the largest in the list).</summary>
@@ -225,7 +224,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
         public static string operatingSystem => Environment.OSVersion.VersionString;
         public static int processorCount => Environment.ProcessorCount;
         public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();

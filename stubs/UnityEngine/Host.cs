@@ -272,18 +272,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        internal static Object FindObjectOfType(Type type)
-        {
-            foreach (GameObject go in s_Objects)
-            {
-                if (go.m_Destroyed || !go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) return go;
-                Component c = go.GetComponent(type);
-                if (c != null && (!(c is Behaviour b) || b.enabled)) return c;
-            }
-            return null;
-        }
-
         internal static void KeepOnLoad(Object target)
         {
             GameObject go = target is GameObject g ? g : (target as Component)?.gameObject;

@@ -127,9 +127,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => !s_Reset && s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => !s_Reset && s_DownThisFrame.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !s_Reset && s_UpThisFrame.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static bool anyKey => !s_Reset && s_Held.Count > 0;
         public static bool anyKeyDown => !s_Reset && s_DownThisFrame.Count > 0;
         public static string inputString => s_Reset ? string.Empty : s_InputString;
@@ -144,7 +141,6 @@ namespace UnityEngine
             if (axisName == "Mouse Y") return -s_MouseDelta.y * 0.1f;
             return 0f;
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         /// <summary>No joysticks are attached to the stand-in.</summary>
         public static string[] GetJoystickNames() => new string[0];
         /// <summary>Buttons and axes read as released for the rest of this frame.</summary>
