@@ -5,6 +5,7 @@ namespace Game.Tests {
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
 public class CareerMatchTests : System.IDisposable
 {
@@ -13,9 +14,7 @@ public class CareerMatchTests : System.IDisposable
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    // The test's career is made in a tour of its own (empty, as a trial start builds it); the
-    // game's tour and its autosave, which the match start writes, are put back after it.
-    readonly Draw2 gameTour = CGame.WorldTour;
+    // The career's autosave, which the match start writes, is put back after the test.
     readonly string autosave = CGameSys.BuildProfilePath("WT_Current.Sav", null);
     readonly byte[] gameSave;
 
@@ -26,14 +25,10 @@ public class CareerMatchTests : System.IDisposable
 
     public void Dispose()
     {
-        CGame.WorldTour = gameTour;
         if (gameSave != null) File.WriteAllBytes(autosave, gameSave);
         else File.Delete(autosave);
     }
 
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
     static string Current() { return MenuSystem.CurrentMenu != null ? MenuSystem.CurrentMenu.Name : null; }
 
     [Fact]
@@ -46,15 +41,7 @@ public class CareerMatchTests : System.IDisposable
 
     static void PlayTheCareerMatch()
     {
-        CGame.WorldTour = new Draw2();
-        CGame.WorldTour.StartEmptyYear();
-        Assert.True(MenuSystem.OpenMenuByName("Main"));
-        Frames();
-        Click(640, 260); // Career
-        Click(640, 370); // New career
-        Click(640, 440); // Start the career
-        Assert.Equal("Career", Current());
-        Draw2 tour = CGame.WorldTour;
+        Draw2 tour = NewCareerFromTheMenus();
         foreach (var category in tour.Categories) category.TieInLastSet[0] = TieBreak.Normal; // a tie-break at one game all
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         int human = coach.TourNum;

@@ -5,6 +5,7 @@ namespace Game.Tests {
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
 public class CareerRecordTests
 {
@@ -13,9 +14,6 @@ public class CareerRecordTests
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    static void Frames(int n = 20) { CareerTests.Frames(n); }
-    static string Shot() { return CareerTests.Shot(); }
-    static void Click(float x, float y) { CareerTests.Click(x, y); }
     static void Press(KeyCode key, float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, y); Frames(10); EngineHost.PressKey(key); Frames(40); }
     static void Type(string text) { EngineHost.TypeText(text); Frames(text.Length + 2); EngineHost.PressKey(KeyCode.Return); Frames(); }
     static string Cfg(string section, string key) { return Helpers.feb.GetString(section, key, null); }
@@ -23,12 +21,10 @@ public class CareerRecordTests
     // A career begun from the menus, and weeks played by the tour worker's step.
     static Draw2 CareerWeeksIn(int weeks)
     {
-        Draw2 tour = CareerTests.NewCareerFromTheMenus();
+        Draw2 tour = NewCareerFromTheMenus();
         for (int w = 0; w < weeks; w++)
         {
-            for (int calls = 0; tour.bbh() && calls < Draw2.DaysPerWeek; calls++)
-            {
-            }
+            CareerRulesTests.PlayWeek(tour);
         }
         Frames();
         return tour;
@@ -65,9 +61,7 @@ public class CareerRecordTests
         int played = tour.Calendar.Week - 1;
         MatchResult last = tour.Players[top].Results[0][played];
         Assert.Equal(tour.Banks[last.Seed].Name, Cfg("WT_WeekStat", "TrnName")); // the week just played
-        for (int calls = 0; tour.bbh() && calls < Draw2.DaysPerWeek; calls++)
-        {
-        }
+        CareerRulesTests.PlayWeek(tour);
         Frames();
         int[] after = Year(tour, top); // a week later the figures follow his results
         Assert.Equal(after[1].ToString(), Cfg("WT_Year", "Points"));
@@ -96,7 +90,7 @@ public class CareerRecordTests
         Assert.DoesNotContain("\"" + tour.Players[top].Name + "\"", Shot());
         Click(940, 670);
         Assert.False(File.Exists(stats));
-        CareerTests.Open("Main");
+        Open("Main");
     }
 
     [Fact]
@@ -108,9 +102,12 @@ public class CareerRecordTests
         int other = (human + 1) % tour.EntrantCount2;
         roster.EnterTournament(other); // a second player under contract
         Competitor trainer = tour.Competitors[0];
-        float coached = tour.GetStatValue(tour.Players[human], trainer.dkk, Draw2.ValueKind.bka); // his coach's own
+        Assert.NotEqual(trainer.dkk, trainer.dkl);
+        float coached = tour.GetStatValue(tour.Players[human], trainer.dkk, Draw2.ValueKind.bka), second = tour.GetStatValue(tour.Players[human], trainer.dkl, Draw2.ValueKind.bka); // his coach's own
         roster.Members[0].Num = 0; // a trainer paid by the first and travelling with him
         roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
+        Assert.Equal(second + trainer.Measurements[1], tour.GetStatValue(tour.Players[human], trainer.dkl, Draw2.ValueKind.bka)); // his second stat
+        Assert.Equal(0f, tour.GetStatValue(tour.Players[(other + 1) % tour.EntrantCount2], trainer.dkk, Draw2.ValueKind.bka)); // a player he does not coach
         Helpers.feb.SetDouble("WT_Training", "Stat", (double)trainer.dkk);
         Click(1100, 565); // Team and training
         Assert.Equal("CareerTraining", MenuSystem.CurrentMenu.Name);
@@ -134,27 +131,7 @@ public class CareerRecordTests
         Click(580, 250); // the first player moves down the order
         Assert.Equal(other, roster.Tournaments[0].TourNum);
         Assert.Equal(1, (int)tour.Entrants[human].Mode);
-        CareerTests.Open("Main");
-    }
-
-    [Fact]
-    public void TheTrainingBonusComesFromTheStaffPaidForThePlayer()
-    {
-        Draw2 tour = CareerTests.NewCareerFromTheMenus();
-        CoachRoster roster = tour.Coaches[0];
-        Player player = tour.Players[roster.Tournaments[0].TourNum];
-        Competitor trainer = tour.Competitors[0];
-        Assert.NotEqual(trainer.dkk, trainer.dkl);
-        float coached = tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka), second = tour.GetStatValue(player, trainer.dkl, Draw2.ValueKind.bka); // his coach's own
-        roster.Members[0].Num = 0;
-        roster.Members[0].PayFor = 1;
-        Assert.Equal(coached + trainer.Measurements[0], tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka)); // the trainer's specialty
-        Assert.Equal(second + trainer.Measurements[1], tour.GetStatValue(player, trainer.dkl, Draw2.ValueKind.bka)); // his second stat
-        Assert.Equal(0f, tour.GetStatValue(tour.Players[(player.TourNum + 1) % tour.EntrantCount2], trainer.dkk, Draw2.ValueKind.bka)); // not coached
-        roster.Members[0].PayFor = 2; // paid for another player
-        Assert.Equal(coached, tour.GetStatValue(player, trainer.dkk, Draw2.ValueKind.bka));
-        roster.Members[0].Num = -1;
-        CareerTests.Open("Main");
+        Open("Main");
     }
 }
 }

@@ -3,24 +3,17 @@
 namespace Game.Tests {
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
-public class CareerRulesTests : System.IDisposable
+public class CareerRulesTests
 {
     static CareerRulesTests()
     {
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    readonly Draw2 gameTour = CGame.WorldTour;
-
-    public void Dispose()
-    {
-        CGame.WorldTour = gameTour;
-    }
-
-    static Draw2 NewCareer() { return CareerTests.NewCareer(); }
-
-    static void PlayWeek(Draw2 tour)
+    // A week played by the tour worker's step.
+    internal static void PlayWeek(Draw2 tour)
     {
         for (int calls = 0; tour.bbh() && calls < Draw2.DaysPerWeek; calls++)
         {
@@ -30,8 +23,8 @@ public class CareerRulesTests : System.IDisposable
     [Fact]
     public void LevelsDecideComputerMatches()
     {
-        Draw2 tour = NewCareer();
-        PlayWeek(tour); // the week's step spends the entrants' Rating, which decides nothing
+        Draw2 tour = NewCareerFromTheMenus();
+        PlayWeek(tour);
         int strong = 0, weak = 0;
         for (int i = 0; i < tour.EntrantCount2; i++)
         {
@@ -48,19 +41,19 @@ public class CareerRulesTests : System.IDisposable
         Assert.True(wins >= 80, wins + " wins of 100");
         for (int s = 0; s < Player.SkillCount; s++) tour.Players[weak].Skill[s] = 100f; // trained up
         Assert.True(tour.GetWinChance(weak, strong) > 0.7f);
+        Open("Main");
     }
 
     [Fact]
     public void TheInjuryStepKeepsAPlayerFromEventsUntilHeHeals()
     {
-        Draw2 tour = NewCareer();
+        Draw2 tour = NewCareerFromTheMenus();
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         int human = coach.TourNum;
         TournamentEntry entry = tour.Entrants[human];
-        tour.ProfileCount = 1; // the tour's worst injury only, as likely as the data allows
+        tour.ProfileCount = 4; // the tour's worst injury only, as likely as the data allows
         Draw2.PlayerProfile profile = tour.Profiles[3];
-        tour.Profiles[0] = profile;
-        profile.Num = 0;
+        for (int i = 0; i < 3; i++) tour.Profiles[i].Weight = 0;
         profile.IrMin = profile.IrMax = 255;
         entry.NbTrainingHour = 6; // he trained this week
         for (int i = 0; i < 200 && !coach.IsInjured(); i++) tour.UpdateInjury(human);
@@ -83,12 +76,13 @@ public class CareerRulesTests : System.IDisposable
         Assert.True(tour.IsResting(cpu, false, false));
         for (int i = 0; i < 200 && tour.Entrants[cpu].Incapacitated; i++) tour.UpdateInjury(cpu);
         Assert.False(tour.Entrants[cpu].Incapacitated);
+        Open("Main");
     }
 
     [Fact]
     public void TheFollowedScheduleIsTrainedEachWeek()
     {
-        Draw2 tour = NewCareer();
+        Draw2 tour = NewCareerFromTheMenus();
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         Player player = tour.Players[coach.TourNum];
         TrainingSchedule plan = tour.Coaches[0].Staff[0];
@@ -110,17 +104,14 @@ public class CareerRulesTests : System.IDisposable
         trained = player.Skill[0];
         tour.UpdateEntrant(0, false);
         Assert.Equal(trained, player.Skill[0]);
+        Open("Main");
     }
-
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
 
     // From the main menu, as a user: a new career with a typed name and no sponsor wage, then the
     // career screen's rank (positions count from 0, ranks from 1) is the contract player's, also
-    // once a better player is recruited; the team screen's hire button.
+    // once a better player is recruited; the week and the money.
     [Fact]
-    public void ANewCareerShowsTheTypedNameTheContractPlayersRankAndTheHireState()
+    public void ANewCareerShowsTheTypedNameTheContractPlayersRankTheWeekAndTheMoney()
     {
         CGame.WorldTour.Coaches[0].Tournaments[0].SponsorWage = 777; // an earlier career's sponsor
         Assert.True(MenuSystem.OpenMenuByName("Main"));
@@ -156,19 +147,15 @@ public class CareerRulesTests : System.IDisposable
         Assert.Equal(0, coach.SponsorWage); // nothing left from an earlier career's sponsor
         int rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos + 1;
         Assert.Contains("\"" + rank + "\"", Shot());
+        Assert.Contains("\"" + (tour.Calendar.Week + 1) + "\"", Shot()); // the week
+        Assert.Contains("\"" + coach.Cash + "\"", Shot()); // the money
         tour.Coaches[0].Tournaments[0].Cash = 100000;
         tour.Coaches[0].EnterTournament(tour.Orderings[0][0].Ranks[0][0][0]); // the best ranked player joins him
         Assert.True(MenuSystem.OpenMenuByName("Career"));
         Frames();
         Assert.Equal(coach.TourNum, Helpers.feb.GetInt("WT_Rank", "Num", -1, false));
         Assert.Contains("\"" + rank + "\"", Shot());
-        Assert.True(MenuSystem.OpenMenuByName("CareerTeam")); // the staff member shown: Off until hired
-        Frames();
-        Assert.Contains("\"Off\"", Shot());
-        Click(1060, 120);
-        Assert.Contains("\"On\"", Shot());
-        Assert.True(MenuSystem.OpenMenuByName("Main"));
-        Frames();
+        Open("Main");
     }
 }
 }

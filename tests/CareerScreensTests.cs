@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static CareerTests; // the menu helpers
 
 public class CareerScreensTests
 {
@@ -14,9 +15,6 @@ public class CareerScreensTests
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
     static void Slide(float x, float y, KeyCode key) { EngineHost.MouseMove(x, y); Frames(5); EngineHost.PressKey(key); Frames(); }
     static int Value(string section, string key) { return Helpers.feb.GetInt(section, key, -99, false); }
     static string Text(string section, string key) { return Helpers.feb.GetString(section, key, string.Empty); }
@@ -36,7 +34,7 @@ public class CareerScreensTests
     // A career begun from the menus, three weeks played.
     static Draw2 CareerWeeksIn()
     {
-        Draw2 tour = CareerTests.NewCareerFromTheMenus();
+        Draw2 tour = NewCareerFromTheMenus();
         for (int i = 0; i < 3; i++)
         {
             NextWeek();
@@ -49,160 +47,151 @@ public class CareerScreensTests
     [Fact]
     public void TheRankingsArePagedFilteredByCountryAndExported()
     {
-        lock (CareerTests.Gate)
+        Draw2 tour = CareerWeeksIn();
+        Click(1100, 370); // Rankings
+        Assert.Equal("CareerRankings", MenuSystem.CurrentMenu.Name);
+        string screen = Shot();
+        Assert.Contains("\"" + tour.Players[RankedAt(tour, 0)].Name + "\"", screen);
+        Assert.Contains("\"" + tour.Entrants[RankedAt(tour, 0)].Compet[0].Rank[0][0].TotalPoint + "\"", screen);
+        Assert.Contains("\"" + tour.EntrantCount2 + "\"", screen); // players in the filter: all
+        Slide(540, 450, KeyCode.RightArrow); // the next page
+        Assert.Equal(5, Value("WT_Rankings", "Pos"));
+        Assert.Contains("\"" + tour.Players[RankedAt(tour, 5)].Name + "\"", Shot());
+        for (int i = 0; i < 20; i++)
         {
-            Draw2 tour = CareerWeeksIn();
-            Click(1100, 370); // Rankings
-            Assert.Equal("CareerRankings", MenuSystem.CurrentMenu.Name);
-            string screen = Shot();
-            Assert.Contains("\"" + tour.Players[RankedAt(tour, 0)].Name + "\"", screen);
-            Assert.Contains("\"" + tour.Entrants[RankedAt(tour, 0)].Compet[0].Rank[0][0].TotalPoint + "\"", screen);
-            Assert.Contains("\"" + tour.EntrantCount2 + "\"", screen); // players in the filter: all
-            Slide(540, 450, KeyCode.RightArrow); // the next page
-            Assert.Equal(5, Value("WT_Rankings", "Pos"));
-            Assert.Contains("\"" + tour.Players[RankedAt(tour, 5)].Name + "\"", Shot());
-            for (int i = 0; i < 20; i++)
-            {
-                Slide(540, 450, KeyCode.RightArrow); // past the end: the last page
-            }
-            Assert.Equal((tour.EntrantCount2 - 1) / 5 * 5, Value("WT_Rankings", "Pos"));
-            Slide(540, 450, KeyCode.LeftArrow);
-            Click(540, 120); // by country: the first country by name
-            int country = Value("WT_Rankings", "Country");
-            Assert.Equal(tour.Countries.Take(tour.EntryCount).Min(c => c.Notes), tour.Countries[country].Notes);
-            Slide(800, 120, KeyCode.RightArrow); // the next country by name
-            country = Value("WT_Rankings", "Country");
-            int[] ofCountry = Enumerable.Range(0, tour.EntrantCount2).Select(i => RankedAt(tour, i)).Where(id => tour.Players[id].Country == country).ToArray();
-            Assert.Equal(0, Value("WT_Rankings", "Pos")); // the page follows the filter
-            Assert.Equal(ofCountry.Length, Value("WT_Rankings", "Count"));
-            Assert.Equal(ofCountry.Length, Value("WT_Rankings", "FromCountry"));
-            for (int i = 0; i < 5; i++)
-            {
-                Assert.Equal(i < ofCountry.Length ? ofCountry[i] : -1, Value("WT_Rank" + i, "Num"));
-            }
-            screen = Shot();
-            Assert.Contains("\"" + tour.Players[ofCountry[0]].Name + "\"", screen);
-            Assert.Contains("\"" + tour.Countries[country].Notes + "\"", screen);
-            string csv = CGameSys.BuildProfilePath("Rankings.csv", "Export");
-            File.Delete(csv);
-            Click(640, 600); // Export the rankings
-            string[] lines = File.ReadAllLines(csv);
-            Assert.Equal("Rank;Name;Country;Points", lines[0]);
-            Assert.Equal(tour.EntrantCount2 + 1, lines.Length);
-            int first = RankedAt(tour, 0);
-            Assert.Equal("1;" + tour.Players[first].Name + ";" + tour.Countries[tour.Players[first].Country].Title + ";" + tour.Entrants[first].Compet[0].Rank[0][0].TotalPoint, lines[1]);
-            Click(640, 660); // Back
-            Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-            MenuSystem.OpenMenuByName("Main");
-            Frames();
+            Slide(540, 450, KeyCode.RightArrow); // past the end: the last page
         }
+        Assert.Equal((tour.EntrantCount2 - 1) / 5 * 5, Value("WT_Rankings", "Pos"));
+        Slide(540, 450, KeyCode.LeftArrow);
+        Click(540, 120); // by country: the first country by name
+        int country = Value("WT_Rankings", "Country");
+        Assert.Equal(tour.Countries.Take(tour.EntryCount).Min(c => c.Notes), tour.Countries[country].Notes);
+        Slide(800, 120, KeyCode.RightArrow); // the next country by name
+        country = Value("WT_Rankings", "Country");
+        int[] ofCountry = Enumerable.Range(0, tour.EntrantCount2).Select(i => RankedAt(tour, i)).Where(id => tour.Players[id].Country == country).ToArray();
+        Assert.Equal(0, Value("WT_Rankings", "Pos")); // the page follows the filter
+        Assert.Equal(ofCountry.Length, Value("WT_Rankings", "Count"));
+        Assert.Equal(ofCountry.Length, Value("WT_Rankings", "FromCountry"));
+        for (int i = 0; i < 5; i++)
+        {
+            Assert.Equal(i < ofCountry.Length ? ofCountry[i] : -1, Value("WT_Rank" + i, "Num"));
+        }
+        screen = Shot();
+        Assert.Contains("\"" + tour.Players[ofCountry[0]].Name + "\"", screen);
+        Assert.Contains("\"" + tour.Countries[country].Notes + "\"", screen);
+        string csv = CGameSys.BuildProfilePath("Rankings.csv", "Export");
+        File.Delete(csv);
+        Click(640, 600); // Export the rankings
+        string[] lines = File.ReadAllLines(csv);
+        Assert.Equal("Rank;Name;Country;Points", lines[0]);
+        Assert.Equal(tour.EntrantCount2 + 1, lines.Length);
+        int first = RankedAt(tour, 0);
+        Assert.Equal("1;" + tour.Players[first].Name + ";" + tour.Countries[tour.Players[first].Country].Title + ";" + tour.Entrants[first].Compet[0].Rank[0][0].TotalPoint, lines[1]);
+        Click(640, 660); // Back
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        MenuSystem.OpenMenuByName("Main");
+        Frames();
     }
 
     [Fact]
     public void AnEventsDrawFollowsTheWeeks()
     {
-        lock (CareerTests.Gate)
+        Draw2 tour = CareerWeeksIn();
+        Click(1100, 420); // Draws and matches
+        Assert.Equal("CareerDraw", MenuSystem.CurrentMenu.Name);
+        int bank = Value("WT_Draws", "Bank");
+        Assert.True(bank >= 0);
+        Assert.Equal(tour.Calendar.Week + 1, tour.Banks[bank].Week); // the coming week's event
+        Draw2.Bracket bracket = tour.State.BnkAcce;
+        Assert.Equal(bank, (int)bracket.BnkNum);
+        string screen = Shot();
+        Assert.Contains("\"" + tour.Banks[bank].Name + "\"", screen);
+        for (int m = 0; m < 8; m++)
         {
-            Draw2 tour = CareerWeeksIn();
-            Click(1100, 420); // Draws and matches
-            Assert.Equal("CareerDraw", MenuSystem.CurrentMenu.Name);
-            int bank = Value("WT_Draws", "Bank");
-            Assert.True(bank >= 0);
-            Assert.Equal(tour.Calendar.Week + 1, tour.Banks[bank].Week); // the coming week's event
-            Draw2.Bracket bracket = tour.State.BnkAcce;
-            Assert.Equal(bank, (int)bracket.BnkNum);
-            string screen = Shot();
-            Assert.Contains("\"" + tour.Banks[bank].Name + "\"", screen);
-            for (int m = 0; m < 8; m++)
-            {
-                Assert.Contains("\"" + tour.Players[bracket.GetPlayer(m)].Name + "\"", screen);
-            }
-            Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
-            Assert.Equal(bank, Value("WT_Planned", "BnkNum")); // its qualifying draw, played this week
-            Click(1050, 580); // Back
-            NextWeek();
-            tour.bbh(); // its first days are played (the worker is parked)
-            tour.bbh();
-            Click(1100, 420);
-            Assert.NotEqual(bank, Value("WT_Draws", "Bank")); // the coming week's event
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow); // back to its week: its first matches' scores
-            Assert.Equal(bank, Value("WT_Draws", "Bank"));
-            Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
-            Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
-            Assert.Equal(0, Value("WT_Draws", "Champions"));
-            Click(1050, 580);
-            NextWeek(); // the rest of the week: it has a champion, its draw is over
-            Click(1100, 420);
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow);
-            Slide(540, 100, KeyCode.LeftArrow);
-            Assert.Equal(bank, Value("WT_Draws", "Bank"));
-            Assert.Equal(1, Value("WT_Draws", "Champions"));
-            Assert.Equal(-1, Value("WT_Slot0", "Num"));
-            Assert.Equal(-1, Value("WT_Planned", "BnkNum")); // no qualifying draw left for it
-            MenuSystem.OpenMenuByName("Main");
-            Frames();
+            Assert.Contains("\"" + tour.Players[bracket.GetPlayer(m)].Name + "\"", screen);
         }
+        Assert.Equal(-1, Value("WT_Draws", "Mine")); // the human has entered none
+        Assert.Equal(bank, Value("WT_Planned", "BnkNum")); // its qualifying draw, played this week
+        Click(1050, 580); // Back
+        NextWeek();
+        tour.bbh(); // its first days are played (the worker is parked)
+        tour.bbh();
+        Click(1100, 420);
+        Assert.NotEqual(bank, Value("WT_Draws", "Bank")); // the coming week's event
+        Slide(540, 100, KeyCode.LeftArrow);
+        Slide(540, 100, KeyCode.LeftArrow); // back to its week: its first matches' scores
+        Assert.Equal(bank, Value("WT_Draws", "Bank"));
+        Assert.Equal(1, Value("WT_Slot0", "Won") + Value("WT_Slot1", "Won"));
+        Assert.Contains("\"" + Text("WT_Slot0", "Score") + "\"", Shot());
+        Assert.Equal(0, Value("WT_Draws", "Champions"));
+        Click(1050, 580);
+        NextWeek(); // the rest of the week: it has a champion, its draw is over
+        Click(1100, 420);
+        Slide(540, 100, KeyCode.LeftArrow);
+        Slide(540, 100, KeyCode.LeftArrow);
+        Slide(540, 100, KeyCode.LeftArrow);
+        Assert.Equal(bank, Value("WT_Draws", "Bank"));
+        Assert.Equal(1, Value("WT_Draws", "Champions"));
+        Assert.Equal(-1, Value("WT_Slot0", "Num"));
+        Assert.Equal(-1, Value("WT_Planned", "BnkNum")); // no qualifying draw left for it
+        MenuSystem.OpenMenuByName("Main");
+        Frames();
     }
 
     [Fact]
     public void TwoPlayersAreComparedHeadToHead()
     {
-        lock (CareerTests.Gate)
+        Draw2 tour = CareerWeeksIn();
+        int a = -1, b = -1;
+        for (int i = 0; i < tour.EntrantCount2 && a == -1; i++)
         {
-            Draw2 tour = CareerWeeksIn();
-            int a = -1, b = -1;
-            for (int i = 0; i < tour.EntrantCount2 && a == -1; i++)
+            for (int j = 0; j < tour.EntrantCount2 && a == -1; j++)
             {
-                for (int j = 0; j < tour.EntrantCount2 && a == -1; j++)
+                if (tour.HeadToHead[i, j] > 0)
                 {
-                    if (tour.HeadToHead[i, j] > 0)
-                    {
-                        a = i;
-                        b = j;
-                    }
+                    a = i;
+                    b = j;
                 }
             }
-            Assert.True(a >= 0);
-            int position = 0;
-            while (RankedAt(tour, position) != b)
-            {
-                position++;
-            }
-            Helpers.feb.SetDouble("WT_H2H", "PosB", position);
-            Click(1100, 470); // Head to head: the human against the player shown
-            Assert.Equal("CareerH2H", MenuSystem.CurrentMenu.Name);
-            Assert.Equal(tour.Coaches[0].Tournaments[0].TourNum, Value("WT_A", "Num"));
-            position = 0;
-            while (RankedAt(tour, position) != a)
-            {
-                position++;
-            }
-            for (int i = Value("WT_H2H", "PosA"); i != position; i += i < position ? 1 : -1)
-            {
-                Slide(340, 130, i < position ? KeyCode.RightArrow : KeyCode.LeftArrow);
-            }
-            Assert.Equal(a, Value("WT_A", "Num"));
-            Assert.Equal(b, Value("WT_B", "Num"));
-            Assert.Equal(tour.HeadToHead[a, b], Value("WT_H2H", "Won"));
-            Assert.Equal(tour.HeadToHead[b, a], Value("WT_H2H", "Lost"));
-            int won = 0, lost = 0;
-            for (int j = 0; j < tour.EntrantCount2; j++)
-            {
-                won += tour.HeadToHead[a, j];
-                lost += tour.HeadToHead[j, a];
-            }
-            Assert.Equal(won, Value("WT_H2HAll", "Won"));
-            Assert.Equal(lost, Value("WT_H2HAll", "Lost"));
-            // The events of the year both played (not week 0's starting points), and the first.
-            int[] shared = Enumerable.Range(0, Draw2.WeekCount).Where(w => tour.Players[a].Results[0][w].Seed >= 0 && tour.Players[a].Results[0][w].Seed == tour.Players[b].Results[0][w].Seed && tour.Banks[tour.Players[a].Results[0][w].Seed].Week == w).ToArray();
-            Assert.Equal(shared.Length, Value("WT_H2H", "NbEvent"));
-            Assert.Equal(shared.Length > 0 ? shared[0] : -1, Value("WT_H2H0", "Week"));
-            Assert.Equal(-1, Value("WT_H2H2", "Week")); // past the shared events
-            MenuSystem.OpenMenuByName("Main");
-            Frames();
         }
+        Assert.True(a >= 0);
+        int position = 0;
+        while (RankedAt(tour, position) != b)
+        {
+            position++;
+        }
+        Helpers.feb.SetDouble("WT_H2H", "PosB", position);
+        Click(1100, 470); // Head to head: the human against the player shown
+        Assert.Equal("CareerH2H", MenuSystem.CurrentMenu.Name);
+        Assert.Equal(tour.Coaches[0].Tournaments[0].TourNum, Value("WT_A", "Num"));
+        position = 0;
+        while (RankedAt(tour, position) != a)
+        {
+            position++;
+        }
+        for (int i = Value("WT_H2H", "PosA"); i != position; i += i < position ? 1 : -1)
+        {
+            Slide(340, 130, i < position ? KeyCode.RightArrow : KeyCode.LeftArrow);
+        }
+        Assert.Equal(a, Value("WT_A", "Num"));
+        Assert.Equal(b, Value("WT_B", "Num"));
+        Assert.Equal(tour.HeadToHead[a, b], Value("WT_H2H", "Won"));
+        Assert.Equal(tour.HeadToHead[b, a], Value("WT_H2H", "Lost"));
+        int won = 0, lost = 0;
+        for (int j = 0; j < tour.EntrantCount2; j++)
+        {
+            won += tour.HeadToHead[a, j];
+            lost += tour.HeadToHead[j, a];
+        }
+        Assert.Equal(won, Value("WT_H2HAll", "Won"));
+        Assert.Equal(lost, Value("WT_H2HAll", "Lost"));
+        // The events of the year both played (not week 0's starting points), and the first.
+        int[] shared = Enumerable.Range(0, Draw2.WeekCount).Where(w => tour.Players[a].Results[0][w].Seed >= 0 && tour.Players[a].Results[0][w].Seed == tour.Players[b].Results[0][w].Seed && tour.Banks[tour.Players[a].Results[0][w].Seed].Week == w).ToArray();
+        Assert.Equal(shared.Length, Value("WT_H2H", "NbEvent"));
+        Assert.Equal(shared.Length > 0 ? shared[0] : -1, Value("WT_H2H0", "Week"));
+        Assert.Equal(-1, Value("WT_H2H2", "Week")); // past the shared events
+        MenuSystem.OpenMenuByName("Main");
+        Frames();
     }
 }
 }

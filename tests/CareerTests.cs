@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
 
-public class CareerTests : System.IDisposable
+public class CareerTests
 {
     // The career runs inside the one started game of the test process (SystemTests' start): its
     // settings, profile folder and data (data/Ini) are the game's own.
@@ -14,59 +14,37 @@ public class CareerTests : System.IDisposable
         Assert.NotNull(SystemTests.StartedGame());
     }
 
-    internal static readonly object Gate = new object();
-
-    // Each test works on its own career; the game's own one is put back after it.
-    readonly Draw2 gameTour = CGame.WorldTour;
-
-    public void Dispose()
-    {
-        CGame.WorldTour = gameTour;
-    }
-
-    // A new career on the men's data, its first player coached by the human.
-    internal static Draw2 NewCareer()
-    {
-        Draw2 tour = new Draw2();
-        CGame.WorldTour = tour;
-        tour.SetDataForNewGame(Draw2.MenuScreen.CharSheet);
-        tour.StartNewTour(Draw2.MenuScreen.CharSheet);
-        return tour;
-    }
-
     [Fact]
     public void WagesArePaidFromThePlayersCash()
     {
-        lock (Gate)
-        {
-            Draw2 tour = NewCareer();
-            CoachRoster roster = tour.Coaches[0];
-            CoachRoster.CoachTournament coach = roster.Tournaments[0];
-            coach.Cash = 10000;
-            roster.Members[0].Num = 0;
-            roster.Members[0].PayFor = 1;
-            roster.Members[0].TravelWith = 1;
-            int wage = tour.Competitors[0].WeeklyWage;
-            Assert.True(wage > 0);
-            roster.SettleAllWages();
-            Assert.Equal(10000 - wage, coach.Cash);
-            // A player with no cash left stops paying: the last week is shared and the member goes.
-            coach.Cash = 0;
-            roster.SettleAllWages();
-            Assert.Equal(-1, (int)roster.Members[0].Num);
-            Assert.Equal("WT_SetTimer", CGameSys.m_BufferedMenu.Name); // the release notice, left unopened:
-            CGameSys.m_BufferedMenu = null; // called off the tour worker, nothing waits for it
-        }
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster roster = tour.Coaches[0];
+        CoachRoster.CoachTournament coach = roster.Tournaments[0];
+        coach.Cash = 10000;
+        roster.Members[0].Num = 0;
+        roster.Members[0].PayFor = 1;
+        roster.Members[0].TravelWith = 1;
+        int wage = tour.Competitors[0].WeeklyWage;
+        Assert.True(wage > 0);
+        roster.SettleAllWages();
+        Assert.Equal(10000 - wage, coach.Cash);
+        // A player with no cash left stops paying: the last week is shared and the member goes.
+        coach.Cash = 0;
+        roster.SettleAllWages();
+        Assert.Equal(-1, (int)roster.Members[0].Num);
+        Assert.Equal("WT_SetTimer", CGameSys.m_BufferedMenu.Name); // the release notice, left unopened:
+        CGameSys.m_BufferedMenu = null; // called off the tour worker, nothing waits for it
+        Open("Main");
     }
 
     // Jobs 6-9 through the career menus (data/Menu/Career*.menu) of the started game, as a user:
-    // point and click; each test leaves the game at the main menu.
+    // point and click; each test leaves the game at the main menu. The other test classes drive the
+    // menus through these helpers too.
     internal static void Frames(int n = 20) { EngineHost.RunFrames(n); }
     internal static string Shot() { return string.Join("\n", EngineHost.Screen()); }
     internal static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
     internal static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 
-    // From the main menu: Career, New career, Start the career; back on the career screen.
     // Runs frames till the tour worker thread is parked (its week handed back to the menus).
     internal static void Settle()
     {
@@ -76,6 +54,7 @@ public class CareerTests : System.IDisposable
         }
     }
 
+    // From the main menu: Career, New career, Start the career; back on the career screen.
     internal static Draw2 NewCareerFromTheMenus()
     {
         Settle();
@@ -91,194 +70,166 @@ public class CareerTests : System.IDisposable
     }
 
     [Fact]
-    public void ANewCareerIsStartedFromTheMenus()
-    {
-        lock (Gate)
-        {
-            Draw2 tour = NewCareerFromTheMenus();
-            Assert.True(tour.CareerBegun);
-            Assert.Equal(1, tour.Coaches[0].ActiveTourCount);
-            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
-            Assert.True(tour.Entrants[coach.TourNum].Human);
-            string screen = Shot();
-            Assert.Contains("\"" + tour.Players[coach.TourNum].Name + "\"", screen); // the player
-            Assert.Contains("\"" + (tour.Calendar.Week + 1) + "\"", screen); // the week
-            Assert.Contains("\"" + coach.Cash + "\"", screen); // the money
-            Open("Main");
-        }
-    }
-
-    [Fact]
     public void NextWeekAdvancesTheCareerFromTheMenus()
     {
-        lock (Gate)
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster roster = tour.Coaches[0];
+        CoachRoster.CoachTournament coach = roster.Tournaments[0];
+        roster.Members[0].Num = 0; // a staff member on the payroll
+        roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
+        int cash = coach.Cash;
+        int week = tour.Calendar.Week;
+        for (int i = 0; i < 3; i++)
         {
-            Draw2 tour = NewCareerFromTheMenus();
-            CoachRoster roster = tour.Coaches[0];
-            CoachRoster.CoachTournament coach = roster.Tournaments[0];
-            roster.Members[0].Num = 0; // a staff member on the payroll
-            roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
-            int cash = coach.Cash;
-            int week = tour.Calendar.Week;
-            for (int i = 0; i < 3; i++)
+            Click(640, 420); // Next week: the tour worker plays the week's days, one a frame
+            for (int f = 0; f < 100 && (CGame.SaveCheckDone || tour.IsMenuBusy); f++) // till the worker thread parks
             {
-                Click(640, 420); // Next week: the tour worker plays the week's days, one a frame
-                for (int f = 0; f < 100 && (CGame.SaveCheckDone || tour.IsMenuBusy); f++) // till the worker thread parks
-                {
-                    Frames(1);
-                }
-                Assert.False(CGame.SaveCheckDone);
-                Frames();
+                Frames(1);
             }
-            Assert.Equal(week + 3, tour.Calendar.Week);
-            Assert.Contains("\"" + (week + 4) + "\"", Shot());
-            Assert.Contains(tour.Players, p => System.Array.Exists(p.Results[0], r => r.Seed >= 0)); // the week's draws were played
-            Assert.Contains(tour.Entrants, e => e.Compet[0].Rank[0][0].Pos != e.TourNum); // the rankings moved
-            int first = tour.Orderings[0][0].Ranks[0][0][0], second = tour.Orderings[0][1].Ranks[0][0][0];
-            Assert.True(tour.Entrants[first].Compet[0].Rank[0][0].TotalPoint >= tour.Entrants[second].Compet[0].Rank[0][0].TotalPoint); // ordered by points
-            Assert.Contains(tour.Players, p => p.PriCare[4] > 0); // prize money in the players' totals
-            Assert.True(coach.Cash < cash); // wages paid
-            Open("Main");
+            Assert.False(CGame.SaveCheckDone);
+            Frames();
         }
+        Assert.Equal(week + 3, tour.Calendar.Week);
+        Assert.Contains("\"" + (week + 4) + "\"", Shot());
+        Assert.Contains(tour.Players, p => System.Array.Exists(p.Results[0], r => r.Seed >= 0)); // the week's draws were played
+        Assert.Contains(tour.Entrants, e => e.Compet[0].Rank[0][0].Pos != e.TourNum); // the rankings moved
+        int first = tour.Orderings[0][0].Ranks[0][0][0], second = tour.Orderings[0][1].Ranks[0][0][0];
+        Assert.True(tour.Entrants[first].Compet[0].Rank[0][0].TotalPoint >= tour.Entrants[second].Compet[0].Rank[0][0].TotalPoint); // ordered by points
+        Assert.Contains(tour.Players, p => p.PriCare[4] > 0); // prize money in the players' totals
+        Assert.True(coach.Cash < cash); // wages paid
+        Open("Main");
     }
 
     [Fact]
     public void AHumanEntersAnEventAndTheComputerDecidesHisMatches()
     {
-        lock (Gate)
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        Player player = tour.Players[coach.TourNum];
+        Click(640, 555); // Enter an event: next week's events
+        Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
+        int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+        Assert.True(bank >= 0);
+        Click(640, 230); // the first one
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        Assert.Equal(bank, (int)tour.Entrants[coach.TourNum].Seed);
+        int week = tour.Banks[bank].Week;
+        int dialogs = 0;
+        for (int i = 0; i < 20 && tour.Calendar.Week <= week; i++)
         {
-            Draw2 tour = NewCareerFromTheMenus();
-            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
-            Player player = tour.Players[coach.TourNum];
-            Click(640, 555); // Enter an event: next week's events
-            Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
-            int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
-            Assert.True(bank >= 0);
-            Click(640, 230); // the first one
-            Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-            Assert.Equal(bank, (int)tour.Entrants[coach.TourNum].Seed);
-            int week = tour.Banks[bank].Week;
-            int dialogs = 0;
-            for (int i = 0; i < 20 && tour.Calendar.Week <= week; i++)
+            Click(640, 420); // Next week; each of his matches opens the match dialog
+            for (int f = 0; f < 200 && CGame.SaveCheckDone; f++)
             {
-                Click(640, 420); // Next week; each of his matches opens the match dialog
-                for (int f = 0; f < 200 && CGame.SaveCheckDone; f++)
+                Frames(1);
+                if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_WorldTourStart")
                 {
-                    Frames(1);
-                    if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_WorldTourStart")
-                    {
-                        dialogs++;
-                        Click(640, 375); // Let the computer play it
-                    }
-                    else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
-                    {
-                        Click(640, 470); // the travel plan before his event: Continue
-                    }
+                    dialogs++;
+                    Click(640, 375); // Let the computer play it
                 }
-                Assert.False(CGame.SaveCheckDone);
+                else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
+                {
+                    Click(640, 470); // the travel plan before his event: Continue
+                }
             }
-            Assert.True(dialogs > 0);
-            Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-            MatchResult result = player.Results[0][week];
-            Assert.Equal(bank, (int)result.Seed); // he played the event
-            Assert.True(result.Gain > 0 && player.PriCare[4] >= result.Gain); // its prize money
-            Assert.True(coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account
-            Open("Main");
+            Assert.False(CGame.SaveCheckDone);
         }
+        Assert.True(dialogs > 0);
+        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+        MatchResult result = player.Results[0][week];
+        Assert.Equal(bank, (int)result.Seed); // he played the event
+        Assert.True(result.Gain > 0 && player.PriCare[4] >= result.Gain); // its prize money
+        Assert.True(coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account
+        Open("Main");
     }
 
     [Fact]
     public void CareerFilesAreSavedLoadedDeletedExportedAndImported()
     {
-        lock (Gate)
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        string slot = CGameSys.BuildProfilePath("Tour03.sav", null);
+        string export = CGameSys.BuildProfilePath("WorldTour.sav", "Export");
+        File.Delete(slot);
+        coach.Cash = 4321;
+        tour.Calendar.Week = 7;
+        short rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos;
+        Helpers.feb.SetDouble("WT_Intern", "Slot", 3);
+        Click(640, 470); // Career files
+        Assert.Equal("CareerFiles", MenuSystem.CurrentMenu.Name);
+        Assert.Contains("\"Empty\"", Shot());
+        Click(640, 290); // Save
+        Assert.True(File.Exists(slot));
+        Frames();
+        Assert.Contains("\"8\"", Shot()); // the slot's week
+        Click(640, 440); // Export
+        Assert.True(File.Exists(export));
+        coach.Cash = 1;
+        tour.Calendar.Week = 2;
+        Click(640, 340); // Load
+        Assert.Equal(7, tour.Calendar.Week);
+        Assert.Equal(4321, tour.Coaches[0].Tournaments[0].Cash);
+        Assert.Equal(rank, tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos); // the same ranking
+        Assert.True(tour.Entrants[coach.TourNum].Human);
+        Assert.Equal(1, tour.Coaches[0].ActiveTourCount);
+        tour.Calendar.Week = 2;
+        Click(640, 490); // Import
+        Assert.Equal(7, tour.Calendar.Week);
+        Click(640, 390); // Delete
+        Assert.False(File.Exists(slot));
+        TextWriter log = EngineHost.Log;
+        EngineHost.Log = new StringWriter();
+        Click(640, 340); // Load a missing slot
+        using (BinaryWriter damaged = new BinaryWriter(File.Create(slot)))
         {
-            Draw2 tour = NewCareerFromTheMenus();
-            CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
-            string slot = CGameSys.BuildProfilePath("Tour03.sav", null);
-            string export = CGameSys.BuildProfilePath("WorldTour.sav", "Export");
-            File.Delete(slot);
-            coach.Cash = 4321;
-            tour.Calendar.Week = 7;
-            short rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos;
-            Helpers.feb.SetDouble("WT_Intern", "Slot", 3);
-            Click(640, 470); // Career files
-            Assert.Equal("CareerFiles", MenuSystem.CurrentMenu.Name);
-            Assert.Contains("\"Empty\"", Shot());
-            Click(640, 290); // Save
-            Assert.True(File.Exists(slot));
-            Frames();
-            Assert.Contains("\"8\"", Shot()); // the slot's week
-            Click(640, 440); // Export
-            Assert.True(File.Exists(export));
-            coach.Cash = 1;
-            tour.Calendar.Week = 2;
-            Click(640, 340); // Load
-            Assert.Equal(7, tour.Calendar.Week);
-            Assert.Equal(4321, tour.Coaches[0].Tournaments[0].Cash);
-            Assert.Equal(rank, tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos); // the same ranking
-            Assert.True(tour.Entrants[coach.TourNum].Human);
-            Assert.Equal(1, tour.Coaches[0].ActiveTourCount);
-            tour.Calendar.Week = 2;
-            Click(640, 490); // Import
-            Assert.Equal(7, tour.Calendar.Week);
-            Click(640, 390); // Delete
-            Assert.False(File.Exists(slot));
-            TextWriter log = EngineHost.Log;
-            EngineHost.Log = new StringWriter();
-            Click(640, 340); // Load a missing slot
-            using (BinaryWriter damaged = new BinaryWriter(File.Create(slot)))
-            {
-                damaged.Write("Not a career");
-            }
-            Click(640, 340); // and a damaged one
-            string said = EngineHost.Log.ToString();
-            EngineHost.Log = log;
-            File.Delete(slot);
-            Assert.True(said.Contains("can't find tour file"), said);
-            Assert.Contains("Header doesn't match", said);
-            Assert.Equal(7, tour.Calendar.Week); // the career in hand is kept
-            Open("Main");
+            damaged.Write("Not a career");
         }
+        Click(640, 340); // and a damaged one
+        string said = EngineHost.Log.ToString();
+        EngineHost.Log = log;
+        File.Delete(slot);
+        Assert.True(said.Contains("can't find tour file"), said);
+        Assert.Contains("Header doesn't match", said);
+        Assert.Equal(7, tour.Calendar.Week); // the career in hand is kept
+        Open("Main");
     }
 
     [Fact]
     public void StaffPlayersTrainingEquipmentAndSponsorFromTheMenus()
     {
-        lock (Gate)
-        {
-            Draw2 tour = NewCareerFromTheMenus();
-            CoachRoster roster = tour.Coaches[0];
-            roster.Tournaments[0].Cash = 100000;
-            Click(640, 520); // Management
-            Assert.Equal("CareerTeam", MenuSystem.CurrentMenu.Name);
-            int staff = Helpers.feb.GetInt("WT_Staff", "Num", -1, false);
-            Click(1060, 120); // hire the staff member shown
-            Click(640, 180); // recruit a player
-            Click(640, 290); // record a training schedule and follow it
-            Click(640, 350); // buy equipment 1
-            Click(640, 410); // sign the sponsor
-            Frames();
-            Assert.NotEqual(-1, roster.FindMemberIndex(staff));
-            Assert.Equal(2, roster.ActiveTourCount);
-            Assert.Equal(3, roster.Staff[0].EntryCount);
-            Assert.True(roster.HasFlag((EquipmentType)1));
-            Assert.True(roster.Tournaments[0].SponsorWage > 0);
-            string screen = Shot();
-            Assert.Contains("\"2\"", screen); // players
-            Assert.Contains("\"3\"", screen); // schedule steps
-            Assert.Contains("\"-5000\"", screen); // equipment spent
-            Assert.Contains("\"" + roster.Tournaments[0].SponsorWage + "\"", screen);
-            Assert.True(tour.Save("TeamTest.sav", Draw2.SaveSlot.Current));
-            tour.StartNewTour(Draw2.MenuScreen.CharSheet);
-            Assert.True(tour.Load("TeamTest.sav", false));
-            roster = tour.Coaches[0];
-            Assert.NotEqual(-1, roster.FindMemberIndex(staff));
-            Assert.Equal(2, roster.ActiveTourCount);
-            Assert.Equal(3, roster.Staff[0].EntryCount);
-            Assert.True(roster.HasFlag((EquipmentType)1));
-            Assert.True(roster.Tournaments[0].SponsorWage > 0);
-            Open("Main");
-        }
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster roster = tour.Coaches[0];
+        roster.Tournaments[0].Cash = 100000;
+        Click(640, 520); // Management
+        Assert.Equal("CareerTeam", MenuSystem.CurrentMenu.Name);
+        int staff = Helpers.feb.GetInt("WT_Staff", "Num", -1, false);
+        Assert.Contains("\"Off\"", Shot()); // the staff member shown: Off until hired
+        Click(1060, 120); // hire him
+        Assert.Contains("\"On\"", Shot());
+        Click(640, 180); // recruit a player
+        Click(640, 290); // record a training schedule and follow it
+        Click(640, 350); // buy equipment 1
+        Click(640, 410); // sign the sponsor
+        Frames();
+        Assert.NotEqual(-1, roster.FindMemberIndex(staff));
+        Assert.Equal(2, roster.ActiveTourCount);
+        Assert.Equal(3, roster.Staff[0].EntryCount);
+        Assert.True(roster.HasFlag((EquipmentType)1));
+        Assert.True(roster.Tournaments[0].SponsorWage > 0);
+        string screen = Shot();
+        Assert.Contains("\"2\"", screen); // players
+        Assert.Contains("\"3\"", screen); // schedule steps
+        Assert.Contains("\"-5000\"", screen); // equipment spent
+        Assert.Contains("\"" + roster.Tournaments[0].SponsorWage + "\"", screen);
+        Assert.True(tour.Save("TeamTest.sav", Draw2.SaveSlot.Current));
+        tour.StartNewTour(Draw2.MenuScreen.CharSheet);
+        Assert.True(tour.Load("TeamTest.sav", false));
+        roster = tour.Coaches[0];
+        Assert.NotEqual(-1, roster.FindMemberIndex(staff));
+        Assert.Equal(2, roster.ActiveTourCount);
+        Assert.Equal(3, roster.Staff[0].EntryCount);
+        Assert.True(roster.HasFlag((EquipmentType)1));
+        Assert.True(roster.Tournaments[0].SponsorWage > 0);
+        Open("Main");
     }
 }
 }

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
 public class CourtTests
 {
@@ -14,10 +15,6 @@ public class CourtTests
     {
         Assert.NotNull(SystemTests.StartedGame());
     }
-
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
 
     // The 2D court chosen in Options (ToggleCfg, then UpdateVideo's ChangeMode), then "Play a match".
     static CourtScene StartAMatchOnThe2dCourt()
@@ -101,8 +98,7 @@ public class CourtTests
     [Fact]
     public void QuittingAfterAMatchSavesTheSettingsAndEnds()
     {
-        string root = System.AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Game.csproj"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
+        string root = SystemTests.s_Root;
         string run = Path.Combine(Path.GetTempPath(), "CourtTests-" + System.Environment.ProcessId);
         if (Directory.Exists(run)) Directory.Delete(run, true);
         // Options, "3D stadium" Off; "Play a match"; the in-game menu's "Quit the match", Continue;

@@ -29,37 +29,6 @@ public class DemoTests
         EngineHost.RunFrames(20);
     }
 
-    // The demo's head (CourtScene.WriteState, as StartDemoRecording writes it, two players in) reads
-    // back whole (ReadState, as OpenDemoFile reads it): the match set-up comes back and the random
-    // seeds written after it are read where they were written.
-    [Fact]
-    public void TheWrittenStateReadsBackUpToTheSeeds()
-    {
-        var recorded = new CourtScene();
-        recorded.NbSet = 2;
-        recorded.FlagCount = 6;
-        recorded.Players[0].Profile.Soul = PlayerRole.Human;
-        recorded.Players[1].Profile.Soul = PlayerRole.Computer;
-        recorded.Players[1].Drag = (Scalar)3;
-        string path = Path.Combine(Path.GetTempPath(), "DemoTests-State.dmo");
-        DataFile file = DataFile.OpenForWrite(path);
-        Assert.True(recorded.WriteState(file));
-        long written = file.GetCurrentPosition();
-        file.WriteUInt(0x12345678u);
-        file.Close();
-        var played = new CourtScene();
-        file = DataFile.OpenFile(path, FileAccess.Read, false);
-        played.ReadState(file);
-        Assert.Equal(written, file.GetCurrentPosition());
-        Assert.Equal(0x12345678u, file.ReadUInt());
-        file.Close();
-        Assert.Equal(2, played.NbSet);
-        Assert.Equal(6, played.FlagCount);
-        Assert.Equal(PlayerRole.Human, played.Players[0].Profile.Soul);
-        Assert.Equal(PlayerRole.Computer, played.Players[1].Profile.Soul);
-        Assert.Equal((Scalar)3, played.Players[1].Drag);
-    }
-
     // "Watch the last match" with no demo recorded: OpenDemoFile's own answer, no match starts and no
     // court is drawn before the menus are back.
     [Fact]

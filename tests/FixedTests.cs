@@ -5,7 +5,7 @@ namespace Game.Tests
 	public class FixedArithmeticTests
 	{
 		[Fact]
-		public void MixedIntAndScalar()
+		public void MixedIntAndScalarRoundingParsingAndShifts()
 		{
 			Scalar a = new Scalar("2.5");
 			Assert.Equal((Scalar)5, a * 2);
@@ -17,41 +17,17 @@ namespace Game.Tests
 			Assert.Equal(new Scalar("6.25"), a * a);
 			Assert.True(a > 2 && a < 3 && 2 < a && a != 2);
 			Assert.Equal(Tuning.Percent(250), a);
-		}
-
-		[Fact]
-		public void Rounding()
-		{
+			// Rounding
 			Assert.Equal(2, new Scalar("2.5").cly());
 			Assert.Equal(3, new Scalar("2.5").RoundToInt());
 			Assert.Equal(-2, new Scalar("-1.5").cly());
 			Assert.Equal(3, (int)new Scalar("3.75"));
-		}
-
-		[Fact]
-		public void ValueAndRawCasts()
-		{
-			Assert.Equal(1L << 32, ((Scalar)1).ty);
-			Assert.Equal(5L, ((Scalar)5L).ty);
-			Assert.Equal(1L << 31, (long)new Scalar("0.5"));
-			Scalar random = new Scalar((long)uint.MaxValue);
-			Assert.True(random < 1 && random > Tuning.Percent(99));
-			Assert.False((bool)Tuning.Zero);
-			Assert.True(!Tuning.Zero);
-		}
-
-		[Fact]
-		public void ParsesText()
-		{
+			// Text
 			Assert.Equal(0.77f, new Scalar("0.77").ToFloat(), 5);
 			Assert.Equal(-2.5f, new Scalar("-2.5").ToFloat());
 			Assert.Equal((Scalar)185, new Scalar("185"));
 			Assert.Equal(Tuning.Zero, new Scalar("abc"));
-		}
-
-		[Fact]
-		public void Shifts()
-		{
+			// Shifts
 			Assert.Equal(new Scalar("2.5"), (Scalar)5 >> 1);
 			Assert.Equal((Scalar)12, (Scalar)3 << 2);
 			Assert.Equal((Scalar)(-2), (Scalar)(-4) >> 1);

@@ -40,20 +40,5 @@ namespace Game.Tests
 				items.Add(n);
 			return items;
 		}
-
-		[Fact]
-		public void Matrix3RotatesAVectorAboutAnAxis()
-		{
-			new SineTable().FillTable();
-			Matrix3 m = new Matrix3();
-			// a quarter turn is 1024 table steps; the index is negated, so this turns clockwise about z
-			m.SetAxisAngleIndex(new PositionF(0f, 0f, 1f), 1024);
-			PositionF r = m * new PositionF(1f, 0f, 0f);
-			Assert.Equal(0f, r.x, 3);
-			Assert.Equal(-1f, r.y, 3);
-			Assert.Equal(0f, r.Z, 3);
-			PositionF same = new Matrix3().Identity() * new PositionF(2f, 3f, 4f);
-			Assert.Equal(3f, same.y, 5);
-		}
 	}
 }

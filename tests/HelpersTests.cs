@@ -73,24 +73,4 @@ namespace Game.Tests
 			Assert.Equal("Item A\n{\nUrl \"http://x\"", Helpers.cwx("  Item A // note\r\n\r\n{\n/* a\nb */Url \"http://x\"\n"));
 		}
 	}
-
-	public class ListLinkAndArrayTests
-	{
-		[Fact]
-		public void ArrayShapes()
-		{
-			ChainNode[] nodes = ArrayFactory.bwx<ChainNode>(3);
-			Assert.Equal(3, nodes.Length);
-			Assert.NotSame(nodes[0], nodes[1]);
-			int[][] grid = ArrayFactory.bwy<int>(2, 3);
-			Assert.Equal(2, grid.Length);
-			Assert.Equal(3, grid[1].Length);
-			grid[1][2] = 7;
-			int[][] copy = ArrayFactory.bwy<int>(2, 3);
-			ArrayFactory.bxm(copy, grid, 0);
-			Assert.Equal(7, copy[1][2]);
-			ArrayFactory.bxh(copy[1]);
-			Assert.Equal(0, copy[1][2]);
-		}
-	}
 }

@@ -4,6 +4,7 @@ namespace Game.Tests {
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
 public class MatchTests
 {
@@ -189,8 +190,6 @@ public class MatchPlayTests
         return longest;
     }
 
-    internal static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-
     // PLAN 10 from the start: "Play a match" on the main menu with two games a set, played with the
     // keys against the computer to its end: rallies of several strokes, the MatchEnd menu with the
     // score, the statistics counted where the points are decided and shown by the statistics menus;
@@ -242,34 +241,6 @@ public class MatchPlayTests
         CGameSys.m_pCurrent.Stop(null);                 // Continue: StopGame
         EngineHost.RunFrames(5);
         Assert.False(CGameTe.IsMatchRunning);
-        Assert.Contains("\"Main menu\"", Shot());
-    }
-
-    // PLAN 11: Escape opens the in-game menu, which stops the match: the clock and the score stay
-    // where they were while it is open; Resume goes on from there.
-    [Fact]
-    public void TheInGameMenuPausesTheMatch()
-    {
-        Assert.NotNull(SystemTests.StartedGame());
-        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
-        EngineHost.MouseMove(0, 0);                     // a click where the pointer already stands is not a new one
-        EngineHost.RunFrames(5);
-        EngineHost.Click(640, 200);                     // Play a match
-        EngineHost.RunFrames(300);
-        CourtScene court = CGameTe.MainGame;
-        EngineHost.PressKey(KeyCode.Escape);            // Keys0 Menu
-        EngineHost.RunFrames(5);
-        Assert.Contains("\"Pause\"", Shot());
-        Scalar clock = CGameTe.GameClock;
-        string score = court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null);
-        EngineHost.RunFrames(3000);
-        Assert.Equal(clock, CGameTe.GameClock);
-        Assert.Equal(score, court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null));
-        EngineHost.Click(640, 300);                     // Resume
-        EngineHost.RunFrames(100);
-        Assert.True(CGameTe.GameClock > clock);
-        CGameSys.m_pCurrent.Stop(null);
-        EngineHost.RunFrames(5);
         Assert.Contains("\"Main menu\"", Shot());
     }
 }

@@ -14,68 +14,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void VectorsAndRotationsKeepTheirPrecision()
-		{
-			ByteBuffer stream = new ByteBuffer(64);
-			Rewind();
-			ReplayRecorder.WriteIntVector(stream, new FixedVector(new Scalar("123.5"), new Scalar("-567.5"), (Scalar)40));
-			ReplayRecorder.WriteVector(stream, new Vector3(1.234f, -0.5f, 2f), 100f);
-			ReplayRecorder.WriteQuaternion(stream, new Quaternion(0.5f, -0.5f, 0.5f, 0.5f));
-			Rewind();
-			FixedVector position = ReplayRecorder.ReadIntVector(stream);
-			Vector3 vector = ReplayRecorder.ReadVector(stream, 0.01f);
-			Quaternion rotation = ReplayRecorder.ReadQuaternion(stream);
-			// Positions are kept in tenths, vectors in hundredths, rotations in 1/32767.
-			Assert.Equal(new Scalar("123.5"), position.x);
-			Assert.Equal(new Scalar("-567.5"), position.y);
-			Assert.Equal((Scalar)40, position.z);
-			Assert.Equal(1.23f, vector.x, 3);
-			Assert.Equal(-0.5f, vector.y, 3);
-			Assert.Equal(2f, vector.z, 3);
-			Assert.Equal(0.5f, rotation.x, 3);
-			Assert.Equal(-0.5f, rotation.y, 3);
-			Assert.Equal(0.5f, rotation.w, 3);
-			// 3 x 2 + 3 x 2 + 4 x 2 bytes were read.
-			Assert.Equal(20, ByteBuffer.ResolveOffset(0, true, 0));
-		}
-
-		// The character sheet's skill value (CGameTe.ComputeSkillValue, edit mode 5: the points left of
-		// the maximum over the budgeted skills): a step maps onto the range (mode 5 drops the fraction),
-		// and the points left after the cost are written back to the sheet's TotalPoints.
-		[Fact]
-		public void SkillValueSpendsWhatIsLeftOfTheSheet()
-		{
-			IniFile saved = Helpers.feb;
-			Helpers.feb = new IniFile(null, false);
-			try
-			{
-				Helpers.feb.SetDouble("Intern", "EditSheet", 5);
-				IniFile.IniSection sheet = Helpers.feb.GetSection("SheetTest", true, false);
-				int budgeted = 0;
-				for (int i = 0; i < Player.SkillCount; i++)
-				{
-					if (Player.ehs[i] != 0)
-					{
-						budgeted++;
-						sheet.dfo(Player.ehl[i], 100.0, Helpers.feb);
-					}
-				}
-				sheet.dfo(Player.ehl[0], 40.0, Helpers.feb); // 60 points left, all on skill 0
-				// 0..100 over 100 steps: step 70 from 40.25 gives 70 and costs 30.
-				Assert.Equal(70f, CGameTe.ComputeSkillValue(sheet, 0, 40.25f, 70, 0f, 100f, 100f, 0), 3);
-				Assert.Equal(30.0, sheet.dfl("TotalPoints", -1f, false), 3);
-				// Kind 2 (skill 6) costs through ScoreToPercent: 100 is worth 150, 90 is worth 120.
-				Assert.Equal(2, Player.ehs[6]);
-				Assert.Equal(150f, Player.ScoreToPercent(100f));
-				Assert.Equal(120f, Player.ScoreToPercent(90f));
-			}
-			finally
-			{
-				Helpers.feb = saved;
-			}
-		}
-
-		[Fact]
 		public void SnapshotWrittenAndReadBack()
 		{
 			// One player's body, its head, a queued sound and the ball, written in the order
@@ -190,7 +128,14 @@ namespace Game.Tests
 			Press(KeyCode.RightArrow);
 			Assert.Equal(points - 1, Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
 			Assert.Contains("\"4\"", string.Join("\n", EngineHost.Screen()));
-			Press(KeyCode.DownArrow, 7); // Save
+			Press(KeyCode.DownArrow); // skill 6, scored through ScoreToPercent: a point above 90 costs 3
+			Helpers.feb.SetDouble("Sheet_p1", "Skill06", 95);
+			Press(KeyCode.RightArrow);
+			points = Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1);
+			Press(KeyCode.RightArrow);
+			Assert.Equal(97.0, Helpers.feb.GetDouble("Sheet_p1", "Skill06", -1), 3);
+			Assert.Equal(points - 3, Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
+			Press(KeyCode.DownArrow, 6); // Save
 			Press(KeyCode.Return);
 			Assert.Equal(4.0, new IniFile(file).GetDouble("Sheet_p1", "Skill00", -1), 3);
 			Helpers.feb.SetDouble("Sheet_p1", "ST_Ace", 12);

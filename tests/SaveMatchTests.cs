@@ -1,4 +1,4 @@
-// PLAN 11, quit and save: a match is left through the in-game menu (Escape opens "InGame"): "Quit the
+// PLAN 11, pause, quit and save: the in-game menu (Escape opens "InGame") pauses the match; "Quit the
 // match" (GiveUp) ends it in the MatchEnd menu, "Save and quit" (StopGame SaveMatch) stores it to
 // TrainingClub.match and goes back to the main menu, whose "Resume the saved match" (SetInTcMatch,
 // /Intern/TcMatch -2, StartGame TrainingClub) starts it again at the saved score
@@ -7,6 +7,7 @@ namespace Game.Tests {
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
+using static CareerTests; // the menu helpers
 
 public class SaveMatchTests
 {
@@ -14,10 +15,6 @@ public class SaveMatchTests
     {
         Assert.NotNull(SystemTests.StartedGame());
     }
-
-    static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-    static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-    static void Click(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.Click(x, y); Frames(); }
 
     // From the main menu, "Play a match" and the in-game menu over it.
     static void StartAndOpenTheInGameMenu()
@@ -32,10 +29,23 @@ public class SaveMatchTests
         Assert.Contains("\"Pause\"", Shot());
     }
 
+    // The in-game menu stops the match: the clock and the score stay where they were while it is
+    // open; Resume goes on from there.
     [Fact]
-    public void QuittingFromTheInGameMenuEndsTheMatch()
+    public void TheInGameMenuPausesTheMatchAndItsQuitEndsIt()
     {
         StartAndOpenTheInGameMenu();
+        CourtScene court = CGameTe.MainGame;
+        Scalar clock = CGameTe.GameClock;
+        string score = court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null);
+        Frames(3000);
+        Assert.Equal(clock, CGameTe.GameClock);
+        Assert.Equal(score, court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null));
+        Click(640, 300);                                // Resume
+        Frames(100);
+        Assert.True(CGameTe.GameClock > clock);
+        EngineHost.PressKey(KeyCode.Escape);
+        Frames();
         Click(640, 500);                                // Quit the match: GiveUp
         Frames(400);
         Assert.Contains("\"Match over\"", Shot());

@@ -1,4 +1,4 @@
-// The services from the shared start (SystemTests' one CGameTe start a process): sound and music, screenshots,
+// The services from the shared start (SystemTests' one CGameTe start a process): screenshots,
 // licence and trial, Steam, crash report, mods, privacy, the online rating file.
 using System;
 using System.IO;
@@ -34,21 +34,6 @@ namespace Game.Tests
 			EngineHost.Log = w;
 			try { action(); } finally { EngineHost.Log = log; }
 			return w.ToString();
-		}
-
-		[Fact]
-		public void MenusPlayTheMenuMusicAndTheirEffects()
-		{
-			Start();
-			BackToMain();
-			Assert.Equal(MusicId.Menu, CGameSys.m_CurrentMusic); // a menu without ForceMusic: the "Menu" slot
-			AudioSource music = SoundEngine.MusicChannel().Source;
-			Assert.Contains(music.clip.name, new[] { "MenuTheme1", "MenuTheme2" }); // Music.ini [Menu]
-			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
-			CGameSys.PlaySoundEffect(SoundEffect.fuq, false);
-			Assert.Equal("MenuMove", SoundEngine.CurrentClip.name); // Sound.ini [Menu] Sound02
-			CGameTe.PlaySound(SoundEffect.ud); // a match cue: effect 7 (+ the court's base sound, 0 by default)
-			Assert.Equal("Hit", SoundEngine.CurrentClip.name); // Sound.ini [SoundFxAc] Sound04
 		}
 
 		[Fact]

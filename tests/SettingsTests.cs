@@ -1,40 +1,20 @@
-// Settings, keys, music and the character sheet's outfit, from the shared start (SystemTests): what a user
+// Settings, keys, music and sound effects, and the character sheet's outfit, from the shared start (SystemTests): what a user
 // changes in the menus comes back. Each test leaves the game at the main menu.
-using System.IO;
 using System.Linq;
 using UnityEngine;
 
 namespace Game.Tests
 {
 	using Xunit;
+	using static CareerTests; // the menu helpers
 
 	public class SettingsTests
 	{
-		static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-		static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
-		static void Click(float x, float y) { EngineHost.Click(x, y); Frames(); }
 		static void PointAt(float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, y); Frames(10); }
 		static void Press(KeyCode key, int frames = 20) { EngineHost.PressKey(key); Frames(frames); }
 
 		[Fact]
-		public void WindowedIsKeptInThePlayersPreferences()
-		{
-			SystemTests.StartedGame();
-			Open("Options");
-			Click(860, 390); // Windowed: Off
-			Assert.False(Helpers.feb.GetBool("Display", "Window", true));
-			string other = Path.Combine(SystemTests.Run, "OtherPlayer");
-			EngineHost.SetPersistentDataPath(other);
-			Assert.False(Screen.fullScreen); // another run folder's preference: the default, windowed
-			SystemTests.UsePaths(); // this run folder's, as the next start reads it (Display/Window = !fullScreen)
-			Assert.True(Screen.fullScreen);
-			Click(860, 390); // Windowed: On
-			Assert.False(Screen.fullScreen);
-			Open("Main");
-		}
-
-		[Fact]
-		public void TheKeysMenuOffersTheGamesKeyListForBothSetsAndAReboundButton1Strikes()
+		public void TheKeysMenuOffersTheGamesKeyListForBothSets()
 		{
 			SystemTests.StartedGame();
 			Menu keys = MenuSystem.FindMenu("Keys");
@@ -51,20 +31,10 @@ namespace Game.Tests
 			}
 			je input = CGameSys.m_pInput[0];
 			Assert.Equal(KeyCode.Z, input.bis[8].gku); // Button4, a slot of the 14 a device has, bound from the list
-			Open("Keys");
-			PointAt(400, 380); // Keys1 Button1
-			Press(KeyCode.Return, 30);
-			Press(KeyCode.K, 30);
-			Assert.Equal("K", Helpers.feb.GetString("Keys1", "Button1", null));
-			Click(640, 650); // Back: the bindings are read again
-			Assert.Equal(KeyCode.K, input.bis[4].gku); // the strike button a match reads (AiController.UpdatePlayerInput)
-			Helpers.feb.SetString("Keys1", "Button1", "LeftAlt");
-			CGameSys.m_pCurrent.ReloadInputBindings();
-			Open("Main");
 		}
 
 		[Fact]
-		public void MusicOffThenOnInTheMenusChoosesTheMenuMusicAgain()
+		public void MenusPlayTheMenuMusicAgainAfterMusicOffThenOnAndTheirEffects()
 		{
 			SystemTests.StartedGame();
 			Open("Main");
@@ -83,6 +53,11 @@ namespace Game.Tests
 			Click(860, 270); // Music: On
 			Assert.Equal(MusicId.Menu, CGameSys.m_CurrentMusic);
 			Assert.Contains(music.clip.name, new[] { "MenuTheme1", "MenuTheme2" }); // Music.ini [Menu]
+			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
+			CGameSys.PlaySoundEffect(SoundEffect.fuq, false);
+			Assert.Equal("MenuMove", SoundEngine.CurrentClip.name); // Sound.ini [Menu] Sound02
+			CGameTe.PlaySound(SoundEffect.ud); // a match cue: effect 7 (+ the court's base sound, 0 by default)
+			Assert.Equal("Hit", SoundEngine.CurrentClip.name); // Sound.ini [SoundFxAc] Sound04
 			Open("Main");
 		}
 

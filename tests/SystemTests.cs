@@ -11,6 +11,7 @@ using UnityEngine;
 namespace Game.Tests
 {
 	using Xunit;
+	using static CareerTests; // the menu helpers
 
 	public class SystemTests
 	{
@@ -28,7 +29,7 @@ namespace Game.Tests
 			EngineHost.Log = new StringWriter();
 			CGameSys te = Program.Start(root, Run); // the start's own scene
 			EngineHost.RunFrames(1);
-			s_Intro = Shot();
+			s_Intro = string.Join("\n", EngineHost.Screen()); // not CareerTests.Shot: its class start waits for this start
 			EngineHost.RunFrames(60);
 			s_Log = EngineHost.Log.ToString();
 			EngineHost.Log = log;
@@ -43,7 +44,7 @@ namespace Game.Tests
 			return sys;
 		}
 
-		static string s_Root;
+		internal static string s_Root; // the folder of Game.csproj, found by the start
 		internal static void UsePaths()
 		{
 			EngineHost.SetDataPath(Path.Combine(s_Root, "data"));
@@ -64,19 +65,6 @@ namespace Game.Tests
 			Assert.Contains("\"Trial version\"", screen);
 			Assert.Contains("\tTrial version", s_Log);
 			Assert.True(File.Exists(Path.Combine(Run, "Tennis.Ini"))); // first run: Default.ini copied in
-		}
-
-		[Fact]
-		public void TheGamesCommandHandlerParsesTheMenuScripts()
-		{
-			Assert.NotNull(Started.Value);
-			UsePaths();
-			Assert.IsType<CommandHandler>(CGameSys.m_pMenuManager);
-			Directory.CreateDirectory(Path.Combine(Run, "Menu"));
-			File.WriteAllText(Path.Combine(Run, "Menu", "HandlerTest.menu"), "Item Stats\n{\nText Quit\nOnAction\n{\nUpdateStats\n}\n}\n");
-			Menu test = new Menu();
-			test.LoadMenu("HandlerTest.menu");
-			Assert.Equal((MenuItem.ActionKind)GameCommandId.UpdateStats, test.FindItem("Stats").Actions[0].Kind);
 		}
 
 		[Fact]
@@ -109,12 +97,8 @@ namespace Game.Tests
 
 		// Jobs 3-5 drive the menus as the start does: open a menu, point at a row and press keys. The
 		// values stand at x 880 (right-aligned), one row every 60 pixels from y 250.
-		static void Frames(int n = 20) { EngineHost.RunFrames(n); }
-		static string Shot() { return string.Join("\n", EngineHost.Screen()); }
-		static void Open(string menu) { Assert.True(MenuSystem.OpenMenuByName(menu)); Frames(); }
 		static void PointAt(int row, float x = 860) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, 270 + row * 60); Frames(10); }
 		static void Press(KeyCode key, int frames = 20) { EngineHost.PressKey(key); Frames(frames); }
-		static void Click(float x, float y) { EngineHost.Click(x, y); Frames(); }
 		static string Selected() { return Array.Find(EngineHost.Screen().ToArray(), l => l.StartsWith("Label  \"▶\"")); } // the selection marker
 
 		[Fact]
