@@ -1519,7 +1519,6 @@ internal partial class Draw2
 		{
 			return;
 		}
-		Debug.LogFormat("Injury: {0} (Injury.{1})", Players[id].Name, profile.Num);
 		if (coach == null)
 		{
 			entry.Incapacitated = true;
