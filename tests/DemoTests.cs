@@ -2,6 +2,7 @@
 // frame a step: CourtScene.RecordFrame) and played back from the Extras menu ("StartGame LastGame":
 // OpenDemoFile, ReadFrame, ApplyDemoFrame); the same points and score come out.
 namespace Game.Tests {
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit; // inside the namespace, so Xunit's Assert wins over the game's own Assert class
@@ -77,9 +78,9 @@ public class DemoTests
         Assert.Contains("\"Main menu\"", string.Join("\n", EngineHost.Screen()));   // back to the menus
     }
 
-    // A plain match is recorded while the human's strike button is pressed, then played back from
-    // the Extras menu: the same points give the same score. The game is left at the main menu
-    // whatever the outcome.
+    // A plain match is recorded while the human's strike button is held (let go for 10 frames every
+    // 200, as the README's match), then played back from the Extras menu: the same points, each at the
+    // same game clock, give the same score. The game is left at the main menu whatever the outcome.
     [Fact]
     public void AMatchRecordedAsADemoPlaysBackToTheSameScore()
     {
@@ -91,17 +92,29 @@ public class DemoTests
         }
     }
 
+    // Each new score with the game clock of the step that made it.
+    static void Note(List<string> points, CourtScene court)
+    {
+        string score = Score(court);
+        if (score != "0/0 0-0" && (points.Count == 0 || !points[points.Count - 1].StartsWith(score + " at ")))
+            points.Add(score + " at " + CGameTe.GameClock.ToFloat());
+    }
+
     static void RecordAndPlayBack()
     {
         CourtScene court = CGameTe.MainGame;
         Choose("Main", 200);                            // "Play a match": recorded as it is played
         Assert.Equal(DemoMode.bcj, CGameSys.m_DemoMode);
         string demo = CGameSys.m_DemoName;
-        for (int i = 0; i < 400 && court.GameScores[0][0] + court.GameScores[0][1] == 0; i++)
+        var points = new List<string>();
+        for (int i = 0; i < 20000 && court.GameScores[0][0] + court.GameScores[0][1] == 0; i++)
         {
-            EngineHost.PressKey(KeyCode.LeftAlt);         // the human's strike button
-            EngineHost.RunFrames(50);
+            if (i % 200 == 0) EngineHost.HoldKey(KeyCode.LeftAlt);        // the human's strike button
+            if (i % 200 == 190) EngineHost.ReleaseKey(KeyCode.LeftAlt);
+            EngineHost.RunFrames(1);
+            Note(points, court);
         }
+        EngineHost.ReleaseKey(KeyCode.LeftAlt);
         EngineHost.RunFrames(30);
         string recorded = Score(court);
         Assert.NotEqual("0/0 0-0", recorded);
@@ -112,10 +125,15 @@ public class DemoTests
 
         Choose("Extras", 510);                          // "Watch the last match"
         Assert.Equal(DemoMode.Playback, CGameSys.m_DemoMode);
-        for (int i = 0; i < 400 && CGameSys.m_DemoMode == DemoMode.Playback; i++)
-            EngineHost.RunFrames(50);
+        var played = new List<string>();
+        for (int i = 0; i < 20000 && CGameSys.m_DemoMode == DemoMode.Playback; i++)
+        {
+            EngineHost.RunFrames(1);
+            Note(played, court);
+        }
         Assert.Equal(DemoMode.Finished, CGameSys.m_DemoMode);
         Assert.Equal(recorded, Score(court));
+        Assert.Equal(points, played);
         EngineHost.RunFrames(400);
         Assert.Contains("\"Match over\"", string.Join("\n", EngineHost.Screen()));
         CGameSys.m_pCurrent.Stop(null);                 // Continue

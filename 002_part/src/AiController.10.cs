@@ -646,6 +646,13 @@ internal partial class AiController : BoneChain
 			OnlineState.SetSetIndex(2);
 		}
 		EndStrike(true);
+		// The stroke (SetAction) wrote Phase and Heading2; a human's pad keeps the read input, as bsf
+		// keeps it and a demo records it (RecordFrame) and plays it back at the step's start.
+		if (Profile.Soul == PlayerRole.Human)
+		{
+			Phase = ReadPhase;
+			PollInput(false);
+		}
 	}
 
 	/// <summary>
