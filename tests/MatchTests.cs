@@ -272,5 +272,36 @@ public class MatchPlayTests
         EngineHost.RunFrames(5);
         Assert.Contains("\"Main menu\"", Shot());
     }
+
+    // A plain match's end writes its players to TrainingClub_p1/_p2 (WritePlayerStats; only the
+    // local side, remapped to p1, in an online match): the human is saved as himself, so the next
+    // plain match's human keeps his name.
+    [Fact]
+    public void APlainMatchSavesItsHumanAsHimself()
+    {
+        Assert.NotNull(SystemTests.StartedGame());
+        MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
+        EngineHost.MouseMove(0, 0);
+        EngineHost.RunFrames(5);
+        EngineHost.Click(640, 200);                     // Play a match
+        EngineHost.RunFrames(100);
+        CourtScene court = CGameTe.MainGame;
+        string human = court.Players[0].Style.Name, computer = court.Players[1].Style.Name;
+        EngineHost.PressKey(KeyCode.Escape);
+        EngineHost.RunFrames(5);
+        EngineHost.Click(640, 480);                     // Quit the match: it ends (EndMatch)
+        EngineHost.RunFrames(400);
+        Assert.Contains("\"Match over\"", Shot());
+        Assert.NotEqual(computer, Helpers.feb.GetString("TrainingClub_p1", "Name", null));
+        Assert.Equal(human, Helpers.feb.GetString("TrainingClub_p1", "Name", null));
+        CGameSys.m_pCurrent.Stop(null);                 // Continue
+        EngineHost.RunFrames(5);
+        EngineHost.Click(640, 200);                     // the next plain match
+        EngineHost.RunFrames(100);
+        Assert.Equal(human, court.Players[0].Style.Name);
+        CGameSys.m_pCurrent.Stop(null);
+        EngineHost.RunFrames(5);
+        Assert.Contains("\"Main menu\"", Shot());
+    }
 }
 }

@@ -58,7 +58,9 @@ internal partial class CGameTe : CGame {
     internal static int PendingSessionAction;
     internal static bool HasPendingRankingSync;
     internal static bool RankingNeedsUpload;
-    internal static float TrialTimeLeft;
+    // An online match's trial time: counted down in play, 0 once it ran out, -2/-3 the other ends the
+    // match reads (OtherQuit); -1 outside an online session.
+    internal static float TrialTimeLeft = -1f;
     internal static float AutobackTimer;
     internal static double LastMenuOpenTime;
     internal static double LastPauseTime;

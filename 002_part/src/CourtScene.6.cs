@@ -918,8 +918,8 @@ internal partial class CourtScene
         continue;
       int slot = i;
       bool local = false;
-      // In trial mode only the local side is saved, and slot is remapped so that local players use
-      // sections starting at p1.
+      // In an online match (TrialTimeLeft -1 outside one) only the local side is saved, and slot is
+      // remapped so that local players use sections starting at p1.
       if (CGameTe.TrialTimeLeft != -1f)
       {
         if ((Flags & 4) != 0)
