@@ -44,7 +44,42 @@ public class CareerMatchTests : System.IDisposable
         finally { Helpers.feb.SetValue("WorldTour", "GamesPerSet", 6.0); }
     }
 
-    static void PlayTheCareerMatch()
+    // A won career match: the statistics opened from its MatchEnd are shown, and the next round's
+    // match dialog is offered once Continue has left the end screens.
+    [Fact]
+    public void AWonCareerMatchShowsItsStatisticsBeforeTheNextRound()
+    {
+        Helpers.feb.SetValue("WorldTour", "GamesPerSet", 1.0);
+        try
+        {
+            StartHisFirstMatch(out _, out _, out _);
+            CourtScene court = CGameTe.MainGame;
+            Draw2.Match2 first = CGame.WorldTour.humanMatch;
+            for (int i = 0; i < 40 && court.kq != MatchPhase.wd; i++) court.hk(0, true); // his points win it
+            Frames(400);
+            Assert.Contains("\"Match over\"", Shot());
+            Click(640, 420); // Match statistics
+            Frames(100);
+            Assert.Equal("MatchStat", Current());
+            Assert.Contains("\"Match statistics\"", Shot());
+            Click(640, 560); // Back
+            Click(640, 480); // Continue
+            for (int f = 0; f < 400 && Current() != "WT_WorldTourStart"; f++) Frames(1);
+            Assert.Equal("WT_WorldTourStart", Current());
+            Assert.NotSame(first, CGame.WorldTour.humanMatch); // his next round
+            for (int f = 0; f < 400 && CGame.SaveCheckDone; f++)
+            {
+                Frames(1);
+                if (Current() == "WT_WorldTourStart") Click(640, 375); // his later matches to the computer
+            }
+            Assert.False(CGame.SaveCheckDone);
+        }
+        finally { Helpers.feb.SetValue("WorldTour", "GamesPerSet", 6.0); }
+    }
+
+    // A new career in a tour of its own, entered in the first event of next week (its bank and
+    // week), up to the human's first match started on the court ("Play the match").
+    static void StartHisFirstMatch(out int human, out int bank, out int week)
     {
         CGame.WorldTour = new Draw2();
         CGame.WorldTour.StartEmptyYear();
@@ -57,13 +92,13 @@ public class CareerMatchTests : System.IDisposable
         Draw2 tour = CGame.WorldTour;
         foreach (var category in tour.Categories) category.TieInLastSet[0] = TieBreak.Normal; // a tie-break at one game all
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
-        int human = coach.TourNum;
+        human = coach.TourNum;
         Click(640, 555); // Enter an event
         Click(640, 230); // the first one of next week
         Assert.Equal("Career", Current());
-        int bank = tour.Entrants[human].Seed;
+        bank = tour.Entrants[human].Seed;
         Assert.True(bank >= 0);
-        int week = tour.Banks[bank].Week;
+        week = tour.Banks[bank].Week;
         // Next week until his first match's dialog opens; "Play the match" starts it on the court.
         for (int i = 0; i < 20 && !CGameTe.IsMatchRunning; i++)
         {
@@ -83,6 +118,13 @@ public class CareerMatchTests : System.IDisposable
         }
         Assert.True(CGameTe.IsMatchRunning);
         Assert.Equal(Draw2.ScreenState.Tour, tour.TourScreen);
+    }
+
+    static void PlayTheCareerMatch()
+    {
+        int human, bank, week;
+        StartHisFirstMatch(out human, out bank, out week);
+        Draw2 tour = CGame.WorldTour;
         Draw2.Match2 match = tour.humanMatch;
         Assert.NotNull(match);
         CourtScene court = CGameTe.MainGame;

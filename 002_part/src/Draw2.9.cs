@@ -1971,6 +1971,19 @@ internal partial class Draw2
 		return false;
 	}
 
+	/// <summary>Whether a menu open now is over one that runs the game under it (RunGame).</summary>
+	private static bool OverRunningGame()
+	{
+		for (Menu menu = global::MenuSystem.CurrentMenu; menu != null; menu = menu.ftd as Menu)
+		{
+			if ((menu.gep & Menu.MenuFlags.hzh) != 0)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
 	/// <summary>
 	/// A human's draw match, run from the tour worker: the match is set up for the court
 	/// (PrepareMatch), the career's match dialog (WT_WorldTourStart, whose "startgame WorldTour"
@@ -1987,9 +2000,10 @@ internal partial class Draw2
 		{
 			return PlayCpuMatch(match, a, b, sets);
 		}
-		// The end screen of his last match (MatchEnd runs the game under it) is left first:
-		// setting up this one would take the court from under it.
-		while (CGameTe.IsMatchRunning)
+		// The end screens of his last match (MatchEnd, which runs the game under it, and the
+		// statistics opened over it) are left first: setting up this one would take the court
+		// from under them.
+		while (CGameTe.IsMatchRunning || OverRunningGame())
 		{
 			if (!CGameTe.WaitForWorker(null, true))
 			{
