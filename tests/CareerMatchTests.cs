@@ -81,9 +81,9 @@ public class CareerMatchTests : System.IDisposable
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         human = coach.TourNum;
         Click(640, 555); // Enter an event
+        bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
         Click(640, 230); // the first one of next week
         Assert.Equal("Career", Current());
-        bank = tour.Entrants[human].Seed;
         Assert.True(bank >= 0);
         week = tour.Banks[bank].Week;
         // Next week until his first match's dialog opens; "Play the match" starts it on the court.

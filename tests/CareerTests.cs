@@ -100,31 +100,38 @@ public class CareerTests
         Open("Main");
     }
 
+    // He enters the coming week's event two weeks running (the second while the first is the week
+    // shown): each event's matches are offered in its week and land in his record.
     [Fact]
     public void AHumanEntersAnEventAndTheComputerDecidesHisMatches()
     {
         Draw2 tour = NewCareerFromTheMenus();
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         Player player = tour.Players[coach.TourNum];
-        Click(640, 555); // Enter an event: next week's events
-        Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
-        int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
-        Assert.True(bank >= 0);
-        Click(640, 230); // the first one
-        Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-        Assert.Equal(bank, (int)tour.Entrants[coach.TourNum].Seed);
-        int week = tour.Banks[bank].Week;
-        int dialogs = 0;
-        for (int i = 0; i < 20 && tour.Calendar.Week <= week; i++)
+        int[] banks = new int[2];
+        int dialogs = 0, weeks = 0;
+        for (int i = 0; i < 20 && (weeks < 2 || tour.Calendar.Week < tour.Banks[banks[1]].Week); i++)
         {
+            if (weeks < 2)
+            {
+                Click(640, 555); // Enter an event: next week's events
+                Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
+                banks[weeks] = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+                Assert.Equal(tour.Calendar.Week + 2, tour.Banks[banks[weeks]].Week);
+                Click(640, 230); // the first one
+                Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
+                Assert.Equal(banks[weeks], (int)coach.TournamentSlots[tour.Banks[banks[weeks]].Week].Tournament); // planned in its week
+                weeks++;
+            }
             Click(640, 420); // Next week; each of his matches opens the match dialog
             for (int f = 0; f < 200 && CGame.SaveCheckDone; f++)
             {
                 Frames(1);
                 if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_WorldTourStart")
                 {
-                    dialogs++;
-                    Assert.Equal(week, tour.Calendar.Week + 1); // in the week the career shows for the event
+                    int week = tour.Calendar.Week + 1; // the week the career shows
+                    Assert.Contains(banks, b => tour.Banks[b].Week == week); // in the week the career shows for the event
+                    dialogs |= tour.Banks[banks[0]].Week == week ? 1 : 2;
                     Click(640, 375); // Let the computer play it
                 }
                 else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
@@ -134,13 +141,41 @@ public class CareerTests
             }
             Assert.False(CGame.SaveCheckDone);
         }
-        Assert.True(dialogs > 0);
-        Assert.NotEqual(bank, (int)coach.TournamentSlots[week - 1].Tournament); // the week before his event is not planned with it
+        Assert.Equal(3, dialogs); // both events' matches
+        Assert.NotEqual(banks[0], (int)coach.TournamentSlots[tour.Banks[banks[0]].Week - 1].Tournament); // the week before his event is not planned with it
         Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
-        MatchResult result = player.Results[0][week - 1]; // the week shown while it was played (results row Calendar.Week)
-        Assert.Equal(bank, (int)result.Seed); // he played the event
-        Assert.True(result.Gain > 0 && player.PriCare[4] >= result.Gain); // its prize money
-        Assert.True(coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account
+        foreach (int bank in banks)
+        {
+            MatchResult result = player.Results[0][tour.Banks[bank].Week - 1]; // the week shown while it was played (results row Calendar.Week)
+            Assert.Equal(bank, (int)result.Seed); // he played the event
+            Assert.True(result.Gain > 0); // its prize money
+        }
+        Assert.True(player.PriCare[4] > 0 && coach.RoundScores[0, Draw2.BookPrize] > 0); // booked to his account
+        Open("Main");
+    }
+
+    // An entry into a full draw with no qualifying draw (week 4's major, 32 direct places, for the
+    // player ranked 40) is refused, and a dialog says so.
+    [Fact]
+    public void AnEntryIntoAFullDrawIsRefused()
+    {
+        Draw2 tour = NewCareerFromTheMenus();
+        for (int i = 0; i < 2; i++)
+        {
+            Click(640, 420); // Next week
+            Settle();
+        }
+        Click(640, 555); // Enter an event
+        int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+        Assert.Equal(0, (int)tour.Categories[tour.Banks[bank].Category].Qualif[0].Draw);
+        Click(640, 230);
+        Click(640, 420); // Next week: the entry lists of week 4 are made
+        for (int f = 0; f < 200 && MenuSystem.CurrentMenu.Name != "WT_OtherQualification"; f++) Frames(1);
+        Assert.Contains("\"Entry refused: the draw is full and has no qualifying draw\"", Shot());
+        Assert.Contains("\"" + tour.Banks[bank].Name + "\"", Shot());
+        Click(640, 320); // Continue
+        Settle();
+        Assert.Equal(-1, (int)tour.Entrants[tour.Coaches[0].Tournaments[0].TourNum].Seed); // booked nowhere
         Open("Main");
     }
 

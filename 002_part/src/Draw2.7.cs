@@ -2095,10 +2095,11 @@ internal partial class Draw2
 		return zone == Countries[target].Zone ? 1f : 2f;
 	}
 
-	/// <summary>The event an entrant is booked on (its Seed), -1 when none.</summary>
+	/// <summary>The event a coached player planned for a week (his week slot), -1 when none.</summary>
 	internal int GetPlannedEvent(TournamentEntry entrant, int week, int disc)
 	{
-		return entrant.Seed;
+		CoachRoster.CoachTournament.TournamentSlot slot = GetCoachSlot(entrant).TournamentSlots[Mathf.Clamp(week, 0, 52)];
+		return slot.IsWithdrawn ? -1 : slot.Tournament;
 	}
 
 	/// <summary>The entry list slot of the entrant's booked event, -1 when none.</summary>

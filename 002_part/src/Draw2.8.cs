@@ -220,8 +220,8 @@ internal partial class Draw2
 	/// Plans an event for a coached player (entrant is his index among the coached players) in a
 	/// format. eventCode below 0 names the event as -(event + 1); from 0 up it is a week, and slot
 	/// picks the event among that week's events (CollectEvents with year, tour and filters). The
-	/// plan is kept in the player's week slot and booked on the entrant (Seed), which the weekly
-	/// entry builder follows. Returns the event, -1 when none.
+	/// plan is kept in the player's week slot, which the weekly entry builder follows (it books
+	/// the entrant on the event as it enters him). Returns the event, -1 when none.
 	/// </summary>
 	internal int RegisterEntry(int entrant, int compet, int slot, int eventCode, int year, TourType tour, int filter, int filter2)
 	{
@@ -250,7 +250,6 @@ internal partial class Draw2
 		weekSlot.Tournament = (short)bank;
 		weekSlot.IsWithdrawn = false;
 		tournament.Skipped[compet] = false;
-		entry.Seed = (short)bank;
 		return bank;
 	}
 
