@@ -109,7 +109,7 @@ public class CareerTests
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         Player player = tour.Players[coach.TourNum];
         int[] banks = new int[2];
-        int dialogs = 0, weeks = 0;
+        int dialogs = 0, weeks = 0, travels = 0;
         for (int i = 0; i < 20 && (weeks < 2 || tour.Calendar.Week < tour.Banks[banks[1]].Week); i++)
         {
             if (weeks < 2)
@@ -136,12 +136,14 @@ public class CareerTests
                 }
                 else if (MenuSystem.CurrentMenu != null && MenuSystem.CurrentMenu.Name == "WT_TravelPlan")
                 {
+                    travels++;
                     Click(640, 470); // the travel plan before his event: Continue
                 }
             }
             Assert.False(CGame.SaveCheckDone);
         }
         Assert.Equal(3, dialogs); // both events' matches
+        Assert.Equal(2, travels); // and travel plans
         Assert.NotEqual(banks[0], (int)coach.TournamentSlots[tour.Banks[banks[0]].Week - 1].Tournament); // the week before his event is not planned with it
         Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
         foreach (int bank in banks)

@@ -395,12 +395,13 @@ internal partial class Draw2
 	{
 		CoachRoster.CoachTournament coach = GetCoachSlot(entrant);
 		CoachRoster.CoachTournament.TournamentSlot weekSlot = coach.TournamentSlots[Mathf.Clamp(Calendar.Week + 1, 0, coach.TournamentSlots.Length - 1)];
-		weekSlot.Tournament = entrant.Seed;
+		int bank = PlayedEvent(entrant);
+		weekSlot.Tournament = (short)bank;
 		weekSlot.IsWithdrawn = false;
-		if (entrant.Seed >= 0 && coach.GroupKey != entrant.Seed)
+		if (bank >= 0 && coach.GroupKey != bank)
 		{
 			// As EnterTournament does, the location is the zone of the event's country.
-			Tournament venue = Banks[entrant.Seed];
+			Tournament venue = Banks[bank];
 			entrant.CurrentLocation = venue.Country >= 0 ? Countries[venue.Country].Zone : (short)-1;
 			entrant.InCoachCenter = false;
 			coach.HasTravelled = true;
@@ -416,13 +417,14 @@ internal partial class Draw2
 	internal void RefreshCoach(TournamentEntry entrant)
 	{
 		CoachRoster.CoachTournament coach = GetCoachSlot(entrant);
-		if (entrant.Seed >= 0 && coach.GroupKey != entrant.Seed)
+		int bank = PlayedEvent(entrant);
+		if (bank >= 0 && coach.GroupKey != bank)
 		{
 			if (coach.HasTravelled)
 			{
 				UpdateTravel(GetPlayer(entrant.TourNum), false, coach.OptionA);
 			}
-			ro(entrant, entrant.Seed);
+			ro(entrant, bank);
 		}
 		int tour = Mathf.Clamp((int)coach.TourKind, 0, 1);
 		coach.SeedRank = entrant.Compet[0].Rank[tour][0].PrevRank;
@@ -431,5 +433,15 @@ internal partial class Draw2
 		{
 			coach.NbWeekUnderDropRank++;
 		}
+	}
+
+	/// <summary>
+	/// The event of the draw an engaged player plays this week (Form); his Seed may already book
+	/// him on next week's event.
+	/// </summary>
+	private int PlayedEvent(TournamentEntry entrant)
+	{
+		int disc = entrant.Compet[0].Form != -1 ? 0 : 1;
+		return entrant.Compet[disc].Form != -1 ? Brackets[entrant.Compet[disc].Form][disc].BnkNum : entrant.Seed;
 	}
 }
