@@ -20,6 +20,21 @@ public class CareerRulesTests
         }
     }
 
+    // After week 52 a new season begins: its rows and week plans start empty, so last season's
+    // planned events are not entered again.
+    [Fact]
+    public void ANewSeasonStartsWithNoPlannedEvents()
+    {
+        Draw2 tour = NewCareerFromTheMenus();
+        CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
+        coach.TournamentSlots[2].Tournament = 0; // an event planned for week 2
+        tour.Calendar.Week = Draw2.WeekCount - 1; // the season's last week
+        PlayWeek(tour);
+        Assert.Equal(0, tour.Calendar.Week);
+        Assert.Equal(-1, (int)coach.TournamentSlots[2].Tournament);
+        Open("Main");
+    }
+
     [Fact]
     public void LevelsDecideComputerMatches()
     {

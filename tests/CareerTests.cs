@@ -156,8 +156,8 @@ public class CareerTests
         Open("Main");
     }
 
-    // An entry into a full draw with no qualifying draw (week 4's major, 32 direct places, for the
-    // player ranked 40) is refused, and a dialog says so.
+    // An entry into a full draw with no qualifying draw (week 4's major, its direct places taken)
+    // is refused, and a dialog says so.
     [Fact]
     public void AnEntryIntoAFullDrawIsRefused()
     {
@@ -168,15 +168,21 @@ public class CareerTests
             Settle();
         }
         Click(640, 555); // Enter an event
-        int bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
-        Assert.Equal(0, (int)tour.Categories[tour.Banks[bank].Category].Qualif[0].Draw);
-        Click(640, 230);
-        Click(640, 420); // Next week: the entry lists of week 4 are made
-        for (int f = 0; f < 200 && MenuSystem.CurrentMenu.Name != "WT_OtherQualification"; f++) Frames(1);
-        Assert.Contains("\"Entry refused: the draw is full and has no qualifying draw\"", Shot());
-        Assert.Contains("\"" + tour.Banks[bank].Name + "\"", Shot());
-        Click(640, 320); // Continue
-        Settle();
+        Draw2.Tournament major = tour.Banks[Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false)];
+        Assert.Equal(0, (int)tour.Categories[major.Category].Qualif[0].Draw);
+        short direct = major.DirectCount[0];
+        major.DirectCount[0] = 0; // taken before his turn (the players ranked above him enter at random)
+        try
+        {
+            Click(640, 230);
+            Click(640, 420); // Next week: the entry lists of week 4 are made
+            for (int f = 0; f < 200 && MenuSystem.CurrentMenu.Name != "WT_OtherQualification"; f++) Frames(1);
+            Assert.Contains("\"Entry refused: the draw is full and has no qualifying draw\"", Shot());
+            Assert.Contains("\"" + major.Name + "\"", Shot());
+            Click(640, 320); // Continue
+            Settle();
+        }
+        finally { major.DirectCount[0] = direct; }
         Assert.Equal(-1, (int)tour.Entrants[tour.Coaches[0].Tournaments[0].TourNum].Seed); // booked nowhere
         Open("Main");
     }

@@ -1802,7 +1802,7 @@ internal partial class Draw2
 
 	/// <summary>
 	/// Closes the week: the calendar moves to the next week (a new season after week 52, whose
-	/// results rows start empty) and its draws are yet to be made.
+	/// results rows and week plans start empty) and its draws are yet to be made.
 	/// </summary>
 	private void NextWeek()
 	{
@@ -1819,6 +1819,13 @@ internal partial class Draw2
 				{
 					Players[i].PriCare[d + 1] = Players[i].PriCare[d];
 					Players[i].PriCare[d] = 0;
+				}
+			}
+			foreach (CoachRoster.CoachTournament coach in Coaches[CurrentTour].Tournaments)
+			{
+				foreach (CoachRoster.CoachTournament.TournamentSlot slot in coach.TournamentSlots)
+				{
+					slot.Tournament = -1; // the coached players plan the new season's events afresh
 				}
 			}
 		}
