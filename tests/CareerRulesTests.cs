@@ -148,6 +148,29 @@ public class CareerRulesTests
         Open("Main");
     }
 
+    // Points and prize go by the round a player went out in (rounds left: 0 the winner), the
+    // first round too whatever the draw's size: half of each draw gets the first round's entry.
+    [Fact]
+    public void AFirstRoundLossEarnsThatRoundsPointsAndPrize()
+    {
+        Draw2 tour = CareerTests.NewCareerFromTheMenus();
+        PlayWeek(tour);
+        PlayWeek(tour);
+        int events = 0;
+        foreach (Draw2.Tournament t in tour.Banks)
+        {
+            MatchResult[] lost = System.Array.FindAll(System.Array.ConvertAll(tour.Players, p => p.Results[0][tour.Calendar.Week - 1]), r => r.Seed >= 0 && tour.Banks[r.Seed] == t && !r.HasFlag(MatchResult.DrawFlag.Qualif) && r.LostRound == t.NbRound[0]);
+            if (lost.Length == 0) continue;
+            Draw2.TournamentCategory category = tour.Categories[t.Category];
+            events += t.NbRound[0] < 7 ? 1 : 0;
+            Assert.Equal(t.Draw[0] / 2, lost.Length);
+            Assert.All(lost, r => Assert.Equal(category.RoundScores[(int)category.Tour][0][0][t.NbRound[0]], r.Points[(int)category.Tour][0]));
+            Assert.All(lost, r => Assert.Equal(category.TotalPrize >> (t.NbRound[0] + 1), r.Gain));
+        }
+        Assert.True(events > 0);
+        Open("Main");
+    }
+
     // From the main menu, as a user: a new career with a typed name and no sponsor wage, then the
     // career screen's rank (positions count from 0, ranks from 1) is the contract player's, also
     // once a better player is recruited; the week and the money.

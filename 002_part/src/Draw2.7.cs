@@ -1746,13 +1746,13 @@ internal partial class Draw2
 				continue;
 			}
 			TournamentEntry entry = GetEntrant(id);
-			// Rounds left when the player went out: 0 the winner; a loss in round one reads 7.
+			// Rounds left when the player went out: 0 the winner, NbRound a loss in round one.
 			int lost = entry.Compet[disc].LostRound;
 			if (lost < 0)
 			{
 				lost = bracket.Round;
 			}
-			int index = lost == bracket.NbRound ? 7 : Mathf.Clamp(lost, 0, 8);
+			int index = Mathf.Clamp(lost, 0, 8);
 			MatchResult result = GetPlayer(id).Results[disc][week];
 			result.Seed = bracket.BnkNum;
 			result.Partner = disc == 1 ? entry.Partner[0] : (short)-1;
