@@ -126,6 +126,7 @@ namespace Game.Tests
 				Assert.Equal("ModTheme", new IniFile("Specifics/Ini/Music.ini").GetString("Menu", "Tracks", null));
 				MenuSystem.ShowTextPopup("French", 0, "Text");
 				Assert.Equal("Menu du mod", Localization.GetText("Title"));
+				Assert.Equal("Quitter", Localization.GetText("Quit")); // the rest stays the language's own
 				Menu extras = new Menu();
 				extras.LoadMenu("Extras.menu");
 				Assert.NotNull(extras.FindItem("ModItem"));

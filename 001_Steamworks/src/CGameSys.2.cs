@@ -1152,7 +1152,7 @@ public class Localization
                 }
             }
         }
-        if (!d || flag)
+        if (!e && (!d || flag))
         {
             for (int n = 0; n < Localization.Codes.Length; n++)
             {
