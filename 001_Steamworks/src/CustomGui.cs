@@ -1272,8 +1272,9 @@ public partial class CustomGui : MonoBehaviour {
 		GUIStyle style = PrepareText(text, x, y, alignX, alignY, boxed, border);
 		maxWidth = ToScaledWidth(maxWidth);
 		// Text wider than maxWidth is squeezed horizontally around the anchor point. The matrix is
-		// restored at the end, and the width test is repeated there.
-		if (m_TextZone.width > maxWidth)
+		// restored at the end.
+		bool squeezed = m_TextZone.width > maxWidth;
+		if (squeezed)
 		{
 			m_TextMatBak = GUI.matrix;
 			GUIUtility.ScaleAroundPivot(new Vector2(maxWidth / m_TextZone.width, 1), new Vector2(ToScreenXIfNeeded(x), ToScreenYIfNeeded(y)));
@@ -1299,9 +1300,8 @@ public partial class CustomGui : MonoBehaviour {
 			DrawTextShadow(text, style);
 		}
 		GUI.Label(m_TextZone, text, style);
-		// The boxed branch has already reduced m_TextZone.width, so this test can differ from the
-		// first one. In that case the saved matrix is not restored.
-		if (m_TextZone.width > maxWidth)
+		// The saved matrix is restored whenever the squeeze above was applied.
+		if (squeezed)
 		{
 			GUI.matrix = m_TextMatBak;
 		}
@@ -2005,7 +2005,7 @@ public partial class CustomGui : MonoBehaviour {
 
 			GUI.Box(listRect, string.Empty, boxStyle);
 
-			int clicked = GUI.SelectionGrid(listRect, selected, items, 1, itemStyle);
+			int clicked = GUI.SelectionGrid(listRect, 0, items, 1, itemStyle);
 			// Undoes the rotation above and restores the caller's order.
 			for (int k = 0; k < selected; k++)
 			{
