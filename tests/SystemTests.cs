@@ -93,6 +93,12 @@ namespace Game.Tests
 			Helpers.feb.SetBool("Sound", "SoundOn", false);
 			Assert.False(volume.UpdateVisibility());
 			Helpers.feb.SetBool("Sound", "SoundOn", true);
+			// The scripts' expressions, evaluated and compiled: divisions from the left, a bracketed
+			// negative value subtracted, a function's call as another's argument, a negative factor.
+			Assert.Equal(1, ExpressionEvaluator.Evaluate("8/4/2"));
+			Assert.Equal(4, ExpressionEvaluator.Evaluate("2-(0-2)"));
+			Assert.Equal(3, ExpressionEvaluator.CompileExpression("min(max(1,5),3)").Evaluate());
+			Assert.Equal(-6, ExpressionEvaluator.CompileExpression("2*-3").Evaluate());
 		}
 
 		// Jobs 3-5 drive the menus as the start does: open a menu, point at a row and press keys. The

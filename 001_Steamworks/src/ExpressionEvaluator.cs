@@ -168,7 +168,7 @@ public partial class ExpressionEvaluator
                             {
 	                            if ( FunctionEnabled )
 	                            {
-		                            string[] args = str.Split(',');
+		                            string[] args = SplitArguments(str);
 		                            FunctionNode func = null;
 		                            switch (funcName.ToLowerInvariant())
 		                            {
@@ -268,6 +268,27 @@ public partial class ExpressionEvaluator
 		valQuick = EvalScriptTree( script );
 		return valQuick.ToString();
 	}
+
+	private static string[] SplitArguments(string str)
+	{
+		var parts = new List<string>();
+		int depth = 0, start = 0;
+		for (int i = 0; i < str.Length; i++)
+		{
+			char c = str[i];
+			if (c == '(')
+				depth++;
+			else if (c == ')')
+				depth--;
+			else if (c == ',' && depth == 0)
+			{
+				parts.Add(str.Substring(start, i - start));
+				start = i + 1;
+			}
+		}
+		parts.Add(str.Substring(start));
+		return parts.ToArray();
+	}
 	
 	private static double EvalScriptTree(string script, int curTree = 0)
 	{
@@ -294,7 +315,7 @@ public partial class ExpressionEvaluator
 				var temp = splitted[index - 1].Trim();
 				for (int i = curTree + 1; i < symbolsOrder.Length; i++)
 				{
-					if ( Helpers.cxr(temp, symbolsOrder[i]) )
+					if ( (temp.Length == 0 && index > 1) || Helpers.cxr(temp, symbolsOrder[i]) )
 					{
 						index--;
 						splitted[index] = splitted[index] + '-' + splitted[index + 1];
@@ -368,7 +389,10 @@ public partial class ExpressionEvaluator
 		                result *= value;
 						break;
 					case OperatorKind.Divide: //'/'
-		                result = value / result;
+		                if ( index > 0 )
+                            result *= value;
+                        else
+                            result = value / result;
 						break;
 					case OperatorKind.Power:
 		                result = Math.Pow(value, result);
@@ -391,7 +415,7 @@ public partial class ExpressionEvaluator
 		// Callers pass non-empty text; an empty string throws here.
 		char first = var[0];
 		// Without a variable dictionary every value, names included, goes through number parsing.
-		if (first >= '0' && first <= '9' || Variables == null)
+		if (first >= '0' && first <= '9' || first == '-' && var.Length > 1 && var[1] >= '0' && var[1] <= '9' || Variables == null)
 		{
 			if (var.Length > 1 && var[0] == '0' && var[1] == 'x')
 			{
@@ -497,7 +521,7 @@ public partial class ExpressionEvaluator
 			var temp = subtrees[index - 1].Trim();
 			for (int i = tree + 1; i < symbolsOrder.Length; i++)
 			{
-				if ( Helpers.cxr(temp, symbolsOrder[i]) )
+				if ( (temp.Length == 0 && index > 1) || Helpers.cxr(temp, symbolsOrder[i]) )
 				{
 					index--;
 					subtrees[index] = subtrees[index] + '-' + subtrees[index + 1];
@@ -559,9 +583,9 @@ public partial class ExpressionEvaluator
 			ev.Right = CreateEvalFeuil(var);
 		ev.Left = CreateEvalTreeForSubtrees(tree, subtrees, index - 1);
 
-		// Folds a subtree into one NumberNode at compile time. Every node that does not override
+		// Folds a non-textual subtree into one NumberNode at compile time. Every node that does not override
 		// GetResultType counts as Constant, TextNode included, so "-3" folds to a NumberNode.
-		if ( ev.Left.GetResultType() == ResultKind.Constant && ev.Right.GetResultType() == ResultKind.Constant )
+		if ( !ev.IsTextual() && ev.Left.GetResultType() == ResultKind.Constant && ev.Right.GetResultType() == ResultKind.Constant )
 			return new NumberNode(ev.Evaluate());
 		return ev;
 	}
@@ -599,7 +623,7 @@ public partial class ExpressionEvaluator
 			Debug.LogWarning("No text within {} (from '"+StrScript+"')");
 			return new TextNode(string.Empty);
 		}
-		if (var[0] >= '0' && var[0] <= '9')
+		if (var[0] >= '0' && var[0] <= '9' || var[0] == '-' && var.Length > 1 && var[1] >= '0' && var[1] <= '9')
 		{
 			if (var.Length > 1 && var[0] == '0' && var[1] == 'x')
 			{
