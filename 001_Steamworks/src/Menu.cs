@@ -520,11 +520,11 @@ public partial class Menu : ChainNode
         }
         if (token == "#elif")
         {
-            return this.SkipIfBlock(source, ref pos, nextLine, false);
+            return this.SkipIfBlock(source, ref pos, Helpers.cxb(source, directivePos + 1), false);
         }
         if (token == "#elifnot")
         {
-            return this.SkipIfBlock(source, ref pos, nextLine, true);
+            return this.SkipIfBlock(source, ref pos, Helpers.cxb(source, directivePos + 1), true);
         }
         Debug.LogWarningFormat("Warning: Unknown preprocessor command{0}", new object[]
         {
@@ -1423,6 +1423,7 @@ public partial class Menu : ChainNode
         if ((flags & LoadFlags.hyv) == 0)
         {
             this.Items = null;
+            this.ItemListHead = null;
             this.ActiveItems[0] = null;
         }
         this.ItemTotal = 0;
