@@ -575,7 +575,7 @@ public partial class MenuItem {
             do {
                 pos = entry.Parameters.ParseInto(script, pos, this, menu, -2, false);
             }
-            while (!EvalContext.ParseOk);
+            while (EvalContext.ParseOk);
             if (entry.Parameters.NodeCount == 0) {
                 Debug.LogWarningFormat("Warning: no parameter specified after 'SysOpen' {0}\n", new object[] {
                      MenuItem.DescribeCurrentItem() });
