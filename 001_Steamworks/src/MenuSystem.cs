@@ -1811,8 +1811,8 @@ public partial class MenuSystem
         if (forceIni || DataFile.GetExtension(path).Length == 0)
             path = DataFile.EnsureExtension(path, ".ini");
 
-        if (!load) DataFile.DeleteFile(path);
-        IniFile file = new IniFile(path, load);
+        IniFile file = new IniFile(load ? path : null, load);
+        file.FilePath = path;
 
         IniFile source, target;
         string prefix = (load && targetName != null) ? targetName : sectionName;
@@ -1931,16 +1931,15 @@ public partial class MenuSystem
         IniSection section = Helpers.feb.GetSection(sectionName, false, true);
         string key = keyName;
         int length = key.Length;
-        // A key ending in "00" is used as a prefix; each index then gets two digits appended. Note
-        // that the key keeps growing on each pass.
+        // A key ending in "00" is used as a prefix; each index then gets two digits appended to
+        // that prefix.
         if (key[length - 1] == '0' && key[length - 2] == '0')           // ends with 00: numbered keys
             key = key.Substring(0, length - 2);
 
         for (int i = 0; i < count; i++)
         {
-            key += (char)('0' + i / Radix);
-            key += (char)('0' + i % Radix);
-            section.SetString(Identity(key), value, Helpers.feb);
+            string entryKey = key + (char)('0' + i / Radix) + (char)('0' + i % Radix);
+            section.SetString(Identity(entryKey), value, Helpers.feb);
         }
     }
 
@@ -2376,11 +2375,11 @@ public partial class MenuSystem
                 break;
 
             case 7:                 // leave all submenus
-                // Leaves menus until GoBack reports the menus are closed.
+                // Leaves menus until GoBack reports the menus are closed or no menu is left.
                 do
                 {
                     keepGoing &= GoBack(false, true);
-                } while (keepGoing);
+                } while (keepGoing && CurrentMenu != null);
                 break;
 
             case 8:
