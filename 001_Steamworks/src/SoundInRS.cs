@@ -104,6 +104,7 @@ public static partial class SoundEngine
             #region
 
             Channel channel = Channels[i];
+            PendingLoad = null;
             // This is the playing flag written by Save. It decides whether a config block follows.
             bool bConfigChanged = _ro.ReadBool();
             bool bIsMusic = i == AmbienceIndex();
@@ -219,7 +220,8 @@ public static partial class SoundEngine
             {
                 if (bConfigChanged)
                 {
-                    channel.Source.Play();
+                    channel.PendingLoad = PendingLoad;
+                    channel.Play(channel.KeepPlaying);
                 }
                 else
                 {
@@ -564,7 +566,7 @@ public static partial class SoundEngine
         while (true)
         {
             To.volume += Time.unscaledDeltaTime * fpoints;
-            if (To.volume > 1)
+            if (To.volume >= 1)
                 break;
             From.volume += Time.unscaledDeltaTime * fpoints2;
 
