@@ -206,7 +206,8 @@ namespace Game.Tests
 					CSteam.BeginAuthSessionWithTicket();
 					EngineHost.RunFrames(2);
 				});
-				Assert.Contains("Received stats and achievements from Steam", said);
+				// Steam's stats were of another version: reset to this one, then asked for again.
+				Assert.Equal(2, said.Split("Received stats and achievements from Steam").Length - 1);
 				Assert.True(Steamworks.SteamUserStats.GetStat("NbAce", out int aces) && aces == 7);
 				Assert.True(Steamworks.SteamUserStats.GetAchievement("NbAce_1", out bool unlocked) && unlocked);
 				Assert.Contains("k_EUserHasLicenseResultDoesNotHaveLicense", said); // the licence refused

@@ -329,7 +329,7 @@ public static partial class SteamAchievements
 				// From here the local values mirror Steam and writes are allowed.
 				m_EnaData	= true;
 				// load achievements
-				foreach ( AchievementEntry ach in m_Achievement)
+				foreach ( AchievementEntry ach in m_Achievement ?? new AchievementEntry[0] )
 				{
 					bool	bOK	= SteamUserStats.GetAchievement( ach.m_ID, out ach.Unlocked);
 					if ( bOK )
@@ -377,6 +377,7 @@ public static partial class SteamAchievements
 					// The callback sees the old version first, then the new version is written and
 					// stats are asked for again.
 					SetIntStat( (EAchievementStat)ResetFoundID, m_ResetVersion );
+					m_EnaData	= false;
 					RequestStats( );
 				}
 			}
