@@ -328,9 +328,9 @@ internal partial class AiController : BoneChain
 				if (MathUtil.cld(this.ArcTarget.y) > baseline && ball.BounceState > 0 && ball.PreviousVelocity.z < Tuning.Zero)
 				{
 					int index;
-					// Checks both opponents (Index ^ 1 and Index ^ 1 + 2). The loop ends with
+					// Checks both opponents ((Index & 1) ^ 1 and that index + 2). The loop ends with
 					// index >= 4 only if neither can strike soon.
-					for (index = this.Index ^ 1; index < 4; index += 2)
+					for (index = (this.Index & 1) ^ 1; index < 4; index += 2)
 					{
 						AiController other = AiController.Game.Players[index];
 						if (other.AimTimer != -1000 && other.AimTimer < ball.z / 4)
