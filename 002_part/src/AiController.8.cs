@@ -125,7 +125,7 @@ Scalar crossX;
 // line, and crossX is where the path crosses the net.
 Scalar t = (0 - ball.Y) / (-1829 * Tuning.Percent(50) * Direction - ball.Y);
 crossX = (shot.Confidence - ball.X) * t + ball.X;
-if (crossX < 50) {
+if (MathUtil.cld(crossX) < 50) {
 crossX = (Scalar)0;
 }
 // Loops over both opponents: the start is the index parity opposite this player's, stepping by 2.
