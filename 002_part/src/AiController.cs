@@ -467,7 +467,7 @@ internal partial class AiController : BoneChain
 					// In bozo mode the racket bone is scaled up, so the offset is multiplied by
 					// the racket factor to undo that scaling.
 					Scalar racketFactor = ((AiController.Game.lj & ButtonMask.BozoMode) != 0) ? racketScale : 1;
-					this.BoneToWorldFixed(this.BoneRacket, AiController.ForehandPosition * racketFactor, out this.StrikePoints[k]);
+					this.BoneToWorldFixed(this.BoneRacket, AiController.ForehandPosition * this.HeadScale * racketFactor, out this.StrikePoints[k]);
 					// The reach point is sampled at the second time stamp. The animator is only
 					// re-posed when that time differs from the first.
 					if (this.Actions[k].InfoValues[1] != this.Actions[k].InfoValues[0])
