@@ -21,6 +21,8 @@ internal partial class AnimationInfo
 
 	internal bool IsReady;
 
+	private bool infoDivided;
+
 	internal void ResetSpeed()
 	{
 		this.Speed = (Scalar)0;
@@ -72,6 +74,7 @@ internal partial class AnimationInfo
 					// 0.25.
 					this.InfoValues[j] /= this.Speed;
 				}
+				this.infoDivided = true;
 				if (cAnimInfo.m_Author.Length > 0)
 				{
 					this.Author = cAnimInfo.m_Author;
@@ -122,6 +125,7 @@ internal partial class AnimationInfo
 		bool flag2 = false;
 		bool flag3 = false;
 		this.Author = null;
+		this.infoDivided = false;
 		this.Speed = (Scalar)1;
 		this.Action = c;
 		this.FileName = b;
@@ -197,6 +201,7 @@ internal partial class AnimationInfo
 				else if (text3.Equals("Info:", StringComparison.InvariantCultureIgnoreCase))
 				{
 					this.ParseInfo(text2, ref i, text);
+					this.infoDivided = false;
 				}
 				else if (text3.Equals("Speed:", StringComparison.InvariantCultureIgnoreCase))
 				{
@@ -266,9 +271,12 @@ internal partial class AnimationInfo
 		{
 			this.Speed = (Scalar)1;
 		}
-		for (int num3 = 0; num3 < 4; num3++)
+		if (!this.infoDivided)
 		{
-			this.InfoValues[num3] /= this.Speed;
+			for (int num3 = 0; num3 < 4; num3++)
+			{
+				this.InfoValues[num3] /= this.Speed;
+			}
 		}
 		// Move xn requires both a HandThrow and a SweetSpot entry, and ye a HandBounce entry.
 		if (c == ActionId.xn)
