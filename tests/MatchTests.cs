@@ -216,6 +216,8 @@ public class MatchPlayTests
         AiController[] players = { court.Players[0], court.Players[1] };
         foreach (AiController p in players)
             Assert.True(System.Linq.Enumerable.Sum(p.Profile.StatTable, row => row[0]) > 0);   // each side's strokes
+        BoneChain.BoneNode body = players[0].Nodes[1];   // his build scales his bones, the body by its girth
+        Assert.Equal(body.UniformScale, body.Bone.localScale.y, 3);
         EngineHost.RunFrames(400);
         Assert.Contains("\"Match over\"", Shot());
         int[] games = court.GameScores[0];

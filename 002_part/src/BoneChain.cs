@@ -34,8 +34,8 @@ class BoneChain : TweenObject
             Nodes[i] = new BoneNode(trfs[i], et, isnp);
         }
         bool  bGetSkin = true;
-        // ActiveCount stays -1 unless a second top-level skinned renderer is found, and then every
-        // loop bounded by it does nothing.
+        // ActiveCount stays -1 while scanning; if no second top-level skinned renderer is found it
+        // becomes the node count, so every loop bounded by it covers all nodes.
         ActiveCount = -1;
         for (int i = 1; i < trfs.Length; i++)
         {
@@ -60,6 +60,10 @@ class BoneChain : TweenObject
                     }
                 }
             }
+        }
+        if (ActiveCount < 0)
+        {
+            ActiveCount = trfs.Length;
         }
     }
     /// <summary>
