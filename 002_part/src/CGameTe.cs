@@ -781,7 +781,7 @@ internal partial class CGameTe : CGame {
             corner.z = 0f;
             clipCorner = camera.WorldToClipPosition(corner);
             camera.maxZoom = UnityEngine.Mathf.Min(camera.maxZoom, camera.zoomScale / UnityEngine.Mathf.Max(UnityEngine.Mathf.Abs(clipCorner.x), UnityEngine.Mathf.Abs(clipCorner.y)));
-            viewRect = camera.ActiveCamera.rect;
+            camera.ActiveCamera.rect = viewRect;
             camera.Update(1f, true);
         }
         if (refreshScene) {
