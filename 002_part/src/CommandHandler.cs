@@ -698,7 +698,7 @@ internal partial class CommandHandler : WorldTourHandler
 			int dmoIndex = (int)entry.hdn.GetDouble(0);
 			// The uint cast makes a negative index land beyond row 100 and report OutOfRange
 			// instead of throwing.
-			uint row = (uint)(dmoIndex / 1000);
+			uint row = (uint)dmoIndex / 1000u;
 			if (row >= 100u)
 			{
 				UnityEngine.Debug.LogFormat("Warning: GetDmoName requests n°{0:D} => Out of Range ! (Max = {1:D})\n", new object[]
@@ -712,7 +712,7 @@ internal partial class CommandHandler : WorldTourHandler
 			{
 				dmoIndex %= 1000;
 				// Entries past the loaded count are null and answered with "OutOfRange".
-				if (CommandHandler.DmoNames[(int)row][dmoIndex] == null)
+				if (CommandHandler.DmoNames[(int)row] == null || CommandHandler.DmoNames[(int)row][dmoIndex] == null)
 				{
 					UnityEngine.Debug.LogFormat("Warning: GetDmoName requests n°{0:D} => Out of Range ! (Max = {1:D})\n", new object[]
 					{
