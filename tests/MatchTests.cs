@@ -218,6 +218,7 @@ public class MatchPlayTests
             Assert.True(System.Linq.Enumerable.Sum(p.Profile.StatTable, row => row[0]) > 0);   // each side's strokes
         BoneChain.BoneNode body = players[0].Nodes[1];   // his build scales his bones, the body by its girth
         Assert.Equal(body.UniformScale, body.Bone.localScale.y, 3);
+        Assert.NotSame(court.CourtSlotTable[0][0], court.CourtSlotTable[1][0]);   // the AI's history: one sample a game
         EngineHost.RunFrames(400);
         Assert.Contains("\"Match over\"", Shot());
         int[] games = court.GameScores[0];

@@ -181,9 +181,9 @@ internal partial class CourtScene
     if (GameMode.fyf == GameMode.MatchPhase.Network && (flags & FrameFlag.Level) != 0)
       stream.WriteSByte((sbyte)(OnlineState.ComputeSpeedRatio() * 255.99f));
 
-    // This checks the stored FrameFlags, not the local flags built above. The point-start payload
+    // This checks the local flags built above, as the reader does. The point-start payload
     // is read back by ApplyDemoFrame whenever ExpectedServer is non-zero.
-    if ((FrameFlags & FrameFlag.Resync) == 0 && ActionMode != 0)
+    if ((flags & FrameFlag.Resync) == 0 && ActionMode != 0)
     {
       for (int i = 0; i < 7; i++)
         stream.WriteInt(ActionArgs[i]);
@@ -862,7 +862,7 @@ internal partial class CourtScene
       for (int i = 0; i < 7; i++)
       {
         for (int team = 0; team < 2; team++)
-          CourtSlotTable[8 - i - 1][team] = CourtSlotTable[8 - i - 2][team];
+          CourtSlotTable[8 - i - 1][team].CopyFrom(CourtSlotTable[8 - i - 2][team]);
       }
       for (int team = 0; team < 2; team++)
       {
