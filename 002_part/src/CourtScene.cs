@@ -604,12 +604,21 @@ internal partial class CourtScene
                 for (int l = 0; l < 2; l++)
                 {
                     BallBoys[l].Release();
+                    BallBoys[l] = null;
                     CameraMen[l].Release();
+                    CameraMen[l] = null;
                 }
                 for (int m = 0; m < 4; m++)
                 {
                     PlayerStands[m].Release();
+                    PlayerStands[m] = null;
                     LineJudgeChairs[m].Release();
+                    LineJudgeChairs[m] = null;
+                }
+                for (int lj = 0; lj < LineJudges.Length; lj++)
+                {
+                    LineJudges[lj].Release();
+                    LineJudges[lj] = null;
                 }
                 ArrayFactory.bxh(LineJudgeAnimators);
                 ArrayFactory.bxh(CrowdAnimatorRigs);
@@ -728,10 +737,10 @@ internal partial class CourtScene
                 // swaps which end view 0 gets.
                 cam.ViewOffset.z = ((!((j == 0) ^ swap)) ? HudLayer.Dist : (-HudLayer.Dist));
                 cam.ViewRotation.y = ((!((j == 0) ^ swap)) ? Mathf.PI : 0f);
-                // A camera on the positive-z side is turned a further half turn.
+                // A camera on the positive-z side is turned a half turn.
                 if (cam.ViewOffset.z > 0f)
                 {
-                    cam.ViewRotation.y += Mathf.PI;
+                    cam.ViewRotation.y = Mathf.PI;
                 }
                 if (cam.usesCustomProjection)
                 {
