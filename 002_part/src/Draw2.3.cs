@@ -16,10 +16,11 @@ internal partial class Draw2
 			{
 				// Re-sorting by the same record key for the same player would give the same order,
 				// so it returns early before touching the cache.
-				if (SortMode == this.LastSortKey && this.Seats[NumSortPlayer].Player == this.SortPlayer)
+				if (SortMode == this.LastSortKey && Mode == this.LastSortOrder && this.Seats[NumSortPlayer].Player == this.SortPlayer)
 				{
 					return;
 				}
+				this.LastSortKey = -1;
 				this.SortPlayer = this.Seats[NumSortPlayer].Player;
 			}
 			else
