@@ -685,11 +685,11 @@ internal partial class Draw2
 			{
 				year++;
 			}
-			week = (week - 1) % 52 + 1;
-			if (week < this.Calendar.Week)
+			else if (week < this.Calendar.Week)
 			{
 				year++;
 			}
+			week = (week - 1) % 52 + 1;
 		}
 		// The next week wraps from 52 to 1.
 		int targetWeek = (!nextWeek) ? week : (week % 52 + 1);
