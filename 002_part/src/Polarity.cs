@@ -104,7 +104,7 @@ internal class Polarity
 
 	public override bool Equals(object a)
 	{
-		return this == (a as Polarity);
+		return (a is Polarity) && this == (Polarity)a;
 	}
 
 	/// <summary>
