@@ -1492,47 +1492,16 @@ public class DataFile
 
 	// Other names the callers use for the members above.
 	public static bool htc { get { return LoadedFromResources; } }
-	public static UnityEngine.Texture2D daz(string path, bool required=false, bool mipChain=false, bool markNonReadable=true, bool linear=false) { return LoadTexture (path, required, mipChain, markNonReadable, linear); }
-	public static DataFile dbc(string path, System.IO.FileAccess access=FileAccess.Read, bool searchMods=true) { return OpenFile (path, access, searchMods); }
-	public static string dbf(string path, int maxCount=9999) { return GetUniqueFileName (path, maxCount); }
-	public static byte[] dbv(string path, bool resolve = true, int sizeKB = 1024) { return CompressToBytes (path, resolve, sizeKB); }
-	public static bool dbz(string path, bool resolve=true) { return FileExists (path, resolve); }
-	public static void dca(string path) { DeleteFile (path); }
 	public static void Delete(string path) { DeleteFile (path); }
-	public static string dcg(string path, string extension) { return EnsureExtension (path, extension); }
 	public static string ChangeExtension(string path, string extension) { return EnsureExtension (path, extension); }
-	public static string dch(string path, string fileName) { return ReplaceFileName (path, fileName); }
-	public static string dci(string path) { return GetFileName (path); }
-	public float ddb() { return ReadFloat (); }
-	public short ddc() { return ReadShort (); }
 	public short ReadInt16() { return ReadShort (); }
-	public ushort ddd() { return ReadUShort (); }
 	public ushort ReadUInt16() { return ReadUShort (); }
-	public int dde() { return ReadInt (); }
 	public int ReadInt32() { return ReadInt (); }
-	public uint ddf() { return ReadUInt (); }
 	public uint ReadUInt32() { return ReadUInt (); }
-	public bool ddg() { return ReadBool (); }
-	public long ddh() { return ReadLong (); }
-	public byte ddj() { return ReadByte (); }
-	public sbyte ddk() { return ReadSByte (); }
-	public string ddl() { return ReadString (); }
-	public void ddr(float value) { WriteFloat (value); }
-	public void dds(short value) { WriteShort (value); }
 	public void WriteInt16(short value) { WriteShort (value); }
-	public void ddt(ushort value) { WriteUShort (value); }
 	public void WriteUInt16(ushort value) { WriteUShort (value); }
-	public void ddu(int value) { WriteInt (value); }
 	public void WriteInt32(int value) { WriteInt (value); }
-	public void ddv(uint value) { WriteUInt (value); }
 	public void WriteUInt32(uint value) { WriteUInt (value); }
-	public void ddw(bool value) { WriteBool (value); }
-	public void ddx(long value) { WriteLong (value); }
-	public void ddz(byte value) { WriteByte (value); }
-	public void dea(sbyte value) { WriteSByte (value); }
-	public void dec(string value) { WriteString (value); }
-	public Scalar[] deg(int count) { return ReadIds (count); }
-	public void deh(Scalar[] ids) { WriteIds (ids); }
 
 	// Trims the blanks around a name, e.g. a section name read from "[ Shoes ]".
 	public static string TrimName(string name)

@@ -49,7 +49,7 @@ internal partial class AiController : BoneChain
 				// .ini has no usable content. Each texture's config is therefore read only once,
 				// even when it gives no recolouring.
 				if (!fox.TryGetValue (Tex.name, out Inf)) {
-					string str2 = "Models/Textures/" + DataFile.dcg (Tex.name, ".ini");
+					string str2 = "Models/Textures/" + DataFile.EnsureExtension (Tex.name, ".ini");
 					IniFile Fil = new IniFile (str2, true);
 					if (Fil.Sections.ftf != 0) {
 						Inf = new SkinSet () {
@@ -205,7 +205,7 @@ internal partial class AiController : BoneChain
 				// File names use a two-digit variant number. For example, section "Shoes" with
 				// variant 3 gives "Models/Textures/Shoes03".
 				string str3 = "Models/Textures/" + sec0.fx + num1.ToString ("D2");
-				Texture2D SrcTex = DataFile.daz (str3, false, false, false);
+				Texture2D SrcTex = DataFile.LoadTexture (str3, false, false, false);
 				// htc is read straight after each load and later passed to cwr when the texture is
 				// released.
 				bool NoA = DataFile.htc;
@@ -214,14 +214,14 @@ internal partial class AiController : BoneChain
 					continue;
 				}
 				bool oto0 = hue0 != 0 || sat0 != 1 || bri0 != 1 || TmpCol0.Invert;
-				str3 = DataFile.dcg (str3, "_mask");
-				Texture2D SrcTex2 = DataFile.daz (str3, false, false, false);
+				str3 = DataFile.EnsureExtension (str3, "_mask");
+				Texture2D SrcTex2 = DataFile.LoadTexture (str3, false, false, false);
 				bool NoM = DataFile.htc;
 				if (SrcTex2 == null &&
 					TryResolveVariant (out string tmpStr3, ref TmpCol0.Num,
 					sec0.dfh ("Mask", null), VariantMode.Base)) {
-					str3 = DataFile.dch (str3, tmpStr3);
-					SrcTex2 = DataFile.daz (str3, false, false, false);
+					str3 = DataFile.ReplaceFileName (str3, tmpStr3);
+					SrcTex2 = DataFile.LoadTexture (str3, false, false, false);
 					NoM = DataFile.htc;
 				}
 				if (SrcTex2 != null) {

@@ -181,7 +181,7 @@ internal partial class AnimationInfo
 				string text4;
 				if (text3.Equals("Anim:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text4 = DataFile.dcg(Helpers.cxf(text2, ref i, true, false), string.Empty);
+					text4 = DataFile.EnsureExtension(Helpers.cxf(text2, ref i, true, false), string.Empty);
 					// A custom clip is loaded only when the named clip differs from the move's
 					// default.
 					if (!text4.Equals(AiController.AnimNames[(int)AiController.GetBaseAction(c)], StringComparison.InvariantCultureIgnoreCase))

@@ -535,7 +535,7 @@ internal class BallController : TweenObject {
 	/// </summary>
 	internal void LoadCourtCache(string path) {
 		if (path != null) {
-			DataFile stream = DataFile.dbc(path, FileAccess.Read, true);
+			DataFile stream = DataFile.OpenFile(path, FileAccess.Read, true);
 			if (stream != null) {
 				FileHeader header = new FileHeader();
 				header.Load(stream);
@@ -1511,14 +1511,14 @@ internal class BallController : TweenObject {
 			this.Tilt = other.Tilt;
 		}
 		internal void Load(DataFile stream) {
-			this.Bias = (Scalar)stream.ddh();
-			this.Gain = (Scalar)stream.ddh();
-			this.Scale = (Scalar)stream.ddh();
-			this.Damping = (Scalar)stream.ddh();
-			this.Friction = (Scalar)stream.ddh();
-			this.Restitution = (Scalar)stream.ddh();
-			this.Angle = stream.ddc();
-			this.Tilt = stream.ddc();
+			this.Bias = (Scalar)stream.ReadLong();
+			this.Gain = (Scalar)stream.ReadLong();
+			this.Scale = (Scalar)stream.ReadLong();
+			this.Damping = (Scalar)stream.ReadLong();
+			this.Friction = (Scalar)stream.ReadLong();
+			this.Restitution = (Scalar)stream.ReadLong();
+			this.Angle = stream.ReadShort();
+			this.Tilt = stream.ReadShort();
 		}
 		/// <summary>
 		/// Six 8-byte values and two 2-byte values make 52 bytes. The order must match Load and
@@ -1526,14 +1526,14 @@ internal class BallController : TweenObject {
 		/// </summary>
 		internal static int GetSerializedSize() { return 52; }
 		internal void Save(DataFile stream) {
-			stream.ddx((long)this.Bias);
-			stream.ddx((long)this.Gain);
-			stream.ddx((long)this.Scale);
-			stream.ddx((long)this.Damping);
-			stream.ddx((long)this.Friction);
-			stream.ddx((long)this.Restitution);
-			stream.dds(this.Angle);
-			stream.dds(this.Tilt);
+			stream.WriteLong((long)this.Bias);
+			stream.WriteLong((long)this.Gain);
+			stream.WriteLong((long)this.Scale);
+			stream.WriteLong((long)this.Damping);
+			stream.WriteLong((long)this.Friction);
+			stream.WriteLong((long)this.Restitution);
+			stream.WriteShort(this.Angle);
+			stream.WriteShort(this.Tilt);
 		}
 	}
 
@@ -1556,9 +1556,9 @@ internal class BallController : TweenObject {
 					}
 				}
 			}
-			this.SegmentWeights = stream.deg(CourtSegmentCount);
-			this.Height = stream.deg(16);
-			this.HeightIndex = stream.dde();
+			this.SegmentWeights = stream.ReadIds(CourtSegmentCount);
+			this.Height = stream.ReadIds(16);
+			this.HeightIndex = stream.ReadInt();
 		}
 		/// <summary>
 		/// 245,760 cells of 52 bytes each, then 12 weights and 16 heights at 8 bytes each, then a
@@ -1577,9 +1577,9 @@ internal class BallController : TweenObject {
 					}
 				}
 			}
-			stream.deh(this.SegmentWeights);
-			stream.deh(this.Height);
-			stream.ddu(this.HeightIndex);
+			stream.WriteIds(this.SegmentWeights);
+			stream.WriteIds(this.Height);
+			stream.WriteInt(this.HeightIndex);
 		}
 	}
 
@@ -1599,20 +1599,20 @@ internal class BallController : TweenObject {
 
 		// Methods
 		internal void Load(DataFile stream) {
-			this.FrameStep = (Scalar)stream.ddh();
-			this.ServeSpeed = (Scalar)stream.ddh();
-			this.Drag = (Scalar)stream.ddh();
-			this.FormatVersion = stream.ddd();
+			this.FrameStep = (Scalar)stream.ReadLong();
+			this.ServeSpeed = (Scalar)stream.ReadLong();
+			this.Drag = (Scalar)stream.ReadLong();
+			this.FormatVersion = stream.ReadUShort();
 		}
 		/// <summary>
 		/// Three 8-byte values and a 2-byte version make 26 bytes.
 		/// </summary>
 		internal static int GetHeaderSize() { return (1 + 1 + 1) * 8 + 2; }
 		internal void SaveHeader(DataFile stream) {
-			stream.ddx((long)this.FrameStep);
-			stream.ddx((long)this.ServeSpeed);
-			stream.ddx((long)this.Drag);
-			stream.ddt(this.FormatVersion);
+			stream.WriteLong((long)this.FrameStep);
+			stream.WriteLong((long)this.ServeSpeed);
+			stream.WriteLong((long)this.Drag);
+			stream.WriteUShort(this.FormatVersion);
 		}
 	}
 }

@@ -947,7 +947,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static int AddTextFormField(UnityEngine.WWWForm form, int totalSize, string fieldName, string fileName = null, string mimeType = null) {
-        return AddBinaryFormField(form, totalSize, fieldName, DataFile.dbv(fileName, true, 1024), fileName, mimeType);
+        return AddBinaryFormField(form, totalSize, fieldName, DataFile.CompressToBytes(fileName, true, 1024), fileName, mimeType);
     }
 
     internal static System.Collections.IEnumerator SendCrashReportCoroutine(string email, string body) {
@@ -995,7 +995,7 @@ internal partial class CGameTe : CGame {
                         savePath = CGame.WorldTour.clp[i];
                     } else if (CGame.WorldTour.clp[0] != null) {
                         int extra = i - CGame.WorldTour.clp.Length;
-                        savePath = DataFile.dch(CGame.WorldTour.clp[0], string.Format("Tour{0}.sav", 22 + extra));
+                        savePath = DataFile.ReplaceFileName(CGame.WorldTour.clp[0], string.Format("Tour{0}.sav", 22 + extra));
                         int j;
                         for (j = 0; j < CGame.WorldTour.clp.Length; j++) {
                             if (savePath.Equals(CGame.WorldTour.clp[j], System.StringComparison.InvariantCultureIgnoreCase)) {
@@ -1008,19 +1008,19 @@ internal partial class CGameTe : CGame {
                     } else {
                         break;
                     }
-                    if (savePath == null || !DataFile.dbz(savePath, true)) {
+                    if (savePath == null || !DataFile.FileExists(savePath, true)) {
                         continue;
                     }
-                    string label = DataFile.dcg(DataFile.dci(savePath), string.Empty);
+                    string label = DataFile.EnsureExtension(DataFile.GetFileName(savePath), string.Empty);
                     UnityEngine.Debug.LogFormat("Label{0} = {1}", i, label);
-                    totalSize = AddBinaryFormField(form, totalSize, label + ".sav", DataFile.dbv(savePath, true, 1024), null, null);
-                    string iniPath = DataFile.dcg(savePath, ".ini");
-                    if (DataFile.dbz(iniPath, true)) {
-                        totalSize = AddBinaryFormField(form, totalSize, label + ".ini", DataFile.dbv(iniPath, true, 1024), null, null);
+                    totalSize = AddBinaryFormField(form, totalSize, label + ".sav", DataFile.CompressToBytes(savePath, true, 1024), null, null);
+                    string iniPath = DataFile.EnsureExtension(savePath, ".ini");
+                    if (DataFile.FileExists(iniPath, true)) {
+                        totalSize = AddBinaryFormField(form, totalSize, label + ".ini", DataFile.CompressToBytes(iniPath, true, 1024), null, null);
                     }
-                    string matchPath = DataFile.dcg(savePath, ".match");
-                    if (DataFile.dbz(matchPath, true)) {
-                        totalSize = AddBinaryFormField(form, totalSize, label + ".match", DataFile.dbv(matchPath, true, 1024), null, null);
+                    string matchPath = DataFile.EnsureExtension(savePath, ".match");
+                    if (DataFile.FileExists(matchPath, true)) {
+                        totalSize = AddBinaryFormField(form, totalSize, label + ".match", DataFile.CompressToBytes(matchPath, true, 1024), null, null);
                     }
                 }
             }
@@ -1031,22 +1031,22 @@ internal partial class CGameTe : CGame {
                     string iniName = CGame.WorldTour.tm(TourIniFiles[i]);
                     string iniFile = DataFile.FindExistingFile(iniName);
                     if (iniFile != null) {
-                        totalSize = AddBinaryFormField(form, totalSize, iniName, DataFile.dbv(iniFile, true, 1024), null, null);
+                        totalSize = AddBinaryFormField(form, totalSize, iniName, DataFile.CompressToBytes(iniFile, true, 1024), null, null);
                     }
                 }
             }
-            if (DataFile.dbz("Tennis.ini", true)) {
-                totalSize = AddBinaryFormField(form, totalSize, "Tennis.ini", DataFile.dbv("Tennis.ini", true, 1024), null, null);
+            if (DataFile.FileExists("Tennis.ini", true)) {
+                totalSize = AddBinaryFormField(form, totalSize, "Tennis.ini", DataFile.CompressToBytes("Tennis.ini", true, 1024), null, null);
             }
-            if (!string.Equals(DataFile.dci(CGameSys.m_Profile), "Default", System.StringComparison.InvariantCultureIgnoreCase) && DataFile.dbz(CGameSys.m_Profile + ".ini", true)) {
-                totalSize = AddBinaryFormField(form, totalSize, DataFile.dci(CGameSys.m_Profile) + ".ini", DataFile.dbv(CGameSys.m_Profile + ".ini", true, 1024), null, null);
+            if (!string.Equals(DataFile.GetFileName(CGameSys.m_Profile), "Default", System.StringComparison.InvariantCultureIgnoreCase) && DataFile.FileExists(CGameSys.m_Profile + ".ini", true)) {
+                totalSize = AddBinaryFormField(form, totalSize, DataFile.GetFileName(CGameSys.m_Profile) + ".ini", DataFile.CompressToBytes(CGameSys.m_Profile + ".ini", true, 1024), null, null);
             }
             // An open demo is flushed so the attached file is complete.
             if (CGameSys.m_pDemoFile != null) {
                 CGameSys.m_pDemoFile.Flush();
-                totalSize = AddBinaryFormField(form, totalSize, "LastGame.dmo", DataFile.dbv(CGameSys.m_DemoName, true, 1024), null, null);
-            } else if (CGameSys.m_Menu == hb.hha && !string.IsNullOrEmpty(CGameSys.m_DemoName) && DataFile.dbz(CGameSys.m_DemoName, true)) {
-                totalSize = AddBinaryFormField(form, totalSize, "LastGameDone.dmo", DataFile.dbv(CGameSys.m_DemoName, true, 1024), null, null);
+                totalSize = AddBinaryFormField(form, totalSize, "LastGame.dmo", DataFile.CompressToBytes(CGameSys.m_DemoName, true, 1024), null, null);
+            } else if (CGameSys.m_Menu == hb.hha && !string.IsNullOrEmpty(CGameSys.m_DemoName) && DataFile.FileExists(CGameSys.m_DemoName, true)) {
+                totalSize = AddBinaryFormField(form, totalSize, "LastGameDone.dmo", DataFile.CompressToBytes(CGameSys.m_DemoName, true, 1024), null, null);
             }
         } catch (System.Exception ex) {
             UnityEngine.Debug.LogErrorFormat("Crashed in SendCrash ! ({0})", ex);
@@ -1554,9 +1554,9 @@ internal partial class CGameTe : CGame {
                 }
             }
             if (InputBuffer.cjj(hq.acm)) {
-                string screenshotPath = DataFile.dbf(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
+                string screenshotPath = DataFile.GetUniqueFileName(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
                 UnityEngine.Application.CaptureScreenshot(screenshotPath, Helpers.feb.dgi("Game", "ScreenshotSizeX", 1, true));
-                base.CaptureScreenshot(DataFile.dcg(screenshotPath, ".jpg"), false);
+                base.CaptureScreenshot(DataFile.EnsureExtension(screenshotPath, ".jpg"), false);
                 if (GameMode.fyf == GameMode.MatchPhase.gd) {
                     GameMode.cbe(42, false);
                 }
@@ -1968,7 +1968,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.RenderTexture.active = renderTarget;
             image.ReadPixels(new UnityEngine.Rect(0f, 0f, renderTarget.width, renderTarget.height), 0, 0);
             image.Apply();
-            string imagePath = DataFile.dbf("TEM2_2dCourt.png", 9999);
+            string imagePath = DataFile.GetUniqueFileName("TEM2_2dCourt.png", 9999);
             System.IO.File.WriteAllBytes(imagePath, image.EncodeToPNG());
             ActiveCamera.ApplyAntialiasing(global::CameraController.AntialiasMode.ht);
             UnityEngine.RenderTexture.active = previousTarget;
@@ -2338,7 +2338,7 @@ internal partial class CGameTe : CGame {
             while (true) {
                 fileName = string.Format("MatchLog - TrainingClub.{0:D3}.html", index);
                 path = CGameSys.BuildProfilePath(fileName, null);
-                logFile = DataFile.dbc(path, System.IO.FileAccess.Read, true);
+                logFile = DataFile.OpenFile(path, System.IO.FileAccess.Read, true);
                 if (!growing) {
                     if (logFile != null) {
                         lastFound = index;
@@ -2374,7 +2374,7 @@ internal partial class CGameTe : CGame {
                 }
             }
         }
-        if (mustExist && !DataFile.dbz(path, true)) {
+        if (mustExist && !DataFile.FileExists(path, true)) {
             return null;
         }
         return path;
@@ -2389,13 +2389,13 @@ internal partial class CGameTe : CGame {
         scoreIndex = -1;
         // The demo name is tried as given, then under the demos folder, then with ".dmo" added.
         // m_DemoName is left at the last form tried.
-        CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+        CGameSys.m_pDemoFile = DataFile.OpenFile(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
         if (CGameSys.m_pDemoFile == null) {
             CGameSys.m_DemoName = CGameSys.m_DataFolder + DemosFolder + CGameSys.m_DemoName;
-            CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+            CGameSys.m_pDemoFile = DataFile.OpenFile(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
             if (CGameSys.m_pDemoFile == null) {
                 CGameSys.m_DemoName += ".dmo";
-                CGameSys.m_pDemoFile = DataFile.dbc(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
+                CGameSys.m_pDemoFile = DataFile.OpenFile(CGameSys.m_DemoName, System.IO.FileAccess.Read, true);
             }
         }
         if (CGameSys.m_pDemoFile == null) {
@@ -2405,7 +2405,7 @@ internal partial class CGameTe : CGame {
             CGameSys.m_DemoMode = DemoMode.bci;
             return false;
         }
-        string header = CGameSys.m_pDemoFile.ddl();
+        string header = CGameSys.m_pDemoFile.ReadString();
         if (header != DemoFileHeader) {
             if (!checkOnly || CGameSys.m_pDevMode.bzc()) {
                 UnityEngine.Debug.LogWarningFormat("Error: DemoFile '{0}' is not in good format\n", CGameSys.m_DemoName);
@@ -2417,8 +2417,8 @@ internal partial class CGameTe : CGame {
             CGameSys.m_pDemoFile = null;
             return false;
         }
-        int build = CGameSys.m_pDemoFile.ddj();
-        uint subBuild = CGameSys.m_pDemoFile.ddf();
+        int build = CGameSys.m_pDemoFile.ReadByte();
+        uint subBuild = CGameSys.m_pDemoFile.ReadUInt();
         // Demos of a build other than 35 are marked old. A check-only call rejects them, while a
         // real playback only logs the difference.
         OldDemoFormat = build != 35;
@@ -2441,9 +2441,9 @@ internal partial class CGameTe : CGame {
         // Reading must follow the order written in StartDemoRecording: header, build byte,
         // sub-build, state, then the three seed words.
         scoreIndex = MainGame.ReadState(CGameSys.m_pDemoFile);
-        CGameSys.m_Random.State1 = CGameSys.m_pDemoFile.ddf();
-        CGameSys.m_Random.State2 = CGameSys.m_pDemoFile.ddf();
-        CGameSys.m_Random.State3 = CGameSys.m_pDemoFile.ddf();
+        CGameSys.m_Random.State1 = CGameSys.m_pDemoFile.ReadUInt();
+        CGameSys.m_Random.State2 = CGameSys.m_pDemoFile.ReadUInt();
+        CGameSys.m_Random.State3 = CGameSys.m_pDemoFile.ReadUInt();
         UnityEngine.Debug.LogFormat("\tDemo Seed = {0:X8} {1:X8} {2:X8}\n",
             CGameSys.m_Random.State1,
             CGameSys.m_Random.State2,
@@ -2471,13 +2471,13 @@ internal partial class CGameTe : CGame {
         }
         CGameSys.m_DemoMode = DemoMode.bcj;
         // This write order is the file layout that OpenDemoFile reads back.
-        CGameSys.m_pDemoFile.dec(DemoFileHeader);
-        CGameSys.m_pDemoFile.ddz((byte)35);
-        CGameSys.m_pDemoFile.ddv(AppConstants.ErrorCount);
+        CGameSys.m_pDemoFile.WriteString(DemoFileHeader);
+        CGameSys.m_pDemoFile.WriteByte((byte)35);
+        CGameSys.m_pDemoFile.WriteUInt(AppConstants.ErrorCount);
         MainGame.WriteState(CGameSys.m_pDemoFile);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State1);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State2);
-        CGameSys.m_pDemoFile.ddv(CGameSys.m_Random.State3);
+        CGameSys.m_pDemoFile.WriteUInt(CGameSys.m_Random.State1);
+        CGameSys.m_pDemoFile.WriteUInt(CGameSys.m_Random.State2);
+        CGameSys.m_pDemoFile.WriteUInt(CGameSys.m_Random.State3);
         UnityEngine.Debug.LogFormat("\tDemo Seed = {0:X8} {1:X8} {2:X8}\n",
             CGameSys.m_Random.State1,
             CGameSys.m_Random.State2,
@@ -2498,7 +2498,7 @@ internal partial class CGameTe : CGame {
                 // '/' in a name becomes '&' so the name stays a valid path.
                 if (eri != cj.bfc) {
                     System.DateTime now = System.DateTime.Now;
-                    string demoName = DataFile.dch(CGameSys.m_DemoName, string.Empty);
+                    string demoName = DataFile.ReplaceFileName(CGameSys.m_DemoName, string.Empty);
                     demoName += string.Format("{0:D4}-{1:D2}-{2:D2}.{3:D2}-{4:D2} - {5} vs {6}",
                         now.Year, now.Month, now.Day, now.Hour, now.Minute,
                         MainGame.PlayerNames[0], MainGame.PlayerNames[1]).Replace('/', '&');

@@ -75,41 +75,41 @@ internal partial class CoachRoster
 	/// </summary>
 	internal int WriteTo(DataFile stream)
 	{
-		stream.ddu(this.ActiveTourCount);
-		stream.ddu(this.CoachNum);
-		stream.ddu(this.PendingDrops);
-		stream.ddu(this.WeekCounter);
-		stream.ddu(this.CountryId);
-		stream.ddu(this.ProgressState);
-		stream.ddu(this.SessionCount);
-		stream.ddz((byte)this.Specialty);
-		stream.ddr(this.TechniqueWeight);
-		stream.ddr(this.FitnessWeight);
-		stream.ddr(this.MentalWeight);
-		stream.ddr(this.EnduranceWeight);
-		stream.ddr(this.ValueCeiling);
-		stream.ddr(this.ConsistencyWeight);
-		stream.ddr(this.Confidence);
-		stream.ddr(this.Fatigue);
-		stream.dec(this.Title);
-		stream.ddu(this.FlagMask);
-		stream.dds(this.ActiveKey);
-		stream.dds(this.FirstWeek);
-		stream.dds(this.ReserveRank);
-		stream.dds(this.RecruitWeeks);
-		stream.dds(this.StartWeek);
-		stream.dds(this.EndWeek);
-		stream.dds(this.LastWeek);
+		stream.WriteInt(this.ActiveTourCount);
+		stream.WriteInt(this.CoachNum);
+		stream.WriteInt(this.PendingDrops);
+		stream.WriteInt(this.WeekCounter);
+		stream.WriteInt(this.CountryId);
+		stream.WriteInt(this.ProgressState);
+		stream.WriteInt(this.SessionCount);
+		stream.WriteByte((byte)this.Specialty);
+		stream.WriteFloat(this.TechniqueWeight);
+		stream.WriteFloat(this.FitnessWeight);
+		stream.WriteFloat(this.MentalWeight);
+		stream.WriteFloat(this.EnduranceWeight);
+		stream.WriteFloat(this.ValueCeiling);
+		stream.WriteFloat(this.ConsistencyWeight);
+		stream.WriteFloat(this.Confidence);
+		stream.WriteFloat(this.Fatigue);
+		stream.WriteString(this.Title);
+		stream.WriteInt(this.FlagMask);
+		stream.WriteShort(this.ActiveKey);
+		stream.WriteShort(this.FirstWeek);
+		stream.WriteShort(this.ReserveRank);
+		stream.WriteShort(this.RecruitWeeks);
+		stream.WriteShort(this.StartWeek);
+		stream.WriteShort(this.EndWeek);
+		stream.WriteShort(this.LastWeek);
 		for (int i = 0; i < this.Plans.Length; i++)
 		{
 			this.Plans[i].Write(stream);
 		}
-		stream.dds(this.PlanCursor);
+		stream.WriteShort(this.PlanCursor);
 		for (int j = 0; j < this.RatingGrid.Length; j++)
 		{
 			for (int k = 0; k < this.RatingGrid[j].Length; k++)
 			{
-				stream.ddu(this.RatingGrid[j][k]);
+				stream.WriteInt(this.RatingGrid[j][k]);
 			}
 		}
 		for (int l = 0; l < this.Staff.Length; l++)
@@ -136,41 +136,41 @@ internal partial class CoachRoster
 	/// </summary>
 	internal void Load(DataFile stream, int version)
 	{
-		this.ActiveTourCount = stream.dde();
-		this.CoachNum = stream.dde();
-		this.PendingDrops = stream.dde();
-		this.WeekCounter = stream.dde();
-		this.CountryId = stream.dde();
-		this.ProgressState = stream.dde();
-		this.SessionCount = stream.dde();
-		this.Specialty = (StatKind)stream.ddj();
-		this.TechniqueWeight = stream.ddb();
-		this.FitnessWeight = stream.ddb();
-		this.MentalWeight = stream.ddb();
-		this.EnduranceWeight = stream.ddb();
-		this.ValueCeiling = stream.ddb();
-		this.ConsistencyWeight = stream.ddb();
-		this.Confidence = stream.ddb();
-		this.Fatigue = stream.ddb();
-		this.Title = stream.ddl();
-		this.FlagMask = stream.dde();
-		this.ActiveKey = stream.ddc();
-		this.FirstWeek = stream.ddc();
-		this.ReserveRank = stream.ddc();
-		this.RecruitWeeks = stream.ddc();
-		this.StartWeek = stream.ddc();
-		this.EndWeek = stream.ddc();
-		this.LastWeek = stream.ddc();
+		this.ActiveTourCount = stream.ReadInt();
+		this.CoachNum = stream.ReadInt();
+		this.PendingDrops = stream.ReadInt();
+		this.WeekCounter = stream.ReadInt();
+		this.CountryId = stream.ReadInt();
+		this.ProgressState = stream.ReadInt();
+		this.SessionCount = stream.ReadInt();
+		this.Specialty = (StatKind)stream.ReadByte();
+		this.TechniqueWeight = stream.ReadFloat();
+		this.FitnessWeight = stream.ReadFloat();
+		this.MentalWeight = stream.ReadFloat();
+		this.EnduranceWeight = stream.ReadFloat();
+		this.ValueCeiling = stream.ReadFloat();
+		this.ConsistencyWeight = stream.ReadFloat();
+		this.Confidence = stream.ReadFloat();
+		this.Fatigue = stream.ReadFloat();
+		this.Title = stream.ReadString();
+		this.FlagMask = stream.ReadInt();
+		this.ActiveKey = stream.ReadShort();
+		this.FirstWeek = stream.ReadShort();
+		this.ReserveRank = stream.ReadShort();
+		this.RecruitWeeks = stream.ReadShort();
+		this.StartWeek = stream.ReadShort();
+		this.EndWeek = stream.ReadShort();
+		this.LastWeek = stream.ReadShort();
 		for (int i = 0; i < this.Plans.Length; i++)
 		{
 			this.Plans[i].Load(stream, version);
 		}
-		this.PlanCursor = stream.ddc();
+		this.PlanCursor = stream.ReadShort();
 		for (int j = 0; j < this.RatingGrid.Length; j++)
 		{
 			for (int k = 0; k < this.RatingGrid[j].Length; k++)
 			{
-				this.RatingGrid[j][k] = stream.dde();
+				this.RatingGrid[j][k] = stream.ReadInt();
 			}
 		}
 		for (int l = 0; l < this.Staff.Length; l++)
@@ -590,31 +590,31 @@ internal partial class CoachRoster
 
 		internal int Write(DataFile stream)
 		{
-			stream.dds(this.StartWeekIndex);
-			stream.dds(this.GoalRank);
-			stream.dds(this.DropRank);
+			stream.WriteShort(this.StartWeekIndex);
+			stream.WriteShort(this.GoalRank);
+			stream.WriteShort(this.DropRank);
 			this.BeginStanding.Write(stream);
 			this.End.Write(stream);
-			stream.ddz(this.PercentForCoach);
-			stream.ddz(this.GoalCompet);
-			stream.ddz(this.GoalType);
-			stream.ddz((byte)this.Result);
-			stream.ddw(this.Junior);
+			stream.WriteByte(this.PercentForCoach);
+			stream.WriteByte(this.GoalCompet);
+			stream.WriteByte(this.GoalType);
+			stream.WriteByte((byte)this.Result);
+			stream.WriteBool(this.Junior);
 			return 0;
 		}
 
 		internal void Load(DataFile stream, int version)
 		{
-			this.StartWeekIndex = stream.ddc();
-			this.GoalRank = stream.ddc();
-			this.DropRank = stream.ddc();
+			this.StartWeekIndex = stream.ReadShort();
+			this.GoalRank = stream.ReadShort();
+			this.DropRank = stream.ReadShort();
 			this.BeginStanding.Load(stream, version);
 			this.End.Load(stream, version);
-			this.PercentForCoach = stream.ddj();
-			this.GoalCompet = stream.ddj();
-			this.GoalType = stream.ddj();
-			this.Result = (ei)stream.ddj();
-			this.Junior = stream.ddg();
+			this.PercentForCoach = stream.ReadByte();
+			this.GoalCompet = stream.ReadByte();
+			this.GoalType = stream.ReadByte();
+			this.Result = (ei)stream.ReadByte();
+			this.Junior = stream.ReadBool();
 		}
 
 		internal short StartWeekIndex;
@@ -644,23 +644,23 @@ internal partial class CoachRoster
 
 			internal int Write(DataFile stream)
 			{
-				stream.ddr(this.Reputation);
+				stream.WriteFloat(this.Reputation);
 				for (int i = 0; i < this.Rank.Length; i++)
 				{
-					stream.dds(this.Rank[i]);
+					stream.WriteShort(this.Rank[i]);
 				}
-				stream.dds(this.Week);
+				stream.WriteShort(this.Week);
 				return 0;
 			}
 
 			internal void Load(DataFile stream, int version)
 			{
-				this.Reputation = stream.ddb();
+				this.Reputation = stream.ReadFloat();
 				for (int i = 0; i < this.Rank.Length; i++)
 				{
-					this.Rank[i] = stream.ddc();
+					this.Rank[i] = stream.ReadShort();
 				}
-				this.Week = stream.ddc();
+				this.Week = stream.ReadShort();
 			}
 
 			internal float Reputation;
@@ -679,19 +679,19 @@ internal partial class CoachRoster
 
 		internal int Write(DataFile stream)
 		{
-			stream.dea(this.Num);
-			stream.dds(this.PayFor);
-			stream.dds(this.TravelWith);
-			stream.dds(this.AssignKey);
+			stream.WriteSByte(this.Num);
+			stream.WriteShort(this.PayFor);
+			stream.WriteShort(this.TravelWith);
+			stream.WriteShort(this.AssignKey);
 			return 0;
 		}
 
 		internal void Load(DataFile stream, int version)
 		{
-			this.Num = stream.ddk();
-			this.PayFor = stream.ddc();
-			this.TravelWith = stream.ddc();
-			this.AssignKey = stream.ddc();
+			this.Num = stream.ReadSByte();
+			this.PayFor = stream.ReadShort();
+			this.TravelWith = stream.ReadShort();
+			this.AssignKey = stream.ReadShort();
 		}
 
 		internal sbyte Num = -1;
@@ -761,96 +761,96 @@ internal partial class CoachRoster
 
 		internal int WriteTo(DataFile stream)
 		{
-			stream.ddw(this.PartnerChanged);
-			stream.ddz((byte)this.DoQualif);
+			stream.WriteBool(this.PartnerChanged);
+			stream.WriteByte((byte)this.DoQualif);
 			for (int i = 0; i < this.TournamentSlots.Length; i++)
 			{
 				this.TournamentSlots[i].Write(stream);
 			}
-			stream.ddu(this.TourNum);
-			stream.ddr(this.EnergyLevel);
-			stream.dds(this.SeedRank);
-			stream.ddr(this.ReturnEnergy);
-			stream.ddz((byte)this.MatchTactic);
-			stream.dea(this.EnergyMode);
-			stream.ddu(this.Cash);
+			stream.WriteInt(this.TourNum);
+			stream.WriteFloat(this.EnergyLevel);
+			stream.WriteShort(this.SeedRank);
+			stream.WriteFloat(this.ReturnEnergy);
+			stream.WriteByte((byte)this.MatchTactic);
+			stream.WriteSByte(this.EnergyMode);
+			stream.WriteInt(this.Cash);
 			for (int j = 0; j < this.RoundScores.GetLength(0); j++)
 			{
 				for (int k = 0; k < this.RoundScores.GetLength(1); k++)
 				{
-					stream.ddu(this.RoundScores[j, k]);
+					stream.WriteInt(this.RoundScores[j, k]);
 				}
 			}
-			stream.ddw(this.OptionA);
-			stream.ddw(this.OptionB);
-			stream.ddw(this.OptionC);
-			stream.ddz(this.PlaneClass);
-			stream.ddz(this.HotelStar);
-			stream.ddz(this.CourtSide);
-			stream.dds(this.GroupKey);
-			stream.dds(this.TeamRank);
-			stream.dds(this.ReserveSeed);
-			stream.dds(this.BracketSlot);
-			stream.dds(this.DrawIndex);
-			stream.ddr(this.FormRating);
-			stream.ddr(this.ConditionRating);
-			stream.ddu(this.TimeoutCount);
-			stream.dea(this.InjuryNum);
-			stream.ddz((byte)this.InjuryGravity);
-			stream.ddr(this.Exertion);
-			stream.ddr(this.MaxExertion);
-			stream.ddr(this.RecoveryLoad);
-			stream.ddr(this.PlayEfficiency);
-			stream.ddw(this.IsLive);
-			stream.ddz((byte)this.Forfeit);
-			stream.dea(this.Sponsor);
-			stream.dea(this.Objective);
-			stream.ddr(this.SponsorValue);
-			stream.ddz(this.NbObjective);
-			stream.ddz(this.NbObjectiveDone);
-			stream.ddz(this.SponsorTaxes);
-			stream.dds(this.SponsorNbWeek);
-			stream.dds(this.SponsorTotalWeek);
-			stream.ddu(this.SponsorWage);
-			stream.ddu(this.ObjectiveWage);
-			stream.ddr(this.TourStake);
-			stream.dds(this.GoalRank);
-			stream.dds(this.DropRank);
-			stream.dds(this.PlayerSeed);
-			stream.ddz(this.PercentForCoach);
-			stream.dds(this.WinStreak);
-			stream.ddz(this.NbWeekUnderDropRank);
-			stream.ddz(this.GoalCompet);
-			stream.ddz((byte)this.GoalTour);
-			stream.ddw(this.GoalDone);
-			stream.dds(this.SlotA);
-			stream.dds(this.SlotB);
-			stream.dds(this.SlotC);
-			stream.dds(this.SlotD);
-			stream.ddr(this.ScoreA);
-			stream.ddr(this.ScoreB);
-			stream.ddr(this.ScoreC);
+			stream.WriteBool(this.OptionA);
+			stream.WriteBool(this.OptionB);
+			stream.WriteBool(this.OptionC);
+			stream.WriteByte(this.PlaneClass);
+			stream.WriteByte(this.HotelStar);
+			stream.WriteByte(this.CourtSide);
+			stream.WriteShort(this.GroupKey);
+			stream.WriteShort(this.TeamRank);
+			stream.WriteShort(this.ReserveSeed);
+			stream.WriteShort(this.BracketSlot);
+			stream.WriteShort(this.DrawIndex);
+			stream.WriteFloat(this.FormRating);
+			stream.WriteFloat(this.ConditionRating);
+			stream.WriteInt(this.TimeoutCount);
+			stream.WriteSByte(this.InjuryNum);
+			stream.WriteByte((byte)this.InjuryGravity);
+			stream.WriteFloat(this.Exertion);
+			stream.WriteFloat(this.MaxExertion);
+			stream.WriteFloat(this.RecoveryLoad);
+			stream.WriteFloat(this.PlayEfficiency);
+			stream.WriteBool(this.IsLive);
+			stream.WriteByte((byte)this.Forfeit);
+			stream.WriteSByte(this.Sponsor);
+			stream.WriteSByte(this.Objective);
+			stream.WriteFloat(this.SponsorValue);
+			stream.WriteByte(this.NbObjective);
+			stream.WriteByte(this.NbObjectiveDone);
+			stream.WriteByte(this.SponsorTaxes);
+			stream.WriteShort(this.SponsorNbWeek);
+			stream.WriteShort(this.SponsorTotalWeek);
+			stream.WriteInt(this.SponsorWage);
+			stream.WriteInt(this.ObjectiveWage);
+			stream.WriteFloat(this.TourStake);
+			stream.WriteShort(this.GoalRank);
+			stream.WriteShort(this.DropRank);
+			stream.WriteShort(this.PlayerSeed);
+			stream.WriteByte(this.PercentForCoach);
+			stream.WriteShort(this.WinStreak);
+			stream.WriteByte(this.NbWeekUnderDropRank);
+			stream.WriteByte(this.GoalCompet);
+			stream.WriteByte((byte)this.GoalTour);
+			stream.WriteBool(this.GoalDone);
+			stream.WriteShort(this.SlotA);
+			stream.WriteShort(this.SlotB);
+			stream.WriteShort(this.SlotC);
+			stream.WriteShort(this.SlotD);
+			stream.WriteFloat(this.ScoreA);
+			stream.WriteFloat(this.ScoreB);
+			stream.WriteFloat(this.ScoreC);
 			for (int l = 0; l < this.WeekLoads.Length; l++)
 			{
-				stream.ddr(this.WeekLoads[l]);
+				stream.WriteFloat(this.WeekLoads[l]);
 			}
-			stream.ddz((byte)this.TourKind);
+			stream.WriteByte((byte)this.TourKind);
 			for (int m = 0; m < this.TacticSlots.Length; m++)
 			{
 				this.TacticSlots[m].Write(stream);
 			}
-			stream.ddu(this.VisitCount);
-			stream.ddu(this.ResultCount);
-			stream.ddr(this.ChanceScore);
+			stream.WriteInt(this.VisitCount);
+			stream.WriteInt(this.ResultCount);
+			stream.WriteFloat(this.ChanceScore);
 			for (int n = 0; n < this.MaxTournamentThisYear.Length; n++)
 			{
-				stream.ddu(this.MaxTournamentThisYear[n]);
+				stream.WriteInt(this.MaxTournamentThisYear[n]);
 			}
 			for (int num = 0; num < this.NbTournamentLeftThisYear.Length; num++)
 			{
-				stream.ddu(this.NbTournamentLeftThisYear[num]);
+				stream.WriteInt(this.NbTournamentLeftThisYear[num]);
 			}
-			stream.ddw(this.IsSeeded);
+			stream.WriteBool(this.IsSeeded);
 			for (int num2 = 0; num2 < this.SkillGridA.GetLength(0); num2++)
 			{
 				for (int num3 = 0; num3 < this.SkillGridA.GetLength(1); num3++)
@@ -859,7 +859,7 @@ internal partial class CoachRoster
 					{
 						for (int num5 = 0; num5 < this.SkillGridA.GetLength(3); num5++)
 						{
-							stream.dds(this.SkillGridA[num2, num3, num4, num5]);
+							stream.WriteShort(this.SkillGridA[num2, num3, num4, num5]);
 						}
 					}
 				}
@@ -872,7 +872,7 @@ internal partial class CoachRoster
 					{
 						for (int num9 = 0; num9 < this.SkillGridB.GetLength(3); num9++)
 						{
-							stream.dds(this.SkillGridB[num6, num7, num8, num9]);
+							stream.WriteShort(this.SkillGridB[num6, num7, num8, num9]);
 						}
 					}
 				}
@@ -883,7 +883,7 @@ internal partial class CoachRoster
 				{
 					for (int num12 = 0; num12 < this.HistoryGrid[num10][num11].Length; num12++)
 					{
-						stream.ddu(this.HistoryGrid[num10][num11][num12]);
+						stream.WriteInt(this.HistoryGrid[num10][num11][num12]);
 					}
 				}
 			}
@@ -895,116 +895,116 @@ internal partial class CoachRoster
 				}
 			}
 			this.Stats.Write(stream);
-			stream.dds(this.LastMatchWeek);
-			stream.ddr(this.TargetScore);
-			stream.ddw(this.HasTravelled);
-			stream.ddw(this.HasRested);
-			stream.ddr(this.Pressure);
-			stream.ddr(this.Momentum);
-			stream.ddw(this.AutoRebook);
-			stream.dea(this.BonusLevel);
-			stream.dea(this.BonusTier);
-			stream.dea(this.BonusStep);
-			stream.ddu(this.TargetSurfaceId);
-			stream.dea((sbyte)this.RestWeeks);
-			stream.dea((sbyte)this.RecoverWeeks);
+			stream.WriteShort(this.LastMatchWeek);
+			stream.WriteFloat(this.TargetScore);
+			stream.WriteBool(this.HasTravelled);
+			stream.WriteBool(this.HasRested);
+			stream.WriteFloat(this.Pressure);
+			stream.WriteFloat(this.Momentum);
+			stream.WriteBool(this.AutoRebook);
+			stream.WriteSByte(this.BonusLevel);
+			stream.WriteSByte(this.BonusTier);
+			stream.WriteSByte(this.BonusStep);
+			stream.WriteInt(this.TargetSurfaceId);
+			stream.WriteSByte((sbyte)this.RestWeeks);
+			stream.WriteSByte((sbyte)this.RecoverWeeks);
 			return 3;
 		}
 
 		internal void Load(DataFile stream, int version)
 		{
-			this.PartnerChanged = stream.ddg();
-			this.DoQualif = (QualifMode)stream.ddj();
+			this.PartnerChanged = stream.ReadBool();
+			this.DoQualif = (QualifMode)stream.ReadByte();
 			for (int i = 0; i < this.TournamentSlots.Length; i++)
 			{
 				this.TournamentSlots[i].Load(stream, version);
 			}
-			this.TourNum = stream.dde();
-			this.EnergyLevel = stream.ddb();
-			this.SeedRank = stream.ddc();
-			this.ReturnEnergy = stream.ddb();
-			this.MatchTactic = (EventFlags)stream.ddj();
-			this.EnergyMode = stream.ddk();
-			this.Cash = stream.dde();
+			this.TourNum = stream.ReadInt();
+			this.EnergyLevel = stream.ReadFloat();
+			this.SeedRank = stream.ReadShort();
+			this.ReturnEnergy = stream.ReadFloat();
+			this.MatchTactic = (EventFlags)stream.ReadByte();
+			this.EnergyMode = stream.ReadSByte();
+			this.Cash = stream.ReadInt();
 			for (int j = 0; j < this.RoundScores.GetLength(0); j++)
 			{
 				for (int k = 0; k < this.RoundScores.GetLength(1); k++)
 				{
-					this.RoundScores[j, k] = stream.dde();
+					this.RoundScores[j, k] = stream.ReadInt();
 				}
 			}
-			this.OptionA = stream.ddg();
-			this.OptionB = stream.ddg();
-			this.OptionC = stream.ddg();
-			this.PlaneClass = stream.ddj();
-			this.HotelStar = stream.ddj();
-			this.CourtSide = stream.ddj();
-			this.GroupKey = stream.ddc();
-			this.TeamRank = stream.ddc();
-			this.ReserveSeed = stream.ddc();
-			this.BracketSlot = stream.ddc();
-			this.DrawIndex = stream.ddc();
-			this.FormRating = stream.ddb();
-			this.ConditionRating = stream.ddb();
-			this.TimeoutCount = stream.dde();
-			this.InjuryNum = stream.ddk();
-			this.InjuryGravity = (InjurySeverity)stream.ddj();
-			this.Exertion = stream.ddb();
-			this.MaxExertion = stream.ddb();
-			this.RecoveryLoad = stream.ddb();
-			this.PlayEfficiency = stream.ddb();
-			this.IsLive = stream.ddg();
-			this.Forfeit = (ForfeitKind)stream.ddj();
-			this.Sponsor = stream.ddk();
-			this.Objective = stream.ddk();
-			this.SponsorValue = stream.ddb();
-			this.NbObjective = stream.ddj();
-			this.NbObjectiveDone = stream.ddj();
-			this.SponsorTaxes = stream.ddj();
-			this.SponsorNbWeek = stream.ddc();
-			this.SponsorTotalWeek = stream.ddc();
-			this.SponsorWage = stream.dde();
-			this.ObjectiveWage = stream.dde();
-			this.TourStake = stream.ddb();
-			this.GoalRank = stream.ddc();
+			this.OptionA = stream.ReadBool();
+			this.OptionB = stream.ReadBool();
+			this.OptionC = stream.ReadBool();
+			this.PlaneClass = stream.ReadByte();
+			this.HotelStar = stream.ReadByte();
+			this.CourtSide = stream.ReadByte();
+			this.GroupKey = stream.ReadShort();
+			this.TeamRank = stream.ReadShort();
+			this.ReserveSeed = stream.ReadShort();
+			this.BracketSlot = stream.ReadShort();
+			this.DrawIndex = stream.ReadShort();
+			this.FormRating = stream.ReadFloat();
+			this.ConditionRating = stream.ReadFloat();
+			this.TimeoutCount = stream.ReadInt();
+			this.InjuryNum = stream.ReadSByte();
+			this.InjuryGravity = (InjurySeverity)stream.ReadByte();
+			this.Exertion = stream.ReadFloat();
+			this.MaxExertion = stream.ReadFloat();
+			this.RecoveryLoad = stream.ReadFloat();
+			this.PlayEfficiency = stream.ReadFloat();
+			this.IsLive = stream.ReadBool();
+			this.Forfeit = (ForfeitKind)stream.ReadByte();
+			this.Sponsor = stream.ReadSByte();
+			this.Objective = stream.ReadSByte();
+			this.SponsorValue = stream.ReadFloat();
+			this.NbObjective = stream.ReadByte();
+			this.NbObjectiveDone = stream.ReadByte();
+			this.SponsorTaxes = stream.ReadByte();
+			this.SponsorNbWeek = stream.ReadShort();
+			this.SponsorTotalWeek = stream.ReadShort();
+			this.SponsorWage = stream.ReadInt();
+			this.ObjectiveWage = stream.ReadInt();
+			this.TourStake = stream.ReadFloat();
+			this.GoalRank = stream.ReadShort();
 			// Version 3 widened WinStreak to a short; older saves stored it as one byte, so the
 			// read width must follow the version or every later field shifts.
-			this.DropRank = stream.ddc();
-			this.PlayerSeed = stream.ddc();
-			this.PercentForCoach = stream.ddj();
-			this.WinStreak = ((version >= 3) ? stream.ddc() : ((short)stream.ddj()));
-			this.NbWeekUnderDropRank = stream.ddj();
-			this.GoalCompet = stream.ddj();
-			this.GoalTour = (TourType)((sbyte)stream.ddj());
-			this.GoalDone = stream.ddg();
-			this.SlotA = stream.ddc();
-			this.SlotB = stream.ddc();
-			this.SlotC = stream.ddc();
-			this.SlotD = stream.ddc();
-			this.ScoreA = stream.ddb();
-			this.ScoreB = stream.ddb();
-			this.ScoreC = stream.ddb();
+			this.DropRank = stream.ReadShort();
+			this.PlayerSeed = stream.ReadShort();
+			this.PercentForCoach = stream.ReadByte();
+			this.WinStreak = ((version >= 3) ? stream.ReadShort() : ((short)stream.ReadByte()));
+			this.NbWeekUnderDropRank = stream.ReadByte();
+			this.GoalCompet = stream.ReadByte();
+			this.GoalTour = (TourType)((sbyte)stream.ReadByte());
+			this.GoalDone = stream.ReadBool();
+			this.SlotA = stream.ReadShort();
+			this.SlotB = stream.ReadShort();
+			this.SlotC = stream.ReadShort();
+			this.SlotD = stream.ReadShort();
+			this.ScoreA = stream.ReadFloat();
+			this.ScoreB = stream.ReadFloat();
+			this.ScoreC = stream.ReadFloat();
 			for (int l = 0; l < this.WeekLoads.Length; l++)
 			{
-				this.WeekLoads[l] = stream.ddb();
+				this.WeekLoads[l] = stream.ReadFloat();
 			}
-			this.TourKind = (TourType)((sbyte)stream.ddj());
+			this.TourKind = (TourType)((sbyte)stream.ReadByte());
 			for (int m = 0; m < this.TacticSlots.Length; m++)
 			{
 				this.TacticSlots[m].Load(stream, version);
 			}
-			this.VisitCount = stream.dde();
-			this.ResultCount = stream.dde();
-			this.ChanceScore = stream.ddb();
+			this.VisitCount = stream.ReadInt();
+			this.ResultCount = stream.ReadInt();
+			this.ChanceScore = stream.ReadFloat();
 			for (int n = 0; n < this.MaxTournamentThisYear.Length; n++)
 			{
-				this.MaxTournamentThisYear[n] = stream.dde();
+				this.MaxTournamentThisYear[n] = stream.ReadInt();
 			}
 			for (int num = 0; num < this.NbTournamentLeftThisYear.Length; num++)
 			{
-				this.NbTournamentLeftThisYear[num] = stream.dde();
+				this.NbTournamentLeftThisYear[num] = stream.ReadInt();
 			}
-			this.IsSeeded = stream.ddg();
+			this.IsSeeded = stream.ReadBool();
 			for (int num2 = 0; num2 < this.SkillGridA.GetLength(0); num2++)
 			{
 				for (int num3 = 0; num3 < this.SkillGridA.GetLength(1); num3++)
@@ -1013,7 +1013,7 @@ internal partial class CoachRoster
 					{
 						for (int num5 = 0; num5 < this.SkillGridA.GetLength(3); num5++)
 						{
-							this.SkillGridA[num2, num3, num4, num5] = stream.ddc();
+							this.SkillGridA[num2, num3, num4, num5] = stream.ReadShort();
 						}
 					}
 				}
@@ -1026,7 +1026,7 @@ internal partial class CoachRoster
 					{
 						for (int num9 = 0; num9 < this.SkillGridB.GetLength(3); num9++)
 						{
-							this.SkillGridB[num6, num7, num8, num9] = stream.ddc();
+							this.SkillGridB[num6, num7, num8, num9] = stream.ReadShort();
 						}
 					}
 				}
@@ -1037,7 +1037,7 @@ internal partial class CoachRoster
 				{
 					for (int num12 = 0; num12 < this.HistoryGrid[num10][num11].Length; num12++)
 					{
-						this.HistoryGrid[num10][num11][num12] = stream.dde();
+						this.HistoryGrid[num10][num11][num12] = stream.ReadInt();
 					}
 				}
 			}
@@ -1049,23 +1049,23 @@ internal partial class CoachRoster
 				}
 			}
 			this.Stats.Load(stream, version);
-			this.LastMatchWeek = stream.ddc();
-			this.TargetScore = stream.ddb();
-			this.HasTravelled = stream.ddg();
-			this.HasRested = stream.ddg();
-			this.Pressure = stream.ddb();
-			this.Momentum = stream.ddb();
-			this.AutoRebook = stream.ddg();
-			this.BonusLevel = stream.ddk();
-			this.BonusTier = stream.ddk();
-			this.BonusStep = stream.ddk();
-			this.TargetSurfaceId = stream.dde();
+			this.LastMatchWeek = stream.ReadShort();
+			this.TargetScore = stream.ReadFloat();
+			this.HasTravelled = stream.ReadBool();
+			this.HasRested = stream.ReadBool();
+			this.Pressure = stream.ReadFloat();
+			this.Momentum = stream.ReadFloat();
+			this.AutoRebook = stream.ReadBool();
+			this.BonusLevel = stream.ReadSByte();
+			this.BonusTier = stream.ReadSByte();
+			this.BonusStep = stream.ReadSByte();
+			this.TargetSurfaceId = stream.ReadInt();
 			// RestWeeks and RecoverWeeks exist only from version 2; older saves fall back to 8
 			// rest weeks and none to recover, and nothing further is read.
 			if (version >= 2)
 			{
-				this.RestWeeks = stream.ddk();
-				this.RecoverWeeks = stream.ddk();
+				this.RestWeeks = stream.ReadSByte();
+				this.RecoverWeeks = stream.ReadSByte();
 				return;
 			}
 			this.RestWeeks = 8;
@@ -1242,17 +1242,17 @@ internal partial class CoachRoster
 
 			internal int Write(DataFile stream)
 			{
-				stream.dds(this.Tournament);
-				stream.ddw(this.IsWithdrawn);
-				stream.ddw(this.IsPaid);
+				stream.WriteShort(this.Tournament);
+				stream.WriteBool(this.IsWithdrawn);
+				stream.WriteBool(this.IsPaid);
 				return 0;
 			}
 
 			internal void Load(DataFile stream, int version)
 			{
-				this.Tournament = stream.ddc();
-				this.IsWithdrawn = stream.ddg();
-				this.IsPaid = stream.ddg();
+				this.Tournament = stream.ReadShort();
+				this.IsWithdrawn = stream.ReadBool();
+				this.IsPaid = stream.ReadBool();
 			}
 
 			internal void Reset()
@@ -1303,26 +1303,26 @@ internal partial class CoachRoster
 				{
 					for (int j = 0; j < this.StatTable[i].Length; j++)
 					{
-						stream.ddu(this.StatTable[i][j]);
+						stream.WriteInt(this.StatTable[i][j]);
 					}
 				}
 				for (int k = 0; k < this.Dist.Length; k++)
 				{
-					stream.ddu(this.Dist[k]);
+					stream.WriteInt(this.Dist[k]);
 				}
 				for (int l = 0; l < this.Ace.Length; l++)
 				{
-					stream.ddu(this.Ace[l]);
+					stream.WriteInt(this.Ace[l]);
 				}
-				stream.ddr(this.BallDiffScale);
-				stream.ddr(this.PrecisionScale);
-				stream.ddu(this.RallyCount);
-				stream.ddw(this.UseTiredness);
-				stream.dea(this.Level);
-				stream.ddz(this.Tiredness);
-				stream.ddz((byte)this.Soul);
-				stream.ddw(this.Female);
-				stream.ddz((byte)this.AutoPos);
+				stream.WriteFloat(this.BallDiffScale);
+				stream.WriteFloat(this.PrecisionScale);
+				stream.WriteInt(this.RallyCount);
+				stream.WriteBool(this.UseTiredness);
+				stream.WriteSByte(this.Level);
+				stream.WriteByte(this.Tiredness);
+				stream.WriteByte((byte)this.Soul);
+				stream.WriteBool(this.Female);
+				stream.WriteByte((byte)this.AutoPos);
 				return 1;
 			}
 
@@ -1332,30 +1332,30 @@ internal partial class CoachRoster
 				{
 					for (int j = 0; j < this.StatTable[i].Length; j++)
 					{
-						this.StatTable[i][j] = stream.dde();
+						this.StatTable[i][j] = stream.ReadInt();
 					}
 				}
 				for (int k = 0; k < this.Dist.Length; k++)
 				{
-					this.Dist[k] = stream.dde();
+					this.Dist[k] = stream.ReadInt();
 				}
 				for (int l = 0; l < this.Ace.Length; l++)
 				{
-					this.Ace[l] = stream.dde();
+					this.Ace[l] = stream.ReadInt();
 				}
-				this.BallDiffScale = stream.ddb();
-				this.PrecisionScale = stream.ddb();
-				this.RallyCount = stream.dde();
-				this.UseTiredness = stream.ddg();
+				this.BallDiffScale = stream.ReadFloat();
+				this.PrecisionScale = stream.ReadFloat();
+				this.RallyCount = stream.ReadInt();
+				this.UseTiredness = stream.ReadBool();
 				// Level, Tiredness, Soul, Female and AutoPos were added in version 1; for older
 				// saves they take defaults, with Female taken from the current game's tour.
 				if (version >= 1)
 				{
-					this.Level = stream.ddk();
-					this.Tiredness = stream.ddj();
-					this.Soul = (PlayerRole)stream.ddj();
-					this.Female = stream.ddg();
-					this.AutoPos = (AutoPosKind)stream.ddj();
+					this.Level = stream.ReadSByte();
+					this.Tiredness = stream.ReadByte();
+					this.Soul = (PlayerRole)stream.ReadByte();
+					this.Female = stream.ReadBool();
+					this.AutoPos = (AutoPosKind)stream.ReadByte();
 					return;
 				}
 				this.Level = 2;
@@ -1510,17 +1510,17 @@ internal partial class CoachRoster
 
 			internal int Write(DataFile stream)
 			{
-				stream.ddz((byte)this.Style);
-				stream.ddz((byte)this.Placement);
-				stream.ddz((byte)this.Intensity);
+				stream.WriteByte((byte)this.Style);
+				stream.WriteByte((byte)this.Placement);
+				stream.WriteByte((byte)this.Intensity);
 				return 0;
 			}
 
 			internal void Load(DataFile stream, int version)
 			{
-				this.Style = (dz)stream.ddj();
-				this.Placement = (ea)stream.ddj();
-				this.Intensity = (eb)stream.ddj();
+				this.Style = (dz)stream.ReadByte();
+				this.Placement = (ea)stream.ReadByte();
+				this.Intensity = (eb)stream.ReadByte();
 			}
 		}
 	}

@@ -462,9 +462,9 @@ internal partial class CommandHandler : WorldTourHandler
 		case GameCommandId.DeletePlayer:
 		{
 			string fileName = entry.hdn.GetString(0);
-			fileName = DataFile.dcg(fileName, ".Ini");
+			fileName = DataFile.EnsureExtension(fileName, ".Ini");
 			string path = CGameSys.BuildProfilePath(fileName, null);
-			DataFile.dca(path);
+			DataFile.DeleteFile(path);
 			return false;
 		}
 		case GameCommandId.RejectClient:
@@ -643,7 +643,7 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			return false;
 		case GameCommandId.DeleteTcMatch:
-			DataFile.dca(CGameSys.BuildProfilePath("TrainingClub.match", null));
+			DataFile.DeleteFile(CGameSys.BuildProfilePath("TrainingClub.match", null));
 			return false;
 		// ReadKeys and UpdateVolume break rather than return, so they also run the base
 		// ExecuteAction.
@@ -687,7 +687,7 @@ internal partial class CommandHandler : WorldTourHandler
 					CommandHandler.DmoNames[row] = new string[1000];
 				}
 				int column = dmoCount % 1000;
-				CommandHandler.DmoNames[row][column] = DataFile.dcg(DataFile.dci(file), string.Empty);
+				CommandHandler.DmoNames[row][column] = DataFile.EnsureExtension(DataFile.GetFileName(file), string.Empty);
 				dmoCount++;
 			}
 			entry.hdn.SetDouble((double)dmoCount, -1);

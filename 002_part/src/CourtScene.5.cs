@@ -1037,67 +1037,67 @@ internal partial class CourtScene
 	/// </summary>
 	internal bool WriteState(DataFile stream)
 	{
-		stream.ddz(0);
-		stream.ddz((byte)CourtIndex);
-		stream.dea((sbyte)Flags);
-		stream.dea((sbyte)FlagCount);
-		stream.dea((sbyte)(byte)lm);
-		stream.dea((sbyte)ServeTarget);
-		stream.dea((sbyte)LightLevel);
-		stream.dea((sbyte)(int)Arcade);
-		stream.ddw(IsDoubles);
-		stream.dea((sbyte)NbSet);
-		stream.ddx((long)global::AiController.ForehandPower);
-		stream.ddx((long)global::AiController.SweetSpotGain);
-		stream.dea((sbyte)GameType);
-		stream.ddx((long)global::AiController.RoundClock);
-		stream.dea((sbyte)(int)SkillMode);
-		stream.ddx((long)Ball.RollingFriction);
-		stream.ddx((long)Ball.Cushion);
-		stream.ddw(Ball.IsGrass);
-		stream.ddx((long)Ball.EnergyDelta);
-		stream.ddx((long)ScratchX);
-		stream.ddx((long)BottomFrame);
-		stream.ddx((long)CounterBalance);
-		stream.dea((sbyte)BreakPoints);
-		stream.dea((sbyte)GameCount);
-		stream.ddx((long)Ball.StaticFriction);
-		stream.ddx((long)Ball.DragCoefficient);
-		stream.ddx((long)Ball.Aerodynamics.tv);
-		stream.ddx((long)Ball.Aerodynamics.tw);
-		stream.ddx((long)Ball.Aerodynamics.tx);
-		stream.ddx((long)Ball.Aerodynamics.ty);
+		stream.WriteByte(0);
+		stream.WriteByte((byte)CourtIndex);
+		stream.WriteSByte((sbyte)Flags);
+		stream.WriteSByte((sbyte)FlagCount);
+		stream.WriteSByte((sbyte)(byte)lm);
+		stream.WriteSByte((sbyte)ServeTarget);
+		stream.WriteSByte((sbyte)LightLevel);
+		stream.WriteSByte((sbyte)(int)Arcade);
+		stream.WriteBool(IsDoubles);
+		stream.WriteSByte((sbyte)NbSet);
+		stream.WriteLong((long)global::AiController.ForehandPower);
+		stream.WriteLong((long)global::AiController.SweetSpotGain);
+		stream.WriteSByte((sbyte)GameType);
+		stream.WriteLong((long)global::AiController.RoundClock);
+		stream.WriteSByte((sbyte)(int)SkillMode);
+		stream.WriteLong((long)Ball.RollingFriction);
+		stream.WriteLong((long)Ball.Cushion);
+		stream.WriteBool(Ball.IsGrass);
+		stream.WriteLong((long)Ball.EnergyDelta);
+		stream.WriteLong((long)ScratchX);
+		stream.WriteLong((long)BottomFrame);
+		stream.WriteLong((long)CounterBalance);
+		stream.WriteSByte((sbyte)BreakPoints);
+		stream.WriteSByte((sbyte)GameCount);
+		stream.WriteLong((long)Ball.StaticFriction);
+		stream.WriteLong((long)Ball.DragCoefficient);
+		stream.WriteLong((long)Ball.Aerodynamics.tv);
+		stream.WriteLong((long)Ball.Aerodynamics.tw);
+		stream.WriteLong((long)Ball.Aerodynamics.tx);
+		stream.WriteLong((long)Ball.Aerodynamics.ty);
 		for (int weight = 0; weight < 43; weight++)
 		{
-			stream.ddx((long)global::AiController.AnimationWeights[weight]);
+			stream.WriteLong((long)global::AiController.AnimationWeights[weight]);
 		}
-		stream.ddz((byte)(int)lj);
-		stream.ddx((long)Acceleration);
-		stream.ddx((long)FlagFrame);
-		stream.ddx((long)AiAcceleration);
-		stream.ddx((long)AiMaxSpeed);
-		stream.ddz((byte)(int)Feminize);
-		stream.dea((sbyte)LeftSide);
-		stream.dea((sbyte)ReceiverSlot);
-		stream.ddw(global::GameMode.fyf == (GameMode.MatchPhase)6);
-		stream.dea((sbyte)global::GameMode.@or);
-		stream.ddx((long)global::AiController.ServePower);
-		stream.ddx((long)global::AiController.Guard);
-		stream.ddw(DarkMode);
-		stream.ddx((long)global::AiController.BaseAcceleration);
-		stream.ddx((long)global::AiController.Bonus);
-		stream.ddw(IsLineVisible);
-		stream.ddx((long)global::AiController.ReferenceSpeed);
-		stream.ddx((long)global::AiController.cnu);
-		stream.ddx((long)global::AiController.cnv);
-		stream.ddu(LastHit);
-		stream.ddx((long)BallFrameA);
-		stream.ddr(BallController.Alpha);
-		stream.ddv(BallController.Seed);
+		stream.WriteByte((byte)(int)lj);
+		stream.WriteLong((long)Acceleration);
+		stream.WriteLong((long)FlagFrame);
+		stream.WriteLong((long)AiAcceleration);
+		stream.WriteLong((long)AiMaxSpeed);
+		stream.WriteByte((byte)(int)Feminize);
+		stream.WriteSByte((sbyte)LeftSide);
+		stream.WriteSByte((sbyte)ReceiverSlot);
+		stream.WriteBool(global::GameMode.fyf == (GameMode.MatchPhase)6);
+		stream.WriteSByte((sbyte)global::GameMode.@or);
+		stream.WriteLong((long)global::AiController.ServePower);
+		stream.WriteLong((long)global::AiController.Guard);
+		stream.WriteBool(DarkMode);
+		stream.WriteLong((long)global::AiController.BaseAcceleration);
+		stream.WriteLong((long)global::AiController.Bonus);
+		stream.WriteBool(IsLineVisible);
+		stream.WriteLong((long)global::AiController.ReferenceSpeed);
+		stream.WriteLong((long)global::AiController.cnu);
+		stream.WriteLong((long)global::AiController.cnv);
+		stream.WriteInt(LastHit);
+		stream.WriteLong((long)BallFrameA);
+		stream.WriteFloat(BallController.Alpha);
+		stream.WriteUInt(BallController.Seed);
 		for (int slot = 0; slot < 4; slot++)
 		{
 			AiController player = Players[slot];
-			stream.dea((sbyte)(byte)player.Profile.Soul);
+			stream.WriteSByte((sbyte)(byte)player.Profile.Soul);
 			if ((byte)player.Profile.Soul == 0)
 			{
 				continue;
@@ -1106,101 +1106,101 @@ internal partial class CourtScene
 			player.Style.bgc(stream);
 			for (int stat = 0; stat < 42; stat++)
 			{
-				stream.ddx((long)player.Stats[stat]);
-				stream.ddx((long)player.Gains[stat]);
+				stream.WriteLong((long)player.Stats[stat]);
+				stream.WriteLong((long)player.Gains[stat]);
 			}
 			for (int toggle = 0; toggle < 35; toggle++)
 			{
-				stream.ddx((long)player.Toggles[toggle]);
+				stream.WriteLong((long)player.Toggles[toggle]);
 			}
 			for (int limit = 0; limit < BaseStep; limit++)
 			{
-				stream.dds((short)player.Limits[limit]);
+				stream.WriteShort((short)player.Limits[limit]);
 			}
-			stream.ddx((long)player.Drag);
-			stream.ddx((long)player.Mass);
-			stream.ddx((long)player.LevelBonus);
-			stream.ddx((long)player.bzn);
-			stream.ddx((long)player.MaxFatigue);
-			stream.ddx((long)player.fhq);
-			stream.ddx((long)player.fna);
-			stream.ddx((long)player.fnc);
-			stream.ddw(player.fnh);
+			stream.WriteLong((long)player.Drag);
+			stream.WriteLong((long)player.Mass);
+			stream.WriteLong((long)player.LevelBonus);
+			stream.WriteLong((long)player.bzn);
+			stream.WriteLong((long)player.MaxFatigue);
+			stream.WriteLong((long)player.fhq);
+			stream.WriteLong((long)player.fna);
+			stream.WriteLong((long)player.fnc);
+			stream.WriteBool(player.fnh);
 		}
-		stream.ddu(4660);
+		stream.WriteInt(4660);
 		return true;
 	}
 
 	internal int ReadState(DataFile stream)
 	{
 		// The first byte is always 0 when written and is skipped.
-		stream.ddj();
-		CourtIndex = stream.ddj();
+		stream.ReadByte();
+		CourtIndex = stream.ReadByte();
 		int result = -1;
-		Flags = stream.ddk();
-		FlagCount = stream.ddk();
-		lm = (TieBreak)(byte)stream.ddk();
-		ServeTarget = stream.ddk();
-		LightLevel = stream.ddk();
-		Arcade = (CourtScene.ArcadeMode)stream.ddk();
-		IsDoubles = stream.ddg();
-		NbSet = stream.ddk();
-		global::AiController.ForehandPower = (Scalar)stream.ddh();
-		global::AiController.SweetSpotGain = (Scalar)stream.ddh();
-		GameType = stream.ddk();
-		global::AiController.RoundClock = (Scalar)stream.ddh();
-		SkillMode = (SkillModeKind)stream.ddk();
-		Ball.RollingFriction = (Scalar)stream.ddh();
-		Ball.Cushion = (Scalar)stream.ddh();
-		Ball.IsGrass = stream.ddg();
-		Ball.EnergyDelta = (Scalar)stream.ddh();
-		ScratchX = (Scalar)stream.ddh();
-		BottomFrame = (Scalar)stream.ddh();
-		CounterBalance = (Scalar)stream.ddh();
-		BreakPoints = stream.ddk();
-		GameCount = stream.ddk();
-		Ball.StaticFriction = (Scalar)stream.ddh();
-		Ball.DragCoefficient = (Scalar)stream.ddh();
-		Ball.Aerodynamics.tv = (Scalar)stream.ddh();
-		Ball.Aerodynamics.tw = (Scalar)stream.ddh();
-		Ball.Aerodynamics.tx = (Scalar)stream.ddh();
-		Ball.Aerodynamics.ty = (Scalar)stream.ddh();
+		Flags = stream.ReadSByte();
+		FlagCount = stream.ReadSByte();
+		lm = (TieBreak)(byte)stream.ReadSByte();
+		ServeTarget = stream.ReadSByte();
+		LightLevel = stream.ReadSByte();
+		Arcade = (CourtScene.ArcadeMode)stream.ReadSByte();
+		IsDoubles = stream.ReadBool();
+		NbSet = stream.ReadSByte();
+		global::AiController.ForehandPower = (Scalar)stream.ReadLong();
+		global::AiController.SweetSpotGain = (Scalar)stream.ReadLong();
+		GameType = stream.ReadSByte();
+		global::AiController.RoundClock = (Scalar)stream.ReadLong();
+		SkillMode = (SkillModeKind)stream.ReadSByte();
+		Ball.RollingFriction = (Scalar)stream.ReadLong();
+		Ball.Cushion = (Scalar)stream.ReadLong();
+		Ball.IsGrass = stream.ReadBool();
+		Ball.EnergyDelta = (Scalar)stream.ReadLong();
+		ScratchX = (Scalar)stream.ReadLong();
+		BottomFrame = (Scalar)stream.ReadLong();
+		CounterBalance = (Scalar)stream.ReadLong();
+		BreakPoints = stream.ReadSByte();
+		GameCount = stream.ReadSByte();
+		Ball.StaticFriction = (Scalar)stream.ReadLong();
+		Ball.DragCoefficient = (Scalar)stream.ReadLong();
+		Ball.Aerodynamics.tv = (Scalar)stream.ReadLong();
+		Ball.Aerodynamics.tw = (Scalar)stream.ReadLong();
+		Ball.Aerodynamics.tx = (Scalar)stream.ReadLong();
+		Ball.Aerodynamics.ty = (Scalar)stream.ReadLong();
 		for (int weight = 0; weight < 43; weight++)
 		{
-			global::AiController.AnimationWeights[weight] = (Scalar)stream.ddh();
+			global::AiController.AnimationWeights[weight] = (Scalar)stream.ReadLong();
 		}
-		lj = (ButtonMask)stream.ddj();
-		Acceleration = (Scalar)stream.ddh();
-		FlagFrame = (Scalar)stream.ddh();
-		AiAcceleration = (Scalar)stream.ddh();
-		AiMaxSpeed = (Scalar)stream.ddh();
-		Feminize = (CourtScene.FeminizeMode)stream.ddk();
-		LeftSide = stream.ddk();
-		ReceiverSlot = stream.ddk();
-		IsFollowing = stream.ddg();
-		global::GameMode.@or = stream.ddk();
-		global::AiController.ServePower = (Scalar)stream.ddh();
-		global::AiController.Guard = (Scalar)stream.ddh();
-		DarkMode = stream.ddg();
-		global::AiController.BaseAcceleration = (Scalar)stream.ddh();
-		global::AiController.Bonus = (Scalar)stream.ddh();
-		DemoPending = stream.ddg();
-		global::AiController.ReferenceSpeed = (Scalar)stream.ddh();
+		lj = (ButtonMask)stream.ReadByte();
+		Acceleration = (Scalar)stream.ReadLong();
+		FlagFrame = (Scalar)stream.ReadLong();
+		AiAcceleration = (Scalar)stream.ReadLong();
+		AiMaxSpeed = (Scalar)stream.ReadLong();
+		Feminize = (CourtScene.FeminizeMode)stream.ReadSByte();
+		LeftSide = stream.ReadSByte();
+		ReceiverSlot = stream.ReadSByte();
+		IsFollowing = stream.ReadBool();
+		global::GameMode.@or = stream.ReadSByte();
+		global::AiController.ServePower = (Scalar)stream.ReadLong();
+		global::AiController.Guard = (Scalar)stream.ReadLong();
+		DarkMode = stream.ReadBool();
+		global::AiController.BaseAcceleration = (Scalar)stream.ReadLong();
+		global::AiController.Bonus = (Scalar)stream.ReadLong();
+		DemoPending = stream.ReadBool();
+		global::AiController.ReferenceSpeed = (Scalar)stream.ReadLong();
 		// A zero reference speed falls back to 100 so later use has a usable value.
 		if (!(bool)global::AiController.ReferenceSpeed)
 		{
 			global::AiController.ReferenceSpeed = global::Tuning.Percent(100);
 		}
-		global::AiController.cnu = (Scalar)stream.ddh();
-		global::AiController.cnv = (Scalar)stream.ddh();
-		LastHit = stream.dde();
-		BallFrameA = (Scalar)stream.ddh();
-		BallController.Alpha = stream.ddb();
-		BallController.Seed = stream.ddf();
+		global::AiController.cnu = (Scalar)stream.ReadLong();
+		global::AiController.cnv = (Scalar)stream.ReadLong();
+		LastHit = stream.ReadInt();
+		BallFrameA = (Scalar)stream.ReadLong();
+		BallController.Alpha = stream.ReadFloat();
+		BallController.Seed = stream.ReadUInt();
 		for (int slot = 0; slot < 4; slot++)
 		{
 			AiController player = Players[slot];
-			player.Profile.Soul = (PlayerRole)(byte)stream.ddk();
+			player.Profile.Soul = (PlayerRole)(byte)stream.ReadSByte();
 			if ((byte)player.Profile.Soul == 0)
 			{
 				continue;
@@ -1209,33 +1209,33 @@ internal partial class CourtScene
 			player.Style.Load(stream, 1000);
 			for (int stat = 0; stat < 42; stat++)
 			{
-				player.Stats[stat] = (Scalar)stream.ddh();
-				player.Gains[stat] = (Scalar)stream.ddh();
+				player.Stats[stat] = (Scalar)stream.ReadLong();
+				player.Gains[stat] = (Scalar)stream.ReadLong();
 				// Stats are set to the saved gains, so the stored stat values are read but not
 				// kept.
 				player.Stats[stat] = player.Gains[stat];
 			}
 			for (int toggle = 0; toggle < 35; toggle++)
 			{
-				player.Toggles[toggle] = (Scalar)stream.ddh();
+				player.Toggles[toggle] = (Scalar)stream.ReadLong();
 			}
 			for (int limit = 0; limit < BaseStep; limit++)
 			{
-				player.Limits[limit] = stream.ddc();
+				player.Limits[limit] = stream.ReadShort();
 			}
-			player.Drag = (Scalar)stream.ddh();
-			player.Mass = (Scalar)stream.ddh();
-			player.LevelBonus = (Scalar)stream.ddh();
-			player.bzn = (Scalar)stream.ddh();
-			player.MaxFatigue = (Scalar)stream.ddh();
-			player.fhq = (Scalar)stream.ddh();
-			player.fna = (Scalar)stream.ddh();
-			player.fnc = (Scalar)stream.ddh();
-			player.fnh = stream.ddg();
+			player.Drag = (Scalar)stream.ReadLong();
+			player.Mass = (Scalar)stream.ReadLong();
+			player.LevelBonus = (Scalar)stream.ReadLong();
+			player.bzn = (Scalar)stream.ReadLong();
+			player.MaxFatigue = (Scalar)stream.ReadLong();
+			player.fhq = (Scalar)stream.ReadLong();
+			player.fna = (Scalar)stream.ReadLong();
+			player.fnc = (Scalar)stream.ReadLong();
+			player.fnh = stream.ReadBool();
 		}
 		// A wrong end marker is only logged; fields already read are kept and -1 is returned
 		// either way.
-		if ((int)stream.dde() != 4660)
+		if ((int)stream.ReadInt() != 4660)
 		{
 			UnityEngine.Debug.Log((object)"Error: .dmo header corrupted!\n");
 		}

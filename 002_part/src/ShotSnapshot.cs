@@ -10,12 +10,12 @@ internal partial class ShotSnapshot {
     /// </summary>
     internal void Save(DataFile stream) {
         Location.ccr(stream);
-        stream.ddz((byte)(int)Result);
-        stream.dea((sbyte)(int)this.Status);
+        stream.WriteByte((byte)(int)Result);
+        stream.WriteSByte((sbyte)(int)this.Status);
     }
     internal void Load(DataFile stream) {
         Location.Load(stream);
-        Result = (ShotSnapshot.ShotResult)stream.ddj();
-        this.Status.Set(stream.ddk());
+        Result = (ShotSnapshot.ShotResult)stream.ReadByte();
+        this.Status.Set(stream.ReadSByte());
     }
 }

@@ -2,8 +2,8 @@ internal partial class TrainingSchedule
 {
 	internal int Save(DataFile stream)
 	{
-		stream.dec(this.Label);
-		stream.ddu(this.EntryCount);
+		stream.WriteString(this.Label);
+		stream.WriteInt(this.EntryCount);
 		for (int i = 0; i < this.EntryCount; i++)
 		{
 			this.Entries[i].Save(stream);
@@ -17,8 +17,8 @@ internal partial class TrainingSchedule
 	/// </summary>
 	internal void Load(DataFile stream, int version)
 	{
-		this.Label = stream.ddl();
-		this.EntryCount = (int)stream.dde();
+		this.Label = stream.ReadString();
+		this.EntryCount = (int)stream.ReadInt();
 		for (int i = 0; i < this.EntryCount; i++)
 		{
 			this.Entries[i].Load(stream, version);
@@ -133,17 +133,17 @@ internal partial class TrainingSchedule
 		internal int Save(DataFile stream)
 		{
 			// Mode and Amount are one byte each and Num is a short; Load reads the same order.
-			stream.ddz((byte)this.Mode);
-			stream.ddz(this.Amount);
-			stream.dds(this.Num);
+			stream.WriteByte((byte)this.Mode);
+			stream.WriteByte(this.Amount);
+			stream.WriteShort(this.Num);
 			return 0;
 		}
 
 		internal void Load(DataFile stream, int version)
 		{
-			this.Mode = (SkillKind)stream.ddj();
-			this.Amount = stream.ddj();
-			this.Num = stream.ddc();
+			this.Mode = (SkillKind)stream.ReadByte();
+			this.Amount = stream.ReadByte();
+			this.Num = stream.ReadShort();
 		}
 
 		internal void CopyFrom(TrainingSchedule.ScheduleEntry other)
