@@ -59,13 +59,13 @@ public class CourtTests
         ReplayRecorder replay = CGameTe.ReplayController;
         Assert.True(replay.IsReplaying);
         Assert.Contains("\"Replay position\"", Shot());
-        Assert.InRange(CGameTe.LodToggle.bza(), 0.01f, 0.99f); // playing: the position moves on
+        Assert.InRange(CGameTe.LodToggle.GetFloat(), 0.01f, 0.99f); // playing: the position moves on
         EngineHost.PressKey(KeyCode.Home);                 // the first frame
         Frames(1);
-        Assert.Equal(0f, CGameTe.LodToggle.bza());
+        Assert.Equal(0f, CGameTe.LodToggle.GetFloat());
         EngineHost.PressKey(KeyCode.End);                  // the last frame
         Frames(5);
-        Assert.Equal(1f, CGameTe.LodToggle.bza());
+        Assert.Equal(1f, CGameTe.LodToggle.GetFloat());
         EngineHost.MouseMove(0, 0);
         Frames(2);
         EngineHost.Click(640, 700);                        // Back to the match: StopReplay

@@ -1372,7 +1372,7 @@ public class Localization
                 Localization.BuildIndex();
             }
         }
-        else if (CGameSys.m_pDevMode.bzc())
+        else if (CGameSys.m_pDevMode.GetBool())
         {
             for (int num14 = 0; num14 < Localization.Codes.Length; num14++)
             {

@@ -1388,18 +1388,11 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         // The same accessors under the names their callers use.
         public IniFile.IniEntry fvq => Setting;
-        public float bza() => GetFloat();
-        public int bzb() => GetInt();
-        public bool bzc() => GetBool();
         public bool IsEnabled() => GetBool();
         public double GetValue() => GetDouble();
-        public double byz() => GetDouble();
-        public void bze(double value) => SetDouble(value);
         public void SetValue(double value) => SetDouble(value);
         public void Set(double value) => SetDouble(value);
         public void Restart(double value) => SetDouble(value);
-        public void bzf(bool value) => SetBool(value);
-        public void bzg(string value) => SetString(value);
     }
     struct LanguageEntry {
         public UnityEngine.SystemLanguage Language;

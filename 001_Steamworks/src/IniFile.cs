@@ -56,7 +56,7 @@ public partial class IniFile {
         return true;
       }
     } //TryGetString
-    public bool GetBool(string key, bool defaultValue) {
+    public bool GetBool(string key, bool defaultValue = false) {
       // Stored as an int so "0" reads false and any other number reads true.
       return GetInt(key, Helpers.cwi(defaultValue)) != 0;
     }
@@ -98,12 +98,6 @@ public partial class IniFile {
 
     // Other names the callers use for the members above.
     public string fx { get { return Name; } }
-    public string dfh(string key, string defaultValue, bool useDefaultIfEmpty = true) { return GetString(key, defaultValue, useDefaultIfEmpty); }
-    public bool dfj(string key, bool defaultValue = false) { return GetBool(key, defaultValue); }
-    public int dfk(string key, int defaultValue, bool warn = true) { return GetInt(key, defaultValue, warn); }
-    public float dfl(string key, float defaultValue, bool warn = true) { return GetFloat(key, defaultValue, warn); }
-    public bool dfn(string key, string value, IniFile ini) { return SetString(key, value, ini); }
-    public bool dfo(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
     public bool SetNumber(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
     public bool SetValue(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
   } //IniSection
@@ -934,18 +928,9 @@ public partial class IniFile {
 
   // Other names the callers use for the members above.
   public string gkf { get { return FilePath; } }
-  public IniSection dfy(string name, bool create = false, bool ignoreParent = false) { return GetSection(name, create, ignoreParent); }
-  public string dgg(string sectionName, string key, string defaultValue) { return GetString(sectionName, key, defaultValue); }
-  public bool dgh(string sectionName, string key, bool defaultValue) { return GetBool(sectionName, key, defaultValue); }
-  public int dgi(string sectionName, string key, int defaultValue = 0, bool warn = true) { return GetInt(sectionName, key, defaultValue, warn); }
-  public double dgk(string sectionName, string key, double defaultValue, bool warn = true) { return GetDouble(sectionName, key, defaultValue, warn); }
-  public float dgl(string sectionName, string key, float defaultValue) { return GetFloat(sectionName, key, defaultValue); }
-  public bool dgm(string sectionName, string key, string value) { return SetString(sectionName, key, value); }
-  public bool dgn(string sectionName, string key, bool value) { return SetBool(sectionName, key, value); }
   public bool WriteBool(string sectionName, string key, bool value) { return SetBool(sectionName, key, value); }
   public bool SetUInt(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }
   public bool SetUnsigned(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }
-  public bool dgp(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
   public bool SetNumber(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
   public bool SetFloat(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }
   public bool SetValue(string sectionName, string key, double value) { return SetDouble(sectionName, key, value); }

@@ -365,8 +365,8 @@ public partial class MenuEntry
 			}
 			if (frame == null && (this.gep & MenuEntry.DisplayFlags.gdc) == (MenuEntry.DisplayFlags)0)
 			{
-				MenuSystem.ItemXSetting.bze(area.xMax - origin.x);
-				MenuSystem.ItemYSetting.bze(area.yMax - origin.y);
+				MenuSystem.ItemXSetting.SetDouble(area.xMax - origin.x);
+				MenuSystem.ItemYSetting.SetDouble(area.yMax - origin.y);
 			}
 			if (usedCursor)
 			{
@@ -428,12 +428,12 @@ public partial class MenuEntry
 				CustomGui.SetTextPos(position);
 				CustomGui.Print(this.GetFormattedText(), (this.gep & MenuEntry.DisplayFlags.gda) != (MenuEntry.DisplayFlags)0, true, this.ContentWidth);
 				Vector2 textSize = CustomGui.m_TextZone.size;
-				MenuSystem.CaretXSetting.bze(CustomGui.m_TextPos.x - origin.x);
-				MenuSystem.CaretYSetting.bze(CustomGui.m_TextPos.y - origin.y);
+				MenuSystem.CaretXSetting.SetDouble(CustomGui.m_TextPos.x - origin.x);
+				MenuSystem.CaretYSetting.SetDouble(CustomGui.m_TextPos.y - origin.y);
 				if (frame == null && this.Image == null && (this.gep & MenuEntry.DisplayFlags.gdc) == (MenuEntry.DisplayFlags)0)
 				{
-					MenuSystem.ItemXSetting.bze(position.x + textSize.x + CustomGui.m_Font.Extra.hrs - origin.x);
-					MenuSystem.ItemYSetting.bze(position.y + textSize.y + CustomGui.m_Font.Extra.hrt - origin.y);
+					MenuSystem.ItemXSetting.SetDouble(position.x + textSize.x + CustomGui.m_Font.Extra.hrs - origin.x);
+					MenuSystem.ItemYSetting.SetDouble(position.y + textSize.y + CustomGui.m_Font.Extra.hrt - origin.y);
 				}
 				if (drawable == null)
 				{

@@ -294,7 +294,7 @@ internal partial class AiController : BoneChain
                 }
             }
             Game.UpdateSpeedDisplay();
-            CGameTe.ButtonBinding15.bze(1.0);
+            CGameTe.ButtonBinding15.SetDouble(1.0);
             // All input builds for both players are cleared after the serve, so the next shot
             // starts from zero.
             BaseFrontCode = (BaseRightCode = (BaseLeftCode = (Scalar)0));

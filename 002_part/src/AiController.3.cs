@@ -13,7 +13,7 @@ internal partial class AiController : BoneChain
 		// The last three characters of AnimationState are dropped to form the preferences section
 		// name. Names of three characters or fewer are used whole.
 		string str = AnimationState.Length > 3 ? AnimationState.Substring (0, AnimationState.Length - 3) : AnimationState;
-		Game.DarkMode = Helpers.feb.dgh (str, "WhiteOutfit", false);
+		Game.DarkMode = Helpers.feb.GetBool (str, "WhiteOutfit", false);
 		// When the white-outfit flag is unchanged, the rebuild is skipped only if none of the 14
 		// outfit slots differ from the stored ones. The break leaves i below 14 as soon as one
 		// slot differs.
@@ -104,16 +104,16 @@ internal partial class AiController : BoneChain
 			// Config sections are walked as a linked list. cntSect counts them and is matched
 			// against the parameter a, which selects a single section to refresh.
 			for (int cntSect = 0; sec0 != null; cntSect++, sec0 = sec0.ftc as IniFile.IniSection) {
-				string AlphaOther = sec0.dfh ("AlphaOther", null);
+				string AlphaOther = sec0.GetString ("AlphaOther", null);
 				Color color1 = new Color ();
-				bool noDel = sec0.dfj ("AlphaLeave");
+				bool noDel = sec0.GetBool ("AlphaLeave");
 				TmpCol0.Reset ();
 				TmpCol1.Reset ();
 				LoadOutfitSlot (sec0, ref TmpCol0);
 				if (AlphaOther != null && TryResolveVariant (out string sectName, ref TmpCol0.Num,
 						AlphaOther, VariantMode.Base)) {
 					Assert.bxt (sectName.IndexOf ('\\') < 0, string.Empty);
-					IniFile.IniSection AlphaSect = ini.dfy (sectName);
+					IniFile.IniSection AlphaSect = ini.GetSection (sectName);
 					if (AlphaSect != null) {
 						LoadOutfitSlot (AlphaSect, ref TmpCol1);
 						// Hue is stored on a 4096 scale. For example, 1024 gives 0.25 of a full
@@ -128,9 +128,9 @@ internal partial class AiController : BoneChain
 						Invert1 = Hue1 != 0 || Sat1 != 1 || Bri1 != 1 || TmpCol1.Invert;
 						// Without AlphaNeeded, pixels below half alpha take the alpha-other
 						// colours instead of being left untouched.
-						if (!sec0.dfj ("AlphaNeeded"))
+						if (!sec0.GetBool ("AlphaNeeded"))
 							noDel = true;
-						color1 = new Color (AlphaSect.dfl ("Metallic", 0), 0, 0, AlphaSect.dfl ("Smoothness", 1));
+						color1 = new Color (AlphaSect.GetFloat ("Metallic", 0), 0, 0, AlphaSect.GetFloat ("Smoothness", 1));
 					} else {
 						UnityEngine.Debug.LogFormat ("Warning: can't find AlphaOther Section '{0}' from '{1}' in '{2}'\n",
 							AlphaOther, sec0.fx, ini.gkf);
@@ -156,8 +156,8 @@ internal partial class AiController : BoneChain
 							Mathf.Abs (TmpCol0.MinSat - TmpCol2.MinSat) < 32)
 						TmpCol0.Invert = true;
 				}
-				int x = sec0.dfk ("PosX", 0);
-				int y = sec0.dfk ("PosY", 0);
+				int x = sec0.GetInt ("PosX", 0);
+				int y = sec0.GetInt ("PosY", 0);
 				// When a single section is requested, other sections still repaint if they share
 				// its variant number or if their position falls inside the rectangle already
 				// recorded for it.
@@ -169,24 +169,24 @@ internal partial class AiController : BoneChain
 				if (!IsOutfitChanged (TmpCol0))
 					if (AlphaOther == null || !IsOutfitChanged (TmpCol1))
 					{
-						string str2 = sec0.dfh ("DependOf", null);
+						string str2 = sec0.GetString ("DependOf", null);
 						if (str2 != null)
 						{
 							NamedTint dependTint = new NamedTint ();
-							IniFile.IniSection sec1 = ini.dfy (str2);
+							IniFile.IniSection sec1 = ini.GetSection (str2);
 							LoadOutfitSlot (sec1, ref dependTint);
 							if (!IsOutfitChanged (dependTint)) continue;
 						}
 						else
 							continue;
 					}
-				bool Independant = sec0.dfj ("IndependantModel");
+				bool Independant = sec0.GetBool ("IndependantModel");
 				ushort Num = TmpCol0.Num;
 				// For an independent model, the variant lookup works on Model + 1 so that model 0
 				// does not look like "no variant". The result is shifted back afterwards.
 				if (Independant) Num = (ushort)(TmpCol0.Model + 1);
 				TryResolveVariant (out string ModStr, ref Num,
-					sec0.dfh ("Model", null), VariantMode.Return, ini, sec0);
+					sec0.GetString ("Model", null), VariantMode.Return, ini, sec0);
 				if (Independant)
 					TmpCol0.Model = (byte)(Num - 1);
 				else
@@ -198,7 +198,7 @@ internal partial class AiController : BoneChain
 				float bri0 = TmpCol0.Brightness / PercentScale;
 				float min0 = TmpCol0.MinSat / PercentScale;
 				int num1 = TmpCol0.Num;
-				string texName = sec0.dfh ("Texture", null);
+				string texName = sec0.GetString ("Texture", null);
 				if (texName != null && TryResolveVariant (out string tmpStr, ref TmpCol0.Num,
 					texName, VariantMode.Base))
 					num1 = Convert.ToInt32 (tmpStr.Substring (1));
@@ -219,7 +219,7 @@ internal partial class AiController : BoneChain
 				bool NoM = DataFile.htc;
 				if (SrcTex2 == null &&
 					TryResolveVariant (out string tmpStr3, ref TmpCol0.Num,
-					sec0.dfh ("Mask", null), VariantMode.Base)) {
+					sec0.GetString ("Mask", null), VariantMode.Base)) {
 					str3 = DataFile.ReplaceFileName (str3, tmpStr3);
 					SrcTex2 = DataFile.LoadTexture (str3, false, false, false);
 					NoM = DataFile.htc;
@@ -251,7 +251,7 @@ internal partial class AiController : BoneChain
 					Scre.hrt = y + h;
 				}
 				color1.g = 1;
-				Color color2 = new Color (sec0.dfl ("Metallic", 0), 0, 0, sec0.dfl ("Smoothness", 1));
+				Color color2 = new Color (sec0.GetFloat ("Metallic", 0), 0, 0, sec0.GetFloat ("Smoothness", 1));
 				color2.g = 1;
 				// PosY is measured from the top, while texture pixel rows count from the bottom.
 				// For example, height 512 with y 10 and h 100 gives a start row of 402.
@@ -334,7 +334,7 @@ internal partial class AiController : BoneChain
 	internal void SetGruntIndex ()
 	{ // InitGrunt
 		Target = Style.Grunt - 1;
-		int Num = Helpers.feb.dgi (Profile.Female ? "Female_Grunt" : "Male_Grunt",
+		int Num = Helpers.feb.GetInt (Profile.Female ? "Female_Grunt" : "Male_Grunt",
 			"NbType", 0);
 		if (Num == 0)
 			Target = -1;
@@ -346,7 +346,7 @@ internal partial class AiController : BoneChain
 			Target %= Num;
 			Target += 52;
 			if (Profile.Female)
-				Target += Helpers.feb.dgi ("Male_Grunt", "NbType", 0);
+				Target += Helpers.feb.GetInt ("Male_Grunt", "NbType", 0);
 		}
 	}
 
@@ -451,7 +451,7 @@ internal partial class AiController : BoneChain
 		Boost = MathUtil.Min (Boost, GetEnergyLimit ());
 		Fatigue = MathUtil.Min (Fatigue, GetMaxBoost ());
 		if (!b)
-			foz.dfo ("MaxEnergyLimit", fhp.ToFloat (), Helpers.feb);
+			foz.SetDouble ("MaxEnergyLimit", fhp.ToFloat (), Helpers.feb);
 		if (a)
 			SimulateRun ();
 	}
@@ -475,10 +475,10 @@ internal partial class AiController : BoneChain
 	internal void Load (string a)
 	{
 		// Base height and weight are copied into the Pro values, with defaults of 185 and 85.
-		Helpers.feb.dgp (a,
-			"ProHeight", Helpers.feb.dgk (a, "Height", 185));
-		Helpers.feb.dgp (a,
-			"ProWeight", Helpers.feb.dgk (a, "Weight", 85));
+		Helpers.feb.SetDouble (a,
+			"ProHeight", Helpers.feb.GetDouble (a, "Height", 185));
+		Helpers.feb.SetDouble (a,
+			"ProWeight", Helpers.feb.GetDouble (a, "Weight", 85));
 
 		Style.Load (a, true);
 		Profile.Load (a);
@@ -525,7 +525,7 @@ internal partial class AiController : BoneChain
 		Drag = Scalar.FromFloat (Profile.dks);
 		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
-		ForceReload = Helpers.feb.dgh (a, "NoAltAcc", false);
+		ForceReload = Helpers.feb.GetBool (a, "NoAltAcc", false);
 
 		SetGruntIndex ();
 
@@ -534,12 +534,12 @@ internal partial class AiController : BoneChain
 			bzn = (Scalar)(-1);
 			ClearInvalidTalents ();
 		}
-		else if (Helpers.feb.dgh ("WT_FormOfDay", "Active", false))
+		else if (Helpers.feb.GetBool ("WT_FormOfDay", "Active", false))
 		{
-			bzn = new Scalar (Helpers.feb.dgg (a, "FormOfDay", "1"));
-			Scalar blend = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", "BlendRandom", "0"));
-			Scalar max = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
-			Scalar av = new Scalar (Helpers.feb.dgg ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
+			bzn = new Scalar (Helpers.feb.GetString (a, "FormOfDay", "1"));
+			Scalar blend = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", "BlendRandom", "0"));
+			Scalar max = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
+			Scalar av = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
 			// A zero max falls back to SmallStep as the spread.
 			Scalar gauss = CGameTe.RandomStep ((bool)max ? max : Tuning.Percent (SmallStep), av);
 			bzn = MathUtil.Lerp (bzn, 1 + gauss, blend);
@@ -577,11 +577,11 @@ internal partial class AiController : BoneChain
 	internal void InitGameData ()
 	{
 		string str = string.Format ("InGame_p{0:D}", (Index + 1));
-		foz = Helpers.feb.dfy (MenuSystem.Identity (str), true);
+		foz = Helpers.feb.GetSection (MenuSystem.Identity (str), true);
 		foz.IsDeleted = true;
-		foz.dfo ("InjuryNum", -1, Helpers.feb);
-		foz.dfn ("NameS", Style.btz, Helpers.feb);
-		foz.dfn ("NameVS", Style.bua, Helpers.feb);
+		foz.SetDouble ("InjuryNum", -1, Helpers.feb);
+		foz.SetString ("NameS", Style.btz, Helpers.feb);
+		foz.SetString ("NameVS", Style.bua, Helpers.feb);
 		bzw = (Scalar)(fmx = 0);
 		Fatigue = (Scalar)1;
 		Boost = (Scalar)1;
@@ -593,8 +593,8 @@ internal partial class AiController : BoneChain
 		fng = false;
 		fnd = (Scalar)0;
 		fnb = fnc;
-		foz.dfo ("XpBoostBonus", Mathf.Round (fna.ToFloat ()), Helpers.feb);
-		foz.dfo ("CoachingMalusStart", fnc.ToFloat (), Helpers.feb);
+		foz.SetDouble ("XpBoostBonus", Mathf.Round (fna.ToFloat ()), Helpers.feb);
+		foz.SetDouble ("CoachingMalusStart", fnc.ToFloat (), Helpers.feb);
 	}
 
 	internal void CheckPartnerLevels ()
@@ -630,7 +630,7 @@ internal partial class AiController : BoneChain
 			Effects.SetPrefix (Index, null);
 		}
 		Scalar bb = bzw * fna;
-		foz.dfo ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), Helpers.feb);
+		foz.SetDouble ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), Helpers.feb);
 		for (int i = 0; i < SmallStep; i++)
 		{
 			if (fmy[i] == null)
@@ -647,13 +647,13 @@ internal partial class AiController : BoneChain
 				}
 				fmy[i] = CGameSys.CreateTrackEntry (foz.fx, MenuSystem.Identity (str));
 			}
-			fmy[i].bze (Limits[i]);
+			fmy[i].SetDouble (Limits[i]);
 		}
 		if (fmz == null)
 			fmz = CGameSys.CreateTrackEntry (foz.fx, "CoachingMalus");
 		if (Display == null)
 			Display = CGameSys.CreateTrackEntry (foz.fx, "StrikeSpeed");
-		fmz.bze (fnb.ToFloat ());
+		fmz.SetDouble (fnb.ToFloat ());
 	}
 
 	internal void SaveSkillsToTour ()
@@ -684,16 +684,16 @@ internal partial class AiController : BoneChain
 			if (ShotNames[z] != null)
 			{
 				string str = "Skill_" + ShotNames[z];
-				Helpers.feb.dgp (a,
+				Helpers.feb.SetDouble (a,
 					MenuSystem.Identity (str), Mathf.Floor (fkz[z] + 0.5f));
 				NS += fkz[z] * fps[z];
 			}
 		}
-		Helpers.feb.dgp (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
+		Helpers.feb.SetDouble (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
 		Helpers.feb.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
 		string str2 = (bzn.ToFloat () * PercentScale).ToString ("0.0");
-		Helpers.feb.dgm (a, "FormOfDay", str2);
-		Helpers.feb.dgm (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
+		Helpers.feb.SetString (a, "FormOfDay", str2);
+		Helpers.feb.SetString (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
 	}
 
 	internal uint ComputeSkillChecksum ()
@@ -748,7 +748,7 @@ internal partial class AiController : BoneChain
 		Player.PlayerFlag d = (b == ed.bag || b == ed.bas)
 			? Player.PlayerFlag.dcg : Player.PlayerFlag.dch;
 		Style.bgl (a, d);
-		Profile.bed (a, b, c);
+		Profile.SaveStats (a, b, c);
 		if (d == Player.PlayerFlag.dcg) WriteSkillsToSave (a);
 	}
 
@@ -757,7 +757,7 @@ internal partial class AiController : BoneChain
 		ArrayFactory.ClearJagged<int> (Profile.StatTable);
 		ArrayFactory.bxh<int> (Profile.Ace);
 		ArrayFactory.bxh<int> (Profile.Dist);
-		Profile.bed (a, ed.dgi, true);
+		Profile.SaveStats (a, ed.dgi, true);
 	}
 
 	internal Scalar GetStyleFactor ()
@@ -883,7 +883,7 @@ internal partial class AiController : BoneChain
 		}
 
 		UpdateSkillLevels (!a, false);
-		foz.dfo ("Experience", Stats[35].ToFloat (), Helpers.feb);
+		foz.SetDouble ("Experience", Stats[35].ToFloat (), Helpers.feb);
 		ApplyManeuver (EffectKind.cvw);
 		bsj (true);
 	}

@@ -466,7 +466,7 @@ internal class BallController : TweenObject {
 	/// 0.10 below the second.
 	/// </summary>
 	internal void LoadPhysicsSettings(IniFile settings, bool visualOnly = false) {
-		BallColor = Menu.ParseHexColor(Helpers.feb.dgg("Display", "BallColor", "0xFFFFFFFF"));
+		BallColor = Menu.ParseHexColor(Helpers.feb.GetString("Display", "BallColor", "0xFFFFFFFF"));
 		Create("Ball", SceneObject.MaterialMode.cvu, false);
 		BallRenderer = Root.GetComponent<MeshRenderer>();
 		if (Material != null) Material.color = BallColor;
@@ -480,7 +480,7 @@ internal class BallController : TweenObject {
 			points[i].Angle = new Scalar(DefaultCorTable[i][1]);
 			points[i].Time = new Scalar(DefaultCorTable[i][2]);
 			string key = "CoR" + (char)(48 + i);
-			string value = settings.dgg("Physics", key, null);
+			string value = settings.GetString("Physics", key, null);
 			if (value != null) {
 				int cursor = 0;
 				string token = Helpers.cxf(value, ref cursor, true, false);
@@ -492,7 +492,7 @@ internal class BallController : TweenObject {
 			} else {
 				switch (i) {
 					case 0:
-						points[i].Restitution = new Scalar(settings.dgg("Physics", "Elasticity", "0.77"));
+						points[i].Restitution = new Scalar(settings.GetString("Physics", "Elasticity", "0.77"));
 						break;
 					case 1:
 						points[i].Restitution = points[0].Restitution - Tuning.Percent(5);
@@ -509,22 +509,22 @@ internal class BallController : TweenObject {
 		Aerodynamics.Calibrate(points);
 		// Cushion is the curve value at 90 degrees.
 		Cushion = Aerodynamics.Evaluate((Scalar)90, (Scalar)10);
-		string friction = settings.dgg("Physics", "CoF", null);
+		string friction = settings.GetString("Physics", "CoF", null);
 		// CoF and Friction are two forms of the same property. Whichever is present is converted
 		// into the other.
 		if (friction != null) {
 			StaticFriction = new Scalar(friction);
 			RollingFriction = 1 - StaticFriction * (1 + Cushion) / Tuning.Percent(350);
 		} else {
-			RollingFriction = new Scalar(settings.dgg("Physics", "Friction", "0.5"));
+			RollingFriction = new Scalar(settings.GetString("Physics", "Friction", "0.5"));
 			StaticFriction = Tuning.Percent(350) * (1 - RollingFriction) / (1 + Aerodynamics.Evaluate((Scalar)16, (Scalar)30));
 		}
-		IsGrass = settings.dgh("Physics", "Grass", false);
-		EnergyDelta = new Scalar(settings.dgg("Physics", "DeltaE", "0.01"));
-		string dragText = settings.dgg("Physics", "D", null);
+		IsGrass = settings.GetBool("Physics", "Grass", false);
+		EnergyDelta = new Scalar(settings.GetString("Physics", "DeltaE", "0.01"));
+		string dragText = settings.GetString("Physics", "D", null);
 		// Surface Type 1..5 selects a drag entry, and out-of-range types clamp to the ends. The
 		// default type 4 gives "4", which is then divided by 1000.
-		if (dragText == null) dragText = DefaultDragTable[Mathf.Clamp(settings.dgi("Physics", "Type", 4, true) - 1, 0, 4)];
+		if (dragText == null) dragText = DefaultDragTable[Mathf.Clamp(settings.GetInt("Physics", "Type", 4, true) - 1, 0, 4)];
 		DragCoefficient = new Scalar(dragText) / 1000;
 	}
 
@@ -911,7 +911,7 @@ internal class BallController : TweenObject {
 			Assert.bxt((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.cld(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
 			Court.RecordFault();
 			if (Court.kq < MatchPhase.wd) {
-				if (point.y * Side > 0 || CGameTe.ButtonBinding23.bzc()) {
+				if (point.y * Side > 0 || CGameTe.ButtonBinding23.GetBool()) {
 					if (!Court.IsPaused2) CGameTe.PlaySound(SoundEffect.ue, -10000, true, 0, -1, 1f);
 				}
 			}
@@ -1209,7 +1209,7 @@ internal class BallController : TweenObject {
 	/// whether blur is active.
 	/// </summary>
 	internal bool UpdateShadowMode() {
-		bool active = ShadowMode.bzc();
+		bool active = ShadowMode.GetBool();
 		if (active ^ inMotionBlurMode) {
 			inMotionBlurMode = active;
 			ApplyShadowMode();
@@ -1226,7 +1226,7 @@ internal class BallController : TweenObject {
 		if (Court.kq == MatchPhase.we && (Court.no < PlayState.xe) && !CGameTe.ReplayController.IsReplaying) {
 			ScaleFactor = 1f;
 		} else {
-			ScaleFactor = Mathf.Pow(1.2f, SlowMotionSource.bza());
+			ScaleFactor = Mathf.Pow(1.2f, SlowMotionSource.GetFloat());
 		}
 		SetScale(ScaleFactor);
 		SetPosition(ScreenPosition);
@@ -1247,7 +1247,7 @@ internal class BallController : TweenObject {
 				BlurMaterial = blur.GetComponent<MeshRenderer>().sharedMaterial;
 				blurBaseColor = BlurMaterial.color;
 			}
-			if (CGameTe.ReplayController.IsReplaying && Mathf.Abs(CGameTe.ReplayController.PlaybackRate) < 0.4f && CGameTe.CameraController.bzb() == 7) count *= 2;
+			if (CGameTe.ReplayController.IsReplaying && Mathf.Abs(CGameTe.ReplayController.PlaybackRate) < 0.4f && CGameTe.CameraController.GetInt() == 7) count *= 2;
 			if (count != motionBlurCount) {
 				if (count > motionBlurCount) {
 					for (int j = motionBlurCount; j < count; j++) {
@@ -1272,7 +1272,7 @@ internal class BallController : TweenObject {
 			BlurMaterial.color = blurBaseColor;
 			float fade = CGameTe.FadeAlpha;
 			if (CGameTe.ReplayController.IsReplaying && CGameTe.ReplayController.RateDelta < 0f) fade = 1f - fade;
-			int mode = ShadowMode.bzb();
+			int mode = ShadowMode.GetInt();
 			for (int m = 0; m < count; m++) {
 				float phase;
 				// phase spans (-1, 0] for one frame of history. Mode 2 spans (-2, 0]: with 10
@@ -1347,7 +1347,7 @@ internal class BallController : TweenObject {
 						if (FadeTimer < 0.75f) color.a = FadeTimer / 0.75f;
 						marker.Material.color = color;
 					}
-					if (CGameTe.CameraController.bzb() != 7) {
+					if (CGameTe.CameraController.GetInt() != 7) {
 						marker.Anchor.localScale = Vector3.one * 1.5f;
 						float size = CourtScene.ReferenceSpeed.ToFloat() * 1.5f;
 						float margin = size - Tuning.cmz(CourtScene.ChairFrameB);
@@ -1425,7 +1425,7 @@ internal class BallController : TweenObject {
 			UseHeightBlend = false;
 		}
 		if (Court.BallShadowObject != null) {
-			ShadowEnabled = (Court.kq == MatchPhase.we && (Court.no < PlayState.xk)) || MotionMode.bzc();
+			ShadowEnabled = (Court.kq == MatchPhase.we && (Court.no < PlayState.xk)) || MotionMode.GetBool();
 			// The shadow object's visibility is kept opposite to ShadowEnabled. This runs only
 			// when the two disagree.
 			if (Court.BallShadowObject.Root.activeSelf ^ !ShadowEnabled) {

@@ -14,5 +14,4 @@ public partial class CCoachCenter
 	internal void OnCoachCenterUpdate() { UpdateCameraFov(); }
 
 	/// <summary>CGameTe.OnSceneLoadStart calls this when the coach-centre menu is left.</summary>
-	internal void bjd() { Deactivate(); }
 }

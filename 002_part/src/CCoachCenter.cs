@@ -116,9 +116,9 @@ public partial class CCoachCenter : CStadiumDesc
 			Vector3 vector = CustomGui.WorldToScreen(cequipement.OnObject.transform.position, this.coachCamera);
 			string key = "Equipment" + ((int)cequipement.m_Type).ToString();
 			section.SetBool(key, isOn, Helpers.feb);
-			section.dfo(key + "_x", (double)vector.x, Helpers.feb);
-			section.dfo(key + "_y", (double)vector.y, Helpers.feb);
-			section.dfo(key + "_Req", (double)((int)cequipement.m_Require), Helpers.feb);
+			section.SetDouble(key + "_x", (double)vector.x, Helpers.feb);
+			section.SetDouble(key + "_y", (double)vector.y, Helpers.feb);
+			section.SetDouble(key + "_Req", (double)((int)cequipement.m_Require), Helpers.feb);
 		}
 	}
 

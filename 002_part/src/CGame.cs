@@ -129,7 +129,7 @@ internal partial class CGame : CGameSys
         {
             // In dev mode, saving happens only when MenuSystem allows it. A session that found a
             // custom court path never overwrites the current save.
-            if (((CGameSys.m_pDevMode.bzc() == false) || MenuSystem.ExitRequested) && !HasCustomSave)
+            if (((CGameSys.m_pDevMode.GetBool() == false) || MenuSystem.ExitRequested) && !HasCustomSave)
             {
                 WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.Current);
             }

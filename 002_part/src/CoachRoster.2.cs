@@ -45,8 +45,6 @@ internal partial class CoachRoster
 			/// <summary>Tiredness 0..250 (AiController scales it by LargeStep).</summary>
 			internal byte dkr => Tiredness;
 			internal float dks { get { return BallDiffScale; } set { BallDiffScale = value; } }
-			internal void bed(string section, ed side, bool statsOnly = false) { SaveStats(section, side, statsOnly); }
-			internal int bea(DataFile stream) { return Write(stream); }
 		}
 	}
 }

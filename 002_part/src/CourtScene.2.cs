@@ -3,7 +3,7 @@ internal partial class CourtScene
     internal void BuildCourtMesh(bool rebuild = false)
     {
         UnityEngine.MeshRenderer renderer;
-        bool noCorridor = Helpers.feb.dgh(LevelName, "NoCorridor", false);
+        bool noCorridor = Helpers.feb.GetBool(LevelName, "NoCorridor", false);
         string materialPath = "Courts/Models/Materials/CourtLine";
 
         CourtObject = CourtLineObjects[(noCorridor ? 1 : 0)];
@@ -80,7 +80,7 @@ internal partial class CourtScene
 
             // With multisampling on, half a line offset is taken back off stretch. dimensions[4]
             // is already reduced above, so it does not receive this change.
-            if (Helpers.feb.dgi("Display", "MultiSample", 0, true) > 1)
+            if (Helpers.feb.GetInt("Display", "MultiSample", 0, true) > 1)
                 screenAdjust -= lineOffset * 0.5f;
 
             stretch += screenAdjust;
@@ -310,7 +310,7 @@ internal partial class CourtScene
 
         // The colour is applied on every call, including cached reuse, so a changed config setting
         // takes effect without a rebuild.
-        UnityEngine.Color lineColor = Menu.ParseHexColor(Config.dgg("Data", "LinesColor", "0xF0F0F0F0"));
+        UnityEngine.Color lineColor = Menu.ParseHexColor(Config.GetString("Data", "LinesColor", "0xF0F0F0F0"));
 
         renderer.sharedMaterial.color = lineColor;
     }
@@ -366,8 +366,8 @@ internal partial class CourtScene
         {
             if (!skip)
             {
-                Helpers.feb.dgp("Intern", "HudInfoNum", value);
-                Helpers.feb.dgm("Intern", "HudInfoOther", MenuSystem.GetLocalized(AnimationNames[variant], true, false));
+                Helpers.feb.SetDouble("Intern", "HudInfoNum", value);
+                Helpers.feb.SetString("Intern", "HudInfoOther", MenuSystem.GetLocalized(AnimationNames[variant], true, false));
             }
 
             // The payload has already been written into the info fields, so HudNbBall is sent as
@@ -377,17 +377,17 @@ internal partial class CourtScene
         else if (state == BallState.bbg || state == BallState.bbh || state == BallState.bbj || state == BallState.bbm || state == BallState.bbn)
         {
             if (!skip)
-                Helpers.feb.dgp("Intern", "HudInfoOther", value);
+                Helpers.feb.SetDouble("Intern", "HudInfoOther", value);
 
             value = 0f;
         }
         else if (state == BallState.bbk)
         {
-            bool useMiles = CGameTe.SoundToggle.bzc();
+            bool useMiles = CGameTe.SoundToggle.GetBool();
 
             if (!skip)
             {
-                Helpers.feb.dgm("Intern", "HudInfoNum", MenuSystem.GetLocalized(useMiles ? "MphKmh02" : "MphKmh01", true, false));
+                Helpers.feb.SetString("Intern", "HudInfoNum", MenuSystem.GetLocalized(useMiles ? "MphKmh02" : "MphKmh01", true, false));
 
                 // 0.621 converts km/h to mph, for example 200 km/h becomes 124.2 and rounds to
                 // 124.
@@ -396,7 +396,7 @@ internal partial class CourtScene
 
                 // Round half up to a whole speed.
                 value = UnityEngine.Mathf.Floor(value + 0.5f);
-                Helpers.feb.dgp("Intern", "HudInfoOther", value);
+                Helpers.feb.SetDouble("Intern", "HudInfoOther", value);
             }
 
             value = 0f;
@@ -407,9 +407,9 @@ internal partial class CourtScene
 
         CameraAngle = CGameTe.GameClock.ToFloat();
 
-        Helpers.feb.dgp("Intern", "HudInfo", (double)(int)state);
-        Helpers.feb.dgp("Intern", "HudNbBall", value);
-        Helpers.feb.dgp("Intern", "HudBallRed", (double)variant);
+        Helpers.feb.SetDouble("Intern", "HudInfo", (double)(int)state);
+        Helpers.feb.SetDouble("Intern", "HudNbBall", value);
+        Helpers.feb.SetDouble("Intern", "HudBallRed", (double)variant);
 
         return state;
     }
@@ -432,21 +432,21 @@ internal partial class CourtScene
 
             if (player.Profile.Soul == PlayerRole.djw || !player.Profile.UseTiredness)
             {
-                Players[slot].fmo.bze(2D);
+                Players[slot].fmo.SetDouble(2D);
             }
             else
             {
-                Players[slot].fmo.bze(MathUtil.Clamp(player.Fatigue, Tuning.Zero, Tuning.One).ToFloat());
+                Players[slot].fmo.SetDouble(MathUtil.Clamp(player.Fatigue, Tuning.Zero, Tuning.One).ToFloat());
                 // The lerp factor runs from -1 at Limits[0] = 0 through 0 at 50 to 1 at 100, so it
                 // extrapolates beyond the two ends.
-                Players[slot].fmp.bze(UnityEngine.Mathf.Sqrt(player.Boost.ToFloat()) * UnityEngine.Mathf.Lerp(Draw2.EnergyModeRatio[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
-                Players[slot].fmq.bze(player.Stats[24].ToFloat());
+                Players[slot].fmp.SetDouble(UnityEngine.Mathf.Sqrt(player.Boost.ToFloat()) * UnityEngine.Mathf.Lerp(Draw2.EnergyModeRatio[0, 1], 1f, 2f * (player.Limits[0] - 50) * 0.01f));
+                Players[slot].fmq.SetDouble(player.Stats[24].ToFloat());
                 
                 // Effort is doubled and boosted by up to 1.5x at low bzl. The boost fades linearly
                 // between 10 and 40. For example, bzl = 25 gives the factor 1.25, so 25 * 2 * 1.25
                 // = 62.5.
                 float effort = player.bzl * 2f * UnityEngine.Mathf.Lerp(1.5f, 1f, UnityEngine.Mathf.Clamp01((player.bzl - 10f) / 30f));
-                Players[slot].fmr.bze(effort);
+                Players[slot].fmr.SetDouble(effort);
             }
         }
     }
@@ -560,7 +560,7 @@ internal partial class CourtScene
         if (GameMode.fyf != GameMode.MatchPhase.akm || GameMode.fyh)
         {
             if (CGameSys.m_DemoMode != DemoMode.bci)
-                CourtIndex = Helpers.feb.dgi(section, "Court", 7, true);
+                CourtIndex = Helpers.feb.GetInt(section, "Court", 7, true);
         }
     }
 }

@@ -766,7 +766,7 @@ internal partial class CourtScene
 		for (int a9 = 0; a9 < 4; a9++)
 		{
 			AiController player6 = Players[a9];
-			player6.Settings.dfo("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
+			player6.Settings.SetDouble("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
 			if (player6.Profile.Soul == PlayerRole.None)
 			{
 				continue;

@@ -401,7 +401,7 @@ internal partial class CourtScene
 			{
 				LocalSeed += 1500;
 			}
-			global::Helpers.feb.dgp("Intern", "NextPointTime", (double)LocalSeed);
+			global::Helpers.feb.SetDouble("Intern", "NextPointTime", (double)LocalSeed);
 		}
 		kq = MatchPhase.wf;
 		no = PlayState.xe;
@@ -480,7 +480,7 @@ internal partial class CourtScene
 				if ((player.fmx -= 1) == 0)
 				{
 					player.bzw = (Scalar)0;
-					player.foz.dfo("XpBoostChoice", 0.0, global::Helpers.feb);
+					player.foz.SetDouble("XpBoostChoice", 0.0, global::Helpers.feb);
 				}
 			}
 			if (player.fnd > 0)
@@ -513,7 +513,7 @@ internal partial class CourtScene
 
 	internal void ReportScores()
 	{
-		global::Helpers.feb.dgp("Intern", "TieBreak", (double)ActiveServes);
+		global::Helpers.feb.SetDouble("Intern", "TieBreak", (double)ActiveServes);
 		for (int team = 0; team < 2; team++)
 		{
 			string section = ((team == 0) ? "StatTeam1Set0" : "StatTeam2Set0");
@@ -523,19 +523,19 @@ internal partial class CourtScene
 				// "07"; normal games look up a label key where 0 maps to "Score01".
 				if (GameScores2[team] < BaseStep)
 				{
-					global::Helpers.feb.dgm(section, "Score", GameScores2[team].ToString("D2"));
+					global::Helpers.feb.SetString(section, "Score", GameScores2[team].ToString("D2"));
 				}
 				else
 				{
-					global::Helpers.feb.dgp(section, "Score", (double)GameScores2[team]);
+					global::Helpers.feb.SetDouble(section, "Score", (double)GameScores2[team]);
 				}
 			}
 			else
 			{
 				string key = "Score0" + (char)(49 + GameScores2[team]);
-				global::Helpers.feb.dgm(section, "Score", global::MenuSystem.GetLocalized(key, true, false));
+				global::Helpers.feb.SetString(section, "Score", global::MenuSystem.GetLocalized(key, true, false));
 			}
-			global::Helpers.feb.dgp(section, "ScoreNum", (double)GameScores2[team]);
+			global::Helpers.feb.SetDouble(section, "ScoreNum", (double)GameScores2[team]);
 		}
 	}
 
@@ -706,11 +706,11 @@ internal partial class CourtScene
 			{
 				if (kt == SoundEffect.vn || kt == SoundEffect.vo)
 				{
-					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.feb.dgh("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
+					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.feb.GetBool("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
 					{
 						IniFile preferences = global::Helpers.feb;
-						preferences.dgp("Intern", "Replay", (double)(CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0));
-						global::Helpers.feb.dgp("Intern", "MatchBoardSet", (double)BallBoyCount);
+						preferences.SetDouble("Intern", "Replay", (double)(CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0));
+						global::Helpers.feb.SetDouble("Intern", "MatchBoardSet", (double)BallBoyCount);
 					}
 				}
 				ResolveSkillType(kt, AnnLang);
@@ -807,12 +807,12 @@ internal partial class CourtScene
 				CGameTe.ShowRawMessage(CheatBuffer);
 				if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'b' && CheatBuffer[3] == 'a' && CheatBuffer[4] == 'l')
 				{
-					int ballSize = global::BallController.SlowMotionSource.bzb() + 1;
+					int ballSize = global::BallController.SlowMotionSource.GetInt() + 1;
 					if (ballSize >= BaseStep)
 					{
 						ballSize = 0;
 					}
-					global::BallController.SlowMotionSource.bze((double)ballSize);
+					global::BallController.SlowMotionSource.SetDouble((double)ballSize);
 					if (ballSize != 0)
 					{
 						CGameTe.ShowFormattedMessage("BallGrows");
@@ -849,14 +849,14 @@ internal partial class CourtScene
 					this.hn(0);
 					if (Ladder[0] >= NbSet)
 					{
-						global::Helpers.feb.dgp("Intern", "Retired", 1.0);
+						global::Helpers.feb.SetDouble("Intern", "Retired", 1.0);
 					}
 					CGameTe.ShowFormattedMessage("CheatingSet");
 					PendingCheat = ButtonMask.bav;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'k' && CheatBuffer[3] == 'i' && CheatBuffer[4] == 'l')
 				{
-					global::Helpers.feb.dgp("Intern", "Retired", 1.0);
+					global::Helpers.feb.SetDouble("Intern", "Retired", 1.0);
 					Ladder[0] = NbSet;
 					this.EndMatch(0, false);
 					PendingCheat = ButtonMask.bax;
@@ -902,14 +902,14 @@ internal partial class CourtScene
 	internal void ReportSweetSpot()
 	{
 		AiController hitter = Players[ActionArgs[0]];
-		if (CGameTe.ButtonBinding09.bzc() && (ActionArgs[2] != -1 && kq != MatchPhase.wd))
+		if (CGameTe.ButtonBinding09.GetBool() && (ActionArgs[2] != -1 && kq != MatchPhase.wd))
 		{
 			hitter.bsg();
 			hitter.AimLeft.SnapAndCapture();
 			hitter.AimRight.SnapAndCapture();
-			global::Helpers.feb.dgp("Intern", "TimeSweetSpot", global::Helpers.cb);
-			global::Helpers.feb.dgp("Intern", "HudSweetSpot", (double)ActionArgs[2]);
-			global::Helpers.feb.dgp("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
+			global::Helpers.feb.SetDouble("Intern", "TimeSweetSpot", global::Helpers.cb);
+			global::Helpers.feb.SetDouble("Intern", "HudSweetSpot", (double)ActionArgs[2]);
+			global::Helpers.feb.SetDouble("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
 		}
 	}
 
@@ -1024,7 +1024,7 @@ internal partial class CourtScene
 			PendingStatus = ServeFlag.PointWon;
 		}
 		this.StartPoint(-1, false);
-		global::Helpers.feb.dgp("NW_Intern", "TimeResync", global::Helpers.cb);
+		global::Helpers.feb.SetDouble("NW_Intern", "TimeResync", global::Helpers.cb);
 		ClipIndex = seed;
 		ElapsedTime -= DefaultLayers;
 		global::GameMode.fyp++;
@@ -1102,7 +1102,7 @@ internal partial class CourtScene
 			{
 				continue;
 			}
-			player.Profile.bea(stream);
+			player.Profile.Write(stream);
 			player.Style.bgc(stream);
 			for (int stat = 0; stat < 42; stat++)
 			{

@@ -703,11 +703,11 @@ internal partial class CourtScene
       FxNumHandle.Set(-2d);
       EndTimer.Set(-2d);
       AnnounceScreen.OnEnter(false);
-      int result = (int)FxNumHandle.byz();
+      int result = (int)FxNumHandle.GetDouble();
       if (result >= 0)
       {
         cue = (SoundEffect)(result - offset);
-        result = (int)EndTimer.byz();
+        result = (int)EndTimer.GetDouble();
         if (result >= -1)
           target = result;
       }
@@ -798,7 +798,7 @@ internal partial class CourtScene
       Helpers.feb.SetString(section, "PrScore", text);
 
       seconds = RallyLog[set];
-      if (CGameTe.ButtonBinding16.bzc())
+      if (CGameTe.ButtonBinding16.GetBool())
         seconds += ErrorCounts[set];
       // This formats as H:MM'SS, so for example 3725 seconds becomes "1:02'05".
       text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
@@ -834,7 +834,7 @@ internal partial class CourtScene
 
     Helpers.feb.SetString("StatTeam1Set0", "PrScore", scoreLine);
     seconds = RallyLog[5];
-    if (CGameTe.ButtonBinding16.bzc())
+    if (CGameTe.ButtonBinding16.GetBool())
       seconds += ErrorCounts[5];
     text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
     Helpers.feb.SetString("StatTeam1Set0", "PrTime", text);

@@ -19,9 +19,9 @@ partial class CourtScene
 		float yawDamping = 0.96f;
 		float zoomDamping = 0.96f;
 		camera.CommitView();
-		CameraMode mode = (CameraMode)CGameTe.CameraController.byz();
-		float aperture = Mathf.Max(0f, (float)CGameTe.CameraAperture.byz());
-		camera.eyd = (DefaultMode)CGameTe.ButtonBinding21.byz();
+		CameraMode mode = (CameraMode)CGameTe.CameraController.GetDouble();
+		float aperture = Mathf.Max(0f, (float)CGameTe.CameraAperture.GetDouble());
+		camera.eyd = (DefaultMode)CGameTe.ButtonBinding21.GetDouble();
 		Vector3 ballPos = Tuning.cmw(ref this.Ball.Position);
 		this.PlayerIndex = 0;
 		if (this.lk == CourtScene.ViewMode.Normal)
@@ -307,7 +307,7 @@ partial class CourtScene
 		bool wideShot = CGameTe.ReplayController.IsReplaying || (this.kq != MatchPhase.wk && (this.kq < MatchPhase.we || this.MatchMode == 0));
 		if ((int)mode >= 2)
 		{
-			ViewerKind viewer = (ViewerKind)CGameTe.ButtonBinding14.byz();
+			ViewerKind viewer = (ViewerKind)CGameTe.ButtonBinding14.GetDouble();
 			if (viewer == ViewerKind.bey || (viewer == ViewerKind.bex && this.kq == MatchPhase.wk && (int)this.no >= 3))
 			{
 				wideShot = true;
@@ -577,7 +577,7 @@ partial class CourtScene
 			}
 			if ((int)mode >= 3)
 			{
-				float spread = CGameTe.CameraAperture.bza();
+				float spread = CGameTe.CameraAperture.GetFloat();
 				for (int axis = 0; axis < 2; axis++)
 				{
 					float widen = camera.historyD[axis] * spread * 0.25f;
@@ -627,7 +627,7 @@ partial class CourtScene
 				float zoomX = camera.m_AspectRatio * 0.5f / (camera.focalScale * tanYaw);
 				if (mode == CameraMode.beq && wideShot)
 				{
-					aperture = Mathf.Lerp(camera.minZoom, 1.75f, 1f - CGameTe.CameraAperture.bza());
+					aperture = Mathf.Lerp(camera.minZoom, 1.75f, 1f - CGameTe.CameraAperture.GetFloat());
 					if (zoomX < zoomY)
 					{
 						aperture /= zoomX;
@@ -695,7 +695,7 @@ partial class CourtScene
 				}
 				if ((int)mode <= 1)
 				{
-					camera.zoomScale = Mathf.Lerp(camera.minZoom, 1.25f + Mathf.Abs(0.5f - camera.shakeAmount), 1f - CGameTe.CameraAperture.bza());
+					camera.zoomScale = Mathf.Lerp(camera.minZoom, 1.25f + Mathf.Abs(0.5f - camera.shakeAmount), 1f - CGameTe.CameraAperture.GetFloat());
 				}
 			}
 			if (facing < 0f)
@@ -872,7 +872,7 @@ partial class CourtScene
 				CourtScene.CurrentRig.hrt -= 240f;
 				if (mode == CameraMode.beq && wideShot)
 				{
-					aperture = camera.minZoom + 0.75f * (1f - CGameTe.CameraAperture.bza());
+					aperture = camera.minZoom + 0.75f * (1f - CGameTe.CameraAperture.GetFloat());
 					if (zoomX < zoomY)
 					{
 						aperture /= zoomX;
@@ -924,7 +924,7 @@ partial class CourtScene
 				{
 					zoomX = Mathf.Min(zoomX, zoomY);
 				}
-				camera.zoomScale = ((int)mode > 1) ? Mathf.Lerp(zoomX, camera.zoomScale, zoomDamping) : Mathf.Lerp(camera.minZoom, camera.maxZoom, 1f - CGameTe.CameraAperture.bza());
+				camera.zoomScale = ((int)mode > 1) ? Mathf.Lerp(zoomX, camera.zoomScale, zoomDamping) : Mathf.Lerp(camera.minZoom, camera.maxZoom, 1f - CGameTe.CameraAperture.GetFloat());
 				bool shiftVertical = false;
 				// The pan limit grows with zoom. At zoomScale == minZoom it is only
 				// HalfWidthPadding.
@@ -969,7 +969,7 @@ partial class CourtScene
 			}
 			else
 			{
-				camera.zoomScale = Mathf.Lerp(camera.minZoom, camera.maxZoom, 1f - CGameTe.CameraAperture.bza());
+				camera.zoomScale = Mathf.Lerp(camera.minZoom, camera.maxZoom, 1f - CGameTe.CameraAperture.GetFloat());
 				CameraController cam = camera;
 				camera.shiftY = (cam.shiftX = 0f);
 			}

@@ -453,7 +453,7 @@ internal partial class Draw2
 				this.QualifyingBrackets[eventSlot][disc].BnkNum = -1;
 			}
 		}
-		if (CGameSys.m_pDevMode.byz() != 0.0)
+		if (CGameSys.m_pDevMode.GetDouble() != 0.0)
 		{
 			int freeCount = 0;
 			for (int i = 0; i < this.MatchCount; i++)
@@ -1631,7 +1631,7 @@ internal partial class Draw2
 			}
 		}
 		this.FinishWeek();
-		if (CGameSys.m_pDevMode.byz() != 0.0)
+		if (CGameSys.m_pDevMode.GetDouble() != 0.0)
 		{
 			UnityEngine.Debug.LogFormat("Week {0:D2}: Done ===========> Free Players: {1,3:D}...\n", new object[] { week, freePlayers });
 		}

@@ -325,8 +325,8 @@ internal partial class ReplayRecorder
 		this.PreviousRate = this.PlaybackRate = 1f;
 		this.savedTimeScale = CGameSys.m_TimeScale;
 		this.NeedsRefresh = true;
-		CGameTe.ButtonBinding04.bze((double)this.PlaybackRate);
-		CGameTe.LodToggle.bze(0d);
+		CGameTe.ButtonBinding04.SetDouble((double)this.PlaybackRate);
+		CGameTe.LodToggle.SetDouble(0d);
 		// Before a wrap, the valid slots are 0..SnapshotCount-1.
 		this.WindowSize = (this.WrapIndex != 0) ? this.WrapIndex : this.SnapshotCount;
 		this.LastIndex = -1;
@@ -335,7 +335,7 @@ internal partial class ReplayRecorder
 		CourtScene scene = CGameTe.MainGame;
 		this.WasHudVisible = scene.DangerZoneObject.Root.activeSelf;
 		scene.ix();
-		Helpers.feb.dgn("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
+		Helpers.feb.SetBool("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
 	}
 
 	/// <summary>
@@ -348,7 +348,7 @@ internal partial class ReplayRecorder
 		{
 			return;
 		}
-		this.PlaybackRate = CGameTe.ButtonBinding04.bza();
+		this.PlaybackRate = CGameTe.ButtonBinding04.GetFloat();
 		this.RateDelta = 0f;
 		int step = 0;
 		for (int slot = 1; slot < 7; slot++)
@@ -387,7 +387,7 @@ internal partial class ReplayRecorder
 				}
 				if (input.cij(5) == (ho.b)2)
 				{
-					if (!this.IsSkipLocked || CGameSys.m_pDevMode.bzc())
+					if (!this.IsSkipLocked || CGameSys.m_pDevMode.GetBool())
 					{
 						if (this.SkipPending)
 						{
@@ -407,9 +407,9 @@ internal partial class ReplayRecorder
 					// The LodToggle value is a 0..1 position across SnapshotCount-2 frames. For
 					// example, with a count of 102, a value of 0.5 is frame 50. The final full
 					// snapshot is excluded from this range.
-					int position = Mathf.RoundToInt(CGameTe.LodToggle.bza() * (this.SnapshotCount - 2));
+					int position = Mathf.RoundToInt(CGameTe.LodToggle.GetFloat() * (this.SnapshotCount - 2));
 					position = Mathf.Clamp(position + frameStep, 0, this.SnapshotCount - 2);
-					CGameTe.LodToggle.bze((double)((this.SnapshotCount > 2) ? position / (this.SnapshotCount - 2f) : 0f));
+					CGameTe.LodToggle.SetDouble((double)((this.SnapshotCount > 2) ? position / (this.SnapshotCount - 2f) : 0f));
 					this.NeedsRefresh = true;
 				}
 			}
@@ -439,12 +439,12 @@ internal partial class ReplayRecorder
 			}
 			if (InputBuffer.cjd((hq)7))
 			{
-				CGameTe.LodToggle.bze(0d);
+				CGameTe.LodToggle.SetDouble(0d);
 				this.NeedsRefresh = true;
 			}
 			else if (InputBuffer.cjd((hq)8) && !this.IsSkipLocked)
 			{
-				CGameTe.LodToggle.bze(1d);
+				CGameTe.LodToggle.SetDouble(1d);
 				this.NeedsRefresh = true;
 			}
 		}
@@ -472,13 +472,13 @@ internal partial class ReplayRecorder
 				index += step;
 				if (index == 9)
 				{
-					CGameTe.LodToggle.bze(1d);
+					CGameTe.LodToggle.SetDouble(1d);
 					this.NeedsRefresh = true;
 					break;
 				}
 				if (index == -1)
 				{
-					CGameTe.LodToggle.bze(0d);
+					CGameTe.LodToggle.SetDouble(0d);
 					this.NeedsRefresh = true;
 					break;
 				}
@@ -490,14 +490,14 @@ internal partial class ReplayRecorder
 		{
 			// Clamps at the ends of the replay. Rewinding is also blocked while skip lock applies,
 			// unless dev mode is on.
-			if (CGameTe.LodToggle.bza() >= 1f)
+			if (CGameTe.LodToggle.GetFloat() >= 1f)
 			{
 				this.RateDelta = 0f;
 			}
 		}
 		else if (this.RateDelta < 0f)
 		{
-			if ((this.IsSkipLocked && !CGameSys.m_pDevMode.bzc()) || CGameTe.LodToggle.bza() <= 0f)
+			if ((this.IsSkipLocked && !CGameSys.m_pDevMode.GetBool()) || CGameTe.LodToggle.GetFloat() <= 0f)
 			{
 				this.RateDelta = 0f;
 			}
@@ -505,7 +505,7 @@ internal partial class ReplayRecorder
 		// The engine time scale is unsigned, so the direction is carried only by the sign of
 		// RateDelta.
 		CGameSys.m_TimeScale = Mathf.Abs(this.RateDelta);
-		CGameTe.ButtonBinding04.bze((double)this.PlaybackRate);
+		CGameTe.ButtonBinding04.SetDouble((double)this.PlaybackRate);
 		if (this.RateDelta == 0f)
 		{
 			if (this.NeedsRefresh)
@@ -531,7 +531,7 @@ internal partial class ReplayRecorder
 	/// </summary>
 	internal void ApplySeek()
 	{
-		this.CurrentIndex = this.BaseIndex + Mathf.RoundToInt(CGameTe.LodToggle.bza() * (this.SnapshotCount - 2));
+		this.CurrentIndex = this.BaseIndex + Mathf.RoundToInt(CGameTe.LodToggle.GetFloat() * (this.SnapshotCount - 2));
 		this.CurrentIndex = MathUtil.cky(this.CurrentIndex, this.WindowSize);
 		this.RestoreSnapshot(this.CurrentIndex, this.RateDelta);
 		this.LastIndex = this.CurrentIndex;
@@ -585,8 +585,8 @@ internal partial class ReplayRecorder
 		{
 			position = 0f;
 		}
-		CGameTe.LodToggle.bze((double)position);
-		CGameTe.ButtonBinding04.bze((double)this.PlaybackRate);
+		CGameTe.LodToggle.SetDouble((double)position);
+		CGameTe.ButtonBinding04.SetDouble((double)this.PlaybackRate);
 	}
 
 	/// <summary>

@@ -211,9 +211,9 @@ internal partial class Stadium
 			return false;
 		
 		LoadedIndex = index;
-		MeshName = Helpers.feb.dgg (SceneName, "Mesh", "Stadium01");
-		LightIntensity = Helpers.feb.dgl (SceneName, "Light", 1f);
-		ForceSunFlag = Helpers.feb.dgh ("Camera", "ForceSunInBack", false);
+		MeshName = Helpers.feb.GetString (SceneName, "Mesh", "Stadium01");
+		LightIntensity = Helpers.feb.GetFloat (SceneName, "Light", 1f);
+		ForceSunFlag = Helpers.feb.GetBool ("Camera", "ForceSunInBack", false);
 		Desc = null;
 		return true;
 	}
@@ -253,7 +253,7 @@ internal partial class Stadium
 		}
 		else	// 2D Environment
 		{
-			Indoor = Helpers.feb.dgh (SceneName, "Indoor", false);
+			Indoor = Helpers.feb.GetBool (SceneName, "Indoor", false);
 
 			// Stadium2d root
 			if (Root2d == null)
@@ -294,7 +294,7 @@ internal partial class Stadium
 			CGameTe.SetIndoorPostProcessing (Indoor);
 
 			// Boards
-			string xBoardsPrefab = Ame.Config.dgg ("Data", "Boards", string.Empty);
+			string xBoardsPrefab = Ame.Config.GetString ("Data", "Boards", string.Empty);
 
 			if (xBoardsPrefab.Length > 0)
 				xBoardsPrefab = "Boards" + xBoardsPrefab;
@@ -319,8 +319,8 @@ internal partial class Stadium
 					Debug.LogWarningFormat ("Can't find Boards Prefab '{0}' (from '{1}')", xBoardsPrefab, Ame.Config.gkf);
 			}
 
-			float n = Ame.Config.dgl("Data", "LightRotX", 50f);
-			float l = Ame.Config.dgl("Data", "LightRotY", -30f);
+			float n = Ame.Config.GetFloat("Data", "LightRotX", 50f);
+			float l = Ame.Config.GetFloat("Data", "LightRotY", -30f);
 			SunLight.transform.localRotation = Quaternion.Euler(n, l, 0);
 
 			CameraController hfx = CGameTe.ActiveCamera;
@@ -332,7 +332,7 @@ internal partial class Stadium
 
 			// Shadow
 			MeshRenderer mr = Ground2d.GetComponent<MeshRenderer>();
-			Color c = Menu.ParseHexColor(Ame.Config.dgg("Data", "ShadowColor", "0x90000000"));
+			Color c = Menu.ParseHexColor(Ame.Config.GetString("Data", "ShadowColor", "0x90000000"));
 			mr.sharedMaterial.color = c;
 		}
 
@@ -480,7 +480,7 @@ internal partial class Stadium
 		else
 		{
 			// Aspect ratio
-			string xRatio = Am.Config.dgg ("Camera", "AspectRatio", "1.7777");
+			string xRatio = Am.Config.GetString ("Camera", "AspectRatio", "1.7777");
 			string[] xParts = Helpers.cxh (xRatio, ':');
 			AspectRatio = (xParts.Length == 2) ? MathUtil.ckw (xParts[0]) / MathUtil.ckw (xParts[1]) : MathUtil.ckw (xParts[0]);
 

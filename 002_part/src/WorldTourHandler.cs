@@ -524,7 +524,7 @@ internal partial class WorldTourHandler : MenuSystem {
                 }
             }
             Draw2.CountryInfo country = CGame.WorldTour.Countries[countryIndex];
-            CGame.CountryRef.bzg(country.Notes);
+            CGame.CountryRef.SetString(country.Notes);
 
             // Display the flag if available.
             if (context.Display.Image != null) {
