@@ -22,7 +22,7 @@ public class FilesTests
         Assert.Equal(800, ini.GetInt("Video", "Width"));
         Assert.Equal(7, ini.GetInt("Game", "Speed")); // a block comment before a value is skipped
         Assert.Null(ini.GetEntry("Game", "//"));
-        Assert.Equal("Video", ini.GetSection("Video").fx);
+        Assert.Equal("Video", ini.GetSection("Video").Name);
         ini.SetString("Game", "Name", "Beta");
         ini.SetNumber("Video", "Width", 1024);
         ini.SetBool("New", "On", true);

@@ -1048,7 +1048,7 @@ public class Localization
         }
         if (Localization.ModCodes != null)
         {
-            LanguageEntry entry = Localization.ModCodes.fte as LanguageEntry;
+            LanguageEntry entry = Localization.ModCodes.First as LanguageEntry;
             while (entry != null)
             {
                 entry.ResolveReferences();
@@ -1064,9 +1064,9 @@ public class Localization
             (Helpers.hld.cyw() - num).ToString("f1"),
             "ms\n"
         }));
-        if (Localization.ModCodes != null && Localization.ModCodes.ftf > 0)
+        if (Localization.ModCodes != null && Localization.ModCodes.NodeCount > 0)
         {
-            UnityEngine.Debug.Log("Modded ParseLang : " + Localization.ModCodes.ftf + " new codes");
+            UnityEngine.Debug.Log("Modded ParseLang : " + Localization.ModCodes.NodeCount + " new codes");
         }
     }
 
@@ -1093,7 +1093,7 @@ public class Localization
                 }
                 if (Localization.ModCodes != null)
                 {
-                    LanguageEntry entry = Localization.ModCodes.fte as LanguageEntry;
+                    LanguageEntry entry = Localization.ModCodes.First as LanguageEntry;
                     while (entry != null)
                     {
                         entry.Reset();
@@ -1160,7 +1160,7 @@ public class Localization
             }
             if (Localization.ModCodes != null)
             {
-                LanguageEntry entry2 = Localization.ModCodes.fte as LanguageEntry;
+                LanguageEntry entry2 = Localization.ModCodes.First as LanguageEntry;
                 while (entry2 != null)
                 {
                     entry2.Reset();
@@ -1385,7 +1385,7 @@ public class Localization
             }
             if (Localization.ModCodes != null)
             {
-                LanguageEntry entry4 = Localization.ModCodes.fte as LanguageEntry;
+                LanguageEntry entry4 = Localization.ModCodes.First as LanguageEntry;
                 while (entry4 != null)
                 {
                     if (object.ReferenceEquals(entry4.Texts, entry4.DefaultTexts))

@@ -256,7 +256,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             es_GameSysVersion, gameName
         });
         m_MeshLod = Helpers.feb.GetInt("3dEngine", "MeshLOD", 0, true);
-        m_Modded = DataFile.ModFolderList != null && DataFile.ModFolderList.ftf > 0 || DataFile.OrderedFolders != null && DataFile.OrderedFolders.Length > 0;
+        m_Modded = DataFile.ModFolderList != null && DataFile.ModFolderList.NodeCount > 0 || DataFile.OrderedFolders != null && DataFile.OrderedFolders.Length > 0;
         if (DataFile.FileExists(m_DataFolder + "Menu", true)) {
             UnityEngine.Debug.Log("'Menu' folder exists");
             m_Modded = true;
@@ -464,7 +464,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         InputBuffer.cix(Helpers.feb);
     }
     public static void ReloadTrackEntries() {
-        CGameSys.SettingHandle entry = m_pTrackEntryStack.fte as CGameSys.SettingHandle;
+        CGameSys.SettingHandle entry = m_pTrackEntryStack.First as CGameSys.SettingHandle;
         while (entry != null) {
             entry.Setting = GetOrCreateIniEntry(entry.ItemSection, entry.ItemEntry, 0.0);
             entry = entry.ftd as CGameSys.SettingHandle;
@@ -595,7 +595,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         return false;
     }
     public static void MergeDefaultIniValues() {
-        if (Helpers.feb.Sections.ftf == 0) {
+        if (Helpers.feb.Sections.NodeCount == 0) {
             DataFile file = DataFile.OpenTextForWrite(DataFile.ResolvePath(Helpers.feb.FilePath, true), true);
             file.WriteString(DataFile.ReadAllText("Specifics/Ini/Default.ini", false));
             DataFile.Close(ref file);
@@ -914,7 +914,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         SaveSessionStats();
         SteamAchievements.StoreStats();
-        WorkshopItem2 item = DataFile.ModFolderList.fte as WorkshopItem2;
+        WorkshopItem2 item = DataFile.ModFolderList.First as WorkshopItem2;
         while (item != null) {
             item.SaveIni();
             item = item.ftd as WorkshopItem2;
@@ -1387,7 +1387,6 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             }
         }
         // The same accessors under the names their callers use.
-        public IniFile.IniEntry fvq => Setting;
         public bool IsEnabled() => GetBool();
         public double GetValue() => GetDouble();
         public void SetValue(double value) => SetDouble(value);

@@ -174,7 +174,7 @@ public class DataFile
 		string fullPath = name + "/";
 		if (basePath != null)
 			fullPath = basePath + fullPath;
-		WorkshopItem2 folder = ModFolderList.fte as WorkshopItem2;
+		WorkshopItem2 folder = ModFolderList.First as WorkshopItem2;
 		// The ModFolderList lookup ignores case, and an existing entry is reused, so each path is
 		// listed once.
 		while (folder != null) {
@@ -223,7 +223,7 @@ public class DataFile
 	{
 		UnityEngine.Object[] originalObjectArray = UnityEngine.Resources.LoadAll (folder, typeof(UnityEngine.Texture2D));
 		if (IsRelativePath(folder) && ModFolderList != null) {
-			WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
 				string modFolder = mod.Path + folder;
 				foreach (string extension in TextureExtensions) {
@@ -257,7 +257,7 @@ public class DataFile
 							continue;
 						
 						// We will check if the texture was already added previously as HardMod to avoid problems if not closed properly
-						DataFile.CachedTexture cached = ModTextures.fte as DataFile.CachedTexture;
+						DataFile.CachedTexture cached = ModTextures.First as DataFile.CachedTexture;
 						// This lookup is case-sensitive, unlike the resource match above.
 						while (cached != null) {
 							if (cached.TextureName == name) {
@@ -282,7 +282,7 @@ public class DataFile
 		}
 		// The result holds the resource textures first, some replaced by mod images, then the
 		// textures found only in mods.
-		Texture2D[] textures = new Texture2D[(originalObjectArray.Length + ModTextures.ftf)];
+		Texture2D[] textures = new Texture2D[(originalObjectArray.Length + ModTextures.NodeCount)];
 		for (int index = 0; index < originalObjectArray.Length; index++) {
 			// ModdedPrefix only marks entries during the scan and is removed before returning.
 			if (Helpers.cxs (originalObjectArray [index].name, ModdedPrefix)) {
@@ -293,9 +293,9 @@ public class DataFile
 				Debug.LogError ("Problem with " + originalObjectArray [index].name);
 			}
 		}
-		if (ModTextures.ftf > 0) {
+		if (ModTextures.NodeCount > 0) {
 			int position = originalObjectArray.Length;
-			DataFile.CachedTexture cached = ModTextures.fte as DataFile.CachedTexture;
+			DataFile.CachedTexture cached = ModTextures.First as DataFile.CachedTexture;
 			while (cached != null) {
 				textures [position++] = cached.Texture;
 				cached = cached.ftd as DataFile.CachedTexture;
@@ -376,7 +376,7 @@ public class DataFile
 			return texture;
 		}
 		if (ModFolderList != null && DataFile.IsRelativePath(path)) {
-			WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
 				texture = DataFile.LoadTextureFile (mod.Path + path, mipChain, markNonReadable, linear);
 				if (texture != null) {
@@ -491,7 +491,7 @@ public class DataFile
 			return path;
 		if (isMod) {
 			if (ModFolderList != null) {
-				WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+				WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 				while (mod != null) {
 					string modPath = mod.Path + path;
 					if (FileExists (modPath))
@@ -524,7 +524,7 @@ public class DataFile
 			CurrentFile = DataFile.GetExistingFileInfo (path);
 			if (CurrentFile == null || !CurrentFile.Exists) {
 				if (isMod && searchMods && ModFolderList != null) {
-					WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+					WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 					while (mod != null) {
 						CurrentFile = DataFile.GetExistingFileInfo (mod.Path + path);
 						if (CurrentFile != null && CurrentFile.Exists)
@@ -643,7 +643,7 @@ public class DataFile
 		// Precondition: ModFolderList must be set whenever mods are searched. Tags, Categories and
 		// Enabled on each mod are scratch space for this call.
 		if (searchMods) {
-			WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
 				mod.Tags = DataFile.GetFilesInFolder (mod.Path + folder, pattern, searchMods, recursive, relative);
 				if (mod.Tags != null && mod.Tags.Length > 0) {
@@ -670,11 +670,11 @@ public class DataFile
 		// A base file is dropped when it is in extra. A mod file is dropped when it is in extra or
 		// in an earlier mod. Names compare case-sensitively.
 		if (searchMods) {
-			for (WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2; mod != null; mod = mod.ftd as WorkshopItem2) {
+			for (WorkshopItem2 mod = ModFolderList.First as WorkshopItem2; mod != null; mod = mod.ftd as WorkshopItem2) {
 				if (mod.Categories != null) {
 					duplicates += DataFile.MarkDuplicates (mod.Categories, extra, mod.Enabled);
 					total += mod.Categories.Length;
-					WorkshopItem2 other = ModFolderList.fte as WorkshopItem2;
+					WorkshopItem2 other = ModFolderList.First as WorkshopItem2;
 					while (other != mod) {
 						duplicates += DataFile.MarkDuplicates (mod.Categories, other.Categories, mod.Enabled);
 						other = other.ftd as WorkshopItem2;
@@ -691,7 +691,7 @@ public class DataFile
 		if (files != null && files.Length > 0)
 			position = DataFile.CopyUnmarked (result, position, files, skipped);
 		if (searchMods) {
-			WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
 				if (mod.Tags != null)
 					position = DataFile.CopyUnmarked (result, position, mod.Tags, mod.Enabled);
@@ -700,7 +700,7 @@ public class DataFile
 		}
 		Assert.bxt (position == result.Length, string.Empty);
 		if (searchMods) {
-			WorkshopItem2 mod = ModFolderList.fte as WorkshopItem2;
+			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
 				// The scratch fields are cleared so no listing stays on the mods.
 				mod.Tags = mod.Categories = null;
@@ -1491,7 +1491,6 @@ public class DataFile
 	}
 
 	// Other names the callers use for the members above.
-	public static bool htc { get { return LoadedFromResources; } }
 	public static void Delete(string path) { DeleteFile (path); }
 	public static string ChangeExtension(string path, string extension) { return EnsureExtension (path, extension); }
 	public short ReadInt16() { return ReadShort (); }

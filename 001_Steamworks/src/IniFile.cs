@@ -97,7 +97,6 @@ public partial class IniFile {
     } //SetBool
 
     // Other names the callers use for the members above.
-    public string fx { get { return Name; } }
     public bool SetNumber(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
     public bool SetValue(string key, double value, IniFile ini) { return SetDouble(key, value, ini); }
   } //IniSection
@@ -427,7 +426,7 @@ public partial class IniFile {
     section.IsDeleted = false;
     section.ParentSection = null;
     // Index is the list count before appending, so it is the section's place in the list.
-    section.Index = Sections.ftf;
+    section.Index = Sections.NodeCount;
     Sections.Add(section);
     IniSection existing;
     // A duplicate name keeps the first section in the lookup; the second is still in the list.
@@ -512,7 +511,7 @@ public partial class IniFile {
   } //RemoveEntry
 
   public int GetSectionCount() {
-    return Sections != null ? Sections.ftf : 0;
+    return Sections != null ? Sections.NodeCount : 0;
   } //GetSectionCount
 
   // Find a section, looking into the parent ini unless ignoreParent is set.
@@ -573,7 +572,7 @@ public partial class IniFile {
 
   // Get first section.
   public IniSection GetLastSection() {
-    return Sections.fte as IniSection;
+    return Sections.First as IniSection;
   }
   // Get last section
   public IniSection GetFirstSection() {
@@ -646,7 +645,7 @@ public partial class IniFile {
 
     while (true) {
       // find next section to save (or altered)
-      IniSection section = Sections.fte as IniSection;
+      IniSection section = Sections.First as IniSection;
       IniSection next = null;
 
       // Sections from the file are written in text order, picking the lowest Position not yet
@@ -666,7 +665,7 @@ public partial class IniFile {
       // Once no file section is left, the rest of the text is copied, then new sections follow in
       // creation order.
       if (next == null) { // no more sections from the file: copy its remaining part, then go on with new sections
-        section = Sections.fte as IniSection;
+        section = Sections.First as IniSection;
 
         // If the last file section was deleted, skipping is set and its remaining text is dropped.
         if (lastNewSection == null && !skipping) {
@@ -927,7 +926,6 @@ public partial class IniFile {
   } //SetDouble
 
   // Other names the callers use for the members above.
-  public string gkf { get { return FilePath; } }
   public bool WriteBool(string sectionName, string key, bool value) { return SetBool(sectionName, key, value); }
   public bool SetUInt(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }
   public bool SetUnsigned(string sectionName, string key, ulong value) { return SetULong(sectionName, key, value); }

@@ -108,8 +108,6 @@ public class ModList : IEnumerable
 {
     public ChainNode First;          // Head of the list
     public int NodeCount;          // Number of elements
-    public ChainNode fte { get { return First; } }
-    public int ftf { get { return NodeCount; } }
 
     /// <summary>
     /// Both lists share the same nodes but keep separate counts.

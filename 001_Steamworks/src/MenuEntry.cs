@@ -179,7 +179,7 @@ public partial class MenuEntry
 		if (prefixLength >= 0)
 		{
 			key = key.Substring(0, prefixLength) + "Num";
-			IniFile.IniEntry numEntry = CGameSys.GetOrCreateIniEntry(entry.Section.fx, MenuSystem.Identity(key), 0.0);
+			IniFile.IniEntry numEntry = CGameSys.GetOrCreateIniEntry(entry.Section.Name, MenuSystem.Identity(key), 0.0);
 			// Analog axes are labelled by axis number plus a direction: "<" only for AnalogAxeNeg,
 			// ">" for any other analog type. A localized text is used when one exists; otherwise
 			// the plain "Axe N >" form is built.
@@ -212,7 +212,7 @@ public partial class MenuEntry
 						// Hats also show a direction, read from the sibling "...Value" entry and
 						// localized as "Hat" plus that value.
 						key = key.Substring(0, key.Length - 4) + "Value";
-						numEntry = CGameSys.GetOrCreateIniEntry(entry.Section.fx, MenuSystem.Identity(key), 0.0);
+						numEntry = CGameSys.GetOrCreateIniEntry(entry.Section.Name, MenuSystem.Identity(key), 0.0);
 						key = "Hat" + numEntry.AsString(string.Empty, false);
 						label = label + " " + MenuSystem.GetLocalized(key, true, false);
 					}

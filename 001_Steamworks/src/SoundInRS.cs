@@ -953,7 +953,7 @@ public static partial class SoundEngine
             _file = "Sounds/" + _file;
         }
 
-        WorkshopItem2 prop = DataFile.ModFolderList != null ? DataFile.ModFolderList.fte as WorkshopItem2 : null;
+        WorkshopItem2 prop = DataFile.ModFolderList != null ? DataFile.ModFolderList.First as WorkshopItem2 : null;
         while (true)
         {
             // Mods are searched in list order, then the persistent folder, and finally the

@@ -148,7 +148,7 @@ internal partial class AiController : BoneChain
 	{
 		if (readOuts[slot] == null)
 		{
-			readOuts[slot] = CGameSys.CreateTrackEntry(foz != null ? foz.fx : string.Format("InGame_p{0:D}", Index + 1), key);
+			readOuts[slot] = CGameSys.CreateTrackEntry(foz != null ? foz.Name : string.Format("InGame_p{0:D}", Index + 1), key);
 		}
 		return readOuts[slot];
 	}
@@ -160,8 +160,6 @@ internal partial class AiController : BoneChain
 	internal float fjt;
 	internal float fju;
 	internal float bfh { get { return SlowFactor; } set { SlowFactor = value; } }
-	internal Dictionary<string, AiController.SkinSet> fox { get { return Skins; } }
-	internal Dictionary<string, Material> foy { get { return Materials; } }
 
 	// State the match keeps per player (saved with the match and the career).
 	internal Scalar BaseDrag;

@@ -45,13 +45,13 @@ internal partial class AiController : BoneChain
 				Texture2D Tex = mat.GetTexture (Drawable.hyb[0]) as Texture2D;
 				if (Tex == null) continue;
 				SkinSet Inf = null;
-				// The fox cache is keyed by texture name and also stores null when the matching
+				// The Skins cache is keyed by texture name and also stores null when the matching
 				// .ini has no usable content. Each texture's config is therefore read only once,
 				// even when it gives no recolouring.
-				if (!fox.TryGetValue (Tex.name, out Inf)) {
+				if (!Skins.TryGetValue (Tex.name, out Inf)) {
 					string str2 = "Models/Textures/" + DataFile.EnsureExtension (Tex.name, ".ini");
 					IniFile Fil = new IniFile (str2, true);
-					if (Fil.Sections.ftf != 0) {
+					if (Fil.Sections.NodeCount != 0) {
 						Inf = new SkinSet () {
 							Portrait = new Texture2D (Tex.width, Tex.height, TextureFormat.RGBA32, true),
 							Thumbnail = new Texture2D (Tex.width, Tex.height, TextureFormat.RGBA32, true),
@@ -62,14 +62,14 @@ internal partial class AiController : BoneChain
 						// colours.
 						Graphics.CopyTexture (Tex, 0, 0, Inf.Portrait, 0, 0);
 					}
-					fox.Add (Tex.name, Inf);
+					Skins.Add (Tex.name, Inf);
 				}
 				if (Inf != null) {
 					// Copied materials are cached by the source material name. Nodes that share a
 					// material also share one recoloured copy.
-					if (!foy.TryGetValue (mat.name, out NewMat)) {
+					if (!Materials.TryGetValue (mat.name, out NewMat)) {
 						NewMat = new Material (mat);
-						foy.Add (mat.name, NewMat);
+						Materials.Add (mat.name, NewMat);
 						NewMat.name = "Custom-" + mat.name;
 						NewMat.SetTexture (Drawable.hyb[0], Inf.Portrait);
 						NewMat.SetTexture ("_MetallicGlossMap", Inf.Thumbnail);
@@ -88,7 +88,7 @@ internal partial class AiController : BoneChain
 		NamedTint TmpCol0 = new NamedTint ();
 		NamedTint TmpCol1 = new NamedTint ();
 
-		foreach (KeyValuePair<string, SkinSet> entry in fox) {
+		foreach (KeyValuePair<string, SkinSet> entry in Skins) {
 			SkinSet inf = entry.Value;
 			if (inf == null) continue;
 			// IsUnlocked is used here as a pending-changes flag. It is read first and then
@@ -133,12 +133,12 @@ internal partial class AiController : BoneChain
 						color1 = new Color (AlphaSect.GetFloat ("Metallic", 0), 0, 0, AlphaSect.GetFloat ("Smoothness", 1));
 					} else {
 						UnityEngine.Debug.LogFormat ("Warning: can't find AlphaOther Section '{0}' from '{1}' in '{2}'\n",
-							AlphaOther, sec0.fx, ini.gkf);
+							AlphaOther, sec0.Name, ini.FilePath);
 						AlphaOther = null;
 					}
 				} else
 					AlphaOther = null;
-				if (DoubleOutfit && sec0.fx == "Shoes") {
+				if (DoubleOutfit && sec0.Name == "Shoes") {
 					NamedTint TmpCol2 = new NamedTint ();
 					Game.Players [Index & 1].LoadOutfitSlot (sec0, ref TmpCol2);
 					// Two very dark shoe colours (brightness under 48) are lifted to 192.
@@ -204,11 +204,11 @@ internal partial class AiController : BoneChain
 					num1 = Convert.ToInt32 (tmpStr.Substring (1));
 				// File names use a two-digit variant number. For example, section "Shoes" with
 				// variant 3 gives "Models/Textures/Shoes03".
-				string str3 = "Models/Textures/" + sec0.fx + num1.ToString ("D2");
+				string str3 = "Models/Textures/" + sec0.Name + num1.ToString ("D2");
 				Texture2D SrcTex = DataFile.LoadTexture (str3, false, false, false);
-				// htc is read straight after each load and later passed to cwr when the texture is
+				// LoadedFromResources is read straight after each load and later passed to cwr when the texture is
 				// released.
-				bool NoA = DataFile.htc;
+				bool NoA = DataFile.LoadedFromResources;
 				if (SrcTex == null) {
 					UnityEngine.Debug.LogFormat ("Warning: Outfit file '{0}' not found\n", str3);
 					continue;
@@ -216,13 +216,13 @@ internal partial class AiController : BoneChain
 				bool oto0 = hue0 != 0 || sat0 != 1 || bri0 != 1 || TmpCol0.Invert;
 				str3 = DataFile.EnsureExtension (str3, "_mask");
 				Texture2D SrcTex2 = DataFile.LoadTexture (str3, false, false, false);
-				bool NoM = DataFile.htc;
+				bool NoM = DataFile.LoadedFromResources;
 				if (SrcTex2 == null &&
 					TryResolveVariant (out string tmpStr3, ref TmpCol0.Num,
 					sec0.GetString ("Mask", null), VariantMode.Base)) {
 					str3 = DataFile.ReplaceFileName (str3, tmpStr3);
 					SrcTex2 = DataFile.LoadTexture (str3, false, false, false);
-					NoM = DataFile.htc;
+					NoM = DataFile.LoadedFromResources;
 				}
 				if (SrcTex2 != null) {
 					if (SrcTex.width != SrcTex2.width || SrcTex.height != SrcTex2.height)
@@ -521,7 +521,7 @@ internal partial class AiController : BoneChain
 		// As in the menus' profiles, only a hand of -1 is left-handed (a tour player's unset 0 too is right-handed).
 		if (Toggles[HandIndex] != -1) Toggles[HandIndex] = (Scalar)1;
 
-		LevelBonus = new Scalar ((int)Profile.dkr) / LargeStep;
+		LevelBonus = new Scalar ((int)Profile.Tiredness) / LargeStep;
 		Drag = Scalar.FromFloat (Profile.dks);
 		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
@@ -645,14 +645,14 @@ internal partial class AiController : BoneChain
 						str = string.Format ("Coaching_{0:D}", i);
 						break;
 				}
-				fmy[i] = CGameSys.CreateTrackEntry (foz.fx, MenuSystem.Identity (str));
+				fmy[i] = CGameSys.CreateTrackEntry (foz.Name, MenuSystem.Identity (str));
 			}
 			fmy[i].SetDouble (Limits[i]);
 		}
 		if (fmz == null)
-			fmz = CGameSys.CreateTrackEntry (foz.fx, "CoachingMalus");
+			fmz = CGameSys.CreateTrackEntry (foz.Name, "CoachingMalus");
 		if (Display == null)
-			Display = CGameSys.CreateTrackEntry (foz.fx, "StrikeSpeed");
+			Display = CGameSys.CreateTrackEntry (foz.Name, "StrikeSpeed");
 		fmz.SetDouble (fnb.ToFloat ());
 	}
 

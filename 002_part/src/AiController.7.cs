@@ -617,7 +617,7 @@ internal partial class AiController : BoneChain {
         } else {
             i += 100 - MathUtil.Min((Scalar)350, MathUtil.cld(m)) * Tuning.Percent(BaseHeight);
         }
-        Scalar[] o = Game.AverageStats[Index & 1].he;
+        Scalar[] o = Game.AverageStats[Index & 1].Values;
         if (!k && (bool)o[16]) {
             // Team averages move i by the hit rate less a baseline blended with o[17]/o[18]; more
             // samples in o[16] give more weight.

@@ -171,7 +171,7 @@ return side;
 /// 22/23 are success/attempt pairs. When the attempt count is zero, a is left unchanged in singles.
 /// </summary>
 internal bool RollChance(ref Scalar a) {
-Scalar[] history = Game.AverageStats[this.Index & 1].he;
+Scalar[] history = Game.AverageStats[this.Index & 1].Values;
 if (!Game.Flags2[this.Index & 1]) {
 if ((bool)history[21]) {
 Scalar rate = history[20] / history[21];

@@ -550,7 +550,7 @@ internal partial class CGameTe : CGame {
             section.SetDouble("TotalPoints", budget, Helpers.feb);
         }
         if (editMode == 5 && section != null) {
-            MainGame.Players[slot % 4].SaveBasicStats(section.fx);
+            MainGame.Players[slot % 4].SaveBasicStats(section.Name);
         }
         return result;
     }
@@ -990,19 +990,19 @@ internal partial class CGameTe : CGame {
             if (savePath != null) {
                 // Each listed save slot is attached, then up to three extra Tour{22+n}.sav files
                 // next to the first. Any of those already in the list is skipped.
-                for (int i = 0; i < CGame.WorldTour.clp.Length + 3; i++) {
-                    if (i < CGame.WorldTour.clp.Length) {
-                        savePath = CGame.WorldTour.clp[i];
-                    } else if (CGame.WorldTour.clp[0] != null) {
-                        int extra = i - CGame.WorldTour.clp.Length;
-                        savePath = DataFile.ReplaceFileName(CGame.WorldTour.clp[0], string.Format("Tour{0}.sav", 22 + extra));
+                for (int i = 0; i < CGame.WorldTour.PlayerDirs.Length + 3; i++) {
+                    if (i < CGame.WorldTour.PlayerDirs.Length) {
+                        savePath = CGame.WorldTour.PlayerDirs[i];
+                    } else if (CGame.WorldTour.PlayerDirs[0] != null) {
+                        int extra = i - CGame.WorldTour.PlayerDirs.Length;
+                        savePath = DataFile.ReplaceFileName(CGame.WorldTour.PlayerDirs[0], string.Format("Tour{0}.sav", 22 + extra));
                         int j;
-                        for (j = 0; j < CGame.WorldTour.clp.Length; j++) {
-                            if (savePath.Equals(CGame.WorldTour.clp[j], System.StringComparison.InvariantCultureIgnoreCase)) {
+                        for (j = 0; j < CGame.WorldTour.PlayerDirs.Length; j++) {
+                            if (savePath.Equals(CGame.WorldTour.PlayerDirs[j], System.StringComparison.InvariantCultureIgnoreCase)) {
                                 break;
                             }
                         }
-                        if (j < CGame.WorldTour.clp.Length) {
+                        if (j < CGame.WorldTour.PlayerDirs.Length) {
                             continue;
                         }
                     } else {

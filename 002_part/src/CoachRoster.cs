@@ -247,8 +247,8 @@ internal partial class CoachRoster
 		// skips him.
 		Competitor coach = CGame.WorldTour.Competitors[80];
 		coach.dkl = StatKind.ddo;
-		coach.dkm[1] = 0f;
-		coach.dkm[2] = 0f;
+		coach.Measurements[1] = 0f;
+		coach.Measurements[2] = 0f;
 		coach.WeeklyWage = 0;
 		coach.Plane = 1;
 		coach.Hotel = 1;
@@ -272,7 +272,7 @@ internal partial class CoachRoster
 		// Derived from the profile weights: endurance 0.5 gives floor(20 + 55.5) = 75; technique
 		// 0.75 gives (int)(9 + 3.5) = 12.
 		this.ValueCeiling = UnityEngine.Mathf.Floor(this.EnduranceWeight * 40f + 55.5f);
-		coach.dkm[0] = (int)(this.TechniqueWeight * 12f + 3.5f);
+		coach.Measurements[0] = (int)(this.TechniqueWeight * 12f + 3.5f);
 		coach.dkk = this.Specialty;
 	}
 

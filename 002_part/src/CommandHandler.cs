@@ -530,7 +530,7 @@ internal partial class CommandHandler : WorldTourHandler
 			AiController player = CGameTe.MainGame.Players[playerIndex];
 			player.Load(name);
 			player.RefreshLevelPhase();
-			player.WriteSkillsToSave(player.foz.fx);
+			player.WriteSkillsToSave(player.foz.Name);
 			return false;
 		}
 		case GameCommandId.SetOutfitConfig:
@@ -620,7 +620,7 @@ internal partial class CommandHandler : WorldTourHandler
 			if (CGame.WorldTour.LoadMatchFromFile("TrainingClub", false))
 			{
 				CourtScene scene = CGameTe.MainGame;
-				IniFile.IniEntry log = CGameTe.ChatLog.fvq;
+				IniFile.IniEntry log = CGameTe.ChatLog.Setting;
 				string text = string.Empty;
 				// Scores are joined for BallBoyCount + 1 games as "a/b" pairs separated by spaces,
 				// followed by the two localised score labels. Example: "6/4 3/2 - x:y".

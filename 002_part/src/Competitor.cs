@@ -19,5 +19,4 @@ internal class Competitor
 	internal StatKind dkk;
 	internal StatKind dkl;
 	/// <summary>Other name callers use for Measurements.</summary>
-	internal float[] dkm { get { return Measurements; } }
 }

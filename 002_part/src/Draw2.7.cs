@@ -301,7 +301,6 @@ internal partial class Draw2
 	// Other names callers use for the members above.
 	internal ScreenState clh { get { return TourScreen; } set { TourScreen = value; } }
 	internal bool cnc { get { return CareerBegun; } set { CareerBegun = value; } }
-	internal string[] clp { get { return PlayerDirs; } }
 
 	static Draw2()
 	{

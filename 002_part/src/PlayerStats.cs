@@ -9,7 +9,6 @@ internal class PlayerStats
 	internal Scalar[] Values = new Scalar[Count];
 
 	// The names the match code reads the counters under (AiController, Draw2).
-	internal Scalar[] he => Values;
 	internal Scalar[] Counters => Values;
 
 	internal void ClearAll()

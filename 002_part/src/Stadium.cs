@@ -316,7 +316,7 @@ internal partial class Stadium
 					y.transform.SetParent (Root2d, false);
 				}
 				else
-					Debug.LogWarningFormat ("Can't find Boards Prefab '{0}' (from '{1}')", xBoardsPrefab, Ame.Config.gkf);
+					Debug.LogWarningFormat ("Can't find Boards Prefab '{0}' (from '{1}')", xBoardsPrefab, Ame.Config.FilePath);
 			}
 
 			float n = Ame.Config.GetFloat("Data", "LightRotX", 50f);
@@ -486,7 +486,7 @@ internal partial class Stadium
 
 			if (AspectRatio == 0f || float.IsNaN (AspectRatio))
 			{
-				Debug.LogWarningFormat ("Incorrect [Camera]AspectRatio '{0}' in '{1}'", xRatio, Am.Config.gkf);
+				Debug.LogWarningFormat ("Incorrect [Camera]AspectRatio '{0}' in '{1}'", xRatio, Am.Config.FilePath);
 				AspectRatio = 1.7777778f;
 			}
 		}
