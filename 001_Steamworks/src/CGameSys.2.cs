@@ -1415,7 +1415,7 @@ public class Localization
                     }
                     Localization.LoadFile(item.Path + a, b, c, d, true);
                 }
-                item = (item.ftc as WorkshopItem2);
+                item = (item.Previous as WorkshopItem2);
             }
 		}
     }

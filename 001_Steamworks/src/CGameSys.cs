@@ -467,7 +467,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         CGameSys.SettingHandle entry = m_pTrackEntryStack.First as CGameSys.SettingHandle;
         while (entry != null) {
             entry.Setting = GetOrCreateIniEntry(entry.ItemSection, entry.ItemEntry, 0.0);
-            entry = entry.ftd as CGameSys.SettingHandle;
+            entry = entry.Next as CGameSys.SettingHandle;
         }
     }
     public static void InitSound() {
@@ -619,9 +619,9 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                             changed = true;
                         }
                     }
-                    entry = entry.ftd as IniFile.IniEntry;
+                    entry = entry.Next as IniFile.IniEntry;
                 }
-                section = section.ftc as IniFile.IniSection;
+                section = section.Previous as IniFile.IniSection;
             }
             changed |= m_pCurrent.MergeExtraDefaults(defaults);
             if (changed) {
@@ -657,7 +657,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                             }
                         }
                     }
-                    entry = entry.ftd as IniFile.IniEntry;
+                    entry = entry.Next as IniFile.IniEntry;
                 }
             }
             if (pass == 0) {
@@ -917,7 +917,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         WorkshopItem2 item = DataFile.ModFolderList.First as WorkshopItem2;
         while (item != null) {
             item.SaveIni();
-            item = item.ftd as WorkshopItem2;
+            item = item.Next as WorkshopItem2;
         }
         m_Quitted = true;
         MenuSystem.CloseAllMenus();

@@ -180,13 +180,13 @@ public class DataFile
 		while (folder != null) {
 			if (string.Compare (folder.Path, fullPath, true) == 0)
 				break;
-			folder = folder.ftd as WorkshopItem2;
+			folder = folder.Next as WorkshopItem2;
 		}
 		if (folder == null) {
 			folder = new WorkshopItem2 (fullPath);
 			ModFolderList.Add (folder);
 		} else {
-			if (moveToEnd && folder.ftc != null) {
+			if (moveToEnd && folder.Previous != null) {
 				ModFolderList.Remove (folder);
 				ModFolderList.Add (folder);
 			}
@@ -263,7 +263,7 @@ public class DataFile
 							if (cached.TextureName == name) {
 								break;
 							}
-							cached = cached.ftd as DataFile.CachedTexture;
+							cached = cached.Next as DataFile.CachedTexture;
 						}
 						if (cached == null) {
 							DataFile textureFile = DataFile.OpenFile (file, FileAccess.Read, false);
@@ -277,7 +277,7 @@ public class DataFile
 						}
 					}
 				}
-				mod = mod.ftd as WorkshopItem2;
+				mod = mod.Next as WorkshopItem2;
 			}
 		}
 		// The result holds the resource textures first, some replaced by mod images, then the
@@ -298,7 +298,7 @@ public class DataFile
 			DataFile.CachedTexture cached = ModTextures.First as DataFile.CachedTexture;
 			while (cached != null) {
 				textures [position++] = cached.Texture;
-				cached = cached.ftd as DataFile.CachedTexture;
+				cached = cached.Next as DataFile.CachedTexture;
 			}
 			ModTextures.Clear ();
 		}
@@ -383,7 +383,7 @@ public class DataFile
 					DataFile.LoadedFromResources = false;
 					return texture;
 				}
-				mod = mod.ftd as WorkshopItem2;
+				mod = mod.Next as WorkshopItem2;
 			}
 		}
 		// LoadedFromResources ends true even when Resources returns null and required is false. It
@@ -496,7 +496,7 @@ public class DataFile
 					string modPath = mod.Path + path;
 					if (FileExists (modPath))
 						return modPath;
-					mod = mod.ftd as WorkshopItem2;
+					mod = mod.Next as WorkshopItem2;
 				}
 			}
 		}
@@ -529,7 +529,7 @@ public class DataFile
 						CurrentFile = DataFile.GetExistingFileInfo (mod.Path + path);
 						if (CurrentFile != null && CurrentFile.Exists)
 							break;
-						mod = mod.ftd as WorkshopItem2;
+						mod = mod.Next as WorkshopItem2;
 					}
 				}
 			}
@@ -651,7 +651,7 @@ public class DataFile
 					mod.Enabled = new bool[mod.Tags.Length];
 					foundInMods = true;
 				}
-				mod = mod.ftd as WorkshopItem2;
+				mod = mod.Next as WorkshopItem2;
 			}
 		}
 		string[] files = DataFile.GetFilesInFolder (folder, pattern, searchMods, recursive, relative);
@@ -670,14 +670,14 @@ public class DataFile
 		// A base file is dropped when it is in extra. A mod file is dropped when it is in extra or
 		// in an earlier mod. Names compare case-sensitively.
 		if (searchMods) {
-			for (WorkshopItem2 mod = ModFolderList.First as WorkshopItem2; mod != null; mod = mod.ftd as WorkshopItem2) {
+			for (WorkshopItem2 mod = ModFolderList.First as WorkshopItem2; mod != null; mod = mod.Next as WorkshopItem2) {
 				if (mod.Categories != null) {
 					duplicates += DataFile.MarkDuplicates (mod.Categories, extra, mod.Enabled);
 					total += mod.Categories.Length;
 					WorkshopItem2 other = ModFolderList.First as WorkshopItem2;
 					while (other != mod) {
 						duplicates += DataFile.MarkDuplicates (mod.Categories, other.Categories, mod.Enabled);
-						other = other.ftd as WorkshopItem2;
+						other = other.Next as WorkshopItem2;
 					}
 				}
 			}
@@ -695,7 +695,7 @@ public class DataFile
 			while (mod != null) {
 				if (mod.Tags != null)
 					position = DataFile.CopyUnmarked (result, position, mod.Tags, mod.Enabled);
-				mod = mod.ftd as WorkshopItem2;
+				mod = mod.Next as WorkshopItem2;
 			}
 		}
 		Assert.bxt (position == result.Length, string.Empty);
@@ -705,7 +705,7 @@ public class DataFile
 				// The scratch fields are cleared so no listing stays on the mods.
 				mod.Tags = mod.Categories = null;
 				mod.Enabled = null;
-				mod = mod.ftd as WorkshopItem2;
+				mod = mod.Next as WorkshopItem2;
 			}
 		}
 		return result;

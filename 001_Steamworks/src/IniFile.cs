@@ -256,7 +256,7 @@ public partial class IniFile {
           if (DataFile.FileExists(modPath, false)) {
             Load(modPath, true, true); // Merge the modded .ini file.
           } //if
-          mod = mod.ftc as WorkshopItem2;
+          mod = mod.Previous as WorkshopItem2;
         } //while
       } //if
     } //if
@@ -467,11 +467,11 @@ public partial class IniFile {
       } else {
         // Ordinal order, so case matters: "B" sorts before "a".
         while (string.CompareOrdinal(entry.Key, current.Key) > 0) {
-          if (current.ftd == null) {
+          if (current.Next == null) {
             entry.InsertAfter(current);
             return;
           } //if
-          current = current.ftd as IniEntry;
+          current = current.Next as IniEntry;
         } //while
         entry.InsertBefore(current);
         if (current == section.FirstEntry) {
@@ -497,9 +497,9 @@ public partial class IniFile {
       if (entry == entry.Section.FirstEntry) {
         // The next entry becomes the first, and its back link is cleared before the entry is
         // unlinked.
-        entry.Section.FirstEntry = entry.ftd as IniEntry;
+        entry.Section.FirstEntry = entry.Next as IniEntry;
         if (entry.Section.FirstEntry != null) {
-          entry.Section.FirstEntry.ftc = null;
+          entry.Section.FirstEntry.Previous = null;
         }
       }
       entry.Section.Entries.Remove(entry.Key);
@@ -658,7 +658,7 @@ public partial class IniFile {
             }
           }
 
-          section = section.ftd as IniSection;
+          section = section.Next as IniSection;
         }
       } //if
 
@@ -681,7 +681,7 @@ public partial class IniFile {
             next = section;
           }
 
-          section = section.ftd as IniSection;
+          section = section.Next as IniSection;
         }
 
         // Two blank lines separate new sections from the file text when the file had any content.
@@ -748,7 +748,7 @@ public partial class IniFile {
 
           if (appendEntry != null) {
             if (!firstPass) {
-              entry = appendEntry.ftd as IniEntry;
+              entry = appendEntry.Next as IniEntry;
             } else {
               entry = current.FirstEntry;
               firstPass = false;
@@ -760,7 +760,7 @@ public partial class IniFile {
                 break;
               }
 
-              entry = entry.ftd as IniEntry;
+              entry = entry.Next as IniEntry;
             }
 
             appendEntry = found;
@@ -778,7 +778,7 @@ public partial class IniFile {
                 }
               }
 
-              candidate = candidate.ftd as IniEntry;
+              candidate = candidate.Next as IniEntry;
             }
           }
 

@@ -8,8 +8,6 @@ public class ChainNode
 {
     public ChainNode Previous;
     public ChainNode Next;
-    public ChainNode ftc { get { return Previous; } set { Previous = value; } }
-    public ChainNode ftd { get { return Next; } set { Next = value; } }
 
     public ChainNode()
     {

@@ -374,16 +374,16 @@ public partial class Menu : ChainNode
                 switch (count)
                 {
                     case 1:
-                    style.Extra.hrq = value;
+                    style.Extra.Left = value;
                     break;
                     case 2:
-                    style.Extra.hrr = value;
+                    style.Extra.Top = value;
                     break;
                     case 3:
-                    style.Extra.hrs = value;
+                    style.Extra.Right = value;
                     break;
                     case 4:
-                    style.Extra.hrt = value;
+                    style.Extra.Bottom = value;
                     break;
                 }
             }
@@ -395,15 +395,15 @@ public partial class Menu : ChainNode
         {
             if (count < 2)
             {
-                style.Extra.hrr = style.Extra.hrq;
+                style.Extra.Top = style.Extra.Left;
             }
             if (count < 3)
             {
-                style.Extra.hrs = style.Extra.hrq;
+                style.Extra.Right = style.Extra.Left;
             }
             if (count < 4)
             {
-                style.Extra.hrt = style.Extra.hrr;
+                style.Extra.Bottom = style.Extra.Top;
             }
         }
         else
@@ -1821,8 +1821,8 @@ public partial class Menu : ChainNode
         CustomGui.m_ShrinkRx = shrinkRx;
         float screenWidth = MenuSystem.GetScreenWidth();
         // Overlays such as the tooltip, the held-item caption and the FPS item are drawn only when
-        // every item drew and no child overlay (ftc) is present.
-        if (i == this.ItemTotal && this.ftc == null && visible && !skipOverlay)
+        // every item drew and no child overlay (Previous) is present.
+        if (i == this.ItemTotal && this.Previous == null && visible && !skipOverlay)
         {
             CustomGui.m_ShrinkLx = 0f;
             CustomGui.m_ShrinkRx = screenWidth;
@@ -1865,13 +1865,13 @@ public partial class Menu : ChainNode
                         CustomGui.PrepareUpperText(out size, (entry.gep & MenuEntry.DisplayFlags.gda) != 0, entry.GetFormattedText());
                         if (entry.PrimaryFrame != null)
                         {
-                            entry.PrimaryFrame.gdn = size;
-                            size += entry.PrimaryFrame.gdm;
+                            entry.PrimaryFrame.Extent = size;
+                            size += entry.PrimaryFrame.Padding;
                         }
                         else
                         {
-                            size.x += entry.Layout.Extra.hrq;
-                            size.y += entry.Layout.Extra.hrr;
+                            size.x += entry.Layout.Extra.Left;
+                            size.y += entry.Layout.Extra.Top;
                         }
                         Vector2 frameFactor = new Vector2(1f, 1f);
                         // The tooltip is flipped to the other side of the cursor when it would
@@ -1889,12 +1889,12 @@ public partial class Menu : ChainNode
                         }
                         if (entry.PrimaryFrame != null)
                         {
-                            entry.Offset.x += entry.PrimaryFrame.gdm.x * frameFactor.x;
-                            entry.Offset.y += entry.PrimaryFrame.gdm.y * frameFactor.y;
+                            entry.Offset.x += entry.PrimaryFrame.Padding.x * frameFactor.x;
+                            entry.Offset.y += entry.PrimaryFrame.Padding.y * frameFactor.y;
                         }
                         else
                         {
-                            entry.Offset.x += entry.Layout.Extra.hrq * frameFactor.x; entry.Offset.y += entry.Layout.Extra.hrr * frameFactor.y;
+                            entry.Offset.x += entry.Layout.Extra.Left * frameFactor.x; entry.Offset.y += entry.Layout.Extra.Top * frameFactor.y;
                         }
                         MenuSystem.PendingItem.Draw(this, Vector2.zero, false, true);
                         CustomGui.m_MaxPixelPerLine = 0f;

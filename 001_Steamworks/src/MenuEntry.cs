@@ -116,19 +116,19 @@ public partial class MenuEntry
 			switch (CustomGui.m_Font.icv)
 			{
 			case CustomGui.TextAlign.zs:
-				padding.x = this.Layout.Extra.hrq;
+				padding.x = this.Layout.Extra.Left;
 				break;
 			case CustomGui.TextAlign.End:
-				padding.x = -this.Layout.Extra.hrs;
+				padding.x = -this.Layout.Extra.Right;
 				break;
 			}
 			switch (CustomGui.m_Font.icw)
 			{
 			case CustomGui.TextAlign.zs:
-				padding.y = this.Layout.Extra.hrr;
+				padding.y = this.Layout.Extra.Top;
 				break;
 			case CustomGui.TextAlign.End:
-				padding.y = -this.Layout.Extra.hrt;
+				padding.y = -this.Layout.Extra.Bottom;
 				break;
 			}
 			this.Size -= padding;
@@ -142,7 +142,7 @@ public partial class MenuEntry
 	}
 
 	/// <summary>
-	/// Index 0 is the main value and any other index is the secondary node ftd. Returns an empty
+	/// Index 0 is the main value and any other index is the secondary node Next. Returns an empty
 	/// string when there are no Values or no secondary node. Sets ActiveEntry as a side effect
 	/// before evaluating.
 	/// </summary>
@@ -153,9 +153,9 @@ public partial class MenuEntry
 			MenuEntry.ActiveEntry = this;
 			if (index != 0)
 			{
-				if (this.Values.ftd != null)
+				if (this.Values.Next != null)
 				{
-					return ((ExprNode) this.Values.ftd).GetString(null);
+					return ((ExprNode) this.Values.Next).GetString(null);
 				}
 			}
 			else
@@ -432,15 +432,15 @@ public partial class MenuEntry
 				MenuSystem.CaretYSetting.SetDouble(CustomGui.m_TextPos.y - origin.y);
 				if (frame == null && this.Image == null && (this.gep & MenuEntry.DisplayFlags.gdc) == (MenuEntry.DisplayFlags)0)
 				{
-					MenuSystem.ItemXSetting.SetDouble(position.x + textSize.x + CustomGui.m_Font.Extra.hrs - origin.x);
-					MenuSystem.ItemYSetting.SetDouble(position.y + textSize.y + CustomGui.m_Font.Extra.hrt - origin.y);
+					MenuSystem.ItemXSetting.SetDouble(position.x + textSize.x + CustomGui.m_Font.Extra.Right - origin.x);
+					MenuSystem.ItemYSetting.SetDouble(position.y + textSize.y + CustomGui.m_Font.Extra.Bottom - origin.y);
 				}
 				if (drawable == null)
 				{
-					area.x = CustomGui.m_LastPrintLx - CustomGui.m_Font.Extra.hrq;
-					area.xMax = CustomGui.m_LastPrintRx + CustomGui.m_Font.Extra.hrs;
-					area.y = position.y - CustomGui.m_Font.Extra.hrr;
-					area.yMax = position.y + textSize.y + CustomGui.m_Font.Extra.hrt;
+					area.x = CustomGui.m_LastPrintLx - CustomGui.m_Font.Extra.Left;
+					area.xMax = CustomGui.m_LastPrintRx + CustomGui.m_Font.Extra.Right;
+					area.y = position.y - CustomGui.m_Font.Extra.Top;
+					area.yMax = position.y + textSize.y + CustomGui.m_Font.Extra.Bottom;
 				}
 			}
 			if ((flags & MenuEntry.DisplayFlags.gdk) != (MenuEntry.DisplayFlags)0 && (hasText || !usedCursor || (flags & MenuEntry.DisplayFlags.gck) != (MenuEntry.DisplayFlags)0) && this.SecondaryFrame == null && (this.gep & MenuEntry.DisplayFlags.gcy) == (MenuEntry.DisplayFlags)0)
@@ -950,7 +950,7 @@ public partial class MenuEntry
 		}
 		else if (source.Value != null)
 		{
-			this.Text = string.Format(source.GetAltText(), source.Value.GetString(null), (source.Value.ftd == null) ? string.Empty : ((ExprNode) source.Value.ftd).GetString(null));
+			this.Text = string.Format(source.GetAltText(), source.Value.GetString(null), (source.Value.Next == null) ? string.Empty : ((ExprNode) source.Value.Next).GetString(null));
 			return this.Text;
 		}
 		else if (source.AltText != null)
@@ -985,7 +985,7 @@ public partial class MenuEntry
 			this.Bounds.height = (float) this.MaxBounds[1].GetDouble();
 			if (this.Layout.Enabled)
 			{
-				this.ContentWidth = this.Bounds.width - (this.Layout.Extra.hrq + this.Layout.Extra.hrs);
+				this.ContentWidth = this.Bounds.width - (this.Layout.Extra.Left + this.Layout.Extra.Right);
 			}
 		}
 	}
@@ -1062,7 +1062,6 @@ public partial class MenuEntry
 
 	public MenuEntry.DisplayFlags gep { get { return Flags; } set { Flags = value; } }
 
-	public Drawable gen { get { return Image; } set { Image = value; } }
 
 	/// <summary>
 	/// Persistent display flags of an entry, and the state flags passed to DrawItem. The low three
@@ -1105,8 +1104,6 @@ public partial class MenuEntry
 
 		public Vector2 Extent;
 
-		public Vector2 gdm { get { return Padding; } set { Padding = value; } }
 
-		public Vector2 gdn { get { return Extent; } set { Extent = value; } }
 	}
 }

@@ -7,7 +7,6 @@ public partial class MenuItem {
         public EvalContext Parameters = null;
         public MenuItem.ActionKind Kind;
         public MenuItem.ItemFlags Flags;
-        public MenuItem.ActionKind hdm { get { return Kind; } set { Kind = value; } }
         public MenuItem.ItemFlags bsc { get { return Flags; } set { Flags = value; } }
     }
 

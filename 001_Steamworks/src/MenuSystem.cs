@@ -479,13 +479,13 @@ public partial class MenuSystem
         if ((CurrentMenu.gep & MenuFlags.hzj) == 0 && (CurrentMenu.gep & MenuFlags.hzk) == 0)
             CGameSys.PlaySoundEffect(SoundEffect.fur, false, 0, 0, -1, 0, 1f);
 
-        if (CurrentMenu.ftd != null)
+        if (CurrentMenu.Next != null)
         {
             IsSwitchingMenu = true;
-            Menu parent = (Menu)CurrentMenu.ftd;
-            Menu child = (Menu)CurrentMenu.ftc;
-            if (parent != null) parent.ftc = child;
-            if (child != null) child.ftd = parent;
+            Menu parent = (Menu)CurrentMenu.Next;
+            Menu child = (Menu)CurrentMenu.Previous;
+            if (parent != null) parent.Previous = child;
+            if (child != null) child.Next = parent;
             CurrentMenu.Unlink();
             CurrentMenu.OnExit(true);
             CurrentMenu = parent;
@@ -674,13 +674,13 @@ public partial class MenuSystem
 
         // Walks back to the root menu, exiting each child; hzk anywhere on the chain keeps the
         // close silent through hfe.
-        while (CurrentMenu.ftd != null)
+        while (CurrentMenu.Next != null)
         {
             if ((CurrentMenu.gep & MenuFlags.hzk) != 0)
                 flags |= MenuOpenFlags.hfe;
             CurrentMenu.OnExit(true);
-            CurrentMenu = CurrentMenu.ftd as Menu;
-            CurrentMenu.ftc.Unlink();
+            CurrentMenu = CurrentMenu.Next as Menu;
+            CurrentMenu.Previous.Unlink();
         }
         CurrentMenu.OnExit(true);
         CurrentMenu.Unlink();
@@ -827,9 +827,9 @@ public partial class MenuSystem
             menu.Unlink();
             if (CurrentMenu != null)
             {
-                if (menu.ftc == null)
+                if (menu.Previous == null)
                 {
-                    Assert.bxt(menu.ftd == null, string.Empty);
+                    Assert.bxt(menu.Next == null, string.Empty);
                     menu.InsertBefore(CurrentMenu);
                 }
 
@@ -842,8 +842,8 @@ public partial class MenuSystem
             }
             else if ((menu.gep & MenuFlags.hyz) == 0)
             {
-                Assert.bxt(menu.ftc == null, string.Empty);
-                Assert.bxt(menu.ftd == null, string.Empty);
+                Assert.bxt(menu.Previous == null, string.Empty);
+                Assert.bxt(menu.Next == null, string.Empty);
             }
         }
 
@@ -939,8 +939,8 @@ public partial class MenuSystem
         if ((flags & MenuOpenFlags.hff) != 0) CurrentMenu.gep |= MenuFlags.hyz;
 
         Menu root = CurrentMenu;
-        while (root.ftd != null && (root.gep & MenuFlags.hyz) == 0)
-            root = (Menu)root.ftd;
+        while (root.Next != null && (root.gep & MenuFlags.hyz) == 0)
+            root = (Menu)root.Next;
         IsInMenuGroup = (root.gep & MenuFlags.hyz) != 0;
 
         if (!IsInMenuGroup && PauseFrames == 0)
@@ -1239,7 +1239,7 @@ public partial class MenuSystem
 
         EditMaxLength = action.Parameters.GetInt(0);
 
-        if (action.hdm == ActionKind.gyf) EditedText = action.Parameters.GetString(-1);
+        if (action.Kind == ActionKind.gyf) EditedText = action.Parameters.GetString(-1);
         else EditedText = string.Empty;
 
         Assert.bxt(IsRunning, string.Empty);
@@ -1570,14 +1570,14 @@ public partial class MenuSystem
                             Helpers.feb.SetString(Identity(section.Name), Identity(entry.Key), Identity(entry.Value));
                         else
                             Helpers.feb.SetDouble(Identity(section.Name), Identity(entry.Key), entry.NumberValue);
-                        entry = (IniEntry)entry.ftd;
+                        entry = (IniEntry)entry.Next;
                     }
                     IniSection target = Helpers.feb.GetSection(section.Name, true, true);
                     Assert.bxt(target != null || section.FirstEntry == null, string.Empty);
                     if (target != null)
                         target.IsDeleted = true;
                 }
-                section = section.ftd as IniSection;
+                section = section.Next as IniSection;
             }
 
             for (ActionContext context = MenuItem.ItemContext; context != null; context = context.Next)
@@ -1823,7 +1823,7 @@ public partial class MenuSystem
 
         // Without allMatching the loop runs once, using the looked-up section instead of the
         // iterated one.
-        for (IniSection section = source.GetLastSection(); section != null; section = section.ftd as IniSection)
+        for (IniSection section = source.GetLastSection(); section != null; section = section.Next as IniSection)
         {
             if (!allMatching)
             {
@@ -1883,7 +1883,7 @@ public partial class MenuSystem
                 {
                     target.SetString(name, Identity(entry.Key), Identity(entry.AsString(string.Empty, false)));
                 }
-                entry = (IniEntry)entry.ftd;
+                entry = (IniEntry)entry.Next;
             }
             copied++;
 
@@ -2254,7 +2254,7 @@ public partial class MenuSystem
         if ((CurrentMenu.gep & MenuFlags.hyz) != 0)
         {
             CGameSys.ProcessFrameInput(false);
-            OpenMenu((Menu)CurrentMenu.ftd, (MenuOpenFlags)(withSound ? 2 : 0));
+            OpenMenu((Menu)CurrentMenu.Next, (MenuOpenFlags)(withSound ? 2 : 0));
             CGameSys.m_pCurrent.SetPause(false, 1);
             CGameSys.PlayMusic(MusicId.fvf, true);
         }
@@ -2279,7 +2279,7 @@ public partial class MenuSystem
         ActionEntry action = item.Actions[index];
 
         // Action kinds are numbered from 1, so case n handles kind n + 1.
-        switch ((int)action.hdm - 1)
+        switch ((int)action.Kind - 1)
         {
             case 0:                 // open a submenu
                 {
@@ -2713,7 +2713,7 @@ public partial class MenuSystem
                         {
                             candidate.UpdateVisibility();
 
-                            if ((candidate.gep & ItemFlags.hci) == 0 || action.hdm == ActionKind.gyr)
+                            if ((candidate.gep & ItemFlags.hci) == 0 || action.Kind == ActionKind.gyr)
                             {
                                 TrySelectItem(ActivationSlot.gwm, true, ActivationSlot.gwn);
                                 FocusedMenu.FirstItemIndex = i;
@@ -2727,7 +2727,7 @@ public partial class MenuSystem
 
                                 RefreshHoverCursor();
 
-                                if (action.hdm == ActionKind.gyr)
+                                if (action.Kind == ActionKind.gyr)
                                 {
                                     StepCursor(0);
                                 }
@@ -2765,8 +2765,8 @@ public partial class MenuSystem
                     if (restored != null)
                     {
                         OpenMenu(restored, MenuOpenFlags.hfg);
-                        while (restored.ftd != null)
-                            restored = (Menu)restored.ftd;
+                        while (restored.Next != null)
+                            restored = (Menu)restored.Next;
                         if ((restored.gep & MenuFlags.hyz) != 0)
                             Helpers.feb.SetDouble("Menu", "InGame", 1d);
                         else
@@ -2787,7 +2787,7 @@ public partial class MenuSystem
                     if (action.Parameters.NodeCount > 2) targetName = action.Parameters.GetString(2);
                     else targetName = null;
 
-                    if (!CopyIniSection(action.Parameters.GetString(0), action.Parameters.GetString(1), action.hdm == ActionKind.gyy, targetName, false, true, false, false))
+                    if (!CopyIniSection(action.Parameters.GetString(0), action.Parameters.GetString(1), action.Kind == ActionKind.gyy, targetName, false, true, false, false))
                         Debug.LogWarningFormat("Warning: can't find section in Load/SaveIniSection{0}\n", item.DescribeItem());
                     break;
                 }
@@ -2800,7 +2800,7 @@ public partial class MenuSystem
                     if (action.Parameters.NodeCount > 2) targetName = action.Parameters.GetString(2);
                     else targetName = null;
 
-                    if (!CopyIniSection(action.Parameters.GetString(0), action.Parameters.GetString(1), action.hdm == ActionKind.gyz, targetName, true, true, false, false))
+                    if (!CopyIniSection(action.Parameters.GetString(0), action.Parameters.GetString(1), action.Kind == ActionKind.gyz, targetName, true, true, false, false))
                         Debug.LogWarningFormat("Warning: can't find section in Load/SaveIniSection{0}\n", item.DescribeItem());
                     break;
                 }
@@ -3061,8 +3061,8 @@ public partial class MenuSystem
             case 93:                // change picture
                 {
                     Drawable picture = (action.Parameters.GetNode(0).Data as ExpressionEvaluator.ObjectNode).Payload as Drawable;
-                    origin.Display.gen.Release();
-                    origin.Display.gen = picture;
+                    origin.Display.Image.Release();
+                    origin.Display.Image = picture;
                     picture.Retain();
 
                     if (picture.dic())
@@ -3230,7 +3230,7 @@ public partial class MenuSystem
                     // string, while encrypting first creates and stores a new random key.
                     if (key == 0)
                     {
-                        if (action.hdm == ActionKind.hbf)
+                        if (action.Kind == ActionKind.hbf)
                         {
                             action.Parameters.SetString(string.Empty, -1, false);
                             break;
@@ -3253,7 +3253,7 @@ public partial class MenuSystem
                         if (ch >= '!' && ch < 256)
                         {
                             code = ch - '!';
-                            if (action.hdm == ActionKind.hbf)
+                            if (action.Kind == ActionKind.hbf)
                             {
                                 // Decrypting subtracts the same per-character offset that
                                 // encrypting added, wrapping below zero, so both directions must
@@ -3324,7 +3324,7 @@ public partial class MenuSystem
             case 110:
             case 111:
             default:
-                Debug.LogErrorFormat("Warning: unknown action '{0}' {1} doesn't exist\n", action.hdm, item.DescribeItem());
+                Debug.LogErrorFormat("Warning: unknown action '{0}' {1} doesn't exist\n", action.Kind, item.DescribeItem());
                 break;
         }
 
@@ -3363,7 +3363,7 @@ public partial class MenuSystem
                     KeyCode key = (KeyCode)InputBuffer.goe.GetValue(i);
 
                     // Generic joystick buttons are ignored for kind gyk.
-                    if (action.hdm == ActionKind.gyk && key >= KeyCode.JoystickButton0 && key <= KeyCode.JoystickButton19)
+                    if (action.Kind == ActionKind.gyk && key >= KeyCode.JoystickButton0 && key <= KeyCode.JoystickButton19)
                         continue;
 
                     if (InputBuffer.cis(key))
@@ -3375,7 +3375,7 @@ public partial class MenuSystem
                         bool accepted = false;
                         CancelPendingEdit();
 
-                        if (action.hdm == ActionKind.gyk && (key < KeyCode.Mouse0 || key > KeyCode.Mouse2) || (key < KeyCode.Mouse0 || key > KeyCode.Mouse6) && (key < KeyCode.JoystickButton0 || key > KeyCode.Joystick8Button19))
+                        if (action.Kind == ActionKind.gyk && (key < KeyCode.Mouse0 || key > KeyCode.Mouse2) || (key < KeyCode.Mouse0 || key > KeyCode.Mouse6) && (key < KeyCode.JoystickButton0 || key > KeyCode.Joystick8Button19))
                         {
                             if (mode == WaitMode.glc || !InputBuffer.cjh(hq.glc))
                             {
@@ -3850,8 +3850,8 @@ public partial class MenuSystem
 
         while (font != null)
         {
-            BigText next = font.ftd as BigText;
-            font.ftd = null;
+            BigText next = font.Next as BigText;
+            font.Next = null;
 
             font = next;
         }
@@ -4460,8 +4460,8 @@ public partial class MenuSystem
 
         // Drawing starts at the nearest ancestor that hides the background or is flagged hzg, so
         // that menus behind it are not drawn.
-        while (!menu.HideBackground && menu.ftd != null && (menu.gep & MenuFlags.hzg) == 0)
-            menu = (Menu)menu.ftd;
+        while (!menu.HideBackground && menu.Next != null && (menu.gep & MenuFlags.hzg) == 0)
+            menu = (Menu)menu.Next;
 
         if (menu.HideBackground)
         {
@@ -4489,7 +4489,7 @@ public partial class MenuSystem
             if (!(ok = menu.Draw(Vector2.zero, IsCurrentMenu, true, false)))
                 break;
 
-            menu = (Menu)menu.ftc;
+            menu = (Menu)menu.Previous;
         }
 
         if (PendingRefresh)
@@ -4534,11 +4534,11 @@ public partial class MenuSystem
         {
             if (font.Style.name.Equals(name, StringComparison.OrdinalIgnoreCase))
                 return font;
-            font = (BigText)font.ftd;
+            font = (BigText)font.Next;
         }
 
         // New fonts are pushed at the front of the list.
-        font = new BigText(name) { TextColor = Color.white, OutlineColor = new Color(0f, 0f, 0f, 0.5f), ftd = FontList };
+        font = new BigText(name) { TextColor = Color.white, OutlineColor = new Color(0f, 0f, 0f, 0.5f), Next = FontList };
         FontList = font;
 
         return font;

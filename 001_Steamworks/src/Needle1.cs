@@ -7,10 +7,6 @@ public class FloatRect {
   public float Right = 0;
   public float Bottom = 0;
   
-  public float hrq { get => this.Left; set => this.Left = value; }
-  public float hrr { get => this.Top; set => this.Top = value; }
-  public float hrs { get => this.Right; set => this.Right = value; }
-  public float hrt { get => this.Bottom; set => this.Bottom = value; }
   
   public FloatRect() {}
   

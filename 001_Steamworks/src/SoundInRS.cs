@@ -989,7 +989,7 @@ public static partial class SoundEngine
             if (prop == null)
                 break;
 
-            prop = prop.ftd as WorkshopItem2;
+            prop = prop.Next as WorkshopItem2;
         }
 
         return Resources.Load(_file) as AudioClip;

@@ -61,7 +61,6 @@ internal partial class AiController : BoneChain
 
 	// The stroke being played or planned.
 	internal ActionId CurrentAction = ActionId.None;
-	internal ActionId fic { get { return CurrentAction; } set { CurrentAction = value; } }
 	internal ActionId PlannedShot = ActionId.None;
 	internal ActionId PlannedAction { get { return PlannedShot; } set { PlannedShot = value; } }
 	internal ActionId ActiveShot = ActionId.None;
@@ -88,7 +87,6 @@ internal partial class AiController : BoneChain
 	internal PhaseKind AimPhase { get { return fkr; } set { fkr = value; } }
 	internal PhaseKind Activity { get { return fkr; } set { fkr = value; } }
 	internal StateFlags Flags;
-	internal StateFlags flh { get { return Flags; } set { Flags = value; } }
 	internal StateFlags StateBits { get { return Flags; } set { Flags = value; } }
 	internal AiMode fnn;
 	internal AiMode Mode { get { return fnn; } set { fnn = value; } }
@@ -159,7 +157,6 @@ internal partial class AiController : BoneChain
 	internal Scalar fka;
 	internal float fjt;
 	internal float fju;
-	internal float bfh { get { return SlowFactor; } set { SlowFactor = value; } }
 
 	// State the match keeps per player (saved with the match and the career).
 	internal Scalar BaseDrag;

@@ -401,7 +401,7 @@ internal partial class AiController : BoneChain {
                                 }
                             }
                         }
-                        entry = entry.ftd as IniFile.IniEntry;
+                        entry = entry.Next as IniFile.IniEntry;
                     }
                 } else {
                     UnityEngine.Debug.LogFormat("Warning: can't find DependOf Section from '{0}' in '{1}'\n", new object[]

@@ -103,7 +103,7 @@ internal partial class AiController : BoneChain
 
 			// Config sections are walked as a linked list. cntSect counts them and is matched
 			// against the parameter a, which selects a single section to refresh.
-			for (int cntSect = 0; sec0 != null; cntSect++, sec0 = sec0.ftc as IniFile.IniSection) {
+			for (int cntSect = 0; sec0 != null; cntSect++, sec0 = sec0.Previous as IniFile.IniSection) {
 				string AlphaOther = sec0.GetString ("AlphaOther", null);
 				Color color1 = new Color ();
 				bool noDel = sec0.GetBool ("AlphaLeave");
@@ -245,10 +245,10 @@ internal partial class AiController : BoneChain
 				// The area painted by the requested section is recorded so that overlapping
 				// sections repaint in later iterations.
 				if (a == cntSect) {
-					Scre.hrq = x;
-					Scre.hrr = y;
-					Scre.hrs = x + w;
-					Scre.hrt = y + h;
+					Scre.Left = x;
+					Scre.Top = y;
+					Scre.Right = x + w;
+					Scre.Bottom = y + h;
 				}
 				color1.g = 1;
 				Color color2 = new Color (sec0.GetFloat ("Metallic", 0), 0, 0, sec0.GetFloat ("Smoothness", 1));
@@ -522,14 +522,14 @@ internal partial class AiController : BoneChain
 		if (Toggles[HandIndex] != -1) Toggles[HandIndex] = (Scalar)1;
 
 		LevelBonus = new Scalar ((int)Profile.Tiredness) / LargeStep;
-		Drag = Scalar.FromFloat (Profile.dks);
+		Drag = Scalar.FromFloat (Profile.BallDiffScale);
 		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
 		ForceReload = Helpers.feb.GetBool (a, "NoAltAcc", false);
 
 		SetGruntIndex ();
 
-		if (CGame.WorldTour.clh == Draw2.ScreenState.None)
+		if (CGame.WorldTour.TourScreen == Draw2.ScreenState.None)
 		{
 			bzn = (Scalar)(-1);
 			ClearInvalidTalents ();
@@ -795,7 +795,7 @@ internal partial class AiController : BoneChain
 		AltAimTimer = start = NoTarget;
 		AimTimer = start;
 		BaseFrontCode = BaseRightCode = BaseLeftCode = (Scalar)0;
-		flh = StateFlags.cyd;
+		Flags = StateFlags.cyd;
 		BrakeTime = (Scalar)0;
 		fkr = PhaseKind.cxz;
 		fks = ActionId.tz;
@@ -825,7 +825,7 @@ internal partial class AiController : BoneChain
 		fky = 0;
 		Cooldown2 = ActionTimer = (Scalar)0;
 		LastAction = -1;
-		fic = ActionId.tz;
+		CurrentAction = ActionId.tz;
 		Cursor = null;
 		Adjust = AdjustA;
 		LastPrecisionValue = (Scalar)0;

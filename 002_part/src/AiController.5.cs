@@ -248,11 +248,11 @@ internal partial class AiController : BoneChain
 		BallController ball = AiController.Game.Ball;
 		this.Input = (this.Heading2 = (Scalar)0);
 		// Not currently in the cyd state.
-		if ((this.flh & StateFlags.cye) == StateFlags.tz)
+		if ((this.Flags & StateFlags.cye) == StateFlags.tz)
 		{
 			if (this.CheckSafeStep(new FixedVector(this.ArcTarget.x, this.ArcTarget.y, Tuning.Zero), false))
 			{
-				if ((this.flh & StateFlags.cyd) != StateFlags.tz)
+				if ((this.Flags & StateFlags.cyd) != StateFlags.tz)
 				{
 					this.ActionTimer += CGameTe.FallbackTimeStep * this.BoostAmount;
 				}
@@ -278,7 +278,7 @@ internal partial class AiController : BoneChain
 						this.fnn = AiMode.cyp;
 					}
 				}
-				else if ((this.flh & StateFlags.cyd) == StateFlags.tz)
+				else if ((this.Flags & StateFlags.cyd) == StateFlags.tz)
 				{
 					this.Heading2 = (this.Input = (Scalar)0);
 				}
@@ -297,10 +297,10 @@ internal partial class AiController : BoneChain
 			{
 				this.ArcTarget.x >>= 1;
 			}
-			this.flh &= ~StateFlags.cyd;
+			this.Flags &= ~StateFlags.cyd;
 			if (this.Direction * ball.Side < Tuning.Zero)
 			{
-				this.flh |= StateFlags.cyd;
+				this.Flags |= StateFlags.cyd;
 			}
 			else
 			{
@@ -309,13 +309,13 @@ internal partial class AiController : BoneChain
 					this.ArcTarget.x = this.PosX;
 					this.ArcTarget.y = this.PosY;
 				}
-				this.flh &= ~StateFlags.cyc;
+				this.Flags &= ~StateFlags.cyc;
 			}
 		}
 		this.ComputeMovement(movement, movement == ActionKind2.cyi, false);
 		if (ball.Side * this.Direction < Tuning.Zero)
 		{
-			if ((this.flh & StateFlags.cyd) == StateFlags.tz)
+			if ((this.Flags & StateFlags.cyd) == StateFlags.tz)
 			{
 				if (ball.BounceSteps[0] != -1)
 				{
@@ -347,7 +347,7 @@ internal partial class AiController : BoneChain
 				}
 			}
 		}
-		else if ((this.flh & StateFlags.cyd) == StateFlags.tz)
+		else if ((this.Flags & StateFlags.cyd) == StateFlags.tz)
 		{
 			this.ManeuverTimer -= CGameTe.FallbackTimeStep;
 			// A fraction of a step left on the timer fires now with probability 1 - timer / step.
@@ -367,10 +367,10 @@ internal partial class AiController : BoneChain
 					this.ApplyManeuver(EffectKind.cvx);
 				}
 				this.PreviousPos = this.ArcTarget;
-				if (this.TryFindTarget() && (this.flh & StateFlags.cyd) == StateFlags.tz)
+				if (this.TryFindTarget() && (this.Flags & StateFlags.cyd) == StateFlags.tz)
 				{
 					this.ActionTimer = Tuning.Zero;
-					this.flh |= StateFlags.cyd;
+					this.Flags |= StateFlags.cyd;
 					// Players with low LastScore deep in the court pick a fresh target, sometimes
 					// shifted toward the ball.
 					Scalar scoreLimit = MathUtil.Lerp(Tuning.Percent(-15), Tuning.Zero, 2 * (1 - this.Limits[0] * Tuning.Hundredth));
@@ -413,9 +413,9 @@ internal partial class AiController : BoneChain
 		}
 		// The cyf flag makes the out-call evaluation happen once. It requires the ball in the air,
 		// heading to this side, and no less than 4 in Game.no.
-		if ((this.flh & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.Zero && ball.Side * this.Direction > Tuning.Zero && (int)AiController.Game.no >= 4)
+		if ((this.Flags & StateFlags.cyf) == StateFlags.tz && ball.BounceState == 0 && ball.BounceSteps[0] != -1 && AiController.Game.MatchMode != Tuning.Zero && ball.Side * this.Direction > Tuning.Zero && (int)AiController.Game.no >= 4)
 		{
-			this.flh |= StateFlags.cyf;
+			this.Flags |= StateFlags.cyf;
 			Scalar margin;
 			if (AiController.Game.Flags2[this.Index & 1])
 			{
@@ -935,10 +935,10 @@ internal partial class AiController : BoneChain
 				if (this.ArcTarget.z <= upper && MathUtil.cld(opponent.PosY + opponent.Velocity2.y * MathUtil.cld(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)
 				{
 					this.fop = ActionKind.cup;
-					return (this.bpg(this.fic) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
+					return (this.bpg(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 				}
 			}
-			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.bpg(this.fic) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
+			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.bpg(this.CurrentAction) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
 			{
 				Scalar offset = MathUtil.cld(this.ArcTarget.x) - 50;
 				offset *= this.Stats[17] * Tuning.Hundredth * Tuning.Percent(50) * (1 + level / 7);
@@ -959,9 +959,9 @@ internal partial class AiController : BoneChain
 			this.BaseLeftCode = AiController.Owner.Confidence;
 			if (this.fop == ActionKind.cuq)
 			{
-				return (this.bpg(this.fic) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
+				return (this.bpg(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 			}
-			return this.fic;
+			return this.CurrentAction;
 		}
 		Scalar power = -this.Stats[3];
 		power *= ((bool)this.Toggles[31] ? Tuning.Percent(90) : Tuning.cmr(975));
@@ -974,13 +974,13 @@ internal partial class AiController : BoneChain
 		}
 		ActionId fallback = (ActionId)(backhand ? (3 + this.Toggles[31].cly()) : this.Toggles[32].cly());
 		Scalar aimX = this.ArcTarget.x;
-		aimX += this.GetActionOffset(this.fic).x * this.Direction;
+		aimX += this.GetActionOffset(this.CurrentAction).x * this.Direction;
 		aimX -= this.GetActionOffset(fallback).x * this.Direction;
 		Scalar reachDistance = MathUtil.Sqrt(MathUtil.clh(aimX - this.PosX) + MathUtil.clh(this.ArcTarget.y - this.PosY));
 		// Power is clamped between 250 and the magnitude of Limits[7]. A negative Limits[7] means
 		// the backhand.
 		power = MathUtil.Lerp(power, (Scalar)250, Mathf.Abs(this.Limits[7]) * Tuning.Hundredth);
-		if (incoming && this.Profile.Level < 5 && this.bpg(this.fic) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
+		if (incoming && this.Profile.Level < 5 && this.bpg(this.CurrentAction) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
 		{
 			Scalar chance = this.btd() + 150 - level * 10;
 			Scalar depth = (MathUtil.cld(this.PosY) - 1189) / 611;
@@ -1054,10 +1054,10 @@ internal partial class AiController : BoneChain
 		{
 			// Swaps the old action's contact offset for the new one so the player's aim point
 			// stays on the same ball position.
-			this.ArcTarget.x += this.GetActionOffset(this.fic).x * this.Direction;
+			this.ArcTarget.x += this.GetActionOffset(this.CurrentAction).x * this.Direction;
 			this.ArcTarget.x -= this.GetActionOffset(action).x * this.Direction;
 			this.bsa(action, this.Cursor.Pos, ref this.ArcTarget);
-			this.fic = action;
+			this.CurrentAction = action;
 			// Cursor is cleared after a chosen action. A failed first try also clears it, but a
 			// failed retry keeps it.
 			this.Cursor = null;

@@ -534,9 +534,9 @@ internal partial class AiController : BoneChain {
         if (fop == ActionKind.specialSpeed && (int)a.Action < 11
             && Actions[(int)a.Action + 11].HasSpeed()) {
             a.Action = (ActionId)((int)a.Action + 11);
-            fic = a.Action;
+            CurrentAction = a.Action;
             if (!b) {
-                fks = fic;
+                fks = CurrentAction;
                 // The current lane is restarted only while it still plays the timeline's action,
                 // so a lane already on a different action is left alone.
                 if (CurrentLane.Action == Timeline.Action) {

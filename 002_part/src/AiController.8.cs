@@ -10,7 +10,7 @@ ShotSettings shot = Owner;
 bool partnerPlaced = false;
 SavedCounter = foo;
 fgr = foq;
-flh = StateFlags.cyd;
+Flags = StateFlags.cyd;
 BrakeTime = (Scalar)0;
 Anchor3 = BackReach = (Scalar)75;
 BallController ball = Game.Ball;
@@ -331,7 +331,7 @@ BaseRightCode = (Scalar)0;
 BaseLeftCode *= CourtScene.BaseDelay - windup * 2;
 UpdateAttack(shot);
 ApplyManeuver(EffectKind.cwb);
-flh = StateFlags.cyd | StateFlags.cyf;
+Flags = StateFlags.cyd | StateFlags.cyf;
 Phase = 0;
 if (!rush) {
 ArcTarget.y = (1189 + Height2) * Direction;
@@ -444,7 +444,7 @@ Scalar heightBefore = ball.GetTrajectoryPoint(AimTimer - 1, true).Pos.z;
 Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
 Scalar lowLimit = GetLowerBound();
 Scalar margin = BaseHeight * CGameTe.FallbackTimeStep;
-ActionId current = fkr == PhaseKind.cya ? Timeline.Action : fic;
+ActionId current = fkr == PhaseKind.cya ? Timeline.Action : CurrentAction;
 if (current == ActionId.xl) {
 lowLimit = AdjustA * Tuning.Percent(90);
 } else if (current == ActionId.xm) {
@@ -463,7 +463,7 @@ moveForward = true;
 }
 } else if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && this.PosY * Direction < ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y * Direction) {
 Scalar heightAt = ball.GetTrajectoryPoint(AimTimer, true).Pos.z;
-int currentCode = (int)(fkr == PhaseKind.cya ? Timeline.Action : fic);
+int currentCode = (int)(fkr == PhaseKind.cya ? Timeline.Action : CurrentAction);
 Scalar limit = currentCode == 7 ? AdjustB : AdjustA;
 if (heightAt > limit * Tuning.Percent(98)) {
 moveForward = true;
@@ -501,11 +501,11 @@ if (secondBounce != null && this.PosY * Direction > secondBounce.Pos.y * Directi
 goal.x = ball.X;
 }
 }
-if (fkr == PhaseKind.cya || fic != ActionId.tz || Profile.Soul == PlayerRole.djw) {
+if (fkr == PhaseKind.cya || CurrentAction != ActionId.tz || Profile.Soul == PlayerRole.djw) {
 Scalar centerX = goal.x;
 Scalar slack = (Scalar)3;
 if (Profile.Soul != PlayerRole.djw) {
-ActionId current = fkr == PhaseKind.cya ? Timeline.Action : fic;
+ActionId current = fkr == PhaseKind.cya ? Timeline.Action : CurrentAction;
 centerX -= GetActionOffset(current).x * Direction;
 } else if (Game.no == PlayState.wy) {
 slack = Tuning.Percent(75);
@@ -635,7 +635,7 @@ ActionTimer = (Scalar)0;
 } else {
 ActionTimer += CGameTe.FallbackTimeStep;
 }
-if (a && Profile.Level >= 5 && AimTimer != NoTarget && fic != ActionId.tz) {
+if (a && Profile.Level >= 5 && AimTimer != NoTarget && CurrentAction != ActionId.tz) {
 Racket(true);
 }
 // Heading is reduced to -1, 0 or 1 and flipped by Direction, so combos are recorded relative to

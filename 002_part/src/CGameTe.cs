@@ -359,11 +359,11 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyEditSheetValue(MenuItem context, MenuItem.ActionEntry entry, int offset, ref bool changed, ref int repeat) {
-        IniFile.IniSection section = entry.hdn.Current.Section;
+        IniFile.IniSection section = entry.Parameters.Current.Section;
         float ratio;
-        float currentValue = entry.hdn.GetFloat(-1);
+        float currentValue = entry.Parameters.GetFloat(-1);
         int step;
-        int slot = (int)entry.hdn.GetDouble(3);
+        int slot = (int)entry.Parameters.GetDouble(3);
         // If a slider ratio is given and the context flag 65536 is set, it replaces the ratio
         // derived from the current value, and the offset is ignored.
         if (MenuSystem.AxisOverride != -1f && ((int)context.gep & 65536) != 0) {
@@ -377,17 +377,17 @@ internal partial class CGameTe : CGame {
             ratio = currentValue;
             // This normalises the current value into 0..1 over the entry's range. A zero span
             // leaves the value unnormalised instead of dividing by zero.
-            ratio -= entry.hdn.GetFloat(0);
-            float span = entry.hdn.GetFloat(1) - entry.hdn.GetFloat(0);
+            ratio -= entry.Parameters.GetFloat(0);
+            float span = entry.Parameters.GetFloat(1) - entry.Parameters.GetFloat(0);
             if (UnityEngine.Mathf.Abs(span) != 0f) {
                 ratio /= span;
             }
         }
         // The ratio becomes a step count rounded to nearest, then shifted by the key offset. For
         // example, 100 steps × 0.374 + 0.5 gives 37, and an offset of +1 makes it 38.
-        step = (int)(entry.hdn.GetDouble(2) * ratio + 0.5) + offset;
-        float newValue = ComputeSkillValue(section, Player.GetSkillIndex(entry.hdn.Current.Key), currentValue, step, entry.hdn.GetInt(0), entry.hdn.GetInt(1), entry.hdn.GetInt(2), slot);
-        entry.hdn.Current.SetNumber(newValue);
+        step = (int)(entry.Parameters.GetDouble(2) * ratio + 0.5) + offset;
+        float newValue = ComputeSkillValue(section, Player.GetSkillIndex(entry.Parameters.Current.Key), currentValue, step, entry.Parameters.GetInt(0), entry.Parameters.GetInt(1), entry.Parameters.GetInt(2), slot);
+        entry.Parameters.Current.SetNumber(newValue);
     }
 
     internal static float ComputeSkillValue(IniFile.IniSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
@@ -556,8 +556,8 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyTrainingCaps(MenuItem.ActionEntry entry) {
-        IniFile.IniSection section = Helpers.feb.GetSection(entry.hdn.GetString(0), false, false);
-        int slot = (int)entry.hdn.GetDouble(1);
+        IniFile.IniSection section = Helpers.feb.GetSection(entry.Parameters.GetString(0), false, false);
+        int slot = (int)entry.Parameters.GetDouble(1);
         for (int i = 0; i < 42; i++) {
             if (Player.ehs[i] == 0) {
                 continue;
@@ -820,8 +820,8 @@ internal partial class CGameTe : CGame {
             }
         }
         bool matchInProgress = MainGame.kq != MatchPhase.we;
-        bool inTour = CGame.WorldTour.clh == Draw2.ScreenState.bwf;
-        bool canAutosave = CGame.WorldTour.cnc && Helpers.feb.GetInt("Game", "Autosave", 3, true) > 0 && !Helpers.feb.GetBool("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.GetBool("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.GetBool() || MenuSystem.ExitRequested) && !CGame.HasCustomSave;
+        bool inTour = CGame.WorldTour.TourScreen == Draw2.ScreenState.bwf;
+        bool canAutosave = CGame.WorldTour.CareerBegun && Helpers.feb.GetInt("Game", "Autosave", 3, true) > 0 && !Helpers.feb.GetBool("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.GetBool("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.GetBool() || MenuSystem.ExitRequested) && !CGame.HasCustomSave;
         // The flag is cleared around the autosave and quit-state calls below, then set again
         // before teardown.
         IsShuttingDown = false;
@@ -853,7 +853,7 @@ internal partial class CGameTe : CGame {
             WorkerDoneEvent.Set();
         }
         SecondaryGame = null;
-        CGame.WorldTour.cnc = false;
+        CGame.WorldTour.CareerBegun = false;
         base.OnApplicationQuit();
     }
 
@@ -2122,10 +2122,10 @@ internal partial class CGameTe : CGame {
             // Quitting with "SaveMatch" stores the match, to LastLoaded.match when in the tour,
             // and marks it ended before the quit state is set.
             if (reason != null && reason.Equals("SaveMatch", System.StringComparison.OrdinalIgnoreCase)) {
-                if (CGame.WorldTour.clh == Draw2.ScreenState.bwf) {
+                if (CGame.WorldTour.TourScreen == Draw2.ScreenState.bwf) {
                     CGame.WorldTour.SaveMatch("LastLoaded.match");
                     Helpers.feb.SetDouble("WT_Sav", "InMatch", 1d);
-                    CGame.WorldTour.clh = Draw2.ScreenState.bwe;
+                    CGame.WorldTour.TourScreen = Draw2.ScreenState.bwe;
                 } else {
                     CGame.WorldTour.SaveMatch("TrainingClub");
                 }

@@ -43,7 +43,6 @@ internal partial class CoachRoster
 			// The names the match code reads these under (AiController, CourtScene, Draw2).
 			internal int[][] ShotCounts => StatTable;
 			/// <summary>Tiredness 0..250 (AiController scales it by LargeStep).</summary>
-			internal float dks { get { return BallDiffScale; } set { BallDiffScale = value; } }
 		}
 	}
 }

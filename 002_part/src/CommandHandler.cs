@@ -22,146 +22,146 @@ internal partial class CommandHandler : WorldTourHandler
 		EvalContext.ParseOk = true;
 		if (command == "updatestats")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateStats;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateStats;
 		}
 		else if (command == "replay" || command == "startreplay")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.StartReplay;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.StartReplay;
 		}
 		else if (command == "stopreplay")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.StopReplay;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.StopReplay;
 		}
 		else if (command == "updatecharsheet")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCharSheet;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateCharSheet;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "traincfg")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.TrainConfig;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.TrainConfig;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.SlideCfg, 1, 0);
 		}
 		else if (command == "autoretrain")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.AutoRetrain;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.AutoRetrain;
 			paramCount = 2;
 		}
 		else if (command == "resetstat")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.ResetStat;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.ResetStat;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deleteplayer")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.DeletePlayer;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.DeletePlayer;
 			paramCount = 1;
 		}
 		else if (command == "rejectclient")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.RejectClient;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.RejectClient;
 		}
 		else if (command == "rematch")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.Rematch;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.Rematch;
 		}
 		else if (command == "getnbgameelo")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetNbGameElo;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.GetNbGameElo;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "updatehelper")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateHelper;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateHelper;
 		}
 		else if (command == "updatesimpleskill")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateSimpleSkill;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateSimpleSkill;
 			paramCount = 2;
 		}
 		else if (command == "setoutfitcfg")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.SetOutfitConfig;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.SetOutfitConfig;
 			paramCount = 2;
 		}
 		else if (command == "getoutfitcfg")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetOutfitConfig;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.GetOutfitConfig;
 			paramCount = 1;
 		}
 		else if (command == "cancelelopenalty")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.CancelEloPenalty;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.CancelEloPenalty;
 		}
 		else if (command == "playanim")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.PlayAnim;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.PlayAnim;
 			paramCount = 1;
 		}
 		else if (command == "updatecamera3d")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCamera3D;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateCamera3D;
 			paramCount = 2;
 		}
 		else if (command == "updatecrowddensity")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCrowdDensity;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateCrowdDensity;
 			paramCount = 0;
 		}
 		else if (command == "getmatchlogname")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetMatchLogName;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.GetMatchLogName;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "formatteamname")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.FormatTeamName;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.FormatTeamName;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "setintcmatch")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.SetInTcMatch;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.SetInTcMatch;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "deletetcmatch")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.DeleteTcMatch;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.DeleteTcMatch;
 		}
 		else if (command == "loaddmoinfo")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.LoadDmoInfo;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.LoadDmoInfo;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 2, 0);
 		}
 		else if (command == "getdmoname")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetDmoName;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.GetDmoName;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 1, 0);
 		}
 		else if (command == "demoskip")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.DemoSkip;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.DemoSkip;
 			paramCount = 9;
 			optionalCount = 8;
 		}
 		else if (command == "getcrashloguploadprogress")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.GetCrashLogUploadProgress;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.GetCrashLogUploadProgress;
 			position = context.ParseActionParams(entry, command, line, position, parser, MenuItem.ActionKind.None, 0, 0);
 		}
 		else if (command == "sendcrashreport")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.SendCrashReport;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.SendCrashReport;
 			paramCount = 2;
 			optionalCount = 1;
 		}
 		else if (command == "updatecourtlod")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateCourtLod;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateCourtLod;
 			paramCount = 1;
 		}
 		else if (command == "updateshadowcasting")
 		{
-			entry.hdm = (MenuItem.ActionKind)GameCommandId.UpdateShadowCasting;
+			entry.Kind = (MenuItem.ActionKind)GameCommandId.UpdateShadowCasting;
 			paramCount = 1;
 		}
 		else
@@ -172,14 +172,14 @@ internal partial class CommandHandler : WorldTourHandler
 		// that set paramCount take this generic loop.
 		if (paramCount != 0)
 		{
-			entry.hdn = MenuItem.CreateActionChain(0);
+			entry.Parameters = MenuItem.CreateActionChain(0);
 			int parsed = 0;
 			while (parsed < paramCount)
 			{
 				// Each parameter is parsed in turn, and parsing stops at the first one that clears
 				// EvalContext.ParseOk. The flag is set to true at entry so that a command with no
 				// parameters never warns.
-				position = entry.hdn.ParseInto(line, position, context, parser, -2, false);
+				position = entry.Parameters.ParseInto(line, position, context, parser, -2, false);
 				if (!EvalContext.ParseOk)
 				{
 					break;
@@ -398,7 +398,7 @@ internal partial class CommandHandler : WorldTourHandler
 	public override bool RunItemAction(MenuItem context, ref int index, int count, ref bool wait, ref int jump, MenuItem caller = null)
 	{
 		MenuItem.ActionEntry entry = context.Actions[index];
-		GameCommandId command = (GameCommandId)entry.hdm;
+		GameCommandId command = (GameCommandId)entry.Kind;
 		switch (command)
 		{
 		case GameCommandId.TogglePause:
@@ -436,11 +436,11 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.UpdateCharSheet:
 		{
-			string text = entry.hdn.GetString(-1);
+			string text = entry.Parameters.GetString(-1);
 			// Taken modulo 4 to stay within the four player slots. A negative value survives %,
 			// hence the Max(0, …) on the next line. The stored index can still be negative,
 			// though.
-			CommandHandler.SelectedCharIndex = entry.hdn.GetInt(0) % 4;
+			CommandHandler.SelectedCharIndex = entry.Parameters.GetInt(0) % 4;
 			AiController player = CGameTe.MainGame.Players[UnityEngine.Mathf.Max(0, CommandHandler.SelectedCharIndex)];
 			player.AnimationState = text;
 			player.Style.bgk(player.AnimationState);
@@ -455,13 +455,13 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.ResetStat:
 		{
-			string name = entry.hdn.Current.AsString(string.Empty, false);
+			string name = entry.Parameters.Current.AsString(string.Empty, false);
 			CGameTe.MainGame.Players[0].SaveBasicStats(name);
 			return false;
 		}
 		case GameCommandId.DeletePlayer:
 		{
-			string fileName = entry.hdn.GetString(0);
+			string fileName = entry.Parameters.GetString(0);
 			fileName = DataFile.EnsureExtension(fileName, ".Ini");
 			string path = CGameSys.BuildProfilePath(fileName, null);
 			DataFile.DeleteFile(path);
@@ -493,7 +493,7 @@ internal partial class CommandHandler : WorldTourHandler
 			// Example: 3 give-ups in 8 games gives (300 + 4) / 8 = 38. Zero games shows 0%, which
 			// avoids dividing by zero.
 			OnlineState.RankingText = string.Format("{0:D} -{1:D}%", nbGame, (nbGame != 0) ? ((nbGiveUp * 100 + (nbGame >> 1)) / nbGame) : 0);
-			entry.hdn.SetString(OnlineState.RankingText, -1, false);
+			entry.Parameters.SetString(OnlineState.RankingText, -1, false);
 			return false;
 		}
 		case GameCommandId.UpdateHelper:
@@ -512,7 +512,7 @@ internal partial class CommandHandler : WorldTourHandler
 						player.RefreshLevelPhase();
 						player.Drag = new Scalar(Helpers.feb.GetString(player.AnimationState, "BallDiffScale", "1"));
 						player.Mass = new Scalar(Helpers.feb.GetString(player.AnimationState, "PrecisionScale", "1"));
-						player.Profile.dks = player.Drag.ToFloat();
+						player.Profile.BallDiffScale = player.Drag.ToFloat();
 						player.Profile.PrecisionScale = player.Mass.ToFloat();
 						if (i == 0)
 						{
@@ -525,8 +525,8 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.UpdateSimpleSkill:
 		{
-			string name = entry.hdn.GetString(0);
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(1), 0, 3);
+			string name = entry.Parameters.GetString(0);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.Parameters.GetInt(1), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
 			player.Load(name);
 			player.RefreshLevelPhase();
@@ -535,15 +535,15 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 		case GameCommandId.SetOutfitConfig:
 		{
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), 0, 3);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.Parameters.GetInt(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
-			CGame.WorldTour.um(player.Style, entry.hdn.GetString(1), Helpers.feb.GetSection("Outfit_Shortcut", false, false), true);
+			CGame.WorldTour.um(player.Style, entry.Parameters.GetString(1), Helpers.feb.GetSection("Outfit_Shortcut", false, false), true);
 			player.Style.bhc(player.AnimationState, false);
 			return false;
 		}
 		case GameCommandId.GetOutfitConfig:
 		{
-			int playerIndex = UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), 0, 3);
+			int playerIndex = UnityEngine.Mathf.Clamp(entry.Parameters.GetInt(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
 			CGame.WorldTour.un(player.Style);
 			return false;
@@ -555,7 +555,7 @@ internal partial class CommandHandler : WorldTourHandler
 			player.RebuildAnimations(false);
 			// The action is clamped to -1..41. Any negative value plays Idle and turns off the
 			// looping component, so the animation is shown once.
-			ActionId action = (ActionId)UnityEngine.Mathf.Clamp(entry.hdn.GetInt(0), -1, 41);
+			ActionId action = (ActionId)UnityEngine.Mathf.Clamp(entry.Parameters.GetInt(0), -1, 41);
 			CGameTe.ero = (((int)action < 0) ? ActionId.Idle : action);
 			player.Animator.PlayInFixedTime(CGameTe.ero, 0f, 0);
 			CLoopAnim component = ((UnityEngine.Component)CGameSys.m_pCurrent).GetComponent<CLoopAnim>();
@@ -581,8 +581,8 @@ internal partial class CommandHandler : WorldTourHandler
 		}
 		case GameCommandId.UpdateCamera3D:
 		{
-			float height = entry.hdn.GetFloat(0);
-			float distance = entry.hdn.GetFloat(1);
+			float height = entry.Parameters.GetFloat(0);
+			float distance = entry.Parameters.GetFloat(1);
 			// Changing height, distance or camera mode away from the stored view drops the custom
 			// camera, unless AutoClearCustom is off.
 			if (CGameTe.ActiveCamera.fovSmoothing != distance || CGameTe.ActiveCamera.shakeAmount != height || (int)CGameTe.erz != CGameTe.CameraController.GetInt())
@@ -601,15 +601,15 @@ internal partial class CommandHandler : WorldTourHandler
 		case GameCommandId.GetMatchLogName:
 		{
 			int logIndex;
-			string path = CGameTe.GetMatchLogPath(entry.hdn.GetBool(0), out logIndex, true);
+			string path = CGameTe.GetMatchLogPath(entry.Parameters.GetBool(0), out logIndex, true);
 			if (path != null)
 			{
-				entry.hdn.SetString(path, -1, false);
+				entry.Parameters.SetString(path, -1, false);
 			}
 			else
 			{
 				// -1 is returned to the script when no match log path exists.
-				entry.hdn.SetDouble(-1.0, -1);
+				entry.Parameters.SetDouble(-1.0, -1);
 			}
 			return false;
 		}
@@ -634,12 +634,12 @@ internal partial class CommandHandler : WorldTourHandler
 				}
 				text += string.Format(" - {0}:{1}", MenuSystem.GetLocalized(CommandHandler.ScoreKeys[0], true, false), MenuSystem.GetLocalized(CommandHandler.ScoreKeys[1], true, false));
 				log.SetValue(text);
-				entry.hdn.SetString(text, -1, false);
+				entry.Parameters.SetString(text, -1, false);
 			}
 			else
 			{
 				// -1 is returned when no TrainingClub match exists.
-				entry.hdn.SetDouble(-1.0, -1);
+				entry.Parameters.SetDouble(-1.0, -1);
 			}
 			return false;
 		case GameCommandId.DeleteTcMatch:
@@ -658,7 +658,7 @@ internal partial class CommandHandler : WorldTourHandler
 			int dmoCount = 0;
 			// Unless parameter 1 is nonzero, each file is test-started as a demo and unplayable
 			// ones are skipped. That check leaves m_DemoName set to the last file tried.
-			bool skipCheck = entry.hdn.GetDouble(1) != 0.0;
+			bool skipCheck = entry.Parameters.GetDouble(1) != 0.0;
 			string folder = CGameSys.m_DataFolder + "Profiles/Demos/";
 			string[] files = DataFile.GetFilesInFolder(folder, "*.dmo", true, false, false);
 			foreach (string file in files)
@@ -690,12 +690,12 @@ internal partial class CommandHandler : WorldTourHandler
 				CommandHandler.DmoNames[row][column] = DataFile.EnsureExtension(DataFile.GetFileName(file), string.Empty);
 				dmoCount++;
 			}
-			entry.hdn.SetDouble((double)dmoCount, -1);
+			entry.Parameters.SetDouble((double)dmoCount, -1);
 			return false;
 		}
 		case GameCommandId.GetDmoName:
 		{
-			int dmoIndex = (int)entry.hdn.GetDouble(0);
+			int dmoIndex = (int)entry.Parameters.GetDouble(0);
 			// The uint cast makes a negative index land beyond row 100 and report OutOfRange
 			// instead of throwing.
 			uint row = (uint)dmoIndex / 1000u;
@@ -706,7 +706,7 @@ internal partial class CommandHandler : WorldTourHandler
 					dmoIndex,
 					100000
 				});
-				entry.hdn.SetString("OutOfRange", -1, false);
+				entry.Parameters.SetString("OutOfRange", -1, false);
 			}
 			else
 			{
@@ -719,11 +719,11 @@ internal partial class CommandHandler : WorldTourHandler
 						dmoIndex,
 						100000
 					});
-					entry.hdn.SetString("OutOfRange", -1, false);
+					entry.Parameters.SetString("OutOfRange", -1, false);
 				}
 				else
 				{
-					entry.hdn.SetString(CommandHandler.DmoNames[(int)row][dmoIndex], -1, false);
+					entry.Parameters.SetString(CommandHandler.DmoNames[(int)row][dmoIndex], -1, false);
 				}
 			}
 			return false;
@@ -734,12 +734,12 @@ internal partial class CommandHandler : WorldTourHandler
 			// Boolean parameters 4 to 8 become skill bits 0 to 4 in order.
 			for (int m = 0; m < 5; m++)
 			{
-				if (entry.hdn.GetBool(4 + m))
+				if (entry.Parameters.GetBool(4 + m))
 				{
 					skills = (skills | (SkillFlags)(1 << m));
 				}
 			}
-			CGameTe.StartDemoMode((ReplayKind)entry.hdn.GetInt(0), entry.hdn.GetBool(1), entry.hdn.GetBool(2), entry.hdn.GetBool(3), skills);
+			CGameTe.StartDemoMode((ReplayKind)entry.Parameters.GetInt(0), entry.Parameters.GetBool(1), entry.Parameters.GetBool(2), entry.Parameters.GetBool(3), skills);
 			return false;
 		}
 		case GameCommandId.GetCrashLogUploadProgress:
@@ -751,15 +751,15 @@ internal partial class CommandHandler : WorldTourHandler
 			{
 				progress = 0f;
 			}
-			entry.hdn.SetDouble((double)progress, -1);
+			entry.Parameters.SetDouble((double)progress, -1);
 			return false;
 		}
 		case GameCommandId.SendCrashReport:
 			// The report is sent only when both strings were given. Otherwise the pending crash is
 			// dismissed.
-			if (entry.hdn.NodeCount == 2)
+			if (entry.Parameters.NodeCount == 2)
 			{
-				CGameTe.StartCrashReport(entry.hdn.GetString(0), entry.hdn.GetString(1));
+				CGameTe.StartCrashReport(entry.Parameters.GetString(0), entry.Parameters.GetString(1));
 			}
 			else
 			{
@@ -767,10 +767,10 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			return false;
 		case GameCommandId.UpdateCourtLod:
-			CGameTe.MainGame.SetFrame(entry.hdn.GetInt(0), false);
+			CGameTe.MainGame.SetFrame(entry.Parameters.GetInt(0), false);
 			return false;
 		case GameCommandId.UpdateShadowCasting:
-			CGameTe.MainGame.SetCameraMode(entry.hdn.GetInt(0));
+			CGameTe.MainGame.SetCameraMode(entry.Parameters.GetInt(0));
 			return false;
 		}
 		return base.RunItemAction(context, ref index, count, ref wait, ref jump, caller);

@@ -125,7 +125,7 @@ internal partial class CourtScene
 							// and the crossing test, and the partner takes the opposite side
 							// unless its cyd flag is set.
 							first.ArcTarget.x = (Scalar)(second.PosX < 0 ^ secondSide ? -256 : 256);
-							if ((second.flh & StateFlags.cyd) == 0)
+							if ((second.Flags & StateFlags.cyd) == 0)
 							{
 								second.ArcTarget.x = (-first.ArcTarget.x);
 							}
@@ -147,7 +147,7 @@ internal partial class CourtScene
 				{
 					second.bsz();
 					second.ArcTarget.x = (Scalar)(first.PosX < 0 ^ firstSide ? -256 : 256);
-					if ((first.flh & StateFlags.cyd) == 0)
+					if ((first.Flags & StateFlags.cyd) == 0)
 					{
 						first.ArcTarget.x = (-second.ArcTarget.x);
 					}
@@ -212,11 +212,11 @@ internal partial class CourtScene
 				{
 					if (Ball.Side * partner.Direction > 0 && Ball.BounceSteps[0] != -1 && Ball.BounceState == 0 && (partner.ArcTarget.x * Ball.Anchor4.x) >= 0)
 					{
-						partner.flh &= (StateFlags)(-2);
+						partner.Flags &= (StateFlags)(-2);
 					}
 					else
 					{
-						partner.flh |= StateFlags.cyd;
+						partner.Flags |= StateFlags.cyd;
 					}
 					partner.AimTimer = -1000;
 				}
@@ -295,7 +295,7 @@ internal partial class CourtScene
 				}
 				else
 				{
-					current.flh &= (StateFlags)(-4);
+					current.Flags &= (StateFlags)(-4);
 					// An idle djv player more than 350 ms after its timer is reset to its base
 					// kind; the base codes stay unless its phase kind is cya.
 					if (CGameTe.GameClock - current.Timer > 350)

@@ -707,12 +707,12 @@ partial class CourtScene
 		{
 			// Screen-space bounds are reset to an inverted box: min 740/480 and max -100/0 on a
 			// 640x480 screen. The first point then sets both.
-			CourtScene.CurrentRig.hrq = 740f;
-			CourtScene.CurrentRig.hrr = 480f;
-			CourtScene.CurrentRig.hrs = -100f;
-			CourtScene.CurrentRig.hrt = 0f;
-			CourtScene.CurrentCamera.hrq = -this.HalfWidthPadding;
-			CourtScene.CurrentCamera.hrs = 640f + this.HalfWidthPadding;
+			CourtScene.CurrentRig.Left = 740f;
+			CourtScene.CurrentRig.Top = 480f;
+			CourtScene.CurrentRig.Right = -100f;
+			CourtScene.CurrentRig.Bottom = 0f;
+			CourtScene.CurrentCamera.Left = -this.HalfWidthPadding;
+			CourtScene.CurrentCamera.Right = 640f + this.HalfWidthPadding;
 			camera.ActiveCamera.fieldOfView = 114.59156f * Mathf.Atan(0.5f / camera.focalScale);
 			camera.ActiveCamera.ResetAspect();
 			camera.ActiveCamera.ResetProjectionMatrix();
@@ -752,10 +752,10 @@ partial class CourtScene
 							player.bti(out spot, Tuning.Percent(50));
 						}
 						this.ToOverlayPoint(camera, spot.x.ToFloat(), spot.y.ToFloat(), height, out overlayX, out overlayY);
-						CourtScene.CurrentRig.hrq = Mathf.Min(overlayX, CourtScene.CurrentRig.hrq);
-						CourtScene.CurrentRig.hrs = Mathf.Max(overlayX, CourtScene.CurrentRig.hrs);
-						CourtScene.CurrentRig.hrr = Mathf.Min(overlayY, CourtScene.CurrentRig.hrr);
-						CourtScene.CurrentRig.hrt = Mathf.Max(overlayY + 15f * aperture, CourtScene.CurrentRig.hrt);
+						CourtScene.CurrentRig.Left = Mathf.Min(overlayX, CourtScene.CurrentRig.Left);
+						CourtScene.CurrentRig.Right = Mathf.Max(overlayX, CourtScene.CurrentRig.Right);
+						CourtScene.CurrentRig.Top = Mathf.Min(overlayY, CourtScene.CurrentRig.Top);
+						CourtScene.CurrentRig.Bottom = Mathf.Max(overlayY + 15f * aperture, CourtScene.CurrentRig.Bottom);
 						if ((int)player.Direction * facing < 0f)
 						{
 							minX = Mathf.Min(overlayX, minX);
@@ -807,10 +807,10 @@ partial class CourtScene
 										{
 											zoomDamping = 0.9f;
 										}
-										CourtScene.CurrentRig.hrq = Mathf.Min(overlayX, CourtScene.CurrentRig.hrq);
-										CourtScene.CurrentRig.hrs = Mathf.Max(overlayX, CourtScene.CurrentRig.hrs);
-										CourtScene.CurrentRig.hrr = Mathf.Min(overlayY, CourtScene.CurrentRig.hrr);
-										CourtScene.CurrentRig.hrt = Mathf.Max(overlayY + 30f * aperture, CourtScene.CurrentRig.hrt);
+										CourtScene.CurrentRig.Left = Mathf.Min(overlayX, CourtScene.CurrentRig.Left);
+										CourtScene.CurrentRig.Right = Mathf.Max(overlayX, CourtScene.CurrentRig.Right);
+										CourtScene.CurrentRig.Top = Mathf.Min(overlayY, CourtScene.CurrentRig.Top);
+										CourtScene.CurrentRig.Bottom = Mathf.Max(overlayY + 30f * aperture, CourtScene.CurrentRig.Bottom);
 									}
 								}
 							}
@@ -842,9 +842,9 @@ partial class CourtScene
 				}
 				if (this.kq == MatchPhase.Rally || this.MatchMode == 0 || wideShot)
 				{
-					CourtScene.CurrentRig.hrq -= 30f * aperture;
-					CourtScene.CurrentRig.hrs += 30f * aperture;
-					CourtScene.CurrentRig.hrr -= 30f * aperture;
+					CourtScene.CurrentRig.Left -= 30f * aperture;
+					CourtScene.CurrentRig.Right += 30f * aperture;
+					CourtScene.CurrentRig.Top -= 30f * aperture;
 					CourtScene.CurrentRig.Intersect(CourtScene.CurrentCamera);
 					if (this.Ball.TouchCount < 1)
 					{
@@ -863,13 +863,13 @@ partial class CourtScene
 				// with the new centre. Line 840 repeats the conversion in reverse.
 				prevShiftX = camera.shiftX / (camera.zoomScale * 2f * this.ScreenScale / 640f);
 				prevShiftY = camera.shiftY / (camera.zoomScale * 2f / 480f);
-				float zoomX = 640f / Math.Max(1f, CourtScene.CurrentRig.hrs - CourtScene.CurrentRig.hrq);
-				float zoomY = 480f / Math.Max(1f, CourtScene.CurrentRig.hrt - CourtScene.CurrentRig.hrr);
+				float zoomX = 640f / Math.Max(1f, CourtScene.CurrentRig.Right - CourtScene.CurrentRig.Left);
+				float zoomY = 480f / Math.Max(1f, CourtScene.CurrentRig.Bottom - CourtScene.CurrentRig.Top);
 				// The bounds are moved so the screen centre (320,240) becomes the origin.
-				CourtScene.CurrentRig.hrq -= 320f;
-				CourtScene.CurrentRig.hrs -= 320f;
-				CourtScene.CurrentRig.hrr -= 240f;
-				CourtScene.CurrentRig.hrt -= 240f;
+				CourtScene.CurrentRig.Left -= 320f;
+				CourtScene.CurrentRig.Right -= 320f;
+				CourtScene.CurrentRig.Top -= 240f;
+				CourtScene.CurrentRig.Bottom -= 240f;
 				if (mode == CameraMode.beq && wideShot)
 				{
 					aperture = camera.minZoom + 0.75f * (1f - CGameTe.CameraAperture.GetFloat());
@@ -883,39 +883,39 @@ partial class CourtScene
 					}
 					zoomX *= aperture;
 					zoomY *= aperture;
-					CourtScene.CurrentRig.hrq *= aperture;
-					CourtScene.CurrentRig.hrs *= aperture;
-					CourtScene.CurrentRig.hrr *= aperture;
-					CourtScene.CurrentRig.hrt *= aperture;
+					CourtScene.CurrentRig.Left *= aperture;
+					CourtScene.CurrentRig.Right *= aperture;
+					CourtScene.CurrentRig.Top *= aperture;
+					CourtScene.CurrentRig.Bottom *= aperture;
 				}
 				if (mode == CameraMode.ber || mode == CameraMode.beq || mode == CameraMode.bep)
 				{
 					if (zoomX < zoomY)
 					{
-						float gapY = Mathf.Abs(CourtScene.CurrentRig.hrt + CourtScene.CurrentRig.hrr);
+						float gapY = Mathf.Abs(CourtScene.CurrentRig.Bottom + CourtScene.CurrentRig.Top);
 						// Growth toward the side with the larger gap is capped at that gap, so the
 						// box does not move past centre.
-						float growY = Mathf.Min(gapY, (CourtScene.CurrentRig.hrt - CourtScene.CurrentRig.hrr) * (zoomY / zoomX - 1f) / zoomX);
-						if (-CourtScene.CurrentRig.hrr > CourtScene.CurrentRig.hrt)
+						float growY = Mathf.Min(gapY, (CourtScene.CurrentRig.Bottom - CourtScene.CurrentRig.Top) * (zoomY / zoomX - 1f) / zoomX);
+						if (-CourtScene.CurrentRig.Top > CourtScene.CurrentRig.Bottom)
 						{
-							CourtScene.CurrentRig.hrt += growY;
+							CourtScene.CurrentRig.Bottom += growY;
 						}
 						else
 						{
-							CourtScene.CurrentRig.hrr -= growY;
+							CourtScene.CurrentRig.Top -= growY;
 						}
 					}
 					else
 					{
-						float gapX = Mathf.Abs(CourtScene.CurrentRig.hrs + CourtScene.CurrentRig.hrq);
-						float growX = Mathf.Min(gapX, (CourtScene.CurrentRig.hrs - CourtScene.CurrentRig.hrq) * (zoomX / zoomY - 1f) / zoomY);
-						if (-CourtScene.CurrentRig.hrq > CourtScene.CurrentRig.hrs)
+						float gapX = Mathf.Abs(CourtScene.CurrentRig.Right + CourtScene.CurrentRig.Left);
+						float growX = Mathf.Min(gapX, (CourtScene.CurrentRig.Right - CourtScene.CurrentRig.Left) * (zoomX / zoomY - 1f) / zoomY);
+						if (-CourtScene.CurrentRig.Left > CourtScene.CurrentRig.Right)
 						{
-							CourtScene.CurrentRig.hrs += growX;
+							CourtScene.CurrentRig.Right += growX;
 						}
 						else
 						{
-							CourtScene.CurrentRig.hrq -= growX;
+							CourtScene.CurrentRig.Left -= growX;
 						}
 						zoomX = zoomY;
 					}
@@ -929,7 +929,7 @@ partial class CourtScene
 				// The pan limit grows with zoom. At zoomScale == minZoom it is only
 				// HalfWidthPadding.
 				float limitX = this.HalfWidthPadding + 320f * (1f - camera.minZoom / camera.zoomScale);
-				float centerX = Mathf.Clamp((CourtScene.CurrentRig.hrs + CourtScene.CurrentRig.hrq) * 0.5f, -limitX, limitX);
+				float centerX = Mathf.Clamp((CourtScene.CurrentRig.Right + CourtScene.CurrentRig.Left) * 0.5f, -limitX, limitX);
 				camera.shiftX = Mathf.Clamp(Mathf.Lerp(centerX, prevShiftX, yawDamping), -limitX, limitX);
 				camera.shiftX *= camera.zoomScale * 2f * this.ScreenScale / 640f;
 				if ((int)mode > 1)
@@ -952,7 +952,7 @@ partial class CourtScene
 				if (shiftVertical)
 				{
 					float limitY = 240f * (1f - 1f / camera.zoomScale);
-					float centerY = Mathf.Clamp((CourtScene.CurrentRig.hrt + CourtScene.CurrentRig.hrr) * 0.5f, -limitY, limitY);
+					float centerY = Mathf.Clamp((CourtScene.CurrentRig.Bottom + CourtScene.CurrentRig.Top) * 0.5f, -limitY, limitY);
 					if (zoomY < camera.minZoom)
 					{
 						// When the content is taller than minimum zoom allows, the vertical centre

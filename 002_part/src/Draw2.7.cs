@@ -299,8 +299,6 @@ internal partial class Draw2
 	private float lastRealtime;
 
 	// Other names callers use for the members above.
-	internal ScreenState clh { get { return TourScreen; } set { TourScreen = value; } }
-	internal bool cnc { get { return CareerBegun; } set { CareerBegun = value; } }
 
 	static Draw2()
 	{

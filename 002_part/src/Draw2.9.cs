@@ -1977,7 +1977,7 @@ internal partial class Draw2
 	/// <summary>Whether a menu open now is over one that runs the game under it (RunGame).</summary>
 	private static bool OverRunningGame()
 	{
-		for (Menu menu = global::MenuSystem.CurrentMenu; menu != null; menu = menu.ftd as Menu)
+		for (Menu menu = global::MenuSystem.CurrentMenu; menu != null; menu = menu.Next as Menu)
 		{
 			if ((menu.gep & Menu.MenuFlags.hzh) != 0)
 			{

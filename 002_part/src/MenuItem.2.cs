@@ -16,7 +16,6 @@ public partial class MenuItem {
     public partial class ActionEntry {
         public MenuItem.ActionKind Id { get { return Kind; } set { Kind = value; } }
         public EvalContext Args { get { return Parameters; } set { Parameters = value; } }
-        public EvalContext hdn { get { return Parameters; } set { Parameters = value; } }
     }
 
     public int ParseArgs(MenuItem.ActionEntry entry, string command, string script, int pos, Menu menu, MenuItem.ActionKind kind = MenuItem.ActionKind.None, int paramCount = 0, int optionalCount = 0) {

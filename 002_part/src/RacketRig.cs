@@ -144,9 +144,9 @@ internal partial class RacketRig : BoneChain
         }
         if (this.impactModelUser.Heading)
         {
-            // The twist is a quarter of Progress scaled by bfh. TwistBone is assumed non-null
+            // The twist is a quarter of Progress scaled by SlowFactor. TwistBone is assumed non-null
             // whenever Heading is set.
-            float   t   = Progress * this.impactModelUser.bfh * 0.25f;
+            float   t   = Progress * this.impactModelUser.SlowFactor * 0.25f;
             this.impactModelUser.BonePelvis.Bone.localRotation = Quaternion.Lerp(base_rksRb_rotation, this.TwistBone.Bone.localRotation, t);
         }
         this.impactModelUser.BoneThighL.Bone.position   = fp_pos;

@@ -1122,9 +1122,9 @@ internal partial class ReplayRecorder
 			{
 				this.ActionSlots[1].CopyFrom(player.CurrentLane.Transition);
 			}
-			// bfh is stored in thousandths, like Speed below, and must fit in a short. ApplyAction scales it
+			// SlowFactor is stored in thousandths, like Speed below, and must fit in a short. ApplyAction scales it
 			// back.
-			this.ActionTime = (short)((float)player.bfh * 1000f);
+			this.ActionTime = (short)((float)player.SlowFactor * 1000f);
 		}
 
 		internal void ApplyAction(AiController player)
@@ -1135,7 +1135,7 @@ internal partial class ReplayRecorder
 			{
 				player.CurrentLane.Transition.CopyFrom(this.ActionSlots[1]);
 			}
-			player.bfh = this.ActionTime * 0.001f;
+			player.SlowFactor = this.ActionTime * 0.001f;
 		}
 
 		internal void WriteAction(ByteBuffer stream)
@@ -1164,7 +1164,7 @@ internal partial class ReplayRecorder
 		{
 			this.bfg = (ActionId)stream.ReadSByte(0, true);
 			this.ActionTime = stream.ReadInt16(0, true);
-			player.bfh = (float)this.ActionTime * 0.001f;
+			player.SlowFactor = (float)this.ActionTime * 0.001f;
 			int count = (this.bfg != ActionId.tz) ? 2 : 1;
 			for (int i = 0; i < count; i++)
 			{
