@@ -236,11 +236,6 @@ internal partial class AiController : BoneChain
 		return action == ActionId.None ? SurfaceKind.tz : GetActionSurface(action);
 	}
 
-	internal SurfaceKind bpg(ActionId action)
-	{
-		return GetActionSide(action);
-	}
-
 	internal SurfaceKind GetSurface(ActionId action)
 	{
 		return GetActionSide(action);
@@ -400,11 +395,6 @@ internal partial class AiController : BoneChain
 		}
 		int high = Mathf.Min(low + 1, curve.Length - 1);
 		return MathUtil.Lerp(curve[low], curve[high], level - low);
-	}
-
-	internal Scalar bth(Scalar[] curve)
-	{
-		return PickByLevel(curve);
 	}
 
 	/// <summary>The aggression the style starts from, raised by form.</summary>
@@ -681,11 +671,6 @@ internal partial class AiController : BoneChain
 		Velocity2.x = Velocity2.y = Velocity2.z = (Scalar)0;
 		Input = Heading2 = (Scalar)0;
 		ResetMovement();
-	}
-
-	internal void bsz()
-	{
-		StopMovement();
 	}
 
 	internal void ClearMotion()

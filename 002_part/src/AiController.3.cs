@@ -508,7 +508,7 @@ internal partial class AiController : BoneChain
 				CoachRoster Coa = CGame.WorldTour.Coaches [OP.CoachNum];
 				if (!Coa.IsHumanCoached (Style.TourNum))
 				{
-					float Pts = CGame.WorldTour.ql (Dom, StatKind.ddx, Draw2.ValueKind.bka);
+					float Pts = CGame.WorldTour.GetStatValue (Dom, StatKind.ddx, Draw2.ValueKind.bka);
 					// Double negation: fnc drops by 5 × (25 − Pts) × 0.04. For example, Pts 20
 					// gives a further −1.
 					fnc -= -5 * Scalar.FromFloat ((25f - Pts) * 4f * 0.01f);

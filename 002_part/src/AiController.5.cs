@@ -119,7 +119,7 @@ internal partial class AiController : BoneChain
 			scale = Tuning.Percent(50);
 			break;
 		}
-		this.ManeuverTimer = this.bth(AiController.ApproachSpeeds) * scale;
+		this.ManeuverTimer = this.PickByLevel(AiController.ApproachSpeeds) * scale;
 		this.ManeuverTimer -= delay;
 		this.ManeuverTimer += ((1 - this.Stats[22] * Tuning.Hundredth) * Tuning.Percent(5) + CGameTe.FallbackTimeStep * Tuning.Percent(50)) * scale;
 		// A new maneuver cancels any braking still in progress.
@@ -376,7 +376,7 @@ internal partial class AiController : BoneChain
 					Scalar scoreLimit = MathUtil.Lerp(Tuning.Percent(-15), Tuning.Zero, 2 * (1 - this.Limits[0] * Tuning.Hundredth));
 					if (this.LastScore < scoreLimit && MathUtil.cld(this.PosY) > 939 && MathUtil.cld(this.ArcTarget.y) > 939)
 					{
-						this.bsz();
+						this.StopMovement();
 						this.btj(out this.ArcTarget, true);
 						if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
 						{
@@ -464,7 +464,7 @@ internal partial class AiController : BoneChain
 				this.IsCharging = true;
 				if (MathUtil.cld(this.ArcTarget.y) < 600 || sideOut > 75 || longOut > 125)
 				{
-					this.bsz();
+					this.StopMovement();
 					this.ArcTarget.x = this.PosX;
 					this.ArcTarget.y = this.PosY;
 					if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
@@ -935,10 +935,10 @@ internal partial class AiController : BoneChain
 				if (this.ArcTarget.z <= upper && MathUtil.cld(opponent.PosY + opponent.Velocity2.y * MathUtil.cld(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)
 				{
 					this.fop = ActionKind.cup;
-					return (this.bpg(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
+					return (this.GetActionSide(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 				}
 			}
-			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.bpg(this.CurrentAction) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
+			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
 			{
 				Scalar offset = MathUtil.cld(this.ArcTarget.x) - 50;
 				offset *= this.Stats[17] * Tuning.Hundredth * Tuning.Percent(50) * (1 + level / 7);
@@ -959,7 +959,7 @@ internal partial class AiController : BoneChain
 			this.BaseLeftCode = AiController.Owner.Confidence;
 			if (this.fop == ActionKind.cuq)
 			{
-				return (this.bpg(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
+				return (this.GetActionSide(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 			}
 			return this.CurrentAction;
 		}
@@ -980,7 +980,7 @@ internal partial class AiController : BoneChain
 		// Power is clamped between 250 and the magnitude of Limits[7]. A negative Limits[7] means
 		// the backhand.
 		power = MathUtil.Lerp(power, (Scalar)250, Mathf.Abs(this.Limits[7]) * Tuning.Hundredth);
-		if (incoming && this.Profile.Level < 5 && this.bpg(this.CurrentAction) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
+		if (incoming && this.Profile.Level < 5 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
 		{
 			Scalar chance = this.btd() + 150 - level * 10;
 			Scalar depth = (MathUtil.cld(this.PosY) - 1189) / 611;

@@ -390,10 +390,10 @@ internal partial class AiController : BoneChain {
                 }
             }
         }
-        Scalar de = bth(Sweeps[0]);
-        Scalar df = bth(Sweeps[1]);
-        Scalar dg = bth(Sweeps[2]);
-        Scalar dh = bth(Sweeps[3]);
+        Scalar de = PickByLevel(Sweeps[0]);
+        Scalar df = PickByLevel(Sweeps[1]);
+        Scalar dg = PickByLevel(Sweeps[2]);
+        Scalar dh = PickByLevel(Sweeps[3]);
         if (HasFlag(Conditions.ebx | Conditions.ecf)) {
             Scalar dj = a.Precision / Mass;
             Scalar dk = Tuning.Percent(90 - 45 * Stats[31] * Tuning.Hundredth);

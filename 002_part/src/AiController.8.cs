@@ -250,7 +250,7 @@ chance *= MathUtil.Clamp((power - 140) / 25, Tuning.Zero, Tuning.One) * Tuning.P
 chance = MathUtil.Lerp(HighCurves[(int)Style.Style][segment], HighCurves[(int)Style.Style][segment + 1], blend);
 }
 rush = RollChance(ref chance);
-effort = bth(Gains2[Game.ReplayFrame]);
+effort = PickByLevel(Gains2[Game.ReplayFrame]);
 pressure = (Stats[8] - Stats[6]) * Tuning.Hundredth - Tuning.cmr(4) * (80 - Stats[33]);
 BaseLeftCode = (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 2;
 BaseRightCode = BaseFrontCode = (Scalar)0;

@@ -817,7 +817,7 @@ internal class BallController : TweenObject {
 							for (i = 0; i < 4; i++) {
 								AiController player = Court.Players[i];
 								if (player.Profile.Soul == PlayerRole.djw) {
-									player.bsz();
+									player.StopMovement();
 									player.btj(out player.ArcTarget, true);
 								}
 							}
@@ -1054,7 +1054,7 @@ internal class BallController : TweenObject {
 					for (int i = 0; i < 4; i++) {
 						AiController player = Court.Players[i];
 						if (player.Profile.Soul == PlayerRole.djw) {
-							if (player.fkr == 0 || player.fkr == PhaseKind.cyb) player.bsz();
+							if (player.fkr == 0 || player.fkr == PhaseKind.cyb) player.StopMovement();
 							player.btj(out player.ArcTarget, true);
 						}
 					}

@@ -827,7 +827,7 @@ internal partial class CGameTe : CGame {
         IsShuttingDown = false;
         if (inTour) {
             if (canAutosave) {
-                CGame.WorldTour.qf("WT_Current.Sav", Draw2.SaveSlot.bjw);
+                CGame.WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.bjw);
             }
             MainGame.kq = MatchPhase.we;
         }
@@ -836,7 +836,7 @@ internal partial class CGameTe : CGame {
             SetQuitState(!inTour, true);
         }
         if (!inTour && canAutosave) {
-            CGame.WorldTour.qf("WT_Current.Sav", Draw2.SaveSlot.hs);
+            CGame.WorldTour.Save("WT_Current.Sav", Draw2.SaveSlot.hs);
         }
         IsShuttingDown = true;
         MenuSystem.CommitEditSlots();
@@ -1633,7 +1633,7 @@ internal partial class CGameTe : CGame {
 
     private void LateUpdate() {
         if (IsMatchRunning) {
-            MainGame.ja();
+            MainGame.UpdateCourtObjects();
         } else if (CGameSys.m_Menu == hb.hhc) {
             FlushPendingUpdates(false);
         }

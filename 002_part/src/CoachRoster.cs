@@ -209,7 +209,7 @@ internal partial class CoachRoster
 		if (!keepProfile)
 		{
 			this.Title = "Coach";
-			this.CountryId = (useDefaults ? 0 : CGame.WorldTour.uh("Fr", Draw2.SortOrder.bwu));
+			this.CountryId = (useDefaults ? 0 : CGame.WorldTour.FindIndex("Fr", Draw2.SortOrder.bwu));
 			this.Specialty = (StatKind)(useDefaults ? 1 : (CGame.WorldTour.RandomInt(5) + 1));
 			this.TechniqueWeight = 0.75f;
 			this.FitnessWeight = 0.5f;

@@ -118,7 +118,7 @@ internal partial class CourtScene
 				{
 					if (first.Profile.Soul == PlayerRole.djw || outcome == CourtScene.BallOutcome.ReturnOutside)
 					{
-						first.bsz();
+						first.StopMovement();
 						if (first.Profile.Soul == PlayerRole.djw)
 						{
 							// Target x is set to +/-256 on the side chosen from the partner's x
@@ -145,7 +145,7 @@ internal partial class CourtScene
 				}
 				else if (outcome != CourtScene.BallOutcome.None)
 				{
-					second.bsz();
+					second.StopMovement();
 					second.ArcTarget.x = (Scalar)(first.PosX < 0 ^ firstSide ? -256 : 256);
 					if ((first.Flags & StateFlags.cyd) == 0)
 					{
@@ -462,7 +462,7 @@ internal partial class CourtScene
 					}
 				}
 				player.ArcTarget.y = (Scalar)(1300 * player.Direction);
-				player.bsz();
+				player.StopMovement();
 				player.Anchor3 = player.BackReach = (Scalar)50;
 			}
 		}

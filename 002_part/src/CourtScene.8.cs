@@ -589,12 +589,6 @@ internal partial class CourtScene
         iy(time);
     }
 
-    /// <summary>After the animations of the frame (LateUpdate): objects that follow the ball.</summary>
-    internal void ja()
-    {
-        UpdateCourtObjects();
-    }
-
     /// <summary>Draws the court's moving things for the frame (CGameTe.RenderCourt).</summary>
     internal void jk()
     {

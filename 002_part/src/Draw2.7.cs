@@ -677,12 +677,6 @@ internal partial class Draw2
 		return -1;
 	}
 
-	// Other names callers use for FindIndex.
-	internal int uh(string text, SortOrder order)
-	{
-		return FindIndex(text, order);
-	}
-
 	internal int FindCountry(string text, SortOrder order)
 	{
 		return FindIndex(text, order);
@@ -975,12 +969,6 @@ internal partial class Draw2
 		PlayerDirs[1] = path;
 		IsDirty = false;
 		return true;
-	}
-
-	// Other names callers use for Save.
-	internal bool qf(string file, SaveSlot slot)
-	{
-		return Save(file, slot);
 	}
 
 	internal bool SaveAs(string file, SaveSlot slot)

@@ -456,11 +456,6 @@ internal partial class Draw2
 		return kind == ValueKind.Displayed ? Mathf.Round(value * 10f) / 10f : value;
 	}
 
-	internal float ql(Player player, StatKind stat, ValueKind kind)
-	{
-		return GetStatValue(player, stat, kind);
-	}
-
 	/// <summary>args: coached player, tour, surface, result; result: the best training partner.</summary>
 	internal void GetTrainPartner(MenuItem.ActionEntry command, bool sameCountry)
 	{
