@@ -1,4 +1,4 @@
-// PLAN 10, the career half: a human's draw match in the career is played on the court (the match
+// A plain match's career half: a human's draw match in the career is played on the court (the match
 // dialog's "Play the match": Draw2.PrepareMatch, StartGame WorldTour, CourtScene.InitMatch) and its
 // score goes back into the draw (Draw2.FinishMatch), through the menus of the one started game.
 namespace Game.Tests {

@@ -37,7 +37,7 @@ public class CareerTests
         Open("Main");
     }
 
-    // Jobs 6-9 through the career menus (data/Menu/Career*.menu) of the started game, as a user:
+    // The career's jobs through the career menus (data/Menu/Career*.menu) of the started game, as a user:
     // point and click; each test leaves the game at the main menu. The other test classes drive the
     // menus through these helpers too.
     internal static void Frames(int n = 20) { EngineHost.RunFrames(n); }

@@ -1,5 +1,5 @@
 // The 2D court (Options' "3D stadium" Off: [3dEngine] Stadium3d 0), where SetupCourt places the court
-// props and judges: PLAN 12 the instant replay of a point and PLAN 16 the 2D court image, in the one
+// props and judges: the instant replay of a point and the 2D court image, in the one
 // started game; and the quit after a match (settings saved, the process ends), in a process of its own
 // (the example, fed its commands as a user types them), since a quit ends the game.
 namespace Game.Tests {

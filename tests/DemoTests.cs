@@ -1,4 +1,4 @@
-// PLAN 13: a plain match is recorded to Profiles/Demos/LastGame.dmo (CGameTe.StartDemoRecording, a
+// A plain match is recorded to Profiles/Demos/LastGame.dmo (CGameTe.StartDemoRecording, a
 // frame a step: CourtScene.RecordFrame) and played back from the Extras menu ("StartGame LastGame":
 // OpenDemoFile, ReadFrame, ApplyDemoFrame); the same points and score come out.
 namespace Game.Tests {

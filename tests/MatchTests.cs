@@ -190,7 +190,7 @@ public class MatchPlayTests
         return longest;
     }
 
-    // PLAN 10 from the start: "Play a match" on the main menu with two games a set, played with the
+    // From the start: "Play a match" on the main menu with two games a set, played with the
     // keys against the computer to its end: rallies of several strokes, the MatchEnd menu with the
     // score, the statistics counted where the points are decided and shown by the statistics menus;
     // Continue leads back to the main menu.

@@ -1,4 +1,4 @@
-// PLAN 11, pause, quit and save: the in-game menu (Escape opens "InGame") pauses the match; "Quit the
+// Pause, quit and save: the in-game menu (Escape opens "InGame") pauses the match; "Quit the
 // match" (GiveUp) ends it in the MatchEnd menu, "Save and quit" (StopGame SaveMatch) stores it to
 // TrainingClub.match and goes back to the main menu, whose "Resume the saved match" (SetInTcMatch,
 // /Intern/TcMatch -2, StartGame TrainingClub) starts it again at the saved score

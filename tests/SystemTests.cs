@@ -1,5 +1,5 @@
 // The start: CGameTe, the game's component, in the scene example/Program.cs builds (Program.Start), driven through the
-// stand-in engine with data/ and a temporary run folder. One test a job of PLAN 1-5 (start, menus,
+// stand-in engine with data/ and a temporary run folder. One test a job (start, menus,
 // settings, key bindings, profiles) and the rules they rest on; each leaves the game at the main menu.
 using System;
 using System.IO;
@@ -101,7 +101,7 @@ namespace Game.Tests
 			Assert.Equal(-6, ExpressionEvaluator.CompileExpression("2*-3").Evaluate());
 		}
 
-		// Jobs 3-5 drive the menus as the start does: open a menu, point at a row and press keys. The
+		// The menu, settings and key tests drive the menus as the start does: open a menu, point at a row and press keys. The
 		// values stand at x 880 (right-aligned), one row every 60 pixels from y 250.
 		static void PointAt(int row, float x = 860) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, 270 + row * 60); Frames(10); }
 		static void Press(KeyCode key, int frames = 20) { EngineHost.PressKey(key); Frames(frames); }
