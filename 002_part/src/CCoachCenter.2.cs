@@ -13,5 +13,4 @@ public partial class CCoachCenter
 	/// <summary>CGameTe.OnGameReady calls this after a resolution change: the FOV follows the new aspect.</summary>
 	internal void OnCoachCenterUpdate() { UpdateCameraFov(); }
 
-	/// <summary>CGameTe.OnSceneLoadStart calls this when the coach-centre menu is left.</summary>
 }

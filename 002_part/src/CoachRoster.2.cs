@@ -42,7 +42,6 @@ internal partial class CoachRoster
 
 			// The names the match code reads these under (AiController, CourtScene, Draw2).
 			internal int[][] ShotCounts => StatTable;
-			/// <summary>Tiredness 0..250 (AiController scales it by LargeStep).</summary>
 		}
 	}
 }

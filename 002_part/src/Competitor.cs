@@ -18,5 +18,4 @@ internal class Competitor
 	/// <summary>The staff member's specialty, and the stat his measurements apply to.</summary>
 	internal StatKind dkk;
 	internal StatKind dkl;
-	/// <summary>Other name callers use for Measurements.</summary>
 }

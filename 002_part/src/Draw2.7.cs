@@ -298,8 +298,6 @@ internal partial class Draw2
 	private TournamentCategory[][] tourCategories = new TournamentCategory[2][];
 	private float lastRealtime;
 
-	// Other names callers use for the members above.
-
 	static Draw2()
 	{
 		MenuArgs = new float[MenuColumns];
