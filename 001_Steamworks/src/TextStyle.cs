@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The alignment, background and flag half of TextStyle (sizes and colours are in CGameSys.2.cs).
+/// The alignment, background and flag half of TextStyle (sizes and colours are in MenuScriptsAndTexts.cs).
 /// </summary>
 public partial class TextStyle
 {
