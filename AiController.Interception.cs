@@ -91,7 +91,7 @@ internal partial class AiController : BoneChain
 		}
 		// The deep-court search runs only when the player stands beyond depth 1000, or beyond 800
 		// while not moving forward faster than half a unit.
-		if (MathUtil.cld(this.PosY) > 1000 || MathUtil.cld(this.PosY) > 800 && this.Velocity2.y * this.Direction > Tuning.Percent(-50))
+		if (MathUtil.Abs(this.PosY) > 1000 || MathUtil.Abs(this.PosY) > 800 && this.Velocity2.y * this.Direction > Tuning.Percent(-50))
 		{
 			if (AiController.Game.Ball.LastVelocity.z < 1200 && volleyStep == -1)
 			{
@@ -129,7 +129,7 @@ internal partial class AiController : BoneChain
 					}
 					if (step == -1)
 					{
-						if (MathUtil.cld(ball.LastVelocity.y) < 4000 || ball.BounceSteps[bounceSlot] != -1 && MathUtil.cld(ball.GetTrajectoryPoint(ball.BounceSteps[bounceSlot], false).Pos.y) < MathUtil.cld(this.PosY) - 100)
+						if (MathUtil.Abs(ball.LastVelocity.y) < 4000 || ball.BounceSteps[bounceSlot] != -1 && MathUtil.Abs(ball.GetTrajectoryPoint(ball.BounceSteps[bounceSlot], false).Pos.y) < MathUtil.Abs(this.PosY) - 100)
 						{
 							step = this.FindNextNode(true, -1);
 						}
@@ -146,7 +146,7 @@ internal partial class AiController : BoneChain
 				int firstStep = step;
 				// A first bounce at depth 1239 or more is treated as a deep ball, and the search
 				// starts a fixed time after that bounce rather than at the first reachable node.
-				if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && MathUtil.cld(ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y) >= 1239)
+				if (ball.BounceState == 0 && ball.BounceSteps[0] != -1 && MathUtil.Abs(ball.GetTrajectoryPoint(ball.BounceSteps[0], false).Pos.y) >= 1239)
 				{
 					step = (ball.BounceSteps[0] + Tuning.Percent(AiController.DampingFactor) * CGameTe.PendingMenuAction + Tuning.Percent(50)).RoundToInt();
 					if (step >= ball.TrajectoryCount)
@@ -155,7 +155,7 @@ internal partial class AiController : BoneChain
 					}
 				}
 				Scalar ratio = (Scalar)1;
-				if (MathUtil.cld(ball.GetTrajectoryPoint(step, false).Pos.y) >= 1800)
+				if (MathUtil.Abs(ball.GetTrajectoryPoint(step, false).Pos.y) >= 1800)
 				{
 					ratio = Tuning.Percent(50);
 				}
@@ -206,8 +206,8 @@ internal partial class AiController : BoneChain
 				int anchorStep = step;
 				FixedVector anchorPoint = ball.GetTrajectoryPoint(step, false).Pos;
 				Scalar baseline = 1189 + this.Height2;
-				Scalar ballDepth = MathUtil.cld(anchorPoint.y);
-				Scalar myDepth = MathUtil.cld(useBallDepth ? anchorPoint.y : this.PosY);
+				Scalar ballDepth = MathUtil.Abs(anchorPoint.y);
+				Scalar myDepth = MathUtil.Abs(useBallDepth ? anchorPoint.y : this.PosY);
 				Scalar skill = this.Stats[32] * Tuning.Hundredth;
 				int edgeStep = step;
 				Scalar spanFactor = Tuning.Percent(80) - Tuning.Percent(AiController.HandIndex) * skill;
@@ -220,7 +220,7 @@ internal partial class AiController : BoneChain
 						for (; edgeStep < ball.TrajectoryCount; edgeStep++)
 						{
 							FixedVector edgePoint = ball.GetTrajectoryPoint(edgeStep, false).Pos;
-							Scalar edgeDepth = MathUtil.cld(edgePoint.y);
+							Scalar edgeDepth = MathUtil.Abs(edgePoint.y);
 							if (edgePoint.z <= lowerBound * Tuning.Percent(85) || edgeDepth > baseline)
 							{
 								edgeStep--;
@@ -250,7 +250,7 @@ internal partial class AiController : BoneChain
 					for (int lowStep = (step - (step - minStep) * Tuning.Percent(35)).RoundToInt(); edgeStep >= lowStep; edgeStep--)
 					{
 						FixedVector edgePoint = ball.GetTrajectoryPoint(edgeStep, false).Pos;
-						Scalar edgeDepth = MathUtil.cld(edgePoint.y);
+						Scalar edgeDepth = MathUtil.Abs(edgePoint.y);
 						if (edgePoint.z >= this.AdjustC * Tuning.Percent(90) || edgeDepth < baseline)
 						{
 							edgeStep++;
@@ -275,7 +275,7 @@ internal partial class AiController : BoneChain
 				while (true)
 				{
 					FixedVector candidate = ball.GetTrajectoryPoint(step, false).Pos;
-					if (MathUtil.cld(candidate.y) < 1800)
+					if (MathUtil.Abs(candidate.y) < 1800)
 					{
 						if (!rushNet || candidate.z > this.AdjustC || step >= firstStep)
 						{
@@ -286,7 +286,7 @@ internal partial class AiController : BoneChain
 							{
 								if (timeLeft < reachTime)
 								{
-									leadPos = reachPos - direction * Tuning.Percent(50) * this.CurrentSegment.Acceleration * MathUtil.clh(reachTime - timeLeft);
+									leadPos = reachPos - direction * Tuning.Percent(50) * this.CurrentSegment.Acceleration * MathUtil.Square(reachTime - timeLeft);
 								}
 								else
 								{
@@ -302,7 +302,7 @@ internal partial class AiController : BoneChain
 							// A target ahead of the player's current depth by less than 50 is
 							// accepted only through Tuning.Unreachable; it does not get the normal
 							// SmallStep threshold.
-							Scalar threshold = (MathUtil.cld(targetPos.y) + 50 > MathUtil.cld(this.PosY)) ? Tuning.Unreachable : Tuning.Percent(AiController.SmallStep);
+							Scalar threshold = (MathUtil.Abs(targetPos.y) + 50 > MathUtil.Abs(this.PosY)) ? Tuning.Unreachable : Tuning.Percent(AiController.SmallStep);
 							score = this.EvaluatePath(ref targetPos, timeLeft, ref reachPos, out hit, AiController.Limits2.Default);
 							if (score >= threshold)
 							{
@@ -363,7 +363,7 @@ internal partial class AiController : BoneChain
 							break;
 						}
 					}
-					else if (MathUtil.cld(candidate.y) >= 1800 || ball.BounceSteps[bounceSlot] != -1 && step >= ball.BounceSteps[bounceSlot])
+					else if (MathUtil.Abs(candidate.y) >= 1800 || ball.BounceSteps[bounceSlot] != -1 && step >= ball.BounceSteps[bounceSlot])
 					{
 						if (anchorStep < 2)
 						{
@@ -384,13 +384,13 @@ internal partial class AiController : BoneChain
 					bool tryAlternate = !(this.Limits[7] == 0);
 					if (score < 0)
 					{
-						Scalar dx = MathUtil.cld(this.ArcTarget.x - this.PosX);
+						Scalar dx = MathUtil.Abs(this.ArcTarget.x - this.PosX);
 						Scalar dy = (this.ArcTarget.y - this.PosY) * this.Direction;
-						Scalar distSq = MathUtil.clh(dx) + MathUtil.clh(dy);
+						Scalar distSq = MathUtil.Square(dx) + MathUtil.Square(dy);
 						// A negative score turns into a signed delay weighted by how much of the
 						// gap lies in depth. When the distance is zero, DefaultRatio is used so
 						// there is no divide by zero.
-						Scalar weight = (bool)distSq ? dy * MathUtil.cld(dy) / distSq : Tuning.DefaultRatio;
+						Scalar weight = (bool)distSq ? dy * MathUtil.Abs(dy) / distSq : Tuning.DefaultRatio;
 						delay = score * Tuning.Percent(50) * weight;
 						tryAlternate = false;
 					}
@@ -448,7 +448,7 @@ internal partial class AiController : BoneChain
 					}
 					return true;
 				}
-				if (step != -1 && MathUtil.cld(this.PosY) > 790)
+				if (step != -1 && MathUtil.Abs(this.PosY) > 790)
 				{
 					depthMargin = (Scalar)400;
 				}
@@ -464,7 +464,7 @@ internal partial class AiController : BoneChain
 		bestStep = -1;
 		if (ball.BounceState == 0 && ball.BounceSteps[0] != -1)
 		{
-			minDepth = MathUtil.Min(minDepth, MathUtil.cld(ball.Anchor4.y) - 175);
+			minDepth = MathUtil.Min(minDepth, MathUtil.Abs(ball.Anchor4.y) - 175);
 		}
 		action = this.CurrentAction;
 		int skipStep = this.FindNextNode(true, -1);
@@ -490,7 +490,7 @@ internal partial class AiController : BoneChain
 					targetPos.y = point.y;
 					if (timeLeft < reachTime)
 					{
-						leadPos = reachPos - direction * Tuning.Percent(50) * this.CurrentSegment.Acceleration * MathUtil.clh(reachTime - timeLeft);
+						leadPos = reachPos - direction * Tuning.Percent(50) * this.CurrentSegment.Acceleration * MathUtil.Square(reachTime - timeLeft);
 					}
 					else
 					{
@@ -509,11 +509,11 @@ internal partial class AiController : BoneChain
 					// The offset target must not overshoot the ball as seen from the lead
 					// position. If it lands on the far side, it snaps back to the lead position on
 					// that axis.
-					if (MathUtil.clg(targetPos.x - originalLead.x, point.x - originalLead.x))
+					if (MathUtil.OppositeSign(targetPos.x - originalLead.x, point.x - originalLead.x))
 					{
 						targetPos.x = originalLead.x;
 					}
-					if (MathUtil.clg(targetPos.y - originalLead.y, point.y - originalLead.y))
+					if (MathUtil.OppositeSign(targetPos.y - originalLead.y, point.y - originalLead.y))
 					{
 						targetPos.y = originalLead.y;
 					}
@@ -566,17 +566,17 @@ internal partial class AiController : BoneChain
 				{
 					giveUp = true;
 				}
-				else if (score <= Tuning.Percent(5) && AiController.Game.Flags2[this.Index & 1] && MathUtil.cld(partner.PosY) > 1114)
+				else if (score <= Tuning.Percent(5) && AiController.Game.Flags2[this.Index & 1] && MathUtil.Abs(partner.PosY) > 1114)
 				{
 					Scalar gap = (this.PosY - ball.Y) * this.Direction;
-					if (gap < 0 || gap > 200 || MathUtil.cld(ball.X - this.PosX) > AiController.BaseHeight)
+					if (gap < 0 || gap > 200 || MathUtil.Abs(ball.X - this.PosX) > AiController.BaseHeight)
 					{
 						Scalar rise = point.y - ball.Y;
 						// fraction is where the ball's path crosses the partner's depth. When the
 						// path does not rise (rise is zero), DefaultRatio is used instead.
 						Scalar fraction = (bool)rise ? (partner.PosY - ball.Y) / rise : Tuning.DefaultRatio;
 						Scalar crossX = MathUtil.Lerp(ball.X, point.x, fraction);
-						if (MathUtil.clf(crossX, partner.PosX) || MathUtil.cld(crossX) < AiController.BaseHeight)
+						if (MathUtil.SameSign(crossX, partner.PosX) || MathUtil.Abs(crossX) < AiController.BaseHeight)
 						{
 							giveUp = true;
 						}
@@ -626,7 +626,7 @@ internal partial class AiController : BoneChain
 				Scalar finalLimit = ((point.x - this.PosX) * this.Direction * this.Toggles[AiController.HandIndex] <= 0) ? this.AdjustA : this.AdjustB;
 				if (point.z >= finalLimit * Tuning.Percent(95))
 				{
-					this.ArcTarget.y = MathUtil.Max(MathUtil.cld(this.ArcTarget.y), MathUtil.cld(this.PosY) + 100) * this.Direction;
+					this.ArcTarget.y = MathUtil.Max(MathUtil.Abs(this.ArcTarget.y), MathUtil.Abs(this.PosY) + 100) * this.Direction;
 				}
 				return false;
 			}
@@ -640,7 +640,7 @@ internal partial class AiController : BoneChain
 			bool flip = false;
 			if (this.PosX * this.ArcTarget.x <= 0)
 			{
-				if (score < Tuning.Percent(-35) || (score < Tuning.Percent(25) && MathUtil.cld(this.PosX - ball.X) > AiController.BaseHeight && (MathUtil.cld(partner.PosY) > 640 || MathUtil.cld(this.PosX - this.ArcTarget.x) > MathUtil.cld(partner.PosX - this.ArcTarget.x)) || MathUtil.cld(partner.PosY) < 640 && MathUtil.clf(partner.PosX, this.ArcTarget.x) && MathUtil.clg(partner.PosX, this.PosX)))
+				if (score < Tuning.Percent(-35) || (score < Tuning.Percent(25) && MathUtil.Abs(this.PosX - ball.X) > AiController.BaseHeight && (MathUtil.Abs(partner.PosY) > 640 || MathUtil.Abs(this.PosX - this.ArcTarget.x) > MathUtil.Abs(partner.PosX - this.ArcTarget.x)) || MathUtil.Abs(partner.PosY) < 640 && MathUtil.SameSign(partner.PosX, this.ArcTarget.x) && MathUtil.OppositeSign(partner.PosX, this.PosX)))
 				{
 					leave = true;
 				}
@@ -661,20 +661,20 @@ internal partial class AiController : BoneChain
 					claim = true;
 				}
 			}
-			else if (MathUtil.cld(this.ArcTarget.y) > 840 && MathUtil.clg(this.ArcTarget.x, this.ArcTarget.x + this.GetActionOffset(action).x * this.Direction) && MathUtil.cld(partner.PosY) > 840 && MathUtil.clg(partner.ArcTarget.x, this.ArcTarget.x))
+			else if (MathUtil.Abs(this.ArcTarget.y) > 840 && MathUtil.OppositeSign(this.ArcTarget.x, this.ArcTarget.x + this.GetActionOffset(action).x * this.Direction) && MathUtil.Abs(partner.PosY) > 840 && MathUtil.OppositeSign(partner.ArcTarget.x, this.ArcTarget.x))
 			{
 				leave = true;
 				flip = true;
 			}
-			else if (MathUtil.cld(this.ArcTarget.y) > 840 && MathUtil.cld(partner.PosY) > 1189 && ball.PendingBounceIndex[0] != -1 && ball.GetTrajectoryPoint(ball.PendingBounceIndex[0], false).Pos.z >= this.AdjustC && ball.BounceSteps[0] != -1 && MathUtil.cld(ball.Anchor4.x) < 300)
+			else if (MathUtil.Abs(this.ArcTarget.y) > 840 && MathUtil.Abs(partner.PosY) > 1189 && ball.PendingBounceIndex[0] != -1 && ball.GetTrajectoryPoint(ball.PendingBounceIndex[0], false).Pos.z >= this.AdjustC && ball.BounceSteps[0] != -1 && MathUtil.Abs(ball.Anchor4.x) < 300)
 			{
 				leave = true;
 			}
-			else if (score >= 0 || MathUtil.clg(this.ArcTarget.x - this.PosX, partner.PosX - this.PosX))
+			else if (score >= 0 || MathUtil.OppositeSign(this.ArcTarget.x - this.PosX, partner.PosX - this.PosX))
 			{
 				claim = true;
 			}
-			else if (score < Tuning.Percent(-20) && ball.BounceSteps[0] != -1 && MathUtil.clg(ball.Anchor4.x, this.PosX) && MathUtil.clf(partner.ArcTarget.x, ball.Anchor4.x))
+			else if (score < Tuning.Percent(-20) && ball.BounceSteps[0] != -1 && MathUtil.OppositeSign(ball.Anchor4.x, this.PosX) && MathUtil.SameSign(partner.ArcTarget.x, ball.Anchor4.x))
 			{
 				leave = true;
 				flip = true;
@@ -708,9 +708,9 @@ internal partial class AiController : BoneChain
 				partner.AimTimer = AiController.NoTarget;
 				partner.CurrentAction = ActionId.None;
 				partner.ArcTarget.y = partner.PosY;
-				if (MathUtil.clg(this.ArcTarget.x, this.PosX))
+				if (MathUtil.OppositeSign(this.ArcTarget.x, this.PosX))
 				{
-					partner.ArcTarget.x = (Scalar)((this.PosX > 0 ^ MathUtil.cld(this.ArcTarget.x) > 200) ? -256 : AiController.BufferSize);
+					partner.ArcTarget.x = (Scalar)((this.PosX > 0 ^ MathUtil.Abs(this.ArcTarget.x) > 200) ? -256 : AiController.BufferSize);
 				}
 				else
 				{
@@ -738,7 +738,7 @@ internal partial class AiController : BoneChain
 	{
 		BallController ball = AiController.Game.Ball;
 		int timer = (this.Profile.Soul == PlayerRole.Computer) ? this.AimTimer : this.AltAimTimer;
-		if (ball.Side * this.Direction > 0 && timer != AiController.NoTarget && MathUtil.cld(this.ArcTarget.y) < 740 && this.ArcTarget.z < 200 && MathUtil.cld(ball.Y - this.PosY) < 400 && (this.Flags & StateFlags.Steering) == 0 && ball.BounceState == 0 && MathUtil.cld(this.PosY) < 700)
+		if (ball.Side * this.Direction > 0 && timer != AiController.NoTarget && MathUtil.Abs(this.ArcTarget.y) < 740 && this.ArcTarget.z < 200 && MathUtil.Abs(ball.Y - this.PosY) < 400 && (this.Flags & StateFlags.Steering) == 0 && ball.BounceState == 0 && MathUtil.Abs(this.PosY) < 700)
 		{
 			if (ball.ElapsedTime >= Tuning.Percent(20) + Tuning.Percent(45) * (1 - this.Stats[17] * Tuning.Hundredth) || ball.ServeStarted)
 			{
@@ -756,7 +756,7 @@ internal partial class AiController : BoneChain
 					ActionId action = ((int)this.Timeline.Action < 22) ? this.Timeline.Action : this.CurrentAction;
 					if (action != ActionId.None)
 					{
-						Scalar reach = MathUtil.cld(this.GetActionOffset(action).x - this.GetActionExtent(action).x) - 1;
+						Scalar reach = MathUtil.Abs(this.GetActionOffset(action).x - this.GetActionExtent(action).x) - 1;
 						if (this.GetActionOffset(action).x * this.Direction > 0)
 						{
 							frontReach = (Scalar)80;
@@ -772,7 +772,7 @@ internal partial class AiController : BoneChain
 					{
 						frontReach = (backReach = (Scalar)60);
 					}
-					if (MathUtil.cld(ball.PreviousVelocity.y) > Tuning.Percent(AiController.SmallStep))
+					if (MathUtil.Abs(ball.PreviousVelocity.y) > Tuning.Percent(AiController.SmallStep))
 					{
 						// Shifts the target x along the ball's incoming direction to where the
 						// ball crosses the player's current depth. This is guarded so a small y

@@ -10,7 +10,7 @@ partial class AiController : BoneChain
     bool manual = mode == ActionKind2.None || mode == ActionKind2.Passive;
     BallController ball = Game.Ball;
     FixedVector dir = Velocity2; Scalar currentSpeed = dir.Normalize(); Scalar limitX = 800, limitY = BaseHeight;
-    if ((Velocity2.x > 0 || this.PosX > 0) && MathUtil.cld(this.PosY) < 640) { limitX = CourtScene.AltBaseScale + 100; }
+    if ((Velocity2.x > 0 || this.PosX > 0) && MathUtil.Abs(this.PosY) < 640) { limitX = CourtScene.AltBaseScale + 100; }
     else if (Velocity2.x < 0 || this.PosX < 0) { limitX -= HandIndex; }
     if (this.PosX > CourtScene.AltBaseScale + 100) limitY = 640;
     if ((Profile.Soul) != PlayerRole.Computer) {
@@ -29,7 +29,7 @@ partial class AiController : BoneChain
       ProjectPosition(out nearPos, false); ProjectPosition(out farPos, true);
       // If the projected far position leaves the court box or falls behind the baseline limit, the
       // strongest braking is used.
-      if (MathUtil.cld(farPos.x) > limitX || MathUtil.cld(farPos.y) > 1800 || farPos.y * Direction < limitY) {
+      if (MathUtil.Abs(farPos.x) > limitX || MathUtil.Abs(farPos.y) > 1800 || farPos.y * Direction < limitY) {
         brake = rangeHigh;
       } else if ((Profile.Soul != PlayerRole.Computer) && (mode & ActionKind2.Hurry) != 0) { brake *= Tuning.Percent(BaseHeight); }
       // Once the timeline is at or past Locked, input is ignored and the player is steered
@@ -108,7 +108,7 @@ partial class AiController : BoneChain
           // squaring maps that to 0..1 before the slowdown is applied.
           Scalar turn = 1 - (sinValue * steer.x + cosValue * steer.y);
           Scalar ratio = currentSpeed / (cost * 2);
-          turn = MathUtil.clh(turn >> 1);
+          turn = MathUtil.Square(turn >> 1);
           // The damping goes negative for turn below 25%, so a steer close to the facing is
           // slightly boosted and a sharp turn is cut by up to 35% times 75%. The effect fades as
           // speed nears twice the stamina cost.
@@ -117,7 +117,7 @@ partial class AiController : BoneChain
           // depends on it.
           along = steer * dir;
         }
-        if (MathUtil.cld(Heading - HeadingBase) > 1024) steer *= 1 - MathUtil.cld(Heading - HeadingBase) / 4096;
+        if (MathUtil.Abs(Heading - HeadingBase) > 1024) steer *= 1 - MathUtil.Abs(Heading - HeadingBase) / 4096;
       }
       FixedVector forward = dir * along;
       FixedVector lateral = steer - forward;
@@ -139,7 +139,7 @@ partial class AiController : BoneChain
           forward *= grip * MathUtil.Min(1, (1 - curve * Tuning.Percent(90)) / forwardLength);
         }
       } else forward *= grip;
-      if (MathUtil.cld(along) < Tuning.Percent(50)) {
+      if (MathUtil.Abs(along) < Tuning.Percent(50)) {
         blend >>= 1;
       }
       lateral *= MathUtil.Lerp(rangeLow, grip, blend);
@@ -198,8 +198,8 @@ partial class AiController : BoneChain
     if (autoPosition && Timeline.Action < ActionId.Locked) {
       if ((Direction * ball.Side > 0)
         && (this.PosY * Direction + 100 > ball.Y * Direction)
-        && MathUtil.clf(ball.PreviousVelocity.y, this.PosY)
-        && ((Ready == ball.Side) || (ball.TouchCount < 1) || (MathUtil.cld(this.PosY) < 740) || IsAssisted)
+        && MathUtil.SameSign(ball.PreviousVelocity.y, this.PosY)
+        && ((Ready == ball.Side) || (ball.TouchCount < 1) || (MathUtil.Abs(this.PosY) < 740) || IsAssisted)
         || (Profile.Soul == PlayerRole.Computer)) { AutoPos(ref mode); speed = Velocity2.Length(); }
     }
     if (previewOnly) return speed;
@@ -361,7 +361,7 @@ partial class AiController : BoneChain
         if ((shot.Arc == ArcMode.High) || (shot.Arc == ArcMode.Lob)) {
           distance = MathUtil.Max(distance, MathUtil.Min(shot.Momentum * Tuning.Percent(20), Tuning.Percent(25)));
           distance *= Boost2;
-        } else if (MathUtil.cld(PreviousPos.y - this.PosY) > SmallStep * 60) distance = MathUtil.Max(distance * Tuning.Percent(125), Tuning.Percent(SmallStep));
+        } else if (MathUtil.Abs(PreviousPos.y - this.PosY) > SmallStep * 60) distance = MathUtil.Max(distance * Tuning.Percent(125), Tuning.Percent(SmallStep));
       }
       if ((shot.Arc != ArcMode.High) && (shot.Arc != ArcMode.Lob) && (distance > MinRange) && (distance < MaxDistance)) {
         // The exponent comes from the gap between stat 28 and the mean of stats 19 and 21. A gap
@@ -396,7 +396,7 @@ partial class AiController : BoneChain
       shot.Pos = Anchor5;
       shot.Landing = Velocity2;
     }
-    shot.Serve = MathUtil.Max(Tuning.Zero, (MathUtil.cld(offset) - ForehandPower) * SweetSpotGain);
+    shot.Serve = MathUtil.Max(Tuning.Zero, (MathUtil.Abs(offset) - ForehandPower) * SweetSpotGain);
     shot.SweetSpotScale = SweetSpotGain;
     if (Drag > 1) { shot.Serve *= ServePower; shot.SweetSpotScale *= ServePower; }
     shot.Fatigue = shot.Accuracy + 1;
@@ -413,7 +413,7 @@ partial class AiController : BoneChain
       shot.Slice = ComputeGrip(shot, bounceTime);
     }
     shot.Reach = shot.Origin.Length() * CourtScene.NetFrameA;
-    shot.Footwork = MathUtil.Sqrt(MathUtil.clh(shot.Origin.x) + MathUtil.clh(shot.Origin.y)) * CourtScene.NetFrameA;
+    shot.Footwork = MathUtil.Sqrt(MathUtil.Square(shot.Origin.x) + MathUtil.Square(shot.Origin.y)) * CourtScene.NetFrameA;
     shot.Nerves = 1;
     shot.IsLeftHanded = false;
     shot.Focus = WheelGrip(AnimationClip2.Reaction);
@@ -424,7 +424,7 @@ partial class AiController : BoneChain
     shot.Anticipation *= shot.Focus + (IsStyle(EventFlags.Quick) ? Tuning.Percent(50) : Tuning.Zero);
     shot.Focus = ComputeGrip(AnimationClip2.Reaction);
     if (PlannedAction == ActionId.ServeFlat || PlannedAction == ActionId.ServeKick) shot.Focus += Tuning.Percent(DampingFactor);
-    shot.Rhythm = MathUtil.cld(Velocity2.x) / GetRecoveryRate();
+    shot.Rhythm = MathUtil.Abs(Velocity2.x) / GetRecoveryRate();
     shot.Anticipation += MathUtil.Sqrt(MathUtil.Clamp((shot.Rhythm - Tuning.Percent(20)) / Tuning.Percent(50), Tuning.Zero, Tuning.One));
     shot.IsReturning = shot.Surface == SurfaceKind.Flat && !(bool)Toggles[31] && (!(bool)shot.Wind || (bool)shot.Stamina);
     shot.IsServing = false;

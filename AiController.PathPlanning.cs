@@ -88,7 +88,7 @@ internal partial class AiController : BoneChain
 		default:
 			// A delay from style and level only applies when the target is within 500 of the net
 			// line.
-			if (MathUtil.cld(this.ArcTarget.y) < 500)
+			if (MathUtil.Abs(this.ArcTarget.y) < 500)
 			{
 				delay = AiController.ShotPriorities[(int)this.Style.Style] * (this.Profile.Level + this.LevelBonus) * CGameTe.FallbackTimeStep;
 			}
@@ -175,9 +175,9 @@ internal partial class AiController : BoneChain
 		Scalar wait = Tuning.Percent(30);
 		if (this.Timeline.Action == ActionId.xn)
 		{
-			wait = ((MathUtil.cld(this.ArcTarget.y) >= 1189) ? Tuning.Percent(20) : Tuning.Percent(5));
+			wait = ((MathUtil.Abs(this.ArcTarget.y) >= 1189) ? Tuning.Percent(20) : Tuning.Percent(5));
 		}
-		else if (MathUtil.cld(target.y - stop.y) > 350)
+		else if (MathUtil.Abs(target.y - stop.y) > 350)
 		{
 			if (this.Timeline.Action == ActionId.xh || this.Timeline.Action == ActionId.xk)
 			{
@@ -188,7 +188,7 @@ internal partial class AiController : BoneChain
 				wait = Tuning.Percent(15);
 			}
 		}
-		else if (MathUtil.cld(target.y) < 600)
+		else if (MathUtil.Abs(target.y) < 600)
 		{
 			wait = Tuning.Percent(25);
 		}
@@ -217,11 +217,11 @@ internal partial class AiController : BoneChain
 			if (!force)
 			{
 				// Dead zones below 5 suppress jitter near the target.
-				if (MathUtil.cld(this.Input) < 5)
+				if (MathUtil.Abs(this.Input) < 5)
 				{
 					this.Input = (Scalar)0;
 				}
-				if (MathUtil.cld(this.Heading2) < 5)
+				if (MathUtil.Abs(this.Heading2) < 5)
 				{
 					this.Heading2 = (Scalar)0;
 				}
@@ -229,7 +229,7 @@ internal partial class AiController : BoneChain
 			if ((bool)this.Input || (bool)this.Heading2)
 			{
 				// Length is half the magnitude, so the normalized input has magnitude 2, not 1.
-				Scalar length = MathUtil.Sqrt(MathUtil.clh(this.Input) + MathUtil.clh(this.Heading2)) >> 1;
+				Scalar length = MathUtil.Sqrt(MathUtil.Square(this.Input) + MathUtil.Square(this.Heading2)) >> 1;
 				this.Input /= length;
 				this.Heading2 /= length;
 			}
@@ -261,7 +261,7 @@ internal partial class AiController : BoneChain
 					movement = ActionKind2.cyi;
 				}
 			}
-			else if (Mathf.Abs((int)this.PosY) > 1114 && this.fnn != AiMode.cyq && !AiController.Game.Flags2[this.Index + 1 & 1] && (MathUtil.cld(this.PosX) < CourtScene.BaseDelay * Tuning.Percent(75) || (this.Velocity2.ccy() > this.Pace >> 1 && MathUtil.clg(this.PosX, this.Velocity2.x))))
+			else if (Mathf.Abs((int)this.PosY) > 1114 && this.fnn != AiMode.cyq && !AiController.Game.Flags2[this.Index + 1 & 1] && (MathUtil.Abs(this.PosX) < CourtScene.BaseDelay * Tuning.Percent(75) || (this.Velocity2.ccy() > this.Pace >> 1 && MathUtil.OppositeSign(this.PosX, this.Velocity2.x))))
 			{
 				if (this.Direction * ball.Side < Tuning.Zero)
 				{
@@ -325,7 +325,7 @@ internal partial class AiController : BoneChain
 			else if (this.foq == ActionKind.cup && ball.HitSide == 0)
 			{
 				Scalar baseline = (Scalar)989;
-				if (MathUtil.cld(this.ArcTarget.y) > baseline && ball.BounceState > 0 && ball.PreviousVelocity.z < Tuning.Zero)
+				if (MathUtil.Abs(this.ArcTarget.y) > baseline && ball.BounceState > 0 && ball.PreviousVelocity.z < Tuning.Zero)
 				{
 					int index;
 					// Checks both opponents ((Index & 1) ^ 1 and that index + 2). The loop ends with
@@ -358,7 +358,7 @@ internal partial class AiController : BoneChain
 			}
 			if (this.ManeuverTimer <= Tuning.Zero)
 			{
-				if (MathUtil.cld(this.PosY) > 640)
+				if (MathUtil.Abs(this.PosY) > 640)
 				{
 					this.ApplyManeuver(EffectKind.cvw);
 				}
@@ -374,7 +374,7 @@ internal partial class AiController : BoneChain
 					// Players with low LastScore deep in the court pick a fresh target, sometimes
 					// shifted toward the ball.
 					Scalar scoreLimit = MathUtil.Lerp(Tuning.Percent(-15), Tuning.Zero, 2 * (1 - this.Limits[0] * Tuning.Hundredth));
-					if (this.LastScore < scoreLimit && MathUtil.cld(this.PosY) > 939 && MathUtil.cld(this.ArcTarget.y) > 939)
+					if (this.LastScore < scoreLimit && MathUtil.Abs(this.PosY) > 939 && MathUtil.Abs(this.ArcTarget.y) > 939)
 					{
 						this.StopMovement();
 						this.btj(out this.ArcTarget, true);
@@ -384,8 +384,8 @@ internal partial class AiController : BoneChain
 							// The shift toward the ball covers only the part beyond 100 of
 							// distance, clamped to 125, times a random factor. Shifts under 40 are
 							// dropped.
-							shift = MathUtil.clo(shift) * MathUtil.Clamp(MathUtil.cld(shift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
-							if (MathUtil.cld(shift) >= 40)
+							shift = MathUtil.clo(shift) * MathUtil.Clamp(MathUtil.Abs(shift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
+							if (MathUtil.Abs(shift) >= 40)
 							{
 								this.ArcTarget.x += shift;
 							}
@@ -395,10 +395,10 @@ internal partial class AiController : BoneChain
 					{
 						Scalar skill = (this.Stats[27] + this.Stats[31] + this.Stats[32] + this.Stats[22]) / 4 * Tuning.Hundredth * Tuning.Percent(100);
 						this.BrakeTime = 1 / (Tuning.Percent(225) + skill);
-						this.BrakeTime *= MathUtil.Lerp(Tuning.One, Tuning.Percent(70), MathUtil.Max(Tuning.Zero, MathUtil.cld(ball.SpinVector.x) - 35) / 55);
+						this.BrakeTime *= MathUtil.Lerp(Tuning.One, Tuning.Percent(70), MathUtil.Max(Tuning.Zero, MathUtil.Abs(ball.SpinVector.x) - 35) / 55);
 						// Both depths are clamped to 1189, so dividing their sum by 2378 (2 *
 						// 1189) gives a factor no greater than 1.
-						this.BrakeTime *= (MathUtil.Min(Tuning.cmn(1189), MathUtil.cld(ball.LastBouncePoint.y)) + MathUtil.Min(Tuning.cmn(1189), MathUtil.cld(this.PosY))) / 2378;
+						this.BrakeTime *= (MathUtil.Min(Tuning.cmn(1189), MathUtil.Abs(ball.LastBouncePoint.y)) + MathUtil.Min(Tuning.cmn(1189), MathUtil.Abs(this.PosY))) / 2378;
 						this.BrakeTime -= ball.ElapsedTime;
 						if (this.AimTimer != -1000)
 						{
@@ -427,8 +427,8 @@ internal partial class AiController : BoneChain
 			}
 			// Positive values mean how far the ball lands beyond the side or back line, after the
 			// margin.
-			Scalar sideOut = MathUtil.cld(AiController.Game.Ball.Anchor4.x) - margin - CourtScene.ChairFrameB;
-			Scalar longOut = MathUtil.cld(AiController.Game.Ball.Anchor4.y) - 1189 - CourtScene.ChairFrameB;
+			Scalar sideOut = MathUtil.Abs(AiController.Game.Ball.Anchor4.x) - margin - CourtScene.ChairFrameB;
+			Scalar longOut = MathUtil.Abs(AiController.Game.Ball.Anchor4.y) - 1189 - CourtScene.ChairFrameB;
 			Scalar bias;
 			if (this.PosY * this.Direction > ball.Anchor4.y * this.Direction)
 			{
@@ -462,7 +462,7 @@ internal partial class AiController : BoneChain
 			{
 				AiController.Game.Ball.HitSide = 1;
 				this.IsCharging = true;
-				if (MathUtil.cld(this.ArcTarget.y) < 600 || sideOut > 75 || longOut > 125)
+				if (MathUtil.Abs(this.ArcTarget.y) < 600 || sideOut > 75 || longOut > 125)
 				{
 					this.StopMovement();
 					this.ArcTarget.x = this.PosX;
@@ -470,8 +470,8 @@ internal partial class AiController : BoneChain
 					if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
 					{
 						Scalar drift = AiController.Game.Ball.Anchor4.x - this.ArcTarget.x;
-						drift = MathUtil.clo(drift) * MathUtil.Clamp(MathUtil.cld(drift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
-						if (MathUtil.cld(drift) >= 40)
+						drift = MathUtil.clo(drift) * MathUtil.Clamp(MathUtil.Abs(drift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
+						if (MathUtil.Abs(drift) >= 40)
 						{
 							this.ArcTarget.x += drift;
 						}
@@ -547,7 +547,7 @@ internal partial class AiController : BoneChain
 				AiController.BallTrajectory current = this.Sections[stageIndex];
 				// Solves v0 * t + a * t² / 2 for the time inside the partly completed stage. The
 				// last stage (6) may have no real root.
-				Scalar discriminant = MathUtil.clh(current.InitialVelocity) + 2 * current.Velocity * lateralSpeed;
+				Scalar discriminant = MathUtil.Square(current.InitialVelocity) + 2 * current.Velocity * lateralSpeed;
 				Assert.bxt(discriminant > 0 || stageIndex == 6, string.Empty);
 				Scalar partTime = (-current.InitialVelocity + MathUtil.Sqrt(MathUtil.Max(Tuning.Zero, discriminant))) / current.Velocity;
 				Assert.bxt((partTime >= 0 && partTime <= current.Time) || stageIndex == 6, string.Empty);
@@ -573,7 +573,7 @@ internal partial class AiController : BoneChain
 			Scalar headingY = Tuning.Cos(angle);
 			Scalar misalignment = 1 - (headingX * direction.x + headingY * direction.y);
 			Scalar turnWeight = MathUtil.Min(1 - alongSpeed / turnLimit, distance / 250);
-			Scalar curve = MathUtil.clh(misalignment) * misalignment;
+			Scalar curve = MathUtil.Square(misalignment) * misalignment;
 			speedLoss = curve * turnWeight * minSpeed;
 			curve *= misalignment;
 			curve = (curve - 1) / 15;
@@ -603,7 +603,7 @@ internal partial class AiController : BoneChain
 			{
 				// Brake distance for deceleration 7: 100 * v² / 14. For example, speed 7 gives
 				// 350.
-				Scalar brakeDistance = 100 * MathUtil.clh(arrivalSpeed) / 14;
+				Scalar brakeDistance = 100 * MathUtil.Square(arrivalSpeed) / 14;
 				Scalar slack = budget - (elapsed + stepTime * timeScale);
 				if (brakeDistance >= distance - 5 && slack > 0)
 				{
@@ -621,7 +621,7 @@ internal partial class AiController : BoneChain
 							stepTime = (low + high) >> 1;
 							distance = distanceBefore - stage.DistanceAt(stepTime);
 							arrivalSpeed = stage.PositionAt(stepTime);
-							Scalar error = 100 * MathUtil.clh(arrivalSpeed) / 14 - distance;
+							Scalar error = 100 * MathUtil.Square(arrivalSpeed) / 14 - distance;
 							if (error > 5)
 							{
 								high = stepTime;
@@ -681,7 +681,7 @@ internal partial class AiController : BoneChain
 								Scalar remainingTime = MathUtil.Max(Tuning.Zero, budget - (elapsed + stepTime * timeScale));
 								// The gap is distance left minus the distance covered decelerating
 								// at 7 over the remaining budget.
-								gap = distance - 100 * (arrivalSpeed * remainingTime - 7 * MathUtil.clh(remainingTime) / 2);
+								gap = distance - 100 * (arrivalSpeed * remainingTime - 7 * MathUtil.Square(remainingTime) / 2);
 								arrivalSpeed = arrivalSpeed - 7 * remainingTime;
 								if (gap < -5)
 								{
@@ -726,7 +726,7 @@ internal partial class AiController : BoneChain
 								stepTime = (lowBound + highBound) >> 1;
 								distance = distanceBefore + 10 - stage.DistanceAt(stepTime);
 								arrivalSpeed = stage.PositionAt(stepTime);
-								Scalar mismatch = 100 * MathUtil.clh(MathUtil.Max(Tuning.Zero, arrivalSpeed - 1)) / (2 * deceleration) - distance;
+								Scalar mismatch = 100 * MathUtil.Square(MathUtil.Max(Tuning.Zero, arrivalSpeed - 1)) / (2 * deceleration) - distance;
 								if (mismatch > 5)
 								{
 									highBound = stepTime;
@@ -766,7 +766,7 @@ internal partial class AiController : BoneChain
 							{
 								// Arriving slower than the minimum speed shortens the estimate, by
 								// at most 10% or half the budget.
-								stepTime -= MathUtil.Min(budget / 2, Tuning.Percent(10)) * (1 - MathUtil.cld(arrivalSpeed - minSpeed / 2) / (minSpeed / 2));
+								stepTime -= MathUtil.Min(budget / 2, Tuning.Percent(10)) * (1 - MathUtil.Abs(arrivalSpeed - minSpeed / 2) / (minSpeed / 2));
 							}
 						}
 						else
@@ -801,7 +801,7 @@ internal partial class AiController : BoneChain
 			{
 				// Same brake distance formula as above. Any cruise time left over after braking is
 				// added back.
-				Scalar stopDistance = 100 * MathUtil.clh(arrivalSpeed) / 14;
+				Scalar stopDistance = 100 * MathUtil.Square(arrivalSpeed) / 14;
 				distance -= stopDistance;
 				Scalar cruiseTime = distance / (arrivalSpeed * 100);
 				Scalar stopTime = (arrivalSpeed - 1) / 7;
@@ -881,7 +881,7 @@ internal partial class AiController : BoneChain
 				{
 					firstLow = i;
 				}
-				if (MathUtil.cld(pos.y) >= 1800)
+				if (MathUtil.Abs(pos.y) >= 1800)
 				{
 					if (firstLow != -1)
 					{
@@ -917,30 +917,30 @@ internal partial class AiController : BoneChain
 		this.ComputeReach(out reach, out range);
 		// The ball is incoming if it has bounced, or will bounce and is nearer the net than this
 		// player.
-		bool incoming = ball.BounceState != 0 || (ball.BounceSteps[0] != -1 && MathUtil.cld(this.PosY) > MathUtil.cld(ball.Anchor4.y));
+		bool incoming = ball.BounceState != 0 || (ball.BounceSteps[0] != -1 && MathUtil.Abs(this.PosY) > MathUtil.Abs(ball.Anchor4.y));
 		if (!retry)
 		{
-			if (incoming && (this.LastScore > Tuning.Percent(25) || MathUtil.cld(this.Cursor.Pos.y) < 700))
+			if (incoming && (this.LastScore > Tuning.Percent(25) || MathUtil.Abs(this.Cursor.Pos.y) < 700))
 			{
 				Scalar ballSpeed = this.Cursor.Speed.ccy() * CourtScene.NetFrameA;
-				Scalar netGap = MathUtil.Max(Tuning.Zero, 1189 - MathUtil.cld(this.Cursor.Pos.y));
+				Scalar netGap = MathUtil.Max(Tuning.Zero, 1189 - MathUtil.Abs(this.Cursor.Pos.y));
 				Scalar advantage = (this.Stats[12] - opponent.Stats[19] * Tuning.Percent(75) - opponent.Stats[21] * Tuning.Percent(25)) * Tuning.cmr(1);
 				Scalar rally = MathUtil.Clamp(new Scalar(ball.TouchCount) / 2 - 5, Tuning.Zero, (Scalar)10) / 10;
-				Scalar odds = 1 + ballSpeed / 5 + 4 * MathUtil.Max(Tuning.Zero, 1689 - MathUtil.cld(opponentTarget.y)) / 250 + 1 * advantage;
+				Scalar odds = 1 + ballSpeed / 5 + 4 * MathUtil.Max(Tuning.Zero, 1689 - MathUtil.Abs(opponentTarget.y)) / 250 + 1 * advantage;
 				Scalar bias = this.Limits[8] * Tuning.Hundredth;
-				advantage += MathUtil.clq(Tuning.Zero, -Tuning.Percent(10), Tuning.Percent(10), bias * MathUtil.cld(bias));
-				odds *= MathUtil.clq(Tuning.One, (Scalar)10, Tuning.Percent(10), bias * MathUtil.cld(bias));
+				advantage += MathUtil.clq(Tuning.Zero, -Tuning.Percent(10), Tuning.Percent(10), bias * MathUtil.Abs(bias));
+				odds *= MathUtil.clq(Tuning.One, (Scalar)10, Tuning.Percent(10), bias * MathUtil.Abs(bias));
 				// A drop or net shot is chosen when the opponent is deep enough, the ball is slow,
 				// and a random roll against the odds succeeds.
-				if (this.ArcTarget.z <= upper && MathUtil.cld(opponent.PosY + opponent.Velocity2.y * MathUtil.cld(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)
+				if (this.ArcTarget.z <= upper && MathUtil.Abs(opponent.PosY + opponent.Velocity2.y * MathUtil.Abs(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)
 				{
 					this.fop = ActionKind.cup;
 					return (this.GetActionSide(this.CurrentAction) == SurfaceKind.tz) ? ActionId.xc : ActionId.xf;
 				}
 			}
-			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.cld(this.ArcTarget.y) < MathUtil.cld(this.PosY) && MathUtil.cld(this.ArcTarget.y - this.PosY) > MathUtil.cld(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.cld(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) >= 690 && MathUtil.cld(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.cld(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
+			if (this.LastScore > Tuning.Percent(-5) + Tuning.Percent(20) * AiController.BaseCosts[(int)this.Style.Style] / 150 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && incoming && (this.LastScore > Tuning.Percent(5) || (MathUtil.Abs(this.ArcTarget.y) < MathUtil.Abs(this.PosY) && MathUtil.Abs(this.ArcTarget.y - this.PosY) > MathUtil.Abs(this.ArcTarget.x - this.PosX) * 2)) && MathUtil.Abs(this.ArcTarget.x) < laneWidth && this.ArcTarget.z <= upper && MathUtil.Abs(this.ArcTarget.y) >= 690 && MathUtil.Abs(this.ArcTarget.y) <= 1389 - AiController.BaseCosts[(int)this.Style.Style] && MathUtil.Abs(opponentTarget.y) > 1089 && CGameTe.RandomFixedValue() < Tuning.Percent(60) / (1 + 11 * (AiController.CostScales[(int)this.Style.Style] - 50) / 150) + MathUtil.Max(Tuning.Zero, this.ArcTarget.z - this.AdjustC * Tuning.Percent(50)) / (this.AdjustC >> 1))
 			{
-				Scalar offset = MathUtil.cld(this.ArcTarget.x) - 50;
+				Scalar offset = MathUtil.Abs(this.ArcTarget.x) - 50;
 				offset *= this.Stats[17] * Tuning.Hundredth * Tuning.Percent(50) * (1 + level / 7);
 				this.BaseLeftCode = MathUtil.Pow(CGameTe.RandomFixedValue(), this.Reserve) * (laneWidth - offset) + offset;
 				if (this.ArcTarget.x < Tuning.Zero)
@@ -976,14 +976,14 @@ internal partial class AiController : BoneChain
 		Scalar aimX = this.ArcTarget.x;
 		aimX += this.GetActionOffset(this.CurrentAction).x * this.Direction;
 		aimX -= this.GetActionOffset(fallback).x * this.Direction;
-		Scalar reachDistance = MathUtil.Sqrt(MathUtil.clh(aimX - this.PosX) + MathUtil.clh(this.ArcTarget.y - this.PosY));
+		Scalar reachDistance = MathUtil.Sqrt(MathUtil.Square(aimX - this.PosX) + MathUtil.Square(this.ArcTarget.y - this.PosY));
 		// Power is clamped between 250 and the magnitude of Limits[7]. A negative Limits[7] means
 		// the backhand.
 		power = MathUtil.Lerp(power, (Scalar)250, Mathf.Abs(this.Limits[7]) * Tuning.Hundredth);
-		if (incoming && this.Profile.Level < 5 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.cld(this.ArcTarget.y) > 800 && MathUtil.cld(this.ArcTarget.y) < 1439 && MathUtil.cld(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
+		if (incoming && this.Profile.Level < 5 && this.GetActionSide(this.CurrentAction) == SurfaceKind.wi && power >= 5 && this.ArcTarget.z <= upper && MathUtil.Abs(this.ArcTarget.y) > 800 && MathUtil.Abs(this.ArcTarget.y) < 1439 && MathUtil.Abs(opponentTarget.y) >= 1089 && (bool)this.Armed && this.LastScore > Tuning.Percent(110) - MathUtil.Min(Tuning.Percent(25), power * Tuning.Hundredth) - reach * Tuning.Percent(10) - Tuning.Percent(40) * MathUtil.Max(Tuning.Zero, 600 - reachDistance) / 600 + CGameTe.RandomFixedValue() * Tuning.Percent(15) * (Tuning.Percent(150) - this.Stats[32] * Tuning.Hundredth))
 		{
 			Scalar chance = this.btd() + 150 - level * 10;
-			Scalar depth = (MathUtil.cld(this.PosY) - 1189) / 611;
+			Scalar depth = (MathUtil.Abs(this.PosY) - 1189) / 611;
 			chance -= 100 * (depth - Tuning.Percent(10));
 			if (this.Profile.UseTiredness)
 			{
@@ -1016,7 +1016,7 @@ internal partial class AiController : BoneChain
 				}
 				this.BaseLeftCode *= laneWidth * this.Direction;
 				this.Dashing = true;
-				if (aimX * this.BaseLeftCode < Tuning.Zero && MathUtil.cld(opponentTarget.y) >= 1289 && this.ArcTarget.z >= 95 * this.Unit && CGameTe.RandomFixedValue() < Tuning.Percent(30))
+				if (aimX * this.BaseLeftCode < Tuning.Zero && MathUtil.Abs(opponentTarget.y) >= 1289 && this.ArcTarget.z >= 95 * this.Unit && CGameTe.RandomFixedValue() < Tuning.Percent(30))
 				{
 					this.fop = ActionKind.cum;
 				}

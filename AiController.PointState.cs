@@ -306,7 +306,7 @@ internal partial class AiController : BoneChain
 		{
 			action = forehand ? ActionId.Overhead : ActionId.BackhandDrive;
 		}
-		else if (ball.BounceState == 0 && MathUtil.cld(point.y) < 640)
+		else if (ball.BounceState == 0 && MathUtil.Abs(point.y) < 640)
 		{
 			action = forehand ? ActionId.ForehandVolley : ActionId.BackhandVolley;
 		}
@@ -338,7 +338,7 @@ internal partial class AiController : BoneChain
 		if (recover)
 		{
 			BallController ball = Game.Ball;
-			Scalar depth = MathUtil.cld(position.y) < 640 ? MathUtil.cld(position.y) : (Scalar)1250;
+			Scalar depth = MathUtil.Abs(position.y) < 640 ? MathUtil.Abs(position.y) : (Scalar)1250;
 			position.x = MathUtil.Clamp(ball.Anchor4.x * Tuning.Percent(40), (Scalar)(-300), (Scalar)300);
 			position.y = depth * Direction;
 			position.z = (Scalar)0;
@@ -470,7 +470,7 @@ internal partial class AiController : BoneChain
 				}
 			}
 			// A ball that crosses the net below it is lifted step by step.
-			for (int i = 0; i < 8 && MathUtil.clg(origin.y, targetY) && landing.z != -200 && landing.z < 5; i++)
+			for (int i = 0; i < 8 && MathUtil.OppositeSign(origin.y, targetY) && landing.z != -200 && landing.z < 5; i++)
 			{
 				velocity.z += horizontal * Tuning.Percent(5);
 				ball.ComputeLaunchState(power, spin, true, type, ref origin, ref velocity, ref spinVector);

@@ -31,21 +31,21 @@ if (IsOutOfRange(shot)) {
 int viewLimit = ComputeViewLimit(receiver, true);
 // Deep positions clamp to 550. Otherwise Clamp steps 125 toward the net each call but stays at
 // least viewLimit from it.
-if (MathUtil.cld(this.PosY) > 550) {
+if (MathUtil.Abs(this.PosY) > 550) {
 Clamp = (Scalar)550;
 ArcTarget.y = Clamp * Direction;
 } else {
 if (Clamp == 0) {
-Clamp = MathUtil.cld(this.PosY);
+Clamp = MathUtil.Abs(this.PosY);
 }
-Clamp = MathUtil.Max(MathUtil.cld(this.PosY), Clamp) - 125;
+Clamp = MathUtil.Max(MathUtil.Abs(this.PosY), Clamp) - 125;
 ArcTarget.y = MathUtil.Max(new Scalar(viewLimit), Clamp) * Direction;
 }
 ResolveAimLine(shot, true, (Scalar)viewLimit);
 if (!Game.Flags2[this.Index & 1]) {
 // In singles, when the receiver is well inside the ball's y, the target moves 20% toward the
 // current x.
-if (MathUtil.cld(receiver.PosY) < MathUtil.cld(shot.Luck) - 100) {
+if (MathUtil.Abs(receiver.PosY) < MathUtil.Abs(shot.Luck) - 100) {
 ArcTarget.x = ArcTarget.x * Tuning.Percent(80) + this.PosX * Tuning.Percent(20);
 }
 } else {
@@ -64,10 +64,10 @@ ArcTarget.x = MathUtil.Min((Scalar)(-175), ArcTarget.x);
 }
 // If the target switched sides and the partner is not far behind, the partner takes the same depth
 // on the opposite lane. It keeps the old x if that x was wider.
-if (previousX * ArcTarget.x < 0 && MathUtil.cld(partner.ArcTarget.y) < MathUtil.cld(ArcTarget.y) + 200) {
+if (previousX * ArcTarget.x < 0 && MathUtil.Abs(partner.ArcTarget.y) < MathUtil.Abs(ArcTarget.y) + 200) {
 partner.ArcTarget.y = ArcTarget.y;
 partner.ArcTarget.x = (Scalar)(ArcTarget.x < 0 ? BufferSize : -256);
-if (MathUtil.cld(previousX) > MathUtil.cld(partner.ArcTarget.x)) {
+if (MathUtil.Abs(previousX) > MathUtil.Abs(partner.ArcTarget.x)) {
 partner.ArcTarget.x = previousX;
 }
 partnerPlaced = true;
@@ -116,22 +116,22 @@ mate.ArcTarget.x = (Scalar)(ArcTarget.x < 0 ? BufferSize : -256);
 mate.ArcTarget.y = (Scalar)(1389 * Direction);
 } else if (!partnerPlaced) {
 bool laneClear = true;
-if (MathUtil.cld(mate.PosY) < 1829 * Tuning.Percent(50)) {
-if (MathUtil.cld(this.PosY) < 440) {
-laneClear = MathUtil.cld(mate.PosY) < 340;
+if (MathUtil.Abs(mate.PosY) < 1829 * Tuning.Percent(50)) {
+if (MathUtil.Abs(this.PosY) < 440) {
+laneClear = MathUtil.Abs(mate.PosY) < 340;
 } else {
 Scalar crossX;
 // t is the fraction of the ball's path that lies between its y and the net (y = 0) at the far-side
 // line, and crossX is where the path crosses the net.
 Scalar t = (0 - ball.Y) / (-1829 * Tuning.Percent(50) * Direction - ball.Y);
 crossX = (shot.Confidence - ball.X) * t + ball.X;
-if (MathUtil.cld(crossX) < 50) {
+if (MathUtil.Abs(crossX) < 50) {
 crossX = (Scalar)0;
 }
 // Loops over both opponents: the start is the index parity opposite this player's, stepping by 2.
 for (int i = (this.Index ^ 1) & 1; i < 4; i += 2) {
 AiController opponent = Game.Players[i];
-if (MathUtil.clf(crossX, opponent.PosX) && MathUtil.cld(opponent.PosY) < 640) {
+if (MathUtil.SameSign(crossX, opponent.PosX) && MathUtil.Abs(opponent.PosY) < 640) {
 laneClear = false;
 break;
 }
@@ -158,7 +158,7 @@ internal int PickLowerLane() {
 // Addition binds before &, so this is (Index + 1) & 1, the opposite side.
 int side = this.Index + 1 & 1;
 if (Game.Flags2[side]) {
-if (MathUtil.cld(Game.Players[side].PosY) < MathUtil.cld(Game.Players[side + 2].PosY)) {
+if (MathUtil.Abs(Game.Players[side].PosY) < MathUtil.Abs(Game.Players[side + 2].PosY)) {
 return side;
 }
 return side + 2;
@@ -255,10 +255,10 @@ pressure = (Stats[8] - Stats[6]) * Tuning.Hundredth - Tuning.cmr(4) * (80 - Stat
 BaseLeftCode = (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 2;
 BaseRightCode = BaseFrontCode = (Scalar)0;
 Scalar penalty = effort < Tuning.Percent(HandIndex) ? effort * Tuning.cmr(667) : Tuning.Percent(20);
-if (MathUtil.cld(pressure) > Tuning.Percent(20)) {
+if (MathUtil.Abs(pressure) > Tuning.Percent(20)) {
 // Large pressure scales the effort loss with the sign of the pressure. Small pressure interpolates
 // linearly up to penalty/2.
-effort -= MathUtil.clo(pressure) * penalty * (Tuning.One - Tuning.Percent(50) * Tuning.Percent(20) / MathUtil.cld(pressure));
+effort -= MathUtil.clo(pressure) * penalty * (Tuning.One - Tuning.Percent(50) * Tuning.Percent(20) / MathUtil.Abs(pressure));
 } else {
 effort -= MathUtil.Lerp(Tuning.Zero, penalty / 2, pressure / Tuning.Percent(20));
 }
@@ -273,22 +273,22 @@ Scalar read = (Stats[31] - Stats[6]) * DampingFactor / 20;
 if (read < 0) {
 read = -(HandIndex - 225 / (Tuning.Percent(750) - read));
 }
-if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(85), MathUtil.cld(lean) * Tuning.Percent(HandIndex + read))) {
+if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(85), MathUtil.Abs(lean) * Tuning.Percent(HandIndex + read))) {
 BaseLeftCode *= -1;
 }
 }
 }
 // The magnitude is limited by effort and the sign is preserved.
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Pow(MathUtil.cld(BaseLeftCode), effort);
+BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Pow(MathUtil.Abs(BaseLeftCode), effort);
 if (BaseLeftCode * ball.Facing * Direction < 0) {
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Sqrt(MathUtil.cld(BaseLeftCode));
+BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Sqrt(MathUtil.Abs(BaseLeftCode));
 }
 Scalar windup, reach;
 RollOutcome(Tuning.Percent(-50), out reach, out quality);
 if (Game.ReplayFrame != 0) {
 Scalar skill = Stats[18] * Tuning.Hundredth;
 Phase = 2;
-if ((bool)Toggles[6] && MathUtil.cld(BaseLeftCode) < Tuning.Percent(90)) {
+if ((bool)Toggles[6] && MathUtil.Abs(BaseLeftCode) < Tuning.Percent(90)) {
 BaseFrontCode = ComputeOffset(skill, Tuning.Percent(90)) + ComputeSpread(skill);
 BaseRightCode = SpeedFactor(Tuning.Percent(50)) + 20;
 } else if ((bool)Toggles[5]) {
@@ -346,7 +346,7 @@ ArcTarget.x += (CGameTe.RandomFixedValue() - Tuning.Percent(50)) * 40 * Directio
 ArcTarget.y = (Scalar)(350 * Direction);
 if (Game.Flags2[this.Index & 1]) {
 ArcTarget.x = -CourtScene.AltBaseScale * Tuning.Percent(50) * Direction * ball.Facing + BaseLeftCode / Tuning.Percent(750) + ball.LastVelocity.x / 45;
-if (MathUtil.clg(ArcTarget.x, this.PosX)) {
+if (MathUtil.OppositeSign(ArcTarget.x, this.PosX)) {
 ArcTarget.x = (Scalar)(-50 * Direction * ball.Facing);
 }
 } else {
@@ -425,14 +425,14 @@ Scalar extraSpeed = (Scalar)0;
 // A missing second bounce is marked -1; secondBounce is then null.
 BallController.TrajectoryPoint secondBounce = ball.BounceSteps[1] != -1 ? ball.GetTrajectoryPoint(ball.BounceSteps[1], false) : null;
 if (Profile.Soul == PlayerRole.djw) {
-if (this.PosY * Direction >= ArcTarget.y * Direction + 3 && MathUtil.cld(this.PosY) > BaseHeight) {
+if (this.PosY * Direction >= ArcTarget.y * Direction + 3 && MathUtil.Abs(this.PosY) > BaseHeight) {
 moveBack = true;
 } else if (this.PosY * Direction <= ArcTarget.y * Direction - 3) {
 moveForward = true;
 }
 } else {
 if (AimTimer == NoTarget) {
-if (secondBounce != null && this.PosY * Direction > secondBounce.Pos.y * Direction && MathUtil.clf(this.PosY, secondBounce.Pos.y)) {
+if (secondBounce != null && this.PosY * Direction > secondBounce.Pos.y * Direction && MathUtil.SameSign(this.PosY, secondBounce.Pos.y)) {
 moveBack = true;
 extraSpeed = (Scalar)1;
 } else if (Engaged) {
@@ -488,7 +488,7 @@ if (Velocity2.y * Direction > -speed * Tuning.Percent(45) && Velocity2.y * Direc
 Velocity2.y = speed * Direction;
 a = a | ActionKind2.cyk;
 }
-} else if (Profile.Soul == PlayerRole.djw && MathUtil.cld(Velocity2.y) <= speed) {
+} else if (Profile.Soul == PlayerRole.djw && MathUtil.Abs(Velocity2.y) <= speed) {
 // A djw player within speed snaps exactly onto the target depth.
 this.PosY = ArcTarget.y;
 Velocity2.y = (Scalar)0;
@@ -538,7 +538,7 @@ a = a | ActionKind2.cyj;
 } else {
 a = a | ActionKind2.cym;
 }
-} else if (Game.no != PlayState.wy && MathUtil.cld(Velocity2.x) <= speed) {
+} else if (Game.no != PlayState.wy && MathUtil.Abs(Velocity2.x) <= speed) {
 if (Profile.Soul == PlayerRole.djw) {
 this.PosX = goal.x;
 }
@@ -551,7 +551,7 @@ BallController ball = Game.Ball;
 ActionKind2 movement = ActionKind2.cyi;
 // Strafe step shrinks with depth: at PosY 0 it is 720000/400 = 1800 per unit time; at |PosY| 1600
 // it is 720000/1200 = 600.
-Scalar step = new Scalar(720000) / (MathUtil.cld(this.PosY >> 1) + 400) * CGameTe.FallbackTimeStep;
+Scalar step = new Scalar(720000) / (MathUtil.Abs(this.PosY >> 1) + 400) * CGameTe.FallbackTimeStep;
 bool isFaultPlayer = (int)Game.no < 7 && this.Index == Game.FaultPlayer;
 if (Game.Flags2[this.Index & 1 ^ 1] && !isFaultPlayer) {
 step *= CourtScene.AltBaseScale / CourtScene.BaseDelay;

@@ -414,7 +414,7 @@ internal partial class AiController : BoneChain
 		if ((bool)mulsp)
 		{
 			int h6 = mulsp < 0 ? -1 : 1;
-			h5 = MathUtil.Lerp (h5, Stats[Game.IsFault + h6], MathUtil.cld (mulsp));
+			h5 = MathUtil.Lerp (h5, Stats[Game.IsFault + h6], MathUtil.Abs (mulsp));
 		}
 
 		h5 = 1 - MathUtil.Min ((Scalar)100, h5) / 100;

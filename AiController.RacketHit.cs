@@ -58,9 +58,9 @@ internal partial class AiController : BoneChain
 		// The left guide is twice the X spread wide and as deep as the near spread, while the
 		// right guide reuses that width with the far spread as its depth; both are padded by 2
 		// percent.
-		Vector3 scale = new Vector3(MathUtil.cld(shot.SeedState.Lateral).ToFloat() * 2f * 1.02f, 1f, MathUtil.cld(shot.SeedState.Backward).ToFloat() * 1.02f);
+		Vector3 scale = new Vector3(MathUtil.Abs(shot.SeedState.Lateral).ToFloat() * 2f * 1.02f, 1f, MathUtil.Abs(shot.SeedState.Backward).ToFloat() * 1.02f);
 		AimLeft.Anchor.localScale = scale;
-		scale.z = MathUtil.cld(shot.SeedState.Forward).ToFloat() * 1.02f;
+		scale.z = MathUtil.Abs(shot.SeedState.Forward).ToFloat() * 1.02f;
 		AimRight.Anchor.localScale = scale;
 		// Positions are scaled by 0.01 to world units, and the guides sit 0.03 above the ground.
 		Vector3 localPosition = new Vector3(shot.Confidence.ToFloat(), 0.03f, shot.Luck.ToFloat()) * 0.01f;
@@ -168,7 +168,7 @@ internal partial class AiController : BoneChain
 		shot.IsServing = false;
 		// Serving is flagged when the shot has no contact kind, has wind but no stamina, and lands
 		// on the same side of the player as the ball does.
-		if (shot.Contact == ContactKind.None && shot.Wind != 0 && shot.Stamina == 0 && MathUtil.clf(shot.Confidence - PosX, ball.X - PosX))
+		if (shot.Contact == ContactKind.None && shot.Wind != 0 && shot.Stamina == 0 && MathUtil.SameSign(shot.Confidence - PosX, ball.X - PosX))
 		{
 			shot.IsServing = true;
 		}
@@ -178,7 +178,7 @@ internal partial class AiController : BoneChain
 		for (; ; )
 		{
 			cell = SimulateStep(shot, shot.Speed, shot.Stamina, shot.Wind, ContactKind.Normal);
-			if (shot.Move == ActionKind.None || contact >= ContactResult.Mishit || shot.Lob >= 0 || MathUtil.cld(shot.Luck) >= 1189)
+			if (shot.Move == ActionKind.None || contact >= ContactResult.Mishit || shot.Lob >= 0 || MathUtil.Abs(shot.Luck) >= 1189)
 			{
 				break;
 			}
@@ -193,7 +193,7 @@ internal partial class AiController : BoneChain
 			shot.Luck = baseY;
 			// The lob boost is capped at Percent(SmallStep) and is only kept when a retry actually
 			// took place.
-			lobBoost = MathUtil.Min(Tuning.Percent(SmallStep), 3 * (MathUtil.cld(shot.Luck) / 1189 - 1) + Tuning.Percent(SmallStep));
+			lobBoost = MathUtil.Min(Tuning.Percent(SmallStep), 3 * (MathUtil.Abs(shot.Luck) / 1189 - 1) + Tuning.Percent(SmallStep));
 		}
 		if (lobBoost != 0)
 		{
@@ -220,8 +220,8 @@ internal partial class AiController : BoneChain
 				shot.Confidence = baseX + BaseHeight * ((ball.LastBouncePoint.X - PosX > 0) ? 1 : (-1));
 				shot.Luck = baseY;
 				cell = SimulateStep(shot, shot.Speed, shot.Stamina * Tuning.Percent(50), shot.Wind * Tuning.Percent(50), ContactKind.Deflect);
-				Scalar heightFactor = MathUtil.Min(Tuning.One, MathUtil.cld(PosY) / 1189);
-				ball.LastVelocity.Z -= (MathUtil.cld(ball.LastVelocity.Y) * DampingFactor + 600) / 1500 + (1 - heightFactor) * HandIndex;
+				Scalar heightFactor = MathUtil.Min(Tuning.One, MathUtil.Abs(PosY) / 1189);
+				ball.LastVelocity.Z -= (MathUtil.Abs(ball.LastVelocity.Y) * DampingFactor + 600) / 1500 + (1 - heightFactor) * HandIndex;
 				fall = FallMode.Stretch;
 			}
 			else
@@ -240,19 +240,19 @@ internal partial class AiController : BoneChain
 			// When the incoming ball is fast and the player is deep, a steep ball is lobbed back
 			// higher and slower. Otherwise the lob is forced down, or aimed at a point past the
 			// net, depending on depth and phase.
-			if (MathUtil.cld(ball.LastVelocity.Y) > 1800 && MathUtil.cld(PosY) > 350)
+			if (MathUtil.Abs(ball.LastVelocity.Y) > 1800 && MathUtil.Abs(PosY) > 350)
 			{
-				if (ball.LastVelocity.Z >= 100 && ball.LastVelocity.Z / MathUtil.cld(ball.LastVelocity.Y) >= Tuning.Percent(33) && MathUtil.cld(PosY) > 500)
+				if (ball.LastVelocity.Z >= 100 && ball.LastVelocity.Z / MathUtil.Abs(ball.LastVelocity.Y) >= Tuning.Percent(33) && MathUtil.Abs(PosY) > 500)
 				{
 					ball.LastVelocity.Y /= shot.Lob + Tuning.Percent(LargeStep);
 					ball.LastVelocity.Z += (shot.Lob + 2) * 50;
 				}
-				else if (MathUtil.cld(PosY) < 1189 && Phase != 0)
+				else if (MathUtil.Abs(PosY) < 1189 && Phase != 0)
 				{
 					shot.Confidence = baseX;
 					shot.Luck = baseY;
 					cell = SimulateStep(shot, shot.Speed, shot.Stamina, shot.Wind, ContactKind.Deflect);
-					ball.LastVelocity.Z -= (20 + SmallStep * MathUtil.Floor(shot.Lob)) * (MathUtil.cld(ball.LastVelocity.Y) * Tuning.Percent(66) + 600) / 1500;
+					ball.LastVelocity.Z -= (20 + SmallStep * MathUtil.Floor(shot.Lob)) * (MathUtil.Abs(ball.LastVelocity.Y) * Tuning.Percent(66) + 600) / 1500;
 				}
 				else
 				{
@@ -267,16 +267,16 @@ internal partial class AiController : BoneChain
 				}
 				LastLift = shot.Lob.ToFloat();
 			}
-			else if (MathUtil.cld(PosY) < 500 || (MathUtil.cld(PosY) < 715 && ball.BounceState == 0) || MathUtil.cld(shot.Luck) < 500)
+			else if (MathUtil.Abs(PosY) < 500 || (MathUtil.Abs(PosY) < 715 && ball.BounceState == 0) || MathUtil.Abs(shot.Luck) < 500)
 			{
-				if (MathUtil.cld(shot.Luck) < 500 && ball.LastVelocity.Z > 200)
+				if (MathUtil.Abs(shot.Luck) < 500 && ball.LastVelocity.Z > 200)
 				{
 					ball.LastVelocity.Z -= 350 - 200 / (shot.Lob + 1);
 					ball.LastVelocity.Y *= Tuning.Percent(BaseHeight) - Tuning.Percent(80) / (shot.Lob + 1);
 				}
-				else if (ball.z < CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep))
+				else if (ball.z < CourtScene.SpeedSumA + MathUtil.Abs(PosY) * Tuning.Percent(SmallStep))
 				{
-					ball.LastVelocity.Z = -(MathUtil.Max(ball.z - 60, ball.z * Tuning.Percent(235) - (CourtScene.SpeedSumA + MathUtil.cld(PosY) * Tuning.Percent(SmallStep)) + 20 * MathUtil.Floor(shot.Lob)) * (MathUtil.cld(ball.LastVelocity.Y) + 500) / 1500);
+					ball.LastVelocity.Z = -(MathUtil.Max(ball.z - 60, ball.z * Tuning.Percent(235) - (CourtScene.SpeedSumA + MathUtil.Abs(PosY) * Tuning.Percent(SmallStep)) + 20 * MathUtil.Floor(shot.Lob)) * (MathUtil.Abs(ball.LastVelocity.Y) + 500) / 1500);
 				}
 				else
 				{
@@ -351,7 +351,7 @@ internal partial class AiController : BoneChain
 					speed = ball.LastVelocity.Length();
 					// The factor (|factor|+1) >> 1 halves that amount rounding up. Topspin keeps
 					// only 22 percent of the whole part.
-					factor = (MathUtil.cld(factor) + 1) >> 1;
+					factor = (MathUtil.Abs(factor) + 1) >> 1;
 					factor = pushLength * factor / speed;
 					if (shot.Contact == ContactKind.Topspin)
 					{
@@ -375,7 +375,7 @@ internal partial class AiController : BoneChain
 			if (Game.MatchMode != 0 && ball.TouchCount > 1)
 			{
 				AiController receiver = Game.Players[shot.Spin];
-				Scalar recovery = MathUtil.cld(receiver.Velocity2.X) / receiver.GetRecoveryRate();
+				Scalar recovery = MathUtil.Abs(receiver.Velocity2.X) / receiver.GetRecoveryRate();
 				bool hardShot = shot.IsLeftHanded || shot.Contact == ContactKind.Topspin || shot.Arc == ArcMode.Low || CurrentMove == ActionKind.Overhead || CurrentMove == ActionKind.HalfVolley;
 				// The score counts how hard the shot is to reach. At 4 or more, or 5 or more with
 				// the backhand override, a random roll against the factor can start applause and
@@ -388,22 +388,22 @@ internal partial class AiController : BoneChain
 					UpdateTarget(shot);
 				}
 				receiver.PredictPosition(out receiverSpot, true);
-				factor = MathUtil.cld(shot.Offset.X) / courtWidth;
+				factor = MathUtil.Abs(shot.Offset.X) / courtWidth;
 				score += (shot.Rhythm > Tuning.Percent(HandIndex)) ? 1 : 0;
 				score += (shot.Rhythm > Tuning.Percent(45) + (Game.HasBackhandOverride ? Tuning.Percent(SmallStep) : (Scalar)0)) ? 1 : 0;
 				score += hardShot ? 1 : 0;
-				score += (MathUtil.cld(PosX) > courtWidth * Tuning.Percent(90)) ? 1 : 0;
+				score += (MathUtil.Abs(PosX) > courtWidth * Tuning.Percent(90)) ? 1 : 0;
 				score += (recovery > Tuning.Percent(20) + (Game.HasBackhandOverride ? Tuning.Percent(35) : (Scalar)0)) ? 1 : 0;
-				score += (MathUtil.cld(shot.Offset.X - receiverSpot.X) > 600) ? 1 : 0;
-				score += (MathUtil.cld(shot.Offset.X - receiverSpot.X) > 450) ? 1 : 0;
-				score -= (MathUtil.cld(shot.Offset.X - receiverSpot.X) < 350) ? 1 : 0;
-				score += (MathUtil.cld(PosY) < 1189 && ball.BounceState != 0) ? 1 : 0;
+				score += (MathUtil.Abs(shot.Offset.X - receiverSpot.X) > 600) ? 1 : 0;
+				score += (MathUtil.Abs(shot.Offset.X - receiverSpot.X) > 450) ? 1 : 0;
+				score -= (MathUtil.Abs(shot.Offset.X - receiverSpot.X) < 350) ? 1 : 0;
+				score += (MathUtil.Abs(PosY) < 1189 && ball.BounceState != 0) ? 1 : 0;
 				score -= (shot.Wind != 0 && shot.Stamina == 0) ? 1 : 0;
 				Scalar roll = CGameTe.RandomFixedValue();
 				if (score >= (Game.HasBackhandOverride ? 5 : 4))
 				{
 					factor *= MathUtil.Max(shot.Rhythm, recovery) + Tuning.Percent(20);
-					factor *= MathUtil.Max(Tuning.Percent(80), MathUtil.cld(shot.Offset.X - receiverSpot.X) / 400);
+					factor *= MathUtil.Max(Tuning.Percent(80), MathUtil.Abs(shot.Offset.X - receiverSpot.X) / 400);
 					if (hardShot)
 					{
 						if (!Game.HasBackhandOverride)
@@ -478,7 +478,7 @@ internal partial class AiController : BoneChain
 			if (CGameSys.m_pDevMode.IsEnabled())
 			{
 				section.SetNumber("StrikeHeight", (int)Game.Ball.LastBouncePoint.Z, Helpers.feb);
-				section.SetNumber("StrikeY", (int)MathUtil.cld(Game.Ball.LastBouncePoint.Y) - 1189, Helpers.feb);
+				section.SetNumber("StrikeY", (int)MathUtil.Abs(Game.Ball.LastBouncePoint.Y) - 1189, Helpers.feb);
 				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), Helpers.feb);
 				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), Helpers.feb);
 				section.SetNumber("StrikeID", StrikeId, Helpers.feb);
@@ -496,13 +496,13 @@ internal partial class AiController : BoneChain
 		}
 		FixedVector restPosition;
 		PredictPosition(out restPosition, false);
-		if (MathUtil.cld(restPosition.Y) > BaseHeight)
+		if (MathUtil.Abs(restPosition.Y) > BaseHeight)
 		{
 			// The drift slows the player's own recovery along Y after a deep, fast ball, and a low
 			// arc halves it.
 			Scalar reachSpeed = shot.Reach * Tuning.Percent(2778);
-			Scalar drift = MathUtil.Max(Tuning.Zero, (MathUtil.cld(ball.LastVelocity.Y) - 1000 - reachSpeed * Tuning.Percent(160)) / 2000);
-			drift = (MathUtil.Floor(drift) * Tuning.Percent(LargeStep) + MathUtil.cld(ball.LastVelocity.Y) * Tuning.cmr(200)) * Direction;
+			Scalar drift = MathUtil.Max(Tuning.Zero, (MathUtil.Abs(ball.LastVelocity.Y) - 1000 - reachSpeed * Tuning.Percent(160)) / 2000);
+			drift = (MathUtil.Floor(drift) * Tuning.Percent(LargeStep) + MathUtil.Abs(ball.LastVelocity.Y) * Tuning.cmr(200)) * Direction;
 			if (shot.Arc == ArcMode.Low)
 			{
 				drift >>= 1;
@@ -571,7 +571,7 @@ internal partial class AiController : BoneChain
 				}
 				if (Profile.Soul == PlayerRole.Human)
 				{
-					if (MathUtil.cld(PosX) < 100)
+					if (MathUtil.Abs(PosX) < 100)
 					{
 						ArcTarget.X = (Scalar)((partner.PosX < 0) ? BufferSize : (-256));
 					}
@@ -634,7 +634,7 @@ internal partial class AiController : BoneChain
 			}
 		}
 		int partnerIndex = shot.Spin ^ 2;
-		if ((Game.Players[shot.Spin].Profile.Level >= 3 && Game.Players[shot.Spin].Profile.Soul == PlayerRole.Human) || (Game.Flags2[shot.Spin & 1] && Game.Players[partnerIndex].Profile.Soul == PlayerRole.Human && Game.Players[partnerIndex].Profile.Level >= 3 && MathUtil.clg(shot.Luck, PosY)))
+		if ((Game.Players[shot.Spin].Profile.Level >= 3 && Game.Players[shot.Spin].Profile.Soul == PlayerRole.Human) || (Game.Flags2[shot.Spin & 1] && Game.Players[partnerIndex].Profile.Soul == PlayerRole.Human && Game.Players[partnerIndex].Profile.Level >= 3 && MathUtil.OppositeSign(shot.Luck, PosY)))
 		{
 			if (!Game.IsPaused2 || Bonus3 || Profile.Soul != PlayerRole.Human)
 			{
@@ -663,7 +663,7 @@ internal partial class AiController : BoneChain
 	{
 		Scalar height = a.Accuracy * 120 + HandIndex;
 		Scalar minMomentum = Tuning.Percent(120) - a.Accuracy * Tuning.Percent(HandIndex);
-		if (a.Origin.Z > height * 2 && a.Origin.Z < MathUtil.cld(a.Origin.Y))
+		if (a.Origin.Z > height * 2 && a.Origin.Z < MathUtil.Abs(a.Origin.Y))
 		{
 			return 0;
 		}
@@ -687,7 +687,7 @@ internal partial class AiController : BoneChain
 		// The boost is measured from how far the contact height is from the ideal spacing. Up to
 		// 40 percent of the window counts as perfect, and the boost falls linearly to 0 at the
 		// edge of the window.
-		Scalar boost = MathUtil.cld(GetSpacing(step) - a.Target.Z);
+		Scalar boost = MathUtil.Abs(GetSpacing(step) - a.Target.Z);
 		Scalar window = HandIndex * Unit * Tuning.Percent(70);
 		if (boost >= window)
 		{

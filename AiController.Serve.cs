@@ -189,7 +189,7 @@ internal partial class AiController : BoneChain
             {
                 args.Precision = (Scalar)2;
                 SimulateStep(args, power, BaseFrontCode, BaseRightCode, ContactKind.NetCord);
-                ball.LastVelocity.Z -= (Tuning.Percent(2600) + CGameTe.RandomStep((Scalar)DampingFactor, (Scalar)6)) * MathUtil.cld(ball.LastVelocity.Y) / 4000;
+                ball.LastVelocity.Z -= (Tuning.Percent(2600) + CGameTe.RandomStep((Scalar)DampingFactor, (Scalar)6)) * MathUtil.Abs(ball.LastVelocity.Y) / 4000;
                 AnimState = 0f;
             }
             else
@@ -310,8 +310,8 @@ internal partial class AiController : BoneChain
             ShotPhase = PhaseKind.FollowThrough;
             // The follow-through speed is the square root of each velocity part, scaled down, with
             // the sign of that part kept.
-            Velocity2.Y = MathUtil.Sqrt(MathUtil.cld(ball.LastVelocity.Y)) / 35;
-            Velocity2.X = MathUtil.Sqrt(MathUtil.cld(ball.LastVelocity.X)) / 55;
+            Velocity2.Y = MathUtil.Sqrt(MathUtil.Abs(ball.LastVelocity.Y)) / 35;
+            Velocity2.X = MathUtil.Sqrt(MathUtil.Abs(ball.LastVelocity.X)) / 55;
             if (ball.LastVelocity.Y < 0)
             {
                 Velocity2.Y *= -1;
@@ -368,7 +368,7 @@ internal partial class AiController : BoneChain
                 // With no racket bone, a fixed launch scaled by Unit and handedness is used in
                 // place of aiming at the serve contact point.
                 ball.LastVelocity.Z = 455 * MathUtil.Sqrt(Unit);
-                ball.LastVelocity.X = 100 * Direction * Toggles[HandIndex] * MathUtil.clh(Unit);
+                ball.LastVelocity.X = 100 * Direction * Toggles[HandIndex] * MathUtil.Square(Unit);
                 ball.LastVelocity.Y = (Scalar)0;
             }
             ball.ResetState(true);
@@ -467,7 +467,7 @@ internal partial class AiController : BoneChain
                 Scalar                             drag                           = 1 * ball.ServeLine * CourtScene.NetFrameA;
                 drag /= flightTime * Tuning.Percent(BaseHeight) + 1;
                 flightTime /= 1 + 1 / ball.Cushion;
-                ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.clh(flightTime) - Velocity.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh(flightTime));
+                ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.Square(flightTime) - Velocity.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square(flightTime));
                 ball.LastVelocity.Z *= Tuning.Percent(275) - ball.Cushion;
                 ball.LaunchBall((Scalar)0, (Scalar)0, true, ShotType.Toss);
                 ball.ResetState(true);
@@ -635,7 +635,7 @@ internal partial class AiController : BoneChain
         cameraX *= Tuning.Percent(99);
         // With smoothing on, the camera moves only when the change is over 4 units, which stops
         // small jitter.
-        if (!smooth || MathUtil.cld(ArcTarget.X - cameraX) > 4)
+        if (!smooth || MathUtil.Abs(ArcTarget.X - cameraX) > 4)
         {
             ArcTarget.X = cameraX;
         }
@@ -650,11 +650,11 @@ internal partial class AiController : BoneChain
         Scalar                         flightTime                     = MathUtil.Floor( 1 + delay * CGameTe.PendingMenuAction) * CGameTe.FallbackTimeStep;
         Scalar                         drag                           = (Scalar)(1 * ball.ServeLine * CourtScene.NetFrameA);
         drag /= flightTime * 5 + 1;
-        ball.LastVelocity.X = target.X / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
-        ball.LastVelocity.Y = target.Y / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
+        ball.LastVelocity.X = target.X / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
+        ball.LastVelocity.Y = target.Y / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
         drag = (Scalar)(1 * ball.ServeLine * CourtScene.NetFrameA);
         drag /= flightTime * Tuning.Percent(125) + 1;
-        ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.clh( flightTime) + target.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.clh( flightTime));
+        ball.LastVelocity.Z = (Tuning.Percent(50) * 978 * MathUtil.Square( flightTime) + target.Z) / (flightTime - Tuning.Percent(50) * drag * MathUtil.Square( flightTime));
     }
     internal void                 SpawnEffect             ( int  contactId, ref FixedVector pos, ShotSnapshot.ShotResult result, bool  replaceLast = false )
     {

@@ -12,10 +12,10 @@ internal partial class AiController : BoneChain {
 		Scalar skill = Stats[18] * global::Tuning.Hundredth;
 		// Depth is the distance from the net in units of 1189, so 1.0 means the contact point is
 		// on the baseline. A contact at y = -594.5 gives depth 0.5.
-		Scalar depth = global::MathUtil.cld(shot.Pos.y) / 1189;
+		Scalar depth = global::MathUtil.Abs(shot.Pos.y) / 1189;
 		// Overrun is how far behind the baseline the ball is taken, normalized by 611 and zero
 		// inside the court. At |y| = 1800 it is (1800 - 1189) / 611 = 1.0.
-		Scalar overrun = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1189) / 611;
+		Scalar overrun = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1189) / 611;
 		// Upper cap for stamina-like height values. The fast-surface boost below can raise it, and
 		// several later clamps scale against it.
 		Scalar heightCap = (Scalar)90;
@@ -89,7 +89,7 @@ internal partial class AiController : BoneChain {
 			}
 			// Velocity is clamped at PresetSlotCount, so moving faster than that gives no extra
 			// penalty.
-			factor = 1 - factor * global::MathUtil.Min(global::Tuning.One, global::MathUtil.cld(shot.Velocity.Length()) / PresetSlotCount);
+			factor = 1 - factor * global::MathUtil.Min(global::Tuning.One, global::MathUtil.Abs(shot.Velocity.Length()) / PresetSlotCount);
 			shot.Precision *= factor;
 			shot.Drop *= factor;
 		}
@@ -195,7 +195,7 @@ internal partial class AiController : BoneChain {
 					shot.Speed *= 1 - factor * global::MathUtil.Sqrt(global::MathUtil.Max(global::Tuning.Zero, shot.Slice - global::Tuning.Percent(25) * shot.Accuracy));
 					// Only contacts more than 250 units behind the baseline (|y| > 1439) get the
 					// extra speed.
-					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1439) / 611;
+					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1439) / 611;
 					shot.Speed += DampingFactor * shot.Height * factor;
 					cost += ComputeBoost(shot);
 				}
@@ -215,7 +215,7 @@ internal partial class AiController : BoneChain {
 				}
 				// Serve adds slice quadratically, so (serve + 1)^2 - 1 grows faster than serve
 				// alone.
-				shot.Slice += (global::MathUtil.clh(shot.Serve + 1) - 1) * shot.Fatigue;
+				shot.Slice += (global::MathUtil.Square(shot.Serve + 1) - 1) * shot.Fatigue;
 			} else {
 				ShotKind = ActionKind.Baseline;
 				cost = 200;
@@ -224,7 +224,7 @@ internal partial class AiController : BoneChain {
 				Scalar nearTarget = (Scalar)(-640 * Direction);
 				// The far target shrinks as contact moves back. At |y| = 640 factor is 95%; at |y|
 				// of 1439 or more it is 40%.
-				factor = global::Tuning.Percent(40) + global::Tuning.Percent(55) * global::MathUtil.Clamp((1439 - global::MathUtil.cld(shot.Pos.y)) / 799, global::Tuning.Zero, global::Tuning.One);
+				factor = global::Tuning.Percent(40) + global::Tuning.Percent(55) * global::MathUtil.Clamp((1439 - global::MathUtil.Abs(shot.Pos.y)) / 799, global::Tuning.Zero, global::Tuning.One);
 				Scalar farTarget = -global::MathUtil.Lerp(global::Tuning.cmn(640), global::Tuning.cmn(1189), factor) * Direction;
 				switch (shot.Arc) {
 				case ArcMode.Chop:
@@ -303,7 +303,7 @@ internal partial class AiController : BoneChain {
 					if (shot.Precision > global::Tuning.Percent(75)) {
 						// Precision above 75% is compressed so that it approaches 1 without
 						// reaching it. At 1.5 it becomes 1 - 0.25 / 4 = 0.9375.
-						shot.Precision = 1 - global::Tuning.Percent(25) / global::MathUtil.clh(shot.Precision / global::Tuning.Percent(75));
+						shot.Precision = 1 - global::Tuning.Percent(25) / global::MathUtil.Square(shot.Precision / global::Tuning.Percent(75));
 					}
 				}
 				if (shot.Arc != ArcMode.Chop) {
@@ -321,7 +321,7 @@ internal partial class AiController : BoneChain {
 				Scalar innerTarget = -(440 - skill * 50 + shot.Power * 100) * Direction;
 				Scalar outerTarget = (Scalar)(-665 * Direction);
 				// For drive arcs only, low power adds up to 25% to the depth factor.
-				factor = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.clh(1 - shot.Power) * global::Tuning.Percent(25);
+				factor = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.Square(1 - shot.Power) * global::Tuning.Percent(25);
 				factor = global::MathUtil.Clamp(shot.Precision - shot.Serve + factor, global::Tuning.Zero, global::Tuning.One);
 				shot.Luck = global::MathUtil.Lerp(outerTarget, innerTarget, factor);
 				// Slice above half of fatigue shortens the target by as much as 150 units, since
@@ -349,7 +349,7 @@ internal partial class AiController : BoneChain {
 					factor = global::MathUtil.Clamp(shot.Height - shot.Power, global::Tuning.Percent(-20), global::Tuning.Percent(20)) / global::Tuning.Percent(20);
 					shot.Speed = 80 + shot.Power * 14 + shot.Accuracy * 16 + factor * SmallStep + shot.Anticipation * global::Tuning.Percent(LargeStep);
 					shot.Speed -= skill * global::MathUtil.Clamp(shot.Power + factor, global::Tuning.Zero, (Scalar)2) * 4;
-					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Pos.y) - 1439) / 611;
+					factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Pos.y) - 1439) / 611;
 					shot.Speed += SmallStep * shot.Height * factor;
 					shot.Speed *= 1 - global::MathUtil.Sqrt(shot.Serve) * global::Tuning.Percent(5);
 					shot.Slice += shot.Serve * shot.Fatigue * global::Tuning.Percent(50);
@@ -390,7 +390,7 @@ internal partial class AiController : BoneChain {
 				}
 				// Far target depth falls linearly from |y| = 790 to |y| = 1489. Flat drives trade
 				// range for a higher base factor.
-				factor += range * global::MathUtil.Clamp((1489 - global::MathUtil.cld(shot.Pos.y)) / 699, global::Tuning.Zero, global::Tuning.One);
+				factor += range * global::MathUtil.Clamp((1489 - global::MathUtil.Abs(shot.Pos.y)) / 699, global::Tuning.Zero, global::Tuning.One);
 				farTarget = -global::MathUtil.Lerp(global::Tuning.cmn(640), global::Tuning.cmn(1189), factor) * Direction;
 				switch (shot.Arc) {
 				case ArcMode.Chop:
@@ -403,7 +403,7 @@ internal partial class AiController : BoneChain {
 					break;
 				}
 				// Low-power drives lose depth quadratically, with at most 50% lost at zero power.
-				Scalar penalty = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.clh(1 - shot.Power) * global::Tuning.Percent(50);
+				Scalar penalty = shot.Arc != ArcMode.Drive ? global::Tuning.Zero : global::MathUtil.Square(1 - shot.Power) * global::Tuning.Percent(50);
 				if (shot.Accuracy > shot.Control) {
 					// Accuracy above Control is pulled down toward Control as stamina rises from
 					// spread to 90.
@@ -466,7 +466,7 @@ internal partial class AiController : BoneChain {
 						shot.Luck += 200 * ((shot.Wind >> 1) / 50 + global::Tuning.Percent(50)) * ((shot.Stamina >> 1) / 90 + global::Tuning.Percent(50)) * Direction;
 					}
 					// Off-center landing whose |x| + |y| exceeds 2 costs up to 60% of stamina.
-					shot.Stamina *= 1 - global::Tuning.Percent(60) * global::MathUtil.Clamp((global::MathUtil.cld(shot.Landing.x) + global::MathUtil.cld(shot.Landing.y) - global::Tuning.Percent(200)) * global::Tuning.Percent(SmallStep), global::Tuning.Zero, global::Tuning.One);
+					shot.Stamina *= 1 - global::Tuning.Percent(60) * global::MathUtil.Clamp((global::MathUtil.Abs(shot.Landing.x) + global::MathUtil.Abs(shot.Landing.y) - global::Tuning.Percent(200)) * global::Tuning.Percent(SmallStep), global::Tuning.Zero, global::Tuning.One);
 					Scalar spacing = GetSpacing(5);
 					if (shot.Target.Length() > spacing) {
 						// Targets beyond GetSpacing(5) lower the stamina cap. Halfway to AdjustC
@@ -562,7 +562,7 @@ internal partial class AiController : BoneChain {
 				if (depth > global::Tuning.Percent(110)) {
 					// Volleys taken deeper than 110% of the baseline distance lose precision
 					// quadratically.
-					shot.Precision /= global::MathUtil.clh(depth - global::Tuning.Percent(SmallStep));
+					shot.Precision /= global::MathUtil.Square(depth - global::Tuning.Percent(SmallStep));
 				}
 				shot.Stamina = (Scalar)0;
 				shot.Wind = global::MathUtil.Min(shot.Accuracy + shot.Precision, (Scalar)2) * 20 + 20;
@@ -594,7 +594,7 @@ internal partial class AiController : BoneChain {
 				shot.Slice += shot.Serve * shot.Fatigue * global::Tuning.Percent(75);
 				// Landing-point error beyond grip's tolerance adds slice. Values above 1 are
 				// square-rooted to soften large errors.
-				factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.cld(shot.Landing.x) + global::MathUtil.cld(shot.Landing.y) - grip * global::Tuning.Percent(BaseHeight)) * (depth + 1) >> 1;
+				factor = global::MathUtil.Max(global::Tuning.Zero, global::MathUtil.Abs(shot.Landing.x) + global::MathUtil.Abs(shot.Landing.y) - grip * global::Tuning.Percent(BaseHeight)) * (depth + 1) >> 1;
 				if (factor > 1) {
 					factor = global::MathUtil.Sqrt(factor);
 				}
@@ -707,7 +707,7 @@ internal partial class AiController : BoneChain {
 					shot.Stamina = factor * DampingFactor;
 				}
 				// Blocks taken close to the net slow down, to as little as half speed at depth 0.
-				shot.Speed = (70 + shot.Power * 20 + factor * 5) * global::MathUtil.Lerp(global::Tuning.Percent(50), global::Tuning.Percent(100), global::MathUtil.Min(global::MathUtil.clh(depth), (Scalar)1));
+				shot.Speed = (70 + shot.Power * 20 + factor * 5) * global::MathUtil.Lerp(global::Tuning.Percent(50), global::Tuning.Percent(100), global::MathUtil.Min(global::MathUtil.Square(depth), (Scalar)1));
 				if (shot.Wind > 0) {
 					factor = global::MathUtil.Clamp((depth - global::Tuning.Percent(50)) * 3, global::Tuning.Zero, global::Tuning.One);
 					shot.Speed -= 5 * factor;
@@ -764,7 +764,7 @@ internal partial class AiController : BoneChain {
 			shot.Speed = global::MathUtil.Min(shot.Speed, speedCap);
 		}
 		// shot.Spin is used here as a player index.
-		Scalar playerDepth = global::MathUtil.cld(Game.Players[shot.Spin].PosY);
+		Scalar playerDepth = global::MathUtil.Abs(Game.Players[shot.Spin].PosY);
 		if (shot.Contact == ContactKind.Lob || shot.Contact == ContactKind.HighLob) {
 			Scalar margin = 1 + shot.Accuracy;
 			if (shot.Landing.y * Direction < -margin) {

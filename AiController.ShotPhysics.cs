@@ -45,7 +45,7 @@ internal partial class AiController : BoneChain
 			Scalar lateral = offset * side;
 			Scalar along = offset * forward;
 			Scalar height = landing.z;
-			output.Lateral += MathUtil.cld(lateral) / 2;
+			output.Lateral += MathUtil.Abs(lateral) / 2;
 			if (pass == 0)
 			{
 				output.Backward = MathUtil.Min((Scalar)(-20), along);
@@ -250,9 +250,9 @@ internal partial class AiController : BoneChain
 		// While sidestepping with the heading within a quarter-turn band around ±1024, the reach
 		// on the leading side grows by up to 15 units. The growth tapers linearly to zero at the
 		// band edge.
-		if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.cld(this.Heading - 1024) < 256)
+		if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.Abs(this.Heading - 1024) < 256)
 		{
-			var extra = 15 * this.Unit * (1 - MathUtil.cld(this.Heading - 1024) / 256);
+			var extra = 15 * this.Unit * (1 - MathUtil.Abs(this.Heading - 1024) / 256);
 			if (this.Direction > 0)
 			{
 				right = right + extra;
@@ -262,9 +262,9 @@ internal partial class AiController : BoneChain
 				left = left + extra;
 			}
 		}
-		else if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.cld(this.Heading + 1024) < 256)
+		else if (this.CurrentLane.Action == ActionId.Sidestep && MathUtil.Abs(this.Heading + 1024) < 256)
 		{
-			var extra = 15 * this.Unit * (1 - MathUtil.cld(this.Heading + 1024) / 256);
+			var extra = 15 * this.Unit * (1 - MathUtil.Abs(this.Heading + 1024) / 256);
 			if (this.Direction < 0)
 			{
 				right = right + extra;
@@ -500,7 +500,7 @@ internal partial class AiController : BoneChain
 			if (speed > 0)
 			{
 				var threshold = settings.Grip != 0 ? Tuning.Percent(300) : Tuning.Percent(150);
-				var alignment = MathUtil.cld(flatDirection * flatIncoming);
+				var alignment = MathUtil.Abs(flatDirection * flatIncoming);
 				// Excess measures how far the outgoing speed exceeds a multiple (150%, or 300%
 				// with grip) of the incoming speed, in steps of 1111. Each step halves the extra
 				// yaw for shots that change the ball's direction.
@@ -515,7 +515,7 @@ internal partial class AiController : BoneChain
 				}
 				// Extra yaw grows as the outgoing direction turns away from the incoming one, up
 				// to 1 + 4×weight at right angles.
-				yawSpread = yawSpread * (1 + MathUtil.Min((1 - MathUtil.clh(alignment)) * 6 * weight, 4 * weight));
+				yawSpread = yawSpread * (1 + MathUtil.Min((1 - MathUtil.Square(alignment)) * 6 * weight, 4 * weight));
 			}
 		}
 		Scalar yawAngle;
@@ -546,7 +546,7 @@ internal partial class AiController : BoneChain
 		{
 			// The random yaw and pitch are scaled by their combined normalised length, so draws
 			// near both extremes are pushed further out than draws near the centre.
-			var norm = MathUtil.Sqrt(MathUtil.clh(yawAngle / yawSpread) + MathUtil.clh(pitchAngle / pitchSpread));
+			var norm = MathUtil.Sqrt(MathUtil.Square(yawAngle / yawSpread) + MathUtil.Square(pitchAngle / pitchSpread));
 			yawAngle = yawAngle * norm;
 			pitchAngle = pitchAngle * norm;
 		}
@@ -557,7 +557,7 @@ internal partial class AiController : BoneChain
 			boost = control <= 0 ? boost * (1 / (1 - control)) : boost * (1 + control / 2);
 			// Fast shots lose up to 25% speed as yaw grows beyond 11; sqrt(max(1, |yaw|−11)/512)
 			// gives full loss near |yaw| ≈ 523.
-			velocity = velocity * (1 - Tuning.Percent(25) * MathUtil.Sqrt(MathUtil.Max(Tuning.One, MathUtil.cld(yawAngle) - 11) / 512));
+			velocity = velocity * (1 - Tuning.Percent(25) * MathUtil.Sqrt(MathUtil.Max(Tuning.One, MathUtil.Abs(yawAngle) - 11) / 512));
 		}
 		// Pitch is applied about the side axis before yaw about vertical; swapping the order
 		// changes the result.
@@ -613,15 +613,15 @@ internal partial class AiController : BoneChain
 	{
 		Scalar factor;
 		Scalar grip;
-		var reach = MathUtil.Sqrt(MathUtil.clh(settings.Origin.x) + MathUtil.clh(settings.Origin.y));
+		var reach = MathUtil.Sqrt(MathUtil.Square(settings.Origin.x) + MathUtil.Square(settings.Origin.y));
 		if (settings.Grip != 0)
 		{
-			grip = MathUtil.Max(Tuning.Zero, MathUtil.cld(settings.Origin.z + 50) / 100 - 1 - this.Toggles[0] * Tuning.cmr(5));
+			grip = MathUtil.Max(Tuning.Zero, MathUtil.Abs(settings.Origin.z + 50) / 100 - 1 - this.Toggles[0] * Tuning.cmr(5));
 		}
 		else
 		{
 			factor = MathUtil.Lerp(Tuning.cmr(2), Tuning.cmr(5), MathUtil.Clamp((reach - 1500) / 2000, Tuning.Zero, Tuning.One));
-			grip = MathUtil.Max(Tuning.Zero, MathUtil.cld(settings.Origin.z) * factor - 1);
+			grip = MathUtil.Max(Tuning.Zero, MathUtil.Abs(settings.Origin.z) * factor - 1);
 			if (settings.Target.z < this.AdjustC)
 			{
 				var limit = -reach / 2;
@@ -670,7 +670,7 @@ internal partial class AiController : BoneChain
 		}
 		if (factor > balance)
 		{
-			grip = MathUtil.Max(grip, MathUtil.clh((factor - balance) * Tuning.Percent(550)));
+			grip = MathUtil.Max(grip, MathUtil.Square((factor - balance) * Tuning.Percent(550)));
 		}
 		factor = reach / 1250;
 		if (settings.Grip != 0)
@@ -697,7 +697,7 @@ internal partial class AiController : BoneChain
 		AiController.LastLongitudinalForce = -1f;
 		if (settings.Target.z < this.AdjustC)
 		{
-			factor = MathUtil.Max(Tuning.Zero, MathUtil.cld(this.AdjustC * Tuning.Percent(50) - settings.Target.z) - 30 * this.Unit) / (this.AdjustC * Tuning.Percent(50) - 30 * this.Unit);
+			factor = MathUtil.Max(Tuning.Zero, MathUtil.Abs(this.AdjustC * Tuning.Percent(50) - settings.Target.z) - 30 * this.Unit) / (this.AdjustC * Tuning.Percent(50) - 30 * this.Unit);
 			var above = settings.Target.z - this.AdjustC * Tuning.Percent(50) > 0;
 			grip += MathUtil.Sqrt(factor) * (stretched ^ above ? Tuning.Percent(110) : (Scalar)1);
 			if (settings.Origin.z > 0 && settings.Grip > 0)

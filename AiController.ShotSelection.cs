@@ -14,8 +14,8 @@ internal partial class AiController : BoneChain {
             Scalar speedAdjust = ComputeGrip(AnimationClip2.dxy, false);
             a.Precision *= Tuning.Percent(70) + Tuning.Percent(35) * speedAdjust;
             a.Height -= Tuning.Percent(DampingFactor) * (1 - speedAdjust);
-        } else if (MathUtil.cld(a.Velocity.z) < Tuning.Percent(SmallStep)) {
-            Scalar ch = MathUtil.cld(MathUtil.cld(a.Pos.y) - 1114);
+        } else if (MathUtil.Abs(a.Velocity.z) < Tuning.Percent(SmallStep)) {
+            Scalar ch = MathUtil.Abs(MathUtil.Abs(a.Pos.y) - 1114);
             if (ch < 125) {
                 Scalar precisionMove = MathUtil.Min(Tuning.One, 1 - ch / 125 << 1);
                 a.Precision += Tuning.Percent(DampingFactor) * precisionMove;
@@ -42,7 +42,7 @@ internal partial class AiController : BoneChain {
         d.btj(out landDown, true);
         // steepSlope marks a low, close ball with the opponent within 200 laterally; it blocks the
         // high-ball branch and later the dg clamp.
-        bool steepSlope = MathUtil.cld(a.Bounds.y) < 500 && MathUtil.cld(a.Pos.x - landDown.x) < 200;
+        bool steepSlope = MathUtil.Abs(a.Bounds.y) < 500 && MathUtil.Abs(a.Pos.x - landDown.x) < 200;
         bool avoid = false;
         // j is the fraction of the way from the ball target to the far baseline at which the
         // opponent stands, and l is the aim line's lateral position at that depth.
@@ -60,8 +60,8 @@ internal partial class AiController : BoneChain {
             Scalar o = Stats[18] * Tuning.Hundredth;
             Scalar p = Stats[11] * Tuning.Hundredth;
             Scalar q = btd();
-            Scalar t = (MathUtil.cld(a.Pos.y) - 1189) / 611;
-            Scalar u = MathUtil.cld(landDown.y);
+            Scalar t = (MathUtil.Abs(a.Pos.y) - 1189) / 611;
+            Scalar u = MathUtil.Abs(landDown.y);
             // q is the aggression score that makes attacking shots more likely; unarmed players
             // get a large penalty of 1189.
             if (!(bool)Armed) q -= 1189;
@@ -86,18 +86,18 @@ internal partial class AiController : BoneChain {
                         }
                     }
                     if (IsStyle(EventFlags.ebm)) {
-                        if (MathUtil.cld(cj) >= Tuning.Percent(80)) q += 40;
+                        if (MathUtil.Abs(cj) >= Tuning.Percent(80)) q += 40;
                         else q -= 80;
                     } else if (IsStyle(EventFlags.ebu)) {
-                        if (MathUtil.cld(cj) >= Tuning.Percent(75)) q += 33;
+                        if (MathUtil.Abs(cj) >= Tuning.Percent(75)) q += 33;
                         else q -= 75;
-                    } else if (MathUtil.cld(landDown.y) > 500 && Countdown < 2) {
-                        if (MathUtil.cld(cj) >= Tuning.Percent(75)) q += 25;
+                    } else if (MathUtil.Abs(landDown.y) > 500 && Countdown < 2) {
+                        if (MathUtil.Abs(cj) >= Tuning.Percent(75)) q += 25;
                         else q -= 50;
                     }
                 }
                 // Near the net the score rises with skill p and falls as height rises.
-                if (MathUtil.cld(landDown.y) < 500) q += 70 + 50 * p - height * SmallStep;
+                if (MathUtil.Abs(landDown.y) < 500) q += 70 + 50 * p - height * SmallStep;
             }
             if (foq == ActionKind.specialSpeed || foq == ActionKind.specialWall) q += 50;
             // The touch count adds a per-style bonus, clamped between 0 and the style's cap.
@@ -105,49 +105,49 @@ internal partial class AiController : BoneChain {
             bool shotChosen = false;
             // A net shot needs the opponent close, the aim near the ball's lateral bound, low
             // reach and three random checks, the last a 1 in (2 + Reach) draw.
-            if (u < 450 + MathUtil.Max((Scalar)350, MathUtil.cld(a.Pos.x) - (defWid - 200))
-                && MathUtil.cld(l - a.Bounds.x) < 300
+            if (u < 450 + MathUtil.Max((Scalar)350, MathUtil.Abs(a.Pos.x) - (defWid - 200))
+                && MathUtil.Abs(l - a.Bounds.x) < 300
                 && a.Reach < 50 + a.Accuracy * DampingFactor
-                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.cld(a.Pos.x) - (defWid - 200)))
-                && CGameTe.RandomFixedValue() < (MathUtil.cld(a.Pos.y) - 950) / 339
+                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.Abs(a.Pos.x) - (defWid - 200)))
+                && CGameTe.RandomFixedValue() < (MathUtil.Abs(a.Pos.y) - 950) / 339
                 && CGameTe.RandomIntBelow(2 + Reach[(int)Style.Style]) == 0) {
-                if (MathUtil.cld(a.Pos.y) > 640 || MathUtil.cld(landDown.y) < 180 || CGameTe.RandomFixedValue() < Tuning.Percent(50)) {
+                if (MathUtil.Abs(a.Pos.y) > 640 || MathUtil.Abs(landDown.y) < 180 || CGameTe.RandomFixedValue() < Tuning.Percent(50)) {
                     a.Confidence *= Tuning.Percent(90);
                     SetAction(a, ActionKind.rBasA, 0);
                     shotChosen = true;
                 }
             }
             if (!shotChosen) {
-                if (MathUtil.cld(a.Pos.y) > 800 && a.Grip != 0 && !steepSlope) {
+                if (MathUtil.Abs(a.Pos.y) > 800 && a.Grip != 0 && !steepSlope) {
                     // ei maps Timing to 0..1: Timing 10 gives 0 and Timing 20 gives 1.
                     Scalar ei = MathUtil.Clamp(new Scalar(a.Timing) / 2 - 5, Tuning.Zero, (Scalar)5) / 5;
                     Scalar ej = 1339 - ei * 50;
-                    if (Countdown < 2 && (bool)Armed && MathUtil.cld(cj) >= Tuning.Percent(50)) ej -= 100 * (2 - Countdown);
-                    if (MathUtil.clg(a.Confidence, a.Pos.x) && MathUtil.cld(cj) >= Tuning.Percent(50)) {
+                    if (Countdown < 2 && (bool)Armed && MathUtil.Abs(cj) >= Tuning.Percent(50)) ej -= 100 * (2 - Countdown);
+                    if (MathUtil.OppositeSign(a.Confidence, a.Pos.x) && MathUtil.Abs(cj) >= Tuning.Percent(50)) {
                         ej -= 100;
                     } else {
                         ej += 100;
                     }
                     bool decided = false;
-                    if (MathUtil.cld(a.Pos.y) < 1289 + 100 * ei && MathUtil.cld(landDown.y) > ej) {
+                    if (MathUtil.Abs(a.Pos.y) < 1289 + 100 * ei && MathUtil.Abs(landDown.y) > ej) {
                         // Odds of the horizontal shot shrink as the opponent stands further past
                         // ej; a RandomIntBelow of 0 picks it, so a smaller odds value makes it
                         // more likely.
-                        Scalar odds = (SmallStep - ei * 5) * 200 / (MathUtil.cld(landDown.y) - MathUtil.Min(ej, (Scalar)1189) + 200);
+                        Scalar odds = (SmallStep - ei * 5) * 200 / (MathUtil.Abs(landDown.y) - MathUtil.Min(ej, (Scalar)1189) + 200);
                         if (CGameTe.RandomIntBelow(odds.cly()) == 0) {
                             SetAction(a, ActionKind.rHoriBal, 1);
                             ApplyDrag(ref a.Confidence, (200 - height * 20), defWid, false);
                             decided = true;
                         }
                     }
-                    if (!decided && MathUtil.cld(cj) >= Tuning.Percent(50)) {
+                    if (!decided && MathUtil.Abs(cj) >= Tuning.Percent(50)) {
                         // The random term grows with lateral landing spread, so wide balls need a
                         // larger n + q score to allow an attacking shot.
-                        if (CGameTe.RandomIntBelow(MathUtil.cld(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
+                        if (CGameTe.RandomIntBelow(MathUtil.Abs(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                             bool wallJump = false;
                             if (a.Slice < a.Fatigue * 2 && Countdown >= 1) {
-                                if (MathUtil.cld(landDown.y) < 500 || MathUtil.cld(a.Pos.y) < 1239 && MathUtil.cld(a.Pos.x) > defWid * Tuning.Percent(40) && a.Target.z > CourtScene.SpeedSumA + SmallStep && MathUtil.clg(a.Pos.x, a.Confidence) && CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex) + Tuning.Percent(50) * p) {
-                                    if (height < 3 && MathUtil.cld(landDown.y) < 500 && MathUtil.clf(a.Bounds.x, a.Confidence)) {
+                                if (MathUtil.Abs(landDown.y) < 500 || MathUtil.Abs(a.Pos.y) < 1239 && MathUtil.Abs(a.Pos.x) > defWid * Tuning.Percent(40) && a.Target.z > CourtScene.SpeedSumA + SmallStep && MathUtil.OppositeSign(a.Pos.x, a.Confidence) && CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex) + Tuning.Percent(50) * p) {
+                                    if (height < 3 && MathUtil.Abs(landDown.y) < 500 && MathUtil.SameSign(a.Bounds.x, a.Confidence)) {
                                         if (height <= 2 || CGameTe.RandomFixedValue() < (3 - height)) {
                                             // Low-skill players sometimes mirror the aim to the
                                             // wrong side; at height 2 or less this always happens.
@@ -159,11 +159,11 @@ internal partial class AiController : BoneChain {
                                 }
                             }
                             if (!wallJump) {
-                                if (MathUtil.cld(landDown.y) > 1289
+                                if (MathUtil.Abs(landDown.y) > 1289
                                     && a.Slice < a.Fatigue * 2 && Countdown >= 1
-                                    && MathUtil.cld(a.Confidence) >= defWid * Tuning.Percent(50)
-                                    && MathUtil.cld(a.Confidence - a.Pos.x) >= defWid * Tuning.Percent(50) + 50
-                                    && MathUtil.cld(a.Confidence - landDown.x) >= defWid * Tuning.Percent(50)
+                                    && MathUtil.Abs(a.Confidence) >= defWid * Tuning.Percent(50)
+                                    && MathUtil.Abs(a.Confidence - a.Pos.x) >= defWid * Tuning.Percent(50) + 50
+                                    && MathUtil.Abs(a.Confidence - landDown.x) >= defWid * Tuning.Percent(50)
                                     && CGameTe.RandomFixedValue() < (t + Tuning.Percent(40)) * Tuning.Percent(60)) {
                                     SetAction(a, ActionKind.specialWall, 3);
                                     ApplyDrag(ref a.Confidence, (200 - height * HandIndex), defWid, false);
@@ -175,17 +175,17 @@ internal partial class AiController : BoneChain {
                             decided = true;
                         }
                     }
-                    if (!decided && MathUtil.cld(a.Pos.y) < 1089 + q) {
-                        if (MathUtil.cld(landDown.x) > defWid * Tuning.Percent(40) || MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) {
+                    if (!decided && MathUtil.Abs(a.Pos.y) < 1089 + q) {
+                        if (MathUtil.Abs(landDown.x) > defWid * Tuning.Percent(40) || MathUtil.Abs(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) {
                             // The chance of a redirect falls with the landing spread and with
                             // Slice relative to Fatigue.
-                            if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(90) - Tuning.Percent(40) * MathUtil.cld(a.Landing.x) / Pace, 1 - Tuning.Percent(50) * a.Slice / a.Fatigue)) {
+                            if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(90) - Tuning.Percent(40) * MathUtil.Abs(a.Landing.x) / Pace, 1 - Tuning.Percent(50) * a.Slice / a.Fatigue)) {
                                 // The aim flips toward where the opponent is moving fast, or at
                                 // random when it points at the opponent's side.
-                                if ((a.Confidence * d.Velocity2.x > 0 && MathUtil.cld(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) || (MathUtil.clf(a.Confidence, landDown.x) && CGameTe.RandomIntBelow(2) != 0)) {
+                                if ((a.Confidence * d.Velocity2.x > 0 && MathUtil.Abs(d.Velocity2.x) > d.Pace * Tuning.Percent(40)) || (MathUtil.SameSign(a.Confidence, landDown.x) && CGameTe.RandomIntBelow(2) != 0)) {
                                     a.Confidence *= -1;
                                 }
-                                if (MathUtil.cld(a.Bounds.y) > 1389 - 175 * MathUtil.cld(d.Velocity2.x) / d.Pace) {
+                                if (MathUtil.Abs(a.Bounds.y) > 1389 - 175 * MathUtil.Abs(d.Velocity2.x) / d.Pace) {
                                     SetAction(a, ActionKind.specialWall, 5);
                                 } else {
                                     SetAction(a, ActionKind.specialSpeed, 6);
@@ -196,7 +196,7 @@ internal partial class AiController : BoneChain {
                         }
                     }
                     if (!decided) {
-                        if (MathUtil.cld(a.Pos.y) > 1389 - o * 200 + Game.ScratchX * BaseHeight) {
+                        if (MathUtil.Abs(a.Pos.y) > 1389 - o * 200 + Game.ScratchX * BaseHeight) {
                             SetAction(a, ActionKind.specialBallB, 7);
                         } else {
                             SetAction(a, ActionKind.specialBallA, 7);
@@ -204,7 +204,7 @@ internal partial class AiController : BoneChain {
                     }
                 } else if (a.Grip != 0 || steepSlope) {
                     bool fall = false;
-                    if (CGameTe.RandomIntBelow((MathUtil.cld(a.Landing.x) * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
+                    if (CGameTe.RandomIntBelow((MathUtil.Abs(a.Landing.x) * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                         fall = true;
                     }
                     if (fall && a.Target.z >= 200 * Unit
@@ -213,11 +213,11 @@ internal partial class AiController : BoneChain {
                     } else if (fall && a.Target.z < 200 * Unit
                         && a.Grip != 0
                         && a.Target.z > 100 * Unit) {
-                        if (MathUtil.cld(landDown.y) < 500
+                        if (MathUtil.Abs(landDown.y) < 500
                             && a.Slice < a.Fatigue * 2
                             && Countdown >= 1) {
                             SetAction(a, ActionKind.specialWall, 21);
-                            Scalar ba = MathUtil.cld(landDown.x - a.Confidence);
+                            Scalar ba = MathUtil.Abs(landDown.x - a.Confidence);
                             // The aim is kept at least bb from the opponent; bb shrinks as height
                             // grows and is 0 at height 6.
                             Scalar bb = defWid * (1 - height / 6) * MathUtil.Min(Tuning.One, a.Precision);
@@ -229,7 +229,7 @@ internal partial class AiController : BoneChain {
                                 }
                                 // If pushing away from the opponent leaves the court, the aim goes
                                 // to bb on the other side.
-                                if (MathUtil.cld(a.Confidence) > defWid) {
+                                if (MathUtil.Abs(a.Confidence) > defWid) {
                                     a.Confidence = a.Confidence > 0 ? -bb : bb;
                                 }
                             }
@@ -238,22 +238,22 @@ internal partial class AiController : BoneChain {
                             ApplyDrag(ref a.Confidence, (BaseHeight - height * 20), defWid, false);
                         }
                     } else if (a.Grip != 0 || a.Target.z < 130 * Unit) {
-                        Scalar ay = MathUtil.cld(landDown.x - l);
+                        Scalar ay = MathUtil.Abs(landDown.x - l);
                         if (u < 500 && ay > BaseHeight) {
                             if (CGameTe.RandomFixedValue() < Tuning.Percent(HandIndex) * (1 - (ay - BaseHeight) / 80)
-                                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.cld(a.Pos.x) - (defWid - 200)))) {
+                                && CGameTe.RandomFixedValue() > u / (500 + 2 * MathUtil.Max(Tuning.Zero, MathUtil.Abs(a.Pos.x) - (defWid - 200)))) {
                                 a.Confidence *= Tuning.Percent(90);
                                 SetAction(a, ActionKind.rBasA, 23);
                             } else {
                                 SetAction(a, ActionKind.specialBallA, 24);
-                                if (MathUtil.cld(l - landDown.x) < LargeStep) {
+                                if (MathUtil.Abs(l - landDown.x) < LargeStep) {
                                     Scalar bc = (CGameTe.RandomFixedValue() + 1) * Tuning.Percent(50) * (175 + 125 * p);
                                     if (l < landDown.x) a.Confidence -= bc;
                                     else a.Confidence += bc;
                                     a.Confidence = MathUtil.Clamp(a.Confidence, -defWid, defWid);
                                 }
                             }
-                        } else if (MathUtil.cld(a.Pos.y) < 700 && a.Target.z >= 60 * Unit) {
+                        } else if (MathUtil.Abs(a.Pos.y) < 700 && a.Target.z >= 60 * Unit) {
                             SetAction(a, ActionKind.rHoriBal, 25);
                             ApplyDrag(ref a.Confidence, (Scalar)100, defWid, false);
                         }
@@ -263,7 +263,7 @@ internal partial class AiController : BoneChain {
                         SetAction(a, ActionKind.specialBallA, 26);
                         ApplyDrag(ref a.Confidence, (Scalar)100, defWid, true);
                     }
-                } else if (a.Target.z + MathUtil.cld(a.Target.y) / 4 < 120 && MathUtil.cld(a.Pos.y) < 600) {
+                } else if (a.Target.z + MathUtil.Abs(a.Target.y) / 4 < 120 && MathUtil.Abs(a.Pos.y) < 600) {
                     if (CGameTe.RandomIntBelow(2) != 0) {
                         SetAction(a, ActionKind.specialBallA, 40);
                     } else {
@@ -272,7 +272,7 @@ internal partial class AiController : BoneChain {
                 } else {
                     Scalar bf = (Stats[BoostThreshold] + Stats[17]) * Tuning.Hundredth >> 1;
                     if (a.Target.z > 200) {
-                        if (CGameTe.RandomIntBelow(MathUtil.cld(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
+                        if (CGameTe.RandomIntBelow(MathUtil.Abs(a.Landing.x * 50).cly() + LargeStep) + a.Landing.y * 25 * Direction < n + q + 128 - height * 64) {
                             SetAction(a, ActionKind.specialSpeed, 50);
                             ApplyDrag(ref a.Confidence, 200 - height * 20, defWid, true);
                             shotChosen = true;
@@ -280,7 +280,7 @@ internal partial class AiController : BoneChain {
                     }
                     if (!shotChosen) {
                         if (ActionTimer > Tuning.Percent(SmallStep)
-                            && MathUtil.cld(landDown.y) > 1000
+                            && MathUtil.Abs(landDown.y) > 1000
                             && a.Target.z < BaseHeight * Unit
                             && a.Reach < 60 + HandIndex * (Stats[BoostThreshold] + Stats[17]) * Tuning.Percent(50) * Tuning.Hundredth
                             && CGameTe.RandomFixedValue() < MathUtil.Clamp((ActionTimer - Tuning.Percent(SmallStep)) * Tuning.Percent(50) * (1 + bf * 2), Tuning.Percent(4), Tuning.Percent(35))) {
@@ -288,7 +288,7 @@ internal partial class AiController : BoneChain {
                         } else {
                             SetAction(a, ActionKind.specialBallA, 52);
                             Scalar bg = a.Accuracy + a.Precision >> 1;
-                            if (height < 3 && MathUtil.cld(a.Landing.x) + MathUtil.cld(a.Landing.y) < (CGameTe.RandomFixedValue() + Tuning.Percent(50) + bg) * Tuning.Percent(350)) {
+                            if (height < 3 && MathUtil.Abs(a.Landing.x) + MathUtil.Abs(a.Landing.y) < (CGameTe.RandomFixedValue() + Tuning.Percent(50) + bg) * Tuning.Percent(350)) {
                                 Scalar xy = MathUtil.Min(Tuning.Percent(BaseHeight), 3 - height);
                                 ApplyDrag(ref a.Confidence, 175 * xy, defWid - bg * DampingFactor, false);
                             }
@@ -298,8 +298,8 @@ internal partial class AiController : BoneChain {
                             if (bh < 1) a.Confidence *= (bh + Tuning.Percent(60) - height * Tuning.Percent(5)) / Tuning.Percent(120);
                             // The aim flips sides when it is near the ball bound and the flipped
                             // aim is further from it, unless the Slice roll prevents it.
-                            if (MathUtil.cld(a.Confidence - a.Bounds.x) < BaseHeight + Recoil[(int)Style.Style] * (DampingFactor - height)
-                                && MathUtil.cld(a.Confidence - a.Bounds.x) < MathUtil.cld(-a.Confidence - a.Bounds.x)
+                            if (MathUtil.Abs(a.Confidence - a.Bounds.x) < BaseHeight + Recoil[(int)Style.Style] * (DampingFactor - height)
+                                && MathUtil.Abs(a.Confidence - a.Bounds.x) < MathUtil.Abs(-a.Confidence - a.Bounds.x)
                                 && CGameTe.RandomFixedValue() > (a.Slice * Tuning.Percent(20) + Tuning.Percent(DampingFactor))) {
                                 a.Confidence *= -1;
                             }
@@ -312,9 +312,9 @@ internal partial class AiController : BoneChain {
             if (height <= 3) {
                 if (fop == ActionKind.specialBallA || fop == ActionKind.specialBallB) {
                     if (a.Target.z < AdjustC
-                        && MathUtil.cld(a.Pos.y) < 1189
+                        && MathUtil.Abs(a.Pos.y) < 1189
                         && a.Grip != 0) {
-                        if (a.Confidence * a.Pos.x < 0 || (MathUtil.cld(a.Confidence * a.Pos.x) > 300 && MathUtil.cld(a.Bounds.y) >= 1364)) {
+                        if (a.Confidence * a.Pos.x < 0 || (MathUtil.Abs(a.Confidence * a.Pos.x) > 300 && MathUtil.Abs(a.Bounds.y) >= 1364)) {
                             if (CGameTe.RandomFixedValue() * (height + 2) < 1) {
                                 SetAction(a, ActionKind.rHoriBal, 60);
                                 ApplyDrag(ref a.Confidence, (Scalar)BaseHeight, defWid, true);
@@ -328,22 +328,22 @@ internal partial class AiController : BoneChain {
             if (neoStump) {
                 // The rBasA and fwMinor shots are centred when the landing spread is past 2 +
                 // Accuracy, and halved past 1 + Accuracy.
-                if (MathUtil.cld(a.Landing.x) > (1 + a.Accuracy + 1)) {
+                if (MathUtil.Abs(a.Landing.x) > (1 + a.Accuracy + 1)) {
                     a.Confidence = (Scalar)0;
-                } else if (MathUtil.cld(a.Landing.x) > (1 + a.Accuracy)) {
+                } else if (MathUtil.Abs(a.Landing.x) > (1 + a.Accuracy)) {
                     a.Confidence >>= 1;
                 }
             }
             Scalar predPos = bte(d);
             if (m && a.Confidence * predPos * d.Direction < 0
-                && MathUtil.cld(a.Pos.y) >= 690
-                && MathUtil.cld(a.Bounds.y) >= 790
+                && MathUtil.Abs(a.Pos.y) >= 690
+                && MathUtil.Abs(a.Bounds.y) >= 790
                 && (int)a.Arc == 0) {
                 Scalar speedGap = (WheelGrip(AnimationClip2.dyt, true) - a.Control) * 100 * 20 / 20;
                 // A negative gap is remapped to a small negative value so the chance below stays
                 // bounded.
                 if (speedGap < 0) speedGap = -(20 - BaseHeight / (Tuning.Percent(750) - speedGap));
-                if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(80), MathUtil.cld(predPos) * Tuning.Percent(20 + speedGap))) {
+                if (CGameTe.RandomFixedValue() < MathUtil.Min(Tuning.Percent(80), MathUtil.Abs(predPos) * Tuning.Percent(20 + speedGap))) {
                     if (btf()) {
                         a.Confidence *= -1;
                     } else {
@@ -366,20 +366,20 @@ internal partial class AiController : BoneChain {
                 // a.Spin ^ 2.
                 Scalar llssdd = (opponent.PosY - a.Target.y) / (-1829 * Tuning.Percent(50) * Direction - a.Target.y);
                 oppoSolo = (a.Confidence - a.Target.x) * llssdd + a.Target.x;
-                if (MathUtil.cld(a.Pos.y) < 640 && MathUtil.cld(oppoSolo - opponent.PosX) < 140) {
+                if (MathUtil.Abs(a.Pos.y) < 640 && MathUtil.Abs(oppoSolo - opponent.PosX) < 140) {
                     a.Confidence = -a.Confidence;
                     // l is recomputed after the flip because the clamp below compares it with the
                     // opponent.
                     l = (a.Confidence - a.Target.x) * j + a.Target.x;
                 }
-                if (MathUtil.cld(landDown.y) < 640
-                    && MathUtil.clg(landDown.x, a.Pos.x)
-                    && MathUtil.clf(landDown.x, a.Confidence)
-                    && MathUtil.cld(l - landDown.x) < LargeStep) {
+                if (MathUtil.Abs(landDown.y) < 640
+                    && MathUtil.OppositeSign(landDown.x, a.Pos.x)
+                    && MathUtil.SameSign(landDown.x, a.Confidence)
+                    && MathUtil.Abs(l - landDown.x) < LargeStep) {
                     // The aim is limited to a fraction of the opponent's x that grows with this
                     // player's lateral distance, and kept at least LargeStep from the opponent.
-                    Scalar dd = landDown.x * MathUtil.Min(Tuning.One, MathUtil.cld(a.Pos.x) / 550);
-                    if (MathUtil.cld(dd - landDown.x) < LargeStep) {
+                    Scalar dd = landDown.x * MathUtil.Min(Tuning.One, MathUtil.Abs(a.Pos.x) / 550);
+                    if (MathUtil.Abs(dd - landDown.x) < LargeStep) {
                         if (landDown.x < 0) dd = MathUtil.Min(Tuning.Zero, landDown.x + LargeStep);
                         else dd = MathUtil.Max(Tuning.Zero, landDown.x - LargeStep);
                     }
@@ -454,9 +454,9 @@ internal partial class AiController : BoneChain {
             dr = AdvanceRunner(DefaultShotSettings);
             Assert.bxt(fop == cy, string.Empty);
             fop = cy;
-            Scalar ds = MathUtil.cld(MathUtil.clu(DefaultShotSettings.Pressure));
+            Scalar ds = MathUtil.Abs(MathUtil.clu(DefaultShotSettings.Pressure));
             Scalar dt = 1 - ds;
-            Scalar du = MathUtil.cld(DefaultShotSettings.Luck);
+            Scalar du = MathUtil.Abs(DefaultShotSettings.Luck);
             Scalar dv = DefaultShotSettings.SeedState.Margin;
             Scalar dw = du + DefaultShotSettings.SeedState.Forward * ds + DefaultShotSettings.SeedState.Lateral * dt;
             // dx is the share of the path from du to dw that lies past the 1189 line, e.g. du 989
@@ -481,9 +481,9 @@ internal partial class AiController : BoneChain {
                 if (fop != ActionKind.rSteady
                     && !b) {
                     Scalar dy = MathUtil.clt(DefaultShotSettings.Pressure);
-                    Scalar dz = MathUtil.cld(DefaultShotSettings.Confidence - DefaultShotSettings.SeedState.Lateral * ds - dt * (dy > 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
-                    Scalar ea = MathUtil.cld(DefaultShotSettings.Confidence + DefaultShotSettings.SeedState.Lateral * ds + dt * (dy < 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
-                    Scalar eb = MathUtil.cld(DefaultShotSettings.Confidence);
+                    Scalar dz = MathUtil.Abs(DefaultShotSettings.Confidence - DefaultShotSettings.SeedState.Lateral * ds - dt * (dy > 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
+                    Scalar ea = MathUtil.Abs(DefaultShotSettings.Confidence + DefaultShotSettings.SeedState.Lateral * ds + dt * (dy < 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
+                    Scalar eb = MathUtil.Abs(DefaultShotSettings.Confidence);
                     Scalar ec = CourtScene.ChairFrameB;
                     defWid = MathUtil.Max(dz, ea);
                     ec += Game.Flags2[Index & 1] ? CourtScene.AltBaseScale : CourtScene.BaseDelay;
@@ -552,15 +552,15 @@ internal partial class AiController : BoneChain {
     internal bool IsOutOfRange(ShotSettings a) {
         // A player at or past 1389 in depth is never out of range; closer than c, a normal shot is
         // always out of range.
-        if (MathUtil.cld(PosY) >= 1389) {
+        if (MathUtil.Abs(PosY) >= 1389) {
             return false;
         }
         bool b = fop == ActionKind.rBasA || fop == ActionKind.fwMinor;
         Scalar c = (Scalar)690;
         if (a.Arc == ArcMode.cuh) c -= 200;
-        if (MathUtil.cld(PosY) < c && !b) return true;
+        if (MathUtil.Abs(PosY) < c && !b) return true;
         // Very deep balls or wide aims are treated as reachable with no further scoring.
-        if (MathUtil.cld(a.Luck) > 1250 || MathUtil.cld(a.Confidence) > 600) return false;
+        if (MathUtil.Abs(a.Luck) > 1250 || MathUtil.Abs(a.Confidence) > 600) return false;
         BallController d = Game.Ball;
         AiController e = Game.Players[a.Spin];
         FixedVector landDown;
@@ -573,10 +573,10 @@ internal partial class AiController : BoneChain {
         Scalar i = (Tuning.Percent(50) + CGameTe.RandomFixedValue()) * g * h;
         Scalar j = Stats[31] * Tuning.Hundredth;
         // i is the reach estimate, lowered by the player's depth past 1189.
-        i -= MathUtil.Max(Tuning.Zero, (MathUtil.cld(PosY) - 1189) * 2 / AccuracyThresholds[(int)Style.Style]);
+        i -= MathUtil.Max(Tuning.Zero, (MathUtil.Abs(PosY) - 1189) * 2 / AccuracyThresholds[(int)Style.Style]);
         j *= PowerThresholds[(int)Style.Style] - Tuning.Percent(75);
         if (Game.Flags2[Index & 1 ^ 1]) j >>= 1;
-        if (fop == ActionKind.specialCond && MathUtil.cld(a.Luck) > 939) {
+        if (fop == ActionKind.specialCond && MathUtil.Abs(a.Luck) > 939) {
             i += Stats[17] + 100 << 1;
         } else if (a.IsLeftHanded) {
             j *= IsStyle(EventFlags.ebr) ? Tuning.Percent(BaseHeight) : (Scalar)2;
@@ -585,8 +585,8 @@ internal partial class AiController : BoneChain {
         i -= LargeStep * j;
         bool k = Game.Flags2[Index & 1];
         if (!k) {
-            Scalar l = 1089 - MathUtil.cld(f.y);
-            if (MathUtil.cld(f.y) < 640) {
+            Scalar l = 1089 - MathUtil.Abs(f.y);
+            if (MathUtil.Abs(f.y) < 640) {
                 l *= Tuning.Percent(175);
             }
             // When the flag is clear, a random share of the opponent's distance from 1089 is taken
@@ -607,15 +607,15 @@ internal partial class AiController : BoneChain {
         } else {
             i -= Velocity2.y * Direction * 5;
         }
-        i -= MathUtil.Max(Tuning.Zero, MathUtil.cld(landDown.x) - 100) >> 1;
+        i -= MathUtil.Max(Tuning.Zero, MathUtil.Abs(landDown.x) - 100) >> 1;
         Scalar m = a.Confidence - d.X;
         Scalar n = (d.X - PosX) * m;
         // Aiming away from the ball's side scores by closeness to LargeStep; aiming back across it
         // is penalized by width, capped at 350.
         if (n >= 0) {
-            i += LargeStep - MathUtil.Max(Tuning.Zero, MathUtil.cld(MathUtil.cld(m) - LargeStep)) * 2;
+            i += LargeStep - MathUtil.Max(Tuning.Zero, MathUtil.Abs(MathUtil.Abs(m) - LargeStep)) * 2;
         } else {
-            i += 100 - MathUtil.Min((Scalar)350, MathUtil.cld(m)) * Tuning.Percent(BaseHeight);
+            i += 100 - MathUtil.Min((Scalar)350, MathUtil.Abs(m)) * Tuning.Percent(BaseHeight);
         }
         Scalar[] o = Game.AverageStats[Index & 1].Values;
         if (!k && (bool)o[16]) {
@@ -645,7 +645,7 @@ internal partial class AiController : BoneChain {
             else if (a.Arc == ArcMode.cui) i *= Tuning.Percent(80);
         }
         // Out of range when the reach estimate takes the player's depth under 1189.
-        if (MathUtil.cld(PosY) - i < 1189) {
+        if (MathUtil.Abs(PosY) - i < 1189) {
             return true;
         }
         return false;
@@ -658,8 +658,8 @@ internal partial class AiController : BoneChain {
         // If the opponent is short of the landing spot, the target is moved to 200 before the
         // landing, interpolated along the ball path; otherwise it is the landing point plus a roll
         // guess.
-        if (MathUtil.cld(d.PosY) < MathUtil.cld(a.Luck) - 100) {
-            a.Offset.y = MathUtil.Max(Tuning.cmn(BaseHeight), MathUtil.cld(a.Luck) - 200) * d.Direction;
+        if (MathUtil.Abs(d.PosY) < MathUtil.Abs(a.Luck) - 100) {
+            a.Offset.y = MathUtil.Max(Tuning.cmn(BaseHeight), MathUtil.Abs(a.Luck) - 200) * d.Direction;
             Scalar f = (a.Offset.y - e.Y) / (a.Luck - e.Y);
             a.Offset.x = a.Confidence * f + e.X * (1 - f);
         } else {
@@ -689,7 +689,7 @@ internal partial class AiController : BoneChain {
         FixedVector i = g + h;
         // Aim at the stored arc depth unless b is set and the opponent is well short of the
         // landing with the flag clear.
-        if (!b || MathUtil.cld(e.PosY) < MathUtil.cld(a.Luck) - 100 && !Game.Flags2[Index & 1]) {
+        if (!b || MathUtil.Abs(e.PosY) < MathUtil.Abs(a.Luck) - 100 && !Game.Flags2[Index & 1]) {
             ArcTarget.x = (ArcTarget.y - a.Offset.y) * i.x / i.y + a.Offset.x;
             ArcTarget.x += (b ? ShiftHigh : Shift) * Direction;
             return;
@@ -700,7 +700,7 @@ internal partial class AiController : BoneChain {
         aim.x = (aim.y - a.Offset.y) * i.x / i.y + a.Offset.x;
         // The path is re-evaluated only when the depth moves by over 100, so small changes reuse
         // the last result.
-        if (MathUtil.cld(aim.y - ArcTarget.y) > 100) {
+        if (MathUtil.Abs(aim.y - ArcTarget.y) > 100) {
             BallController j = Game.Ball;
             Scalar k = j.NextBounceTime - j.ElapsedTime;
             Scalar l;
@@ -716,7 +716,7 @@ internal partial class AiController : BoneChain {
         // The view limit is 700 less the player's depth, clamped to [BaseHeight or BufferSize,
         // 640], with a floor of 500 (400 when b is false) near the net.
         int c = Mathf.Clamp(700 - Mathf.Abs((int)a.PosY), b ? BaseHeight : BufferSize, 640);
-        if (MathUtil.cld(a.PosY) < 640 || Game.Flags2[Index & 1 ^ 1] && MathUtil.cld(Game.Players[a.Index ^ 2].PosY) < 640) {
+        if (MathUtil.Abs(a.PosY) < 640 || Game.Flags2[Index & 1 ^ 1] && MathUtil.Abs(Game.Players[a.Index ^ 2].PosY) < 640) {
             int d = 500;
             if (!b) d -= 100;
             c = Mathf.Max(c, d);

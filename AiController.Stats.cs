@@ -34,7 +34,7 @@ internal partial class AiController : BoneChain {
         }
         // Takes a signed square root. The sign of Score is kept while its size is pulled toward 1.
         // For example, 0.25 becomes 0.5 and -0.25 becomes -0.5.
-        Score = MathUtil.clo(Score) * MathUtil.Sqrt(MathUtil.cld(Score));
+        Score = MathUtil.clo(Score) * MathUtil.Sqrt(MathUtil.Abs(Score));
         Score *= Toggles[HandIndex];
         // Trainees at level 5 and up get no countdown and are never armed.
         if (Profile.Level >= 5 && Profile.Soul == PlayerRole.Trainee) {
@@ -139,11 +139,11 @@ internal partial class AiController : BoneChain {
                 if (section < 6) {
                     if (distance >= recovery * costScale) {
                         current.Time = elapsed - sectionStart;
-                        current.Dist = MathUtil.cld(PosX) - sectionDist;
+                        current.Dist = MathUtil.Abs(PosX) - sectionDist;
                         current.EndVelocity = distance - lastMark;
                         current.StartVelocity = lastMark;
                         sectionStart = elapsed;
-                        sectionDist = MathUtil.cld(PosX);
+                        sectionDist = MathUtil.Abs(PosX);
                         lastMark = distance;
                         current.ComputeAcceleration();
                         current.Solve(rate, previousRate);
@@ -152,13 +152,13 @@ internal partial class AiController : BoneChain {
                     }
                 } else if (distance >= recovery) {
                     current.Time = elapsed - sectionStart;
-                    current.Dist = MathUtil.cld(PosX) - sectionDist;
+                    current.Dist = MathUtil.Abs(PosX) - sectionDist;
                     current.EndVelocity = distance - lastMark;
                     current.StartVelocity = lastMark;
                     current.ComputeAcceleration();
                     current.Solve(rate, previousRate);
                     LastSection.Time = elapsed;
-                    LastSection.Dist = MathUtil.cld(PosX);
+                    LastSection.Dist = MathUtil.Abs(PosX);
                     LastSection.ComputeAcceleration();
                     PosX = (Scalar)0;
                     elapsed = (Scalar)0;
@@ -171,7 +171,7 @@ internal partial class AiController : BoneChain {
                 // and velocity is set to Pace. Input then goes to zero for the coasting phase.
                 if (Velocity2.x < (Scalar)0) {
                     CurrentSegment.Time = elapsed;
-                    CurrentSegment.Dist = MathUtil.cld(PosX);
+                    CurrentSegment.Dist = MathUtil.Abs(PosX);
                     CurrentSegment.ComputeAcceleration();
                     Velocity2.x = Pace;
                     PosX = (Scalar)0;
@@ -180,7 +180,7 @@ internal partial class AiController : BoneChain {
                 }
             } else if (distance == 0) {
                 FinishSection.Time = elapsed;
-                FinishSection.Dist = MathUtil.cld(PosX);
+                FinishSection.Dist = MathUtil.Abs(PosX);
                 FinishSection.ComputeAcceleration();
                 break;
             }
@@ -291,7 +291,7 @@ internal partial class AiController : BoneChain {
             Scalar balance = (50 - Stats[18]) * Tuning.Hundredth;
             // Skew keeps the sign of modifiers[42] but scales it by its square, and it is weighted
             // by how far Stats[18] sits from 50.
-            Scalar skew = balance * MathUtil.cld(modifiers[42]) * modifiers[42];
+            Scalar skew = balance * MathUtil.Abs(modifiers[42]) * modifiers[42];
             total *= 1 + skew * Tuning.Percent(25);
             bonus *= 1 + skew * Tuning.Percent(DampingFactor);
         }
@@ -539,7 +539,7 @@ internal partial class AiController : BoneChain {
                 if (Actions[(int)action].InfoValues[0] >= AimTimer * CGameTe.FallbackTimeStep) {
                     if (ball.BounceState < 2 && ball.HitSide == 0 || Game.MatchMode == 0) {
                         Scalar targetX = (Flags & StateFlags.Tracking) != 0 ? ArcTarget.x : ball.X;
-                        Scalar reach = 40 + MathUtil.cld(PosY - ball.Y) / 8;
+                        Scalar reach = 40 + MathUtil.Abs(PosY - ball.Y) / 8;
                         // Actions are grouped 11 to a side. Slot 6 in each group can become the
                         // backhand drive when the target lies beyond reach on the hand side or the
                         // heading has turned past 1024.
@@ -587,7 +587,7 @@ internal partial class AiController : BoneChain {
             }
             // Actions from 39 up, near the net, keep turning the heading by 34 a frame up to
             // ±1024. They also creep PosY outward by 2 a frame to the limits.
-            if ((int)Timeline.Action >= 39 && MathUtil.cld(PosY) <= LargeStep) {
+            if ((int)Timeline.Action >= 39 && MathUtil.Abs(PosY) <= LargeStep) {
                 if (previousHeading < 0) {
                     previousHeading = MathUtil.Max((Scalar)(-1024), previousHeading - 34);
                 } else {
@@ -651,11 +651,11 @@ internal partial class AiController : BoneChain {
             }
             Scalar bias = (Scalar)0;
             if (lane.Action == ActionId.StepRight || lane.Action == ActionId.StepLeft) {
-                if (MathUtil.cld(Velocity2.x) >= sideLimit) {
+                if (MathUtil.Abs(Velocity2.x) >= sideLimit) {
                     bias = (Scalar)1;
                 }
             } else if (lane.Action == ActionId.Run || lane.Action == ActionId.StepBack) {
-                if (MathUtil.cld(Velocity2.y) >= forwardLimit) {
+                if (MathUtil.Abs(Velocity2.y) >= forwardLimit) {
                     bias = (Scalar)(-1);
                 }
             }
@@ -669,13 +669,13 @@ internal partial class AiController : BoneChain {
             }
             // Mostly sideways movement, or moving forward during a swing, chooses between run and
             // side steps. Bias makes a side step that is already playing harder to leave.
-            if (MathUtil.cld(Velocity2.y) * forwardScale < MathUtil.cld(Velocity2.x) + bias || (backhand || forehand) && Velocity2.y * Direction > forwardLimit) {
+            if (MathUtil.Abs(Velocity2.y) * forwardScale < MathUtil.Abs(Velocity2.x) + bias || (backhand || forehand) && Velocity2.y * Direction > forwardLimit) {
                 Scalar runLimit = (lane.Action == ActionId.Run) ? Tuning.Percent(350) : Tuning.Percent(425);
                 Scalar lateral = Velocity2.x * Direction * Toggles[HandIndex];
                 // Deep in the court, while the ball is coming, the run threshold drops as the
                 // target moves away from Anchor5. It is forced to 0 once the point is over and the
                 // player is behind the bounce.
-                if (MathUtil.cld(PosY) >= 790) {
+                if (MathUtil.Abs(PosY) >= 790) {
                     if (ball.Side * Direction > 0 && ball.BounceState < 2) {
                         if (Game.no >= PlayState.xe && ball.BounceSteps[1] != -1 && PosY * Direction > ball.GetTrajectoryPoint(ball.BounceSteps[1], false).Pos.y * Direction + 50) {
                             runLimit = (Scalar)0;
@@ -726,13 +726,13 @@ internal partial class AiController : BoneChain {
             } else if (Timeline.Action == ActionId.Run
                 && (!forehand || (ArcTarget.x - PosX) * Direction * Toggles[HandIndex] < -5)
                 && (!backhand || (PosX - ArcTarget.x) * Direction * Toggles[HandIndex] < -5)
-                && MathUtil.cld(ArcTarget.x - PosX) > 35 && MathUtil.cld(ArcTarget.y - PosY) > 35
-                && (MathUtil.cld(Velocity2.x) > 5 || MathUtil.cld(Velocity2.y) > 5)) {
+                && MathUtil.Abs(ArcTarget.x - PosX) > 35 && MathUtil.Abs(ArcTarget.y - PosY) > 35
+                && (MathUtil.Abs(Velocity2.x) > 5 || MathUtil.Abs(Velocity2.y) > 5)) {
                 action = ActionId.Run;
                 turnMode = -3;
             } else if (Velocity2.y * Direction > forwardLimit) {
                 if ((int)Timeline.Action >= 22
-                    && (MathUtil.cld(PosY) < 1189 || (ball.Y - PosY) * Direction > 100)
+                    && (MathUtil.Abs(PosY) < 1189 || (ball.Y - PosY) * Direction > 100)
                     && ball.TouchCount > 0 && ball.PendingBounceIndex[0] != -1
                     && ball.GetTrajectoryPoint(ball.PendingBounceIndex[0], false).Pos.z > AdjustC
                     && (!forehand || (ArcTarget.x - PosX) * Direction * Toggles[HandIndex] < -5)
@@ -757,7 +757,7 @@ internal partial class AiController : BoneChain {
                         lane.Progress += Actions[(int)lane.Action].Reach;
                     }
                 }
-                if (turnMode != 0 || MathUtil.cld(Velocity2.y) >= minTurn) {
+                if (turnMode != 0 || MathUtil.Abs(Velocity2.y) >= minTurn) {
                     if (action == ActionId.Run || turnMode < 0) {
                         // Heading uses 4096 units per half turn, so ±1024 is a quarter turn to
                         // either side. Modes -1 and -2 turn sideways for a backhand or forehand
@@ -780,7 +780,7 @@ internal partial class AiController : BoneChain {
                             } else if (ball.PendingBounceIndex[0] != -1) {
                                 aimX = ball.GetTrajectoryPoint(ball.PendingBounceIndex[0], false).Pos.x;
                             }
-                            Scalar reachX = 40 + MathUtil.cld(PosY - ball.Y) / 8;
+                            Scalar reachX = 40 + MathUtil.Abs(PosY - ball.Y) / 8;
                             if ((aimX - PosX) * Direction < reachX * Toggles[HandIndex]) {
                                 if (Heading >= 2047 + previousHeading / 16) {
                                     Heading -= 4096;

@@ -372,7 +372,7 @@ internal partial class AiController : BoneChain {
             // Acceleration is EndVelocity / Time when EndVelocity is non-zero; otherwise it comes
             // from distance over time squared, as in d = a·t²/2, so Dist 50 over Time 10 gives
             // 2·50 / (100·100) = 0.01.
-            Acceleration = (bool)EndVelocity ? EndVelocity / Time : 2 * Dist / (100 * MathUtil.clh(Time));
+            Acceleration = (bool)EndVelocity ? EndVelocity / Time : 2 * Dist / (100 * MathUtil.Square(Time));
         }
 
         internal void Solve(Scalar target, Scalar previous) {
@@ -407,7 +407,7 @@ internal partial class AiController : BoneChain {
             SpeedRatio = (bool)gained ? EndVelocity / gained : (Scalar)1;
             // A Velocity smaller than SmallStep in magnitude is set to zero, which sends the
             // solver down the quadratic or linear path in FindTimeForDistance.
-            if (MathUtil.cld(Velocity) < Tuning.Percent(SmallStep)) {
+            if (MathUtil.Abs(Velocity) < Tuning.Percent(SmallStep)) {
                 Velocity = (Scalar)0;
             }
 
@@ -421,9 +421,9 @@ internal partial class AiController : BoneChain {
             Scalar reached = DistanceAt(Time);
             // Both assertions require the fitted curves to reach Dist and StartVelocity +
             // EndVelocity at Time, within one unit.
-            Assert.bxt(MathUtil.cld(Dist - reached) < Tuning.Percent(1), string.Empty);
+            Assert.bxt(MathUtil.Abs(Dist - reached) < Tuning.Percent(1), string.Empty);
             Scalar endPosition = PositionAt(Time);
-            Assert.bxt(MathUtil.cld(StartVelocity + EndVelocity - endPosition) < Tuning.Percent(1), string.Empty);
+            Assert.bxt(MathUtil.Abs(StartVelocity + EndVelocity - endPosition) < Tuning.Percent(1), string.Empty);
 
             // With no cubic term the depressed-cubic fields are unused. FindTimeForDistance takes
             // its non-cubic branch whenever CubicCoefficient is zero.
@@ -437,8 +437,8 @@ internal partial class AiController : BoneChain {
                 // CubicTerm + distance / CubicCoefficient.
                 Scalar ratio = Drag / CubicCoefficient;
                 Offset = -Drag / (3 * CubicCoefficient);
-                ReducedP = Lift / CubicCoefficient - MathUtil.clh(ratio) / 3;
-                CubicTerm = 2 * MathUtil.clh(ratio) * Drag / (27 * CubicCoefficient) - Drag * Lift / (3 * MathUtil.clh(CubicCoefficient));
+                ReducedP = Lift / CubicCoefficient - MathUtil.Square(ratio) / 3;
+                CubicTerm = 2 * MathUtil.Square(ratio) * Drag / (27 * CubicCoefficient) - Drag * Lift / (3 * MathUtil.Square(CubicCoefficient));
             }
             // The accepted window reaches Time/32 beyond [0, Time] on each side. A root inside
             // this slack is clamped rather than rejected.
@@ -455,7 +455,7 @@ internal partial class AiController : BoneChain {
                 if (!(bool)InitialVelocity) {
                     return distance / StartVelocity;
                 }
-                discriminant = MathUtil.clh(StartVelocity) + 2 * InitialVelocity * distance;
+                discriminant = MathUtil.Square(StartVelocity) + 2 * InitialVelocity * distance;
                 // A negative discriminant means the distance is never reached, and the method then
                 // returns time 0.
                 if (discriminant < 0) {
@@ -475,7 +475,7 @@ internal partial class AiController : BoneChain {
             // shifted plays the role of q in the depressed cubic. A positive discriminant means
             // there is exactly one real root, which is found by Cardano's formula.
             Scalar shifted = CubicTerm + distance / CubicCoefficient;
-            discriminant = MathUtil.clh(shifted) / 4 + MathUtil.clh(ReducedP) * ReducedP / 27;
+            discriminant = MathUtil.Square(shifted) / 4 + MathUtil.Square(ReducedP) * ReducedP / 27;
             if (discriminant > 0) {
                 Scalar root = MathUtil.Sqrt(discriminant);
                 return CubicRoot(shifted, (Scalar)1, root) + CubicRoot(shifted, (Scalar)(-1), root) + Offset;
@@ -486,7 +486,7 @@ internal partial class AiController : BoneChain {
             Scalar radius;
             Scalar angle;
             if (ReducedP != 0) {
-                Scalar cosine = -shifted / (2 * MathUtil.Sqrt(-MathUtil.clh(ReducedP) * ReducedP / 27));
+                Scalar cosine = -shifted / (2 * MathUtil.Sqrt(-MathUtil.Square(ReducedP) * ReducedP / 27));
                 angle = MathUtil.cls(cosine);
                 radius = MathUtil.Sqrt(-ReducedP / 3);
             } else {
@@ -512,17 +512,17 @@ internal partial class AiController : BoneChain {
             Scalar value = -shifted / 2 + sign * root;
             // Taking the sign apart and raising the absolute value to a third gives a real cube
             // root of a negative value too.
-            return MathUtil.clo(value) * MathUtil.Pow(MathUtil.cld(value), Tuning.One / 3);
+            return MathUtil.clo(value) * MathUtil.Pow(MathUtil.Abs(value), Tuning.One / 3);
         }
 
         internal Scalar PositionAt(Scalar time) {
             // The returned position is scaled by SpeedRatio, which Solve sets so that the value at
             // Time matches StartVelocity + EndVelocity.
-            return StartVelocity + (InitialVelocity * time + Velocity * MathUtil.clh(time) / 2) * SpeedRatio;
+            return StartVelocity + (InitialVelocity * time + Velocity * MathUtil.Square(time) / 2) * SpeedRatio;
         }
 
         internal Scalar DistanceAt(Scalar time) {
-            Scalar squared = MathUtil.clh(time);
+            Scalar squared = MathUtil.Square(time);
             // Distance is the cubic Lift·t + Drag·t² + CubicCoefficient·t³. The factor of 100 in
             // Solve is built into its coefficients.
             return Lift * time + Drag * squared + CubicCoefficient * squared * time;

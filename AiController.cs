@@ -126,20 +126,20 @@ internal partial class AiController : BoneChain
 	{
 		if (steer != this.SteerSign)
 		{
-			if (MathUtil.cld(this.Velocity2.x) >= Tuning.Percent(350) && CGameTe.GameClock > this.LastSkidTick + 1000)
+			if (MathUtil.Abs(this.Velocity2.x) >= Tuning.Percent(350) && CGameTe.GameClock > this.LastSkidTick + 1000)
 			{
 				if (steer == -this.SteerSign || steer == 0)
 				{
-					this.SkidCount = (MathUtil.cld(this.Velocity2.x) / Tuning.Percent(220)).cly();
+					this.SkidCount = (MathUtil.Abs(this.Velocity2.x) / Tuning.Percent(220)).cly();
 				}
 			}
 			this.SteerSign = steer;
 		}
 		// Effects are spaced by speed times 40 clock units. The burst ends as soon as speed drops
 		// below 190.
-		if (this.SkidCount != 0 && CGameTe.GameClock > this.LastSkidTick + MathUtil.cld(this.Velocity2.x) * 40)
+		if (this.SkidCount != 0 && CGameTe.GameClock > this.LastSkidTick + MathUtil.Abs(this.Velocity2.x) * 40)
 		{
-			if (MathUtil.cld(this.Velocity2.x) >= Tuning.Percent(190) && AiController.Game.GameCount >= 0)
+			if (MathUtil.Abs(this.Velocity2.x) >= Tuning.Percent(190) && AiController.Game.GameCount >= 0)
 			{
 				// The effect angle is 65 when the player's direction matches the HUD side, and 90
 				// otherwise.
@@ -637,9 +637,9 @@ internal partial class AiController : BoneChain
 			// Shift is the difference between the two side reach widths, halved and signed by
 			// handedness. For example, widths 120 and 100 with toggle 1 give 10. ShiftHigh does
 			// the same for actions 9 and 10.
-			this.Shift = MathUtil.cld(this.ReachPoints[(int)this.Toggles[32]].x) - MathUtil.cld(this.ReachPoints[3 + (int)this.Toggles[31]].x);
+			this.Shift = MathUtil.Abs(this.ReachPoints[(int)this.Toggles[32]].x) - MathUtil.Abs(this.ReachPoints[3 + (int)this.Toggles[31]].x);
 			this.Shift *= Tuning.Percent(50) * this.Toggles[HandIndex];
-			this.ShiftHigh = MathUtil.cld(this.ReachPoints[9].x) - MathUtil.cld(this.ReachPoints[10].x);
+			this.ShiftHigh = MathUtil.Abs(this.ReachPoints[9].x) - MathUtil.Abs(this.ReachPoints[10].x);
 			this.ShiftHigh *= Tuning.Percent(50) * this.Toggles[HandIndex];
 			return;
 		}

@@ -252,7 +252,7 @@ internal class BallController : TweenObject {
 					// The path crossed the net plane between steps. Height and x are interpolated
 					// at y = 0, and landing.z becomes the clearance over the net profile. A
 					// negative value means the ball is below the net there.
-					if (!MathUtil.clf(previous.y, position.y)) {
+					if (!MathUtil.SameSign(previous.y, position.y)) {
 						Scalar crossing = (0 - previous.y) / (position.y - previous.y);
 						Scalar crossHeight = MathUtil.Lerp(previous.z, position.z, crossing);
 						Scalar crossX = MathUtil.Lerp(previous.x, position.x, crossing);
@@ -286,7 +286,7 @@ internal class BallController : TweenObject {
 					}
 					// Slope is vertical over horizontal speed. A purely vertical impact uses a
 					// large fixed slope instead of dividing by zero.
-					Scalar horizontalSpeed = MathUtil.Sqrt(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
+					Scalar horizontalSpeed = MathUtil.Sqrt(MathUtil.Square(velocity.x) + MathUtil.Square(velocity.y));
 					Scalar totalSpeed = velocity.ccy();
 					Scalar slope = (bool)horizontalSpeed ? -velocity.z / horizontalSpeed : Tuning.cmn(100);
 					FixedVector up = new FixedVector((Scalar)0, (Scalar)0, (Scalar)1);
@@ -329,7 +329,7 @@ internal class BallController : TweenObject {
 						Scalar excess = StaticFriction - slideLimit;
 						Scalar grip = Tuning.Percent(25) * MathUtil.Min(Tuning.One, excess / Tuning.Percent(50));
 						if (horizontalSpeed < verticalSpeed) {
-							surfaceDrag = MathUtil.Min(surfaceDrag, Tuning.Percent(50) * CourtScene.SpeedOffset * MathUtil.clh(horizontalSpeed / verticalSpeed));
+							surfaceDrag = MathUtil.Min(surfaceDrag, Tuning.Percent(50) * CourtScene.SpeedOffset * MathUtil.Square(horizontalSpeed / verticalSpeed));
 						}
 						keep = 1 - (1 + grip) * (1 - spinFactor) / (1 + 1 / inertia) - surfaceDrag * (1 + restitution) * slope / ((1 + inertia) * CourtScene.SpeedOffset);
 					} else {
@@ -344,7 +344,7 @@ internal class BallController : TweenObject {
 					spin = -(up ^ velocity) / (2 * Tuning.gwh * CourtScene.ReferenceSpeed);
 					spinRate = spin.ccy();
 					if ((bool)spinRate) spin /= spinRate;
-					Scalar newHorizontalSpeed = MathUtil.Sqrt(MathUtil.clh(velocity.x) + MathUtil.clh(velocity.y));
+					Scalar newHorizontalSpeed = MathUtil.Sqrt(MathUtil.Square(velocity.x) + MathUtil.Square(velocity.y));
 					Scalar tangential = CourtScene.SpeedOffset * signedSpin * (2 * Tuning.gwh) + (horizontalSpeed - newHorizontalSpeed) * Tuning.Hundredth / inertia - surfaceDrag * (1 + restitution) * (verticalSpeed * Tuning.Hundredth) / (inertia * CourtScene.SpeedOffset);
 					Scalar newSpin = tangential / (CourtScene.SpeedOffset * 2 * Tuning.gwh);
 					// The +1000 keeps the yaw term finite for a ball with no horizontal speed.
@@ -371,7 +371,7 @@ internal class BallController : TweenObject {
 					velocity.y = planar.x * Tuning.Sin(yawAngle) + planar.y * Tuning.Cos(yawAngle);
 					FixedVector axis = spin ^ velocity;
 					axis.Normalize();
-					Scalar totalSpin = MathUtil.Sqrt(MathUtil.clh(MathUtil.cld(newSpin)) + MathUtil.clh(verticalSpinRate));
+					Scalar totalSpin = MathUtil.Sqrt(MathUtil.Square(MathUtil.Abs(newSpin)) + MathUtil.Square(verticalSpinRate));
 					// A blend above 1 mirrors the axis for vertical spin that points downward. The
 					// same convention is used in ComputeLaunchState.
 					Scalar blend = (bool)totalSpin ? verticalSpinRate / totalSpin : Tuning.Zero;
@@ -394,7 +394,7 @@ internal class BallController : TweenObject {
 					// A weak bounce, one on the very first step, or one a single step after the
 					// previous bounce ends the flight. The ball is put to rest on the surface, and
 					// no bounce is counted.
-					if (MathUtil.cld(velocity.z) < 15 || TrajectoryCount <= 1 || (BounceCount != 0 && TrajectoryCount - BounceSteps[BounceCount - 1] <= 1)) {
+					if (MathUtil.Abs(velocity.z) < 15 || TrajectoryCount <= 1 || (BounceCount != 0 && TrajectoryCount - BounceSteps[BounceCount - 1] <= 1)) {
 						position.z = CourtScene.ReferenceSpeed;
 						velocity.z = (Scalar)0;
 						resting = true;
@@ -451,7 +451,7 @@ internal class BallController : TweenObject {
 
 	internal bool IsResting(ref FixedVector velocity, ref FixedVector position) {
 		// Resting means almost no vertical speed while the ball is at or below the resting height.
-		return MathUtil.cld(velocity.z) < Tuning.cmr(1) && position.z <= CourtScene.ReferenceSpeed;
+		return MathUtil.Abs(velocity.z) < Tuning.cmr(1) && position.z <= CourtScene.ReferenceSpeed;
 	}
 
 	internal bool IsBallResting() {
@@ -692,11 +692,11 @@ internal class BallController : TweenObject {
 		Scalar magnitude = (Scalar)0;
 		Scalar blend = (Scalar)0;
 		if ((bool)power) {
-			magnitude = MathUtil.Min(power + MathUtil.cld(spin), Tuning.cmn(90));
+			magnitude = MathUtil.Min(power + MathUtil.Abs(spin), Tuning.cmn(90));
 			if ((bool)spin) blend = (spin > 0) ? Tuning.gwg : Tuning.Percent(150);
 			else blend = (Scalar)0;
 		} else if ((bool)spin) {
-			magnitude = -MathUtil.Min(MathUtil.cld(spin), Tuning.cmn(50));
+			magnitude = -MathUtil.Min(MathUtil.Abs(spin), Tuning.cmn(50));
 			// Between the two CourtStore heights at HeightIndex - 1 and HeightIndex, blend moves
 			// linearly toward the high-shot value. At or above the upper height, or for
 			// ShotType.tp, that value is used directly.
@@ -772,7 +772,7 @@ internal class BallController : TweenObject {
 		}
 		if (ElapsedTime >= NextBounceTime && BounceSteps[0] != -1 && !resting) {
 			int consumed = BounceSteps[0];
-			Assert.bxt(MathUtil.cld(ElapsedTime - consumed * FrameStep) < Tuning.cmr(1), string.Empty);
+			Assert.bxt(MathUtil.Abs(ElapsedTime - consumed * FrameStep) < Tuning.cmr(1), string.Empty);
 			LastBouncePoint = BouncePoints[0];
 			if (Court.no > PlayState.xe && BounceState == 0) StartShadow(false);
 			LastVelocity = BounceVelocity;
@@ -849,11 +849,11 @@ internal class BallController : TweenObject {
 			// Far outside the play area, the ball rebounds off virtual walls at |x| = 1000 and |y|
 			// = 2000. The overshoot is mirrored inward and scaled by the damping. Example: x =
 			// 1040 with damping d gives 1000 - 40d, and x velocity is reversed.
-			if (MathUtil.cld(Y) > 2000 || MathUtil.cld(X) > 1000) {
+			if (MathUtil.Abs(Y) > 2000 || MathUtil.Abs(X) > 1000) {
 				Scalar damping = Tuning.gwg;
 				LastVelocity = PreviousVelocity;
 				SpinVector = Heading;
-				if (MathUtil.cld(X) > 1000) {
+				if (MathUtil.Abs(X) > 1000) {
 					if (X < 0) {
 						X = -1000 - (X + 1000) * damping;
 					} else {
@@ -904,11 +904,11 @@ internal class BallController : TweenObject {
 			halfWidth += CourtScene.BaseDelay;
 		}
 		Scalar pointX = point.x;
-		if (point.y * Side < 0 || MathUtil.cld(point.y) > 1189 + CourtScene.ChairFrameB || MathUtil.cld(point.x) > halfWidth || (Court.no == PlayState.xb && (point.x * Facing * Court.Players[Court.FaultPlayer].Direction < -7 || MathUtil.cld(point.x) > CourtScene.BaseDelay + CourtScene.ChairFrameB || MathUtil.cld(point.y) > 640 + CourtScene.ChairFrameB))) {
+		if (point.y * Side < 0 || MathUtil.Abs(point.y) > 1189 + CourtScene.ChairFrameB || MathUtil.Abs(point.x) > halfWidth || (Court.no == PlayState.xb && (point.x * Facing * Court.Players[Court.FaultPlayer].Direction < -7 || MathUtil.Abs(point.x) > CourtScene.BaseDelay + CourtScene.ChairFrameB || MathUtil.Abs(point.y) > 640 + CourtScene.ChairFrameB))) {
 			// Repeated calls after a fault already recorded in match mode do not record it again.
 			if (queryOnly || (HitSide == 2 && Court.MatchMode != 0)) return true;
 			HitSide = 2;
-			Assert.bxt((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.cld(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
+			Assert.bxt((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.Abs(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
 			Court.RecordFault();
 			if (Court.kq < MatchPhase.wd) {
 				if (point.y * Side > 0 || CGameTe.ButtonBinding23.GetBool()) {
@@ -945,9 +945,9 @@ internal class BallController : TweenObject {
 				}
 				if (edge != 0) {
 					// Calls within 20 units of a sideline also trigger the close-call animation.
-					if (MathUtil.cld(pointX - halfWidth) < 20) {
+					if (MathUtil.Abs(pointX - halfWidth) < 20) {
 						Court.iv(AnimationKey.zz, ActionId.zb, true);
-					} else if (MathUtil.cld(pointX + halfWidth) < 20) {
+					} else if (MathUtil.Abs(pointX + halfWidth) < 20) {
 						Court.iv(AnimationKey.zx, ActionId.zb, true);
 					}
 				}
@@ -976,13 +976,13 @@ internal class BallController : TweenObject {
 		AiController hitter = Court.Players[Court.ActionArgs[0]];
 		hitter.fkq = FallMode.czc;
 		if (Court.no != PlayState.xb) {
-			if (MathUtil.cld(point.y) > 1189 || MathUtil.cld(point.x) > halfWidth - CourtScene.ChairFrameB) {
+			if (MathUtil.Abs(point.y) > 1189 || MathUtil.Abs(point.x) > halfWidth - CourtScene.ChairFrameB) {
 				hitter.Flagged = true;
 			}
 		}
 		HitSide = 0;
 		if (Court.no == PlayState.xb) {
-			if (MathUtil.cld(point.x) < 15) {
+			if (MathUtil.Abs(point.x) < 15) {
 				Court.iv(AnimationKey.zy, ActionId.zb, true);
 			}
 			if (!NetHit) {
@@ -990,9 +990,9 @@ internal class BallController : TweenObject {
 				Court.iv(AnimationKey.bab, ActionId.za, true);
 			}
 		}
-		if (MathUtil.cld(pointX - halfWidth) < 20) {
+		if (MathUtil.Abs(pointX - halfWidth) < 20) {
 			Court.iv(AnimationKey.zz, ActionId.zb, true);
-		} else if (MathUtil.cld(pointX + halfWidth) < 20) {
+		} else if (MathUtil.Abs(pointX + halfWidth) < 20) {
 			Court.iv(AnimationKey.zx, ActionId.zb, true);
 		}
 		return false;
@@ -1004,7 +1004,7 @@ internal class BallController : TweenObject {
 	/// </summary>
 	internal Scalar ComputeDamping(Scalar offset) {
 		Scalar width = (Court.Flags != 0) ? CourtScene.BoardWidthRight : CourtScene.BoardWidthLeft;
-		offset = MathUtil.cld(offset);
+		offset = MathUtil.Abs(offset);
 		if (offset > width) return (Scalar)0;
 		return MathUtil.Lerp(CourtScene.SpeedSumA, CourtScene.SpeedSumB, (offset / width));
 	}
@@ -1015,7 +1015,7 @@ internal class BallController : TweenObject {
 	/// with losses depending on how low it crossed.
 	/// </summary>
 	internal void Net() {
-		if (MathUtil.clf(Snapshots[0].Pos.y, Y)) return;
+		if (MathUtil.SameSign(Snapshots[0].Pos.y, Y)) return;
 		Scalar crossing = (0 - Snapshots[0].Pos.y) / (Y - Snapshots[0].Pos.y);
 		Scalar crossX = MathUtil.Lerp(Snapshots[0].Pos.x, X, crossing);
 		Scalar crossHeight = MathUtil.Lerp(Snapshots[0].Pos.z, z, crossing);
@@ -1041,7 +1041,7 @@ internal class BallController : TweenObject {
 				clearance -= Tuning.Percent(150) * (topSpin - backSpin) / 90;
 			}
 			if (crossHeight < clearance) {
-				Scalar deflected = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) * (MathUtil.cld(LastVelocity.x + 5 * backSpin) + 50) / (50 + MathUtil.cld(LastVelocity.x));
+				Scalar deflected = PreviousVelocity.x * (256 + MathUtil.Abs(topSpin)) * (MathUtil.Abs(LastVelocity.x + 5 * backSpin) + 50) / (50 + MathUtil.Abs(LastVelocity.x));
 				LastVelocity.x = deflected / 512;
 				LastVelocity.z = (Scalar)0;
 				LastVelocity.y = -LastVelocity.y / 32;
@@ -1080,17 +1080,17 @@ internal class BallController : TweenObject {
 				// horizontal speed. Lost horizontal speed is turned into upward speed.
 				if (crossHeight > clearance + CourtScene.ReferenceSpeed * Tuning.Percent(60)) {
 					Scalar keep = (crossHeight - clearance) / CourtScene.ReferenceSpeed;
-					keep = MathUtil.Lerp(Tuning.Percent(85) + Tuning.cmr(75) * MathUtil.cld(topSpin) / 90, Tuning.One, keep);
-					Scalar lost = MathUtil.Sqrt(MathUtil.clh(PreviousVelocity.x * (1 - keep)) + MathUtil.clh(PreviousVelocity.y * (1 - keep)));
+					keep = MathUtil.Lerp(Tuning.Percent(85) + Tuning.cmr(75) * MathUtil.Abs(topSpin) / 90, Tuning.One, keep);
+					Scalar lost = MathUtil.Sqrt(MathUtil.Square(PreviousVelocity.x * (1 - keep)) + MathUtil.Square(PreviousVelocity.y * (1 - keep)));
 					LastVelocity.x = PreviousVelocity.x * keep;
 					LastVelocity.y = PreviousVelocity.y * keep;
 					LastVelocity.z = PreviousVelocity.z * keep + MathUtil.Sqrt(lost) * Tuning.Percent(500);
 					stopped = true;
 				} else if (crossHeight >= clearance + CourtScene.ReferenceSpeed * Tuning.Percent(30)) {
 					Scalar divisor = (Scalar)365;
-					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) / divisor;
-					LastVelocity.y = PreviousVelocity.y * (256 + MathUtil.cld(topSpin) - MathUtil.cld(backSpin) / 2) / divisor;
-					Scalar lostEnergy = MathUtil.clh(PreviousVelocity.x - LastVelocity.x) + MathUtil.clh(PreviousVelocity.y - LastVelocity.y);
+					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.Abs(topSpin)) / divisor;
+					LastVelocity.y = PreviousVelocity.y * (256 + MathUtil.Abs(topSpin) - MathUtil.Abs(backSpin) / 2) / divisor;
+					Scalar lostEnergy = MathUtil.Square(PreviousVelocity.x - LastVelocity.x) + MathUtil.Square(PreviousVelocity.y - LastVelocity.y);
 					if (firstTouch) {
 						lostEnergy *= Tuning.Percent(30);
 						LastVelocity.z = PreviousVelocity.z * Tuning.Percent(70) + MathUtil.Pow(lostEnergy, Tuning.Percent(33)) * 2;
@@ -1100,9 +1100,9 @@ internal class BallController : TweenObject {
 				} else {
 					Scalar depth = firstTouch ? (Scalar)2 : ((clearance + CourtScene.ReferenceSpeed * Tuning.Percent(30) - crossHeight) * Tuning.Percent(150));
 					Scalar divisor = (depth + 2) * 256;
-					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.cld(topSpin)) / divisor;
-					LastVelocity.y = PreviousVelocity.y * (256 - MathUtil.cld(backSpin)) / divisor;
-					Scalar lostEnergy = MathUtil.clh(PreviousVelocity.x - LastVelocity.x) + MathUtil.clh(PreviousVelocity.y - LastVelocity.y);
+					LastVelocity.x = PreviousVelocity.x * (256 + MathUtil.Abs(topSpin)) / divisor;
+					LastVelocity.y = PreviousVelocity.y * (256 - MathUtil.Abs(backSpin)) / divisor;
+					Scalar lostEnergy = MathUtil.Square(PreviousVelocity.x - LastVelocity.x) + MathUtil.Square(PreviousVelocity.y - LastVelocity.y);
 					if (firstTouch) lostEnergy *= Tuning.Percent(7);
 					LastVelocity.z = PreviousVelocity.z * Tuning.Percent(30) + MathUtil.Pow(lostEnergy, Tuning.Percent(42));
 				}

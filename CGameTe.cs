@@ -153,7 +153,7 @@ internal partial class CGameTe : CGame {
         Scalar exponent = MathUtil.Log(range / scale) / MathUtil.Log(Tuning.Percent(50));
         // A shift binds more loosely than a minus, so this is (random − 50) × 2.
         Scalar offset = RandomFixedValue() - Tuning.Percent(50) << 1;
-        Scalar step = scale * MathUtil.Pow(MathUtil.cld(offset), exponent);
+        Scalar step = scale * MathUtil.Pow(MathUtil.Abs(offset), exponent);
         // RandomStep returns the same magnitude as this but always with the sign of scale.
         return offset > 0 ? step : -step;
     }
@@ -161,7 +161,7 @@ internal partial class CGameTe : CGame {
     internal static Scalar RandomStep(Scalar scale, Scalar range) {
         Scalar exponent = MathUtil.Log(range / scale) / MathUtil.Log(Tuning.Percent(50));
         Scalar offset = RandomFixedValue() - Tuning.Percent(50) << 1;
-        Scalar step = scale * MathUtil.Pow(MathUtil.cld(offset), exponent);
+        Scalar step = scale * MathUtil.Pow(MathUtil.Abs(offset), exponent);
         return step;
     }
 
@@ -2613,7 +2613,7 @@ internal partial class CGameTe : CGame {
                 source2 = MainGame;
             }
             game = source2;
-            speedSum = MathUtil.clh(game.Ball.LastVelocity.x) + MathUtil.clh(game.Ball.LastVelocity.y) + MathUtil.clh(game.Ball.LastVelocity.z);
+            speedSum = MathUtil.Square(game.Ball.LastVelocity.x) + MathUtil.Square(game.Ball.LastVelocity.y) + MathUtil.Square(game.Ball.LastVelocity.z);
             speed = speedSum.cly();
             // The bounce cue is chosen by ball speed: below 2300 gives ua, below 3200 gives ub,
             // and above that gives uc.

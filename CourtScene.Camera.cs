@@ -422,7 +422,7 @@ partial class CourtScene
 			// The view matrix is pitch times an optional 180° turn, times a translation by
 			// -ViewOffset. Points projected through it are in camera space, where the bounds are
 			// measured.
-			Matrix4x4 view = MathUtil.clb(camera.baseOffset * 57.29578f) * MathUtil.clc((facing < 0f) ? 180f : 0f);
+			Matrix4x4 view = MathUtil.clb(camera.baseOffset * 57.29578f) * MathUtil.RotationY((facing < 0f) ? 180f : 0f);
 			view *= Matrix4x4.Translate(-camera.ViewOffset);
 			for (int n = 0; n < 4; n++)
 			{
@@ -442,7 +442,7 @@ partial class CourtScene
 						world = Tuning.cmw(ref predicted);
 					}
 					world.z = 0f;
-					if ((int)player.Direction * facing > 0f || (Mathf.Abs(camera.ViewOffset.z) * 0.8f < MathUtil.cld(player.PosY).cly() && camera.ViewOffset.y > (player.Toggles[33] << 1).cly()))
+					if ((int)player.Direction * facing > 0f || (Mathf.Abs(camera.ViewOffset.z) * 0.8f < MathUtil.Abs(player.PosY).cly() && camera.ViewOffset.y > (player.Toggles[33] << 1).cly()))
 					{
 						world.z = player.Toggles[33].ToFloat();
 					}
@@ -739,7 +739,7 @@ partial class CourtScene
 					{
 						float height = 0f;
 						FixedVector spot;
-						if ((int)player.Direction * facing > 0f || Mathf.Abs(camera.ViewOffset.z) < MathUtil.cld(player.PosY).ToFloat())
+						if ((int)player.Direction * facing > 0f || Mathf.Abs(camera.ViewOffset.z) < MathUtil.Abs(player.PosY).ToFloat())
 						{
 							height = player.Toggles[33].ToFloat();
 						}

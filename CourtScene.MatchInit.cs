@@ -246,7 +246,7 @@ internal partial class CourtScene
 					// the pass changes nothing.
 					if (expected != total)
 					{
-						Scalar gap = MathUtil.cld(total - expected);
+						Scalar gap = MathUtil.Abs(total - expected);
 						bool lower;
 						if (expected < total)
 						{
@@ -367,7 +367,7 @@ internal partial class CourtScene
 						}
 						// After the redistribution the scored total must be within 1 of the
 						// expected total.
-						Assert.Check(MathUtil.cld(expected - total) < 1, string.Empty);
+						Assert.Check(MathUtil.Abs(expected - total) < 1, string.Empty);
 					}
 				}
 				while (player3.Stats[6] > cap + Tuning.Percent(BaseStep));
@@ -461,7 +461,7 @@ internal partial class CourtScene
 		IsFault = Mathf.Clamp((int)(EdgeOffset + Tuning.Percent(49)), 0, 4);
 		EdgeOffset -= IsFault;
 		IsFault += 37;
-		if (MathUtil.cld(EdgeOffset) < Tuning.Percent(20))
+		if (MathUtil.Abs(EdgeOffset) < Tuning.Percent(20))
 		{
 			EdgeOffset = (Scalar)0;
 		}

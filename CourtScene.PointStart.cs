@@ -292,7 +292,7 @@ internal partial class CourtScene {
         Scalar depth = partner ? (Scalar)(150) : player.Profile.Soul == PlayerRole.Computer ? (Scalar)(1289) : (Scalar)(840);
         // The target depth blends the current depth toward a fixed depth, and is stored per replay
         // frame so first and second serve keep separate values.
-        Scalar target = MathUtil.Lerp(MathUtil.cld(player.PosY), depth, 1 / (1 + Tuning.cmr(1689)));
+        Scalar target = MathUtil.Lerp(MathUtil.Abs(player.PosY), depth, 1 / (1 + Tuning.cmr(1689)));
         if (!partner) {
             player.Speeds[ReplayFrame] = target.cly();
             if (Flags2[player.Index & 1]) {

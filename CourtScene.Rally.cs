@@ -20,7 +20,7 @@ internal partial class CourtScene
 			}
 			AiController first = Players[firstIndex];
 			AiController second = Players[secondIndex];
-			global::Assert.bxt(global::MathUtil.clg(first.PosX, second.PosX) || (first.Index & 1 ^ 1) != 0 || global::MathUtil.cld(first.PosY) < 1189 || global::MathUtil.cld(second.PosY) < 1189, string.Empty);
+			global::Assert.bxt(global::MathUtil.OppositeSign(first.PosX, second.PosX) || (first.Index & 1 ^ 1) != 0 || global::MathUtil.Abs(first.PosY) < 1189 || global::MathUtil.Abs(second.PosY) < 1189, string.Empty);
 			IsReady = false;
 			if (second.Profile.Soul != PlayerRole.djv)
 			{
@@ -35,13 +35,13 @@ internal partial class CourtScene
 				// e.g. slope 0.5, bounce at (0,0), depth 400 gives x = 200.
 				crossFirst = ((highBall ? global::Tuning.cmn(640 * first.Direction) : first.PosY) - Ball.LastBouncePoint.y) * slope + Ball.LastBouncePoint.x;
 				crossSecond = ((highBall ? global::Tuning.cmn(640 * first.Direction) : second.PosY) - Ball.LastBouncePoint.y) * slope + Ball.LastBouncePoint.x;
-				bool firstSide = global::MathUtil.clf(crossFirst, first.PosX);
-				bool secondSide = global::MathUtil.clf(crossSecond, second.PosX);
+				bool firstSide = global::MathUtil.SameSign(crossFirst, first.PosX);
+				bool secondSide = global::MathUtil.SameSign(crossSecond, second.PosX);
 				CourtScene.BallOutcome outcome = CourtScene.BallOutcome.None;
 				// Depth 640 splits the back court from the front court; the position-based outcome
 				// is only chosen when both partners stand in the same half.
-				bool bothBack = global::MathUtil.cld(first.PosY) >= 640 && global::MathUtil.cld(second.PosY) >= 640;
-				bool bothFront = global::MathUtil.cld(first.PosY) < 640 && global::MathUtil.cld(second.PosY) < 640;
+				bool bothBack = global::MathUtil.Abs(first.PosY) >= 640 && global::MathUtil.Abs(second.PosY) >= 640;
+				bool bothFront = global::MathUtil.Abs(first.PosY) < 640 && global::MathUtil.Abs(second.PosY) < 640;
 				if (bothBack || bothFront)
 				{
 					// Landing point is extrapolated one eighth of the bounce velocity past
@@ -51,7 +51,7 @@ internal partial class CourtScene
 					{
 						if (!firstSide)
 						{
-							if (bothBack && global::MathUtil.clg(landing.x, second.PosX))
+							if (bothBack && global::MathUtil.OppositeSign(landing.x, second.PosX))
 							{
 								outcome = CourtScene.BallOutcome.ReturnInside;
 							}
@@ -72,22 +72,22 @@ internal partial class CourtScene
 					{
 						if (bothBack)
 						{
-							if (global::MathUtil.clf(landing.x, second.PosX))
+							if (global::MathUtil.SameSign(landing.x, second.PosX))
 							{
-								if (global::MathUtil.clg(landing.x, first.PosX))
+								if (global::MathUtil.OppositeSign(landing.x, first.PosX))
 								{
 									outcome = CourtScene.BallOutcome.ReturnOutside;
 								}
 							}
-							else if (global::MathUtil.clf(landing.x, first.PosX))
+							else if (global::MathUtil.SameSign(landing.x, first.PosX))
 							{
 								outcome = CourtScene.BallOutcome.ReturnLine;
 							}
 						}
 						if (bothFront)
 						{
-							Scalar gapFirst = global::MathUtil.cld(crossFirst - first.PosX);
-							Scalar gapSecond = global::MathUtil.cld(crossSecond - second.PosX);
+							Scalar gapFirst = global::MathUtil.Abs(crossFirst - first.PosX);
+							Scalar gapSecond = global::MathUtil.Abs(crossSecond - second.PosX);
 							if (gapFirst < gapSecond)
 							{
 								outcome = CourtScene.BallOutcome.ReturnLine;
@@ -129,13 +129,13 @@ internal partial class CourtScene
 							{
 								second.ArcTarget.x = (-first.ArcTarget.x);
 							}
-							if (global::MathUtil.cld(first.ArcTarget.y) > 640)
+							if (global::MathUtil.Abs(first.ArcTarget.y) > 640)
 							{
 								// Chance of moving up to depth 540 falls as the ball's y speed and
 								// the style's random cost grow; 1000 over the sum keeps the chance
 								// below 1 for any positive sum.
 								Scalar cost = global::AiController.BaseCosts[(int)(byte)first.Style.Style] + global::AiController.CostScales[(int)(byte)first.Style.Style] * CGameTe.RandomFixedValue();
-								if (CGameTe.RandomFixedValue() < 1000 / (global::MathUtil.cld(Ball.LastVelocity.y) + 2000 + cost * BaseStep))
+								if (CGameTe.RandomFixedValue() < 1000 / (global::MathUtil.Abs(Ball.LastVelocity.y) + 2000 + cost * BaseStep))
 								{
 									first.ArcTarget.y = (Scalar)(540 * first.Direction);
 								}
@@ -151,10 +151,10 @@ internal partial class CourtScene
 					{
 						first.ArcTarget.x = (-second.ArcTarget.x);
 					}
-					if (global::MathUtil.cld(second.ArcTarget.y) > 640)
+					if (global::MathUtil.Abs(second.ArcTarget.y) > 640)
 					{
 						Scalar cost = global::AiController.BaseCosts[(int)(byte)second.Style.Style] + global::AiController.CostScales[(int)(byte)second.Style.Style] * CGameTe.RandomFixedValue();
-						if (CGameTe.RandomFixedValue() < 1000 / (global::MathUtil.cld(Ball.LastVelocity.y) + 2000 + cost * BaseStep))
+						if (CGameTe.RandomFixedValue() < 1000 / (global::MathUtil.Abs(Ball.LastVelocity.y) + 2000 + cost * BaseStep))
 						{
 							// Depth here uses first.Direction, which matches the second player's
 							// direction only when partners share an end.
@@ -181,12 +181,12 @@ internal partial class CourtScene
 			}
 			AiController lead = Players[leadIndex];
 			AiController partner = Players[partnerIndex];
-			if (lead.Profile.Soul == PlayerRole.djv && partner.Profile.Soul == PlayerRole.djw && partner.fkr != PhaseKind.cya && global::MathUtil.cld(partner.PosY - Ball.Y) > (global::MathUtil.cld(Ball.PreviousVelocity.y) >> 3))
+			if (lead.Profile.Soul == PlayerRole.djv && partner.Profile.Soul == PlayerRole.djw && partner.fkr != PhaseKind.cya && global::MathUtil.Abs(partner.PosY - Ball.Y) > (global::MathUtil.Abs(Ball.PreviousVelocity.y) >> 3))
 			{
 				bool shifted = false;
 				if (lead.PosY * lead.Direction < Ball.Y * lead.Direction - 100 && lead.Velocity2.y * lead.Direction < global::Tuning.Percent(250))
 				{
-					if (Ball.BounceSteps[0] != -1 && Ball.BounceState == 0 && global::MathUtil.clg(partner.ArcTarget.x, Ball.Anchor4.x))
+					if (Ball.BounceSteps[0] != -1 && Ball.BounceState == 0 && global::MathUtil.OppositeSign(partner.ArcTarget.x, Ball.Anchor4.x))
 					{
 						if (partner.AimTimer == -1000 || partner.LastScore <= 0)
 						{
@@ -246,7 +246,7 @@ internal partial class CourtScene
 		{
 			// Applause for an unreachable ball: it is already bouncing, or it is moving outward
 			// past the baseline (1189) or sideline while above height 40.
-			if (Ball.BounceState != 0 || (global::MathUtil.cld(Ball.Y) > 1189 && Ball.Y * Ball.PreviousVelocity.y > 0 || global::MathUtil.cld(Ball.X) > sideLimit && Ball.X * Ball.PreviousVelocity.x > 0) && Ball.z > 40)
+			if (Ball.BounceState != 0 || (global::MathUtil.Abs(Ball.Y) > 1189 && Ball.Y * Ball.PreviousVelocity.y > 0 || global::MathUtil.Abs(Ball.X) > sideLimit && Ball.X * Ball.PreviousVelocity.x > 0) && Ball.z > 40)
 			{
 				Scalar timeLeft = Ball.BounceSteps[stepIndex] * CGameTe.FallbackTimeStep - Ball.ElapsedTime;
 				FixedVector bouncePoint = Ball.GetTrajectoryPoint(Ball.BounceSteps[stepIndex], false).Pos;

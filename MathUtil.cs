@@ -78,12 +78,12 @@ public static class MathUtil
 	/// <summary>
 	/// Rotation about y (yaw), in degrees.
 	/// </summary>
-	public static Matrix4x4 clc(float degrees)
+	public static Matrix4x4 RotationY(float degrees)
 	{
 		return Matrix4x4.Rotate(Quaternion.Euler(0f, degrees, 0f));
 	}
 
-	public static Scalar cld(Scalar a)
+	public static Scalar Abs(Scalar a)
 	{
 		return (a < 0) ? (-a) : a;
 	}
@@ -106,17 +106,17 @@ public static class MathUtil
 	/// <summary>
 	/// Same sign, zero counted as positive.
 	/// </summary>
-	public static bool clf(Scalar a, Scalar b)
+	public static bool SameSign(Scalar a, Scalar b)
 	{
 		return (a.ty ^ b.ty) >= 0L;
 	}
 
-	public static bool clg(Scalar a, Scalar b)
+	public static bool OppositeSign(Scalar a, Scalar b)
 	{
 		return (a.ty ^ b.ty) < 0L;
 	}
 
-	public static Scalar clh(Scalar a)
+	public static Scalar Square(Scalar a)
 	{
 		return a * a;
 	}
@@ -211,7 +211,7 @@ public static class MathUtil
 	/// </summary>
 	public static bool Near(Scalar a, Scalar b)
 	{
-		return cld(a - b) < 1;
+		return Abs(a - b) < 1;
 	}
 
 	public static void MoveTowards(ref Scalar a, Scalar target, Scalar step)

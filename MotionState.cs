@@ -78,7 +78,7 @@ internal partial class MotionState
 		this.Transition.Speed = b.ToFloat();
 		b *= CGameTe.FallbackTimeStep;
 		this.Progress += b;
-		if (MathUtil.cld(this.Progress) >= info.Reach + this.BaseOffset)
+		if (MathUtil.Abs(this.Progress) >= info.Reach + this.BaseOffset)
 		{
 			this.ctx = this.Action;
 			if (this.cty != ActionId.tz)

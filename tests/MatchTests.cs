@@ -141,7 +141,7 @@ public class MatchTests
         FixedVector velocity;
         try { scene.Players[0].SolveContact(new FixedVector(0, -1100, 100), out velocity, ref x, ref y, 100, ref power, ref spin, SurfaceKind.Hard, 1, ContactKind.Normal, false, true); }
         finally { AiController.Game = game; }
-        Assert.True(MathUtil.cld(x - 200) < 20 && MathUtil.cld(y - 900) < 20);
+        Assert.True(MathUtil.Abs(x - 200) < 20 && MathUtil.Abs(y - 900) < 20);
     }
 
     [Fact]
@@ -182,7 +182,7 @@ public class MatchPlayTests
             Scalar dx = human.ArcTarget.x - human.PosX;
             // One key a frame: each press is down over one frame and up over the next.
             if (f % 3 == 0) EngineHost.PressKey(KeyCode.LeftShift);
-            else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.cld(dx) > 60)
+            else if (court.Ball.Side * human.Direction > 0 && human.AimTimer != AiController.NoTarget && MathUtil.Abs(dx) > 60)
                 EngineHost.PressKey(dx * human.Direction > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow);
             EngineHost.RunFrames(1);
             longest = System.Math.Max(longest, court.Ball.TouchCount);
