@@ -384,7 +384,7 @@ internal partial class AiController : BoneChain
 							// The shift toward the ball covers only the part beyond 100 of
 							// distance, clamped to 125, times a random factor. Shifts under 40 are
 							// dropped.
-							shift = MathUtil.clo(shift) * MathUtil.Clamp(MathUtil.Abs(shift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
+							shift = MathUtil.Sign(shift) * MathUtil.Clamp(MathUtil.Abs(shift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
 							if (MathUtil.Abs(shift) >= 40)
 							{
 								this.ArcTarget.x += shift;
@@ -470,7 +470,7 @@ internal partial class AiController : BoneChain
 					if (CGameTe.RandomFixedValue() < Tuning.Percent(75))
 					{
 						Scalar drift = AiController.Game.Ball.Anchor4.x - this.ArcTarget.x;
-						drift = MathUtil.clo(drift) * MathUtil.Clamp(MathUtil.Abs(drift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
+						drift = MathUtil.Sign(drift) * MathUtil.Clamp(MathUtil.Abs(drift) - 100, Tuning.Zero, (Scalar)125) * CGameTe.RandomFixedValue();
 						if (MathUtil.Abs(drift) >= 40)
 						{
 							this.ArcTarget.x += drift;
@@ -928,8 +928,8 @@ internal partial class AiController : BoneChain
 				Scalar rally = MathUtil.Clamp(new Scalar(ball.TouchCount) / 2 - 5, Tuning.Zero, (Scalar)10) / 10;
 				Scalar odds = 1 + ballSpeed / 5 + 4 * MathUtil.Max(Tuning.Zero, 1689 - MathUtil.Abs(opponentTarget.y)) / 250 + 1 * advantage;
 				Scalar bias = this.Limits[8] * Tuning.Hundredth;
-				advantage += MathUtil.clq(Tuning.Zero, -Tuning.Percent(10), Tuning.Percent(10), bias * MathUtil.Abs(bias));
-				odds *= MathUtil.clq(Tuning.One, (Scalar)10, Tuning.Percent(10), bias * MathUtil.Abs(bias));
+				advantage += MathUtil.LerpSigned(Tuning.Zero, -Tuning.Percent(10), Tuning.Percent(10), bias * MathUtil.Abs(bias));
+				odds *= MathUtil.LerpSigned(Tuning.One, (Scalar)10, Tuning.Percent(10), bias * MathUtil.Abs(bias));
 				// A drop or net shot is chosen when the opponent is deep enough, the ball is slow,
 				// and a random roll against the odds succeeds.
 				if (this.ArcTarget.z <= upper && MathUtil.Abs(opponent.PosY + opponent.Velocity2.y * MathUtil.Abs(opponent.Velocity2.y) * 2) > 1439 - netGap * Tuning.Percent(50) - advantage * 50 - rally * 100 && ballSpeed < 35 + 20 * this.Stats[12] * Tuning.Hundredth && CGameTe.RandomFixedValue() * odds < 1)

@@ -258,7 +258,7 @@ Scalar penalty = effort < Tuning.Percent(HandIndex) ? effort * Tuning.cmr(667) :
 if (MathUtil.Abs(pressure) > Tuning.Percent(20)) {
 // Large pressure scales the effort loss with the sign of the pressure. Small pressure interpolates
 // linearly up to penalty/2.
-effort -= MathUtil.clo(pressure) * penalty * (Tuning.One - Tuning.Percent(50) * Tuning.Percent(20) / MathUtil.Abs(pressure));
+effort -= MathUtil.Sign(pressure) * penalty * (Tuning.One - Tuning.Percent(50) * Tuning.Percent(20) / MathUtil.Abs(pressure));
 } else {
 effort -= MathUtil.Lerp(Tuning.Zero, penalty / 2, pressure / Tuning.Percent(20));
 }
@@ -279,9 +279,9 @@ BaseLeftCode *= -1;
 }
 }
 // The magnitude is limited by effort and the sign is preserved.
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Pow(MathUtil.Abs(BaseLeftCode), effort);
+BaseLeftCode = MathUtil.Sign(BaseLeftCode) * MathUtil.Pow(MathUtil.Abs(BaseLeftCode), effort);
 if (BaseLeftCode * ball.Facing * Direction < 0) {
-BaseLeftCode = MathUtil.clo(BaseLeftCode) * MathUtil.Sqrt(MathUtil.Abs(BaseLeftCode));
+BaseLeftCode = MathUtil.Sign(BaseLeftCode) * MathUtil.Sqrt(MathUtil.Abs(BaseLeftCode));
 }
 Scalar windup, reach;
 RollOutcome(Tuning.Percent(-50), out reach, out quality);

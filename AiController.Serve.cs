@@ -601,7 +601,7 @@ internal partial class AiController : BoneChain
             // Target depth is clamped between the nearest allowed point, pushed further on replay
             // frames, and 1800.
             ArcTarget.Y = (Scalar)UnityEngine.Mathf.Clamp((int)(ArcTarget.Y + 450 * gap - Game.ScratchX * 50 + Tuning.gwg), nearest, 1800);
-            ArcTarget.Y = MathUtil.clq( ArcTarget.Y,  Tuning.cmn( 1039 - Game.ReplayFrame * 100),  Tuning.cmn( 1800 - Game.ReplayFrame * 150),  Limits[6] * Tuning.Hundredth);
+            ArcTarget.Y = MathUtil.LerpSigned( ArcTarget.Y,  Tuning.cmn( 1039 - Game.ReplayFrame * 100),  Tuning.cmn( 1800 - Game.ReplayFrame * 150),  Limits[6] * Tuning.Hundredth);
         }
         ArcTarget.Y *= Direction;
         return ArcTarget.Y;
@@ -679,7 +679,7 @@ internal partial class AiController : BoneChain
             if (result == ShotSnapshot.ShotResult.czh)
             {
                 // Net results are drawn 5 units to the near side of the net.
-                snapshot.Location.Y = MathUtil.clo( snapshot.Location.Y) * -5;
+                snapshot.Location.Y = MathUtil.Sign( snapshot.Location.Y) * -5;
             }
         }
         snapshot.Result = result;

@@ -454,7 +454,7 @@ internal partial class AiController : BoneChain {
             dr = AdvanceRunner(DefaultShotSettings);
             Assert.bxt(fop == cy, string.Empty);
             fop = cy;
-            Scalar ds = MathUtil.Abs(MathUtil.clu(DefaultShotSettings.Pressure));
+            Scalar ds = MathUtil.Abs(MathUtil.Cos(DefaultShotSettings.Pressure));
             Scalar dt = 1 - ds;
             Scalar du = MathUtil.Abs(DefaultShotSettings.Luck);
             Scalar dv = DefaultShotSettings.SeedState.Margin;
@@ -480,7 +480,7 @@ internal partial class AiController : BoneChain {
                 // so the simulated aim is copied back unchanged.
                 if (fop != ActionKind.rSteady
                     && !b) {
-                    Scalar dy = MathUtil.clt(DefaultShotSettings.Pressure);
+                    Scalar dy = MathUtil.Sin(DefaultShotSettings.Pressure);
                     Scalar dz = MathUtil.Abs(DefaultShotSettings.Confidence - DefaultShotSettings.SeedState.Lateral * ds - dt * (dy > 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
                     Scalar ea = MathUtil.Abs(DefaultShotSettings.Confidence + DefaultShotSettings.SeedState.Lateral * ds + dt * (dy < 0 ? DefaultShotSettings.SeedState.Forward : -DefaultShotSettings.SeedState.Backward));
                     Scalar eb = MathUtil.Abs(DefaultShotSettings.Confidence);
@@ -638,7 +638,7 @@ internal partial class AiController : BoneChain {
         }
         i *= AccuracyThresholds[(int)Style.Style];
         i -= BaseCosts[(int)Style.Style] + CostScales[(int)Style.Style] * CGameTe.RandomFixedValue();
-        i += MathUtil.clq(Tuning.Zero, (Scalar)(-1500), (Scalar)1500, Limits[3] * Tuning.Hundredth);
+        i += MathUtil.LerpSigned(Tuning.Zero, (Scalar)(-1500), (Scalar)1500, Limits[3] * Tuning.Hundredth);
         if (b) i -= 600;
         if (i < 0) {
             if (a.Arc == ArcMode.cuh) i *= Tuning.Percent(60);

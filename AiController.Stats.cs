@@ -34,7 +34,7 @@ internal partial class AiController : BoneChain {
         }
         // Takes a signed square root. The sign of Score is kept while its size is pulled toward 1.
         // For example, 0.25 becomes 0.5 and -0.25 becomes -0.5.
-        Score = MathUtil.clo(Score) * MathUtil.Sqrt(MathUtil.Abs(Score));
+        Score = MathUtil.Sign(Score) * MathUtil.Sqrt(MathUtil.Abs(Score));
         Score *= Toggles[HandIndex];
         // Trainees at level 5 and up get no countdown and are never armed.
         if (Profile.Level >= 5 && Profile.Soul == PlayerRole.Trainee) {

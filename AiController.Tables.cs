@@ -487,7 +487,7 @@ internal partial class AiController : BoneChain {
             Scalar angle;
             if (ReducedP != 0) {
                 Scalar cosine = -shifted / (2 * MathUtil.Sqrt(-MathUtil.Square(ReducedP) * ReducedP / 27));
-                angle = MathUtil.cls(cosine);
+                angle = MathUtil.Acos(cosine);
                 radius = MathUtil.Sqrt(-ReducedP / 3);
             } else {
                 angle = (Scalar)1024;
@@ -496,7 +496,7 @@ internal partial class AiController : BoneChain {
             // The branches are tried from 2 down to 0. The first root inside [gwc, Time] is taken;
             // failing that, the first inside the slack window, clamped into range.
             for (int branch = 2; branch >= 0; branch--) {
-                Scalar candidate = 2 * radius * MathUtil.clu((angle + 2 * branch * 2048) / 3) + Offset;
+                Scalar candidate = 2 * radius * MathUtil.Cos((angle + 2 * branch * 2048) / 3) + Offset;
                 if (candidate >= Tuning.Zero && candidate <= Time) {
                     return candidate;
                 }
@@ -512,7 +512,7 @@ internal partial class AiController : BoneChain {
             Scalar value = -shifted / 2 + sign * root;
             // Taking the sign apart and raising the absolute value to a third gives a real cube
             // root of a negative value too.
-            return MathUtil.clo(value) * MathUtil.Pow(MathUtil.Abs(value), Tuning.One / 3);
+            return MathUtil.Sign(value) * MathUtil.Pow(MathUtil.Abs(value), Tuning.One / 3);
         }
 
         internal Scalar PositionAt(Scalar time) {

@@ -741,7 +741,7 @@ internal partial class CGameTe : CGame {
                 // so a height of 700 gives 1.
                 float overshoot = UnityEngine.Mathf.Abs(camera.ViewOffset.z) - 1980f;
                 if (overshoot > 0f) {
-                    camera.defaultNearClip = UnityEngine.Mathf.Sqrt(MathUtil.cjv(overshoot) + MathUtil.cjv(UnityEngine.Mathf.Max(0f, camera.ViewOffset.y - 250f))) * 0.01f;
+                    camera.defaultNearClip = UnityEngine.Mathf.Sqrt(MathUtil.SquareFloat(overshoot) + MathUtil.SquareFloat(UnityEngine.Mathf.Max(0f, camera.ViewOffset.y - 250f))) * 0.01f;
                 } else {
                     camera.defaultNearClip = UnityEngine.Mathf.Clamp(camera.ViewOffset.y * 0.01f - 6f, 0.5f, 3f);
                 }
@@ -2617,9 +2617,9 @@ internal partial class CGameTe : CGame {
             speed = speedSum.cly();
             // The bounce cue is chosen by ball speed: below 2300 gives ua, below 3200 gives ub,
             // and above that gives uc.
-            if (speed < MathUtil.cjw(2300)) {
+            if (speed < MathUtil.SquareInt(2300)) {
                 cue = SoundEffect.ua;
-            } else if (speed < MathUtil.cjw(3200)) {
+            } else if (speed < MathUtil.SquareInt(3200)) {
                 cue = SoundEffect.ub;
             } else {
                 cue = SoundEffect.uc;

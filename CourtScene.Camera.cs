@@ -110,9 +110,9 @@ partial class CourtScene
 				{
 					delta = 6.2831855f + delta;
 				}
-				// Each frame covers 15% of the remaining angle, and cla keeps the result within
+				// Each frame covers 15% of the remaining angle, and Repeat keeps the result within
 				// one 2π turn.
-				camera.ViewRotation[k] = MathUtil.cla(camera.ViewRotation[k] + delta * 0.15f, 6.2831855f);
+				camera.ViewRotation[k] = MathUtil.Repeat(camera.ViewRotation[k] + delta * 0.15f, 6.2831855f);
 			}
 			return;
 		}
@@ -422,7 +422,7 @@ partial class CourtScene
 			// The view matrix is pitch times an optional 180° turn, times a translation by
 			// -ViewOffset. Points projected through it are in camera space, where the bounds are
 			// measured.
-			Matrix4x4 view = MathUtil.clb(camera.baseOffset * 57.29578f) * MathUtil.RotationY((facing < 0f) ? 180f : 0f);
+			Matrix4x4 view = MathUtil.RotationX(camera.baseOffset * 57.29578f) * MathUtil.RotationY((facing < 0f) ? 180f : 0f);
 			view *= Matrix4x4.Translate(-camera.ViewOffset);
 			for (int n = 0; n < 4; n++)
 			{

@@ -556,7 +556,7 @@ internal partial class Draw2
 					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], Helpers.feb);
 					this.State.Data.SetDouble("SubDraw", (double)this.State.SubDraw, Helpers.feb);
 					// AddSafe with 52 keeps the week at 1..52 when it is stored.
-					this.State.Data.SetDouble("TrnWeek", (double)(MathUtil.cky(bnkid.Week - 1, 52) + 1), Helpers.feb);
+					this.State.Data.SetDouble("TrnWeek", (double)(MathUtil.WrapIndex(bnkid.Week - 1, 52) + 1), Helpers.feb);
 					this.State.Data.SetDouble("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), Helpers.feb);
 				}
 				else
@@ -568,7 +568,7 @@ internal partial class Draw2
 					this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
 					// Qualifying is played the week before; when that falls back to week 52 the
 					// year is also taken back by one.
-					int trnWeek = MathUtil.cky(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
+					int trnWeek = MathUtil.WrapIndex(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
 					this.State.Data.SetDouble("TrnWeek", (double)trnWeek, Helpers.feb);
 					int num14 = this.State.BnkAcce.Year + this.Calendar.StartYear;
 					if (this.State.Qualif && trnWeek == 52)

@@ -79,9 +79,9 @@ public partial class ExpressionEvaluator
 		
         Resolver = resolver ?? Helpers.feb;
 		
-		// A plain number or a local menu variable skips the parser. ckt fills valQuick itself, so
+		// A plain number or a local menu variable skips the parser. TryParseDouble fills valQuick itself, so
 		// the branch body is empty.
-		if (MathUtil.ckt(script, out valQuick))
+		if (MathUtil.TryParseDouble(script, out valQuick))
 		{
 		}
 		else if (Menu.FindLocalVariable(script, false) is NumberVariable jh)
@@ -428,7 +428,7 @@ public partial class ExpressionEvaluator
 				return u;
 			}
 			double d;
-			if (!MathUtil.ckt(var, out d))
+			if (!MathUtil.TryParseDouble(var, out d))
 			{
 				if (MenuSystem.FocusedMenu != null)
 					Debug.LogWarningFormat("Warning: Variable '{0}' is not defined in Menu '{1}'\n", var, MenuSystem.FocusedMenu.Name);
@@ -468,7 +468,7 @@ public partial class ExpressionEvaluator
 		if ( Menu.FindLocalVariable(lowerScript, true) is NumberVariable jh )
 			return new NumberNode(jh.Value);
 		// A leading '$' is never read as a plain number.
-		if (script[0] != '$' && MathUtil.ckt(script, out valQuick))
+		if (script[0] != '$' && MathUtil.TryParseDouble(script, out valQuick))
 			return new NumberNode(valQuick);
 
 		Resolver = resolver ?? Helpers.feb;
@@ -634,7 +634,7 @@ public partial class ExpressionEvaluator
 				}
 				return new NumberNode(u);
 			}
-            if (!MathUtil.ckt(var, out double d))
+            if (!MathUtil.TryParseDouble(var, out double d))
             {
                 Debug.LogWarning("Eval: '" + var + "' can't be parsed as Double (from '" + StrScript + "')");
 	            return new NumberNode(0);
@@ -657,14 +657,14 @@ public partial class ExpressionEvaluator
 	#region Eval_tree_type
 	
 	/// <summary>
-	/// Base node; also stands for an empty operand. Its number is its text parsed by ckt, else 0.
+	/// Base node; also stands for an empty operand. Its number is its text parsed by TryParseDouble, else 0.
 	/// </summary>
 	public class ExpressionNode
 	{
 		public virtual double Evaluate()
 		{
 			double d;
-			if (MathUtil.ckt(GetText(), out d))
+			if (MathUtil.TryParseDouble(GetText(), out d))
 				return d;
 			return 0;
 		}

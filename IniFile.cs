@@ -147,7 +147,7 @@ public partial class IniFile {
 
       // Value hasn't been computed yet, so parse the string.
       fw = ao.htn;
-      if (MathUtil.ckt(Value, out NumberValue)) {
+      if (MathUtil.TryParseDouble(Value, out NumberValue)) {
         return NumberValue;
       } //if
 
@@ -191,7 +191,7 @@ public partial class IniFile {
     public string AsString(string defaultValue = "", bool useDefaultIfEmpty = false) {
       // An entry set with SetNumber holds no string, so its number is formatted instead.
       if (fw == ao.dtj) {
-        return MathUtil.ckx(NumberValue);
+        return MathUtil.FormatNumber(NumberValue);
       }
       if (useDefaultIfEmpty && (Value == null || Value.Length == 0)) {
         return defaultValue;
@@ -216,7 +216,7 @@ public partial class IniFile {
     public void WriteTo(DataFile file) {
       // A null Value means the entry was set as a number.
       if (Value == null) {
-        file.WriteString(MathUtil.ckx(NumberValue)); // Write float/int value.
+        file.WriteString(MathUtil.FormatNumber(NumberValue)); // Write float/int value.
       } else if (Value.IndexOf("//") >= 0) {
         // A literal "//" would be read back as a comment and cut the value, so it is written with
         // look-alike slash characters.

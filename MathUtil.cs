@@ -4,17 +4,17 @@ using UnityEngine;
 
 /// <summary>
 /// Maths over Scalar, plus the few float, int and text helpers the menus and sound use. Angles
-/// given to or returned by Acos/Sin/Cos (cls, clt, clu) are in steps of 4096 per full turn;
+/// given to or returned by Acos/Sin/Cos are in steps of 4096 per full turn;
 /// Atan2 returns radians.
 /// </summary>
 public static class MathUtil
 {
-	public static float cjv(float a)
+	public static float SquareFloat(float a)
 	{
 		return a * a;
 	}
 
-	public static int cjw(int a)
+	public static int SquareInt(int a)
 	{
 		return a * a;
 	}
@@ -22,17 +22,17 @@ public static class MathUtil
 	/// <summary>
 	/// True for a value that is zero, up to float noise.
 	/// </summary>
-	public static bool cjx(float a)
+	public static bool IsNearZero(float a)
 	{
 		return Math.Abs(a) < 1E-06f;
 	}
 
-	public static bool ckt(string text, out double value)
+	public static bool TryParseDouble(string text, out double value)
 	{
 		return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
 
-	public static bool cku(string text, out float value)
+	public static bool TryParseFloat(string text, out float value)
 	{
 		return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
@@ -40,7 +40,7 @@ public static class MathUtil
 	/// <summary>
 	/// Text that is not a number gives 0.
 	/// </summary>
-	public static float ckw(string text)
+	public static float ParseFloat(string text)
 	{
 		float value;
 		return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0f;
@@ -49,7 +49,7 @@ public static class MathUtil
 	/// <summary>
 	/// A value that came from a float is written as that float, so 0.1f gives "0.1".
 	/// </summary>
-	public static string ckx(double value)
+	public static string FormatNumber(double value)
 	{
 		return ((double)(float)value == value) ? ((float)value).ToString(CultureInfo.InvariantCulture) : value.ToString(CultureInfo.InvariantCulture);
 	}
@@ -57,12 +57,12 @@ public static class MathUtil
 	/// <summary>
 	/// Wraps a into 0..count-1, so -1 gives count - 1.
 	/// </summary>
-	public static int cky(int a, int count)
+	public static int WrapIndex(int a, int count)
 	{
 		return (a % count + count) % count;
 	}
 
-	public static float cla(float a, float period)
+	public static float Repeat(float a, float period)
 	{
 		return a - Mathf.Floor(a / period) * period;
 	}
@@ -70,7 +70,7 @@ public static class MathUtil
 	/// <summary>
 	/// Rotation about x (pitch), in degrees.
 	/// </summary>
-	public static Matrix4x4 clb(float degrees)
+	public static Matrix4x4 RotationX(float degrees)
 	{
 		return Matrix4x4.Rotate(Quaternion.Euler(degrees, 0f, 0f));
 	}
@@ -152,7 +152,7 @@ public static class MathUtil
 	/// <summary>
 	/// -1, 0 or 1.
 	/// </summary>
-	public static Scalar clo(Scalar a)
+	public static Scalar Sign(Scalar a)
 	{
 		return (Scalar)Math.Sign(a.ty);
 	}
@@ -166,7 +166,7 @@ public static class MathUtil
 	/// Goes from center toward positive for t in 0..1 and toward negative for t in -1..0; t is
 	/// clamped to -1..1.
 	/// </summary>
-	public static Scalar clq(Scalar center, Scalar negative, Scalar positive, Scalar t)
+	public static Scalar LerpSigned(Scalar center, Scalar negative, Scalar positive, Scalar t)
 	{
 		t = Clamp(t, -Tuning.One, Tuning.One);
 		return (t >= 0) ? Lerp(center, positive, t) : Lerp(center, negative, -t);
@@ -175,17 +175,17 @@ public static class MathUtil
 	/// <summary>
 	/// Angle (4096 per turn) whose cosine is a; a is clamped to -1..1.
 	/// </summary>
-	public static Scalar cls(Scalar a)
+	public static Scalar Acos(Scalar a)
 	{
 		return Scalar.FromDouble(Math.Acos(Math.Clamp(a.ToDouble(), -1.0, 1.0)) * SineTable.HalfCycle / Math.PI);
 	}
 
-	public static Scalar clt(Scalar angle)
+	public static Scalar Sin(Scalar angle)
 	{
 		return Scalar.FromDouble(Math.Sin(angle.ToDouble() * Math.PI / SineTable.HalfCycle));
 	}
 
-	public static Scalar clu(Scalar angle)
+	public static Scalar Cos(Scalar angle)
 	{
 		return Scalar.FromDouble(Math.Cos(angle.ToDouble() * Math.PI / SineTable.HalfCycle));
 	}

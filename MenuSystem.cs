@@ -763,7 +763,7 @@ public partial class MenuSystem
                     {
                         ResolutionNames[count] = resolutions[n].ToString();
                         Resolutions[count] = resolutions[n];
-                        int score = MathUtil.cjw(resolutions[n].width - Screen.width) + MathUtil.cjw(resolutions[n].height - Screen.height) + MathUtil.cjw(resolutions[n].refreshRate - Screen.currentResolution.refreshRate) * Radix;
+                        int score = MathUtil.SquareInt(resolutions[n].width - Screen.width) + MathUtil.SquareInt(resolutions[n].height - Screen.height) + MathUtil.SquareInt(resolutions[n].refreshRate - Screen.currentResolution.refreshRate) * Radix;
 
                         if (bestScore < 0 || score < bestScore)
                         {
@@ -1020,7 +1020,7 @@ public partial class MenuSystem
             int slot = entry.Key[1] - '1';
             if (slot >= 0 && slot < 5)
             {
-                if (text != null) MathUtil.cku(text, out value);
+                if (text != null) MathUtil.TryParseFloat(text, out value);
                 FocusedMenu.FallbackScales[slot] = value;
             }
         }
@@ -1766,7 +1766,7 @@ public partial class MenuSystem
             int position = (int)(divisions * value + 0.5f) + direction;
 
             if ((item.gep & ItemFlags.hcm) != 0)
-                position = MathUtil.cky(position, divisions + 1);
+                position = MathUtil.WrapIndex(position, divisions + 1);
             else
             {
                 // Stepping beyond the ends without wrap sets result -1 for the error sound.
@@ -2544,7 +2544,7 @@ public partial class MenuSystem
                     }
 
                     // A value not in the list gives n = count, which then wraps or clamps.
-                    if ((item.gep & ItemFlags.hcm) != 0) n = MathUtil.cky(n + direction, count);
+                    if ((item.gep & ItemFlags.hcm) != 0) n = MathUtil.WrapIndex(n + direction, count);
                     else
                     {
                         int before = n;
@@ -2578,7 +2578,7 @@ public partial class MenuSystem
                         n = 0;
 
                     n += direction;
-                    if ((item.gep & ItemFlags.hcm) != 0) n = MathUtil.cky(n, count);
+                    if ((item.gep & ItemFlags.hcm) != 0) n = MathUtil.WrapIndex(n, count);
                     else
                     {
                         int before = n;

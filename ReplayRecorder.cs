@@ -532,7 +532,7 @@ internal partial class ReplayRecorder
 	internal void ApplySeek()
 	{
 		this.CurrentIndex = this.BaseIndex + Mathf.RoundToInt(CGameTe.LodToggle.GetFloat() * (this.SnapshotCount - 2));
-		this.CurrentIndex = MathUtil.cky(this.CurrentIndex, this.WindowSize);
+		this.CurrentIndex = MathUtil.WrapIndex(this.CurrentIndex, this.WindowSize);
 		this.RestoreSnapshot(this.CurrentIndex, this.RateDelta);
 		this.LastIndex = this.CurrentIndex;
 		if (this.RateDelta < 0f)
@@ -576,7 +576,7 @@ internal partial class ReplayRecorder
 				}
 			}
 		}
-		float position = MathUtil.cky(this.CurrentIndex - this.BaseIndex, this.WindowSize);
+		float position = MathUtil.WrapIndex(this.CurrentIndex - this.BaseIndex, this.WindowSize);
 		if (this.SnapshotCount > 2)
 		{
 			position /= this.SnapshotCount - 2f;

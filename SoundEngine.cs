@@ -139,7 +139,7 @@ public static partial class SoundEngine
                     // volume.
                     if (spl[1] != ".")
                     {
-                        if (!MathUtil.cku(spl[1], out Clips[i].Volume))
+                        if (!MathUtil.TryParseFloat(spl[1], out Clips[i].Volume))
                         {
                             Debug.LogWarningFormat("'{0}' isn't a number in '{1}'", spl[1], _name);
                         }
@@ -147,7 +147,7 @@ public static partial class SoundEngine
 
                     if (spl.Length > 2)
                     {
-                        if (MathUtil.cku(spl[2], out float percent))
+                        if (MathUtil.TryParseFloat(spl[2], out float percent))
                         {
                             // Clamped to at least 1, so that every listed variant keeps a chance.
                             // For example 0.25 gives 250 and 0 gives 1.

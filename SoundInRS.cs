@@ -193,7 +193,7 @@ public static partial class SoundEngine
                     channel.Source.volume = GetMixVolume();
                     // Music plays only when the resulting volume is non-zero. Otherwise the
                     // channel is stopped below.
-                    bConfigChanged = !MathUtil.cjx(channel.Source.volume);
+                    bConfigChanged = !MathUtil.IsNearZero(channel.Source.volume);
 
                     if (bConfigChanged && channel.ClipKey.Length > 0 && bUpdateTime)
                         channel.Source.clip = LoadClip(channel.ClipKey, true);
@@ -493,7 +493,7 @@ public static partial class SoundEngine
         float vol = GetMixVolume();
 
         // At zero volume no clip is loaded, and IsMusicPlaying then reports false.
-        if (MathUtil.cjx(vol))
+        if (MathUtil.IsNearZero(vol))
         {
             music.Source.clip = null;
             return;

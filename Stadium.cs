@@ -482,7 +482,7 @@ internal partial class Stadium
 			// Aspect ratio
 			string xRatio = Am.Config.GetString ("Camera", "AspectRatio", "1.7777");
 			string[] xParts = Helpers.cxh (xRatio, ':');
-			AspectRatio = (xParts.Length == 2) ? MathUtil.ckw (xParts[0]) / MathUtil.ckw (xParts[1]) : MathUtil.ckw (xParts[0]);
+			AspectRatio = (xParts.Length == 2) ? MathUtil.ParseFloat (xParts[0]) / MathUtil.ParseFloat (xParts[1]) : MathUtil.ParseFloat (xParts[0]);
 
 			if (AspectRatio == 0f || float.IsNaN (AspectRatio))
 			{

@@ -81,12 +81,12 @@ class TweenObject : SceneObject
 
 	/// <summary>
 	/// Snaps to the target and returns false when a reaches 1 or the squared remaining distance is
-	/// at least cjv(b). Otherwise it eases in by a and returns true.
+	/// at least SquareFloat(b). Otherwise it eases in by a and returns true.
 	/// </summary>
 	internal bool TweenStep(float a, float b = 1f)
 	{
 		Vector3 vector = this.TargetPos - this.CurrentPos;
-		if (Vector3.Dot(vector, vector) >= MathUtil.cjv(b) || a >= 1f)
+		if (Vector3.Dot(vector, vector) >= MathUtil.SquareFloat(b) || a >= 1f)
 		{
 			this.Anchor.localPosition = this.TargetPos;
 			this.Anchor.localRotation = this.TargetRot;
