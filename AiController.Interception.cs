@@ -311,7 +311,7 @@ internal partial class AiController : BoneChain
 								this.ArcTarget.z = candidate.z;
 								// The swap leaves the previous CurrentAction in action, so the
 								// code further down can still see what was held before.
-								Helpers.cwf<ActionId>(ref this.CurrentAction, ref action);
+								Helpers.Swap<ActionId>(ref this.CurrentAction, ref action);
 								break;
 							}
 							if (bestStep == -1 || score > bestScore)

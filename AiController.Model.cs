@@ -17,7 +17,7 @@ internal partial class AiController : BoneChain {
                     CAnimList list = AnimLists[actionIndex][0];
                     for (int entry = 0; entry < list.m_List.Length; entry++) {
                         Assert.Check(list.m_List[entry].m_Strike != null, "Missing Animation in CAnimList");
-                        if (list.m_List[entry].m_Strike != null && !Helpers.cxs(list.m_List[entry].m_Strike.name, AnimNames[actionIndex], 0)) {
+                        if (list.m_List[entry].m_Strike != null && !Helpers.MatchesAt(list.m_List[entry].m_Strike.name, AnimNames[actionIndex], 0)) {
                             UnityEngine.Debug.LogWarningFormat("Wrong Animation '{0}' in CAnimList '{1}'", new object[]{list.m_List[entry].m_Strike.name, AnimNames[actionIndex]});
                         }
                     }
@@ -35,7 +35,7 @@ internal partial class AiController : BoneChain {
                 // name starts with two action names therefore goes to the higher index.
                 for (int nameIndex = 40; nameIndex >= 0; nameIndex--) {
                     UnityEngine.AnimationClip clip = clips[clipIndex];
-                    if (AnimNames[nameIndex] != null && Helpers.cxs(clip.name, AnimNames[nameIndex], 0)) {
+                    if (AnimNames[nameIndex] != null && Helpers.MatchesAt(clip.name, AnimNames[nameIndex], 0)) {
                         Actions[nameIndex].ApplyClip(clip);
                         break;
                     }
@@ -151,18 +151,18 @@ internal partial class AiController : BoneChain {
             Audio.ResetAnimator();
         }
         if (inMenu) {
-            Profile.Female = Helpers.feb.GetBool(this.AnimationState, "Female", false);
+            Profile.Female = Helpers.Settings.GetBool(this.AnimationState, "Female", false);
             if (Style.JuniorNbDay != 0) {
-                Style.Talent[33] = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f);
-                Style.Talent[34] = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f);
+                Style.Talent[33] = UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f);
+                Style.Talent[34] = UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f);
                 Toggles[33] = Scalar.FromFloat(Style.GetHeight());
                 Toggles[34] = Scalar.FromFloat(Style.GetWeight());
             } else {
-                Toggles[33] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f));
-                Toggles[34] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f));
+                Toggles[33] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat(this.AnimationState, "Height", 185f), 25f, 1000f));
+                Toggles[34] = Scalar.FromFloat(UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat(this.AnimationState, "Weight", 85f), 10f, 1000f));
             }
             // Any stored hand value other than -1 is treated as 1, so only -1 means left-handed.
-            Toggles[HandIndex] = (Scalar)Helpers.feb.GetInt(this.AnimationState, "Hand", 1, true);
+            Toggles[HandIndex] = (Scalar)Helpers.Settings.GetInt(this.AnimationState, "Hand", 1, true);
             if (Toggles[HandIndex] != -1) {
                 Toggles[HandIndex] = (Scalar)1;
             }
@@ -384,19 +384,19 @@ internal partial class AiController : BoneChain {
                     LoadOutfitSlot(dependency, ref dependencyTint);
                     IniFile.IniEntry entry = sectionModel.FirstEntry;
                     while (entry != null) {
-                        if (entry.Name.Length > 5 && Helpers.cxw(entry.Name, "Model")) {
+                        if (entry.Name.Length > 5 && Helpers.StartsWithIgnoreCase(entry.Name, "Model")) {
                             // OR-ing with 32 folds an upper-case ASCII letter to lower case, so
                             // "ModelA" and "Modela" give the same variant.
                             char letter = (char)(entry.Name[5] | 32);
                             if (letter >= 'a' && letter <= 'z' && entry.Value != null) {
                                 int num = 0;
-                                string range = Helpers.cxf(entry.Value, ref num, true, false);
+                                string range = Helpers.ReadToken(entry.Value, ref num, true, false);
                                 int num2 = range.IndexOf('-');
                                 if (num2 >= 0) {
-                                    if (Helpers.cxd(range, 0) <= dependencyTint.Num && Helpers.cxd(range, num2 + 1) >= dependencyTint.Num) {
+                                    if (Helpers.ParseLeadingInt(range, 0) <= dependencyTint.Num && Helpers.ParseLeadingInt(range, num2 + 1) >= dependencyTint.Num) {
                                         variant = letter;
                                     }
-                                } else if (range.Length > 0 && range[0] == '*' || Helpers.cxd(range, 0) == dependencyTint.Num) {
+                                } else if (range.Length > 0 && range[0] == '*' || Helpers.ParseLeadingInt(range, 0) == dependencyTint.Num) {
                                     variant = letter;
                                 }
                             }
@@ -415,7 +415,7 @@ internal partial class AiController : BoneChain {
         bool first = true;
         int position = 0;
         while (true) {
-            outValue = Helpers.cxf(strings, ref position, true, false);
+            outValue = Helpers.ReadToken(strings, ref position, true, false);
             // When the list runs out without a match, only Done mode counts as success, which
             // means an earlier name was already applied.
             if (outValue.Length == 0) {
@@ -436,7 +436,7 @@ internal partial class AiController : BoneChain {
             first = false;
             for (;;) {
                 int next = position;
-                string token = Helpers.cxf(strings, ref next, true, false);
+                string token = Helpers.ReadToken(strings, ref next, true, false);
                 // When a name has no ranges left, Return mode applies it with the dependency
                 // letter and Done mode applies it plain.
                 if (token.Length == 0) {
@@ -462,7 +462,7 @@ internal partial class AiController : BoneChain {
                 position = next;
                 int dash = token.IndexOf('-');
                 // Ranges are inclusive at both ends. "2-4" matches outNum 2, 3 and 4.
-                if (dash >= 0 && Helpers.cxd(token, 0) <= outNum && Helpers.cxd(token, dash + 1) >= outNum) {
+                if (dash >= 0 && Helpers.ParseLeadingInt(token, 0) <= outNum && Helpers.ParseLeadingInt(token, dash + 1) >= outNum) {
                     if (mode == VariantMode.Base) {
                         return true;
                     }
@@ -470,7 +470,7 @@ internal partial class AiController : BoneChain {
                     mode = VariantMode.Done;
                     break;
                 } else {
-                    if (lead == '*' || Helpers.cxd(token, 0) == outNum) {
+                    if (lead == '*' || Helpers.ParseLeadingInt(token, 0) == outNum) {
                         if (mode == VariantMode.Base) {
                             return true;
                         }
@@ -503,14 +503,14 @@ internal partial class AiController : BoneChain {
                     string sectionPath = useConfig + "Preset" + cloth.Preset.ToString("D2");
                     outConfig.Name = useConfig;
                     outConfig.Preset = cloth.Preset;
-                    outConfig.Num = (ushort)Helpers.feb.GetInt(sectionPath, "Num", (int)cloth.Num, true);
-                    outConfig.Model =  (byte)Helpers.feb.GetInt(sectionPath, "Model", 0, true);
+                    outConfig.Num = (ushort)Helpers.Settings.GetInt(sectionPath, "Num", (int)cloth.Num, true);
+                    outConfig.Model =  (byte)Helpers.Settings.GetInt(sectionPath, "Model", 0, true);
                     // Hue is stored in 4096 steps per full turn. 180° becomes 2048.
-                    outConfig.Hue = (ushort)(4096f * Helpers.feb.GetFloat(sectionPath, "Hue", 0f) / 360f);
-                    outConfig.Saturation = (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "Saturation", 1f));
-                    outConfig.Brightness =  (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "Brightness", 1f));
-                    outConfig.MinSat = (byte)(PercentScale * Helpers.feb.GetFloat(sectionPath, "MinSat", DefaultMinSaturation));
-                    outConfig.Invert = Helpers.feb.GetBool(sectionPath, "Invert", false);
+                    outConfig.Hue = (ushort)(4096f * Helpers.Settings.GetFloat(sectionPath, "Hue", 0f) / 360f);
+                    outConfig.Saturation = (byte)(PercentScale * Helpers.Settings.GetFloat(sectionPath, "Saturation", 1f));
+                    outConfig.Brightness =  (byte)(PercentScale * Helpers.Settings.GetFloat(sectionPath, "Brightness", 1f));
+                    outConfig.MinSat = (byte)(PercentScale * Helpers.Settings.GetFloat(sectionPath, "MinSat", DefaultMinSaturation));
+                    outConfig.Invert = Helpers.Settings.GetBool(sectionPath, "Invert", false);
                 } else {
                     outConfig.CopyFrom(cloth);
                 }
@@ -518,7 +518,7 @@ internal partial class AiController : BoneChain {
                 // saturation 0, with brightness taken from WhiteBrightness and 1.1 giving 110.
                 if (Game.DarkMode && !configObject.GetBool("CantWhite", false)) {
                     outConfig.Saturation = 0;
-                    outConfig.Brightness = (byte)(100d * Helpers.feb.GetDouble("WT_Static", "WhiteBrightness", 1.100000023841858, true));
+                    outConfig.Brightness = (byte)(100d * Helpers.Settings.GetDouble("WT_Static", "WhiteBrightness", 1.100000023841858, true));
                 }
                 
                 for (int p = 0; p < PresetSlotCount; p++) {

@@ -13,7 +13,7 @@ internal partial class AiController : BoneChain
 		// The last three characters of AnimationState are dropped to form the preferences section
 		// name. Names of three characters or fewer are used whole.
 		string str = AnimationState.Length > 3 ? AnimationState.Substring (0, AnimationState.Length - 3) : AnimationState;
-		Game.DarkMode = Helpers.feb.GetBool (str, "WhiteOutfit", false);
+		Game.DarkMode = Helpers.Settings.GetBool (str, "WhiteOutfit", false);
 		// When the white-outfit flag is unchanged, the rebuild is skipped only if none of the 14
 		// outfit slots differ from the stored ones. The break leaves i below 14 as soon as one
 		// slot differs.
@@ -40,7 +40,7 @@ internal partial class AiController : BoneChain
 				Material NewMat, mat = node.Materials [m];
 				// Materials already named "Custom-" are copies made by an earlier call. They are
 				// skipped so a copy is never copied again.
-				if (Helpers.cxs (mat.name, "Custom-", 0))
+				if (Helpers.MatchesAt (mat.name, "Custom-", 0))
 					continue;
 				Texture2D Tex = mat.GetTexture (Drawable.hyb[0]) as Texture2D;
 				if (Tex == null) continue;
@@ -334,7 +334,7 @@ internal partial class AiController : BoneChain
 	internal void SetGruntIndex ()
 	{ // InitGrunt
 		Target = Style.Grunt - 1;
-		int Num = Helpers.feb.GetInt (Profile.Female ? "Female_Grunt" : "Male_Grunt",
+		int Num = Helpers.Settings.GetInt (Profile.Female ? "Female_Grunt" : "Male_Grunt",
 			"NbType", 0);
 		if (Num == 0)
 			Target = -1;
@@ -346,7 +346,7 @@ internal partial class AiController : BoneChain
 			Target %= Num;
 			Target += 52;
 			if (Profile.Female)
-				Target += Helpers.feb.GetInt ("Male_Grunt", "NbType", 0);
+				Target += Helpers.Settings.GetInt ("Male_Grunt", "NbType", 0);
 		}
 	}
 
@@ -451,7 +451,7 @@ internal partial class AiController : BoneChain
 		Boost = MathUtil.Min (Boost, GetEnergyLimit ());
 		Fatigue = MathUtil.Min (Fatigue, GetMaxBoost ());
 		if (!b)
-			foz.SetDouble ("MaxEnergyLimit", fhp.ToFloat (), Helpers.feb);
+			foz.SetDouble ("MaxEnergyLimit", fhp.ToFloat (), Helpers.Settings);
 		if (a)
 			SimulateRun ();
 	}
@@ -475,10 +475,10 @@ internal partial class AiController : BoneChain
 	internal void Load (string a)
 	{
 		// Base height and weight are copied into the Pro values, with defaults of 185 and 85.
-		Helpers.feb.SetDouble (a,
-			"ProHeight", Helpers.feb.GetDouble (a, "Height", 185));
-		Helpers.feb.SetDouble (a,
-			"ProWeight", Helpers.feb.GetDouble (a, "Weight", 85));
+		Helpers.Settings.SetDouble (a,
+			"ProHeight", Helpers.Settings.GetDouble (a, "Height", 185));
+		Helpers.Settings.SetDouble (a,
+			"ProWeight", Helpers.Settings.GetDouble (a, "Weight", 85));
 
 		Style.Load (a, true);
 		Profile.Load (a);
@@ -525,7 +525,7 @@ internal partial class AiController : BoneChain
 		Drag = Scalar.FromFloat (Profile.BallDiffScale);
 		Mass = Scalar.FromFloat (Profile.PrecisionScale);
 
-		ForceReload = Helpers.feb.GetBool (a, "NoAltAcc", false);
+		ForceReload = Helpers.Settings.GetBool (a, "NoAltAcc", false);
 
 		SetGruntIndex ();
 
@@ -534,12 +534,12 @@ internal partial class AiController : BoneChain
 			bzn = (Scalar)(-1);
 			ClearInvalidTalents ();
 		}
-		else if (Helpers.feb.GetBool ("WT_FormOfDay", "Active", false))
+		else if (Helpers.Settings.GetBool ("WT_FormOfDay", "Active", false))
 		{
-			bzn = new Scalar (Helpers.feb.GetString (a, "FormOfDay", "1"));
-			Scalar blend = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", "BlendRandom", "0"));
-			Scalar max = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
-			Scalar av = new Scalar (Helpers.feb.GetString ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
+			bzn = new Scalar (Helpers.Settings.GetString (a, "FormOfDay", "1"));
+			Scalar blend = new Scalar (Helpers.Settings.GetString ("WT_FormOfDay", "BlendRandom", "0"));
+			Scalar max = new Scalar (Helpers.Settings.GetString ("WT_FormOfDay", bzn < 1 ? "BadMax" : "GoodMax", "0"));
+			Scalar av = new Scalar (Helpers.Settings.GetString ("WT_FormOfDay", bzn < 1 ? "BadAverage" : "GoodAverage", "0"));
 			// A zero max falls back to SmallStep as the spread.
 			Scalar gauss = CGameTe.RandomStep ((bool)max ? max : Tuning.Percent (SmallStep), av);
 			bzn = MathUtil.Lerp (bzn, 1 + gauss, blend);
@@ -577,11 +577,11 @@ internal partial class AiController : BoneChain
 	internal void InitGameData ()
 	{
 		string str = string.Format ("InGame_p{0:D}", (Index + 1));
-		foz = Helpers.feb.GetSection (MenuSystem.Identity (str), true);
+		foz = Helpers.Settings.GetSection (MenuSystem.Identity (str), true);
 		foz.IsDeleted = true;
-		foz.SetDouble ("InjuryNum", -1, Helpers.feb);
-		foz.SetString ("NameS", Style.btz, Helpers.feb);
-		foz.SetString ("NameVS", Style.bua, Helpers.feb);
+		foz.SetDouble ("InjuryNum", -1, Helpers.Settings);
+		foz.SetString ("NameS", Style.btz, Helpers.Settings);
+		foz.SetString ("NameVS", Style.bua, Helpers.Settings);
 		bzw = (Scalar)(fmx = 0);
 		Fatigue = (Scalar)1;
 		Boost = (Scalar)1;
@@ -593,8 +593,8 @@ internal partial class AiController : BoneChain
 		fng = false;
 		fnd = (Scalar)0;
 		fnb = fnc;
-		foz.SetDouble ("XpBoostBonus", Mathf.Round (fna.ToFloat ()), Helpers.feb);
-		foz.SetDouble ("CoachingMalusStart", fnc.ToFloat (), Helpers.feb);
+		foz.SetDouble ("XpBoostBonus", Mathf.Round (fna.ToFloat ()), Helpers.Settings);
+		foz.SetDouble ("CoachingMalusStart", fnc.ToFloat (), Helpers.Settings);
 	}
 
 	internal void CheckPartnerLevels ()
@@ -630,7 +630,7 @@ internal partial class AiController : BoneChain
 			Effects.SetPrefix (Index, null);
 		}
 		Scalar bb = bzw * fna;
-		foz.SetDouble ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), Helpers.feb);
+		foz.SetDouble ("XpBoostChoice", Mathf.Round (bb.ToFloat ()), Helpers.Settings);
 		for (int i = 0; i < SmallStep; i++)
 		{
 			if (fmy[i] == null)
@@ -684,16 +684,16 @@ internal partial class AiController : BoneChain
 			if (ShotNames[z] != null)
 			{
 				string str = "Skill_" + ShotNames[z];
-				Helpers.feb.SetDouble (a,
+				Helpers.Settings.SetDouble (a,
 					MenuSystem.Identity (str), Mathf.Floor (fkz[z] + 0.5f));
 				NS += fkz[z] * fps[z];
 			}
 		}
-		Helpers.feb.SetDouble (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
-		Helpers.feb.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
+		Helpers.Settings.SetDouble (a, "Skill_Total", Mathf.Floor (NS + 0.5f));
+		Helpers.Settings.SetULong (a, "Skill_Crc", ComputeSkillChecksum ());
 		string str2 = (bzn.ToFloat () * PercentScale).ToString ("0.0");
-		Helpers.feb.SetString (a, "FormOfDay", str2);
-		Helpers.feb.SetString (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
+		Helpers.Settings.SetString (a, "FormOfDay", str2);
+		Helpers.Settings.SetString (a, "FormOfDayTip", bzn < 0 ? "100" : str2);
 	}
 
 	internal uint ComputeSkillChecksum ()
@@ -883,7 +883,7 @@ internal partial class AiController : BoneChain
 		}
 
 		UpdateSkillLevels (!a, false);
-		foz.SetDouble ("Experience", Stats[35].ToFloat (), Helpers.feb);
+		foz.SetDouble ("Experience", Stats[35].ToFloat (), Helpers.Settings);
 		ApplyManeuver (EffectKind.cvw);
 		bsj (true);
 	}

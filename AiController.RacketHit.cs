@@ -473,24 +473,24 @@ internal partial class AiController : BoneChain
 			float speedValue = CGameTe.SoundToggle.IsEnabled() ? Mathf.Floor(Game.AimDistance.ToFloat() * 0.621f + 0.5f) : Mathf.Floor(Game.AimDistance.ToFloat() + 0.5f);
 			CGameTe.ButtonBinding01.SetValue(speedValue);
 			Display.SetValue(speedValue);
-			IniFile.IniSection section = Helpers.feb.GetSection(Display.ItemSection, true, true);
-			section.SetNumber("StrikeSpin", (int)Game.Ball.SpinVector.Length(), Helpers.feb);
+			IniFile.IniSection section = Helpers.Settings.GetSection(Display.ItemSection, true, true);
+			section.SetNumber("StrikeSpin", (int)Game.Ball.SpinVector.Length(), Helpers.Settings);
 			if (CGameSys.m_pDevMode.IsEnabled())
 			{
-				section.SetNumber("StrikeHeight", (int)Game.Ball.LastBouncePoint.Z, Helpers.feb);
-				section.SetNumber("StrikeY", (int)MathUtil.Abs(Game.Ball.LastBouncePoint.Y) - 1189, Helpers.feb);
-				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), Helpers.feb);
-				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), Helpers.feb);
-				section.SetNumber("StrikeID", StrikeId, Helpers.feb);
-				section.SetString("StrikeName", ShotTypeNames[(int)CurrentMove], Helpers.feb);
-				section.SetNumber("Precision", (int)(shot.Drop * 100), Helpers.feb);
+				section.SetNumber("StrikeHeight", (int)Game.Ball.LastBouncePoint.Z, Helpers.Settings);
+				section.SetNumber("StrikeY", (int)MathUtil.Abs(Game.Ball.LastBouncePoint.Y) - 1189, Helpers.Settings);
+				section.SetNumber("StrikeDiff", (int)(LastDiff * PercentScale), Helpers.Settings);
+				section.SetNumber("StrikeSpot", (int)(LastSpot * PercentScale), Helpers.Settings);
+				section.SetNumber("StrikeID", StrikeId, Helpers.Settings);
+				section.SetString("StrikeName", ShotTypeNames[(int)CurrentMove], Helpers.Settings);
+				section.SetNumber("Precision", (int)(shot.Drop * 100), Helpers.Settings);
 				if (LastPrecisionValue != 0)
 				{
-					section.SetNumber("DeltaPrecision", (int)((shot.Drop - LastPrecisionValue) * 100), Helpers.feb);
+					section.SetNumber("DeltaPrecision", (int)((shot.Drop - LastPrecisionValue) * 100), Helpers.Settings);
 				}
 				else
 				{
-					section.SetString("DeltaPrecision", "--", Helpers.feb);
+					section.SetString("DeltaPrecision", "--", Helpers.Settings);
 				}
 			}
 		}

@@ -58,7 +58,7 @@ internal partial class AiController : BoneChain
 				{
 					// Margin must hold the lower of the two heights and height the higher one for
 					// the ratio below.
-					Helpers.cwf<Scalar>(ref height, ref output.Margin);
+					Helpers.Swap<Scalar>(ref height, ref output.Margin);
 				}
 				if (height > 0)
 				{

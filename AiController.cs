@@ -301,7 +301,7 @@ internal partial class AiController : BoneChain
 		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = node.Bone.TransformPoint(vector);
-		Helpers.cwf<float>(ref world.y, ref world.z);
+		Helpers.Swap<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -310,7 +310,7 @@ internal partial class AiController : BoneChain
 		Vector3 vector = Tuning.cmw(ref local) * 0.01f;
 		vector /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = matrix.MultiplyPoint3x4(vector);
-		Helpers.cwf<float>(ref world.y, ref world.z);
+		Helpers.Swap<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -333,7 +333,7 @@ internal partial class AiController : BoneChain
 		local *= 0.01f;
 		local /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = node.Bone.TransformPoint(local);
-		Helpers.cwf<float>(ref world.y, ref world.z);
+		Helpers.Swap<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -342,7 +342,7 @@ internal partial class AiController : BoneChain
 		local *= 0.01f;
 		local /= (this.Stretch * BoneChain.GetNodeScale(node));
 		world = matrix.MultiplyPoint3x4(local);
-		Helpers.cwf<float>(ref world.y, ref world.z);
+		Helpers.Swap<float>(ref world.y, ref world.z);
 		world *= 100f;
 	}
 
@@ -375,7 +375,7 @@ internal partial class AiController : BoneChain
 		this.MaxOffset = (this.MaxHighOffset = (this.MaxSideOffset = 50));
 		this.CurrentLane.Action = ActionId.Rest;
 		int num = 0;
-		int strikeSpan = Helpers.feb.GetInt("Game", "RealStrikeSpan", 0, true);
+		int strikeSpan = Helpers.Settings.GetInt("Game", "RealStrikeSpan", 0, true);
 		Scalar scale = this.GetHeightScale();
 		// The table path runs only without bozo scaling and with RealStrikeSpan at 0, or when a
 		// backhand override is set. A span of 2 skips the tables, and num stays 0 so the rig pass

@@ -95,7 +95,7 @@ internal partial class AnimationInfo
 		int num = 0;
 		for (;;)
 		{
-			string text = Helpers.cxf(a, ref b, true, false);
+			string text = Helpers.ReadToken(a, ref b, true, false);
 			if (text.Length == 0)
 			{
 				break;
@@ -162,26 +162,26 @@ internal partial class AnimationInfo
 			}
 			return result;
 		}
-		text2 = Helpers.cwx(text2, true, true, true, false);
+		text2 = Helpers.CleanText(text2, true, true, true, false);
 		int num = 0;
 		for (;;)
 		{
 			int i = num;
-			num = Helpers.cxb(text2, i);
-			i = Helpers.cxa(text2, i);
+			num = Helpers.NextLine(text2, i);
+			i = Helpers.SkipBlanks(text2, i);
 			if (i < 0)
 			{
 				break;
 			}
 			char c2 = text2[i];
 			// Skips lines starting with // and blank lines.
-			if ((c2 != '/' || Helpers.cwz(text2, i + 1) != '/') && c2 != '\n' && c2 != '\r')
+			if ((c2 != '/' || Helpers.CharAt(text2, i + 1) != '/') && c2 != '\n' && c2 != '\r')
 			{
-				string text3 = Helpers.cxf(text2, ref i, true, false);
+				string text3 = Helpers.ReadToken(text2, ref i, true, false);
 				string text4;
 				if (text3.Equals("Anim:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text4 = DataFile.EnsureExtension(Helpers.cxf(text2, ref i, true, false), string.Empty);
+					text4 = DataFile.EnsureExtension(Helpers.ReadToken(text2, ref i, true, false), string.Empty);
 					// A custom clip is loaded only when the named clip differs from the move's
 					// default.
 					if (!text4.Equals(AiController.AnimNames[(int)AiController.GetBaseAction(c)], StringComparison.InvariantCultureIgnoreCase))
@@ -196,7 +196,7 @@ internal partial class AnimationInfo
 				}
 				else if (text3.Equals("Acceleration:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					result = Helpers.cxf(text2, ref i, true, false);
+					result = Helpers.ReadToken(text2, ref i, true, false);
 				}
 				else if (text3.Equals("Info:", StringComparison.InvariantCultureIgnoreCase))
 				{
@@ -205,12 +205,12 @@ internal partial class AnimationInfo
 				}
 				else if (text3.Equals("Speed:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text4 = Helpers.cxf(text2, ref i, true, false);
+					text4 = Helpers.ReadToken(text2, ref i, true, false);
 					this.Speed = new Scalar(text4);
 				}
 				else if (text3.Equals("Author:", StringComparison.InvariantCultureIgnoreCase))
 				{
-					this.Author = Helpers.cxg(text2, ref i, true, '\uffff');
+					this.Author = Helpers.ReadUntil(text2, ref i, true, '\uffff');
 				}
 				else if (text3.Equals("SweetSpot:", StringComparison.InvariantCultureIgnoreCase))
 				{
@@ -220,12 +220,12 @@ internal partial class AnimationInfo
 					{
 						for (int j = 0; j < 3; j++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.CustomSweetSpot[j] = new Scalar(text4);
 						}
 						for (int k = 0; k < 3; k++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.CustomSweetDir[k] = new Scalar(text4);
 						}
 					}
@@ -237,12 +237,12 @@ internal partial class AnimationInfo
 					{
 						for (int l = 0; l < 3; l++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.ThrowHandPos[l] = new Scalar(text4);
 						}
 						for (int m = 0; m < 3; m++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.ThrowHandDir[m] = new Scalar(text4);
 						}
 						flag = true;
@@ -254,12 +254,12 @@ internal partial class AnimationInfo
 					{
 						for (int n = 0; n < 3; n++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.BounceHandPos[n] = new Scalar(text4);
 						}
 						for (int num2 = 0; num2 < 3; num2++)
 						{
-							text4 = Helpers.cxf(text2, ref i, true, false);
+							text4 = Helpers.ReadToken(text2, ref i, true, false);
 							d.BounceHandDir[num2] = new Scalar(text4);
 						}
 					}

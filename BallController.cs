@@ -466,7 +466,7 @@ internal class BallController : TweenObject {
 	/// 0.10 below the second.
 	/// </summary>
 	internal void LoadPhysicsSettings(IniFile settings, bool visualOnly = false) {
-		BallColor = Menu.ParseHexColor(Helpers.feb.GetString("Display", "BallColor", "0xFFFFFFFF"));
+		BallColor = Menu.ParseHexColor(Helpers.Settings.GetString("Display", "BallColor", "0xFFFFFFFF"));
 		Create("Ball", SceneObject.MaterialMode.cvu, false);
 		BallRenderer = Root.GetComponent<MeshRenderer>();
 		if (Material != null) Material.color = BallColor;
@@ -483,11 +483,11 @@ internal class BallController : TweenObject {
 			string value = settings.GetString("Physics", key, null);
 			if (value != null) {
 				int cursor = 0;
-				string token = Helpers.cxf(value, ref cursor, true, false);
+				string token = Helpers.ReadToken(value, ref cursor, true, false);
 				points[i].Restitution = new Scalar(token);
-				token = Helpers.cxf(value, ref cursor, true, false);
+				token = Helpers.ReadToken(value, ref cursor, true, false);
 				if (token.Length > 0 && token[0] != '.') points[i].Angle = new Scalar(token);
-				token = Helpers.cxf(value, ref cursor, true, false);
+				token = Helpers.ReadToken(value, ref cursor, true, false);
 				if (token.Length > 0) points[i].Time = new Scalar(token);
 			} else {
 				switch (i) {

@@ -163,7 +163,7 @@ class BoneChain : TweenObject
             }
             if (isLike)
             {
-                if (!Helpers.cxw(rB.name, name))
+                if (!Helpers.StartsWithIgnoreCase(rB.name, name))
                 {
                     continue;
                 }

@@ -115,10 +115,10 @@ public partial class CCoachCenter : CStadiumDesc
 			// UpdateEquipmentVisibility.
 			Vector3 vector = CustomGui.WorldToScreen(cequipement.OnObject.transform.position, this.coachCamera);
 			string key = "Equipment" + ((int)cequipement.m_Type).ToString();
-			section.SetBool(key, isOn, Helpers.feb);
-			section.SetDouble(key + "_x", (double)vector.x, Helpers.feb);
-			section.SetDouble(key + "_y", (double)vector.y, Helpers.feb);
-			section.SetDouble(key + "_Req", (double)((int)cequipement.m_Require), Helpers.feb);
+			section.SetBool(key, isOn, Helpers.Settings);
+			section.SetDouble(key + "_x", (double)vector.x, Helpers.Settings);
+			section.SetDouble(key + "_y", (double)vector.y, Helpers.Settings);
+			section.SetDouble(key + "_Req", (double)((int)cequipement.m_Require), Helpers.Settings);
 		}
 	}
 

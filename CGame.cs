@@ -100,7 +100,7 @@ internal partial class CGame : CGameSys
     {
         // The player directory counts only when it exists on disk and there are no preferences,
         // the tour is being set up, or the team kind is Manager.
-        if (((Helpers.feb == null) || Helpers.feb.GetBool("WT_Intern", "InWT", false) || (CGameTe.eur == CGameTe.TeamKind.eqq)) &&
+        if (((Helpers.Settings == null) || Helpers.Settings.GetBool("WT_Intern", "InWT", false) || (CGameTe.eur == CGameTe.TeamKind.eqq)) &&
             (WorldTour != null) && (WorldTour.PlayerDirs[0] != null) && DataFile.FileExists(WorldTour.PlayerDirs[0], true))
             return WorldTour.PlayerDirs[0];
 
@@ -123,8 +123,8 @@ internal partial class CGame : CGameSys
     {
         // Nothing is saved while a new game is being created, when saving is disabled, or before
         // the career has begun.
-        if (!Helpers.feb.GetBool("WT_Intern", "CreatingNewGame", false) &&
-          !Helpers.feb.GetBool("WT_Intern", "NoSave", false) &&
+        if (!Helpers.Settings.GetBool("WT_Intern", "CreatingNewGame", false) &&
+          !Helpers.Settings.GetBool("WT_Intern", "NoSave", false) &&
           WorldTour.CareerBegun)
         {
             // In dev mode, saving happens only when MenuSystem allows it. A session that found a
@@ -186,7 +186,7 @@ internal partial class CGame : CGameSys
         Debug.LogFormat("\n===> {0} Init <=== (Version: {1}; Build: {2})\n", SGamePath, CGameSys.m_GameVersion, CGameSys.GetVersionString());
 
         // This overwrites the field's initial value of 7; the default here is 9.
-        BaseCourtCount = Helpers.feb.GetInt("Game", "NbBaseCourt", 9, true);
+        BaseCourtCount = Helpers.Settings.GetInt("Game", "NbBaseCourt", 9, true);
 
         //Automaticaly detect number of courts (base courts first, then custom courts)
         int lNbCourt = BaseCourtCount;
@@ -215,7 +215,7 @@ internal partial class CGame : CGameSys
                 if (lCustomCourt)
                     break;
 
-                Helpers.feb.WriteFloat("Intern", "AutoNbBaseCourt", lNbCourt);
+                Helpers.Settings.WriteFloat("Intern", "AutoNbBaseCourt", lNbCourt);
                 lIt = 1;
                 lCustomCourt = true;
                 // Trial mode stops after the base courts, so custom courts are never counted
@@ -225,7 +225,7 @@ internal partial class CGame : CGameSys
             }
         }
 
-        Helpers.feb.WriteFloat("Intern", "AutoNbCourt", lNbCourt);
+        Helpers.Settings.WriteFloat("Intern", "AutoNbCourt", lNbCourt);
 
         if ((m_StartGame == StartGame.START_GAME_NEW) || m_LoadMenuWhenStartGame)
         {
@@ -236,12 +236,12 @@ internal partial class CGame : CGameSys
 
         CountryRef = CGameSys.CreateTrackEntry("Intern", "Country", 0f);
         Player.Normalization = CGameSys.CreateTrackEntry("WT_Intern", "NoNormalization", 0f);
-        Player.Normalization.SetValue(Helpers.feb.GetFloat("WT_Static", "NoNormalization", 0f));
+        Player.Normalization.SetValue(Helpers.Settings.GetFloat("WT_Static", "NoNormalization", 0f));
 
         string lErrorMessage = null;
 
         // World tour management
-        Helpers.feb.WriteBool("WT_Intern", "InWT", true);
+        Helpers.Settings.WriteBool("WT_Intern", "InWT", true);
         WorldTour = new Draw2();
         // In forced trial the tour is always read-only, whatever is loaded later.
         if (CGameSys.m_ForcedTrial)
@@ -255,21 +255,21 @@ internal partial class CGame : CGameSys
 
             WorldTour.StartYear();
 
-            if (!Helpers.feb.GetBool("Game", "SaveCorrupted", false))
+            if (!Helpers.Settings.GetBool("Game", "SaveCorrupted", false))
             {
                 // Set the flag and flush it to disk before loading, so that if the load crashes
                 // the process, the next start sees it still set and skips the load.
-                Helpers.feb.WriteBool("Game", "SaveCorrupted", true);
+                Helpers.Settings.WriteBool("Game", "SaveCorrupted", true);
 
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
 
                 WorldTour.Load("WT_Current.Sav", true);
 
                 // Only reached when the load returned, so the flag is cleared and flushed again;
                 // the next start will try the save normally.
-                Helpers.feb.WriteBool("Game", "SaveCorrupted", false);
+                Helpers.Settings.WriteBool("Game", "SaveCorrupted", false);
 
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
 
                 // A locked career is opened read-only, and the player is told why.
                 if (WorldTour.Locked)//Show message for finished career
@@ -284,17 +284,17 @@ internal partial class CGame : CGameSys
                 Debug.Log("Info: last attempt to load the current saved game crashed ! Starting a new game instead\n");
 
                 if (CGameSys.m_Trial)
-                    Helpers.feb.WriteFloat("WT_Static", "WTA", Helpers.Encode(2));
+                    Helpers.Settings.WriteFloat("WT_Static", "WTA", Helpers.Encode(2));
 
                 WorldTour.ResetToNormalGame(Draw2.MenuScreen.NewGame);
 
                 // A value of 2 marks that the crash message was already shown. The message shows
                 // only once per crash, while later starts keep skipping the load until the flag is
                 // cleared.
-                if (Helpers.feb.GetInt("Game", "SaveCorrupted", 0, true) != 2)
+                if (Helpers.Settings.GetInt("Game", "SaveCorrupted", 0, true) != 2)
                 {
                     lErrorMessage = "WT_LoadCrashed";
-                    Helpers.feb.WriteFloat("Game", "SaveCorrupted", 2);
+                    Helpers.Settings.WriteFloat("Game", "SaveCorrupted", 2);
                 }
             }
             Debug.LogFormat("Time to init World Tour : {0:f1}ms", Helpers.hld.cyw() - lLoadStart);
@@ -304,7 +304,7 @@ internal partial class CGame : CGameSys
             WorldTour.StartEmptyYear();
         }
 
-        Helpers.feb.WriteBool("WT_Intern", "InWT", false);
+        Helpers.Settings.WriteBool("WT_Intern", "InWT", false);
 
         // At most one message shows: either the locked-career message or the crash message from
         // this start.

@@ -151,7 +151,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         string iniPath = iniName;
         m_pIniDft = iniName;
         string steamProfile = DataFile.LoadModConfiguration("Steam->");
-        Helpers.feb = OpenIniFile(iniPath);
+        Helpers.Settings = OpenIniFile(iniPath);
         m_Profile = DataFile.GetPersistentPath();
         m_Profile += "Profiles";
         DataFile.CreateFolder(m_Profile);
@@ -159,16 +159,16 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         if (steamProfile != null && !steamProfile.Equals("<None>", System.StringComparison.OrdinalIgnoreCase)) {
             m_Profile += steamProfile;
         } else {
-            m_Profile += Helpers.feb.GetString("Game", "Profile", "Default");
+            m_Profile += Helpers.Settings.GetString("Game", "Profile", "Default");
         }
-        profileStartUp = Helpers.feb.GetBool("Game", "ProfileStartUp", false);
+        profileStartUp = Helpers.Settings.GetBool("Game", "ProfileStartUp", false);
         if (DataFile.GetFileName(m_Profile).Length == 0) {
             m_Profile += "Default";
         }
         if (!string.Equals(DataFile.GetFileName(m_Profile), "Default", System.StringComparison.InvariantCultureIgnoreCase)) {
             iniPath = m_Profile + ".ini";
             if (DataFile.FileExists(iniPath, true)) {
-                Helpers.feb = new IniFile(iniPath, true);
+                Helpers.Settings = new IniFile(iniPath, true);
                 UnityEngine.Debug.LogFormat("\tLoading {0}\n", new object[1] {
                     m_Profile
                 });
@@ -176,19 +176,19 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 UnityEngine.Debug.LogFormat("\tWarning: {0} doesn't exist\n", new object[1] {
                     iniPath
                 });
-                Helpers.feb.FilePath = iniPath;
+                Helpers.Settings.FilePath = iniPath;
             }
         }
         MergeDefaultIniValues();
-        Helpers.feb.SetString("Game", "Profile", DataFile.GetFileName(m_Profile));
-        Helpers.feb.SetBool("Game", "ProfileStartUp", profileStartUp);
+        Helpers.Settings.SetString("Game", "Profile", DataFile.GetFileName(m_Profile));
+        Helpers.Settings.SetBool("Game", "ProfileStartUp", profileStartUp);
         m_pDevMode = CreateTrackEntry("3dEngine", "DevMode", 0f);
-        Helpers.feb.Parent = new IniFile("Specifics/Ini/GameSys.ini", true);
+        Helpers.Settings.Parent = new IniFile("Specifics/Ini/GameSys.ini", true);
         string language = GetLanguage();
         UnityEngine.Debug.LogFormat("\tLanguage = {0}\n", new object[1] {
             language
         });
-        int textVariant = Helpers.feb.GetInt(m_AlternateTextEntry, m_AlternateTextSection, 0, true);
+        int textVariant = Helpers.Settings.GetInt(m_AlternateTextEntry, m_AlternateTextSection, 0, true);
         MenuSystem.ShowTextPopup(language, textVariant, "Text");
         if (m_CameraMenu3D != null) {
             m_VisibilityCameraMenu3D = m_CameraMenu3D.gameObject.AddComponent<CMenuObject3d>();
@@ -229,33 +229,33 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             initStartTime = Helpers.hld.cyw();
         }
         Helpers.m_pCurrent = this;
-        m_Random.Initialize((uint)Helpers.cvw(4.2949673E+09f), 613566701u, 858993401u);
+        m_Random.Initialize((uint)Helpers.RandomFloat(4.2949673E+09f), 613566701u, 858993401u);
         m_Random.SaveState();
-        Helpers.cmj.Initialize((uint)Helpers.cwe(), 613566701u, 858993401u);
-        Helpers.etj = (uint)Helpers.cvw(4.2949673E+09f);
+        Helpers.Generator.Initialize((uint)Helpers.ClockSeed(), 613566701u, 858993401u);
+        Helpers.SpareSeed = (uint)Helpers.RandomFloat(4.2949673E+09f);
         m_FpsEntry = CreateTrackEntry("Intern", "Fps", 0f);
-        Helpers.hra = Helpers.feb.GetBool("3dEngine", "InBrowser", false);
-        PrivacyManager.OnPrivacyChanged(Helpers.feb.GetBool("Game", "Analytics", false));
+        Helpers.hra = Helpers.Settings.GetBool("3dEngine", "InBrowser", false);
+        PrivacyManager.OnPrivacyChanged(Helpers.Settings.GetBool("Game", "Analytics", false));
         CheckTrialStatus(false);
         if (m_GameNameShort == null) {
             m_GameNameShort = m_GameNameNoVersion;
         }
         m_DataFolder = DataFile.GetPersistentPath();
-        Helpers.feb.SetString("Intern", "GameNameVersion", m_GameName);
-        Helpers.feb.SetString("Intern", "GameNameNoVersion", m_GameNameNoVersion);
-        Helpers.feb.SetString("Intern", "GameNameShort", m_GameNameShort);
-        Helpers.feb.SetString("Intern", "UserFolder", m_Profile);
-        Helpers.feb.SetString("Intern", "DataFolder", m_DataFolder);
-        Helpers.feb.SetDouble("Display", "Width", UnityEngine.Screen.width);
-        Helpers.feb.SetDouble("Display", "Height", UnityEngine.Screen.height);
-        Helpers.feb.SetBool("Display", "Window", !UnityEngine.Screen.fullScreen);
-        if (Helpers.feb.GetBool("3dEngine", "1stTime", true)) {
+        Helpers.Settings.SetString("Intern", "GameNameVersion", m_GameName);
+        Helpers.Settings.SetString("Intern", "GameNameNoVersion", m_GameNameNoVersion);
+        Helpers.Settings.SetString("Intern", "GameNameShort", m_GameNameShort);
+        Helpers.Settings.SetString("Intern", "UserFolder", m_Profile);
+        Helpers.Settings.SetString("Intern", "DataFolder", m_DataFolder);
+        Helpers.Settings.SetDouble("Display", "Width", UnityEngine.Screen.width);
+        Helpers.Settings.SetDouble("Display", "Height", UnityEngine.Screen.height);
+        Helpers.Settings.SetBool("Display", "Window", !UnityEngine.Screen.fullScreen);
+        if (Helpers.Settings.GetBool("3dEngine", "1stTime", true)) {
             OnFirstTimeRun();
         }
         UnityEngine.Debug.LogFormat("===> GameSys Init <=== (core version: {0}; for: {1})\n", new object[2] {
             es_GameSysVersion, gameName
         });
-        m_MeshLod = Helpers.feb.GetInt("3dEngine", "MeshLOD", 0, true);
+        m_MeshLod = Helpers.Settings.GetInt("3dEngine", "MeshLOD", 0, true);
         m_Modded = DataFile.ModFolderList != null && DataFile.ModFolderList.NodeCount > 0 || DataFile.OrderedFolders != null && DataFile.OrderedFolders.Length > 0;
         if (DataFile.FileExists(m_DataFolder + "Menu", true)) {
             UnityEngine.Debug.Log("'Menu' folder exists");
@@ -269,18 +269,18 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         } else {
             UnityEngine.Debug.Log("No Extra Models\n");
         }
-        InputBuffer.ciw(Helpers.feb);
+        InputBuffer.ciw(Helpers.Settings);
         SoundEngine.Initialize(16);
         if (m_pMenuManager == null) {
             m_pMenuManager = new MenuSystem();
         }
         if (m_MaxPlayers == 0) {
-            m_MaxPlayers = Helpers.feb.GetInt("Game", "MaxPlayers", 1, true);
+            m_MaxPlayers = Helpers.Settings.GetInt("Game", "MaxPlayers", 1, true);
         }
         if (m_MaxDayTrial == 0) {
-            m_MaxDayTrial = Helpers.feb.GetInt("Game", "MaxDayTrial", 10, true);
+            m_MaxDayTrial = Helpers.Settings.GetInt("Game", "MaxDayTrial", 10, true);
         }
-        Helpers.feb.SetBool("Intern", "PakAllSigned", !m_Modded);
+        Helpers.Settings.SetBool("Intern", "PakAllSigned", !m_Modded);
         if (m_Trial) {
             UnityEngine.Debug.Log("\tTrial version\n");
         } else {
@@ -301,7 +301,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         for (int player = 0; player < m_pInput.Length; player++) {
             m_pInput[player] = m_pAttachedInput[player];
         }
-        m_SmoothMouse = UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("Controller", "MouseFilter", 1, true), 0, 2);
+        m_SmoothMouse = UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt("Controller", "MouseFilter", 1, true), 0, 2);
         ReloadInputBindings();
         if (m_NbMusic == 0) {
             m_NbMusic = 5;
@@ -314,18 +314,18 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         InitSound();
         m_SmoothFps.Allocate(10);
         m_Fps = new FrequencyMeter(0.5f);
-        m_ProcessFps = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat("Game", "FrameBySecond", 30f), 10f, 2000f);
+        m_ProcessFps = UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat("Game", "FrameBySecond", 30f), 10f, 2000f);
         UnityEngine.Time.fixedDeltaTime = 1f / m_ProcessFps;
-        UnityEngine.Application.targetFrameRate = UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("3dEngine", "MaxFps", 144, true), 5, 2000);
+        UnityEngine.Application.targetFrameRate = UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt("3dEngine", "MaxFps", 144, true), 5, 2000);
         m_TimeByFrame = 1000.0f / m_ProcessFps;
         m_SecondByFrame = 1.0f / m_ProcessFps;
-        m_MouseSens = Helpers.feb.GetFloat("Controller", "MouseSensibility", 1f);
+        m_MouseSens = Helpers.Settings.GetFloat("Controller", "MouseSensibility", 1f);
         if (m_MouseSens <= 0.0f) {
             m_MouseSens = 1.0f;
         } else {
             m_MouseSens = UnityEngine.Mathf.Clamp(m_MouseSens, 0.001f, 30f);
         }
-        m_TimeScale = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat("Game", "TimeScale", 1f), 0.001f, 1000f);
+        m_TimeScale = UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat("Game", "TimeScale", 1f), 0.001f, 1000f);
         m_Active = false;
         if (m_GameNameNoVersion.Length == 0) {
             InitMenu(initStartTime, true);
@@ -333,8 +333,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         } else {
             m_Menu = (hb)(menuReady ? - 1 : - 2);
         }
-        Helpers.feb.SetString("Intern", "OsTag", Helpers.cwl());
-        Helpers.feb.SetDouble("Intern", "OsNum", Helpers.cwm());
+        Helpers.Settings.SetString("Intern", "OsTag", Helpers.PlatformTag());
+        Helpers.Settings.SetDouble("Intern", "OsNum", Helpers.PlatformNumber());
         ResetGameClock();
         if (m_Background3D.Length > 0) {
             m_Quad = m_Background3D[0].GetComponent<UnityEngine.MeshFilter>().mesh;
@@ -345,7 +345,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     public static string FindKeyName(string section, string value) {
         if (section == "Keys0") {
             for (int i = 0; i < InputBuffer.gog.Length; i++) {
-                string keyValue = Helpers.feb.GetString(section, InputBuffer.gog[i], InputBuffer.goh[(i * 2)]);
+                string keyValue = Helpers.Settings.GetString(section, InputBuffer.gog[i], InputBuffer.goh[(i * 2)]);
                 if (keyValue.Equals(value, System.StringComparison.OrdinalIgnoreCase)) {
                     return InputBuffer.gog[i];
                 }
@@ -353,7 +353,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             return null;
         }
         for (int k = 0; k < m_pKeyIniString.Length; k += 2) {
-            string iniValue = Helpers.feb.GetString(section, m_pKeyIniString[k], m_pKeyIniString[(k + 1)]);
+            string iniValue = Helpers.Settings.GetString(section, m_pKeyIniString[k], m_pKeyIniString[(k + 1)]);
             if (iniValue.Equals(value, System.StringComparison.OrdinalIgnoreCase)) {
                 return m_pKeyIniString[k];
             }
@@ -364,18 +364,18 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         for (int i = 0; i < m_pJoyIniString.Length; i += 3) {
             string key = m_pJoyIniString[i];
             key += "Type";
-            string iniValue = Helpers.feb.GetString(section, key, string.Empty);
+            string iniValue = Helpers.Settings.GetString(section, key, string.Empty);
             if (iniValue.Equals(type, System.StringComparison.OrdinalIgnoreCase)) {
                 key = m_pJoyIniString[i];
                 key += "Num";
-                int iniNum = Helpers.feb.GetInt(section, key, -num, true);
+                int iniNum = Helpers.Settings.GetInt(section, key, -num, true);
                 if (iniNum == num) {
                     if (value == null) {
                         return m_pJoyIniString[i];
                     }
                     key = m_pJoyIniString[i];
                     key += "Value";
-                    iniValue = Helpers.feb.GetString(section, key, string.Empty);
+                    iniValue = Helpers.Settings.GetString(section, key, string.Empty);
                     if (iniValue.Equals(value, System.StringComparison.OrdinalIgnoreCase)) {
                         return m_pJoyIniString[i];
                     }
@@ -400,7 +400,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             string keySection = string.Concat("Keys", (char)(49 + (int)device - 1));
             for (int button = 0; button < m_NbInputButtons; button++) {
                 UnityEngine.KeyCode keyCode;
-                string keyName = Helpers.feb.GetString(keySection, m_pKeyIniString[(button * 2)], m_pKeyIniString[(button * 2 + 1)]);
+                string keyName = Helpers.Settings.GetString(keySection, m_pKeyIniString[(button * 2)], m_pKeyIniString[(button * 2 + 1)]);
                 if (!InputBuffer.gos.TryGetValue(keyName, out keyCode)) {
                     UnityEngine.Debug.LogWarningFormat("Warning: '{0}' isn't a key name (for [{1}]->{2})", new object[3] {
                         keyName, keySection, m_pKeyIniString[(button * 2)]
@@ -418,8 +418,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             input.cdd = true;
             for (int button = 0; button < m_NbInputButtons; button++) {
                 string buttonName = m_pJoyIniString[(button * 3)];
-                int num = Helpers.feb.GetInt(joySection, buttonName + "Num", int.Parse(m_pJoyIniString[(button * 3 + 2)]), true);
-                string type = Helpers.feb.GetString(joySection, buttonName + "Type", m_pJoyIniString[(button * 3 + 1)]);
+                int num = Helpers.Settings.GetInt(joySection, buttonName + "Num", int.Parse(m_pJoyIniString[(button * 3 + 2)]), true);
+                string type = Helpers.Settings.GetString(joySection, buttonName + "Type", m_pJoyIniString[(button * 3 + 1)]);
                 if (type == "Button") {
                     input.cig(button, new ho((UnityEngine.KeyCode)((int)firstButton + num)));
                 } else {
@@ -449,19 +449,19 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         for (int player = 0; player < m_MaxPlayers; player++) {
             string playerKey = string.Concat("Player", (char)(49 + player));
-            int deviceIndex = UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("Controller", playerKey, player + 1, true), 0, 6);
+            int deviceIndex = UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt("Controller", playerKey, player + 1, true), 0, 6);
             m_pInput[player] = m_pAttachedInput[deviceIndex];
         }
-        float deadZone = UnityEngine.Mathf.Clamp(Helpers.feb.GetFloat("Controller", "JoyDeadZone", 0.25f), 0f, 0.95f);
+        float deadZone = UnityEngine.Mathf.Clamp(Helpers.Settings.GetFloat("Controller", "JoyDeadZone", 0.25f), 0f, 0.95f);
         for (gu joy = gu.fuh; (int)joy < InputDeviceCount; joy = (gu)((int)joy + 1)) {
             m_pAttachedInput[(int)joy].gkz = deadZone;
         }
         string[] joystickNames = UnityEngine.Input.GetJoystickNames();
         for (int n = 0; n < 4; n++) {
             string joyName = joystickNames != null && joystickNames.Length > 0 ? joystickNames[n < joystickNames.Length ? n : 0] : "-1";
-            Helpers.feb.SetString("Intern", "JoyName" + (char)(49 + n), joyName);
+            Helpers.Settings.SetString("Intern", "JoyName" + (char)(49 + n), joyName);
         }
-        InputBuffer.cix(Helpers.feb);
+        InputBuffer.cix(Helpers.Settings);
     }
     public static void ReloadTrackEntries() {
         CGameSys.SettingHandle entry = m_pTrackEntryStack.First as CGameSys.SettingHandle;
@@ -474,7 +474,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         UnityEngine.Debug.Log("\n=====> Sound init <=====\n");
         m_SoundFx = false;
         m_NbSound = 0;
-        m_SoundFx = Helpers.feb.GetBool("Sound", "SoundOn", true);
+        m_SoundFx = Helpers.Settings.GetBool("Sound", "SoundOn", true);
         if (m_pMusicFile[0] == null) {
             int music;
             IniFile musicIni = new IniFile("Specifics/Ini/Music.ini", true);
@@ -484,7 +484,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         m_pCurrent.LoadVolumes();
         bool wasMusicOn = m_MusicOn;
-        m_MusicOn = Helpers.feb.GetBool("Sound", "MusicOn", true);
+        m_MusicOn = Helpers.Settings.GetBool("Sound", "MusicOn", true);
         if (m_MusicOn ^ wasMusicOn) {
             if (m_MusicOn) {
                 if (m_CurrentMusic != MusicId.bas) {
@@ -496,32 +496,32 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
     }
     public virtual void LoadVolumes() {
-        m_FxVolume = UnityEngine.Mathf.Clamp01(Helpers.feb.GetFloat("Sound", "FxVolume", 1f));
-        m_MenuVolume = UnityEngine.Mathf.Clamp01(Helpers.feb.GetFloat("Sound", "MenuVolume", 1f));
+        m_FxVolume = UnityEngine.Mathf.Clamp01(Helpers.Settings.GetFloat("Sound", "FxVolume", 1f));
+        m_MenuVolume = UnityEngine.Mathf.Clamp01(Helpers.Settings.GetFloat("Sound", "MenuVolume", 1f));
     }
     public static void UpdateMusicVolume() {
         if (!m_MusicOn) {
             SoundEngine.StopMusic();
             return;
         }
-        SoundEngine.MusicVolume = Helpers.feb.GetFloat("Sound", "MusicVolume", 0.8f);
+        SoundEngine.MusicVolume = Helpers.Settings.GetFloat("Sound", "MusicVolume", 0.8f);
         SoundEngine.Channel channel = SoundEngine.MusicChannel();
         channel.Source.volume = SoundEngine.GetMixVolume();
     }
     public virtual bool ApplyResolution() {
-        UnityEngine.Screen.SetResolution(Helpers.feb.GetInt("Display", "Width", 1280, true), Helpers.feb.GetInt("Display", "Height", 720, true), !Helpers.feb.GetBool("Display", "Window", true), Helpers.feb.GetInt("Display", "RefreshRate", 60, true));
+        UnityEngine.Screen.SetResolution(Helpers.Settings.GetInt("Display", "Width", 1280, true), Helpers.Settings.GetInt("Display", "Height", 720, true), !Helpers.Settings.GetBool("Display", "Window", true), Helpers.Settings.GetInt("Display", "RefreshRate", 60, true));
         return true;
     }
     public virtual bool ApplyQualitySettings(bool storeCurrent = false) {
         if (storeCurrent) {
-            Helpers.feb.SetDouble("3dEngine", "Quality", UnityEngine.QualitySettings.GetQualityLevel());
+            Helpers.Settings.SetDouble("3dEngine", "Quality", UnityEngine.QualitySettings.GetQualityLevel());
         } else {
             float shadowDistance = UnityEngine.QualitySettings.shadowDistance;
-            UnityEngine.QualitySettings.SetQualityLevel(Helpers.feb.GetInt("3dEngine", "Quality", 5, true));
+            UnityEngine.QualitySettings.SetQualityLevel(Helpers.Settings.GetInt("3dEngine", "Quality", 5, true));
             UnityEngine.QualitySettings.shadowDistance = shadowDistance;
         }
         UnityEngine.Texture.SetGlobalAnisotropicFilteringLimits(1 + UnityEngine.QualitySettings.GetQualityLevel() / 2, 16);
-        UnityEngine.QualitySettings.vSyncCount = Helpers.feb.GetBool("Display", "VSync", true) ? 1 : 0;
+        UnityEngine.QualitySettings.vSyncCount = Helpers.Settings.GetBool("Display", "VSync", true) ? 1 : 0;
         return true;
     }
     public virtual void OnGameReady() {}
@@ -563,7 +563,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         return new IniFile(fileName, true);
     }
     public static bool ApplyMenuRules(IniFile source, CGameSys.ConfigRule[] rules, uint version, string versionKey) {
-        int currentVersion = Helpers.feb.GetInt("Menu", versionKey, 0, true);
+        int currentVersion = Helpers.Settings.GetInt("Menu", versionKey, 0, true);
         if (currentVersion >= version) {
             return false;
         }
@@ -580,40 +580,40 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 if (i < rules.Length - 1 && rules[(i + 1)].Level >= 0 && rules[(i + 1)].Section == null && currentVersion <= rules[(i + 1)].Level) {
                     continue;
                 }
-                string current = Helpers.feb.GetString(section, entry, null);
+                string current = Helpers.Settings.GetString(section, entry, null);
                 if (current == null || current.Equals(rule.Value, System.StringComparison.OrdinalIgnoreCase)) {
                     string newValue = source.GetString(section, entry, null);
-                    Helpers.feb.SetString(section, entry, newValue != null ? newValue : rule.Value);
+                    Helpers.Settings.SetString(section, entry, newValue != null ? newValue : rule.Value);
                     changed = true;
                 }
             }
         }
-        Helpers.feb.SetULong("Menu", versionKey, version);
+        Helpers.Settings.SetULong("Menu", versionKey, version);
         return changed;
     }
     public virtual bool MergeExtraDefaults(IniFile defaults) {
         return false;
     }
     public static void MergeDefaultIniValues() {
-        if (Helpers.feb.Sections.NodeCount == 0) {
-            DataFile file = DataFile.OpenTextForWrite(DataFile.ResolvePath(Helpers.feb.FilePath, true), true);
+        if (Helpers.Settings.Sections.NodeCount == 0) {
+            DataFile file = DataFile.OpenTextForWrite(DataFile.ResolvePath(Helpers.Settings.FilePath, true), true);
             file.WriteString(DataFile.ReadAllText("Specifics/Ini/Default.ini", false));
             DataFile.Close(ref file);
-            Helpers.feb.Load(Helpers.feb.FilePath, true, false);
+            Helpers.Settings.Load(Helpers.Settings.FilePath, true, false);
         } else {
             IniFile defaults = new IniFile("Specifics/Ini/Default.ini", true);
             bool changed = false;
             IniFile.IniSection section = defaults.GetFirstSection();
             while (section != null) {
-                IniFile.IniSection target = Helpers.feb.GetSection(section.Name, false, true);
+                IniFile.IniSection target = Helpers.Settings.GetSection(section.Name, false, true);
                 IniFile.IniEntry entry = section.FirstEntry;
                 while (entry != null) {
                     IniFile.IniEntry existing = target != null ? target.GetEntry(entry.Key) : null;
                     if (existing == null) {
                         if (entry.Value != null) {
-                            Helpers.feb.SetString(section.Name, entry.Key, entry.Value);
+                            Helpers.Settings.SetString(section.Name, entry.Key, entry.Value);
                         } else {
-                            Helpers.feb.SetDouble(section.Name, entry.Key, entry.NumberValue);
+                            Helpers.Settings.SetDouble(section.Name, entry.Key, entry.NumberValue);
                         }
                         if (target == null || !target.IsDeleted) {
                             changed = true;
@@ -625,8 +625,8 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             }
             changed |= m_pCurrent.MergeExtraDefaults(defaults);
             if (changed) {
-                Helpers.feb.Save(null);
-                Helpers.feb.Load(Helpers.feb.FilePath, true, false);
+                Helpers.Settings.Save(null);
+                Helpers.Settings.Load(Helpers.Settings.FilePath, true, false);
             }
         }
     }
@@ -639,7 +639,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 IniFile.IniEntry entry = section.FirstEntry;
                 while (entry != null) {
                     if (entry.Value != null && entry.Value.Length > 0) {
-                        string[] files = Helpers.cxh(entry.Value, ',');
+                        string[] files = Helpers.SplitTrimmed(entry.Value, ',');
                         if (pass == 1) {
                             string prefix = string.Empty;
                             int k = 0;
@@ -692,7 +692,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             }
             page.gep |= Menu.MenuFlags.hyz;
             MenuSystem.OpenMenu(page, MenuSystem.MenuOpenFlags.hfg);
-            MenuSystem.LastInputTime = Helpers.hrh + 0.5;
+            MenuSystem.LastInputTime = Helpers.GameTime + 0.5;
             ProcessFrameInput();
             UnityEngine.Input.ResetInputAxes();
             return true;
@@ -700,11 +700,11 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         return false;
     }
     public static void ResetGameClock() {
-        MenuSystem.LastInputTime = Helpers.hrh;
+        MenuSystem.LastInputTime = Helpers.GameTime;
     }
     public virtual void OnFirstTimeRun() {
         m_1stTimeRun = true;
-        Helpers.feb.SetBool("3dEngine", "1stTime", false);
+        Helpers.Settings.SetBool("3dEngine", "1stTime", false);
     }
     public virtual void OnCustomInit() {}
     public virtual bool IsReadyToStart(string mode = null, bool check = true) {
@@ -742,7 +742,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     }
     public virtual void OnQuitCleanup() {}
     public static string GetLanguage() {
-        string language = Helpers.feb.GetString("Menu", "Language", null);
+        string language = Helpers.Settings.GetString("Menu", "Language", null);
         if (language != null) {
             return language;
         }
@@ -761,12 +761,12 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     }
     public static void InitMenu(double startTime = 0, bool openMainMenu = true) {
         m_Menu = hb.fvl;
-        Helpers.feb.SetString("Intern", "GameVersion", m_GameVersion);
-        Helpers.feb.SetString("Intern", "GameUnityName", m_GameUnityName);
+        Helpers.Settings.SetString("Intern", "GameVersion", m_GameVersion);
+        Helpers.Settings.SetString("Intern", "GameUnityName", m_GameUnityName);
         string build = GetVersionString();
-        Helpers.feb.SetString("Intern", "GameBuild", build);
-        Helpers.feb.SetBool("Intern", "Trial", m_Trial);
-        Helpers.feb.SetString("Intern", "Mod", DataFile.ConfigFile.GetString("Mod", "Name", "-1"));
+        Helpers.Settings.SetString("Intern", "GameBuild", build);
+        Helpers.Settings.SetBool("Intern", "Trial", m_Trial);
+        Helpers.Settings.SetString("Intern", "Mod", DataFile.ConfigFile.GetString("Mod", "Name", "-1"));
         UnityEngine.Debug.Log("\n=====> Menu init <=====\n");
         m_pBigFont = new BigText("HugeChars") {
             icx = TextStyle.TextWrap.ich
@@ -778,16 +778,16 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 m_Menu = hb.hhc;
                 MenuSystem.ProcessMenus();
                 m_Active = true;
-                bool showProfile = Helpers.feb.GetBool("Game", "ProfileStartUp", false);
+                bool showProfile = Helpers.Settings.GetBool("Game", "ProfileStartUp", false);
                 if (!showProfile && m_1stTimeRun && DataFile.SearchFiles(m_DataFolder + "Profiles", "*.ini", true, false, null).Length > 0) {
                     showProfile = true;
-                    Helpers.feb.SetDouble("Menu", "Adv", 1);
+                    Helpers.Settings.SetDouble("Menu", "Adv", 1);
                 }
                 if (showProfile) {
                     Menu profileMenu = MenuSystem.FindMenu("Profile");
                     if (profileMenu == null) {
                         profileMenu = MenuSystem.FindMenu("Settings");
-                        Helpers.feb.SetULong("Menu", "SettingsTab", 5);
+                        Helpers.Settings.SetULong("Menu", "SettingsTab", 5);
                     }
                     if (profileMenu != null) {
                         MenuSystem.OpenMenu(profileMenu, MenuSystem.MenuOpenFlags.hfg);
@@ -858,7 +858,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             m_FpsEntry.SetString(m_Fps.GetFrequency().ToString("f1"));
         }
         ProcessFrameInput();
-        Helpers.cwd(m_Active);
+        Helpers.Tick(m_Active);
         if (m_Menu == hb.hhc && !MenuSystem.ProcessMenus()) {
             m_Menu = hb.hha;
         }
@@ -922,18 +922,18 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         m_Quitted = true;
         MenuSystem.CloseAllMenus();
         UnityEngine.Debug.Log("\n=====> Exit GameSys <=====\n");
-        bool showPage = Helpers.feb.GetBool("Intern", "ShowPageOnExit", true);
-        InputBuffer.ciy(Helpers.feb);
-        Helpers.feb.Save(null);
-        if (m_pIniDft != null && !m_pIniDft.Equals(DataFile.GetFileName(Helpers.feb.FilePath), System.StringComparison.OrdinalIgnoreCase)) {
+        bool showPage = Helpers.Settings.GetBool("Intern", "ShowPageOnExit", true);
+        InputBuffer.ciy(Helpers.Settings);
+        Helpers.Settings.Save(null);
+        if (m_pIniDft != null && !m_pIniDft.Equals(DataFile.GetFileName(Helpers.Settings.FilePath), System.StringComparison.OrdinalIgnoreCase)) {
             IniFile defaultIni = OpenIniFile(m_pIniDft);
-            defaultIni.SetDouble("Game", "ProfileStartUp", Helpers.feb.GetInt("Game", "ProfileStartUp", 0, true));
+            defaultIni.SetDouble("Game", "ProfileStartUp", Helpers.Settings.GetInt("Game", "ProfileStartUp", 0, true));
             defaultIni.Save(null);
         }
         if (m_Trial && showPage) {
-            Helpers.feb.SetBool("Intern", "ShowPageOnExit", false);
+            Helpers.Settings.SetBool("Intern", "ShowPageOnExit", false);
             string page = "Doc/" + MenuSystem.GetLocalized("Doc_Order", true, false) + ".html";
-            Helpers.cvu(page, true);
+            Helpers.OpenAddress(page, true);
         }
         OnQuitCleanup();
     }
@@ -959,7 +959,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         s_PlayTimeStart = UnityEngine.Time.unscaledTime;
     }
     public void RunCleanup(FontDefaults mode = FontDefaults.hqe) {
-        Helpers.cyq();
+        Helpers.Quit();
     }
     public static int PlaySoundEffect(SoundEffect sound, bool allowDuplicate = true, int priority = 0, int pan = 0, int voice = -1, int flags = 0, float volume = 1f) {
         if (m_OnAnotherThread) {
@@ -991,7 +991,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         if (m_OnAnotherThread) {
             return true;
         }
-        int track = Helpers.cvx(m_pMusicFile[(int)music].Length);
+        int track = Helpers.RandomInt(m_pMusicFile[(int)music].Length);
         SoundEngine.PlayMusic(m_pMusicFile[(int)music][track], SoundEngine.MixMode.hnu, loop, false, false);
         return true;
     }
@@ -1005,24 +1005,24 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     }
     public virtual void OnPlayerAction(int player, int action, int value, bool pressed = false, bool released = false, bool repeat = false) {}
     public static IniFile.IniEntry GetOrCreateIniEntry(string section, string key, double defaultValue = 0) {
-        IniFile.IniEntry entry = Helpers.feb.GetEntry(section, key, false);
+        IniFile.IniEntry entry = Helpers.Settings.GetEntry(section, key, false);
         if (entry == null) {
-            Helpers.feb.SetDouble(section, key, defaultValue);
-            if (Helpers.feb.Parent != null) {
-                entry = Helpers.feb.Parent.GetEntry(section, key, false);
+            Helpers.Settings.SetDouble(section, key, defaultValue);
+            if (Helpers.Settings.Parent != null) {
+                entry = Helpers.Settings.Parent.GetEntry(section, key, false);
                 if (entry != null) {
                     if (entry.Value != null) {
-                        Helpers.feb.SetString(section, key, entry.Value);
+                        Helpers.Settings.SetString(section, key, entry.Value);
                     } else {
-                        Helpers.feb.SetDouble(section, key, entry.NumberValue);
+                        Helpers.Settings.SetDouble(section, key, entry.NumberValue);
                     }
                 }
             }
-            entry = Helpers.feb.GetEntry(section, key, false);
+            entry = Helpers.Settings.GetEntry(section, key, false);
             Assert.bxt(entry != null, string.Empty);
             if (entry == null) {
                 UnityEngine.Debug.LogError(string.Format("Error : can't create new entry '{0}/{1}' in {2} !?!?!\n", new object[3] {
-                    section, key, Helpers.feb.FilePath
+                    section, key, Helpers.Settings.FilePath
                 }));
                 entry = new IniFile.IniEntry();
             }
@@ -1038,21 +1038,21 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     }
     public static void UpdateTrialCounter(bool increment = false) {
         string keyFile = "Ke";
-        int count = Helpers.feb.GetInt("Menu", "ForceT", 0, true);
+        int count = Helpers.Settings.GetInt("Menu", "ForceT", 0, true);
         if (!increment) {
             if (count == 0) {
-                Helpers.feb.SetULong("Menu", "ForceT", 1);
+                Helpers.Settings.SetULong("Menu", "ForceT", 1);
             }
             return;
         }
         if (count < 7) {
-            Helpers.feb.SetDouble("Menu", "ForceT", count + 1);
+            Helpers.Settings.SetDouble("Menu", "ForceT", count + 1);
             if (count == 6) {
                 m_ForcedTrial = true;
-                Helpers.feb.SetULong("Menu", "ForceT", 3);
+                Helpers.Settings.SetULong("Menu", "ForceT", 3);
                 if (!m_Store) {
-                    Helpers.feb.SetBool("Menu", "CheckNewVersion", true);
-                    Helpers.feb.SetBool("Intern", "Trial", true);
+                    Helpers.Settings.SetBool("Menu", "CheckNewVersion", true);
+                    Helpers.Settings.SetBool("Intern", "Trial", true);
                     m_Trial = true;
                     keyFile += "y.txt";
                     TextFileHandle file = DataFile.OpenTextForWrite(keyFile, true);
@@ -1110,7 +1110,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         m_Trial = true;
         if (content != null && content.Length > 0) {
-            string[] lines = Helpers.cxh(content.Replace("\r", string.Empty), '\n');
+            string[] lines = Helpers.SplitTrimmed(content.Replace("\r", string.Empty), '\n');
             m_UserName = lines[0];
             m_UserEmail = lines.Length > 1 ? lines[1] : string.Empty;
             m_UserCode = lines.Length > 2 ? lines[2] : string.Empty;
@@ -1124,7 +1124,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 for (int pass = 0; pass < passes; pass++) {
                     keyValue = 0;
                     for (int n = 0; n < 16; n++) {
-                        keyValue += (ulong)(Helpers.cwz(m_UserCode, n + pass * 30) - (65 + (n * 77 & 7))) << n * 4;
+                        keyValue += (ulong)(Helpers.CharAt(m_UserCode, n + pass * 30) - (65 + (n * 77 & 7))) << n * 4;
                     }
                     if (m_UserName.Length == 0 || m_UserEmail.Length == 0) {
                         m_KeyCrypt = 0;
@@ -1175,21 +1175,21 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
             steamObject.AddComponent<SteamManager>();
             steamObject.AddComponent<CSteam>();
         }
-        Helpers.feb.SetBool("Intern", "InvalidKey", m_InvalidKey);
+        Helpers.Settings.SetBool("Intern", "InvalidKey", m_InvalidKey);
         return m_Trial;
     }
     private static void SetTrialState(bool trial) {
         m_Trial = trial;
         if (!trial) {
-            if (Helpers.feb.GetBool("Menu", "ForceT", false)) {
+            if (Helpers.Settings.GetBool("Menu", "ForceT", false)) {
                 UnityEngine.PlayerPrefs.DeleteKey("ObligeS");
                 if (m_UserEmail.Length > 0) {
-                    Helpers.feb.SetDouble("Menu", "ForceT", 0);
+                    Helpers.Settings.SetDouble("Menu", "ForceT", 0);
                 } else {
                     UpdateTrialCounter(true);
                 }
             }
-            Helpers.feb.SetString("Intern", "RegInfo", m_UserName + ' ' + m_UserEmail);
+            Helpers.Settings.SetString("Intern", "RegInfo", m_UserName + ' ' + m_UserEmail);
         } else {
             m_InvalidKey = true;
         }

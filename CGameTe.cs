@@ -184,13 +184,13 @@ internal partial class CGameTe : CGame {
         // before.
         ActiveCamera.ViewOffset.z = ActiveCamera.ViewOffset.z > 0f ? MainGame.NormalCamera.Dist : -MainGame.NormalCamera.Dist;
         ActiveCamera.ViewRotation.x = -MainGame.NormalCamera.Angle;
-        ShadowQuality = Helpers.feb.GetInt("3dEngine", "Shadow", 2, true);
+        ShadowQuality = Helpers.Settings.GetInt("3dEngine", "Shadow", 2, true);
     }
 
     public override bool ApplyResolution() {
         if (base.ApplyResolution()) {
             MainGame.BallController.ChangeMode(GetStadiumType(), false);
-            int meshLod = Helpers.feb.GetInt("3dEngine", "MeshLOD", 1, true);
+            int meshLod = Helpers.Settings.GetInt("3dEngine", "MeshLOD", 1, true);
             if (meshLod != CGameSys.m_MeshLod) {
                 CGameSys.m_MeshLod = meshLod;
                 // After a mesh LOD change each player model is rebuilt. The current animation and
@@ -262,7 +262,7 @@ internal partial class CGameTe : CGame {
         if (CGameSys.m_Trial && CGameSys.m_DayLeft < 0 && GameMode.fyf == GameMode.MatchPhase.gd) {
             return ViewKind.bdk;
         }
-        return (ViewKind)Helpers.feb.GetInt("3dEngine", "Stadium3d", 1, true);
+        return (ViewKind)Helpers.Settings.GetInt("3dEngine", "Stadium3d", 1, true);
     }
 
     public override void OnFirstTimeRun() {
@@ -271,12 +271,12 @@ internal partial class CGameTe : CGame {
         // 3, medium needs tier 1 and level 2.
         bool highQuality = (int)UnityEngine.Graphics.activeTier >= 2 && !(UnityEngine.QualitySettings.GetQualityLevel() < 3);
         bool mediumQuality = (int)UnityEngine.Graphics.activeTier >= 1 && !(UnityEngine.QualitySettings.GetQualityLevel() < 2);
-        Helpers.feb.SetDouble("3dEngine", "MeshLOD", 1d);
-        Helpers.feb.SetDouble("3dEngine", "Shadow", highQuality ? 3f : 2f);
-        Helpers.feb.SetDouble("3dEngine", "Stadium3d", 1d);
-        Helpers.feb.SetDouble("Game", "LOD", 3d);
-        Helpers.feb.SetDouble("Display", "FSAA", highQuality ? 2 : mediumQuality ? 1 : 0);
-        Helpers.feb.SetBool("Display", "AmbientOcclusion", mediumQuality);
+        Helpers.Settings.SetDouble("3dEngine", "MeshLOD", 1d);
+        Helpers.Settings.SetDouble("3dEngine", "Shadow", highQuality ? 3f : 2f);
+        Helpers.Settings.SetDouble("3dEngine", "Stadium3d", 1d);
+        Helpers.Settings.SetDouble("Game", "LOD", 3d);
+        Helpers.Settings.SetDouble("Display", "FSAA", highQuality ? 2 : mediumQuality ? 1 : 0);
+        Helpers.Settings.SetBool("Display", "AmbientOcclusion", mediumQuality);
     }
 
     internal static void ShowFormattedMessage(string key, params object[] Params) {
@@ -326,7 +326,7 @@ internal partial class CGameTe : CGame {
         } else {
             CGameSys.m_Pause = pause;
         }
-        Helpers.feb.SetDouble("Intern", "IG_Message", pause ? 0 : -1);
+        Helpers.Settings.SetDouble("Intern", "IG_Message", pause ? 0 : -1);
         // The random generator is switched over only when the pause state actually changes.
         if (pause != wasPaused) {
             if (notify != -1) {
@@ -391,7 +391,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static float ComputeSkillValue(IniFile.IniSection section, int skill, float current, int step, float rangeMin, float rangeMax, float stepCount, int slot) {
-        int editMode = Helpers.feb.GetInt("Intern", "EditSheet", 0, true);
+        int editMode = Helpers.Settings.GetInt("Intern", "EditSheet", 0, true);
         float budget = 0f;
         float savedBudget = 0f;
         float lowerBound = 0f;
@@ -532,22 +532,22 @@ internal partial class CGameTe : CGame {
                 // Otherwise the number is stored.
                 if (CGame.WorldTour.cnx.bwl.Length > 0) {
                     CGame.WorldTour.cnx.bwl = string.Format("{0:D}:{1:D2}", (int)(CGame.WorldTour.cnx.NbTrainingHour + 0.05f), minutes);
-                    Helpers.feb.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.bwl);
+                    Helpers.Settings.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.bwl);
                 } else {
-                    Helpers.feb.SetDouble("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.NbTrainingHour);
+                    Helpers.Settings.SetDouble("WT_Intern", "NbTrainingHour", CGame.WorldTour.cnx.NbTrainingHour);
                 }
-                Helpers.feb.SetDouble("WT_Intern", "NbTrainingDay", CGame.WorldTour.cnx.NbTrainingDay);
+                Helpers.Settings.SetDouble("WT_Intern", "NbTrainingDay", CGame.WorldTour.cnx.NbTrainingDay);
                 budget = savedBudget;
             }
             // Experience is written only in training mode, or in mode 4 for skills that cost
             // points.
             if ((editMode == 4 && Player.ehs[skill] != 0) || editMode == 3) {
-                section.SetDouble("Experience", budget - cost, Helpers.feb);
+                section.SetDouble("Experience", budget - cost, Helpers.Settings);
             }
             if (Player.ehs[skill] != 0 || editMode == 3) {
                 budget -= cost;
             }
-            section.SetDouble("TotalPoints", budget, Helpers.feb);
+            section.SetDouble("TotalPoints", budget, Helpers.Settings);
         }
         if (editMode == 5 && section != null) {
             MainGame.Players[slot % 4].SaveBasicStats(section.Name);
@@ -556,7 +556,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyTrainingCaps(MenuItem.ActionEntry entry) {
-        IniFile.IniSection section = Helpers.feb.GetSection(entry.Parameters.GetString(0), false, false);
+        IniFile.IniSection section = Helpers.Settings.GetSection(entry.Parameters.GetString(0), false, false);
         int slot = (int)entry.Parameters.GetDouble(1);
         for (int i = 0; i < 42; i++) {
             if (Player.ehs[i] == 0) {
@@ -567,7 +567,7 @@ internal partial class CGameTe : CGame {
                 // A skill below its training cap is pushed to the cap through the same budget
                 // rules. It may therefore stop short of the cap if the points run out.
                 float capped = ComputeSkillValue(section, i, value, (int)UnityEngine.Mathf.Round(CGame.WorldTour.cny[i]), 0f, 100f, 100f, slot);
-                section.SetDouble(Player.ehl[i], capped, Helpers.feb);
+                section.SetDouble(Player.ehl[i], capped, Helpers.Settings);
             }
         }
     }
@@ -580,16 +580,16 @@ internal partial class CGameTe : CGame {
             camera = ActiveCamera;
         }
         if (elevation < 0f) {
-            elevation = Helpers.feb.GetFloat("Camera", "Elevation", 0.5f);
+            elevation = Helpers.Settings.GetFloat("Camera", "Elevation", 0.5f);
         }
         if (aperture < 0f) {
-            aperture = Helpers.feb.GetFloat("Camera", "Aperture", 0.5f);
+            aperture = Helpers.Settings.GetFloat("Camera", "Aperture", 0.5f);
         }
         camera.CommitView();
         erz = (CameraMode)CameraController.GetInt();
         bool isCustom = false;
-        if (Helpers.feb.GetBool("Camera", "Custom", false) || (MainGame.CameraData != null && MainGame.BallController.fw != ViewKind.bdl)) {
-            IniFile.IniSection section = MainGame.CameraData ?? Helpers.feb.GetSection("Camera", true, false);
+        if (Helpers.Settings.GetBool("Camera", "Custom", false) || (MainGame.CameraData != null && MainGame.BallController.fw != ViewKind.bdl)) {
+            IniFile.IniSection section = MainGame.CameraData ?? Helpers.Settings.GetSection("Camera", true, false);
             float focal = section.GetFloat("Focal", -1f, true);
             if (focal <= 0f) {
                 // CustomFocal is stored in the form written by the camera hotkeys below, and is
@@ -665,7 +665,7 @@ internal partial class CGameTe : CGame {
                     camera.ViewOffset.y = UnityEngine.Mathf.Lerp(camera.ViewOffset.y, 0f, blend);
                 }
                 camera.fovSmoothing = aperture;
-                camera.shakeSpeed = (Helpers.feb.GetFloat("Camera", "Translation", 0f) * 800f) * 1.25f;
+                camera.shakeSpeed = (Helpers.Settings.GetFloat("Camera", "Translation", 0f) * 800f) * 1.25f;
                 // The base pitch aims halfway between the directions to a point at each end of the
                 // court.
                 UnityEngine.Vector3 nearTarget = new UnityEngine.Vector3(0f, 0f, -1389f);
@@ -821,7 +821,7 @@ internal partial class CGameTe : CGame {
         }
         bool matchInProgress = MainGame.kq != MatchPhase.we;
         bool inTour = CGame.WorldTour.TourScreen == Draw2.ScreenState.bwf;
-        bool canAutosave = CGame.WorldTour.CareerBegun && Helpers.feb.GetInt("Game", "Autosave", 3, true) > 0 && !Helpers.feb.GetBool("WT_Intern", "CreatingNewGame", false) && !Helpers.feb.GetBool("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.GetBool() || MenuSystem.ExitRequested) && !CGame.HasCustomSave;
+        bool canAutosave = CGame.WorldTour.CareerBegun && Helpers.Settings.GetInt("Game", "Autosave", 3, true) > 0 && !Helpers.Settings.GetBool("WT_Intern", "CreatingNewGame", false) && !Helpers.Settings.GetBool("WT_Intern", "NoSave", false) && (!CGameSys.m_pDevMode.GetBool() || MenuSystem.ExitRequested) && !CGame.HasCustomSave;
         // The flag is cleared around the autosave and quit-state calls below, then set again
         // before teardown.
         IsShuttingDown = false;
@@ -894,22 +894,22 @@ internal partial class CGameTe : CGame {
             // Device 0 has no strike bindings. Devices 1 and 2 read from Keys1 and Keys2, and
             // devices 3..6 from Joy1..Joy4.
             string section = device <= 2 ? string.Format("Keys{0:D}", device - 1 + 1) : string.Format("Joy{0:D}", device - 3 + 1);
-            AlternateStrikeYFlags[device] = Helpers.feb.GetBool(section, "AlternateStrikeY", false);
+            AlternateStrikeYFlags[device] = Helpers.Settings.GetBool(section, "AlternateStrikeY", false);
             for (int strike = 0; strike < 10; strike++) {
                 ButtonMapping binding = StrikeKeyBindings[device][strike];
                 ButtonMapping defaults = AiController.ButtonAxisMappings[strike];
                 string key = string.Format("Strike{0:D}Button", strike + 1);
                 // Buttons are stored one lower than the default's numbering. The stored value is
                 // written back before the shift below.
-                binding.Button = Helpers.feb.GetInt(section, key, defaults.Button - 1, true);
-                Helpers.feb.SetDouble(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Button);
+                binding.Button = Helpers.Settings.GetInt(section, key, defaults.Button - 1, true);
+                Helpers.Settings.SetDouble(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Button);
                 // Internal button numbers skip 3, so stored values of 3 and up move up by one.
                 if (binding.Button >= 3) {
                     binding.Button++;
                 }
                 key = string.Format("Strike{0:D}Axe", strike + 1);
-                binding.Axe = Helpers.feb.GetInt(section, key, defaults.Axe, true);
-                Helpers.feb.SetDouble(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Axe);
+                binding.Axe = Helpers.Settings.GetInt(section, key, defaults.Axe, true);
+                Helpers.Settings.SetDouble(MenuSystem.Identity(section), MenuSystem.Identity(key), binding.Axe);
             }
         }
     }
@@ -1026,7 +1026,7 @@ internal partial class CGameTe : CGame {
             }
             // The tour ini files are sent when a save was found, in this crash state, or while in
             // the tour.
-            if (savePath != null || LoopTracker.pendingLoop == @in.hqk || Helpers.feb.GetBool("WT_Intern", "InWT", false)) {
+            if (savePath != null || LoopTracker.pendingLoop == @in.hqk || Helpers.Settings.GetBool("WT_Intern", "InWT", false)) {
                 for (int i = 0; i < TourIniFiles.Length; i++) {
                     string iniName = CGame.WorldTour.tm(TourIniFiles[i]);
                     string iniFile = DataFile.FindExistingFile(iniName);
@@ -1052,7 +1052,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.Debug.LogErrorFormat("Crashed in SendCrash ! ({0})", ex);
         }
         UnityEngine.Debug.LogFormat("{0} Tour Base(s) Modded", CGame.WorldTour.tv());
-        string logPath = Helpers.cwo();
+        string logPath = Helpers.PlayerLogPath();
         string logText = string.Format("Log '{0}' Not Found", logPath);
         if (logPath != null && logPath.Length > 0) {
             UnityEngine.Debug.LogFormat("LogFile = {0}", logPath);
@@ -1135,7 +1135,7 @@ internal partial class CGameTe : CGame {
     public override void Update() {
         if (LoopTracker.currentPhase != LoopTracker.LoopPhase.Enter && CGameSys.m_CrashScreenshot != null) {
             string lastSave = CGame.FindCustomCourtPath();
-            Helpers.feb.SetString("Intern", "LastSavedGame", lastSave ?? "-1");
+            Helpers.Settings.SetString("Intern", "LastSavedGame", lastSave ?? "-1");
             LastCrashKind = LoopTracker.currentPhase;
             // The report is sent at once unless a CrashLog prompt could be opened. Otherwise the
             // prompt starts it.
@@ -1202,8 +1202,8 @@ internal partial class CGameTe : CGame {
             }
             if (PendingConnectionAction != -1) {
                 if (PendingConnectionAction == 2) {
-                    Helpers.feb.SetDouble("NW_Intern", "Rejected", 1d);
-                    Helpers.feb.SetDouble("NW_Intern", "CloseSession", 0d);
+                    Helpers.Settings.SetDouble("NW_Intern", "Rejected", 1d);
+                    Helpers.Settings.SetDouble("NW_Intern", "CloseSession", 0d);
                     GameMode.CloseSession();
                     MenuSystem.GoBack(true, true);
                 } else {
@@ -1271,7 +1271,7 @@ internal partial class CGameTe : CGame {
             if (InputBuffer.cjd(hq.abu)) {
                 if (canOpenStats) {
                     if (OpenMenu("MatchStat")) {
-                        Helpers.feb.SetDouble("Intern", "MatchBoardSet", MainGame.BallBoyCount + 1);
+                        Helpers.Settings.SetDouble("Intern", "MatchBoardSet", MainGame.BallBoyCount + 1);
                         OnlineState.SetActive(8, true);
                     }
                 } else {
@@ -1295,11 +1295,11 @@ internal partial class CGameTe : CGame {
             }
             if (statPlayer >= 0) {
                 if (canOpenStats) {
-                    Helpers.feb.SetDouble("Intern", "NbStatPlayer", playerCount);
+                    Helpers.Settings.SetDouble("Intern", "NbStatPlayer", playerCount);
                     if (OpenMenu("PlayerStat")) {
                         OnlineState.SetActive(8, true);
                     }
-                    Helpers.feb.SetDouble("Intern", "StatPlayer", statPlayer);
+                    Helpers.Settings.SetDouble("Intern", "StatPlayer", statPlayer);
                 } else {
                     blocked = true;
                 }
@@ -1321,8 +1321,8 @@ internal partial class CGameTe : CGame {
                 }
             }
             if (blocked) {
-                Helpers.feb.SetDouble("NW_Intern", "CantNum", blockReason);
-                Helpers.feb.SetDouble("NW_Intern", "CantTime", Helpers.hrh + 0.5);
+                Helpers.Settings.SetDouble("NW_Intern", "CantNum", blockReason);
+                Helpers.Settings.SetDouble("NW_Intern", "CantTime", Helpers.GameTime + 0.5);
             }
         }
         if (previousMenu == hb.hhc) {
@@ -1372,8 +1372,8 @@ internal partial class CGameTe : CGame {
                             if (blockReason == -1) {
                                 openMenu = true;
                             } else {
-                                Helpers.feb.SetDouble("NW_Intern", "CantNum", blockReason);
-                                Helpers.feb.SetDouble("NW_Intern", "CantTime", Helpers.hrh + 0.5);
+                                Helpers.Settings.SetDouble("NW_Intern", "CantNum", blockReason);
+                                Helpers.Settings.SetDouble("NW_Intern", "CantTime", Helpers.GameTime + 0.5);
                             }
                         }
                     }
@@ -1475,13 +1475,13 @@ internal partial class CGameTe : CGame {
                 cameraChanged = true;
             }
             if (InputBuffer.cjd(hq.aeg) || InputBuffer.cjd(hq.aee)) {
-                bool customCamera = Helpers.feb.GetBool("Camera", "Custom", false);
+                bool customCamera = Helpers.Settings.GetBool("Camera", "Custom", false);
                 if (InputBuffer.cjd(hq.aee) || customCamera) {
-                    Helpers.feb.SetDouble("Camera", "Custom", 1d);
-                    Helpers.feb.SetDouble("Camera", "CustomFocal", ActiveCamera.focalScale);
-                    Helpers.feb.SetDouble("Camera", "Height", ActiveCamera.ViewOffset.y);
-                    Helpers.feb.SetDouble("Camera", "Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z));
-                    Helpers.feb.SetDouble("Camera", "Angle", ActiveCamera.ViewRotation.x * 180f / 3.1415927f);
+                    Helpers.Settings.SetDouble("Camera", "Custom", 1d);
+                    Helpers.Settings.SetDouble("Camera", "CustomFocal", ActiveCamera.focalScale);
+                    Helpers.Settings.SetDouble("Camera", "Height", ActiveCamera.ViewOffset.y);
+                    Helpers.Settings.SetDouble("Camera", "Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z));
+                    Helpers.Settings.SetDouble("Camera", "Angle", ActiveCamera.ViewRotation.x * 180f / 3.1415927f);
                 }
                 if (!customCamera) {
                     MainGame.CameraData = (MainGame.Config != null) ? MainGame.Config.GetSection("Camera", false, false) : null;
@@ -1489,14 +1489,14 @@ internal partial class CGameTe : CGame {
                     MainGame.CameraData = null;
                 }
                 if (InputBuffer.cjd(hq.aeg)) {
-                    Helpers.feb.SetBool("Camera", "Custom", !customCamera);
+                    Helpers.Settings.SetBool("Camera", "Custom", !customCamera);
                     UpdateCamera(null, -1f, -1f, true);
                 } else if (MainGame.Config != null) {
                     MainGame.SetupCameras(true);
                 }
             }
             if (InputBuffer.cjd(hq.aef)) {
-                Helpers.feb.SetDouble("Camera", "Custom", 0d);
+                Helpers.Settings.SetDouble("Camera", "Custom", 0d);
                 MainGame.CameraData = (MainGame.Config != null) ? MainGame.Config.GetSection("Camera", false, false) : null;
                 UpdateCamera(null, -1f, -1f, true);
             }
@@ -1555,7 +1555,7 @@ internal partial class CGameTe : CGame {
             }
             if (InputBuffer.cjj(hq.acm)) {
                 string screenshotPath = DataFile.GetUniqueFileName(CGameSys.m_GameNameShort + "_Screenshot.png", 9999);
-                UnityEngine.Application.CaptureScreenshot(screenshotPath, Helpers.feb.GetInt("Game", "ScreenshotSizeX", 1, true));
+                UnityEngine.Application.CaptureScreenshot(screenshotPath, Helpers.Settings.GetInt("Game", "ScreenshotSizeX", 1, true));
                 base.CaptureScreenshot(DataFile.EnsureExtension(screenshotPath, ".jpg"), false);
                 if (GameMode.fyf == GameMode.MatchPhase.gd) {
                     GameMode.cbe(42, false);
@@ -1577,7 +1577,7 @@ internal partial class CGameTe : CGame {
                     OpenMenu("MatchEnd");
                 } else if (OpenMenu("InGame")) {
                     OnlineState.SetActive(2, true);
-                    Helpers.feb.SetBool("Intern", "Replay", ReplayController.SnapshotCount > 0);
+                    Helpers.Settings.SetBool("Intern", "Replay", ReplayController.SnapshotCount > 0);
                 }
                 IsMatchRunning = false;
             }
@@ -1818,7 +1818,7 @@ internal partial class CGameTe : CGame {
                             i = (int)TrialTimeLeft;
                             // Trial time is shown as mm'ss: 125 s gives "02'05".
                             string trialTime = (i / 60).ToString("D2") + '\'' + (i % 60).ToString("D2");
-                            Helpers.feb.SetString("NW_Intern", "TrialTime", trialTime);
+                            Helpers.Settings.SetString("NW_Intern", "TrialTime", trialTime);
                         }
                         if (MainGame.ArrowFrame > 20 && GameMode.fyg == GameMode.PeerStatus.hiv) {
                             OnlineState.SaveOtherPeerState(GameMode.PeerStatus.hgr);
@@ -1958,7 +1958,7 @@ internal partial class CGameTe : CGame {
             UnityEngine.RenderTexture previousTarget = UnityEngine.RenderTexture.active;
             // The capture renders into an off-screen texture for one frame, reads it back and
             // saves it as PNG. The target, aspect and antialiasing are then restored.
-            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(Helpers.feb.GetInt("3dEngine", "RenderTexW", 8192, true), Helpers.feb.GetInt("3dEngine", "RenderTexH", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
+            UnityEngine.RenderTexture renderTarget = new UnityEngine.RenderTexture(Helpers.Settings.GetInt("3dEngine", "RenderTexW", 8192, true), Helpers.Settings.GetInt("3dEngine", "RenderTexH", 4096, true), 24, UnityEngine.RenderTextureFormat.ARGB32);
             ActiveCamera.ActiveCamera.targetTexture = renderTarget;
             UnityEngine.RenderTexture.active = renderTarget;
             ActiveCamera.ActiveCamera.aspect = aspectRatio;
@@ -1977,14 +1977,14 @@ internal partial class CGameTe : CGame {
             UnityEngine.Object.Destroy(renderTarget);
             MainGame.ji(true);
             IsCapturingCourt = false;
-            string courtIni = "[Data]\n" + Helpers.cyh("Boards", MainGame.Config.GetString("Data", "Boards", string.Empty), 0);
+            string courtIni = "[Data]\n" + Helpers.IniLine("Boards", MainGame.Config.GetString("Data", "Boards", string.Empty), 0);
             UnityEngine.Light light = MainGame.BallController.GetShadowingLight();
             if (light != null) {
-                courtIni += Helpers.cyi("LightRotX", light.transform.localEulerAngles.x, 0) + Helpers.cyi("LightRotY", light.transform.localEulerAngles.y, 0);
+                courtIni += Helpers.IniFloatLine("LightRotX", light.transform.localEulerAngles.x, 0) + Helpers.IniFloatLine("LightRotY", light.transform.localEulerAngles.y, 0);
             }
             // Focal is given back in the form read by UpdateCamera: 1 / (2·tan(fov/2)), with the
             // angle in degrees.
-            courtIni += string.Format("\n\n[Camera]\n{0}{1}{2}{3}{4}", Helpers.cyi("AspectRatio", ActiveCamera.m_AspectRatio, 0), Helpers.cyi("Focal", 1f / (2f * UnityEngine.Mathf.Tan(ActiveCamera.ActiveCamera.fieldOfView * 0.5f * 0.017453292f)), 0), Helpers.cyi("Angle", ActiveCamera.ViewRotation.x * 57.29578f, 0), Helpers.cyi("Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z), 0), Helpers.cyi("Height", ActiveCamera.ViewOffset.y, 0));
+            courtIni += string.Format("\n\n[Camera]\n{0}{1}{2}{3}{4}", Helpers.IniFloatLine("AspectRatio", ActiveCamera.m_AspectRatio, 0), Helpers.IniFloatLine("Focal", 1f / (2f * UnityEngine.Mathf.Tan(ActiveCamera.ActiveCamera.fieldOfView * 0.5f * 0.017453292f)), 0), Helpers.IniFloatLine("Angle", ActiveCamera.ViewRotation.x * 57.29578f, 0), Helpers.IniFloatLine("Dist", UnityEngine.Mathf.Abs(ActiveCamera.ViewOffset.z), 0), Helpers.IniFloatLine("Height", ActiveCamera.ViewOffset.y, 0));
             UnityEngine.Debug.Log("Put this in your Court.ini:\n" + courtIni);
         }
     }
@@ -2023,9 +2023,9 @@ internal partial class CGameTe : CGame {
                 UnityEngine.GUI.color = UnityEngine.Color.white;
                 CGameSys.m_DefaultFont.TextColor = UnityEngine.Color.white;
             } else {
-                CGameSys.m_DefaultFont.TextColor = Menu.ParseHexColor(Helpers.feb.GetString("Menu", "LoadColor", "0xFFFFFFFF"));
-                CGameSys.m_DefaultFont.icv = (CustomGui.TextAlign)Helpers.feb.GetInt("Menu", "LoadJustH", 0, true);
-                CGameSys.m_DefaultFont.icw = (CustomGui.TextAlign)Helpers.feb.GetInt("Menu", "LoadJustV", 2, true);
+                CGameSys.m_DefaultFont.TextColor = Menu.ParseHexColor(Helpers.Settings.GetString("Menu", "LoadColor", "0xFFFFFFFF"));
+                CGameSys.m_DefaultFont.icv = (CustomGui.TextAlign)Helpers.Settings.GetInt("Menu", "LoadJustH", 0, true);
+                CGameSys.m_DefaultFont.icw = (CustomGui.TextAlign)Helpers.Settings.GetInt("Menu", "LoadJustV", 2, true);
             }
             CustomGui.SetFont(CGameSys.m_DefaultFont);
             string text = MenuSystem.GetLocalized(eur == TeamKind.eqs ? "Loading" + LoadingSceneName : "loading", true, false);
@@ -2124,7 +2124,7 @@ internal partial class CGameTe : CGame {
             if (reason != null && reason.Equals("SaveMatch", System.StringComparison.OrdinalIgnoreCase)) {
                 if (CGame.WorldTour.TourScreen == Draw2.ScreenState.bwf) {
                     CGame.WorldTour.SaveMatch("LastLoaded.match");
-                    Helpers.feb.SetDouble("WT_Sav", "InMatch", 1d);
+                    Helpers.Settings.SetDouble("WT_Sav", "InMatch", 1d);
                     CGame.WorldTour.TourScreen = Draw2.ScreenState.bwe;
                 } else {
                     CGame.WorldTour.SaveMatch("TrainingClub");
@@ -2263,11 +2263,11 @@ internal partial class CGameTe : CGame {
             int checksum = (elo + 1) * (gameCount + 1) + giveUpCount;
             checksum &= 65535;
             checksum ^= 4664;
-            Helpers.feb.SetDouble("OnlineRanking", "Elo", elo);
-            Helpers.feb.SetDouble("OnlineRanking", "NbGame", gameCount);
-            Helpers.feb.SetDouble("OnlineRanking", "NbGiveUp", giveUpCount);
-            Helpers.feb.SetDouble("OnlineRanking", "Mana", checksum);
-            Helpers.feb.SetDouble("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
+            Helpers.Settings.SetDouble("OnlineRanking", "Elo", elo);
+            Helpers.Settings.SetDouble("OnlineRanking", "NbGame", gameCount);
+            Helpers.Settings.SetDouble("OnlineRanking", "NbGiveUp", giveUpCount);
+            Helpers.Settings.SetDouble("OnlineRanking", "Mana", checksum);
+            Helpers.Settings.SetDouble("OnlineRanking", "Level", OnlineState.GetSkillLevel(elo, gameCount));
             MenuSystem.CopyIniSection("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
             RankingNeedsUpload = false;
         }
@@ -2290,13 +2290,13 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyQuitPenalty() {
-        int elo = Helpers.feb.GetInt("OnlineRanking", "Elo", 1000, true);
-        int gameCount = Helpers.feb.GetInt("OnlineRanking", "NbGame", 0, true);
-        int giveUpCount = Helpers.feb.GetInt("OnlineRanking", "NbGiveUp", 0, true);
-        int penalty = Helpers.feb.GetInt("NW_Intern", "QuitPenalty", 0, true);
+        int elo = Helpers.Settings.GetInt("OnlineRanking", "Elo", 1000, true);
+        int gameCount = Helpers.Settings.GetInt("OnlineRanking", "NbGame", 0, true);
+        int giveUpCount = Helpers.Settings.GetInt("OnlineRanking", "NbGiveUp", 0, true);
+        int penalty = Helpers.Settings.GetInt("NW_Intern", "QuitPenalty", 0, true);
         if (penalty != 0) {
             elo += penalty;
-            Helpers.feb.SetDouble("NW_Intern", "QuitPenalty", 0d);
+            Helpers.Settings.SetDouble("NW_Intern", "QuitPenalty", 0d);
             CGameSys.m_pCurrent.OnPlayerAction(elo, gameCount, giveUpCount - 1, false, false, false);
         }
         HasPendingRankingSync = false;
@@ -2557,7 +2557,7 @@ internal partial class CGameTe : CGame {
             CGameSys.m_pCurrent.SetPause(false, 1);
             CGameSys.m_TimeScale = 1f;
             eud = ReplayKind.bdo;
-            Helpers.feb.SetDouble("Intern", "IG_Message", -1d);
+            Helpers.Settings.SetDouble("Intern", "IG_Message", -1d);
         }
         switch (mode) {
             case ReplayKind.bdp: {
@@ -2586,8 +2586,8 @@ internal partial class CGameTe : CGame {
     }
 
     internal static void ApplyVolumes() {
-        MainGame.CameraPanY = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.feb.GetFloat("Sound", "CrowdVolume", 1f), 0f), 0.33f);
-        MainGame.CameraRoll = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.feb.GetFloat("Sound", "GruntVolume", 1f), 0f), 0.33f);
+        MainGame.CameraPanY = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.Settings.GetFloat("Sound", "CrowdVolume", 1f), 0f), 0.33f);
+        MainGame.CameraRoll = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Max(Helpers.Settings.GetFloat("Sound", "GruntVolume", 1f), 0f), 0.33f);
     }
 
     internal static SoundEffect PlaySound(SoundEffect cue, int pan = NoSoundPan, bool allowDuplicate = true, int option = 0, int source = -1, float volume = 1f) {

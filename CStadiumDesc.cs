@@ -89,7 +89,7 @@ public partial class CStadiumDesc : MonoBehaviour
 		defaultReflectionIntensity = RenderSettings.reflectionIntensity;
 		if (m_Material != null) {
 			var name = "Courts/Textures/";
-			var v = Helpers.feb.GetString (x.SceneName, "Skin", null);
+			var v = Helpers.Settings.GetString (x.SceneName, "Skin", null);
 			if (v != null) {
 				name += v + "/";
 			}
@@ -97,7 +97,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			m_Material.SetTexture (Drawable.hyb[0], CustomGui.LoadTexture (name, true));
 		}
 		if (m_Sign != null) {
-			var cAd_column = Helpers.feb.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
+			var cAd_column = Helpers.Settings.GetString (x.SceneName, "SignColor", "0xFFFFFFFF");
 			Color c = Menu.ParseHexColor (cAd_column == "0" ? "0x0" : cAd_column);
 			if (c.a > 0) {
 				var mesh = m_Sign.GetComponent <MeshRenderer> ();
@@ -184,7 +184,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			for (int j = 0; j < x.CrowdMeshes [i].Length; ++j) {
 				for (int k = 0; k < x.CrowdMeshes [i] [j].Length; ++k) {
 					var cd = x.CrowdMeshes [i] [j] [k];
-					Helpers.cws (cd.Root.transform, layerIndex); 
+					Helpers.SetLayerRecursive (cd.Root.transform, layerIndex); 
 					// Until the controller is ready, only the first crowd mesh set stays visible.
 					cd.SetVisible (c.Ready || i == 0);
 				}
@@ -195,7 +195,7 @@ public partial class CStadiumDesc : MonoBehaviour
 			// Density is a percentage preference scaled by Alpha. For example, Alpha 1 and density
 			// 60 give a 0.6 chance that a seat is filled; zone level 1 reads the near setting and
 			// every other level reads the far one.
-			var fRand = c.Alpha * Helpers.feb.GetFloat ("Stadium", (zone.m_Level == 1 ? "CrowdDensityNear" : "CrowdDensityFar"), 100f) / 100f;
+			var fRand = c.Alpha * Helpers.Settings.GetFloat ("Stadium", (zone.m_Level == 1 ? "CrowdDensityNear" : "CrowdDensityFar"), 100f) / 100f;
 			Stadium.SeatZone group;
 			Transform parent2;
 			CCombineChildren combine;
@@ -239,7 +239,7 @@ public partial class CStadiumDesc : MonoBehaviour
 						var q = Quaternion.Euler (0, seat.m_AngY, 0);
 						// Index 0 of CrowdMeshes holds the bodies and index 1 holds the face
 						// meshes.
-						var body = GameObject.Instantiate (x.CrowdMeshes [0] [Helpers.cwi (data.Female)] [data.Variant].Root, parent);
+						var body = GameObject.Instantiate (x.CrowdMeshes [0] [Helpers.ToInt (data.Female)] [data.Variant].Root, parent);
 						data.Root = body.transform;
 						data.Root.localPosition = seat.m_Pos;
 						data.Root.localRotation = q;
@@ -250,7 +250,7 @@ public partial class CStadiumDesc : MonoBehaviour
 						data.Props [1] = body.transform.Find ("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/");
 					}
 					if (data.Pivot == null) {
-						var face = GameObject.Instantiate (x.CrowdMeshes [1] [Helpers.cwi (data.Female)] [data.Variant].Root, parent2);
+						var face = GameObject.Instantiate (x.CrowdMeshes [1] [Helpers.ToInt (data.Female)] [data.Variant].Root, parent2);
 						var faceT = face.transform;
 						data.Pivot = faceT;
 						faceT.localPosition = seat.m_Pos;
@@ -305,10 +305,10 @@ public partial class CStadiumDesc : MonoBehaviour
 		}
 
 		// The cached unit holds -1 at start, so the first call always writes the unit labels.
-		if (SpeedUnitLabels != null && Helpers.cwi (b) != m_LastIntValueUnit) {
+		if (SpeedUnitLabels != null && Helpers.ToInt (b) != m_LastIntValueUnit) {
 			var s = b ? ms_SpeedMphBoard.GetText (false) : ms_SpeedKmhBoard.GetText (false);
 
-			m_LastIntValueUnit = Helpers.cwi (b);
+			m_LastIntValueUnit = Helpers.ToInt (b);
 			for (int i = 0; i < SpeedUnitLabels.Length; ++i) {
 				SpeedUnitLabels [i].text = s;
 			}

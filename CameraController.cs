@@ -78,7 +78,7 @@ internal partial class CameraController : TweenObject
 	internal void ApplyDisplaySettings ()
 	{
 		if (PostProcessing != null) {
-			PostProcessing.profile.ambientOcclusion.enabled = Helpers.feb.GetBool ("Display", "AmbientOcclusion", true);
+			PostProcessing.profile.ambientOcclusion.enabled = Helpers.Settings.GetBool ("Display", "AmbientOcclusion", true);
 		}
 		ApplyAntialiasing ();
 	}
@@ -88,7 +88,7 @@ internal partial class CameraController : TweenObject
 		if (PostProcessing != null) {
 			if (a == CameraController.AntialiasMode.Auto) {
 				// The literal 0 stands for the Off mode; only values above 0 enable antialiasing.
-				a = Helpers.feb.GetBool ("Display", "FSAA", true) ? CameraController.AntialiasMode.On : 0;
+				a = Helpers.Settings.GetBool ("Display", "FSAA", true) ? CameraController.AntialiasMode.On : 0;
 			}
 			PostProcessing.profile.antialiasing.enabled = a > 0;
 		}

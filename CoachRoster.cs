@@ -217,12 +217,12 @@ internal partial class CoachRoster
 			this.EnduranceWeight = 0.5f;
 			this.ConsistencyWeight = 0.5f;
 		}
-		if (Helpers.feb != null)
+		if (Helpers.Settings != null)
 		{
 			// The flag mask holds a single bit; the preference is clamped to 0..13 so the shift
 			// stays in range. The default of 3 gives 8, matching the value used when no
 			// preferences exist.
-			this.FlagMask = 1 << UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("WT_Intern", "NG_Court", 3, true), 0, 13);
+			this.FlagMask = 1 << UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt("WT_Intern", "NG_Court", 3, true), 0, 13);
 		}
 		else
 		{
@@ -242,7 +242,7 @@ internal partial class CoachRoster
 			return;
 		}
 		// One week more than the preference's minimum recruiting weeks.
-		this.RecruitWeeks = (short)(Helpers.feb.GetInt("Coach", "MinNbWeekRecruit", 5, true) + 1);
+		this.RecruitWeeks = (short)(Helpers.Settings.GetInt("Coach", "MinNbWeekRecruit", 5, true) + 1);
 		// Competitor 80 is the coach's own record; the coach draws no wage, so wage settlement
 		// skips him.
 		Competitor coach = CGame.WorldTour.Competitors[80];
@@ -1377,29 +1377,29 @@ internal partial class CoachRoster
 					string str = "ST_" + Player.ehm[i];
 					string name = str + "Out";
 					string name2 = str + "Wr";
-					this.StatTable[i][1] = Helpers.feb.GetInt(section, str, 0, true);
-					this.StatTable[i][3] = Helpers.feb.GetInt(section, name, 0, true);
-					this.StatTable[i][5] = Helpers.feb.GetInt(section, name2, 0, true);
+					this.StatTable[i][1] = Helpers.Settings.GetInt(section, str, 0, true);
+					this.StatTable[i][3] = Helpers.Settings.GetInt(section, name, 0, true);
+					this.StatTable[i][5] = Helpers.Settings.GetInt(section, name2, 0, true);
 				}
-				this.Dist[1] = (int)(Helpers.feb.GetFloat(section, "ST_Dist", 0f) * 100f);
-				this.Ace[1] = Helpers.feb.GetInt(section, "ST_Ace", 0, true);
-				this.Soul = (PlayerRole)((byte)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt(section, "Soul", 2, true), 1, 2));
+				this.Dist[1] = (int)(Helpers.Settings.GetFloat(section, "ST_Dist", 0f) * 100f);
+				this.Ace[1] = Helpers.Settings.GetInt(section, "ST_Ace", 0, true);
+				this.Soul = (PlayerRole)((byte)UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt(section, "Soul", 2, true), 1, 2));
 				if (this.Soul <= PlayerRole.djw)
 				{
-					this.Level = (sbyte)(Helpers.feb.GetInt(section, "Preview", 1, true) + 1);
+					this.Level = (sbyte)(Helpers.Settings.GetInt(section, "Preview", 1, true) + 1);
 					this.Tiredness = 0;
-					this.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt(section, "AutoPos", 2, true), 0, 2);
+					this.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt(section, "AutoPos", 2, true), 0, 2);
 				}
 				else
 				{
-					this.Level = (sbyte)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt(section, "Level", 4, true), 0, 5);
-					this.SetSubLevel(Helpers.feb.GetFloat(section, "SubLevel", 10f));
+					this.Level = (sbyte)UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt(section, "Level", 4, true), 0, 5);
+					this.SetSubLevel(Helpers.Settings.GetFloat(section, "SubLevel", 10f));
 				}
-				this.UseTiredness = Helpers.feb.GetBool(section, "Tiredness", true);
-				this.BallDiffScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.feb.GetDouble(section, "BallDiffScale", 1.0, true));
-				this.PrecisionScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.feb.GetDouble(section, "PrecisionScale", 1.0, true));
+				this.UseTiredness = Helpers.Settings.GetBool(section, "Tiredness", true);
+				this.BallDiffScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.Settings.GetDouble(section, "BallDiffScale", 1.0, true));
+				this.PrecisionScale = UnityEngine.Mathf.Max(0.01f, (float)Helpers.Settings.GetDouble(section, "PrecisionScale", 1.0, true));
 				this.Level = (sbyte)UnityEngine.Mathf.Clamp((int)this.Level, 0, 5);
-				this.Female = Helpers.feb.GetBool(section, "Female", false);
+				this.Female = Helpers.Settings.GetBool(section, "Female", false);
 			}
 
 			/// <summary>
@@ -1432,10 +1432,10 @@ internal partial class CoachRoster
 						string name = str + "Out";
 						string name2 = str + "%";
 						string name3 = str + "Wr";
-						Helpers.feb.SetDouble(section, MenuSystem.Identity(str), (double)this.StatTable[i][(int)side]);
-						Helpers.feb.SetDouble(section, MenuSystem.Identity(name), (double)this.StatTable[i][(int)side + 2]);
-						Helpers.feb.SetDouble(section, MenuSystem.Identity(name3), (double)this.StatTable[i][(int)side + 4]);
-						Helpers.feb.SetDouble(section, MenuSystem.Identity(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
+						Helpers.Settings.SetDouble(section, MenuSystem.Identity(str), (double)this.StatTable[i][(int)side]);
+						Helpers.Settings.SetDouble(section, MenuSystem.Identity(name), (double)this.StatTable[i][(int)side + 2]);
+						Helpers.Settings.SetDouble(section, MenuSystem.Identity(name3), (double)this.StatTable[i][(int)side + 4]);
+						Helpers.Settings.SetDouble(section, MenuSystem.Identity(name2), (double)Player.bgh(this.StatTable[i][(int)side] - this.StatTable[i][(int)side + 2], this.StatTable[i][(int)side]));
 						CoachRoster.CoachTournament.MatchStatistics.Totals[1] += this.StatTable[i][(int)side];
 						// Row 5 is left out of the error total.
 						if (i != 5)
@@ -1447,41 +1447,41 @@ internal partial class CoachRoster
 				}
 				if (side != ed.bas)
 				{
-					Helpers.feb.SetDouble(section, "ST_Total", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[1]);
-					Helpers.feb.SetDouble(section, "ST_TotalOut", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[2]);
-					Helpers.feb.SetDouble(section, "ST_Total%", (double)Player.bgh(CoachRoster.CoachTournament.MatchStatistics.Totals[1] - CoachRoster.CoachTournament.MatchStatistics.Totals[2], CoachRoster.CoachTournament.MatchStatistics.Totals[1]));
-					Helpers.feb.SetDouble(section, "ST_TotalWr", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[3]);
-					Helpers.feb.SetDouble(section, "ST_Dist", (double)((float)this.Dist[(int)side] / 100f));
-					Helpers.feb.SetDouble(section, "ST_Ace", (double)this.Ace[(int)side]);
-					Helpers.feb.SetDouble(section, "ST_DoubleFault", (double)this.StatTable[6][(int)side + 2]);
+					Helpers.Settings.SetDouble(section, "ST_Total", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[1]);
+					Helpers.Settings.SetDouble(section, "ST_TotalOut", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[2]);
+					Helpers.Settings.SetDouble(section, "ST_Total%", (double)Player.bgh(CoachRoster.CoachTournament.MatchStatistics.Totals[1] - CoachRoster.CoachTournament.MatchStatistics.Totals[2], CoachRoster.CoachTournament.MatchStatistics.Totals[1]));
+					Helpers.Settings.SetDouble(section, "ST_TotalWr", (double)CoachRoster.CoachTournament.MatchStatistics.Totals[3]);
+					Helpers.Settings.SetDouble(section, "ST_Dist", (double)((float)this.Dist[(int)side] / 100f));
+					Helpers.Settings.SetDouble(section, "ST_Ace", (double)this.Ace[(int)side]);
+					Helpers.Settings.SetDouble(section, "ST_DoubleFault", (double)this.StatTable[6][(int)side + 2]);
 				}
 				if (!statsOnly)
 				{
-					Helpers.feb.SetDouble(section, "Soul", (double)((byte)this.Soul));
-					Helpers.feb.SetBool(section, "Female", this.Female);
+					Helpers.Settings.SetDouble(section, "Soul", (double)((byte)this.Soul));
+					Helpers.Settings.SetBool(section, "Female", this.Female);
 					if (this.Soul <= PlayerRole.djw)
 					{
-						Helpers.feb.SetDouble(section, "Preview", (double)(this.Level - 1));
-						Helpers.feb.SetDouble(section, "Level", (double)Helpers.feb.GetInt("WT_Sav", "Diff", 3, true));
-						Helpers.feb.SetDouble(section, "SubLevel", (double)Helpers.feb.GetInt("WT_Sav", "SubDiff", 10, true));
-						Helpers.feb.SetDouble(section, "BallDiffScale", (double)this.BallDiffScale);
-						Helpers.feb.SetDouble(section, "PrecisionScale", (double)this.PrecisionScale);
+						Helpers.Settings.SetDouble(section, "Preview", (double)(this.Level - 1));
+						Helpers.Settings.SetDouble(section, "Level", (double)Helpers.Settings.GetInt("WT_Sav", "Diff", 3, true));
+						Helpers.Settings.SetDouble(section, "SubLevel", (double)Helpers.Settings.GetInt("WT_Sav", "SubDiff", 10, true));
+						Helpers.Settings.SetDouble(section, "BallDiffScale", (double)this.BallDiffScale);
+						Helpers.Settings.SetDouble(section, "PrecisionScale", (double)this.PrecisionScale);
 					}
 					else
 					{
-						Helpers.feb.SetDouble(section, "Level", (double)this.Level);
-						Helpers.feb.SetDouble(section, "SubLevel", (double)((1f - (float)this.Tiredness / 250f) * 10f));
-						Helpers.feb.SetDouble(section, "BallDiffScale", (double)((this.BallDiffScale != 0f) ? this.BallDiffScale : 1f));
-						Helpers.feb.SetDouble(section, "PrecisionScale", (double)((this.PrecisionScale != 0f) ? this.PrecisionScale : 1f));
+						Helpers.Settings.SetDouble(section, "Level", (double)this.Level);
+						Helpers.Settings.SetDouble(section, "SubLevel", (double)((1f - (float)this.Tiredness / 250f) * 10f));
+						Helpers.Settings.SetDouble(section, "BallDiffScale", (double)((this.BallDiffScale != 0f) ? this.BallDiffScale : 1f));
+						Helpers.Settings.SetDouble(section, "PrecisionScale", (double)((this.PrecisionScale != 0f) ? this.PrecisionScale : 1f));
 					}
-					Helpers.feb.SetDouble(section, "AutoPos", (double)this.AutoPos);
-					Helpers.feb.SetBool(section, "Tiredness", this.UseTiredness);
+					Helpers.Settings.SetDouble(section, "AutoPos", (double)this.AutoPos);
+					Helpers.Settings.SetBool(section, "Tiredness", this.UseTiredness);
 				}
 				if (side != ed.bas)
 				{
 					// The distance is stored in hundredths and also written in a second unit at a
 					// factor of 1.09.
-					Helpers.feb.SetDouble(section, "ST_DistUS", (double)((float)this.Dist[(int)side] * 1.09f / 100f));
+					Helpers.Settings.SetDouble(section, "ST_DistUS", (double)((float)this.Dist[(int)side] * 1.09f / 100f));
 				}
 			}
 

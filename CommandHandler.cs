@@ -228,13 +228,13 @@ internal partial class CommandHandler : WorldTourHandler
 		{
 			context.Mode = MenuItem.ConsoleMode.CharSheet;
 			context.Params.EnsureNodes(2);
-			string text = Helpers.cxf(line, ref position, true, false);
+			string text = Helpers.ReadToken(line, ref position, true, false);
 			// Width and height are read in order. A missing width skips the height as well, and
 			// either gap leaves the previous rect size in place.
 			if (text.Length > 0)
 			{
 				context.Display.Bounds.width = MenuSystem.FocusedMenu.EvalFloat(text);
-				text = Helpers.cxf(line, ref position, true, false);
+				text = Helpers.ReadToken(line, ref position, true, false);
 				if (text.Length > 0)
 				{
 					context.Display.Bounds.height = MenuSystem.FocusedMenu.EvalFloat(text);
@@ -341,7 +341,7 @@ internal partial class CommandHandler : WorldTourHandler
 			}
 			// The CharSheetAng preference is taken on a 2048-step circle. For example, 512 turns
 			// the model 90° away from facing the camera (180°).
-			player.Anchor.localEulerAngles = new UnityEngine.Vector3(0f, 180f - Helpers.feb.GetFloat("Intern", "CharSheetAng", 0f) * 360f / 2048f, 0f);
+			player.Anchor.localEulerAngles = new UnityEngine.Vector3(0f, 180f - Helpers.Settings.GetFloat("Intern", "CharSheetAng", 0f) * 360f / 2048f, 0f);
 			player.MenuObject.crd();
 			CGameSys.m_VisibilityCameraMenu3D.crd();
 			CGameTe.HasPendingRender = true;
@@ -476,7 +476,7 @@ internal partial class CommandHandler : WorldTourHandler
 		{
 			// RejectClient also sets ready when the PlayerCfg preference equals 4. The other
 			// online commands here do nothing else.
-			bool setReady = command == GameCommandId.PlayerReady || (command == GameCommandId.RejectClient && Helpers.feb.GetInt("NW_Intern", "PlayerCfg", 0, true) == 4);
+			bool setReady = command == GameCommandId.PlayerReady || (command == GameCommandId.RejectClient && Helpers.Settings.GetInt("NW_Intern", "PlayerCfg", 0, true) == 4);
 			if (setReady)
 			{
 				OnlineState.SetReadyFlag(true);
@@ -487,8 +487,8 @@ internal partial class CommandHandler : WorldTourHandler
 			return false;
 		case GameCommandId.GetNbGameElo:
 		{
-			int nbGame = Helpers.feb.GetInt("OnlineRanking", "NbGame", 0, true);
-			int nbGiveUp = Helpers.feb.GetInt("OnlineRanking", "NbGiveUp", 0, true);
+			int nbGame = Helpers.Settings.GetInt("OnlineRanking", "NbGame", 0, true);
+			int nbGiveUp = Helpers.Settings.GetInt("OnlineRanking", "NbGiveUp", 0, true);
 			// The give-up rate is a percentage rounded to nearest by adding half of nbGame.
 			// Example: 3 give-ups in 8 games gives (300 + 4) / 8 = 38. Zero games shows 0%, which
 			// avoids dividing by zero.
@@ -507,11 +507,11 @@ internal partial class CommandHandler : WorldTourHandler
 					{
 						// AutoPos is clamped to 0..2. The stored Level is the Preview preference
 						// plus one.
-						player.Profile.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt(player.AnimationState, "AutoPos", 2, true), 0, 2);
-						player.Profile.Level = (sbyte)(Helpers.feb.GetInt(player.AnimationState, "Preview", 2, true) + 1);
+						player.Profile.AutoPos = (AutoPosKind)UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt(player.AnimationState, "AutoPos", 2, true), 0, 2);
+						player.Profile.Level = (sbyte)(Helpers.Settings.GetInt(player.AnimationState, "Preview", 2, true) + 1);
 						player.RefreshLevelPhase();
-						player.Drag = new Scalar(Helpers.feb.GetString(player.AnimationState, "BallDiffScale", "1"));
-						player.Mass = new Scalar(Helpers.feb.GetString(player.AnimationState, "PrecisionScale", "1"));
+						player.Drag = new Scalar(Helpers.Settings.GetString(player.AnimationState, "BallDiffScale", "1"));
+						player.Mass = new Scalar(Helpers.Settings.GetString(player.AnimationState, "PrecisionScale", "1"));
 						player.Profile.BallDiffScale = player.Drag.ToFloat();
 						player.Profile.PrecisionScale = player.Mass.ToFloat();
 						if (i == 0)
@@ -537,7 +537,7 @@ internal partial class CommandHandler : WorldTourHandler
 		{
 			int playerIndex = UnityEngine.Mathf.Clamp(entry.Parameters.GetInt(0), 0, 3);
 			AiController player = CGameTe.MainGame.Players[playerIndex];
-			CGame.WorldTour.um(player.Style, entry.Parameters.GetString(1), Helpers.feb.GetSection("Outfit_Shortcut", false, false), true);
+			CGame.WorldTour.um(player.Style, entry.Parameters.GetString(1), Helpers.Settings.GetSection("Outfit_Shortcut", false, false), true);
 			player.Style.bhc(player.AnimationState, false);
 			return false;
 		}
@@ -571,11 +571,11 @@ internal partial class CommandHandler : WorldTourHandler
 			// AnimAuthor records the action's author text when it has one, and -1 otherwise.
 			if (player.Actions[(int)CGameTe.ero].Author != null)
 			{
-				Helpers.feb.SetString("Intern", "AnimAuthor", player.Actions[(int)CGameTe.ero].Author);
+				Helpers.Settings.SetString("Intern", "AnimAuthor", player.Actions[(int)CGameTe.ero].Author);
 			}
 			else
 			{
-				Helpers.feb.SetDouble("Intern", "AnimAuthor", -1.0);
+				Helpers.Settings.SetDouble("Intern", "AnimAuthor", -1.0);
 			}
 			return false;
 		}
@@ -587,9 +587,9 @@ internal partial class CommandHandler : WorldTourHandler
 			// camera, unless AutoClearCustom is off.
 			if (CGameTe.ActiveCamera.fovSmoothing != distance || CGameTe.ActiveCamera.shakeAmount != height || (int)CGameTe.erz != CGameTe.CameraController.GetInt())
 			{
-				if (Helpers.feb.GetBool("Camera", "AutoClearCustom", true))
+				if (Helpers.Settings.GetBool("Camera", "AutoClearCustom", true))
 				{
-					Helpers.feb.SetDouble("Camera", "Custom", 0.0);
+					Helpers.Settings.SetDouble("Camera", "Custom", 0.0);
 				}
 			}
 			CGameTe.UpdateCamera(CGameTe.ActiveCamera, height, distance, true);

@@ -62,7 +62,7 @@ partial class CourtScene
 				// cwf swaps y and z, so the stored view offset and the world position use
 				// different axis orders. Every swap here is paired with a swap back, and removing
 				// one leaves a vector in the wrong space.
-				Helpers.cwf<float>(ref target.y, ref target.z);
+				Helpers.Swap<float>(ref target.y, ref target.z);
 				direction = target - ballPos;
 				distance = direction.magnitude;
 				direction /= distance;
@@ -76,7 +76,7 @@ partial class CourtScene
 				target.x = Mathf.Clamp(target.x, -600f, 600f);
 				target.y = Mathf.Clamp(target.y, -1400f, 1400f);
 				target.z = Mathf.Max(100f, target.z);
-				Helpers.cwf<float>(ref target.y, ref target.z);
+				Helpers.Swap<float>(ref target.y, ref target.z);
 				for (int j = 0; j < 3; j++)
 				{
 					// The second stored axis eases at half the rate of the others (0.025 against
@@ -84,7 +84,7 @@ partial class CourtScene
 					camera.ViewOffset[j] = Mathf.Lerp(camera.ViewOffset[j], target[j], (j == 1) ? 0.025f : 0.05f);
 				}
 				target = camera.ViewOffset;
-				Helpers.cwf<float>(ref target.y, ref target.z);
+				Helpers.Swap<float>(ref target.y, ref target.z);
 				direction = target - ballPos;
 				direction.Normalize();
 				angles.y = -Mathf.Atan2(-direction.x, -direction.y);
@@ -213,7 +213,7 @@ partial class CourtScene
 				}
 			}
 			eye.x -= camera.shakeSpeed * (int)follow.Direction * 200f;
-			Helpers.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.Swap<float>(ref eye.y, ref eye.z);
 			// eyeTarget keeps the full eye position. The beu branch then replaces z with the
 			// current offset, so that only the look direction uses the smoothed height.
 			Vector3 eyeTarget = eye;
@@ -221,9 +221,9 @@ partial class CourtScene
 			{
 				eye.z = camera.ViewOffset.z;
 			}
-			Helpers.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.Swap<float>(ref eye.y, ref eye.z);
 			eye = lookAt - eye;
-			Helpers.cwf<float>(ref eye.y, ref eye.z);
+			Helpers.Swap<float>(ref eye.y, ref eye.z);
 			eye.Normalize();
 			float blend = (mode == CameraMode.beu) ? 0.15f : 0.4f;
 			if ((int)this.Ball.BounceState >= 2 || this.Ball.m_Hidden)
@@ -454,7 +454,7 @@ partial class CourtScene
 					{
 						world.y = Mathf.Max(world.y, player.PosY.ToFloat());
 					}
-					Helpers.cwf<float>(ref world.y, ref world.z);
+					Helpers.Swap<float>(ref world.y, ref world.z);
 					local = view.MultiplyPoint3x4(world);
 					dir.x = local.x;
 					dir.y = 0f;
@@ -514,7 +514,7 @@ partial class CourtScene
 						world.x = Mathf.Clamp(world.x, -800f, 800f);
 						world.y = Mathf.Clamp(world.y, -1800f, 1800f);
 						world.z = Mathf.Max(0f, world.z);
-						Helpers.cwf<float>(ref world.y, ref world.z);
+						Helpers.Swap<float>(ref world.y, ref world.z);
 						local = view.MultiplyPoint3x4(world);
 						dir.x = 0f;
 						dir.y = local.y;

@@ -3,7 +3,7 @@ internal partial class CourtScene
     internal void BuildCourtMesh(bool rebuild = false)
     {
         UnityEngine.MeshRenderer renderer;
-        bool noCorridor = Helpers.feb.GetBool(LevelName, "NoCorridor", false);
+        bool noCorridor = Helpers.Settings.GetBool(LevelName, "NoCorridor", false);
         string materialPath = "Courts/Models/Materials/CourtLine";
 
         CourtObject = CourtLineObjects[(noCorridor ? 1 : 0)];
@@ -80,7 +80,7 @@ internal partial class CourtScene
 
             // With multisampling on, half a line offset is taken back off stretch. dimensions[4]
             // is already reduced above, so it does not receive this change.
-            if (Helpers.feb.GetInt("Display", "MultiSample", 0, true) > 1)
+            if (Helpers.Settings.GetInt("Display", "MultiSample", 0, true) > 1)
                 screenAdjust -= lineOffset * 0.5f;
 
             stretch += screenAdjust;
@@ -143,10 +143,10 @@ internal partial class CourtScene
                                 zs[k] -= stretch - lineWidth;
                         }
 
-                        // Rows ending at +5 have their x pair swapped by Helpers.cwf, which keeps
+                        // Rows ending at +5 have their x pair swapped by Helpers.Swap, which keeps
                         // the winding consistent with the mirrored row.
                         if (sideLines[line][2] == 5)
-                            Helpers.cwf(ref xs[0], ref xs[1]);
+                            Helpers.Swap(ref xs[0], ref xs[1]);
                     }
 
                     // A line whose ends lie on opposite sides of z = 0 is split at the net into
@@ -366,8 +366,8 @@ internal partial class CourtScene
         {
             if (!skip)
             {
-                Helpers.feb.SetDouble("Intern", "HudInfoNum", value);
-                Helpers.feb.SetString("Intern", "HudInfoOther", MenuSystem.GetLocalized(AnimationNames[variant], true, false));
+                Helpers.Settings.SetDouble("Intern", "HudInfoNum", value);
+                Helpers.Settings.SetString("Intern", "HudInfoOther", MenuSystem.GetLocalized(AnimationNames[variant], true, false));
             }
 
             // The payload has already been written into the info fields, so HudNbBall is sent as
@@ -377,7 +377,7 @@ internal partial class CourtScene
         else if (state == BallState.bbg || state == BallState.bbh || state == BallState.bbj || state == BallState.bbm || state == BallState.bbn)
         {
             if (!skip)
-                Helpers.feb.SetDouble("Intern", "HudInfoOther", value);
+                Helpers.Settings.SetDouble("Intern", "HudInfoOther", value);
 
             value = 0f;
         }
@@ -387,7 +387,7 @@ internal partial class CourtScene
 
             if (!skip)
             {
-                Helpers.feb.SetString("Intern", "HudInfoNum", MenuSystem.GetLocalized(useMiles ? "MphKmh02" : "MphKmh01", true, false));
+                Helpers.Settings.SetString("Intern", "HudInfoNum", MenuSystem.GetLocalized(useMiles ? "MphKmh02" : "MphKmh01", true, false));
 
                 // 0.621 converts km/h to mph, for example 200 km/h becomes 124.2 and rounds to
                 // 124.
@@ -396,7 +396,7 @@ internal partial class CourtScene
 
                 // Round half up to a whole speed.
                 value = UnityEngine.Mathf.Floor(value + 0.5f);
-                Helpers.feb.SetDouble("Intern", "HudInfoOther", value);
+                Helpers.Settings.SetDouble("Intern", "HudInfoOther", value);
             }
 
             value = 0f;
@@ -407,9 +407,9 @@ internal partial class CourtScene
 
         CameraAngle = CGameTe.GameClock.ToFloat();
 
-        Helpers.feb.SetDouble("Intern", "HudInfo", (double)(int)state);
-        Helpers.feb.SetDouble("Intern", "HudNbBall", value);
-        Helpers.feb.SetDouble("Intern", "HudBallRed", (double)variant);
+        Helpers.Settings.SetDouble("Intern", "HudInfo", (double)(int)state);
+        Helpers.Settings.SetDouble("Intern", "HudNbBall", value);
+        Helpers.Settings.SetDouble("Intern", "HudBallRed", (double)variant);
 
         return state;
     }
@@ -560,7 +560,7 @@ internal partial class CourtScene
         if (GameMode.fyf != GameMode.MatchPhase.akm || GameMode.fyh)
         {
             if (CGameSys.m_DemoMode != DemoMode.bci)
-                CourtIndex = Helpers.feb.GetInt(section, "Court", 7, true);
+                CourtIndex = Helpers.Settings.GetInt(section, "Court", 7, true);
         }
     }
 }

@@ -262,12 +262,12 @@ internal partial class CourtScene
         player.Phase = pad.Button;
         player.ReadPad();
         string sectionName = "InGame_p" + (char)('1' + i);
-        IniFile.IniSection section = Helpers.feb.GetSection(sectionName, false, true);
+        IniFile.IniSection section = Helpers.Settings.GetSection(sectionName, false, true);
         if (!ReferenceEquals(section, null))
         {
-          section.SetValue("JoyX", (int)player.Input, Helpers.feb);
-          section.SetValue("JoyY", (int)player.Heading2 * player.Direction, Helpers.feb);
-          section.SetValue("JoyFire", player.Phase, Helpers.feb);
+          section.SetValue("JoyX", (int)player.Input, Helpers.Settings);
+          section.SetValue("JoyY", (int)player.Heading2 * player.Direction, Helpers.Settings);
+          section.SetValue("JoyFire", player.Phase, Helpers.Settings);
         }
       }
       if (first)
@@ -317,8 +317,8 @@ internal partial class CourtScene
                 BoostCosts[slot] = stream.ReadByte();
                 if (slot == 9)
                 {
-                  player.Config.SetValue("XpBoostCost", stream.ReadByte(), Helpers.feb);
-                  player.Config.SetValue("XpBoostNbPoint", stream.ReadByte(), Helpers.feb);
+                  player.Config.SetValue("XpBoostCost", stream.ReadByte(), Helpers.Settings);
+                  player.Config.SetValue("XpBoostNbPoint", stream.ReadByte(), Helpers.Settings);
                 }
               }
               else
@@ -767,9 +767,9 @@ internal partial class CourtScene
       CourtSlotGrid[set][1].ExportStats(section, CourtSlotGrid[set][0]);
     }
 
-    Helpers.feb.SetNumber("Intern", "CurrentSet", BallBoyCount + 1);
-    Helpers.feb.SetNumber("StatTeam1Set0", "Serv", (ReceiverSlot & 1) != 0 ? -1d : 0d);
-    Helpers.feb.SetNumber("StatTeam2Set0", "Serv", (ReceiverSlot & 1) != 0 ? 0d : -1d);
+    Helpers.Settings.SetNumber("Intern", "CurrentSet", BallBoyCount + 1);
+    Helpers.Settings.SetNumber("StatTeam1Set0", "Serv", (ReceiverSlot & 1) != 0 ? -1d : 0d);
+    Helpers.Settings.SetNumber("StatTeam2Set0", "Serv", (ReceiverSlot & 1) != 0 ? 0d : -1d);
     if (kq != MatchPhase.wd && kq != MatchPhase.we)
     {
       // While the match is running, the current set's duration is the clock since the set began
@@ -795,25 +795,25 @@ internal partial class CourtScene
       if (set != 0)
         scoreLine += " ";
       scoreLine += text;
-      Helpers.feb.SetString(section, "PrScore", text);
+      Helpers.Settings.SetString(section, "PrScore", text);
 
       seconds = RallyLog[set];
       if (CGameTe.ButtonBinding16.GetBool())
         seconds += ErrorCounts[set];
       // This formats as H:MM'SS, so for example 3725 seconds becomes "1:02'05".
       text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
-      Helpers.feb.SetString(section, "PrTime", text);
-      Helpers.feb.SetNumber(section, "PrTimeMin", seconds / 60);
+      Helpers.Settings.SetString(section, "PrTime", text);
+      Helpers.Settings.SetNumber(section, "PrTimeMin", seconds / 60);
 
       for (int team = 0; team < 2; team++)
       {
-        Helpers.feb.SetNumber(section, "Score", GameScores[set][team]);
+        Helpers.Settings.SetNumber(section, "Score", GameScores[set][team]);
         if (set == BallBoyCount && team == GiveUpTeam)
-          Helpers.feb.SetString(section, "ScoreSmall", MenuSystem.GetLocalized("EOM_Retired", true, false));
+          Helpers.Settings.SetString(section, "ScoreSmall", MenuSystem.GetLocalized("EOM_Retired", true, false));
         else if (PointScores[set][team] != -1)
-          Helpers.feb.SetNumber(section, "ScoreSmall", PointScores[set][team]);
+          Helpers.Settings.SetNumber(section, "ScoreSmall", PointScores[set][team]);
         else
-          Helpers.feb.SetNumber(section, "ScoreSmall", -1d);
+          Helpers.Settings.SetNumber(section, "ScoreSmall", -1d);
         // The section switches to team 2 after team 0, so the loop writes each team's own per-set
         // section.
         if (team == 0)
@@ -826,19 +826,19 @@ internal partial class CourtScene
       string section = MenuSystem.Identity("StatTeam" + (char)('1' + team));
       // The XOR picks the local player's ranking for the local side and the opponent's values for
       // the other side.
-      Helpers.feb.SetNumber(section, "EloLevel", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "Level", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherLevel", 0, true));
-      Helpers.feb.SetNumber(section, "Elo", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "Elo", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherELO", 0, true));
-      Helpers.feb.SetNumber(section, "EloNbGame", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.feb.GetInt("OnlineRanking", "NbGame", 0, true) : Helpers.feb.GetInt("NW_Intern", "OtherNbGameELO", 0, true));
-      Helpers.feb.SetNumber(section, "NbSet", Ladder[team]);
+      Helpers.Settings.SetNumber(section, "EloLevel", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.Settings.GetInt("OnlineRanking", "Level", 0, true) : Helpers.Settings.GetInt("NW_Intern", "OtherLevel", 0, true));
+      Helpers.Settings.SetNumber(section, "Elo", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.Settings.GetInt("OnlineRanking", "Elo", 0, true) : Helpers.Settings.GetInt("NW_Intern", "OtherELO", 0, true));
+      Helpers.Settings.SetNumber(section, "EloNbGame", (team != 0) ^ GameMode.LocalOnFirstSide ? Helpers.Settings.GetInt("OnlineRanking", "NbGame", 0, true) : Helpers.Settings.GetInt("NW_Intern", "OtherNbGameELO", 0, true));
+      Helpers.Settings.SetNumber(section, "NbSet", Ladder[team]);
     }
 
-    Helpers.feb.SetString("StatTeam1Set0", "PrScore", scoreLine);
+    Helpers.Settings.SetString("StatTeam1Set0", "PrScore", scoreLine);
     seconds = RallyLog[5];
     if (CGameTe.ButtonBinding16.GetBool())
       seconds += ErrorCounts[5];
     text = string.Format("{0:D}:{1:D2}'{2:D2}", seconds / 3600, seconds / 60 % 60, seconds % 60);
-    Helpers.feb.SetString("StatTeam1Set0", "PrTime", text);
-    Helpers.feb.SetNumber("StatTeam1Set0", "GiveUp", GiveUpTeam);
+    Helpers.Settings.SetString("StatTeam1Set0", "PrTime", text);
+    Helpers.Settings.SetNumber("StatTeam1Set0", "GiveUp", GiveUpTeam);
 
     int savedPlayers = 0;
     for (int i = 0; i < 4; i++)
@@ -851,8 +851,8 @@ internal partial class CourtScene
       Players[i].SavePlayer(MenuSystem.Identity(section), ed.bag, true);
       savedPlayers++;
     }
-    Helpers.feb.SetNumber("Intern", "NbStatPlayer", savedPlayers);
-    Helpers.feb.SetString("Intern", "SectionMode", "InGame");
+    Helpers.Settings.SetNumber("Intern", "NbStatPlayer", savedPlayers);
+    Helpers.Settings.SetString("Intern", "SectionMode", "InGame");
 
     if (updateHistory)
     {

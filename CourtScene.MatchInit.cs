@@ -17,51 +17,51 @@ internal partial class CourtScene
 			{
 				// A network match reads the player setup from NW_Intern, not from the level's own
 				// section.
-				Flags = Helpers.feb.GetInt((GameMode.fyf == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
-				FlagCount = Helpers.feb.GetInt(levelName, "GamesPerSet", 6, true);
-				lm = (TieBreak)(byte)Helpers.feb.GetInt(levelName, "TieInLastSet", 0, true);
-				Arcade = (ArcadeMode)Helpers.feb.GetInt("Network", "Arcade", 0, true);
-				PlayerOneScore = Helpers.feb.GetInt("Network", "Preview", 0, true);
-				IsDoubles = Helpers.feb.GetBool("Network", "Tiredness", false);
+				Flags = Helpers.Settings.GetInt((GameMode.fyf == GameMode.MatchPhase.Network) ? "NW_Intern" : levelName, "PlayerCfg", 0, true);
+				FlagCount = Helpers.Settings.GetInt(levelName, "GamesPerSet", 6, true);
+				lm = (TieBreak)(byte)Helpers.Settings.GetInt(levelName, "TieInLastSet", 0, true);
+				Arcade = (ArcadeMode)Helpers.Settings.GetInt("Network", "Arcade", 0, true);
+				PlayerOneScore = Helpers.Settings.GetInt("Network", "Preview", 0, true);
+				IsDoubles = Helpers.Settings.GetBool("Network", "Tiredness", false);
 				if (CGameSys.m_Trial && GameMode.fyf != GameMode.MatchPhase.Network && CGame.WorldTour.TourScreen != Draw2.ScreenState.Tour)
 				{
 					NbSet = 1;
 				}
 				else
 				{
-					NbSet = Helpers.feb.GetInt(levelName, "NbSet", 1, true);
+					NbSet = Helpers.Settings.GetInt(levelName, "NbSet", 1, true);
 				}
 				// These tuning values come from strings. Each is kept between 1 percent (0.1
 				// percent for the gain) and 100, so a zero or negative setting cannot pass
 				// through.
-				AiController.ForehandPower = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "SweetSpotScale", "0.05")), Tuning.cmr(1), Tuning.Percent(10000));
-				AiController.ServePower = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(Helpers.feb.GetString("Game", "BallDiffVolley", "1")), Tuning.Hundredth, Tuning.Percent(10000));
-				AiController.StressLowering = new Scalar(Helpers.feb.GetString("WT_ScoreSimu", "StressLowering", "1"));
-				AiController.SurfaceLowering = new Scalar(Helpers.feb.GetString("WT_ScoreSimu", "SurfaceLowering", "0.2"));
+				AiController.ForehandPower = MathUtil.Clamp(new Scalar(Helpers.Settings.GetString("Game", "SweetSpotRadius", "2.5")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.SweetSpotGain = MathUtil.Clamp(new Scalar(Helpers.Settings.GetString("Game", "SweetSpotScale", "0.05")), Tuning.cmr(1), Tuning.Percent(10000));
+				AiController.ServePower = MathUtil.Clamp(new Scalar(Helpers.Settings.GetString("Game", "L33tSweetScale", "1.25")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.ReferenceSpeed = MathUtil.Clamp(new Scalar(Helpers.Settings.GetString("Game", "BallDiffVolley", "1")), Tuning.Hundredth, Tuning.Percent(10000));
+				AiController.StressLowering = new Scalar(Helpers.Settings.GetString("WT_ScoreSimu", "StressLowering", "1"));
+				AiController.SurfaceLowering = new Scalar(Helpers.Settings.GetString("WT_ScoreSimu", "SurfaceLowering", "0.2"));
 			}
 		}
 		for (int i = 0; i < BaseStep; i++)
 		{
 			AiController.RecentShots[i] = Scalar.FromFloat(Draw2.DefaultShots[i]);
 		}
-		HideDangerZone = Helpers.feb.GetBool("Game", "HideDangerZone", false);
+		HideDangerZone = Helpers.Settings.GetBool("Game", "HideDangerZone", false);
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
-			AiController.Guard = new Scalar(Helpers.feb.GetString("WT_Static", "WtaServeSpeed", "0.85"));
-			GameType = Helpers.feb.GetInt("Intern", "GameType", 1, true);
-			DarkMode = Helpers.feb.GetBool(levelName, "WhiteOutfit", false);
-			LastHit = Helpers.feb.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
+			AiController.Guard = new Scalar(Helpers.Settings.GetString("WT_Static", "WtaServeSpeed", "0.85"));
+			GameType = Helpers.Settings.GetInt("Intern", "GameType", 1, true);
+			DarkMode = Helpers.Settings.GetBool(levelName, "WhiteOutfit", false);
+			LastHit = Helpers.Settings.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
 			BallFrameA = ((CGame.WorldTour.TourScreen == Draw2.ScreenState.Tour) ? Scalar.FromFloat(CGame.WorldTour.TourFactor) : Tuning.Zero);
 		}
 		else
 		{
-			Helpers.feb.SetValue("Intern", "GameType", 0.0);
+			Helpers.Settings.SetValue("Intern", "GameType", 0.0);
 		}
-		AllowDebug = Helpers.feb.GetBool("Record", "AllowDebug", true);
-		IsDirty = Helpers.feb.GetBool("Record", "RecordDebugInfo", false);
-		DebugLog = Helpers.feb.GetBool("Game", "ExtraDebug", false);
+		AllowDebug = Helpers.Settings.GetBool("Record", "AllowDebug", true);
+		IsDirty = Helpers.Settings.GetBool("Record", "RecordDebugInfo", false);
+		DebugLog = Helpers.Settings.GetBool("Game", "ExtraDebug", false);
 		LastPointIndex = 0;
 		CooldownTimer = (EffectCountdown = 0);
 		foreach (ActionState[] values in ButtonSlots)
@@ -73,16 +73,16 @@ internal partial class CourtScene
 		}
 		CGameTe.ButtonBinding07.Restart(-1.0);
 		CameraAngle = -1f;
-		CameraDistance = Helpers.feb.GetFloat("Menu", "HudI_ShowTime", 2500f);
+		CameraDistance = Helpers.Settings.GetFloat("Menu", "HudI_ShowTime", 2500f);
 		// At least 1, so the appear time can never be zero.
-		CameraPanX = Mathf.Max(1f, Helpers.feb.GetFloat("Menu", "HudI_AppearTime", 400f));
-		BlinkTime = Helpers.feb.GetBool("Game", "BlinkTime", true);
-		AnnLang = Helpers.feb.GetInt("Sound", "AnnLang", -1, true);
+		CameraPanX = Mathf.Max(1f, Helpers.Settings.GetFloat("Menu", "HudI_AppearTime", 400f));
+		BlinkTime = Helpers.Settings.GetBool("Game", "BlinkTime", true);
+		AnnLang = Helpers.Settings.GetInt("Sound", "AnnLang", -1, true);
 		// The announcer language is taken from the sound setting first, then from the level. If
 		// neither gives one, it falls back to the system language.
 		if (AnnLang == -1)
 		{
-			AnnLang = Helpers.feb.GetInt(levelName, "AnnLang", -1, true);
+			AnnLang = Helpers.Settings.GetInt(levelName, "AnnLang", -1, true);
 			if (AnnLang == -1)
 			{
 				if (CGameSys.GetLanguage().Equals("Français", StringComparison.OrdinalIgnoreCase))
@@ -98,9 +98,9 @@ internal partial class CourtScene
 		LevelName = levelName;
 		HideOppHelperMode = -1;
 		bool hasHuman = false;
-		if (!Helpers.feb.GetBool("Intern", "NwGame", false))
+		if (!Helpers.Settings.GetBool("Intern", "NwGame", false))
 		{
-			Helpers.feb.SetValue("NW_Intern", "Trial", 0.0);
+			Helpers.Settings.SetValue("NW_Intern", "Trial", 0.0);
 			for (int j = 0; j < CGameSys.m_MaxPlayers; j++)
 			{
 				LoadPlayerLevel(j, -1);
@@ -116,13 +116,13 @@ internal partial class CourtScene
 			}
 			if (CGameSys.m_DemoMode != DemoMode.Playback)
 			{
-				AiController.RoundClock = new Scalar(Helpers.feb.GetString("Game", "MinAiServiceTime", "1.5"));
-				AiController.BaseAcceleration = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerReturner", "0"));
+				AiController.RoundClock = new Scalar(Helpers.Settings.GetString("Game", "MinAiServiceTime", "1.5"));
+				AiController.BaseAcceleration = -new Scalar(Helpers.Settings.GetString("Game", "AiSlowerReturner", "0"));
 				// This setting is given as a percent, so it is divided by 100 and negated.
-				AiController.Bonus = -new Scalar(Helpers.feb.GetString("Game", "AiSlowerServer", "0")) / 100;
-				SkillMode = ((CGame.WorldTour.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)Helpers.feb.GetInt("TrainingClub", "SkillMode", 0, true)));
-				Feminize = (FeminizeMode)Helpers.feb.GetInt("TrainingClub", "Feminize", 1, true);
-				CounterBalance = new Scalar(Helpers.feb.GetString("Game", "SpeedConversion", "0.50"));
+				AiController.Bonus = -new Scalar(Helpers.Settings.GetString("Game", "AiSlowerServer", "0")) / 100;
+				SkillMode = ((CGame.WorldTour.TourScreen != Draw2.ScreenState.None) ? SkillModeKind.Off : ((SkillModeKind)Helpers.Settings.GetInt("TrainingClub", "SkillMode", 0, true)));
+				Feminize = (FeminizeMode)Helpers.Settings.GetInt("TrainingClub", "Feminize", 1, true);
+				CounterBalance = new Scalar(Helpers.Settings.GetString("Game", "SpeedConversion", "0.50"));
 			}
 		}
 		else
@@ -130,15 +130,15 @@ internal partial class CourtScene
 			AiController.RoundClock = Tuning.Percent(25);
 			AiController.BaseAcceleration = (Scalar)0;
 			AiController.Bonus = (Scalar)0;
-			Helpers.feb.SetBool("NW_Intern", "Trial", OnlineState.IsTrainingMode);
+			Helpers.Settings.SetBool("NW_Intern", "Trial", OnlineState.IsTrainingMode);
 			if (!reload)
 			{
 				// On a fresh network start, the stored integer is read as a percent. A reload
 				// keeps the value it already has.
 				CounterBalance = Tuning.Percent((int)CounterBalance);
 			}
-			Feminize = ((Helpers.feb.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.Always : FeminizeMode.Never);
-			if (Helpers.feb.GetBool("Network", "HideOppHelper", false))
+			Feminize = ((Helpers.Settings.GetInt("Training Club", "Feminize", 0, true) == 2) ? FeminizeMode.Always : FeminizeMode.Never);
+			if (Helpers.Settings.GetBool("Network", "HideOppHelper", false))
 			{
 				if (IsFlagSet())
 				{
@@ -166,7 +166,7 @@ internal partial class CourtScene
 				}
 				player.Toggles[33] = MathUtil.Clamp(player.Toggles[33], (Scalar)155, (Scalar)215);
 			}
-			SkillMode = (SkillModeKind)Helpers.feb.GetInt("NW_Intern", "SkillMode", 0, true);
+			SkillMode = (SkillModeKind)Helpers.Settings.GetInt("NW_Intern", "SkillMode", 0, true);
 		}
 		for (int m = 0; m < CGameSys.m_MaxPlayers; m++)
 		{
@@ -188,7 +188,7 @@ internal partial class CourtScene
 			}
 		}
 		// This stores the number of sets as 2*NbSet-1. Example: NbSet 2 stores 3.
-		Helpers.feb.SetValue("Intern", "NbSet", (double)(NbSet * 2 - 1));
+		Helpers.Settings.SetValue("Intern", "NbSet", (double)(NbSet * 2 - 1));
 		// ExtraGameCount follows the same rule. Example: NbSet 3 gives 4.
 		ExtraGameCount = NbSet * 2 - 2;
 		if (SkillMode != SkillModeKind.Off && !reload && CGameSys.m_DemoMode != DemoMode.Playback)
@@ -453,7 +453,7 @@ internal partial class CourtScene
 		{
 			Ball.LoadPhysicsSettings(Config, true);
 		}
-		BaseSoundNum = Mathf.Max(0, Config.GetInt("Physics", "BaseSoundNum", Helpers.feb.GetInt("Sound", "CourtBaseSound", 1, true), true) - 1);
+		BaseSoundNum = Mathf.Max(0, Config.GetInt("Physics", "BaseSoundNum", Helpers.Settings.GetInt("Sound", "CourtBaseSound", 1, true), true) - 1);
 		// This maps ScratchX to a 0 to 4 scale. IsFault takes the nearest whole step plus 37, and
 		// EdgeOffset keeps the remainder. Example: ScratchX 0.3 gives 2.6, so IsFault is 3+37=40
 		// and EdgeOffset is -0.4. A remainder under 0.2 in size is snapped to zero.
@@ -466,15 +466,15 @@ internal partial class CourtScene
 			EdgeOffset = (Scalar)0;
 		}
 		CheatBuffer = string.Empty;
-		IsServing = Helpers.feb.GetBool("Game", "SwapChairUmpire", true);
+		IsServing = Helpers.Settings.GetBool("Game", "SwapChairUmpire", true);
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			if (GameMode.fyf != GameMode.MatchPhase.Network)
 			{
-				ServeTarget = Helpers.feb.GetInt("Game", "NbTieBreakPoint", 7, true);
-				LightLevel = Helpers.feb.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
+				ServeTarget = Helpers.Settings.GetInt("Game", "NbTieBreakPoint", 7, true);
+				LightLevel = Helpers.Settings.GetInt("Game", "NbMasterTbPoint", BaseStep, true);
 				lj &= ButtonMask.Persistent;
-				if (Helpers.feb.GetBool("Game", "FastRun", false))
+				if (Helpers.Settings.GetBool("Game", "FastRun", false))
 				{
 					lj |= ButtonMask.FastRun;
 				}
@@ -491,10 +491,10 @@ internal partial class CourtScene
 				AiController.StressLowering = (Scalar)1;
 				AiController.SurfaceLowering = (Scalar)1;
 			}
-			Acceleration = new Scalar(Helpers.feb.GetString("MtRun", "Acceleration", "1.75"));
-			FlagFrame = new Scalar(Helpers.feb.GetString("MtRun", "MaxSpeed", "2"));
-			AiAcceleration = new Scalar(Helpers.feb.GetString("MtRun", "AiAcceleration", "1"));
-			AiMaxSpeed = new Scalar(Helpers.feb.GetString("MtRun", "AiMaxSpeed", "1"));
+			Acceleration = new Scalar(Helpers.Settings.GetString("MtRun", "Acceleration", "1.75"));
+			FlagFrame = new Scalar(Helpers.Settings.GetString("MtRun", "MaxSpeed", "2"));
+			AiAcceleration = new Scalar(Helpers.Settings.GetString("MtRun", "AiAcceleration", "1"));
+			AiMaxSpeed = new Scalar(Helpers.Settings.GetString("MtRun", "AiMaxSpeed", "1"));
 			if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 			{
 				BallController.Alpha = Mathf.Min(0.99f, CGame.WorldTour.Alpha);
@@ -587,8 +587,8 @@ internal partial class CourtScene
 		BaseSoundIndex = 0;
 		ElapsedTime = (BonusScore = 0);
 		MatchPhase phase = MatchPhase.Starting;
-		bool resumeTour = Helpers.feb.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
-		bool trainingMatch = GameMode.fyf != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.feb.GetInt("Intern", "TcMatch", -1, false) == -2;
+		bool resumeTour = Helpers.Settings.GetBool("WT_Sav", "InMatch", false) && levelName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
+		bool trainingMatch = GameMode.fyf != GameMode.MatchPhase.Network && CGameSys.m_DemoMode != DemoMode.Playback && GameType == 1 && Helpers.Settings.GetInt("Intern", "TcMatch", -1, false) == -2;
 		if (CGameSys.m_DemoMode != DemoMode.Playback)
 		{
 			DemoPending = false;
@@ -617,7 +617,7 @@ internal partial class CourtScene
 				{
 					// The in-match save flag is cleared before the load, so the next start does
 					// not resume the same match again.
-					Helpers.feb.SetValue("WT_Sav", "InMatch", 0.0);
+					Helpers.Settings.SetValue("WT_Sav", "InMatch", 0.0);
 					CGame.WorldTour.LoadMatchFromFile("LastLoaded.match", true);
 				}
 				NbSet = savedSets;
@@ -651,7 +651,7 @@ internal partial class CourtScene
 			IsLineVisible = false;
 		}
 		int humanSlot = -1;
-		ForcePreview = Helpers.feb.GetInt("Record", "ForcePreview", -1, true);
+		ForcePreview = Helpers.Settings.GetInt("Record", "ForcePreview", -1, true);
 		CGameSys.m_NbPlayer = 2;
 		// The value 4 means both doubles bits are set. Bit 1 makes team 0 doubles and bit 2 makes
 		// team 1 doubles.
@@ -735,10 +735,10 @@ internal partial class CourtScene
 					}
 				}
 			}
-			Helpers.feb.SetString("Intern", (team == 0) ? "Team1" : "Team2", PlayerNames[team]);
-			Helpers.feb.SetString("Intern", (team == 0) ? "Team1s" : "Team2s", PlayerTags[team]);
+			Helpers.Settings.SetString("Intern", (team == 0) ? "Team1" : "Team2", PlayerNames[team]);
+			Helpers.Settings.SetString("Intern", (team == 0) ? "Team1s" : "Team2s", PlayerTags[team]);
 		}
-		int noPause = Helpers.feb.GetInt("Game", "NoPauseInCPUvsCPU", 1, true);
+		int noPause = Helpers.Settings.GetInt("Game", "NoPauseInCPUvsCPU", 1, true);
 		// With mode 1, pauses are kept only when a human is playing. With mode 2 they are never
 		// kept. A RoundClock of -1 is used when there is no pause.
 		if (noPause != 0)
@@ -766,7 +766,7 @@ internal partial class CourtScene
 		for (int a9 = 0; a9 < 4; a9++)
 		{
 			AiController player6 = Players[a9];
-			player6.Settings.SetDouble("Soul", (double)(byte)player6.Profile.Soul, Helpers.feb);
+			player6.Settings.SetDouble("Soul", (double)(byte)player6.Profile.Soul, Helpers.Settings);
 			if (player6.Profile.Soul == PlayerRole.None)
 			{
 				continue;
@@ -789,7 +789,7 @@ internal partial class CourtScene
 			{
 				player6.Drag = MaterialsA[(int)Arcade];
 				player6.Mass = MaterialsB[(int)Arcade];
-				player6.Profile.Tiredness = (byte)Helpers.cwi(IsDoubles);
+				player6.Profile.Tiredness = (byte)Helpers.ToInt(IsDoubles);
 				if (player6.Profile.Soul == PlayerRole.Human)
 				{
 					if (CGameSys.m_DemoMode != DemoMode.Playback)
@@ -898,7 +898,7 @@ internal partial class CourtScene
 			Aim.Center = new SceneObject("Aiming", SceneObject.MaterialMode.Transparent, true);
 			Aim.Arrow = new SceneObject("Aiming", SceneObject.MaterialMode.Transparent, true);
 		}
-		BallController.Load(Helpers.feb.GetInt(levelName, "Stadium", -1, true)); // the level's stadium, as SetupCourt reads it
+		BallController.Load(Helpers.Settings.GetInt(levelName, "Stadium", -1, true)); // the level's stadium, as SetupCourt reads it
 		BallController.ChangeMode(CGameTe.GetStadiumType(), true);
 		ResetAllPlayers();
 		CGameTe.ReplayController.InitializeReplay(Players);
@@ -955,13 +955,13 @@ internal partial class CourtScene
 			MenuSystem.CurrentMenu = previous;
 			if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 			{
-				Draw2.Tournament tournament = CGame.WorldTour.Banks[Helpers.feb.GetInt("WT_Intern", "TrnNum", 0, true)];
+				Draw2.Tournament tournament = CGame.WorldTour.Banks[Helpers.Settings.GetInt("WT_Intern", "TrnNum", 0, true)];
 				Draw2.TournamentCategory category = CGame.WorldTour.Categories[(int)tournament.Category];
 				CGameTe.MainGame.CourtId = ((tournament.CustomHud.Length > 0) ? tournament.CustomHud : category.CustomHud);
 			}
 			else
 			{
-				CourtId = Helpers.feb.GetString("Menu", "CustomHud", null);
+				CourtId = Helpers.Settings.GetString("Menu", "CustomHud", null);
 			}
 			if (CourtId != null && CourtId != null)
 			{
@@ -988,8 +988,8 @@ internal partial class CourtScene
 		InjuredPlayer = -1;
 		IsMuted = false;
 		CGameTe.ButtonBinding15.Restart(0.0);
-		Helpers.feb.SetValue("StatTeam1Set5", "Score", 0.0);
-		Helpers.feb.SetValue("StatTeam2Set5", "Score", 0.0);
+		Helpers.Settings.SetValue("StatTeam1Set5", "Score", 0.0);
+		Helpers.Settings.SetValue("StatTeam2Set5", "Score", 0.0);
 		CGameSys.m_Random.Reseed();
 		if (phase == MatchPhase.wg || phase == MatchPhase.SetBreak)
 		{

@@ -329,7 +329,7 @@ internal partial class CourtScene {
                 AiController candidatePartner = Players[ActiveIndex ^ 2];
                 if ((GameScores[BallBoyCount][0] + GameScores[BallBoyCount][1]) <= 1 && (GameScores2[0] + GameScores2[1]) == 0) {
                     if (candidate.Profile.Soul == PlayerRole.Human || candidatePartner.Profile.Soul == PlayerRole.Human) {
-                        Helpers.feb.SetString("Intern", "IGM_Param1", (candidate.Profile.Soul == PlayerRole.Human ? candidate : candidatePartner).Style.Name);
+                        Helpers.Settings.SetString("Intern", "IGM_Param1", (candidate.Profile.Soul == PlayerRole.Human ? candidate : candidatePartner).Style.Name);
                         // Gives the human ten seconds to take position, shown as a countdown in
                         // Service.
                         LocalSeed = (CGameTe.GameClock + 10000).cly();
@@ -472,7 +472,7 @@ internal partial class CourtScene {
                 if (injured.Style.TourNum != -1) {
                     TournamentEntry entry = CGame.WorldTour.GetEntrant(injured.Style.TourNum);
                     if (entry.Human) {
-                        bool retire = !Helpers.feb.GetBool("WT_Intern", "TrainWhenInjured", false);
+                        bool retire = !Helpers.Settings.GetBool("WT_Intern", "TrainWhenInjured", false);
                         if (!retire) {
                             Player record = CGame.WorldTour.GetPlayer(injured.Style.TourNum);
                             record.Skill[26] = Mathf.Min(100f, record.Skill[26] + 5f);
@@ -566,20 +566,20 @@ internal partial class CourtScene {
                 // trial-time values, otherwise whether the other side gave up.
                 if (GameMode.fyf == GameMode.MatchPhase.Online || GameMode.fyf == GameMode.MatchPhase.Lan) {
                     if (GameMode.fyf == GameMode.MatchPhase.Lan && CGameTe.TrialTimeLeft == -3f) {
-                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 2ul);
+                        Helpers.Settings.SetUInt("NW_Intern", "OtherQuit", 2ul);
                     } else if (CGameTe.TrialTimeLeft == 0f) {
-                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 3ul);
+                        Helpers.Settings.SetUInt("NW_Intern", "OtherQuit", 3ul);
                     } else if (CGameTe.TrialTimeLeft == -2f) {
-                        Helpers.feb.SetUInt("NW_Intern", "OtherQuit", 4ul);
+                        Helpers.Settings.SetUInt("NW_Intern", "OtherQuit", 4ul);
                     } else {
-                        Helpers.feb.SetBool("NW_Intern", "OtherQuit", !(GiveUpTeam == 0) == GameMode.IsGuest);
+                        Helpers.Settings.SetBool("NW_Intern", "OtherQuit", !(GiveUpTeam == 0) == GameMode.IsGuest);
                     }
-                    Helpers.feb.SetUInt("NW_Intern", "OtherPeerState", 0ul);
+                    Helpers.Settings.SetUInt("NW_Intern", "OtherPeerState", 0ul);
                 } else {
-                    Helpers.feb.SetNumber("NW_Intern", "OtherQuit", 0f);
+                    Helpers.Settings.SetNumber("NW_Intern", "OtherQuit", 0f);
                 }
                 if (CGameTe.OpenMenu("MatchEnd")) {
-                    Helpers.feb.SetNumber("Intern", "Replay", CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0);
+                    Helpers.Settings.SetNumber("Intern", "Replay", CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0);
                 }
                 CGameSys.m_pCurrent.Stop(null);
                 kq = MatchPhase.we;
@@ -748,7 +748,7 @@ internal partial class CourtScene {
             // that needs Phase 0; otherwise the prompt is dropped and the serve goes ahead.
             if (CGameTe.GameClock < LocalSeed && (human.Phase == 0 || CGameTe.GameClock < (LocalSeed - 9700))) {
                 if (MathUtil.Near(human.PosX, human.ArcTarget.x)) {
-                    Helpers.feb.SetNumber("Intern", "IG_Message", -1f);
+                    Helpers.Settings.SetNumber("Intern", "IG_Message", -1f);
                     // Toggling bit 2 and ActiveIndex together swaps receiver and partner, and
                     // PrepareServe(false) repositions without starting a new game.
                     ScoreCounts[ActiveIndex & 1] ^= 2;
@@ -756,11 +756,11 @@ internal partial class CourtScene {
                     PrepareServe(false);
                     return;
                 }
-                Helpers.feb.SetUInt("Intern", "IG_Message", 1ul);
-                Helpers.feb.SetNumber("Intern", "IGM_Param2", Mathf.Floor((long)(LocalSeed - CGameTe.GameClock) / 1000f + 0.5f));
+                Helpers.Settings.SetUInt("Intern", "IG_Message", 1ul);
+                Helpers.Settings.SetNumber("Intern", "IGM_Param2", Mathf.Floor((long)(LocalSeed - CGameTe.GameClock) / 1000f + 0.5f));
                 ArrowFrame = (Scalar)(0);
             } else {
-                Helpers.feb.SetNumber("Intern", "IG_Message", -1f);
+                Helpers.Settings.SetNumber("Intern", "IG_Message", -1f);
                 no = PlayState.wy;
             }
         }

@@ -16,7 +16,7 @@ internal partial class CourtScene
 			int secondIndex = server + 2;
 			if (Players[secondIndex].Profile.Soul == PlayerRole.djv && Players[firstIndex].Profile.Soul == PlayerRole.djw)
 			{
-				global::Helpers.cwf<int>(ref firstIndex, ref secondIndex);
+				global::Helpers.Swap<int>(ref firstIndex, ref secondIndex);
 			}
 			AiController first = Players[firstIndex];
 			AiController second = Players[secondIndex];
@@ -177,7 +177,7 @@ internal partial class CourtScene
 			int partnerIndex = index + 2;
 			if (Players[partnerIndex].Profile.Soul == PlayerRole.djv && Players[leadIndex].Profile.Soul == PlayerRole.djw)
 			{
-				global::Helpers.cwf<int>(ref leadIndex, ref partnerIndex);
+				global::Helpers.Swap<int>(ref leadIndex, ref partnerIndex);
 			}
 			AiController lead = Players[leadIndex];
 			AiController partner = Players[partnerIndex];
@@ -401,7 +401,7 @@ internal partial class CourtScene
 			{
 				LocalSeed += 1500;
 			}
-			global::Helpers.feb.SetDouble("Intern", "NextPointTime", (double)LocalSeed);
+			global::Helpers.Settings.SetDouble("Intern", "NextPointTime", (double)LocalSeed);
 		}
 		kq = MatchPhase.wf;
 		no = PlayState.xe;
@@ -480,7 +480,7 @@ internal partial class CourtScene
 				if ((player.fmx -= 1) == 0)
 				{
 					player.bzw = (Scalar)0;
-					player.foz.SetDouble("XpBoostChoice", 0.0, global::Helpers.feb);
+					player.foz.SetDouble("XpBoostChoice", 0.0, global::Helpers.Settings);
 				}
 			}
 			if (player.fnd > 0)
@@ -513,7 +513,7 @@ internal partial class CourtScene
 
 	internal void ReportScores()
 	{
-		global::Helpers.feb.SetDouble("Intern", "TieBreak", (double)ActiveServes);
+		global::Helpers.Settings.SetDouble("Intern", "TieBreak", (double)ActiveServes);
 		for (int team = 0; team < 2; team++)
 		{
 			string section = ((team == 0) ? "StatTeam1Set0" : "StatTeam2Set0");
@@ -523,19 +523,19 @@ internal partial class CourtScene
 				// "07"; normal games look up a label key where 0 maps to "Score01".
 				if (GameScores2[team] < BaseStep)
 				{
-					global::Helpers.feb.SetString(section, "Score", GameScores2[team].ToString("D2"));
+					global::Helpers.Settings.SetString(section, "Score", GameScores2[team].ToString("D2"));
 				}
 				else
 				{
-					global::Helpers.feb.SetDouble(section, "Score", (double)GameScores2[team]);
+					global::Helpers.Settings.SetDouble(section, "Score", (double)GameScores2[team]);
 				}
 			}
 			else
 			{
 				string key = "Score0" + (char)(49 + GameScores2[team]);
-				global::Helpers.feb.SetString(section, "Score", global::MenuSystem.GetLocalized(key, true, false));
+				global::Helpers.Settings.SetString(section, "Score", global::MenuSystem.GetLocalized(key, true, false));
 			}
-			global::Helpers.feb.SetDouble(section, "ScoreNum", (double)GameScores2[team]);
+			global::Helpers.Settings.SetDouble(section, "ScoreNum", (double)GameScores2[team]);
 		}
 	}
 
@@ -706,11 +706,11 @@ internal partial class CourtScene
 			{
 				if (kt == SoundEffect.vn || kt == SoundEffect.vo)
 				{
-					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.feb.GetBool("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
+					if (CGameTe.euc != ReplayKind.bdt && global::Helpers.Settings.GetBool("Game", "EndOfSetStat", true) && CGameTe.OpenMenu("MatchStat"))
 					{
-						IniFile preferences = global::Helpers.feb;
+						IniFile preferences = global::Helpers.Settings;
 						preferences.SetDouble("Intern", "Replay", (double)(CGameTe.ReplayController.SnapshotCount != 0 ? 1 : 0));
-						global::Helpers.feb.SetDouble("Intern", "MatchBoardSet", (double)BallBoyCount);
+						global::Helpers.Settings.SetDouble("Intern", "MatchBoardSet", (double)BallBoyCount);
 					}
 				}
 				ResolveSkillType(kt, AnnLang);
@@ -849,14 +849,14 @@ internal partial class CourtScene
 					this.hn(0);
 					if (Ladder[0] >= NbSet)
 					{
-						global::Helpers.feb.SetDouble("Intern", "Retired", 1.0);
+						global::Helpers.Settings.SetDouble("Intern", "Retired", 1.0);
 					}
 					CGameTe.ShowFormattedMessage("CheatingSet");
 					PendingCheat = ButtonMask.bav;
 				}
 				else if (CheatBuffer.Length > 4 && CheatBuffer[2] == 'k' && CheatBuffer[3] == 'i' && CheatBuffer[4] == 'l')
 				{
-					global::Helpers.feb.SetDouble("Intern", "Retired", 1.0);
+					global::Helpers.Settings.SetDouble("Intern", "Retired", 1.0);
 					Ladder[0] = NbSet;
 					this.EndMatch(0, false);
 					PendingCheat = ButtonMask.bax;
@@ -907,9 +907,9 @@ internal partial class CourtScene
 			hitter.bsg();
 			hitter.AimLeft.SnapAndCapture();
 			hitter.AimRight.SnapAndCapture();
-			global::Helpers.feb.SetDouble("Intern", "TimeSweetSpot", global::Helpers.cb);
-			global::Helpers.feb.SetDouble("Intern", "HudSweetSpot", (double)ActionArgs[2]);
-			global::Helpers.feb.SetDouble("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
+			global::Helpers.Settings.SetDouble("Intern", "TimeSweetSpot", global::Helpers.RealTime);
+			global::Helpers.Settings.SetDouble("Intern", "HudSweetSpot", (double)ActionArgs[2]);
+			global::Helpers.Settings.SetDouble("Intern", "SweetSpotSide", (double)(hitter.Direction * HudLayer.Lens));
 		}
 	}
 
@@ -1024,7 +1024,7 @@ internal partial class CourtScene
 			PendingStatus = ServeFlag.PointWon;
 		}
 		this.StartPoint(-1, false);
-		global::Helpers.feb.SetDouble("NW_Intern", "TimeResync", global::Helpers.cb);
+		global::Helpers.Settings.SetDouble("NW_Intern", "TimeResync", global::Helpers.RealTime);
 		ClipIndex = seed;
 		ElapsedTime -= DefaultLayers;
 		global::GameMode.fyp++;

@@ -190,7 +190,7 @@ internal partial class CourtScene
     internal void im(int side)
     {
         GameScores2[side]++;
-        Helpers.feb.SetNumber(side == 0 ? "StatTeam1Set0" : "StatTeam2Set0", "ScoreNum", GameScores2[side]);
+        Helpers.Settings.SetNumber(side == 0 ? "StatTeam1Set0" : "StatTeam2Set0", "ScoreNum", GameScores2[side]);
     }
 
     /// <summary>The game goes to side: the set, the tie-break at GamesPerSet all, or the next game.</summary>
@@ -290,7 +290,7 @@ internal partial class CourtScene
         if (retired)
         {
             GiveUpTeam = winner ^ 1;
-            Helpers.feb.SetValue("Intern", "Retired", 1.0);
+            Helpers.Settings.SetValue("Intern", "Retired", 1.0);
         }
         if (Ladder[winner] <= Ladder[winner ^ 1])
         {
@@ -301,7 +301,7 @@ internal partial class CourtScene
         AnimationIndex = winner;
         kq = MatchPhase.wd;
         LocalSeed = (CGameTe.GameClock + 3000).cly();
-        Helpers.feb.SetNumber("Intern", "Winner", winner);
+        Helpers.Settings.SetNumber("Intern", "Winner", winner);
         ReportScores();
         UpdateStatistics(true);
         WritePlayerStats();
@@ -469,7 +469,7 @@ internal partial class CourtScene
         ClockText = string.Format("{0:D}:{1:D2}", seconds / 60, seconds % 60);
         ClockTextSpaced = string.Format("{0:D} {1:D2}", seconds / 60, seconds % 60);
         ColonBlinkOn = blink;
-        Helpers.feb.SetString("Intern", "Clock", blink ? ClockTextSpaced : ClockText);
+        Helpers.Settings.SetString("Intern", "Clock", blink ? ClockTextSpaced : ClockText);
     }
 
     /// <summary>Ball boys, the umpire's head and the ball shadow follow the ball.</summary>

@@ -708,24 +708,24 @@ internal partial class CourtScene
         // These values are published through preferences under "Intern" for other readers.
         // WideBorderNeg is never positive. Left and right are the view edges in 640-unit space,
         // for example -106.7 and 746.7.
-        Helpers.feb.SetDouble("Intern", "WideBorder", ViewBorder);
-        Helpers.feb.SetDouble("Intern", "WideBorderNeg", Mathf.Min(0f, ViewBorder));
-        Helpers.feb.SetDouble("Intern", "WideBorderLeft", 0f - ViewBorder);
-        Helpers.feb.SetDouble("Intern", "WideBorderRight", 640f + ViewBorder);
+        Helpers.Settings.SetDouble("Intern", "WideBorder", ViewBorder);
+        Helpers.Settings.SetDouble("Intern", "WideBorderNeg", Mathf.Min(0f, ViewBorder));
+        Helpers.Settings.SetDouble("Intern", "WideBorderLeft", 0f - ViewBorder);
+        Helpers.Settings.SetDouble("Intern", "WideBorderRight", 640f + ViewBorder);
         if (splitScreen)
         {
             lk = ViewMode.Split;
             CGameTe.CourtCameras[1].SetVisible(true);
             // The fixed split-screen camera values replace HudLayer only in Full3D or with a
             // custom camera. Otherwise HudLayer keeps its earlier values.
-            if (BallController.fw == ViewKind.bdl || Helpers.feb.GetBool("Camera", "Custom"))
+            if (BallController.fw == ViewKind.bdl || Helpers.Settings.GetBool("Camera", "Custom"))
             {
                 HudLayer.Angle = 0.1492f;
                 HudLayer.Height = 459f;
                 HudLayer.Dist = 3293f;
                 HudLayer.Focal = 1.4859f;
             }
-            bool swap = Helpers.feb.GetBool("Game", "SplitScreenSwap");
+            bool swap = Helpers.Settings.GetBool("Game", "SplitScreenSwap");
             for (int j = 0; j < 2; j++)
             {
                 CameraController cam = CGameTe.CourtCameras[j];
@@ -748,7 +748,7 @@ internal partial class CourtScene
                 }
                 // Split views use a fifth of the main camera's shake.
                 CGameTe.UpdateCamera(cam, CGameTe.ActiveCamera.shakeAmount * 0.2f, CGameTe.ActiveCamera.fovSmoothing);
-                cam.eyd = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
+                cam.eyd = (DefaultMode)Helpers.Settings.GetInt("Camera", "FollowMode", 0);
                 cam.ApplyViewport(BallController);
             }
             // Reflections follow view 0 only.
@@ -782,7 +782,7 @@ internal partial class CourtScene
             HudLayer.Height = mainCam.ViewOffset.y;
             HudLayer.Dist = Mathf.Abs(mainCam.ViewOffset.z);
             HudLayer.Angle = 0f - mainCam.baseOffset;
-            mainCam.eyd = (DefaultMode)Helpers.feb.GetInt("Camera", "FollowMode", 0);
+            mainCam.eyd = (DefaultMode)Helpers.Settings.GetInt("Camera", "FollowMode", 0);
             mainCam.ApplyViewport(BallController);
             BallController.UpdateReflectionCameras(mainCam);
             if (mainCam.usesCustomProjection)
@@ -799,7 +799,7 @@ internal partial class CourtScene
     /// </summary>
     internal static string GetCourtPath(int index)
     {
-        int baseCourts = Helpers.feb.GetInt("Intern", "AutoNbBaseCourt", 8);
+        int baseCourts = Helpers.Settings.GetInt("Intern", "AutoNbBaseCourt", 8);
         if (index > baseCourts)
         {
             index -= baseCourts;
@@ -815,7 +815,7 @@ internal partial class CourtScene
     /// </summary>
     internal void LoadCourt()
     {
-        float attrition = Helpers.feb.GetFloat(LevelName, "Attrition", 0f);
+        float attrition = Helpers.Settings.GetFloat(LevelName, "Attrition", 0f);
         string texturePath = GetCourtPath(CourtIndex) + "Court";
         if (BallController.fw == ViewKind.bdl)
         {
@@ -908,12 +908,12 @@ internal partial class CourtScene
         // Config must already be loaded. HUD positions are copied into "Intern" preferences with
         // defaults when the keys are missing.
         CameraData = Config.GetSection("Camera");
-        Helpers.feb.SetDouble("Intern", "InfoX", Config.GetDouble("HUD", "InfoX", 320.0));
-        Helpers.feb.SetDouble("Intern", "InfoY", Config.GetDouble("HUD", "InfoY", 0.5));
-        Helpers.feb.SetDouble("Intern", "ServeX", Config.GetDouble("HUD", "ServeX", 90.5));
-        Helpers.feb.SetDouble("Intern", "ServeY", Config.GetDouble("HUD", "ServeY", 15.0));
-        Helpers.feb.SetDouble("Intern", "TimeX", Config.GetDouble("HUD", "TimeX", 537.0));
-        Helpers.feb.SetDouble("Intern", "TimeY", Config.GetDouble("HUD", "TimeY", 59.0));
+        Helpers.Settings.SetDouble("Intern", "InfoX", Config.GetDouble("HUD", "InfoX", 320.0));
+        Helpers.Settings.SetDouble("Intern", "InfoY", Config.GetDouble("HUD", "InfoY", 0.5));
+        Helpers.Settings.SetDouble("Intern", "ServeX", Config.GetDouble("HUD", "ServeX", 90.5));
+        Helpers.Settings.SetDouble("Intern", "ServeY", Config.GetDouble("HUD", "ServeY", 15.0));
+        Helpers.Settings.SetDouble("Intern", "TimeX", Config.GetDouble("HUD", "TimeX", 537.0));
+        Helpers.Settings.SetDouble("Intern", "TimeY", Config.GetDouble("HUD", "TimeY", 59.0));
         SetupCourt();
     }
 
@@ -922,10 +922,10 @@ internal partial class CourtScene
     /// </summary>
     internal static string GetTexturePath(string section, string key)
     {
-        string path = Helpers.feb.GetString(section, key);
+        string path = Helpers.Settings.GetString(section, key);
         if (path == null)
         {
-            return Helpers.feb.GetString("Path", "MeshText", "Textures");
+            return Helpers.Settings.GetString("Path", "MeshText", "Textures");
         }
         return "Textures/" + path;
     }
@@ -1059,7 +1059,7 @@ internal partial class CourtScene
                     LineJudgeAnimators[m] = new AnimatorPlayer(LineJudges[m].Root);
                 }
                 Transform judgeAnchor = LineJudges[m].Anchor;
-                bool wide = Flags2[Helpers.cwi(m >= 5)];
+                bool wide = Flags2[Helpers.ToInt(m >= 5)];
                 JudgePost post = (JudgePost)(m % 5);
                 Vector3 rotation = Vector3.zero;
                 if ((int)post < 3)
@@ -1172,7 +1172,7 @@ internal partial class CourtScene
         }
         else
         {
-            BallController.ResolveIndex(Helpers.feb.GetInt(LevelName, "Stadium", -1));
+            BallController.ResolveIndex(Helpers.Settings.GetInt(LevelName, "Stadium", -1));
         }
         // Animation binding runs after the judges and crowd rigs exist, because it reads their
         // first animators.
@@ -1202,7 +1202,7 @@ internal partial class CourtScene
         }
         if (NetPost == null)
         {
-            NetPost = new SceneObject(Helpers.feb.GetString(BallController.SceneName, "Net", "Net"));
+            NetPost = new SceneObject(Helpers.Settings.GetString(BallController.SceneName, "Net", "Net"));
         }
         // With Flags set, the net is stretched in width by the ratio of the right and left board
         // widths, each plus 10.

@@ -344,7 +344,7 @@ public partial class CustomGui : MonoBehaviour {
 
 		if (m_MainMenu)
 		{
-			Time.fixedDeltaTime = 1.0f / (float)Helpers.feb.GetInt("Display", "Fps", 120, true);
+			Time.fixedDeltaTime = 1.0f / (float)Helpers.Settings.GetInt("Display", "Fps", 120, true);
 			Application.targetFrameRate = 144;
 		}
 		else
@@ -356,8 +356,8 @@ public partial class CustomGui : MonoBehaviour {
 		if(m_MyGuiSkin!=null)
 		{
 			var defaultSkin = SkinKind.Primary;
-			m_AltSkin = (SkinKind)(m_AltGuiSkin != null ? Helpers.feb.GetInt("Gui", "AltSkin", (int)defaultSkin, true) : 0);
-			m_FontScale = Helpers.feb.GetFloat("Gui", "FontScale", 1.0f);
+			m_AltSkin = (SkinKind)(m_AltGuiSkin != null ? Helpers.Settings.GetInt("Gui", "AltSkin", (int)defaultSkin, true) : 0);
+			m_FontScale = Helpers.Settings.GetFloat("Gui", "FontScale", 1.0f);
 			m_GuiSkin = m_AltSkin == SkinKind.Alternate ? m_AltGuiSkin : m_MyGuiSkin;
 			m_BoxWhite = new GUIStyle(m_GuiSkin.box);
 			m_BoxWhite.normal.background = Resources.Load("Gui/BaseUI/BoxWhite") as Texture2D;

@@ -39,14 +39,14 @@ public class DataFile
 
 	public static System.DateTime GetBuildDate ()
 	{
-		return new System.DateTime (Helpers.hqx, Helpers.hqy, Helpers.hqz);
+		return new System.DateTime (Helpers.BuildYear, Helpers.BuildMonth, Helpers.BuildDay);
 	}
 
 	public static bool IsRelativePath(string path)
 	{
 		// A path is a path if it starts with /, X:, or ~ - that means it's never a Mod
-		char first = Helpers.cwz (path, 0);
-		if (first == '/' || first == '~' || (Helpers.cwz (path, 1) == ':'))
+		char first = Helpers.CharAt (path, 0);
+		if (first == '/' || first == '~' || (Helpers.CharAt (path, 1) == ':'))
 			return false;
 
 		return true;
@@ -121,7 +121,7 @@ public class DataFile
 				ModFolderList = new ModList ();
 				// Load is a comma list applied in order. "<None>" must match exactly to be
 				// ignored, while "<All>" ignores case.
-				foreach (string entry in Helpers.cxh(loadList, ',')) {
+				foreach (string entry in Helpers.SplitTrimmed(loadList, ',')) {
 					if (string.Compare (entry, "<None>") != 0) {
 						if (string.Compare (entry, "<All>", true) == 0) {
 							// These folders already hold full paths, so no basePath is passed.
@@ -136,7 +136,7 @@ public class DataFile
 										ImportWorkshopItem (CSteam.m_WorkshopItem [index]);
 								}
 							}
-						} else if (Helpers.cxs (entry, steamPrefix)) {
+						} else if (Helpers.MatchesAt (entry, steamPrefix)) {
 							WorkshopItem found = CSteam.FindWorkshopItem (entry.Substring (steamPrefix.Length));
 							if (found != null) {
 								if (found.m_DescOk != WorkshopItem.WorkshopItemState.NoFile)
@@ -199,7 +199,7 @@ public class DataFile
 				for (int target = index - 1; target >= -1; target--) {
 					if (target < 0 || OrderedFolders [target].IsDirty) {
 						if (target != index - 1)
-							Helpers.cwf (ref OrderedFolders [target + 1], ref OrderedFolders [index]);
+							Helpers.Swap (ref OrderedFolders [target + 1], ref OrderedFolders [index]);
 						break;
 					}
 				}
@@ -285,7 +285,7 @@ public class DataFile
 		Texture2D[] textures = new Texture2D[(originalObjectArray.Length + ModTextures.NodeCount)];
 		for (int index = 0; index < originalObjectArray.Length; index++) {
 			// ModdedPrefix only marks entries during the scan and is removed before returning.
-			if (Helpers.cxs (originalObjectArray [index].name, ModdedPrefix)) {
+			if (Helpers.MatchesAt (originalObjectArray [index].name, ModdedPrefix)) {
 				originalObjectArray [index].name = originalObjectArray [index].name.Substring (ModdedPrefix.Length);
 			}
 			textures [index] = originalObjectArray [index] as Texture2D;
@@ -320,8 +320,8 @@ public class DataFile
 				}
 				UnityEngine.Texture2D texture = DataFile.CreateBlankTexture (mipChain, linear);
 				if (extension == ".tga") {
-					// LoadImage covers PNG and JPG only, so .tga goes through Helpers.cww.
-					Helpers.cww (texture, file, path, markNonReadable);
+					// LoadImage covers PNG and JPG only, so .tga goes through Helpers.LoadTga.
+					Helpers.LoadTga (texture, file, path, markNonReadable);
 				} else {
 					texture.LoadImage (file.ReadRemainingBytes (), markNonReadable);
 				}
@@ -604,7 +604,7 @@ public class DataFile
 
 	public static string SanitizeFileName(string name)
 	{
-		return Helpers.cyj (name, System.IO.Path.GetInvalidFileNameChars ());
+		return Helpers.SafeFileName (name, System.IO.Path.GetInvalidFileNameChars ());
 	}
 
 	public static string[] GetFilesInFolder(string folder, string pattern="*.*", bool resolve=true, bool recursive=false, bool relative=false)
@@ -618,7 +618,7 @@ public class DataFile
 			if (relative) {
 				// Example: folder "/a/Mods" and file "/a/Mods/x.png" give a prefix of 8 and the
 				// result "x.png".
-				int prefixLength = (Helpers.cwz (folder, folder.Length - 1) != '/') ? folder.Length + 1 : folder.Length;
+				int prefixLength = (Helpers.CharAt (folder, folder.Length - 1) != '/') ? folder.Length + 1 : folder.Length;
 				for (int index = 0; index < files.Length; index++) {
 					files [index] = files [index].Substring (prefixLength);
 				}
@@ -635,7 +635,7 @@ public class DataFile
 	public static string[] SearchFiles(string folder, string pattern="*.*", bool searchMods=true, bool recursive=false, string[] extra=null)
 	{
 		// Absolute paths are never looked up in Mods
-		if (Helpers.cwz (folder, 0) == '/' || Helpers.cwz (folder, 1) == ':')
+		if (Helpers.CharAt (folder, 0) == '/' || Helpers.CharAt (folder, 1) == ':')
 			searchMods = false;
 
 		bool foundInMods = false;
@@ -647,7 +647,7 @@ public class DataFile
 			while (mod != null) {
 				mod.Tags = DataFile.GetFilesInFolder (mod.Path + folder, pattern, searchMods, recursive, relative);
 				if (mod.Tags != null && mod.Tags.Length > 0) {
-					mod.Categories = Helpers.cxk (mod.Tags);
+					mod.Categories = Helpers.SortedCopy (mod.Tags);
 					mod.Enabled = new bool[mod.Tags.Length];
 					foundInMods = true;
 				}
@@ -658,9 +658,9 @@ public class DataFile
 		// Without extra and without mod hits, the plain listing is returned as is.
 		if (extra == null && !foundInMods)
 			return files;
-		string[] sortedFiles = (files != null) ? Helpers.cxk (files) : null;
+		string[] sortedFiles = (files != null) ? Helpers.SortedCopy (files) : null;
 		bool[] skipped = (files != null) ? new bool[files.Length] : null;
-		extra = Helpers.cxk (extra);
+		extra = Helpers.SortedCopy (extra);
 		int duplicates = 0;
 		int total = (extra != null) ? extra.Length : 0;
 		if (sortedFiles != null && sortedFiles.Length > 0) {
@@ -1186,9 +1186,9 @@ public class DataFile
 				return null;
 			}
 			text = System.Text.Encoding.UTF8.GetString (file.DecryptBlock ());
-			// With checkTrial set, text that fails Helpers.cxr against m_TrialCheckCode yields
+			// With checkTrial set, text that fails Helpers.EndsWithExact against m_TrialCheckCode yields
 			// null.
-			if (checkTrial && !Helpers.cxr (text, CGameSys.m_TrialCheckCode)) {
+			if (checkTrial && !Helpers.EndsWithExact (text, CGameSys.m_TrialCheckCode)) {
 				file.Close ();
 				return null;
 			}

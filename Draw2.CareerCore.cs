@@ -830,7 +830,7 @@ internal partial class Draw2
 	/// </summary>
 	internal void StartYear()
 	{
-		int tour = Helpers.IsWomensTour(Helpers.feb.GetInt("WT_Static", "WTA", 0, false)) ? 1 : 0;
+		int tour = Helpers.IsWomensTour(Helpers.Settings.GetInt("WT_Static", "WTA", 0, false)) ? 1 : 0;
 		if (TourPlayers[tour] == null)
 		{
 			LoadIni(Helpers.IsWomensTour(tour), true, "Ini/Players.ATP.Ini", "Ini/Tour.ATP.Ini");
@@ -856,7 +856,7 @@ internal partial class Draw2
 		ReadOnly = false;
 		header.GameMode = GameModeKind.Normal;
 		StartEmptyYear();
-		Helpers.feb.SetDouble("WT_Intern", "MenuScreen", (double)(int)screen);
+		Helpers.Settings.SetDouble("WT_Intern", "MenuScreen", (double)(int)screen);
 	}
 
 	/// <summary>Starts a new career on the current tour data and opens the given screen.</summary>
@@ -1349,8 +1349,8 @@ internal partial class Draw2
 		{
 			Player player = GetPlayer(roster.Tournaments[i].TourNum);
 			TournamentEntry entry = GetEntrant(roster.Tournaments[i].TourNum);
-			Helpers.feb.SetString(section, "Player" + i, player.Name);
-			Helpers.feb.SetDouble(section, "Rank" + i, (double)(entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos + 1)); // shown from 1
+			Helpers.Settings.SetString(section, "Player" + i, player.Name);
+			Helpers.Settings.SetDouble(section, "Rank" + i, (double)(entry.Compet[0].Rank[player.Junior ? 1 : 0][0].Pos + 1)); // shown from 1
 		}
 		if (playersOnly || compet < 0 || PendingMatch == null || PendingSlots == null)
 		{
@@ -1359,10 +1359,10 @@ internal partial class Draw2
 		Bracket bracket = Brackets[PendingSlots[0]][compet];
 		Tournament tournament = SelectEvent(bracket.BnkNum);
 		TournamentCategory category = Categories[tournament.Category];
-		Helpers.feb.SetString(section, "TrnName", tournament.Name);
-		Helpers.feb.SetDouble(section, "Ground", (double)MapGround(tournament.Ground));
-		Helpers.feb.SetDouble(section, "TieInLastSet", (double)(int)category.TieInLastSet[compet]);
-		Helpers.feb.SetDouble(section, "PlayerCfg", (double)(compet * 3)); // doubles: both teams of two
+		Helpers.Settings.SetString(section, "TrnName", tournament.Name);
+		Helpers.Settings.SetDouble(section, "Ground", (double)MapGround(tournament.Ground));
+		Helpers.Settings.SetDouble(section, "TieInLastSet", (double)(int)category.TieInLastSet[compet]);
+		Helpers.Settings.SetDouble(section, "PlayerCfg", (double)(compet * 3)); // doubles: both teams of two
 	}
 }
 
@@ -1401,7 +1401,7 @@ internal partial class Draw2
 		{
 			// With the match view on (CpuMatch/ListKind, SetMatchView) the menus take over after
 			// each day, so the day's scores are seen on the draw screen; "playnextmatch" plays on.
-			return Helpers.feb.GetInt("CpuMatch", "ListKind", 0, true) == (int)ListKind.None;
+			return Helpers.Settings.GetInt("CpuMatch", "ListKind", 0, true) == (int)ListKind.None;
 		}
 		UpdateDraws(null, UpdateKind.Full, true);
 		PayPrizes(Mathf.Clamp(Calendar.Week, 0, 51));
@@ -1526,9 +1526,9 @@ internal partial class Draw2
 		{
 			return;
 		}
-		Helpers.feb.SetDouble("WT_Intern", "Week", (double)(Calendar.Week + 1));
-		Helpers.feb.SetDouble("WT_Intern", "Year", (double)Calendar.GetYear());
-		Helpers.feb.SetDouble("WT_Intern", "DayOfWeek", (double)Calendar.DayOfWeek);
+		Helpers.Settings.SetDouble("WT_Intern", "Week", (double)(Calendar.Week + 1));
+		Helpers.Settings.SetDouble("WT_Intern", "Year", (double)Calendar.GetYear());
+		Helpers.Settings.SetDouble("WT_Intern", "DayOfWeek", (double)Calendar.DayOfWeek);
 	}
 
 	/// <summary>
@@ -2209,8 +2209,8 @@ internal partial class Draw2
 	/// <summary>Publishes the draw whose computer matches the match view lists (CpuMatch section).</summary>
 	internal void ShowList(ListKind kind, Bracket bracket)
 	{
-		Helpers.feb.SetDouble("CpuMatch", "ListKind", (double)(int)kind);
-		Helpers.feb.SetDouble("CpuMatch", "ListBank", (double)(bracket != null ? bracket.BnkNum : -1));
+		Helpers.Settings.SetDouble("CpuMatch", "ListKind", (double)(int)kind);
+		Helpers.Settings.SetDouble("CpuMatch", "ListBank", (double)(bracket != null ? bracket.BnkNum : -1));
 	}
 
 	/// <summary>An offered qualifying place: taken unless the player rests.</summary>

@@ -72,26 +72,26 @@ internal partial class Draw2
 			break;
 		case Draw2.ChangeKind.TrainingRound:
 			showTeam = true;
-			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
-			Helpers.feb.SetNumber(tableName, "Round", (double)this.GetRoundNumber(bracket.Round - 1, bracket.Qualif, compet, tournament, false, 0));
+			Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.Settings.SetNumber(tableName, "Round", (double)this.GetRoundNumber(bracket.Round - 1, bracket.Qualif, compet, tournament, false, 0));
 			break;
 		case Draw2.ChangeKind.TournamentResult:
 			if (category.Kind == Draw2.CategoryKind.Winner2)
 			{
-				Helpers.feb.SetNumber(tableName, "TrnNum", 0.0);
+				Helpers.Settings.SetNumber(tableName, "TrnNum", 0.0);
 			}
 			else if (category.Kind == Draw2.CategoryKind.Runner)
 			{
-				Helpers.feb.SetNumber(tableName, "TrnNum", 1.0);
+				Helpers.Settings.SetNumber(tableName, "TrnNum", 1.0);
 			}
 			else
 			{
-				Helpers.feb.SetNumber(tableName, "TrnNum", -1.0);
+				Helpers.Settings.SetNumber(tableName, "TrnNum", -1.0);
 			}
-			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
-			Helpers.feb.SetNumber(tableName, "VictoryCup", (double)tournament.VictoryCup);
-			Helpers.feb.SetNumber(tableName, "Victory", 0.0);
-			Helpers.feb.SetString(tableName, "VictoryCupName", tournament.GetCupName());
+			Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.Settings.SetNumber(tableName, "VictoryCup", (double)tournament.VictoryCup);
+			Helpers.Settings.SetNumber(tableName, "Victory", 0.0);
+			Helpers.Settings.SetString(tableName, "VictoryCupName", tournament.GetCupName());
 			showTeam = true;
 			break;
 		case Draw2.ChangeKind.QualifyStart:
@@ -118,14 +118,14 @@ internal partial class Draw2
 				Draw2.MenuArgs[2] = (float)compet;
 			}
 			showTeam = true;
-			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
-			Helpers.feb.SetNumber(tableName, "Ground", (double)this.MapGround(tournament.Ground));
-			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
-			Helpers.feb.SetNumber(tableName, "Wildcard", (double)value);
-			Helpers.feb.SetBool(tableName, "Qualif", bracket.Qualif);
-			Helpers.feb.SetNumber(tableName, "TypeRank", (double)category.TypeRank);
-			Helpers.feb.SetString(tableName, "CatName", category.Format.ToText(false));
-			Helpers.feb.SetBool(tableName, "ProposeWC", kind == Draw2.ChangeKind.ProposeWildcard);
+			Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.Settings.SetNumber(tableName, "Ground", (double)this.MapGround(tournament.Ground));
+			Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.Settings.SetNumber(tableName, "Wildcard", (double)value);
+			Helpers.Settings.SetBool(tableName, "Qualif", bracket.Qualif);
+			Helpers.Settings.SetNumber(tableName, "TypeRank", (double)category.TypeRank);
+			Helpers.Settings.SetString(tableName, "CatName", category.Format.ToText(false));
+			Helpers.Settings.SetBool(tableName, "ProposeWC", kind == Draw2.ChangeKind.ProposeWildcard);
 			break;
 		case Draw2.ChangeKind.CategoryEntry:
 		case Draw2.ChangeKind.CategoryStart:
@@ -136,13 +136,13 @@ internal partial class Draw2
 		case Draw2.ChangeKind.CategoryFinish:
 			if (kind == Draw2.ChangeKind.CategoryPlacement)
 			{
-				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
-				Helpers.feb.SetNumber(tableName, "CatType", (double)value);
+				Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.Settings.SetNumber(tableName, "CatType", (double)value);
 			}
 			if (kind == Draw2.ChangeKind.CategoryEntry || kind == Draw2.ChangeKind.CategoryStart)
 			{
-				Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
-				Helpers.feb.SetUnsigned(tableName, "CatNum", (ulong)tournament.Category);
+				Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
+				Helpers.Settings.SetUnsigned(tableName, "CatNum", (ulong)tournament.Category);
 			}
 			// Clearing compet for these kinds makes the team line further down show the single
 			// player's name rather than a pair.
@@ -157,23 +157,23 @@ internal partial class Draw2
 		{
 			CoachRoster.CoachTournament coach = this.GetCoachSlot(entry);
 			string locationName = this.GetLocationName(coach.GroupKey);
-			Helpers.feb.SetString(tableName, "CurrentLocation", locationName ?? ((coach.GroupKey != -1) ? this.Banks[(int)coach.GroupKey].Name : this.DefaultLocation.ToText(false)));
+			Helpers.Settings.SetString(tableName, "CurrentLocation", locationName ?? ((coach.GroupKey != -1) ? this.Banks[(int)coach.GroupKey].Name : this.DefaultLocation.ToText(false)));
 			showTeam = true;
 			break;
 		}
 		case Draw2.ChangeKind.CompetitionPenalty:
-			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
 			compet = 0;
 			showTeam = true;
-			Helpers.feb.SetNumber(tableName, "Reason", (double)value);
+			Helpers.Settings.SetNumber(tableName, "Reason", (double)value);
 			break;
 		case Draw2.ChangeKind.WorldTourStart:
 			global::Assert.IsTrue(this.TourName.Equals("WorldTour", StringComparison.OrdinalIgnoreCase), string.Empty);
 			this.LoadTour(this.TourName, false, compet);
 			// Two players per side: compet 0 gives 2 and compet 1 gives 4.
-			Helpers.feb.SetNumber("Intern", "NbPlayer", (double)(2 + compet * 2));
-			Helpers.feb.SetNumber("WT_Intern", "Tour", (double)category.Tour);
-			Helpers.feb.SetNumber(tableName, "TrnNum", (double)eventIndex); // the event the court's HUD is read from
+			Helpers.Settings.SetNumber("Intern", "NbPlayer", (double)(2 + compet * 2));
+			Helpers.Settings.SetNumber("WT_Intern", "Tour", (double)category.Tour);
+			Helpers.Settings.SetNumber(tableName, "TrnNum", (double)eventIndex); // the event the court's HUD is read from
 			break;
 		case Draw2.ChangeKind.PrizeReport:
 		{
@@ -187,29 +187,29 @@ internal partial class Draw2
 				MatchResult result = player.Results[compet][0];
 				if (result.Seed == -1)
 				{
-					Helpers.feb.SetNumber(table, "PrizeF", -1.0);
+					Helpers.Settings.SetNumber(table, "PrizeF", -1.0);
 				}
 				else
 				{
 					Draw2.Tournament played = this.Banks[(int)result.Seed];
 					Draw2.TournamentCategory playedCategory = this.Categories[(int)played.Category];
 					anyPrize = true;
-					Helpers.feb.SetString(table, "TrnName", played.Name);
+					Helpers.Settings.SetString(table, "TrnName", played.Name);
 					int lostRound = this.GetRoundNumber(result.LostRound, result.HasFlag(MatchResult.DrawFlag.Qualif), compet, played, false, 0);
-					Helpers.feb.SetNumber(table, "LostRound", (double)lostRound);
-					Helpers.feb.SetNumber(table, "EntryPoints", (double)result.Points[(int)playedCategory.Tour][0]);
-					Helpers.feb.SetNumber(table, "RacePoints", (double)result.Points[(int)playedCategory.Tour][1]);
-					Helpers.feb.SetNumber(table, "EntryPos", (double)(result.Pos[(int)playedCategory.Tour][0] + 1));
-					Helpers.feb.SetNumber(table, "RacePos", (double)(result.Pos[(int)playedCategory.Tour][1] + 1));
-					Helpers.feb.SetNumber(table, "EntryDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][0].PrevPos);
-					Helpers.feb.SetNumber(table, "RaceDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][1].PrevPos);
-					Helpers.feb.SetString(table, "PrizeF", Helpers.FormatAmount(result.Gain, " $"));
-					Helpers.feb.SetString(table, "TotalPrizeF", Helpers.FormatAmount(entry.Compet[compet].RoundStats[(int)playedCategory.Tour][1].Gain, " $"));
+					Helpers.Settings.SetNumber(table, "LostRound", (double)lostRound);
+					Helpers.Settings.SetNumber(table, "EntryPoints", (double)result.Points[(int)playedCategory.Tour][0]);
+					Helpers.Settings.SetNumber(table, "RacePoints", (double)result.Points[(int)playedCategory.Tour][1]);
+					Helpers.Settings.SetNumber(table, "EntryPos", (double)(result.Pos[(int)playedCategory.Tour][0] + 1));
+					Helpers.Settings.SetNumber(table, "RacePos", (double)(result.Pos[(int)playedCategory.Tour][1] + 1));
+					Helpers.Settings.SetNumber(table, "EntryDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][0].PrevPos);
+					Helpers.Settings.SetNumber(table, "RaceDelta", (double)entry.Compet[compet].Rank[(int)playedCategory.Tour][1].PrevPos);
+					Helpers.Settings.SetString(table, "PrizeF", Helpers.FormatAmount(result.Gain, " $"));
+					Helpers.Settings.SetString(table, "TotalPrizeF", Helpers.FormatAmount(entry.Compet[compet].RoundStats[(int)playedCategory.Tour][1].Gain, " $"));
 					// Tax rounds up to whole units. Index 1 of Taxes applies to qualifying draws.
 					// For example, a gain of 1000 at 12.5% gives 125.99, which becomes 125; a gain
 					// of 1001 gives 126.115, which becomes 126.
 					int taxes = (int)(result.Gain * playedCategory.Taxes[(!result.HasFlag(MatchResult.DrawFlag.Qualif)) ? 0 : 1] / 100f + 0.99f);
-					Helpers.feb.SetString(table, "TaxeF", Helpers.FormatAmount(taxes, " $"));
+					Helpers.Settings.SetString(table, "TaxeF", Helpers.FormatAmount(taxes, " $"));
 				}
 				compet++;
 			}
@@ -238,7 +238,7 @@ internal partial class Draw2
 				kind += (int)value;
 			}
 			Draw2.MenuArgs[0] = (float)kind - 15f;
-			Helpers.feb.SetNumber(tableName, "OtherQualif", (double)((kind == Draw2.ChangeKind.OtherQualification) ? value : 0f));
+			Helpers.Settings.SetNumber(tableName, "OtherQualif", (double)((kind == Draw2.ChangeKind.OtherQualification) ? value : 0f));
 			// Every variant opens the OtherQualification dialog, so kind is normalised here for
 			// the menu lookup.
 			kind = Draw2.ChangeKind.OtherQualification;
@@ -246,23 +246,23 @@ internal partial class Draw2
 			if (noBank)
 			{
 				// With no bank, value carries the bank index instead.
-				Helpers.feb.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
+				Helpers.Settings.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
 			}
 			else
 			{
-				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
 			}
-			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.OtherQualifyNote:
-			Helpers.feb.SetNumber(tableName, "OtherQualif", (double)value);
+			Helpers.Settings.SetNumber(tableName, "OtherQualif", (double)value);
 			showTeam = true;
 			break;
 		case Draw2.ChangeKind.TravelPlan:
 		{
 			Draw2.MenuArgs[0] = (float)entry.Mode;
-			Helpers.feb.SetNumber(tableName, "TravelBasePrice", (double)value);
-			Helpers.feb.SetNumber(tableName, "TravelToTrn", (double)value2);
+			Helpers.Settings.SetNumber(tableName, "TravelBasePrice", (double)value);
+			Helpers.Settings.SetNumber(tableName, "TravelToTrn", (double)value2);
 			CoachRoster.CoachTournament coach = this.GetCoachSlot(entry);
 			// A negative cash balance forces the cheapest plane class and hotel rating before they
 			// are shown.
@@ -270,11 +270,11 @@ internal partial class Draw2
 			{
 				coach.PlaneClass = coach.HotelStar = 1;
 			}
-			Helpers.feb.SetUnsigned(tableName, "PlaneClass", (ulong)coach.PlaneClass);
-			Helpers.feb.SetUnsigned(tableName, "HotelStar", (ulong)coach.HotelStar);
-			Helpers.feb.SetBool(tableName, "HaveCash", coach.Cash > 0f);
-			Helpers.feb.SetBool(tableName, "GoWithCoach", coach.OptionA);
-			Helpers.feb.SetNumber(tableName, "Cash", (double)coach.Cash);
+			Helpers.Settings.SetUnsigned(tableName, "PlaneClass", (ulong)coach.PlaneClass);
+			Helpers.Settings.SetUnsigned(tableName, "HotelStar", (ulong)coach.HotelStar);
+			Helpers.Settings.SetBool(tableName, "HaveCash", coach.Cash > 0f);
+			Helpers.Settings.SetBool(tableName, "GoWithCoach", coach.OptionA);
+			Helpers.Settings.SetNumber(tableName, "Cash", (double)coach.Cash);
 			showTeam = true;
 			break;
 		}
@@ -285,33 +285,33 @@ internal partial class Draw2
 			Draw2.MenuArgs[0] = (float)entry.Mode;
 			Draw2.MenuArgs[1] = value;
 			Draw2.MenuArgs[2] = value2;
-			Helpers.feb.SetNumber(tableName, "TrainEfficiency", (double)Mathf.Floor(100f * coach.GetEnergyFactor()));
-			Helpers.feb.SetNumber(tableName, "PlayEfficiency", (double)Mathf.Floor(100f * coach.GetInjuryEfficiency()));
-			Helpers.feb.SetNumber(tableName, "NbFullRecoveringDay", (double)this.GetInjuryDays(entry.TourNum, false, true));
+			Helpers.Settings.SetNumber(tableName, "TrainEfficiency", (double)Mathf.Floor(100f * coach.GetEnergyFactor()));
+			Helpers.Settings.SetNumber(tableName, "PlayEfficiency", (double)Mathf.Floor(100f * coach.GetInjuryEfficiency()));
+			Helpers.Settings.SetNumber(tableName, "NbFullRecoveringDay", (double)this.GetInjuryDays(entry.TourNum, false, true));
 			if (value == 3f)
 			{
-				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
 			}
 			break;
 		}
 		case Draw2.ChangeKind.InjuryReport:
 			showTeam = true;
-			Helpers.feb.SetNumber(tableName, "InjuryNum", (double)value);
-			Helpers.feb.SetNumber(tableName, "InjuryGravity", (double)value2);
+			Helpers.Settings.SetNumber(tableName, "InjuryNum", (double)value);
+			Helpers.Settings.SetNumber(tableName, "InjuryGravity", (double)value2);
 			break;
 		case Draw2.ChangeKind.TrnWildcard:
 			showTeam = true;
 			if (bank != -1)
 			{
-				Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
+				Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
 				Draw2.MenuArgs[0] = value;
 			}
 			else
 			{
-				Helpers.feb.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
+				Helpers.Settings.SetString(tableName, "TrnName", this.Banks[(int)value].Name);
 				Draw2.MenuArgs[0] = 0f;
 			}
-			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.RoundStart:
 		case Draw2.ChangeKind.RoundEnd:
@@ -323,7 +323,7 @@ internal partial class Draw2
 			Draw2.MenuArgs[1] = (float)(entrant + 1);
 			Draw2.MenuArgs[2] = value;
 			Draw2.MenuArgs[3] = value2;
-			Helpers.feb.SetNumber("WT_Static", "Compet", (double)compet);
+			Helpers.Settings.SetNumber("WT_Static", "Compet", (double)compet);
 			break;
 		case Draw2.ChangeKind.SetTimer:
 			Draw2.MenuArgs[0] = value;
@@ -332,29 +332,29 @@ internal partial class Draw2
 			this.LoadTour("WorldTour", true, -1);
 			Draw2.MenuArgs[0] = (float)(entry.Mode + 1);
 			showTeam = true;
-			Helpers.feb.SetString(tableName, "TrnName", tournament.Name);
-			Helpers.feb.SetNumber(tableName, "Forced", (double)value);
+			Helpers.Settings.SetString(tableName, "TrnName", tournament.Name);
+			Helpers.Settings.SetNumber(tableName, "Forced", (double)value);
 			break;
 		case Draw2.ChangeKind.PerformanceReport:
 			showTeam = true;
-			Helpers.feb.SetNumber(tableName, "Performance", (double)value);
-			Helpers.feb.SetNumber(tableName, "Compet", (double)compet);
+			Helpers.Settings.SetNumber(tableName, "Performance", (double)value);
+			Helpers.Settings.SetNumber(tableName, "Compet", (double)compet);
 			if (value > 0f && value < 7f)
 			{
 				// TopRanks is only indexed for values 1 to 6. Any other value sends -1 as "no
 				// top".
-				Helpers.feb.SetUnsigned(tableName, "TopNum", (ulong)Draw2.TopRanks[(int)value]);
+				Helpers.Settings.SetUnsigned(tableName, "TopNum", (ulong)Draw2.TopRanks[(int)value]);
 			}
 			else
 			{
-				Helpers.feb.SetNumber(tableName, "TopNum", -1.0);
+				Helpers.Settings.SetNumber(tableName, "TopNum", -1.0);
 			}
 			// The performance report always names the single player, never the pair.
 			partner = -1;
 			break;
 		case Draw2.ChangeKind.YearReport:
 			showTeam = true;
-			Helpers.feb.SetNumber(tableName, "NbYear", (double)value);
+			Helpers.Settings.SetNumber(tableName, "NbYear", (double)value);
 			break;
 		case Draw2.ChangeKind.GoalCheck:
 		{
@@ -422,7 +422,7 @@ internal partial class Draw2
 			if (this.MenuStateHolder.IsActive)
 			{
 				this.MenuStateHolder.IsActive = false;
-				Helpers.feb.SetNumber(tableName, "TrialSaveSlot", -1.0);
+				Helpers.Settings.SetNumber(tableName, "TrialSaveSlot", -1.0);
 			}
 			else
 			{
@@ -445,7 +445,7 @@ internal partial class Draw2
 				string saveName = string.Format("Tour{0:00}.sav", slot);
 				CGame.WorldTour.SaveAs(saveName, Draw2.SaveSlot.Trial);
 				// The slot is shown as a letter, with slot 0 as 'A' and slot 21 as 'V'.
-				Helpers.feb.SetString(tableName, "TrialSaveSlot", ((char)(65 + slot)).ToString());
+				Helpers.Settings.SetString(tableName, "TrialSaveSlot", ((char)(65 + slot)).ToString());
 			}
 			break;
 		case Draw2.ChangeKind.SaveSnapshot:
@@ -470,7 +470,7 @@ internal partial class Draw2
 		if (showTeam)
 		{
 			string teamName = (compet == 1 && partner != -1) ? (player.ShortName + " / " + this.GetPlayer(partner).ShortName) : player.Name;
-			Helpers.feb.SetString(tableName, "TeamName", teamName);
+			Helpers.Settings.SetString(tableName, "TeamName", teamName);
 		}
 		global::Assert.IsTrue(!global::MenuSystem.IsRunning && (CGame.SaveCheckDone || dontWait), string.Empty);
 		// A wrong call is logged and forced to return without waiting, rather than blocking while
@@ -529,9 +529,9 @@ internal partial class Draw2
 			CoachRoster roster = this.Coaches[this.CurrentTour];
 			// The player's travel choices are read back from the table the dialog edited. The
 			// values set before opening serve as defaults.
-			coach.PlaneClass = (byte)Helpers.feb.GetInt("WT_Intern", "PlaneClass", (int)coach.PlaneClass, true);
-			coach.HotelStar = (byte)Helpers.feb.GetInt("WT_Intern", "HotelStar", (int)coach.HotelStar, true);
-			coach.OptionA = Helpers.feb.GetBool("WT_Intern", "GoWithCoach", coach.OptionA);
+			coach.PlaneClass = (byte)Helpers.Settings.GetInt("WT_Intern", "PlaneClass", (int)coach.PlaneClass, true);
+			coach.HotelStar = (byte)Helpers.Settings.GetInt("WT_Intern", "HotelStar", (int)coach.HotelStar, true);
+			coach.OptionA = Helpers.Settings.GetBool("WT_Intern", "GoWithCoach", coach.OptionA);
 			coach.OptionB = true;
 			if (coach.OptionA)
 			{
@@ -785,7 +785,7 @@ internal partial class Draw2
 		// Slots outside 0..44 clear the table by setting BnkNum to -1.
 		if (slot < 0 || slot >= 45)
 		{
-			Helpers.feb.SetNumber(tableName, "BnkNum", -1.0);
+			Helpers.Settings.SetNumber(tableName, "BnkNum", -1.0);
 			return;
 		}
 		this.FillEventTable(this.SelectedIds2[slot], level, tableName, false);
@@ -796,11 +796,11 @@ internal partial class Draw2
 		int slot = entry.Parameters.GetInt(0);
 		this.ListQualifyingDraws();
 		string tableName = entry.Parameters.GetString(2);
-		IniFile.IniSection section = Helpers.feb.GetSection(tableName, true, false);
-		section.SetBool("FirstOfWeek", slot == 0, Helpers.feb);
+		IniFile.IniSection section = Helpers.Settings.GetSection(tableName, true, false);
+		section.SetBool("FirstOfWeek", slot == 0, Helpers.Settings);
 		if ((uint)slot >= 45u || this.PlannedSlots[slot] == -1)
 		{
-			section.SetNumber("BnkNum", -1.0, Helpers.feb);
+			section.SetNumber("BnkNum", -1.0, Helpers.Settings);
 			return;
 		}
 		slot = this.PlannedSlots[slot];
@@ -808,8 +808,8 @@ internal partial class Draw2
 		Draw2.Bracket bracket = (slot >= 45) ? this.Brackets[slot - 45][1] : this.Brackets[slot][0];
 		Draw2.Tournament tournament = this.SelectEvent(bracket.BnkNum);
 		this.FillEventTable(bracket.BnkNum, -1, tableName, false);
-		section.SetBool("SinglePlanned", !tournament.Skipped[0], Helpers.feb);
-		section.SetBool("DoublePlanned", !tournament.Skipped[1], Helpers.feb);
+		section.SetBool("SinglePlanned", !tournament.Skipped[0], Helpers.Settings);
+		section.SetBool("DoublePlanned", !tournament.Skipped[1], Helpers.Settings);
 	}
 
 	/// <summary>

@@ -160,7 +160,7 @@ internal partial class Draw2
 	internal void SendGoalNotice(int entrant, GoalEvent notice)
 	{
 		TournamentEntry entry = GetEntrant(Mathf.Max(0, entrant));
-		Helpers.feb.SetNumber("WT_Intern", "GoalNotice", (double)(int)notice);
+		Helpers.Settings.SetNumber("WT_Intern", "GoalNotice", (double)(int)notice);
 		entry.Morale = (byte)Mathf.Clamp(entry.Morale + (notice == GoalEvent.Reached ? 10 : -10), 0, 100);
 	}
 
@@ -171,29 +171,29 @@ internal partial class Draw2
 	/// </summary>
 	internal void FillEventTable(int bank, int level, string tableName, bool withPlayers)
 	{
-		IniFile.IniSection section = Helpers.feb.GetSection(tableName, true, false);
+		IniFile.IniSection section = Helpers.Settings.GetSection(tableName, true, false);
 		if (bank < 0 || bank >= BankCount)
 		{
-			section.SetNumber("BnkNum", -1.0, Helpers.feb);
+			section.SetNumber("BnkNum", -1.0, Helpers.Settings);
 			return;
 		}
 		Tournament tournament = Banks[bank];
 		TournamentCategory category = Categories[tournament.Category];
-		section.SetNumber("BnkNum", (double)bank, Helpers.feb);
-		section.SetString("TrnName", tournament.Name, Helpers.feb);
-		section.SetNumber("Week", (double)tournament.Week, Helpers.feb);
-		section.SetNumber("Duration", (double)tournament.Duration[0], Helpers.feb);
-		section.SetNumber("Ground", (double)MapGround(tournament.Ground), Helpers.feb);
-		section.SetString("Country", tournament.Country >= 0 ? Countries[tournament.Country].Notes : string.Empty, Helpers.feb);
-		section.SetString("CatName", category.Format != null ? category.Format.ToText(false) : category.Type, Helpers.feb);
-		section.SetNumber("TypeRank", (double)category.TypeRank, Helpers.feb);
-		section.SetNumber("Tour", (double)category.Tour, Helpers.feb);
-		section.SetString("PrizeF", Helpers.FormatAmount(category.TotalPrize, " $"), Helpers.feb);
+		section.SetNumber("BnkNum", (double)bank, Helpers.Settings);
+		section.SetString("TrnName", tournament.Name, Helpers.Settings);
+		section.SetNumber("Week", (double)tournament.Week, Helpers.Settings);
+		section.SetNumber("Duration", (double)tournament.Duration[0], Helpers.Settings);
+		section.SetNumber("Ground", (double)MapGround(tournament.Ground), Helpers.Settings);
+		section.SetString("Country", tournament.Country >= 0 ? Countries[tournament.Country].Notes : string.Empty, Helpers.Settings);
+		section.SetString("CatName", category.Format != null ? category.Format.ToText(false) : category.Type, Helpers.Settings);
+		section.SetNumber("TypeRank", (double)category.TypeRank, Helpers.Settings);
+		section.SetNumber("Tour", (double)category.Tour, Helpers.Settings);
+		section.SetString("PrizeF", Helpers.FormatAmount(category.TotalPrize, " $"), Helpers.Settings);
 		for (int d = 0; d < 2; d++)
 		{
 			string suffix = d == 0 ? "S" : "D";
-			section.SetNumber("Draw" + suffix, (double)tournament.Draw[d], Helpers.feb);
-			section.SetNumber("Qualif" + suffix, (double)category.Qualif[d].Draw, Helpers.feb);
+			section.SetNumber("Draw" + suffix, (double)tournament.Draw[d], Helpers.Settings);
+			section.SetNumber("Qualif" + suffix, (double)category.Qualif[d].Draw, Helpers.Settings);
 			if (withPlayers)
 			{
 				int entries = 0;
@@ -204,14 +204,14 @@ internal partial class Draw2
 						entries = Mathf.Max(0, EntryCounts[d, 1, k]);
 					}
 				}
-				section.SetNumber("NbEntry" + suffix, (double)entries, Helpers.feb);
+				section.SetNumber("NbEntry" + suffix, (double)entries, Helpers.Settings);
 			}
 			if (level != -1)
 			{
 				TournamentEntry entry = GetEntrantAt(level, -1);
 				int pos = entry != null ? entry.Compet[d].Rank[Mathf.Clamp((int)category.Tour, 0, 1)][0].Pos : -1;
 				int cutoff = tournament.GetRankCutoff();
-				section.SetBool("Direct" + suffix, pos >= 0 && (cutoff <= 0 || pos < cutoff), Helpers.feb);
+				section.SetBool("Direct" + suffix, pos >= 0 && (cutoff <= 0 || pos < cutoff), Helpers.Settings);
 			}
 		}
 	}

@@ -122,7 +122,7 @@ internal partial class Draw2
 				}
 				if (num > 0)
 				{
-					Helpers.cwf<short>(ref this.EntrantOrder[i], ref this.EntrantOrder[j]);
+					Helpers.Swap<short>(ref this.EntrantOrder[i], ref this.EntrantOrder[j]);
 				}
 			}
 		}
@@ -280,7 +280,7 @@ internal partial class Draw2
 		this.State.Scroll = ThisLink.Parameters.GetInt(9);
 		int odds = ThisLink.Parameters.GetInt(10);
 		string label = ThisLink.Parameters.GetString(6);
-		this.State.Data = Helpers.feb.GetSection(label, true, false);
+		this.State.Data = Helpers.Settings.GetSection(label, true, false);
 		int pri;
 		int num4;
 		int num11 = 0;
@@ -316,17 +316,17 @@ internal partial class Draw2
 		{
 			this.State.Records = null;
 		}
-		this.State.Data.SetDouble("TrnBnkNum", (double)this.State.BnkAcce.BnkNum, Helpers.feb);
-		this.State.Data.SetDouble("DavisRound", -1.0, Helpers.feb);
-		this.State.Data.SetDouble("TrnLastYear", 0.0, Helpers.feb);
-		this.State.Data.SetDouble("JuniorTour", (double)(int)category.Tour, Helpers.feb);
+		this.State.Data.SetDouble("TrnBnkNum", (double)this.State.BnkAcce.BnkNum, Helpers.Settings);
+		this.State.Data.SetDouble("DavisRound", -1.0, Helpers.Settings);
+		this.State.Data.SetDouble("TrnLastYear", 0.0, Helpers.Settings);
+		this.State.Data.SetDouble("JuniorTour", (double)(int)category.Tour, Helpers.Settings);
 		bool refreshed = false;
 		bool qualif;
 		int num17 = -1;
 		int num = (this.State.BnkAcce.Group2 != -1) ? this.State.BnkAcce.Group2 : this.State.BnkAcce.Round;
 		// In the CpuMatch view the draw starts at round 0, and num17 keeps the real start round so
 		// the scroll can be corrected later.
-		if (Helpers.feb.GetBool("CpuMatch", "View", false) && this.State.Mode != DrawMode.Finals)
+		if (Helpers.Settings.GetBool("CpuMatch", "View", false) && this.State.Mode != DrawMode.Finals)
 		{
 			num17 = num;
 			num = 0;
@@ -337,25 +337,25 @@ internal partial class Draw2
 		int num15 = Mathf.Max(0, num7 - this.State.NbRound);
 		if (this.State.Mode == DrawMode.Finals)
 		{
-			this.State.Data.SetDouble("TrnName", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("TrnName", -1.0, Helpers.Settings);
 			if (this.Stages[0].Round == -1 && this.Calendar.WeekOffset != 0)
 			{
-				this.State.Data.SetDouble("TrnWeek", 52.0, Helpers.feb);
-				this.State.Data.SetDouble("TrnYear", (double)(this.Calendar.ReportWeek - 1), Helpers.feb);
+				this.State.Data.SetDouble("TrnWeek", 52.0, Helpers.Settings);
+				this.State.Data.SetDouble("TrnYear", (double)(this.Calendar.ReportWeek - 1), Helpers.Settings);
 			}
 			else
 			{
-				this.State.Data.SetDouble("TrnWeek", (double)this.Calendar.LastWeek, Helpers.feb);
-				this.State.Data.SetDouble("TrnYear", (double)this.Calendar.ReportWeek, Helpers.feb);
+				this.State.Data.SetDouble("TrnWeek", (double)this.Calendar.LastWeek, Helpers.Settings);
+				this.State.Data.SetDouble("TrnYear", (double)this.Calendar.ReportWeek, Helpers.Settings);
 			}
-			this.State.Data.SetDouble("Group", 0.0, Helpers.feb);
-			this.State.Data.SetDouble("Ground", -1.0, Helpers.feb);
-			this.State.Data.SetDouble("SurfaceType", -1.0, Helpers.feb);
-			this.State.Data.SetDouble("CatType", 3.0, Helpers.feb);
-			this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.feb);
-			this.State.Data.SetDouble("Draw", (double)bnkPattern.SetCount, Helpers.feb);
-			this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
-			this.State.Data.SetDouble("Win", -2.0, Helpers.feb);
+			this.State.Data.SetDouble("Group", 0.0, Helpers.Settings);
+			this.State.Data.SetDouble("Ground", -1.0, Helpers.Settings);
+			this.State.Data.SetDouble("SurfaceType", -1.0, Helpers.Settings);
+			this.State.Data.SetDouble("CatType", 3.0, Helpers.Settings);
+			this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.Settings);
+			this.State.Data.SetDouble("Draw", (double)bnkPattern.SetCount, Helpers.Settings);
+			this.State.Data.SetDouble("Team0", -1.0, Helpers.Settings);
+			this.State.Data.SetDouble("Win", -2.0, Helpers.Settings);
 			num = bnkPattern.Round;
 			if (bnkPattern.Roles[0] == Stage.TeamRole.Host)
 			{
@@ -377,18 +377,18 @@ internal partial class Draw2
 			if (this.State.BnkAcce.BnkNum == -1)
 			{
 				flag = false;
-				this.State.Data.SetDouble("TrnName", -1.0, Helpers.feb);
+				this.State.Data.SetDouble("TrnName", -1.0, Helpers.Settings);
 			}
 			else
 			{
 				if (this.State.Mode == DrawMode.OnGoing && bnkid.Week >= this.Calendar.Week + (this.State.BnkAcce.Qualif ? 1 : 0))
 				{
-					this.State.Data.SetDouble("TrnLastYear", 1.0, Helpers.feb);
+					this.State.Data.SetDouble("TrnLastYear", 1.0, Helpers.Settings);
 				}
-				this.State.Data.SetString("TrnName", bnkid.Name, Helpers.feb);
-				this.State.Data.SetDouble("Group", 0.0, Helpers.feb);
-				this.State.Data.SetDouble("CatType", (double)(int)category.TypeRank, Helpers.feb);
-				this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.feb);
+				this.State.Data.SetString("TrnName", bnkid.Name, Helpers.Settings);
+				this.State.Data.SetDouble("Group", 0.0, Helpers.Settings);
+				this.State.Data.SetDouble("CatType", (double)(int)category.TypeRank, Helpers.Settings);
+				this.State.Data.SetString("CatName", category.Format.ToText(false), Helpers.Settings);
 				// Scrolls forward past early rounds until one has no more than half a page (BPP)
 				// of slots, stopping one round short of the end.
 				for (num4 = 0; num4 < this.State.NbRound; num4++)
@@ -443,11 +443,11 @@ internal partial class Draw2
 						{
 							num4 >>= 1;
 						}
-						this.State.Data.SetDouble("NbSubDraw", (double)num4, Helpers.feb);
+						this.State.Data.SetDouble("NbSubDraw", (double)num4, Helpers.Settings);
 						if (bnkid.DavisRound != 0)
 						{
 							int num8 = this.GetAnnualCategoryDavis(bnkPattern.NbRound - bnkid.DavisRound + 1, this.State.BnkAcce.Qualif, this.State.Sex, bnkid, false, 0);
-							this.State.Data.SetDouble("DavisRound", (double)num8, Helpers.feb);
+							this.State.Data.SetDouble("DavisRound", (double)num8, Helpers.Settings);
 						}
 					}
 					else
@@ -481,19 +481,19 @@ internal partial class Draw2
 							}
 						}
 						int annualCategoryDavis = this.GetAnnualCategoryDavis(bnkPattern.NbRound - bnkid.DavisRound, this.State.BnkAcce.Qualif, this.State.Sex, bnkid, false, 0);
-						this.State.Data.SetDouble("DavisRound", (double)annualCategoryDavis, Helpers.feb);
-						this.State.Data.SetDouble("NbSubDraw", (double)num16, Helpers.feb);
+						this.State.Data.SetDouble("DavisRound", (double)annualCategoryDavis, Helpers.Settings);
+						this.State.Data.SetDouble("NbSubDraw", (double)num16, Helpers.Settings);
 					}
 					if (this.State.Sex == 0)
 					{
 						num7 = 4;
-						this.State.Data.SetDouble("Draw", 4.0, Helpers.feb);
+						this.State.Data.SetDouble("Draw", 4.0, Helpers.Settings);
 						num17 = -1;
 					}
 					else
 					{
 						num7 = 1;
-						this.State.Data.SetDouble("Draw", 2.0, Helpers.feb);
+						this.State.Data.SetDouble("Draw", 2.0, Helpers.Settings);
 						num17 = -1;
 					}
 					// Team points are counted over both sexes' brackets: 4 matches in Sex 0 and 1
@@ -536,8 +536,8 @@ internal partial class Draw2
 						}
 					}
 					num11 = ((this.State.Sex == 0) ? 4 : 2);
-					this.State.Data.SetDouble("Point0", (double)pointTotals[0], Helpers.feb);
-					this.State.Data.SetDouble("Point1", (double)pointTotals[1], Helpers.feb);
+					this.State.Data.SetDouble("Point0", (double)pointTotals[0], Helpers.Settings);
+					this.State.Data.SetDouble("Point1", (double)pointTotals[1], Helpers.Settings);
 					for (num4 = 0; num4 < 2; num4++)
 					{
 						// Team names come from the first two slots of the tie; an empty slot
@@ -545,37 +545,37 @@ internal partial class Draw2
 						pri = this.State.BnkAcce.GetPlayer(this.State.SubDraw * num11 + num4);
 						if (pri <= -1)
 						{
-							this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
+							this.State.Data.SetDouble("Team0", -1.0, Helpers.Settings);
 							break;
 						}
 						int country = this.GetPlayer(pri).Country;
-						this.State.Data.SetString((num4 != 0) ? "Team1" : "Team0", this.Countries[country].Notes, Helpers.feb);
+						this.State.Data.SetString((num4 != 0) ? "Team1" : "Team0", this.Countries[country].Notes, Helpers.Settings);
 					}
 					this.State.NbDrawPage = num11 - 1;
-					this.State.Data.SetDouble("Ground", (double)this.MapGround(this.State.BnkAcce.Ground[this.State.SubDraw]), Helpers.feb);
-					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], Helpers.feb);
-					this.State.Data.SetDouble("SubDraw", (double)this.State.SubDraw, Helpers.feb);
+					this.State.Data.SetDouble("Ground", (double)this.MapGround(this.State.BnkAcce.Ground[this.State.SubDraw]), Helpers.Settings);
+					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[this.State.BnkAcce.Ground[this.State.SubDraw]], Helpers.Settings);
+					this.State.Data.SetDouble("SubDraw", (double)this.State.SubDraw, Helpers.Settings);
 					// AddSafe with 52 keeps the week at 1..52 when it is stored.
-					this.State.Data.SetDouble("TrnWeek", (double)(MathUtil.WrapIndex(bnkid.Week - 1, 52) + 1), Helpers.feb);
-					this.State.Data.SetDouble("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), Helpers.feb);
+					this.State.Data.SetDouble("TrnWeek", (double)(MathUtil.WrapIndex(bnkid.Week - 1, 52) + 1), Helpers.Settings);
+					this.State.Data.SetDouble("TrnYear", (double)(this.State.BnkAcce.Year + this.Calendar.StartYear), Helpers.Settings);
 				}
 				else
 				{
 					this.State.NbDrawPage = this.State.BnkAcce.NbRound;
-					this.State.Data.SetDouble("Draw", (double)this.State.BnkAcce.Draw, Helpers.feb);
-					this.State.Data.SetDouble("Ground", (double)this.MapGround(bnkid.Ground), Helpers.feb);
-					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[bnkid.Ground], Helpers.feb);
-					this.State.Data.SetDouble("Team0", -1.0, Helpers.feb);
+					this.State.Data.SetDouble("Draw", (double)this.State.BnkAcce.Draw, Helpers.Settings);
+					this.State.Data.SetDouble("Ground", (double)this.MapGround(bnkid.Ground), Helpers.Settings);
+					this.State.Data.SetDouble("SurfaceType", (double)this.SurfaceTypes[bnkid.Ground], Helpers.Settings);
+					this.State.Data.SetDouble("Team0", -1.0, Helpers.Settings);
 					// Qualifying is played the week before; when that falls back to week 52 the
 					// year is also taken back by one.
 					int trnWeek = MathUtil.WrapIndex(bnkid.Week - (this.State.Qualif ? 1 : 0) - 1, 52) + 1;
-					this.State.Data.SetDouble("TrnWeek", (double)trnWeek, Helpers.feb);
+					this.State.Data.SetDouble("TrnWeek", (double)trnWeek, Helpers.Settings);
 					int num14 = this.State.BnkAcce.Year + this.Calendar.StartYear;
 					if (this.State.Qualif && trnWeek == 52)
 					{
 						num14--;
 					}
-					this.State.Data.SetDouble("TrnYear", (double)num14, Helpers.feb);
+					this.State.Data.SetDouble("TrnYear", (double)num14, Helpers.Settings);
 					if (category.Kind == CategoryKind.Runner)
 					{
 						// Runner events have Draw / 2 - 1 group pages added in front of the
@@ -605,7 +605,7 @@ internal partial class Draw2
 			this.State.TrueNbDrawPage = this.State.BnkAcce.NbRound;
 			this.State.CatType = category.Kind;
 			qualif = this.State.BnkAcce.Qualif;
-			this.State.Data.SetDouble("Win", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("Win", -1.0, Helpers.Settings);
 		}
 		this.LastQualif = this.State.BnkAcce.Qualif;
 		this.LastTrnNum = this.State.TrnNum;
@@ -614,11 +614,11 @@ internal partial class Draw2
 		if (refreshed)
 		{
 			this.State.TrueNbDrawPage = 0;
-			this.State.Data.SetDouble("NbTotalRound", 0.0, Helpers.feb);
-			this.State.Data.SetDouble("NbScrollRound", 0.0, Helpers.feb);
-			this.State.Data.SetDouble("NbRound", 0.0, Helpers.feb);
-			this.State.Data.SetDouble("NbPlayer", 0.0, Helpers.feb);
-			this.State.Data.SetDouble("NbDrawPage", -1.0, Helpers.feb);
+			this.State.Data.SetDouble("NbTotalRound", 0.0, Helpers.Settings);
+			this.State.Data.SetDouble("NbScrollRound", 0.0, Helpers.Settings);
+			this.State.Data.SetDouble("NbRound", 0.0, Helpers.Settings);
+			this.State.Data.SetDouble("NbPlayer", 0.0, Helpers.Settings);
+			this.State.Data.SetDouble("NbDrawPage", -1.0, Helpers.Settings);
 			return;
 		}
 		if (flag)
@@ -648,11 +648,11 @@ internal partial class Draw2
 				numberInput3.Lookup.SetDouble((double)this.State.NbScrollRound, -1);
 			}
 		}
-		this.State.Data.SetDouble("NbTotalRound", (double)this.State.TrueNbDrawPage, Helpers.feb);
-		this.State.Data.SetDouble("NbScrollRound", (double)num15, Helpers.feb);
-		this.State.Data.SetDouble("NbRound", (double)(num7 - this.State.NbScrollRound), Helpers.feb);
-		this.State.Data.SetDouble("Loss", -1.0, Helpers.feb);
-		this.State.Data.SetDouble("PartnerNum", -1.0, Helpers.feb);
+		this.State.Data.SetDouble("NbTotalRound", (double)this.State.TrueNbDrawPage, Helpers.Settings);
+		this.State.Data.SetDouble("NbScrollRound", (double)num15, Helpers.Settings);
+		this.State.Data.SetDouble("NbRound", (double)(num7 - this.State.NbScrollRound), Helpers.Settings);
+		this.State.Data.SetDouble("Loss", -1.0, Helpers.Settings);
+		this.State.Data.SetDouble("PartnerNum", -1.0, Helpers.Settings);
 		ThisLink.Parameters.GetNode(5).SetBool(qualif);
 		bool flag2 = false;
 		num = this.State.NbScrollRound;
@@ -665,7 +665,7 @@ internal partial class Draw2
 		else if (this.State.CatType == CategoryKind.Runner && num < this.State.YeGrPartNum)
 		{
 			num11 = this.CountSlots(this.State.BnkAcce, 0, false);
-			this.State.Data.SetDouble("Group", 1.0, Helpers.feb);
+			this.State.Data.SetDouble("Group", 1.0, Helpers.Settings);
 		}
 		int num18 = -1;
 		int num19 = -1;
@@ -686,16 +686,16 @@ internal partial class Draw2
 				{
 					num11 = this.CountSlots(this.State.BnkAcce, num, false);
 				}
-				Helpers.feb.SetFloat(text, "NbPlayer", (double)num11);
+				Helpers.Settings.SetFloat(text, "NbPlayer", (double)num11);
 				if (num == this.State.NbScrollRound)
 				{
-					this.State.Data.SetDouble("NbPlayer", (double)num11, Helpers.feb);
+					this.State.Data.SetDouble("NbPlayer", (double)num11, Helpers.Settings);
 					// The page count rounds up, so 9 players with a BPP of 4 give 3 pages.
-					this.State.Data.SetDouble("NbDrawPage", (double)((num11 + this.State.BPP - 1) / this.State.BPP), Helpers.feb);
+					this.State.Data.SetDouble("NbDrawPage", (double)((num11 + this.State.BPP - 1) / this.State.BPP), Helpers.Settings);
 					this.State.BestSeed = 0;
 					if (num11 * 2 <= this.State.BPP && num11 != 0)
 					{
-						Helpers.feb.SetFloat(text, "Odd", 1.0);
+						Helpers.Settings.SetFloat(text, "Odd", 1.0);
 						pri = num11;
 						// BestSeed counts how many times the round can be doubled and still fit in
 						// BPP; it spreads the slots of small rounds across the page.
@@ -707,12 +707,12 @@ internal partial class Draw2
 					}
 					else
 					{
-						Helpers.feb.SetFloat(text, "Odd", 0.0);
+						Helpers.Settings.SetFloat(text, "Odd", 0.0);
 					}
 				}
 				else
 				{
-					Helpers.feb.SetFloat(text, "Odd", 1.0);
+					Helpers.Settings.SetFloat(text, "Odd", 1.0);
 				}
 				if (this.State.CatType == CategoryKind.Winner2)
 				{
@@ -752,30 +752,30 @@ internal partial class Draw2
 						// the final.
 						num18 = category.RoundScores[(int)category.Tour][0][qualif ? 1 : 0][num20];
 						num19 = category.RoundScores[(int)category.Tour][1][qualif ? 1 : 0][num20];
-						Helpers.feb.SetFloat(text, "EntryPoint", (double)num18);
-						Helpers.feb.SetFloat(text, "RacePoint", (double)num19);
+						Helpers.Settings.SetFloat(text, "EntryPoint", (double)num18);
+						Helpers.Settings.SetFloat(text, "RacePoint", (double)num19);
 					}
 					num++;
 				}
-				Helpers.feb.SetFloat(text, "Round", (double)pri);
+				Helpers.Settings.SetFloat(text, "Round", (double)pri);
 			}
 			else
 			{
-				Helpers.feb.SetFloat(text, "NbPlayer", (double)(num11 >> 1));
-				Helpers.feb.SetFloat(text, "Odd", 1.0);
-				Helpers.feb.SetFloat(text, "Round", (num4 + this.State.NbScrollRound > this.State.NbDrawPage) ? -1.0 : 0.0);
+				Helpers.Settings.SetFloat(text, "NbPlayer", (double)(num11 >> 1));
+				Helpers.Settings.SetFloat(text, "Odd", 1.0);
+				Helpers.Settings.SetFloat(text, "Round", (num4 + this.State.NbScrollRound > this.State.NbDrawPage) ? -1.0 : 0.0);
 				flag2 = false;
-				Helpers.feb.SetFloat(text, "EntryPoint", -1.0);
+				Helpers.Settings.SetFloat(text, "EntryPoint", -1.0);
 			}
 		}
 		// Any of the five round columns past NbRound are hidden.
 		for (; num4 < 5; num4++)
 		{
 			string text2 = "Round" + num4.ToString("D2");
-			Helpers.feb.SetFloat(text2, "Round", -1.0);
+			Helpers.Settings.SetFloat(text2, "Round", -1.0);
 		}
-		Helpers.feb.SetFloat("RoundPoint", "Entry", (double)num18);
-		Helpers.feb.SetFloat("RoundPoint", "Race", (double)num19);
+		Helpers.Settings.SetFloat("RoundPoint", "Entry", (double)num18);
+		Helpers.Settings.SetFloat("RoundPoint", "Race", (double)num19);
 	}
 
 	internal int IndexOfPlayer(Bracket ba, int pno, bool all = false)
@@ -808,7 +808,7 @@ internal partial class Draw2
 			}
 			if (ba.Winner != 0)
 			{
-				Helpers.cwf<int>(ref num2, ref num3);
+				Helpers.Swap<int>(ref num2, ref num3);
 			}
 			if (num != 0)
 			{

@@ -80,7 +80,7 @@ internal partial class Draw2
 	private static float[] ReadSettingFloats(string key, int count, float defaultValue)
 	{
 		float[] values = new float[count];
-		string[] parts = Helpers.feb.GetString("Game", key, string.Empty).Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		string[] parts = Helpers.Settings.GetString("Game", key, string.Empty).Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < count; i++)
 		{
 			float v;
@@ -170,7 +170,7 @@ internal partial class Draw2
 	{
 		string section = TourName + "_p" + (char)('1' + slot);
 		GetPlayer(id).LoadProfile(section, true);
-		Helpers.feb.SetDouble(section, "Soul", (double)(IsHumanPlayer(id) ? PlayerRole.Human : PlayerRole.Computer));
+		Helpers.Settings.SetDouble(section, "Soul", (double)(IsHumanPlayer(id) ? PlayerRole.Human : PlayerRole.Computer));
 	}
 
 	/// <summary>

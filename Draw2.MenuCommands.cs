@@ -125,7 +125,7 @@ internal partial class Draw2
 
 	private static IniFile.IniSection Table(string name)
 	{
-		return Helpers.feb.GetSection(name, true, false);
+		return Helpers.Settings.GetSection(name, true, false);
 	}
 
 	private CoachRoster Roster
@@ -191,10 +191,10 @@ internal partial class Draw2
 			}
 		}
 		InitializeSkills(player, false); // a newcomer: his skills' shape, at a beginner's level
-		Helpers.feb.SetString("WT_Intern", "NG_Name", player.Name);
-		Helpers.feb.SetString("WT_Intern", "NG_Country", Countries[player.Country].Title ?? string.Empty);
-		Helpers.feb.SetDouble("WT_Intern", "NG_Age", (double)AdultAge);
-		Helpers.feb.SetDouble("WT_Intern", "NG_Player", (double)NewPlayer);
+		Helpers.Settings.SetString("WT_Intern", "NG_Name", player.Name);
+		Helpers.Settings.SetString("WT_Intern", "NG_Country", Countries[player.Country].Title ?? string.Empty);
+		Helpers.Settings.SetDouble("WT_Intern", "NG_Age", (double)AdultAge);
+		Helpers.Settings.SetDouble("WT_Intern", "NG_Player", (double)NewPlayer);
 	}
 
 	/// <summary>The player of an entrant number, null when there is none (a number out of range).</summary>
@@ -251,7 +251,7 @@ internal partial class Draw2
 		}
 		player.Junior = age < AdultAge;
 		player.JuniorNbDay = player.Junior ? (AdultAge - age) * WeekCount * DaysPerWeek : 0;
-		Helpers.feb.SetDouble("WT_Intern", "NG_Age", (double)age);
+		Helpers.Settings.SetDouble("WT_Intern", "NG_Age", (double)age);
 	}
 
 	/// <summary>args: player (-1 the new one), talent index, value.</summary>
@@ -530,27 +530,27 @@ internal partial class Draw2
 	{
 		int staff = StaffAt(command.Args.GetInt(0), command.Args.GetInt(2) != 0);
 		IniFile.IniSection s = Table(command.Args.GetString(1));
-		s.SetNumber("Num", (double)staff, Helpers.feb);
+		s.SetNumber("Num", (double)staff, Helpers.Settings);
 		if (staff != -1)
 		{
 			Competitor c = Competitors[staff];
 			int slot = Roster.FindMemberIndex(staff);
 			int mode = command.Args.NodeCount > 3 ? Mathf.Max(0, command.Args.GetInt(3)) : 0;
-			s.SetString("Name", c.Name, Helpers.feb);
-			s.SetString("NameS", c.btz ?? c.Name, Helpers.feb);
-			s.SetString("Remarks", c.Remarks ?? string.Empty, Helpers.feb);
-			s.SetNumber("WeeklyWage", (double)c.WeeklyWage, Helpers.feb);
-			s.SetNumber("Plane", (double)c.Plane, Helpers.feb);
-			s.SetNumber("Hotel", (double)c.Hotel, Helpers.feb);
-			s.SetNumber("Specialty", (double)(int)c.dkk, Helpers.feb);
-			s.SetNumber("Stat", (double)(int)c.dkl, Helpers.feb);
+			s.SetString("Name", c.Name, Helpers.Settings);
+			s.SetString("NameS", c.btz ?? c.Name, Helpers.Settings);
+			s.SetString("Remarks", c.Remarks ?? string.Empty, Helpers.Settings);
+			s.SetNumber("WeeklyWage", (double)c.WeeklyWage, Helpers.Settings);
+			s.SetNumber("Plane", (double)c.Plane, Helpers.Settings);
+			s.SetNumber("Hotel", (double)c.Hotel, Helpers.Settings);
+			s.SetNumber("Specialty", (double)(int)c.dkk, Helpers.Settings);
+			s.SetNumber("Stat", (double)(int)c.dkl, Helpers.Settings);
 			for (int m = 0; m < c.Measurements.Length; m++)
 			{
-				s.SetNumber("Measure" + m, (double)c.Measurements[m], Helpers.feb);
+				s.SetNumber("Measure" + m, (double)c.Measurements[m], Helpers.Settings);
 			}
-			s.SetBool("Hired", slot != -1, Helpers.feb);
-			s.SetBool("PaidFor", slot != -1 && (Roster.Members[slot].PayFor & (1 << mode)) != 0, Helpers.feb);
-			s.SetBool("TravelWith", slot != -1 && (Roster.Members[slot].TravelWith & (1 << mode)) != 0, Helpers.feb);
+			s.SetBool("Hired", slot != -1, Helpers.Settings);
+			s.SetBool("PaidFor", slot != -1 && (Roster.Members[slot].PayFor & (1 << mode)) != 0, Helpers.Settings);
+			s.SetBool("TravelWith", slot != -1 && (Roster.Members[slot].TravelWith & (1 << mode)) != 0, Helpers.Settings);
 		}
 	}
 
@@ -631,18 +631,18 @@ internal partial class Draw2
 				staff++;
 			}
 		}
-		s.SetString("Title", roster.Title, Helpers.feb);
-		s.SetString("Country", roster.CountryId >= 0 ? Countries[roster.CountryId].Title : string.Empty, Helpers.feb);
-		s.SetNumber("Specialty", (double)(int)roster.Specialty, Helpers.feb);
-		s.SetNumber("Technique", (double)Mathf.Round(roster.TechniqueWeight * 100f), Helpers.feb);
-		s.SetNumber("Fitness", (double)Mathf.Round(roster.FitnessWeight * 100f), Helpers.feb);
-		s.SetNumber("Mental", (double)Mathf.Round(roster.MentalWeight * 100f), Helpers.feb);
-		s.SetNumber("Endurance", (double)Mathf.Round(roster.EnduranceWeight * 100f), Helpers.feb);
-		s.SetNumber("Consistency", (double)Mathf.Round(roster.ConsistencyWeight * 100f), Helpers.feb);
-		s.SetNumber("NbPlayer", (double)roster.ActiveTourCount, Helpers.feb);
-		s.SetNumber("NbStaff", (double)staff, Helpers.feb);
-		s.SetNumber("GoalsReached", (double)roster.GoalsReached, Helpers.feb);
-		s.SetNumber("Confidence", (double)roster.Confidence, Helpers.feb);
+		s.SetString("Title", roster.Title, Helpers.Settings);
+		s.SetString("Country", roster.CountryId >= 0 ? Countries[roster.CountryId].Title : string.Empty, Helpers.Settings);
+		s.SetNumber("Specialty", (double)(int)roster.Specialty, Helpers.Settings);
+		s.SetNumber("Technique", (double)Mathf.Round(roster.TechniqueWeight * 100f), Helpers.Settings);
+		s.SetNumber("Fitness", (double)Mathf.Round(roster.FitnessWeight * 100f), Helpers.Settings);
+		s.SetNumber("Mental", (double)Mathf.Round(roster.MentalWeight * 100f), Helpers.Settings);
+		s.SetNumber("Endurance", (double)Mathf.Round(roster.EnduranceWeight * 100f), Helpers.Settings);
+		s.SetNumber("Consistency", (double)Mathf.Round(roster.ConsistencyWeight * 100f), Helpers.Settings);
+		s.SetNumber("NbPlayer", (double)roster.ActiveTourCount, Helpers.Settings);
+		s.SetNumber("NbStaff", (double)staff, Helpers.Settings);
+		s.SetNumber("GoalsReached", (double)roster.GoalsReached, Helpers.Settings);
+		s.SetNumber("Confidence", (double)roster.Confidence, Helpers.Settings);
 		if (CGame.CoachCenter != null)
 		{
 			CGame.CoachCenter.WriteEquipmentState(s); // the coach centre's equipment: owned, screen place, requirement
@@ -801,7 +801,7 @@ internal partial class Draw2
 	{
 		CoachRoster.CoachTournament coach = CoachedAt(command.Args.GetInt(0));
 		s = Table(command.Args.GetString(1));
-		s.SetNumber(key, coach != null ? value(coach) : -1d, Helpers.feb);
+		s.SetNumber(key, coach != null ? value(coach) : -1d, Helpers.Settings);
 		return coach;
 	}
 
@@ -816,12 +816,12 @@ internal partial class Draw2
 		}
 		Player player = GetPlayer(coach.TourNum);
 		int weeks = player.CoachWeek >= 0 ? (Calendar.Week - player.CoachWeek + WeekCount) % WeekCount : 0;
-		s.SetString("Name", player.Name, Helpers.feb);
-		s.SetNumber("PercentForCoach", (double)coach.PercentForCoach, Helpers.feb);
-		s.SetNumber("Weeks", (double)weeks, Helpers.feb);
-		s.SetNumber("Cash", (double)coach.Cash, Helpers.feb);
-		s.SetNumber("GoalRank", (double)coach.GoalRank, Helpers.feb);
-		s.SetBool("GoalDone", coach.GoalDone, Helpers.feb);
+		s.SetString("Name", player.Name, Helpers.Settings);
+		s.SetNumber("PercentForCoach", (double)coach.PercentForCoach, Helpers.Settings);
+		s.SetNumber("Weeks", (double)weeks, Helpers.Settings);
+		s.SetNumber("Cash", (double)coach.Cash, Helpers.Settings);
+		s.SetNumber("GoalRank", (double)coach.GoalRank, Helpers.Settings);
+		s.SetBool("GoalDone", coach.GoalDone, Helpers.Settings);
 	}
 
 	/// <summary>args: coached player. A junior turns professional: he plays the main tour from now on.</summary>
@@ -862,12 +862,12 @@ internal partial class Draw2
 		{
 			return;
 		}
-		s.SetNumber("Wage", (double)coach.SponsorWage, Helpers.feb);
-		s.SetNumber("NbWeek", (double)coach.SponsorNbWeek, Helpers.feb);
-		s.SetNumber("TotalWeek", (double)coach.SponsorTotalWeek, Helpers.feb);
-		s.SetNumber("Taxes", (double)coach.SponsorTaxes, Helpers.feb);
-		s.SetNumber("Offer", (double)SponsorOffer(GetEntrant(coach.TourNum)), Helpers.feb);
-		s.SetNumber("OfferWeeks", (double)WeekCount, Helpers.feb);
+		s.SetNumber("Wage", (double)coach.SponsorWage, Helpers.Settings);
+		s.SetNumber("NbWeek", (double)coach.SponsorNbWeek, Helpers.Settings);
+		s.SetNumber("TotalWeek", (double)coach.SponsorTotalWeek, Helpers.Settings);
+		s.SetNumber("Taxes", (double)coach.SponsorTaxes, Helpers.Settings);
+		s.SetNumber("Offer", (double)SponsorOffer(GetEntrant(coach.TourNum)), Helpers.Settings);
+		s.SetNumber("OfferWeeks", (double)WeekCount, Helpers.Settings);
 	}
 
 	/// <summary>The player (entrant number) signs the sponsor's current offer for a year.</summary>
@@ -938,7 +938,7 @@ internal partial class Draw2
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		if (coach == null)
 		{
-			s.SetNumber("Cash", 0d, Helpers.feb);
+			s.SetNumber("Cash", 0d, Helpers.Settings);
 			return;
 		}
 		int row = year == -2 ? 0 : (year < 0 ? YearRow() : Mathf.Clamp(year, 0, MaxYear2 - 1) + 3);
@@ -946,11 +946,11 @@ internal partial class Draw2
 		int total = 0;
 		for (int i = 0; i < names.Length; i++)
 		{
-			s.SetNumber(names[i], (double)coach.RoundScores[row, i], Helpers.feb);
+			s.SetNumber(names[i], (double)coach.RoundScores[row, i], Helpers.Settings);
 			total += coach.RoundScores[row, i];
 		}
-		s.SetNumber("Total", (double)total, Helpers.feb);
-		s.SetNumber("Cash", (double)coach.Cash, Helpers.feb);
+		s.SetNumber("Total", (double)total, Helpers.Settings);
+		s.SetNumber("Cash", (double)coach.Cash, Helpers.Settings);
 	}
 }
 
@@ -990,7 +990,7 @@ internal partial class Draw2
 	/// <summary>The player's values in section s; rank and points of the given tour (Any: his own).</summary>
 	private void WritePlayer(IniFile.IniSection s, int id, TourType tour = TourType.Any)
 	{
-		s.SetNumber("Num", (double)id, Helpers.feb);
+		s.SetNumber("Num", (double)id, Helpers.Settings);
 		if (id < 0)
 		{
 			return;
@@ -998,25 +998,25 @@ internal partial class Draw2
 		Player player = Players[id];
 		TournamentEntry entry = Entrants[id];
 		tour = tour == TourType.Any ? TourOf(player) : tour;
-		s.SetString("Name", player.Name, Helpers.feb);
-		s.SetString("ShortName", player.ShortName, Helpers.feb);
-		s.SetString("Country", Countries[player.Country].Title ?? string.Empty, Helpers.feb);
-		s.SetString("CountryName", Countries[player.Country].Notes ?? string.Empty, Helpers.feb);
-		s.SetBool("Human", entry.Human, Helpers.feb);
-		s.SetBool("Junior", player.Junior, Helpers.feb);
-		s.SetBool("Retired", !entry.Active, Helpers.feb);
-		s.SetNumber("Style", (double)(int)player.Style, Helpers.feb);
-		s.SetNumber("Level", (double)Mathf.Round(GetLevel(id)), Helpers.feb);
+		s.SetString("Name", player.Name, Helpers.Settings);
+		s.SetString("ShortName", player.ShortName, Helpers.Settings);
+		s.SetString("Country", Countries[player.Country].Title ?? string.Empty, Helpers.Settings);
+		s.SetString("CountryName", Countries[player.Country].Notes ?? string.Empty, Helpers.Settings);
+		s.SetBool("Human", entry.Human, Helpers.Settings);
+		s.SetBool("Junior", player.Junior, Helpers.Settings);
+		s.SetBool("Retired", !entry.Active, Helpers.Settings);
+		s.SetNumber("Style", (double)(int)player.Style, Helpers.Settings);
+		s.SetNumber("Level", (double)Mathf.Round(GetLevel(id)), Helpers.Settings);
 		for (int f = 0; f < 2; f++)
 		{
 			RankEntry rank = entry.Compet[f].Rank[(int)tour][0];
 			string suffix = f == 0 ? string.Empty : "D";
-			s.SetNumber("Rank" + suffix, (double)(rank.Pos + 1), Helpers.feb); // positions count from 0, ranks from 1
-			s.SetNumber("PrevRank" + suffix, (double)rank.PrevPos, Helpers.feb);
-			s.SetNumber("Points" + suffix, (double)rank.TotalPoint, Helpers.feb);
-			s.SetNumber("RacePoints" + suffix, (double)entry.Compet[f].Rank[(int)tour][1].TotalPoint, Helpers.feb);
+			s.SetNumber("Rank" + suffix, (double)(rank.Pos + 1), Helpers.Settings); // positions count from 0, ranks from 1
+			s.SetNumber("PrevRank" + suffix, (double)rank.PrevPos, Helpers.Settings);
+			s.SetNumber("Points" + suffix, (double)rank.TotalPoint, Helpers.Settings);
+			s.SetNumber("RacePoints" + suffix, (double)entry.Compet[f].Rank[(int)tour][1].TotalPoint, Helpers.Settings);
 		}
-		s.SetNumber("BestRank", (double)(player.BestRank + 1), Helpers.feb);
+		s.SetNumber("BestRank", (double)(player.BestRank + 1), Helpers.Settings);
 	}
 
 	/// <summary>
@@ -1088,8 +1088,8 @@ internal partial class Draw2
 			if (result.Seed >= 0)
 			{
 				activity = 3;
-				s.SetString("TrnName", Banks[result.Seed].Name, Helpers.feb);
-				s.SetNumber("Partner", (double)result.Partner, Helpers.feb);
+				s.SetString("TrnName", Banks[result.Seed].Name, Helpers.Settings);
+				s.SetNumber("Partner", (double)result.Partner, Helpers.Settings);
 			}
 			else if (entry.NbTrainingHour > 0)
 			{
@@ -1100,7 +1100,7 @@ internal partial class Draw2
 				activity = 2;
 			}
 		}
-		s.SetNumber("Activity", (double)activity, Helpers.feb);
+		s.SetNumber("Activity", (double)activity, Helpers.Settings);
 	}
 
 	/// <summary>args: player, section, -, -, -, -: the player's review (WritePlayer values, Age, skills average).</summary>
@@ -1112,9 +1112,9 @@ internal partial class Draw2
 		if (id >= 0 && id < EntrantCount2)
 		{
 			Player player = Players[id];
-			s.SetNumber("Activity", (double)Mathf.Round(player.Activity * 100f), Helpers.feb);
-			s.SetNumber("Motivation", (double)Mathf.Round(player.Motivation * 100f), Helpers.feb);
-			s.SetNumber("Talent", (double)Mathf.Round(AverageOf(player.Talent)), Helpers.feb);
+			s.SetNumber("Activity", (double)Mathf.Round(player.Activity * 100f), Helpers.Settings);
+			s.SetNumber("Motivation", (double)Mathf.Round(player.Motivation * 100f), Helpers.Settings);
+			s.SetNumber("Talent", (double)Mathf.Round(AverageOf(player.Talent)), Helpers.Settings);
 		}
 	}
 
@@ -1228,10 +1228,10 @@ internal partial class Draw2
 		IniFile.IniSection s = Table(command.Args.GetString(1));
 		bool valid = bracket != null && bracket.BnkNum >= 0 && place >= 0 && place < bracket.NbMatch * 2;
 		WritePlayer(s, valid ? bracket.GetPlayer(place) : -1);
-		s.SetNumber("Seed", valid && place < bracket.Seed.Length ? (double)bracket.Seed[place] : 0d, Helpers.feb);
+		s.SetNumber("Seed", valid && place < bracket.Seed.Length ? (double)bracket.Seed[place] : 0d, Helpers.Settings);
 		Match2 match = valid ? bracket.Match[place >> 1] : null;
-		s.SetString("Score", match != null && match.Winner != -1 ? FormatScore(match, true) : string.Empty, Helpers.feb);
-		s.SetNumber("Won", match != null && match.Winner != -1 ? (double)(match.Winner == (place & 1) ? 1 : 0) : -1d, Helpers.feb);
+		s.SetString("Score", match != null && match.Winner != -1 ? FormatScore(match, true) : string.Empty, Helpers.Settings);
+		s.SetNumber("Won", match != null && match.Winner != -1 ? (double)(match.Winner == (place & 1) ? 1 : 0) : -1d, Helpers.Settings);
 	}
 
 	/// <summary>The chance (0..1) that entrant a beats entrant b, as PlayCpuMatch draws each set.</summary>
@@ -1255,9 +1255,9 @@ internal partial class Draw2
 		int b = PlayerOf(command.Args.GetInt(1)) != null ? command.Args.GetInt(1) : -1;
 		float chance = Mathf.Round(GetWinChance(a, b) * 100f);
 		IniFile.IniSection s = Table(command.Args.GetString(2));
-		s.SetNumber("Chance", (double)chance, Helpers.feb);
-		s.SetNumber("Level0", a >= 0 ? (double)Mathf.Round(GetLevel(a)) : 0d, Helpers.feb);
-		s.SetNumber("Level1", b >= 0 ? (double)Mathf.Round(GetLevel(b)) : 0d, Helpers.feb);
+		s.SetNumber("Chance", (double)chance, Helpers.Settings);
+		s.SetNumber("Level0", a >= 0 ? (double)Mathf.Round(GetLevel(a)) : 0d, Helpers.Settings);
+		s.SetNumber("Level1", b >= 0 ? (double)Mathf.Round(GetLevel(b)) : 0d, Helpers.Settings);
 		command.Args.SetDouble((double)chance, -1);
 	}
 
@@ -1282,8 +1282,8 @@ internal partial class Draw2
 			}
 		}
 		IniFile.IniSection s = Table(section);
-		s.SetNumber("Won", (double)won, Helpers.feb);
-		s.SetNumber("Lost", (double)lost, Helpers.feb);
+		s.SetNumber("Won", (double)won, Helpers.Settings);
+		s.SetNumber("Lost", (double)lost, Helpers.Settings);
 	}
 
 	/// <summary>args: player, opponent, -; result: the player's wins against him.</summary>
@@ -1324,7 +1324,7 @@ internal partial class Draw2
 	/// <summary>args: player, opponent, section: NbEvent, the events of this year they both played.</summary>
 	internal void GetH2HMatch(MenuItem.ActionEntry command)
 	{
-		Table(command.Args.GetString(2)).SetNumber("NbEvent", (double)SharedEvents(command.Args.GetInt(0), command.Args.GetInt(1)).Count, Helpers.feb);
+		Table(command.Args.GetString(2)).SetNumber("NbEvent", (double)SharedEvents(command.Args.GetInt(0), command.Args.GetInt(1)).Count, Helpers.Settings);
 	}
 
 	/// <summary>args: player, opponent, n, section: the n-th shared event (TrnName, Week, Format, Round0, Round1).</summary>
@@ -1337,16 +1337,16 @@ internal partial class Draw2
 		IniFile.IniSection s = Table(command.Args.GetString(3));
 		if (n < 0 || n >= weeks.Count)
 		{
-			s.SetNumber("Week", -1d, Helpers.feb);
+			s.SetNumber("Week", -1d, Helpers.Settings);
 			return;
 		}
 		int f = weeks[n] / WeekCount;
 		int w = weeks[n] % WeekCount;
-		s.SetString("TrnName", Banks[Players[a].Results[f][w].Seed].Name, Helpers.feb);
-		s.SetNumber("Week", (double)(w + 1), Helpers.feb);
-		s.SetNumber("Format", (double)f, Helpers.feb);
-		s.SetNumber("Round0", (double)Players[a].Results[f][w].LostRound, Helpers.feb);
-		s.SetNumber("Round1", (double)Players[b].Results[f][w].LostRound, Helpers.feb);
+		s.SetString("TrnName", Banks[Players[a].Results[f][w].Seed].Name, Helpers.Settings);
+		s.SetNumber("Week", (double)(w + 1), Helpers.Settings);
+		s.SetNumber("Format", (double)f, Helpers.Settings);
+		s.SetNumber("Round0", (double)Players[a].Results[f][w].LostRound, Helpers.Settings);
+		s.SetNumber("Round1", (double)Players[b].Results[f][w].LostRound, Helpers.Settings);
 	}
 
 	/// <summary>
@@ -1420,23 +1420,23 @@ internal partial class Draw2
 	internal void StoreWeekInfo(int bank, int tour, string section, bool byCountry)
 	{
 		IniFile.IniSection s = Table(section);
-		s.SetNumber("BnkNum", (double)(bank >= 0 && bank < BankCount ? bank : -1), Helpers.feb);
+		s.SetNumber("BnkNum", (double)(bank >= 0 && bank < BankCount ? bank : -1), Helpers.Settings);
 		if (bank < 0 || bank >= BankCount)
 		{
 			return;
 		}
 		Tournament t = Banks[bank];
 		TournamentCategory c = Categories[t.Category];
-		s.SetString("TrnName", t.Name, Helpers.feb);
-		s.SetNumber("Week", (double)t.Week, Helpers.feb);
-		s.SetString("Category", c.Type ?? string.Empty, Helpers.feb);
-		s.SetNumber("CategoryNum", (double)t.Category, Helpers.feb);
-		s.SetString("Country", t.Country >= 0 ? (byCountry ? Countries[t.Country].Notes : Countries[t.Country].Title) : string.Empty, Helpers.feb);
-		s.SetNumber("Ground", (double)t.Ground, Helpers.feb);
-		s.SetNumber("Draw0", (double)t.Draw[0], Helpers.feb);
-		s.SetNumber("Draw1", (double)t.Draw[1], Helpers.feb);
-		s.SetNumber("Prize", (double)c.TotalPrize, Helpers.feb);
-		s.SetNumber("Tour", (double)(int)c.Tour, Helpers.feb);
+		s.SetString("TrnName", t.Name, Helpers.Settings);
+		s.SetNumber("Week", (double)t.Week, Helpers.Settings);
+		s.SetString("Category", c.Type ?? string.Empty, Helpers.Settings);
+		s.SetNumber("CategoryNum", (double)t.Category, Helpers.Settings);
+		s.SetString("Country", t.Country >= 0 ? (byCountry ? Countries[t.Country].Notes : Countries[t.Country].Title) : string.Empty, Helpers.Settings);
+		s.SetNumber("Ground", (double)t.Ground, Helpers.Settings);
+		s.SetNumber("Draw0", (double)t.Draw[0], Helpers.Settings);
+		s.SetNumber("Draw1", (double)t.Draw[1], Helpers.Settings);
+		s.SetNumber("Prize", (double)c.TotalPrize, Helpers.Settings);
+		s.SetNumber("Tour", (double)(int)c.Tour, Helpers.Settings);
 	}
 
 	/// <summary>args: player, tour (-1 his), section, -: his doubles partner. result: partner (-1 none).</summary>
@@ -1493,11 +1493,11 @@ internal partial class Draw2
 				prize += r.Gain;
 			}
 		}
-		s.SetNumber("NbTournament", (double)CountResults(id, format, -1), Helpers.feb);
-		s.SetNumber("Titles", (double)CountResults(id, format, 0), Helpers.feb);
-		s.SetNumber("Finals", (double)CountResults(id, format, 1), Helpers.feb);
-		s.SetNumber("Points", (double)points, Helpers.feb);
-		s.SetNumber("Prize", (double)prize, Helpers.feb);
+		s.SetNumber("NbTournament", (double)CountResults(id, format, -1), Helpers.Settings);
+		s.SetNumber("Titles", (double)CountResults(id, format, 0), Helpers.Settings);
+		s.SetNumber("Finals", (double)CountResults(id, format, 1), Helpers.Settings);
+		s.SetNumber("Points", (double)points, Helpers.Settings);
+		s.SetNumber("Prize", (double)prize, Helpers.Settings);
 	}
 
 	/// <summary>args: section, tour, format: the coached players' standing at the end of the career.</summary>
@@ -1511,10 +1511,10 @@ internal partial class Draw2
 			Player player = GetPlayer(Roster.Tournaments[i].TourNum);
 			best = Mathf.Min(best, player.BestRank);
 		}
-		s.SetNumber("NbPlayer", (double)Roster.ActiveTourCount, Helpers.feb);
-		s.SetNumber("BestRank", (double)(best + 1), Helpers.feb);
-		s.SetNumber("NbYear", (double)(Calendar.GetYear() - Calendar.StartYear + 1), Helpers.feb);
-		s.SetNumber("Format", (double)format, Helpers.feb);
+		s.SetNumber("NbPlayer", (double)Roster.ActiveTourCount, Helpers.Settings);
+		s.SetNumber("BestRank", (double)(best + 1), Helpers.Settings);
+		s.SetNumber("NbYear", (double)(Calendar.GetYear() - Calendar.StartYear + 1), Helpers.Settings);
+		s.SetNumber("Format", (double)format, Helpers.Settings);
 	}
 
 	/// <summary>args: coached player, section, tour, format: his career line (WritePlayer values, year figures).</summary>
@@ -1556,10 +1556,10 @@ internal partial class Draw2
 			}
 			streak++;
 		}
-		s.SetNumber("Played", (double)streak, Helpers.feb);
-		s.SetNumber("Titles", (double)CountResults(id, format, 0), Helpers.feb);
-		s.SetNumber("Finals", (double)CountResults(id, format, 1), Helpers.feb);
-		s.SetNumber("WinStreak", Entrants[id].Human ? (double)GetCoachSlot(Entrants[id]).WinStreak : 0d, Helpers.feb);
+		s.SetNumber("Played", (double)streak, Helpers.Settings);
+		s.SetNumber("Titles", (double)CountResults(id, format, 0), Helpers.Settings);
+		s.SetNumber("Finals", (double)CountResults(id, format, 1), Helpers.Settings);
+		s.SetNumber("WinStreak", Entrants[id].Human ? (double)GetCoachSlot(Entrants[id]).WinStreak : 0d, Helpers.Settings);
 	}
 
 	/// <summary>args: player, format, week (1..52, -1 this one), section, -: that week's result (TrnName, Round, Points, Gain, Partner).</summary>
@@ -1570,18 +1570,18 @@ internal partial class Draw2
 		int week = command.Args.GetInt(2) < 0 ? Calendar.Week : Mathf.Clamp(command.Args.GetInt(2) - 1, 0, WeekCount - 1);
 		IniFile.IniSection s = Table(command.Args.GetString(3));
 		MatchResult r = id >= 0 && id < EntrantCount2 ? Players[id].Results[format][week] : null;
-		s.SetNumber("BnkNum", r != null ? (double)r.Seed : -1d, Helpers.feb);
+		s.SetNumber("BnkNum", r != null ? (double)r.Seed : -1d, Helpers.Settings);
 		if (r == null || r.Seed < 0)
 		{
 			return;
 		}
 		TourType tour = TourOf(Players[id]);
-		s.SetString("TrnName", Banks[r.Seed].Name, Helpers.feb);
-		s.SetNumber("Round", (double)r.LostRound, Helpers.feb);
-		s.SetNumber("Points", (double)r.Points[(int)tour][0], Helpers.feb);
-		s.SetNumber("Gain", (double)r.Gain, Helpers.feb);
-		s.SetNumber("Partner", (double)r.Partner, Helpers.feb);
-		s.SetBool("Qualif", r.HasFlag(MatchResult.DrawFlag.Qualif), Helpers.feb);
+		s.SetString("TrnName", Banks[r.Seed].Name, Helpers.Settings);
+		s.SetNumber("Round", (double)r.LostRound, Helpers.Settings);
+		s.SetNumber("Points", (double)r.Points[(int)tour][0], Helpers.Settings);
+		s.SetNumber("Gain", (double)r.Gain, Helpers.Settings);
+		s.SetNumber("Partner", (double)r.Partner, Helpers.Settings);
+		s.SetBool("Qualif", r.HasFlag(MatchResult.DrawFlag.Qualif), Helpers.Settings);
 	}
 
 	/// <summary>args: player, format, -, section, -: this year's figures (NbTournament, Titles, Finals, Points, Prize).</summary>
@@ -1602,7 +1602,7 @@ internal partial class Draw2
 		int n = command.Args.GetInt(1);
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		int count = 0;
-		s.SetNumber("Week", -1d, Helpers.feb);
+		s.SetNumber("Week", -1d, Helpers.Settings);
 		for (int f = 0; f < 2 && id >= 0 && id < EntrantCount2; f++)
 		{
 			for (int w = 0; w < WeekCount; w++)
@@ -1614,9 +1614,9 @@ internal partial class Draw2
 				}
 				if (count++ == n)
 				{
-					s.SetString("TrnName", Banks[r.Seed].Name, Helpers.feb);
-					s.SetNumber("Week", (double)(w + 1), Helpers.feb);
-					s.SetNumber("Format", (double)f, Helpers.feb);
+					s.SetString("TrnName", Banks[r.Seed].Name, Helpers.Settings);
+					s.SetNumber("Week", (double)(w + 1), Helpers.Settings);
+					s.SetNumber("Format", (double)f, Helpers.Settings);
 				}
 			}
 		}
@@ -1629,8 +1629,8 @@ internal partial class Draw2
 		int year = command.Args.GetInt(1);
 		int rank = id >= 0 && id < EntrantCount2 && year >= 0 && year < Players[id].RankPerYear.Length ? Players[id].RankPerYear[year] : 0;
 		IniFile.IniSection s = Table(command.Args.GetString(2));
-		s.SetNumber("Rank", (double)rank, Helpers.feb);
-		s.SetNumber("Year", (double)(Calendar.StartYear + year), Helpers.feb);
+		s.SetNumber("Rank", (double)rank, Helpers.Settings);
+		s.SetNumber("Year", (double)(Calendar.StartYear + year), Helpers.Settings);
 	}
 
 	/// <summary>args: player (-1 the career), section, -: FirstYear, Year, NbYear.</summary>
@@ -1638,10 +1638,10 @@ internal partial class Draw2
 	{
 		IniFile.IniSection s = Table(command.Args.GetString(1));
 		int years = Calendar.GetYear() - Calendar.StartYear + 1;
-		s.SetNumber("FirstYear", (double)Calendar.StartYear, Helpers.feb);
-		s.SetNumber("Year", (double)Calendar.GetYear(), Helpers.feb);
-		s.SetNumber("LastYear", (double)Calendar.EndYear, Helpers.feb);
-		s.SetNumber("NbYear", (double)years, Helpers.feb);
+		s.SetNumber("FirstYear", (double)Calendar.StartYear, Helpers.Settings);
+		s.SetNumber("Year", (double)Calendar.GetYear(), Helpers.Settings);
+		s.SetNumber("LastYear", (double)Calendar.EndYear, Helpers.Settings);
+		s.SetNumber("NbYear", (double)years, Helpers.Settings);
 	}
 
 	/// <summary>args: coached player, section, tour, format: his season (WritePlayer values, year figures, GoalRank, GoalDone).</summary>
@@ -1655,9 +1655,9 @@ internal partial class Draw2
 			return;
 		}
 		WriteYear(s, coach.TourNum, Mathf.Clamp(command.Args.GetInt(3), 0, 1));
-		s.SetNumber("GoalRank", (double)coach.GoalRank, Helpers.feb);
-		s.SetBool("GoalDone", coach.GoalDone, Helpers.feb);
-		s.SetNumber("Cash", (double)coach.Cash, Helpers.feb);
+		s.SetNumber("GoalRank", (double)coach.GoalRank, Helpers.Settings);
+		s.SetBool("GoalDone", coach.GoalDone, Helpers.Settings);
+		s.SetNumber("Cash", (double)coach.Cash, Helpers.Settings);
 	}
 
 	/// <summary>args: event, format, -; result: the players who won it this year (0 or 1).</summary>
@@ -1689,12 +1689,12 @@ internal partial class Draw2
 		order.Sort((a, b) => string.Compare(Countries[a].Notes, Countries[b].Notes, StringComparison.OrdinalIgnoreCase));
 		int country = n >= 0 && n < order.Count ? order[n] : -1;
 		IniFile.IniSection s = Table(command.Args.GetString(1));
-		s.SetNumber("Num", (double)country, Helpers.feb);
+		s.SetNumber("Num", (double)country, Helpers.Settings);
 		if (country != -1)
 		{
-			s.SetString("Title", Countries[country].Title, Helpers.feb);
-			s.SetString("Name", Countries[country].Notes, Helpers.feb);
-			s.SetString("Code", Countries[country].Code, Helpers.feb);
+			s.SetString("Title", Countries[country].Title, Helpers.Settings);
+			s.SetString("Name", Countries[country].Notes, Helpers.Settings);
+			s.SetString("Code", Countries[country].Code, Helpers.Settings);
 		}
 	}
 
@@ -1733,7 +1733,7 @@ internal partial class Draw2
 	{
 		if (kind == ListKind.Toggle)
 		{
-			kind = Helpers.feb.GetInt("CpuMatch", "ListKind", 0, true) == (int)ListKind.All ? ListKind.None : ListKind.All;
+			kind = Helpers.Settings.GetInt("CpuMatch", "ListKind", 0, true) == (int)ListKind.All ? ListKind.None : ListKind.All;
 		}
 		ShowList(kind, bracket);
 	}
@@ -1766,7 +1766,7 @@ internal partial class Draw2
 	internal void SetPickTimeout(TimeUnit unit, int value)
 	{
 		PickTimeout = value;
-		Helpers.feb.SetDouble("WT_Intern", "PickTimeout", (double)value);
+		Helpers.Settings.SetDouble("WT_Intern", "PickTimeout", (double)value);
 	}
 
 	/// <summary>A finished or trial-locked career is made writable again (lockAgain: made read-only).</summary>
@@ -1819,16 +1819,16 @@ internal partial class Draw2
 		string path = CGameSys.BuildProfilePath(file, command.Args.GetDouble(1) != 0d ? "WTA" : null);
 		IniFile.IniSection s = Table(command.Args.GetString(2));
 		TournamentHeader info = ReadHeader(path);
-		s.SetBool("Exists", info != null, Helpers.feb);
+		s.SetBool("Exists", info != null, Helpers.Settings);
 		if (info == null)
 		{
 			return;
 		}
-		s.SetString("Name", info.Name ?? string.Empty, Helpers.feb);
-		s.SetNumber("Week", (double)(info.Week + 1), Helpers.feb);
-		s.SetNumber("Year", (double)info.LastYear, Helpers.feb);
-		s.SetString("Date", info.Time.ToString("yyyy-MM-dd HH:mm"), Helpers.feb);
-		s.SetBool("WTA", info.Wta, Helpers.feb);
+		s.SetString("Name", info.Name ?? string.Empty, Helpers.Settings);
+		s.SetNumber("Week", (double)(info.Week + 1), Helpers.Settings);
+		s.SetNumber("Year", (double)info.LastYear, Helpers.Settings);
+		s.SetString("Date", info.Time.ToString("yyyy-MM-dd HH:mm"), Helpers.Settings);
+		s.SetBool("WTA", info.Wta, Helpers.Settings);
 	}
 
 	/// <summary>The header of a career file, null when it is missing or not a career file.</summary>
@@ -2014,21 +2014,21 @@ internal partial class Draw2
 		PendingSlots = new int[] { k, disc };
 		CurrentPhase = MatchPhase.Tour;
 		TourName = "WorldTour";
-		Helpers.feb.SetDouble("Intern", "Winner", -1d);
-		Helpers.feb.SetDouble("Intern", "Played", 1d);
+		Helpers.Settings.SetDouble("Intern", "Winner", -1d);
+		Helpers.Settings.SetDouble("Intern", "Played", 1d);
 		PrepareMatch(k, match, disc, swap, "NbSet");
 		OpenRaceMenu(ChangeKind.WorldTourStart, k, disc, human, 0f, 0f, false);
 		CourtScene court = CGameTe.MainGame;
 		int courtWinner = -1;
 		while (humanMatchState == HumanMatchState.Waiting)
 		{
-			courtWinner = Helpers.feb.GetInt("Intern", "Winner", -1, true);
+			courtWinner = Helpers.Settings.GetInt("Intern", "Winner", -1, true);
 			if (courtWinner >= 0 && court.kq == global::MatchPhase.we)
 			{
 				break;
 			}
 			// Stop("SaveMatch") stored the match to LastLoaded.match and went back to the menus.
-			if (courtWinner < 0 && TourScreen == ScreenState.Menu && Helpers.feb.GetBool("WT_Sav", "InMatch", false))
+			if (courtWinner < 0 && TourScreen == ScreenState.Menu && Helpers.Settings.GetBool("WT_Sav", "InMatch", false))
 			{
 				humanMatchState = HumanMatchState.None;
 				return -1;
@@ -2107,7 +2107,7 @@ internal partial class Draw2
 		{
 			cny[i] = player.Skill[i];
 		}
-		Helpers.feb.SetDouble("WT_Intern", "NbTrainingHour", (double)budget.NbTrainingHour);
-		Helpers.feb.SetDouble("WT_Intern", "NbTrainingDay", (double)budget.NbTrainingDay);
+		Helpers.Settings.SetDouble("WT_Intern", "NbTrainingHour", (double)budget.NbTrainingHour);
+		Helpers.Settings.SetDouble("WT_Intern", "NbTrainingDay", (double)budget.NbTrainingDay);
 	}
 }

@@ -75,7 +75,7 @@ internal partial class Draw2
 		int freeSlot = -1;
 		if (first > second)
 		{
-			Helpers.cwf(ref first, ref second);
+			Helpers.Swap(ref first, ref second);
 		}
 		for (int i = 0; i < MaxPairings; i++)
 		{
@@ -141,7 +141,7 @@ internal partial class Draw2
 			ArrayFactory.Fill(ResultMarks, (sbyte)-1, -1);
 		}
 		Assert.Check(MaxPairings <= SlotCapacity, string.Empty);
-		int bestCount = Helpers.feb.GetInt(RankingSheetNames[CurrentIndex], tour != TourType.Senior ? "NbBestTrnJuniorD" : "NbBestTrnD", 11, true);
+		int bestCount = Helpers.Settings.GetInt(RankingSheetNames[CurrentIndex], tour != TourType.Senior ? "NbBestTrnJuniorD" : "NbBestTrnD", 11, true);
 		for (i = 0; i < MatchCount; i++)
 		{
 			int entrantIndex = SelectedIds[i];
@@ -406,7 +406,7 @@ internal partial class Draw2
 					{
 						Pairing moved = Pairings[(int)tour][Orderings[0][last].Ranks[(int)tour][1][1]];
 						Assert.Check(moved.BestPos != -1, string.Empty);
-						Helpers.cwf(ref Orderings[0][i].Ranks[(int)tour][1][1], ref Orderings[0][last].Ranks[(int)tour][1][1]);
+						Helpers.Swap(ref Orderings[0][i].Ranks[(int)tour][1][1], ref Orderings[0][last].Ranks[(int)tour][1][1]);
 						last--;
 						break;
 					}
@@ -458,7 +458,7 @@ internal partial class Draw2
 			// so the swap only matters if the two ever differ.
 			if (firstSlot.Rank[(int)tour][0].Pos > secondSlot.Rank[(int)tour][0].Pos)
 			{
-				Helpers.cwf(ref firstPos, ref secondPos);
+				Helpers.Swap(ref firstPos, ref secondPos);
 			}
 			// A player keeps only their best pair position in the doubles year-to-date rank.
 			if (firstPos < firstSlot.Rank[(int)tour][1].Pos || firstSlot.Rank[(int)tour][1].Pos == -1)
@@ -583,7 +583,7 @@ internal partial class Draw2
 						int ranked = 0;
 						for (i = 0; i < MatchCount; i++)
 						{
-							int countable = Helpers.feb.GetInt(RankingSheetNames[CurrentIndex], format != 0 ? "NbBestTrnD" : "NbBestTrnS", 16, true);
+							int countable = Helpers.Settings.GetInt(RankingSheetNames[CurrentIndex], format != 0 ? "NbBestTrnD" : "NbBestTrnS", 16, true);
 							int entrantIndex = SelectedIds[i];
 							Assert.Check(entrantIndex != -1, string.Empty);
 							Player player = GetPlayer(entrantIndex);

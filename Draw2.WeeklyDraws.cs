@@ -14,20 +14,20 @@ internal partial class Draw2
 		int weekAfter = ((nextWeek != 52) ? (nextWeek + 1) : 1);
 		Draw2.RankLimit viewRank = Draw2.RankLimit.Off;
 		TourType viewTour = TourType.Any;
-		bool viewQualif = Helpers.feb.GetBool("CpuMatch", "ViewQualif", false);
-		int viewCompet = Helpers.feb.GetInt("CpuMatch", "ViewCompet", 2, true);
-		if (Helpers.feb.GetBool("CpuMatch", "View", false))
+		bool viewQualif = Helpers.Settings.GetBool("CpuMatch", "ViewQualif", false);
+		int viewCompet = Helpers.Settings.GetInt("CpuMatch", "ViewCompet", 2, true);
+		if (Helpers.Settings.GetBool("CpuMatch", "View", false))
 		{
 			// A stored rank limit of 10 or more is treated as off, so only ranks 0 to 9 can switch
 			// on match viewing.
-			viewRank = (Draw2.RankLimit)((sbyte)Helpers.feb.GetInt("CpuMatch", "ViewTypeRank", 0, true));
+			viewRank = (Draw2.RankLimit)((sbyte)Helpers.Settings.GetInt("CpuMatch", "ViewTypeRank", 0, true));
 			if ((sbyte)viewRank >= 10)
 			{
 				viewRank = Draw2.RankLimit.Off;
 			}
 			// The tour filter is clamped to -1..1, so only Any and the two tour values can come
 			// out of the preference.
-			viewTour = (TourType)((sbyte)UnityEngine.Mathf.Clamp(Helpers.feb.GetInt("CpuMatch", "ViewTour", 0, true), -1, 1));
+			viewTour = (TourType)((sbyte)UnityEngine.Mathf.Clamp(Helpers.Settings.GetInt("CpuMatch", "ViewTour", 0, true), -1, 1));
 		}
 		// Assignments are reset to -1 for every player each week; -1 means not placed in disc 0 or
 		// 1 yet. Entry counts start at -1 and refusal counts at zero.
@@ -626,7 +626,7 @@ internal partial class Draw2
 									if (mode == QualifMode.Ask)
 									{
 										this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, (int)bracket.SetIndex, disc, playerId, 0f, 0f, false);
-										if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
+										if (!Helpers.Settings.GetBool("WT_Intern", "EnterQualif", true))
 										{
 											break;
 										}
@@ -955,7 +955,7 @@ internal partial class Draw2
 										else if (partnerMode == QualifMode.Ask)
 										{
 											this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, (int)bracket.SetIndex, disc, playerId, 0f, 0f, false);
-											if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
+											if (!Helpers.Settings.GetBool("WT_Intern", "EnterQualif", true))
 											{
 												break;
 											}
@@ -1340,11 +1340,11 @@ internal partial class Draw2
 											{
 												TournamentEntry swapped = this.GetEntrant(swapId);
 												Assert.Check(this.Assignments[disc][playerId] == this.Assignments[disc][swapId] + this.QualifierCount, string.Empty);
-												Helpers.cwf<int>(ref this.Assignments[disc][playerId], ref this.Assignments[disc][swapId]);
+												Helpers.Swap<int>(ref this.Assignments[disc][playerId], ref this.Assignments[disc][swapId]);
 												if (disc == 1)
 												{
 													Assert.Check(this.Assignments[disc][(int)entrant.Partner[0]] == this.Assignments[disc][(int)swapped.Partner[1]] + this.QualifierCount, string.Empty);
-													Helpers.cwf<int>(ref this.Assignments[disc][(int)entrant.Partner[0]], ref this.Assignments[disc][(int)swapped.Partner[1]]);
+													Helpers.Swap<int>(ref this.Assignments[disc][(int)entrant.Partner[0]], ref this.Assignments[disc][(int)swapped.Partner[1]]);
 													Assert.Check(entrant.Partner[1] == -1 || entrant.Partner[1] == entrant.Partner[0], string.Empty);
 													entrant.Partner[1] = entrant.Partner[0];
 													if (entrant.Partner[0] != -1)
@@ -1385,7 +1385,7 @@ internal partial class Draw2
 													if (coach.DoQualif == QualifMode.Ask)
 													{
 														this.OpenRaceMenu(Draw2.ChangeKind.CompetitionStart, countIndex, disc, swapId, 0f, 0f, false);
-														if (!Helpers.feb.GetBool("WT_Intern", "EnterQualif", true))
+														if (!Helpers.Settings.GetBool("WT_Intern", "EnterQualif", true))
 														{
 															enters = false;
 														}

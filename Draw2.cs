@@ -456,7 +456,7 @@ internal partial class Draw2
     /// </summary>
     internal Draw2()
     {
-        MaxYear2 = Mathf.Max(25, Helpers.feb.GetInt("WT_Static", "MaxYear", 25, true));
+        MaxYear2 = Mathf.Max(25, Helpers.Settings.GetInt("WT_Static", "MaxYear", 25, true));
         YearHashes = ArrayFactory.bwy<ulong>(2, MaxYear2);
         Archives = ArrayFactory.bwy<ResultsArchive>(2, MaxYear2);
         YearStreams = new ByteBuffer[MaxYear2];
@@ -841,18 +841,18 @@ internal partial class Draw2
         TournamentEntry entry1 = GetEntrant(players[1]);
         court.kq = global::MatchPhase.Starting;
         TourScreen = ScreenState.InMatch;
-        court.DarkMode = Helpers.feb.GetBool(TourName, "WhiteOutfit", false);
+        court.DarkMode = Helpers.Settings.GetBool(TourName, "WhiteOutfit", false);
         // The career is autosaved before the match starts, except in practice, when the Autosave
         // preference is 2 or higher. The old WT_Current.Sav is deleted first so the new save does
         // not stack on it.
-        if (CurrentPhase != MatchPhase.Practice && Helpers.feb.GetInt("Game", "Autosave", 3, true) >= 2)
+        if (CurrentPhase != MatchPhase.Practice && Helpers.Settings.GetInt("Game", "Autosave", 3, true) >= 2)
         {
             DataFile.DeleteFile(CGameSys.BuildProfilePath("WT_Current.Sav", (string)null));
             Save("WT_Current.Sav", SaveSlot.Current);
         }
         // The stored set choice is clamped to 1..3. A missing key gives 1.
-        int sets = Mathf.Clamp(Helpers.feb.GetInt("WT_Sav", setKey, 1, true), 1, 3);
-        Helpers.feb.SetString("WT_Intern", "SetEntry", setKey);
+        int sets = Mathf.Clamp(Helpers.Settings.GetInt("WT_Sav", setKey, 1, true), 1, 3);
+        Helpers.Settings.SetString("WT_Intern", "SetEntry", setKey);
         // For doubles the choice is capped by the category's set limit: NbDoubleSet before the
         // last round (Round above 1) and NbDoubleSetFinal in it. SetEntry is set to -1 when the
         // cap applies.
@@ -862,17 +862,17 @@ internal partial class Draw2
             if (sets > maxSets)
             {
                 sets = maxSets;
-                Helpers.feb.SetDouble("WT_Intern", "SetEntry", -1d);
+                Helpers.Settings.SetDouble("WT_Intern", "SetEntry", -1d);
             }
         }
         // Zeroed so that a resumed match can be detected: a non-zero NbSet after the load below
         // comes from the saved file and takes priority over the chosen number of sets.
         court.NbSet = 0;
-        if (Helpers.feb.GetBool("WT_Sav", "InMatch", false))
+        if (Helpers.Settings.GetBool("WT_Sav", "InMatch", false))
         {
             LoadMatchFromFile("LastLoaded.match", true);
         }
-        Helpers.feb.SetDouble(TourName, "NbSet", (double)(court.NbSet != 0 ? court.NbSet : sets));
+        Helpers.Settings.SetDouble(TourName, "NbSet", (double)(court.NbSet != 0 ? court.NbSet : sets));
         CGameTe.PlayerInputMap = CGameTe.ReserveSlots;
         int[] previousSlots = new int[9];
         int[] targetSlots = new int[9];
@@ -898,7 +898,7 @@ internal partial class Draw2
                 {
                     if (!IsHumanPlayer(pair[0]) || pair[0] > pair[1])
                     {
-                        Helpers.cwf<int>(ref pair[0], ref pair[1]);
+                        Helpers.Swap<int>(ref pair[0], ref pair[1]);
                     }
                 }
                 id = pair[i >> 1];
@@ -978,11 +978,11 @@ internal partial class Draw2
         // Attrition grows by 1/7 per round played and is capped at 1. For example, 3 rounds gives
         // about 0.43 and 9 rounds gives 1.
         float attrition = Mathf.Min(roundsPlayed / 7f, 1f);
-        Helpers.feb.SetDouble(TourName, "Attrition", (double)attrition);
+        Helpers.Settings.SetDouble(TourName, "Attrition", (double)attrition);
         // Clears the retirement flag from an earlier match, because FinishMatch reads it to mark
         // this match as retired.
-        Helpers.feb.SetDouble("Intern", "Retired", 0d);
-        Helpers.feb.SetDouble(TourName, "NoCorridor", 0d);
+        Helpers.Settings.SetDouble("Intern", "Retired", 0d);
+        Helpers.Settings.SetDouble(TourName, "NoCorridor", 0d);
     }
 
     /// <summary>
@@ -992,8 +992,8 @@ internal partial class Draw2
     /// </summary>
     internal bool FinishMatch(int bracketIndex, Match2 match, int type, int[] games, int[] points, int first, int second)
     {
-        match.Retired = Helpers.feb.GetBool("Intern", "Retired", false);
-        Helpers.feb.SetDouble("Intern", "Played", 0d);
+        match.Retired = Helpers.Settings.GetBool("Intern", "Retired", false);
+        Helpers.Settings.SetDouble("Intern", "Played", 0d);
         Progress.HumanPlayed = true;
         // Retiring in practice has no draw to update, so the flag is cleared and the match is
         // dropped.

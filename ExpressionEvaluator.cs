@@ -32,7 +32,7 @@ public partial class ExpressionEvaluator
     public static int LookupIndex = 0;
     /// <summary>
     /// Used for leaves starting with '{'. Evaluate and CompileExpression overwrite it on every call
-    /// and fall back to Helpers.feb.
+    /// and fall back to Helpers.Settings.
     /// </summary>
     public static IniFile Resolver = null;
 	
@@ -67,7 +67,7 @@ public partial class ExpressionEvaluator
 	public static double EvaluateWithVariables(string script, Dictionary<string, double> vars, IniFile resolver = null)
 	{
 		Variables = vars;
-        Resolver = resolver ?? Helpers.feb;
+        Resolver = resolver ?? Helpers.Settings;
 		return Evaluate(script, Resolver) ;
 	}
 
@@ -77,7 +77,7 @@ public partial class ExpressionEvaluator
 		if (script.Length == 0)
 			return 0;
 		
-        Resolver = resolver ?? Helpers.feb;
+        Resolver = resolver ?? Helpers.Settings;
 		
 		// A plain number or a local menu variable skips the parser. TryParseDouble fills valQuick itself, so
 		// the branch body is empty.
@@ -156,7 +156,7 @@ public partial class ExpressionEvaluator
                             // Finds the operator before the '(' so the text between it and the
                             // bracket is taken as a function name. Mathf.Max keeps the start from
                             // going below 0.
-                            int indexBeforeArgs = Mathf.Max(0, Helpers.cxq(script, symbolsOrder, curPos - 1, out int nameLen));
+                            int indexBeforeArgs = Mathf.Max(0, Helpers.LastSymbolBefore(script, symbolsOrder, curPos - 1, out int nameLen));
                             int nameEnd = curPos - 1 - (indexBeforeArgs + nameLen);
                             funcName = script.Substring(indexBeforeArgs + nameLen, nameEnd).Trim();
                         	// The name was already copied into newScript with the text before the
@@ -307,7 +307,7 @@ public partial class ExpressionEvaluator
 		
 		for (int index = splitted.Length - 1; index >= 0; index--)
 		{
-			// Level 6 is "-". In "2*-3" the piece before the '-' is "2*". When cxr matches it
+			// Level 6 is "-". In "2*-3" the piece before the '-' is "2*". When EndsWithExact matches it
 			// against a tighter operator, the pieces are joined back into "2*-3" and handled at
 			// the "*" level.
 			if ( curTree == 6 && index > 0 ) //On doit ici gérer le cas des nombres négatif pour ne pas les séparer (-1-3) <=> (-1) - (-3)
@@ -315,7 +315,7 @@ public partial class ExpressionEvaluator
 				var temp = splitted[index - 1].Trim();
 				for (int i = curTree + 1; i < symbolsOrder.Length; i++)
 				{
-					if ( (temp.Length == 0 && index > 1) || Helpers.cxr(temp, symbolsOrder[i]) )
+					if ( (temp.Length == 0 && index > 1) || Helpers.EndsWithExact(temp, symbolsOrder[i]) )
 					{
 						index--;
 						splitted[index] = splitted[index] + '-' + splitted[index + 1];
@@ -420,7 +420,7 @@ public partial class ExpressionEvaluator
 			if (var.Length > 1 && var[0] == '0' && var[1] == 'x')
 			{
 				uint u;
-				if (!Helpers.cxm(var, out u))
+				if (!Helpers.TryParseHex(var, out u))
 				{
 					Debug.LogWarning("Eval: '"+var+"' can't be parsed as Int (from '"+StrScript+"')");
 					return 0;
@@ -441,8 +441,8 @@ public partial class ExpressionEvaluator
 		double value;
 		if (!Variables.TryGetValue(var, out value))
 		{
-			// Names flagged by cxs with "TV_" give 0 without a warning.
-			if ( !Helpers.cxs(var, "TV_", 0) )
+			// Names flagged by MatchesAt with "TV_" give 0 without a warning.
+			if ( !Helpers.MatchesAt(var, "TV_", 0) )
 				Debug.LogWarning("Eval: Couldn't find '"+var+"' in dictionary (from '"+StrScript+"')");
 			return 0;
 		}
@@ -471,7 +471,7 @@ public partial class ExpressionEvaluator
 		if (script[0] != '$' && MathUtil.TryParseDouble(script, out valQuick))
 			return new NumberNode(valQuick);
 
-		Resolver = resolver ?? Helpers.feb;
+		Resolver = resolver ?? Helpers.Settings;
 		// Function calls are accepted only while this is set.
 		FunctionEnabled = true;
 		StrScript = script;
@@ -495,11 +495,11 @@ public partial class ExpressionEvaluator
 	/// </summary>
 	private static ExpressionNode CreateEvalTreeForScript(string script, int tree = 0)
 	{
-		// Text starting with '@', or flagged by cxs with "http", is kept whole before splitting,
+		// Text starting with '@', or flagged by MatchesAt with "http", is kept whole before splitting,
 		// so '/' and ':' inside it are not read as operators.
 		if (script[0] == '@')
 			return new TextNode(script.Substring(1)); //url
-		if ( Helpers.cxs(script, "http", 0) )
+		if ( Helpers.MatchesAt(script, "http", 0) )
 			return new TextNode(script); //url
 
 		splitFunctionByComma[0] = symbolsOrder[tree];
@@ -521,7 +521,7 @@ public partial class ExpressionEvaluator
 			var temp = subtrees[index - 1].Trim();
 			for (int i = tree + 1; i < symbolsOrder.Length; i++)
 			{
-				if ( (temp.Length == 0 && index > 1) || Helpers.cxr(temp, symbolsOrder[i]) )
+				if ( (temp.Length == 0 && index > 1) || Helpers.EndsWithExact(temp, symbolsOrder[i]) )
 				{
 					index--;
 					subtrees[index] = subtrees[index] + '-' + subtrees[index + 1];
@@ -627,7 +627,7 @@ public partial class ExpressionEvaluator
 		{
 			if (var.Length > 1 && var[0] == '0' && var[1] == 'x')
 			{
-				if (!Helpers.cxm(var, out uint u))
+				if (!Helpers.TryParseHex(var, out uint u))
 				{
 					Debug.LogWarning("Eval: '"+var+"' can't be parsed as Int (from '"+StrScript+"')");
 					return new NumberNode(0);
@@ -689,7 +689,7 @@ public partial class ExpressionEvaluator
         public double EvaluateWithVariables(Dictionary<string, double> variables, IniFile resolver = null)
         {
 	        Variables = variables;
-	        Resolver = resolver ?? Helpers.feb;
+	        Resolver = resolver ?? Helpers.Settings;
             return Evaluate();
         }
 
@@ -841,10 +841,10 @@ public partial class ExpressionEvaluator
 
 		public override double Evaluate()
 		{
-			// A missing name or dictionary gives 0; names flagged by cxs with "TV_" log nothing.
+			// A missing name or dictionary gives 0; names flagged by MatchesAt with "TV_" log nothing.
 			if (Variables == null || !Variables.TryGetValue(VariableName, out double d))
 			{
-				if ( !Helpers.cxs(VariableName, "TV_", 0) )
+				if ( !Helpers.MatchesAt(VariableName, "TV_", 0) )
 					Debug.LogWarning("Eval: Couldn't find '"+VariableName+"' in dictionary");
 				return 0;
 			}

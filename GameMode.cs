@@ -106,7 +106,7 @@ internal class GameMode
 	/// <summary>On quit, records the peer state for the next start, then closes the session.</summary>
 	internal static void SaveCourtState(bool closing)
 	{
-		Helpers.feb.SetDouble("NW_Intern", "OtherPeerState", (double)fyg);
+		Helpers.Settings.SetDouble("NW_Intern", "OtherPeerState", (double)fyg);
 		if (closing)
 		{
 			CloseSession();

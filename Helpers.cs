@@ -13,7 +13,7 @@ public static class Helpers
 	#region State
 
 	// The settings ini (Tennis.ini or the profile's ini), set up by CGameSys.LoadConfiguration.
-	public static IniFile feb;
+	public static IniFile Settings;
 	// The stats ini; LoopTracker writes its loop counters there when one is set.
 	public static IniFile m_pStats;
 	// Start-up / loading stopwatch.
@@ -28,48 +28,48 @@ public static class Helpers
 	#region Clocks
 
 	// Real time in seconds since start, unscaled (menus run while the game is paused).
-	public static double cb { get { return Time.realtimeSinceStartup; } }
+	public static double RealTime { get { return Time.realtimeSinceStartup; } }
 	// Real time in milliseconds since start.
-	public static double CurrentTimeMs { get { return cb * 1000.0; } }
-	// Game time in seconds: advanced once a frame by cwd while the game is active, unscaled.
-	public static double hrh;
+	public static double CurrentTimeMs { get { return RealTime * 1000.0; } }
+	// Game time in seconds: advanced once a frame by Tick while the game is active, unscaled.
+	public static double GameTime;
 
 	// Per-frame tick, from CGameSys.Update.
-	public static void cwd(bool active)
+	public static void Tick(bool active)
 	{
 		if (active)
-			hrh += Time.unscaledDeltaTime;
+			GameTime += Time.unscaledDeltaTime;
 	}
 
 	// Build date: the day this assembly was built.
 	private static DateTime BuildDate { get { return System.IO.File.GetLastWriteTime(typeof(Helpers).Assembly.Location); } }
-	public static int hqx { get { return BuildDate.Year; } }
-	public static int hqy { get { return BuildDate.Month; } }
-	public static int hqz { get { return BuildDate.Day; } }
+	public static int BuildYear { get { return BuildDate.Year; } }
+	public static int BuildMonth { get { return BuildDate.Month; } }
+	public static int BuildDay { get { return BuildDate.Day; } }
 
 	#endregion
 
 	#region Random
 
 	// The helpers' own generator (seeded from the clock by CGameSys.LoadConfiguration).
-	public static TausRandom cmj = new TausRandom();
+	public static TausRandom Generator = new TausRandom();
 	// Spare seed drawn at start.
-	public static uint etj;
+	public static uint SpareSeed;
 
 	// Random float in [0, max).
-	public static float cvw(float max)
+	public static float RandomFloat(float max)
 	{
 		return UnityEngine.Random.Range(0f, max);
 	}
 
 	// Random int in [0, n).
-	public static int cvx(int n)
+	public static int RandomInt(int n)
 	{
 		return UnityEngine.Random.Range(0, n);
 	}
 
 	// Seed taken from the clock.
-	public static long cwe()
+	public static long ClockSeed()
 	{
 		return DateTime.Now.Ticks;
 	}
@@ -92,31 +92,31 @@ public static class Helpers
 
 	#region System
 
-	public static Coroutine cvs(IEnumerator routine)
+	public static Coroutine StartCoroutine(IEnumerator routine)
 	{
 		return m_pCurrent.StartCoroutine(routine);
 	}
 
-	public static void cvt(Coroutine routine)
+	public static void StopCoroutine(Coroutine routine)
 	{
 		m_pCurrent.StopCoroutine(routine);
 	}
 
 	// Opens an address; with lookForFile, a target that names an existing file (a document such
 	// as "Doc/Order.html") is opened as a file address.
-	public static void cvu(string target, bool lookForFile)
+	public static void OpenAddress(string target, bool lookForFile)
 	{
 		string file = lookForFile ? DataFile.FindExistingFile(target) : null;
 		Application.OpenURL(file != null ? "file:///" + System.IO.Path.GetFullPath(file).Replace('\\', '/') : target);
 	}
 
-	public static void cyq()
+	public static void Quit()
 	{
 		Application.Quit();
 	}
 
 	// Platform tag sent to the servers.
-	public static string cwl()
+	public static string PlatformTag()
 	{
 		switch (Application.platform)
 		{
@@ -129,13 +129,13 @@ public static class Helpers
 	}
 
 	// Platform number.
-	public static int cwm()
+	public static int PlatformNumber()
 	{
 		return (int)Application.platform;
 	}
 
 	// Path of the player log.
-	public static string cwo()
+	public static string PlayerLogPath()
 	{
 		return Application.consoleLogPath;
 	}
@@ -155,14 +155,14 @@ public static class Helpers
 		return value;
 	}
 
-	public static void cwf<T>(ref T a, ref T b)
+	public static void Swap<T>(ref T a, ref T b)
 	{
 		T t = a;
 		a = b;
 		b = t;
 	}
 
-	public static int cwi(bool value)
+	public static int ToInt(bool value)
 	{
 		return value ? 1 : 0;
 	}
@@ -171,11 +171,11 @@ public static class Helpers
 
 	#region Unity helpers
 
-	public static void cws(Transform t, int layer)
+	public static void SetLayerRecursive(Transform t, int layer)
 	{
 		t.gameObject.layer = layer;
 		for (int i = 0; i < t.childCount; i++)
-			cws(t.GetChild(i), layer);
+			SetLayerRecursive(t.GetChild(i), layer);
 	}
 
 	public static void SetLayer(Transform t, int layer)
@@ -184,7 +184,7 @@ public static class Helpers
 	}
 
 	// Extents of the bounds of all renderers under go.
-	public static Vector3 cwt(GameObject go)
+	public static Vector3 RendererExtents(GameObject go)
 	{
 		Renderer[] renderers = go.GetComponentsInChildren<Renderer>();
 		if (renderers.Length == 0)
@@ -198,7 +198,7 @@ public static class Helpers
 		return bounds.extents;
 	}
 
-	public static void cwu(Transform t, UnityEngine.Rendering.LightProbeUsage light, UnityEngine.Rendering.ReflectionProbeUsage reflection)
+	public static void SetProbeUsage(Transform t, UnityEngine.Rendering.LightProbeUsage light, UnityEngine.Rendering.ReflectionProbeUsage reflection)
 	{
 		foreach (Renderer renderer in t.GetComponentsInChildren<Renderer>(true))
 		{
@@ -223,7 +223,7 @@ public static class Helpers
 	}
 
 	// Loads a TGA file (true colour or grey, plain or RLE, origin at bottom or top) into texture.
-	public static bool cww(Texture2D texture, DataFile file, string path, bool markNonReadable)
+	public static bool LoadTga(Texture2D texture, DataFile file, string path, bool markNonReadable)
 	{
 		byte[] data = file.ReadRemainingBytes();
 		int type = data.Length > 18 ? data[2] & ~8 : 0;
@@ -269,13 +269,13 @@ public static class Helpers
 	#region Text
 
 	// Character at i, or '\0' outside the string.
-	public static char cwz(string s, int i)
+	public static char CharAt(string s, int i)
 	{
 		return (s != null && i >= 0 && i < s.Length) ? s[i] : '\0';
 	}
 
 	// Skips spaces and tabs (never a line break); -1 at the end of the text.
-	public static int cxa(string s, int pos)
+	public static int SkipBlanks(string s, int pos)
 	{
 		if (pos < 0)
 			return -1;
@@ -285,7 +285,7 @@ public static class Helpers
 	}
 
 	// Start of the line after pos; -1 when there is none.
-	public static int cxb(string s, int pos)
+	public static int NextLine(string s, int pos)
 	{
 		if (pos < 0)
 			return -1;
@@ -296,7 +296,7 @@ public static class Helpers
 	// Reads one token of the line: a "quoted text" (quotes removed) or a run up to the next blank or
 	// line break. An empty token means the line is used up. skipBlanks skips the blanks before it;
 	// lower gives it in lower case. pos ends after the token.
-	public static string cxf(string s, ref int pos, bool skipBlanks = true, bool lower = false)
+	public static string ReadToken(string s, ref int pos, bool skipBlanks = true, bool lower = false)
 	{
 		if (pos < 0)
 			return string.Empty;
@@ -328,17 +328,15 @@ public static class Helpers
 			pos++;
 	}
 
-	// MenuItem's name for cxf.
-	public static string ReadToken(string s, ref int pos, bool skipBlanks = true, bool lower = false) => cxf(s, ref pos, skipBlanks, lower);
 
 	// First word of a script line (keyword or #directive), in lower case.
-	public static string cxe(string s, ref int pos)
+	public static string ReadKeyword(string s, ref int pos)
 	{
-		return cxf(s, ref pos, true, true);
+		return ReadToken(s, ref pos, true, true);
 	}
 
 	// Reads up to stop or the end of the line, trailing blanks dropped; pos ends on the stop character.
-	public static string cxg(string s, ref int pos, bool skipBlanks, char stop)
+	public static string ReadUntil(string s, ref int pos, bool skipBlanks, char stop)
 	{
 		if (pos < 0)
 			return string.Empty;
@@ -351,7 +349,7 @@ public static class Helpers
 	}
 
 	// Splits at any of the separators; parts are trimmed and empty parts left out.
-	public static string[] cxh(string s, params char[] separators)
+	public static string[] SplitTrimmed(string s, params char[] separators)
 	{
 		string[] parts = s.Split(separators);
 		int count = 0;
@@ -382,9 +380,9 @@ public static class Helpers
 	}
 
 	// Integer at start (optional blanks and sign, then digits up to the first other character); 0 if none.
-	public static int cxd(string s, int start = 0)
+	public static int ParseLeadingInt(string s, int start = 0)
 	{
-		int pos = cxa(s, start);
+		int pos = SkipBlanks(s, start);
 		if (pos < 0)
 			return 0;
 		bool negative = s[pos] == '-';
@@ -397,7 +395,7 @@ public static class Helpers
 	}
 
 	// Hexadecimal number ("FF8000FF", "0xFF", "#FF"); false if it isn't one.
-	public static bool cxm(string s, out uint value)
+	public static bool TryParseHex(string s, out uint value)
 	{
 		value = 0;
 		int pos = (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) ? 2 : (s.StartsWith("#") ? 1 : 0);
@@ -419,30 +417,30 @@ public static class Helpers
 	}
 
 	// "key = value" ini lines, indented by indent tabs.
-	public static string cyh(string key, string value, int indent)
+	public static string IniLine(string key, string value, int indent)
 	{
 		return new string('\t', indent) + key + " = " + value + "\n";
 	}
 
-	public static string cyi(string key, float value, int indent)
+	public static string IniFloatLine(string key, float value, int indent)
 	{
-		return cyh(key, value.ToString(CultureInfo.InvariantCulture), indent);
+		return IniLine(key, value.ToString(CultureInfo.InvariantCulture), indent);
 	}
 
 	// Ends with (exact case).
-	public static bool cxr(string s, string suffix)
+	public static bool EndsWithExact(string s, string suffix)
 	{
 		return s.EndsWith(suffix, StringComparison.Ordinal);
 	}
 
 	// value found in s at index (exact case).
-	public static bool cxs(string s, string value, int index = 0)
+	public static bool MatchesAt(string s, string value, int index = 0)
 	{
 		return index >= 0 && index + value.Length <= s.Length && string.CompareOrdinal(s, index, value, 0, value.Length) == 0;
 	}
 
 	// Starts with, ignoring case.
-	public static bool cxw(string s, string prefix)
+	public static bool StartsWithIgnoreCase(string s, string prefix)
 	{
 		return s.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
 	}
@@ -454,7 +452,7 @@ public static class Helpers
 	}
 
 	// Number of c in s.
-	public static int cwy(string s, char c)
+	public static int CountChar(string s, char c)
 	{
 		int count = 0;
 		foreach (char k in s)
@@ -464,7 +462,7 @@ public static class Helpers
 	}
 
 	// Sorted copy.
-	public static string[] cxk(string[] items)
+	public static string[] SortedCopy(string[] items)
 	{
 		string[] sorted = (string[])items.Clone();
 		Array.Sort(sorted, StringComparer.OrdinalIgnoreCase);
@@ -473,7 +471,7 @@ public static class Helpers
 
 	// Looking back from before end, the last place one of symbols occurs (the first of symbols wins
 	// at a place); length gets its length. -1 and 0 when there is none.
-	public static int cxq(string s, string[] symbols, int end, out int length)
+	public static int LastSymbolBefore(string s, string[] symbols, int end, out int length)
 	{
 		for (int i = end - 1; i >= 0; i--)
 		{
@@ -493,7 +491,7 @@ public static class Helpers
 	// Rewrites the "/Section/Key" references of an expression into the "{Section.Key}" form the
 	// evaluator reads: "/Video/Quality*2" gives "{Video.Quality}*2". A '/' after a name, number, ')'
 	// or '}' stays a division; quoted and braced text is left as it is.
-	public static string cyb(string text)
+	public static string RewriteSettingReferences(string text)
 	{
 		if (text.IndexOf('/') < 0)
 			return text;
@@ -513,7 +511,7 @@ public static class Helpers
 			{
 				int section = i + 1, sectionEnd = SkipName(text, section);
 				int key = sectionEnd + 1, keyEnd = SkipName(text, key);
-				if (sectionEnd > section && cwz(text, sectionEnd) == '/' && keyEnd > key)
+				if (sectionEnd > section && CharAt(text, sectionEnd) == '/' && keyEnd > key)
 				{
 					sb.Append('{').Append(text, section, sectionEnd - section).Append('.').Append(text, key, keyEnd - key).Append('}');
 					i = keyEnd;
@@ -544,7 +542,7 @@ public static class Helpers
 	// Cleans a text file before it is parsed line by line: removeReturns drops '\r', trimLines trims
 	// blanks at both ends of each line, dropEmptyLines leaves out empty lines and removeComments
 	// removes "//" line and "/* */" block comments (not inside quotes, nor the "//" of "http://").
-	public static string cwx(string text, bool removeReturns = true, bool trimLines = true, bool dropEmptyLines = true, bool removeComments = true)
+	public static string CleanText(string text, bool removeReturns = true, bool trimLines = true, bool dropEmptyLines = true, bool removeComments = true)
 	{
 		List<string> lines = new List<string>();
 		bool inBlock = false;
@@ -579,9 +577,9 @@ public static class Helpers
 			char c = line[i];
 			if (c == '"')
 				quoted = !quoted;
-			else if (!quoted && c == '/' && cwz(line, i + 1) == '/' && cwz(line, i - 1) != ':')
+			else if (!quoted && c == '/' && CharAt(line, i + 1) == '/' && CharAt(line, i - 1) != ':')
 				break;
-			else if (!quoted && c == '/' && cwz(line, i + 1) == '*')
+			else if (!quoted && c == '/' && CharAt(line, i + 1) == '*')
 			{
 				inBlock = true;
 				i++;
@@ -593,7 +591,7 @@ public static class Helpers
 	}
 
 	// Replaces the characters not allowed in a file name by '_'.
-	public static string cyj(string name, char[] invalid)
+	public static string SafeFileName(string name, char[] invalid)
 	{
 		StringBuilder sb = new StringBuilder(name);
 		for (int i = 0; i < sb.Length; i++)

@@ -58,7 +58,7 @@ public partial class IniFile {
     } //TryGetString
     public bool GetBool(string key, bool defaultValue = false) {
       // Stored as an int so "0" reads false and any other number reads true.
-      return GetInt(key, Helpers.cwi(defaultValue)) != 0;
+      return GetInt(key, Helpers.ToInt(defaultValue)) != 0;
     }
     public int GetInt(string key, int defaultValue, bool warn = true) {
       var entry = GetEntry(key);
@@ -335,7 +335,7 @@ public partial class IniFile {
             break;
           } else if (ch == '\n' || ch == '\r' || ch == ' ' || ch == '\t') {
             // skip whitespace
-          } else if (ch == '/' && Helpers.cwz(fileText, pos + 1) == '/') {
+          } else if (ch == '/' && Helpers.CharAt(fileText, pos + 1) == '/') {
             // Skip comment.
           } else {
             //item name.
@@ -343,7 +343,7 @@ public partial class IniFile {
             while (true) {
               ch = ReadChar(ref pos);
               // A "//" ends the key even with no space before it, as in var=value//comment.
-              if (ch == ' ' || ch == '\t' || ch == '=' || ch == '\n' || ch == '\r' || ch == (char)0 || (ch == '/' && Helpers.cwz(fileText, pos) == '/')) {
+              if (ch == ' ' || ch == '\t' || ch == '=' || ch == '\n' || ch == '\r' || ch == (char)0 || (ch == '/' && Helpers.CharAt(fileText, pos) == '/')) {
                 // comment cause end of entry, even without whitespace before like var=value//comment
                 break;
               }
@@ -374,7 +374,7 @@ public partial class IniFile {
 
               // loop for to find end of line
               while (true) {
-                if (ch == '\n' || ch == '\r' || ch == (char)0 || (ch == '/' && Helpers.cwz(fileText, pos) == '/')) {
+                if (ch == '\n' || ch == '\r' || ch == (char)0 || (ch == '/' && Helpers.CharAt(fileText, pos) == '/')) {
                   // Backs up so pos points at the terminator and the value excludes it.
                   pos--;
                   break;

@@ -43,7 +43,7 @@ public static partial class LoopTracker {
 		{
 			// A reentry records time and count for stats, clears the flag, and triggers the phase
 			// change only once, on the first reentry while PendingPhaseChange is set.
-			LastLoopTime = m_Time[ iID ] = Helpers.cb;
+			LastLoopTime = m_Time[ iID ] = Helpers.RealTime;
 			m_Count[iID]++;
 			if( Helpers.m_pStats!=null )
 			{

@@ -117,7 +117,7 @@ public partial class Menu : ChainNode
     {
         NumberVariable variable = MenuSystem.Instance.GetItemHandler(this, source, ref pos);
         if (variable != null) return variable;
-        string name = Helpers.cxf(source, ref pos);
+        string name = Helpers.ReadToken(source, ref pos);
         if (name.Length == 0)
         {
             Debug.LogWarningFormat("Warning: no name specified after keyword 'def' in menu '{0}'\n", Name);
@@ -136,7 +136,7 @@ public partial class Menu : ChainNode
                 Menu.PersistentVariableCount++;
             }
             // The persistent value stays a raw string and is not evaluated as a number.
-            entry.Value = (entry.Entry.RawValue = Helpers.cxf(source, ref pos));
+            entry.Value = (entry.Entry.RawValue = Helpers.ReadToken(source, ref pos));
             return entry;
         }
         // Local variables come from a fixed pool of MaxVariables slots that LoadMenu resets. Names
@@ -173,11 +173,11 @@ public partial class Menu : ChainNode
     }
     public double EvalNumber(string value)
     {
-        return (value.Length == 0) ? 0.0 : ExpressionEvaluator.Evaluate(Helpers.cyb(value));
+        return (value.Length == 0) ? 0.0 : ExpressionEvaluator.Evaluate(Helpers.RewriteSettingReferences(value));
     }
     public float EvalFloat(string value)
     {
-        return (value.Length == 0) ? 0f : (float)ExpressionEvaluator.Evaluate(Helpers.cyb(value));
+        return (value.Length == 0) ? 0f : (float)ExpressionEvaluator.Evaluate(Helpers.RewriteSettingReferences(value));
     }
     public static Color ParseColorNumber(string value)
     {
@@ -186,7 +186,7 @@ public partial class Menu : ChainNode
     public static Color ParseHexColor(string value)
     {
         uint rgba;
-        if (Helpers.cxm(value, out rgba))
+        if (Helpers.TryParseHex(value, out rgba))
         {
             return ColorFromRgba(rgba);
         }
@@ -219,7 +219,7 @@ public partial class Menu : ChainNode
     {
         for (int i = 0; i < 4; i++)
         {
-            string token = Helpers.cxf(source, ref pos);
+            string token = Helpers.ReadToken(source, ref pos);
             if (token.Length == 0)
             {
                 Debug.LogWarningFormat("Warning: no '{0}' specified for rectangle after '{1}' in '{2}'\n", isSize ? this.RectLabels[i] : this.CornerLabels[i], keyword, context);
@@ -255,7 +255,7 @@ public partial class Menu : ChainNode
     public int ParseVariableCommand(string source, int pos = 0, bool add = false)
     {
         int start = pos;
-        string token = Helpers.cxf(source, ref start);
+        string token = Helpers.ReadToken(source, ref start);
         IVariable variable = FindAnyVariable(token);
         // If the name is unknown and this is not an Add, the whole line is parsed as a definition.
         // An existing name is reassigned instead; pos is moved past the name.
@@ -287,21 +287,21 @@ public partial class Menu : ChainNode
             // reassignment reads a new string. A fresh definition has already taken its value.
             if (!add && pos == start)
             {
-                token = Helpers.cxf(source, ref pos);
+                token = Helpers.ReadToken(source, ref pos);
                 entryVariable.Entry.SetValue(token);
             }
         }
         else
         {
             NumberVariable numberVariable = variable as NumberVariable;
-            pos = Helpers.cxa(source, pos);
+            pos = Helpers.SkipBlanks(source, pos);
             start = pos;
-            token = Helpers.cxf(source, ref pos, false);
+            token = Helpers.ReadToken(source, ref pos, false);
             if (token.Length == 0)
             {
                 Debug.LogWarningFormat("Warning: no Variable/Value specified after 'Add {0}' {1}\n", variable.Name, MenuItem.DescribeCurrentItem());
             }
-            string factor = Helpers.cxf(source, ref pos);
+            string factor = Helpers.ReadToken(source, ref pos);
             bool isExpression = false;
             if (factor.Length > 0)
             {
@@ -311,8 +311,8 @@ public partial class Menu : ChainNode
                 // the two are multiplied, for example "3 4" gives 12.
                 if (first >= 'a' && first <= 'z' || first >= 'A' && first <= 'Z' || (first >= '0' && first <= '9' || first == '-'))
                 {
-                    pos = Helpers.cxa(source, pos);
-                    char next = Helpers.cwz(source, pos);
+                    pos = Helpers.SkipBlanks(source, pos);
+                    char next = Helpers.CharAt(source, pos);
                     if (next != '\r' && next != '\n' && next != '\0')
                     {
                         isExpression = true;
@@ -361,7 +361,7 @@ public partial class Menu : ChainNode
         while (true)
         {
             int next = pos;
-            string token = Helpers.cxf(source, ref next);
+            string token = Helpers.ReadToken(source, ref next);
             if (token.Length == 0)
             {
                 break;
@@ -432,7 +432,7 @@ public partial class Menu : ChainNode
             }
             if (source != null)
             {
-                string token = Helpers.cxf(source, ref pos);
+                string token = Helpers.ReadToken(source, ref pos);
                 if (token.Length != 0)
                 {
                     MenuItem item = this.CreateItem(flags);
@@ -480,9 +480,9 @@ public partial class Menu : ChainNode
     }
     public int SkipIfBlock(string source, ref int pos, int nextLine, bool negate = false)
     {
-        string token = Helpers.cxf(source, ref pos);
+        string token = Helpers.ReadToken(source, ref pos);
         float left = this.EvalFloat(token);
-        token = Helpers.cxf(source, ref pos);
+        token = Helpers.ReadToken(source, ref pos);
         bool skip;
         if (token.Length > 0)
         {
@@ -511,20 +511,20 @@ public partial class Menu : ChainNode
             return nextLine;
         }
         pos = directivePos + 1;
-        token = Helpers.cxe(source, ref pos);
+        token = Helpers.ReadKeyword(source, ref pos);
         if (token == "#endif" || token == "#else")
         {
             // #else or #endif ends the skip, and parsing resumes on the line after it. #elif
             // re-tests from its own arguments.
-            return Helpers.cxb(source, directivePos + 1);
+            return Helpers.NextLine(source, directivePos + 1);
         }
         if (token == "#elif")
         {
-            return this.SkipIfBlock(source, ref pos, Helpers.cxb(source, directivePos + 1), false);
+            return this.SkipIfBlock(source, ref pos, Helpers.NextLine(source, directivePos + 1), false);
         }
         if (token == "#elifnot")
         {
-            return this.SkipIfBlock(source, ref pos, Helpers.cxb(source, directivePos + 1), true);
+            return this.SkipIfBlock(source, ref pos, Helpers.NextLine(source, directivePos + 1), true);
         }
         Debug.LogWarningFormat("Warning: Unknown preprocessor command{0}", new object[]
         {
@@ -534,7 +534,7 @@ public partial class Menu : ChainNode
     }
     public string ProcessPreprocessor(string source, ref int pos, ref int nextLine)
     {
-        string directive = Helpers.cxe(source, ref pos);
+        string directive = Helpers.ReadKeyword(source, ref pos);
         if (directive == "#if")
         {
             nextLine = this.SkipIfBlock(source, ref pos, nextLine, false);
@@ -600,12 +600,12 @@ public partial class Menu : ChainNode
             // Only the top-level file records its timestamp and length, which LoadMenu uses to
             // detect a changed file on hot reload.
             if (depth == 0) { SourcePath = DataFile.CurrentPath; SourceTimestamp = DataFile.CurrentFileTime; SourceLength = source.Length; }
-            if (Helpers.cxs(source, "TooDc") || Helpers.cxs(source, "TooDCeX"))
+            if (Helpers.MatchesAt(source, "TooDc") || Helpers.MatchesAt(source, "TooDCeX"))
             {
                 gep |= MenuFlags.hzo;
                 return 1;
             }
-            source = Helpers.cwx(source);
+            source = Helpers.CleanText(source);
             if (source.Length == 0)
             {
                 return 1;
@@ -624,7 +624,7 @@ public partial class Menu : ChainNode
         for (;;)
         {
             pos = nextLine;
-            nextLine = Helpers.cxb(source, pos);
+            nextLine = Helpers.NextLine(source, pos);
             if (pos < 0)
             {
                 break;
@@ -642,7 +642,7 @@ public partial class Menu : ChainNode
                     Assert.bxt(false);
                     continue;
                 }
-                keyword = Helpers.cxf(source, ref pos);
+                keyword = Helpers.ReadToken(source, ref pos);
                 if (keyword.Length <= 0)
                 {
                     Debug.LogWarningFormat("Warning: no file name specified after Include in menu '{0}' ?!?\n", Name);
@@ -708,7 +708,7 @@ public partial class Menu : ChainNode
                         this.BackgroundImageAlt = null;
                     }
                     this.SceneName = null;
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     string lower = keyword.ToLower();
                     this.BackgroundColor = Color.white;
                     // The #3d and #scene prefixes come before the image name. #scene stores a
@@ -716,13 +716,13 @@ public partial class Menu : ChainNode
                     if (lower == "#3d")
                     {
                         gep |= MenuFlags.hzp;
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         lower = keyword.ToLower();
                     }
                     else if (lower == "#scene")
                     {
-                        SceneName = Helpers.cxf(source, ref pos);
-                        keyword = Helpers.cxf(source, ref pos);
+                        SceneName = Helpers.ReadToken(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         lower = keyword.ToLower();
                     }
                     if (keyword.Length <= 0)
@@ -742,7 +742,7 @@ public partial class Menu : ChainNode
                         this.HideBackground = false;
                         gep |= (MenuFlags.hzg | MenuFlags.hzd);
                         isGame = true;
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         hasImage = (keyword.Length != 0);
                     }
                     else if (lower == "#none")
@@ -759,7 +759,7 @@ public partial class Menu : ChainNode
                         // The next token is only looked at. If it is not ".", ParseRect rereads it
                         // from the original pos as the rect's x.
                         int peekPos = pos;
-                        keyword = Helpers.cxf(source, ref peekPos);
+                        keyword = Helpers.ReadToken(source, ref peekPos);
                         if (keyword.Length > 0)
                         {
                             gep |= MenuFlags.hzd;
@@ -772,14 +772,14 @@ public partial class Menu : ChainNode
                             {
                                 pos = peekPos;
                             }
-                            keyword = Helpers.cxf(source, ref pos);
+                            keyword = Helpers.ReadToken(source, ref pos);
                             if (keyword.Length > 0)
                             {
                                 if (keyword != ".")
                                 {
                                     this.BackgroundColor = ParseHexColor(keyword);
                                 }
-                                keyword = Helpers.cxf(source, ref pos);
+                                keyword = Helpers.ReadToken(source, ref pos);
                                 if (keyword.Length > 0)
                                 {
                                     if (!(keyword == "."))
@@ -795,7 +795,7 @@ public partial class Menu : ChainNode
                                     }
                                     if (isGame)
                                     {
-                                        keyword = Helpers.cxf(source, ref pos);
+                                        keyword = Helpers.ReadToken(source, ref pos);
                                         if (keyword.Length > 0)
                                         {
                                             this.BackgroundImageAlt = Drawable.dif(keyword, true, false);
@@ -839,7 +839,7 @@ public partial class Menu : ChainNode
                         Debug.LogWarningFormat("Warning: 'ImageSelected' globally specified more than 1 time (from menu '{0}')\n", Name);
                         continue;
                     }
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     MenuSystem.CursorSprite = Drawable.dif(keyword, true, false);
                     continue;
                 }
@@ -852,7 +852,7 @@ public partial class Menu : ChainNode
                     item.Display.Layout.CopyFrom(Menu.Fonts[0]);
                     item.Display.Style = Menu.Fonts[0].Font;
                     item.Display.Background = ((Menu.Fonts[0].RendererName.Length > 0) ? Drawable.dif(Menu.Fonts[0].RendererName, true, false) : null);
-                    item.Display.Name = Helpers.cxf(source, ref pos);
+                    item.Display.Name = Helpers.ReadToken(source, ref pos);
                     nextLine = (pos = item.ParseItem(source, pos, this));
                     // The first item that has actions becomes the initial selection.
                     if (this.ActiveItems[0] == null && item.ActionCount != 0)
@@ -867,7 +867,7 @@ public partial class Menu : ChainNode
                 }
                 else if (keyword == "font")
                 {
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length <= 0)
                     {
                         Debug.LogWarningFormat("Warning: no name specified after keyword 'Font' in menu '{0}'\n", Name);
@@ -905,32 +905,32 @@ public partial class Menu : ChainNode
                         font.MaxSize = 3f;
                     }
                     font.Text = keyword;
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length > 0)
                     {
                         font.Font = MenuSystem.GetOrCreateFont(keyword);
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         if (keyword.Length > 0)
                         {
                             font.ico = this.EvalFloat(keyword);
-                            keyword = Helpers.cxf(source, ref pos);
+                            keyword = Helpers.ReadToken(source, ref pos);
                             if (keyword.Length > 0)
                             {
                                 font.BaseSize = this.EvalFloat(keyword);
-                                keyword = Helpers.cxf(source, ref pos);
+                                keyword = Helpers.ReadToken(source, ref pos);
                                 if (keyword.Length > 0)
                                 {
                                     // The outline colour starts equal to the text colour; ImgColor
                                     // or #NoBg may change it later.
                                     font.OutlineColor = (font.TextColor = ParseColorNumber(keyword));
-                                    keyword = Helpers.cxf(source, ref pos);
+                                    keyword = Helpers.ReadToken(source, ref pos);
                                     if (keyword.Length > 0)
                                     {
                                         bool alignSet = false;
                                         font.ShadowColor = ParseColorNumber(keyword);
                                         for (;;)
                                         {
-                                            keyword = Helpers.cxf(source, ref pos);
+                                            keyword = Helpers.ReadToken(source, ref pos);
                                             if (keyword.Length == 0)
                                             {
                                                 break;
@@ -957,14 +957,14 @@ public partial class Menu : ChainNode
                                             }
                                             else if (keyword.Equals("ImgColor", StringComparison.OrdinalIgnoreCase))
                                             {
-                                                keyword = Helpers.cxf(source, ref pos);
+                                                keyword = Helpers.ReadToken(source, ref pos);
                                                 font.OutlineColor = ParseColorNumber(keyword);
                                             }
                                             else if (keyword.Equals("PropWidth", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 font.gep &= ~TextStyle.TextFlags.icm;
                                             }
-                                            else if (Helpers.cxw(keyword, "FixedWidth"))
+                                            else if (Helpers.StartsWithIgnoreCase(keyword, "FixedWidth"))
                                             {
                                                 font.gep |= TextStyle.TextFlags.icm;
                                                 float fixedWidth = this.EvalFloat(keyword.Substring("FixedWidth".Length));
@@ -973,15 +973,15 @@ public partial class Menu : ChainNode
                                                     font.MaxWidth = fixedWidth;
                                                 }
                                             }
-                                            else if (Helpers.cxw(keyword, "AS"))
+                                            else if (Helpers.StartsWithIgnoreCase(keyword, "AS"))
                                             {
                                                 font.MaxSize = this.EvalFloat(keyword.Substring(2));
                                             }
-                                            else if (Helpers.cxw(keyword, "LH"))
+                                            else if (Helpers.StartsWithIgnoreCase(keyword, "LH"))
                                             {
                                                 font.LineHeight = this.EvalFloat(keyword.Substring(2));
                                             }
-                                            else if (Helpers.cxw(keyword, "Shadow"))
+                                            else if (Helpers.StartsWithIgnoreCase(keyword, "Shadow"))
                                             {
                                                 font.Offset = 0.085f;
                                                 if (keyword.Length > 6)
@@ -1077,7 +1077,7 @@ public partial class Menu : ChainNode
                 }
                 else if (keyword == "fontsize")
                 {
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length <= 0)
                     {
                         Debug.LogWarningFormat("Warning: no name specified after keyword 'FontSize' in menu '{0}'\n", Name);
@@ -1089,26 +1089,26 @@ public partial class Menu : ChainNode
                         Debug.LogWarningFormat("Warning: Font '{0}' specified after 'FontSize' doesn't exist in menu '{1}'\n", keyword, Name);
                         continue;
                     }
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length == 0)
                     {
                         Debug.LogWarningFormat("Warning: no width specified for 'Font {0}' in menu '{1}'\n", sizedFont.Text, Name);
                         continue;
                     }
                     sizedFont.ico = this.EvalFloat(keyword);
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length == 0)
                     {
                         Debug.LogWarningFormat("Warning: no height specified for 'Font {0}' in menu '{1}'\n", sizedFont.Text, Name);
                         continue;
                     }
                     sizedFont.BaseSize = this.EvalFloat(keyword);
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     continue;
                 }
                 else if (keyword == "fontcolor")
                 {
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length <= 0)
                     {
                         Debug.LogWarningFormat("Warning: no name specified after keyword 'FontColor' in menu '{0}'\n", Name);
@@ -1121,19 +1121,19 @@ public partial class Menu : ChainNode
                         continue;
                     }
                     bool hasOutlineColor = false;
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword != ".")
                     {
                         coloredFont.TextColor = ParseColorNumber(keyword);
                     }
-                    keyword = Helpers.cxf(source, ref pos);
+                    keyword = Helpers.ReadToken(source, ref pos);
                     if (keyword.Length > 0)
                     {
                         if (keyword != ".")
                         {
                             coloredFont.ShadowColor = ParseColorNumber(keyword);
                         }
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         if (keyword.Length > 0)
                         {
                             if (keyword != ".")
@@ -1187,7 +1187,7 @@ public partial class Menu : ChainNode
                     }
                     if (keyword == "selectsymbolscale")
                     {
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         this.SelectSymbolScale = this.EvalFloat(keyword);
                         continue;
                     }
@@ -1198,26 +1198,26 @@ public partial class Menu : ChainNode
                     }
                     else if (keyword == "shrinkto")
                     {
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         if (keyword.Length <= 0)
                         {
                             Debug.LogWarningFormat("Warning: no LeftX specified after keyword 'ShrinkTo' in menu '{0}'\n", Name);
                             continue;
                         }
                         this.ShrinkLeft = this.EvalFloat(keyword);
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         if (keyword.Length <= 0)
                         {
                             Debug.LogWarningFormat("Warning: no RightX specified after keyword 'ShrinkTo' in menu '{0}'\n", Name);
                             continue;
                         }
                         this.ShrinkRight = this.EvalFloat(keyword);
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         continue;
                     }
                     else if (keyword == "loopmacro")
                     {
-                        keyword = Helpers.cxf(source, ref pos);
+                        keyword = Helpers.ReadToken(source, ref pos);
                         int loopCount = (int)this.EvalNumber(keyword);
                         // Every iteration re-parses the same text starting at loopStart, the line
                         // after LoopMacro. After the last pass nextLine points past LoopEnd, so
@@ -1250,10 +1250,10 @@ public partial class Menu : ChainNode
                         }
                         if (keyword == "menuenterparam")
                         {
-                            keyword = Helpers.cxf(source, ref pos);
+                            keyword = Helpers.ReadToken(source, ref pos);
                             if (keyword.Length > 0)
                             {
-                                this.MenuEnterParam = Helpers.cxd(keyword, 0);
+                                this.MenuEnterParam = Helpers.ParseLeadingInt(keyword, 0);
                                 continue;
                             }
                             Debug.LogWarningFormat("Warning: no number specified after keyword 'MenuEnterParam' in menu '{0}'\n", Name);
@@ -1279,8 +1279,8 @@ public partial class Menu : ChainNode
                         }
                         else if (keyword == "forcemusic")
                         {
-                            keyword = Helpers.cxf(source, ref pos);
-                            this.ian = (MusicId)Helpers.cxd(keyword, 0);
+                            keyword = Helpers.ReadToken(source, ref pos);
+                            this.ian = (MusicId)Helpers.ParseLeadingInt(keyword, 0);
                             continue;
                         }
                         Debug.LogWarningFormat("Warning: Unknown global keyword '{0}' in menu '{1}'\n", keyword, Name);
@@ -1621,7 +1621,7 @@ public partial class Menu : ChainNode
                     // A plain quad is replaced once by a 4x4-vertex grid, making a 9-slice mesh of
                     // 9 cells and 18 triangles (54 indices). It is renamed so later calls reuse it
                     // and only move its vertices.
-                    if (Helpers.cxs(mesh.name, "Quad"))
+                    if (Helpers.MatchesAt(mesh.name, "Quad"))
                     {
                         mesh = new Mesh();
                         vertices = new Vector3[16];

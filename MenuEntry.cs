@@ -183,7 +183,7 @@ public partial class MenuEntry
 			// Analog axes are labelled by axis number plus a direction: "<" only for AnalogAxeNeg,
 			// ">" for any other analog type. A localized text is used when one exists; otherwise
 			// the plain "Axe N >" form is built.
-			if (Helpers.cxw(entry.AsString(string.Empty, false), "Analog"))
+			if (Helpers.StartsWithIgnoreCase(entry.AsString(string.Empty, false), "Analog"))
 			{
 				key = "Axe" + numEntry.AsString(string.Empty, false);
 				key += ((!entry.AsString(string.Empty, false).Equals("AnalogAxeNeg", StringComparison.OrdinalIgnoreCase)) ? ">" : "<");
@@ -316,7 +316,7 @@ public partial class MenuEntry
 			// Time left = start time + fade length - current time. Below 0 the entry is not drawn
 			// at all. Between 0 and the fade length, alpha scales by remaining/fadeTime; for
 			// example, fadeTime 2 and remaining 0.5 give alpha × 0.25.
-			float remaining = (float)(this.Timer.GetDouble(0) + (double)fadeTime - Helpers.cb);
+			float remaining = (float)(this.Timer.GetDouble(0) + (double)fadeTime - Helpers.RealTime);
 			if (remaining < 0f)
 			{
 				return hoverResult;
@@ -477,7 +477,7 @@ public partial class MenuEntry
 					// sin + 1.5 ranges from 0.5 to 2.5, so the bounce swings between 0.1 and 0.5
 					// glyph heights. maxBounce is the upper end of that range, so area covers the
 					// arrows at any point in the animation.
-					float bounce = glyphHeight * 0.2f * (Mathf.Sin((float)(Helpers.cb * 10.0)) + 1.5f);
+					float bounce = glyphHeight * 0.2f * (Mathf.Sin((float)(Helpers.RealTime * 10.0)) + 1.5f);
 					float maxBounce = glyphHeight * 0.2f * 2.5f;
 					area.y = position.y - glyphSize.y - maxBounce;
 					MenuSystem.CursorInfoA.Pos.y = position.y - bounce - glyphSize.y;
@@ -506,7 +506,7 @@ public partial class MenuEntry
 					CustomGui.m_Font.ShadowColor = CustomGui.es_Color_Transparent;
 					// Same bounce idea as the vertical case, but in 0.25 glyph-width units: from
 					// 0.125 to 0.625 widths.
-					float bounce = glyphWidth * 0.25f * (Mathf.Sin((float)Helpers.cb * 10f) + 1.5f);
+					float bounce = glyphWidth * 0.25f * (Mathf.Sin((float)Helpers.RealTime * 10f) + 1.5f);
 					float maxBounce = glyphWidth * 0.25f * 2.5f;
 					area.x = left - glyphSize.x - maxBounce;
 					MenuSystem.CursorInfoA.Pos.x = left - glyphSize.x - bounce;
@@ -720,8 +720,8 @@ public partial class MenuEntry
 			}
 			this.Menu3d = CGameSys.InstantiateModel(modelName, CGameSys.ModelLocation.fvu).AddComponent<CMenuObject3d>();
 			this.Menu3d.name = modelName;
-			Helpers.cws(this.Menu3d.transform, LayerMask.NameToLayer("Menu3D"));
-			Helpers.cwu(this.Menu3d.transform, UnityEngine.Rendering.LightProbeUsage.Off, UnityEngine.Rendering.ReflectionProbeUsage.Off);
+			Helpers.SetLayerRecursive(this.Menu3d.transform, LayerMask.NameToLayer("Menu3D"));
+			Helpers.SetProbeUsage(this.Menu3d.transform, UnityEngine.Rendering.LightProbeUsage.Off, UnityEngine.Rendering.ReflectionProbeUsage.Off);
 		}
 		else
 		{
@@ -731,7 +731,7 @@ public partial class MenuEntry
 		if (CGameSys.m_VisibilityCameraMenu3D.crd())
 		{
 			GameObject gameObject = this.Menu3d.gameObject;
-			Vector3 extents = Helpers.cwt(gameObject);
+			Vector3 extents = Helpers.RendererExtents(gameObject);
 			float radius = Mathf.Max(Mathf.Abs(extents.x), Mathf.Abs(extents.y));
 			float margin = 1.25f;
 			// Distance that fits the model's larger half-extent, with a 1.25 margin, into the

@@ -261,7 +261,7 @@ public partial class MenuItem {
         // A coordinate starting with '/', '$' or '{' is a live expression. Both expressions are
         // kept in MinBounds and evaluated now for the initial offset. This only happens when both
         // x and y were read.
-        if (yText != null && (Helpers.cwz(xText, 0) == '/' || Helpers.cwz(xText, 0) == '$' || Helpers.cwz(xText, 0) == '{' || Helpers.cwz(yText, 0) == '/' || Helpers.cwz(yText, 0) == '$' || Helpers.cwz(yText, 0) == '{')) {
+        if (yText != null && (Helpers.CharAt(xText, 0) == '/' || Helpers.CharAt(xText, 0) == '$' || Helpers.CharAt(xText, 0) == '{' || Helpers.CharAt(yText, 0) == '/' || Helpers.CharAt(yText, 0) == '$' || Helpers.CharAt(yText, 0) == '{')) {
             this.Display.MinBounds = new ExprNode[] {
                  ExprNode.Create(null),
                  ExprNode.Create(null)
@@ -714,8 +714,8 @@ public partial class MenuItem {
             string sectionName = entry.Parameters.GetString(0);
             // The section is flagged not to be saved when no name argument follows it, or when the
             // section already exists in the ini.
-            if (entry.Parameters.NodeCount <= 1 || Helpers.feb.GetSection(sectionName, false, false) != null) {
-                Helpers.feb.SetSectionFlag(MenuSystem.Identity(sectionName), true, true);
+            if (entry.Parameters.NodeCount <= 1 || Helpers.Settings.GetSection(sectionName, false, false) != null) {
+                Helpers.Settings.SetSectionFlag(MenuSystem.Identity(sectionName), true, true);
             }
         }
 
@@ -733,17 +733,17 @@ public partial class MenuItem {
     public int ParseOnAction(string script, int pos, Menu menu) {
         // The block is searched for from the line after the keyword. Each line up to the closing
         // '}' line is one action.
-        int next = Helpers.FindOpeningBracket(script, Helpers.cxb(script, pos));
+        int next = Helpers.FindOpeningBracket(script, Helpers.NextLine(script, pos));
         if (next < 0) {
             Debug.LogWarningFormat("Warning: no opening bracket for OnAction {0}\n", new object[] {
                  MenuItem.DescribeCurrentItem() });
             return pos;
         }
 
-        next = Helpers.cxb(script, next);
+        next = Helpers.NextLine(script, next);
         while (true) {
             pos = next;
-            next = Helpers.cxb(script, pos);
+            next = Helpers.NextLine(script, pos);
             // A negative position means the script ended. It is returned as is, so the caller also
             // sees the end of input.
             if (pos < 0) {
@@ -775,7 +775,7 @@ public partial class MenuItem {
         string token = Helpers.ReadToken(script, ref pos, true, false);
         // A first token starting with '!' means no state names are given. The on state then comes
         // from a global lookup of onName, and the token is not put back.
-        if (Helpers.cwz(token, 0) != '!') {
+        if (Helpers.CharAt(token, 0) != '!') {
             // ItemTotal is raised for the duration of the explicit lookups and lowered afterwards,
             // so the net count is unchanged.
             menu.ItemTotal++;
@@ -785,7 +785,7 @@ public partial class MenuItem {
             }
 
             token = Helpers.ReadToken(script, ref pos, true, false);
-            if (Helpers.cwz(token, 0) != '!') {
+            if (Helpers.CharAt(token, 0) != '!') {
                 this.ButtonStates[1] = Menu.FindGraphItem(token, menu, null);
                 if (this.ButtonStates[1] == null) {
                     this.ButtonStates[1] = Menu.FindGraphItem(offName, menu, this);
@@ -826,7 +826,7 @@ public partial class MenuItem {
             char first = token[0];
             // "/Section/Entry" is split on '/', and "{...}" is split by brace groups. Anything
             // else is a single name. Only one or two parts are accepted.
-            string[] parts = (first == '/') ? Helpers.cxh(token.Substring(1), '/') : ((first == '{') ? IniFile.SplitKey(token) : new string[] {
+            string[] parts = (first == '/') ? Helpers.SplitTrimmed(token.Substring(1), '/') : ((first == '{') ? IniFile.SplitKey(token) : new string[] {
                      token
                  });
             if (parts == null || parts.Length < 1 || parts.Length > 2) {
@@ -944,11 +944,11 @@ public partial class MenuItem {
         if (kind == MenuItem.ActionKind.UpdateCfg || kind == MenuItem.ActionKind.CatCfg || kind == MenuItem.ActionKind.SetKeyCfg || kind == MenuItem.ActionKind.SetJoyCfg) {
             bool parsed = false;
             if (kind == MenuItem.ActionKind.CatCfg) {
-                pos = Helpers.cxa(script, pos);
+                pos = Helpers.SkipBlanks(script, pos);
                 // A CatCfg value written as "$ $..." becomes the expression '" " : (...)', with
                 // the first two characters of the token dropped, so a space is concatenated before
                 // the rest.
-                if (Helpers.cxs(script, "\"$ $", pos)) {
+                if (Helpers.MatchesAt(script, "\"$ $", pos)) {
                     string expression = "\" \" : (" + Helpers.ReadToken(script, ref pos, true, false).Substring(2) + ")";
                     entry.Parameters.EvaluateWith(expression, this, menu, -2);
                     parsed = true;
@@ -1082,8 +1082,8 @@ public partial class MenuItem {
         if (paramCount != 0) {
             int parsedCount = 0;
             for (; parsedCount < paramCount; ++parsedCount) {
-                pos = Helpers.cxa(script, pos);
-                if (Helpers.cwz(script, pos) == '!') {
+                pos = Helpers.SkipBlanks(script, pos);
+                if (Helpers.CharAt(script, pos) == '!') {
                     break;
                 }
 
@@ -1232,10 +1232,10 @@ public partial class MenuItem {
             }
 
             token = Helpers.ReadToken(script, ref pos, true, false);
-            char first = Helpers.cwz(token, 0);
+            char first = Helpers.CharAt(token, 0);
             // A "#{...}" token is literal text. Its kind-specific flag bit is 4096 shifted by the
             // text kind, and no language lookup is done.
-            if (first == '#' && Helpers.cwz(token, 1) == '{') {
+            if (first == '#' && Helpers.CharAt(token, 1) == '{') {
                 this.Display.Flags |= (MenuEntry.DisplayFlags)(4096 << (int)kind);
                 text = MenuSystem.Identity(token.Substring(1));
                 source = null;
@@ -1389,7 +1389,7 @@ public partial class MenuItem {
                     }
 
                     this.Display.Flags |= MenuEntry.DisplayFlags.Rounded;
-                } else if (Helpers.cxw(token, "s-")) {
+                } else if (Helpers.StartsWithIgnoreCase(token, "s-")) {
                     // "s-" alone reuses the main image as the hover image, and "s-name" loads
                     // another one.
                     this.Display.HoverImage = ((token.Length > 2) ? Drawable.dif(token.Substring(2), true, false) : Drawable.dif(imageName, true, false));
@@ -1412,8 +1412,8 @@ public partial class MenuItem {
             this.Display.Flags |= MenuEntry.DisplayFlags.Rounded;
         }
 
-        char widthFirst = Helpers.cwz(widthText, 0);
-        char heightFirst = Helpers.cwz(heightText, 0);
+        char widthFirst = Helpers.CharAt(widthText, 0);
+        char heightFirst = Helpers.CharAt(heightText, 0);
         // A size given as a variable is kept as live expressions in MaxBounds and evaluated now.
         if (widthFirst == '/' || widthFirst == '$' || heightFirst == '/' || heightFirst == '$') {
             this.Display.MaxBounds = new ExprNode[] {
@@ -1486,8 +1486,8 @@ public partial class MenuItem {
                  MenuItem.DescribeCurrentItem() });
         }
 
-        char widthFirst = Helpers.cwz(widthText, 0);
-        char heightFirst = Helpers.cwz(heightText, 0);
+        char widthFirst = Helpers.CharAt(widthText, 0);
+        char heightFirst = Helpers.CharAt(heightText, 0);
         if (widthFirst == '/' || widthFirst == '$' || heightFirst == '/' || heightFirst == '$') {
             this.Display.MaxBounds = new ExprNode[] {
                  ExprNode.Create(null),
@@ -1680,7 +1680,7 @@ public partial class MenuItem {
     /// it.
     /// </summary>
     public int ParseItem(string script, int pos, Menu menu) {
-        int next = Helpers.FindOpeningBracket(script, Helpers.cxb(script, pos));
+        int next = Helpers.FindOpeningBracket(script, Helpers.NextLine(script, pos));
         bool hasAlign = false;
         bool applyLayout = true;
         bool onEnter = false;
@@ -1697,10 +1697,10 @@ public partial class MenuItem {
             return pos;
         }
 
-        next = Helpers.cxb(script, next);
+        next = Helpers.NextLine(script, next);
         while (true) {
             pos = next;
-            next = Helpers.cxb(script, pos);
+            next = Helpers.NextLine(script, pos);
             if (pos < 0) {
                 Debug.LogWarningFormat("Warning: End of file before end in item '{0}/{1}'\n", new object[] {
                      menu.Name,
@@ -1742,8 +1742,8 @@ public partial class MenuItem {
                     entry.Flags |= MenuItem.ItemFlags.Slide;
                 }
 
-                pos = Helpers.cxa(script, pos);
-                char quote = Helpers.cwz(script, pos);
+                pos = Helpers.SkipBlanks(script, pos);
+                char quote = Helpers.CharAt(script, pos);
                 keyword = Helpers.ReadToken(script, ref pos, false, false);
                 if (keyword.Length > 0 || quote == '"') {
                     entry.Parameters.EvaluateWith(keyword, this, menu, -2);
@@ -1970,7 +1970,7 @@ public partial class MenuItem {
                 pos = this.ParseCheckButton(script, pos, "On", "Off", menu, true);
                 keyword = Helpers.ReadToken(script, ref pos, true, false);
                 if (keyword.Length > 0 && keyword[0] != '!') {
-                    if (Helpers.cxw(keyword, "#Action")) {
+                    if (Helpers.StartsWithIgnoreCase(keyword, "#Action")) {
                         // "#ActionN" picks the N-th action, counted from the oldest starting at 0,
                         // as the one the button mirrors. A section name instead binds the button
                         // straight to an ini entry and cancels the copy.
@@ -2033,9 +2033,9 @@ public partial class MenuItem {
                             break;
                         }
 
-                        if (Helpers.cxw(keyword, "#Action")) {
+                        if (Helpers.StartsWithIgnoreCase(keyword, "#Action")) {
                             copyActionIndex = int.Parse(keyword.Substring(7));
-                        } else if (Helpers.cxw(keyword, "!AbsoluteValue")) {
+                        } else if (Helpers.StartsWithIgnoreCase(keyword, "!AbsoluteValue")) {
                             this.Flags |= MenuItem.ItemFlags.AbsoluteValue;
                         }
                     }
@@ -2224,7 +2224,7 @@ public partial class MenuItem {
                          MenuItem.DescribeCurrentItem() });
                 }
             } else if (keyword == "connectto3dobject") {
-                this.ConnectedObject = ExpressionEvaluator.CompileExpression(Helpers.cxg(script, ref pos, true, char.MaxValue), null);
+                this.ConnectedObject = ExpressionEvaluator.CompileExpression(Helpers.ReadUntil(script, ref pos, true, char.MaxValue), null);
             } else {
                 Debug.LogWarningFormat("Warning: '{0}' is not a recognized keyword {1}\n", new object[] {
                      keyword,
@@ -2654,7 +2654,7 @@ public partial class MenuItem {
 
         if ((this.Flags & MenuItem.ItemFlags.Life) != 0) {
             // Once its life time has passed since the last tick, the item hides itself.
-            if (Helpers.cb > MenuSystem.LastTimeTick + this.LifeMilliseconds * 0.001f) {
+            if (Helpers.RealTime > MenuSystem.LastTimeTick + this.LifeMilliseconds * 0.001f) {
                 this.Flags |= MenuItem.ItemFlags.Invisible;
                 return true;
             }
@@ -2911,7 +2911,7 @@ public partial class MenuItem {
                                 MenuItem.KeyBuilder.Builder[digit] = (char)(MenuItem.KeyBuilder.Builder[digit] + (ushort)(index % 10));
                             }
 
-                            IniFile.IniEntry found = Helpers.feb.GetEntry(lookup.Current.Section.Name, MenuItem.KeyBuilder.ToString(), false);
+                            IniFile.IniEntry found = Helpers.Settings.GetEntry(lookup.Current.Section.Name, MenuItem.KeyBuilder.ToString(), false);
                             if (found == null) {
                                 if (valueText != null) {
                                     valueText += Helpers.FormatNumber(sliderValue);

@@ -593,9 +593,9 @@ public class EvalContext : ChainNode
         string text;
         if (b >= -1)
         {
-            int num = b = Helpers.cxa(a, b);
-            text = ((!f || Helpers.cwz(a, b) == '"') ? Helpers.cxf(a, ref b, false, false) : Helpers.cxg(a, ref b, false, '!'));
-            if ((text.Length == 0 && Helpers.cwz(a, num) != '"') || (text.Length > 0 && text[0] == '!'))
+            int num = b = Helpers.SkipBlanks(a, b);
+            text = ((!f || Helpers.CharAt(a, b) == '"') ? Helpers.ReadToken(a, ref b, false, false) : Helpers.ReadUntil(a, ref b, false, '!'));
+            if ((text.Length == 0 && Helpers.CharAt(a, num) != '"') || (text.Length > 0 && text[0] == '!'))
             {
                 EvalContext.ParseOk = false;
                 return num;
@@ -618,7 +618,7 @@ public class EvalContext : ChainNode
         {
             e = this.NodeCount - 1;
         }
-        char c2 = Helpers.cwz(text, 0);
+        char c2 = Helpers.CharAt(text, 0);
         // Text starting with '{' is an expression. Text starting with '/' is either an expression
         // or a "/section/key" table reference. Anything else is compiled as it is.
         if (c2 == '{')
@@ -627,7 +627,7 @@ public class EvalContext : ChainNode
         }
         else if (c2 == '/')
         {
-            text = Helpers.cyb(text);
+            text = Helpers.RewriteSettingReferences(text);
             if (text[0] == '{')
             {
                 node.Data = ExpressionEvaluator.CompileExpression(text, null);
@@ -636,7 +636,7 @@ public class EvalContext : ChainNode
             {
                 // The leading '/' is dropped before splitting, so "/Sec/Key" yields exactly two
                 // parts. Any other count logs a warning and stores 0.
-                string[] array = Helpers.cxh(text.Substring(1), '/');
+                string[] array = Helpers.SplitTrimmed(text.Substring(1), '/');
                 if (array.Length != 2)
                 {
                     UnityEngine.Debug.LogWarningFormat("Warning: wrong format for '{0}' {1}\n", new object[]
@@ -1111,7 +1111,7 @@ public class Localization
         }
         else
         {
-            text2 = Helpers.cwx(text2, true, true, true, true);
+            text2 = Helpers.CleanText(text2, true, true, true, true);
         }
         int num = -1;
         int num2 = 0;
@@ -1126,7 +1126,7 @@ public class Localization
             for (int k = 0; k < array.Length; k++)
             {
                 string s = array[k];
-                if (Helpers.cxw(s, "#alternate"))
+                if (Helpers.StartsWithIgnoreCase(s, "#alternate"))
                 {
                     j = k + 1;
                     if (flag)
@@ -1173,10 +1173,10 @@ public class Localization
         {
             int num4 = 0;
             string text3 = array[num3].TrimEnd(new char[0]);
-            string text4 = Helpers.cxf(text3, ref num4, true, false);
+            string text4 = Helpers.ReadToken(text3, ref num4, true, false);
             if (string.Compare(text4, "#Alternate", true) == 0)
             {
-                string text5 = Helpers.cxf(text3, ref num4, true, false);
+                string text5 = Helpers.ReadToken(text3, ref num4, true, false);
                 // The index is built from the main block before the first "#Alternate" line, once
                 // the code names in it are known.
                 if (d && num == -1)
@@ -1203,7 +1203,7 @@ public class Localization
                 LanguageEntry entry3 = null;
                 bool hasFlagSuffix = false;
                 // A trailing "_F" is removed from the code and recorded as a flag.
-                if (Helpers.cxr(text4, "_F"))
+                if (Helpers.EndsWithExact(text4, "_F"))
                 {
                     hasFlagSuffix = true;
                     text4 = text4.Substring(0, text4.Length - 2);
@@ -1249,7 +1249,7 @@ public class Localization
                     {
                         entry3.Code = text4;
                     }
-                    num4 = Helpers.cxa(text3, num4);
+                    num4 = Helpers.SkipBlanks(text3, num4);
                     string text6 = (num4 < 0) ? string.Empty : text3.Substring(num4);
                     // Escapes: "\n" gives a newline, "\\" a backslash, "\" followed by decimal
                     // digits a character code ("\65" gives 'A'). Any other backslash is kept as it

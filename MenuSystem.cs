@@ -714,7 +714,7 @@ public partial class MenuSystem
             }
             else if (state == ho.b.gkr)
             {
-                LastInputTime = Helpers.hrh + 0.5;
+                LastInputTime = Helpers.GameTime + 0.5;
                 ShiftTime = LastInputTime;
             }
             else if (held != 0 && TabPressed) return false;
@@ -726,11 +726,11 @@ public partial class MenuSystem
         if (AxisFrame != 0 && input == CGameSys.m_pAttachedInput[0] && AxisOverride != -1f)
             delay = 0f;
 
-        if (pressed || (held != 0 && (Helpers.hrh - LastInputTime) >= delay))
+        if (pressed || (held != 0 && (Helpers.GameTime - LastInputTime) >= delay))
         {
             if (!pressed) LastPressedIndex = (int)action;
             else LastPressedIndex = -1;
-            LastInputTime = Helpers.hrh;
+            LastInputTime = Helpers.GameTime;
             return true;
         }
         return false;
@@ -884,12 +884,12 @@ public partial class MenuSystem
         // menu is not read again.
         if (CurrentMenu == null)
         {
-            Helpers.feb.SetBool("Menu", "InGame", menu == null || (menu.gep & MenuFlags.hyz) != 0);
+            Helpers.Settings.SetBool("Menu", "InGame", menu == null || (menu.gep & MenuFlags.hyz) != 0);
             SkipFrame = false;
 
             CGameSys.m_Menu = hb.hhc;
 
-            LastInputTime = Helpers.hrh + 0.5;                    // delay key scan
+            LastInputTime = Helpers.GameTime + 0.5;                    // delay key scan
 
             CGameSys.ProcessFrameInput(false);
         }
@@ -950,8 +950,8 @@ public partial class MenuSystem
         }
 
         LastPressedIndex = -1;
-        LastInputTime = Helpers.hrh;
-        LastTimeTick = Helpers.cb;
+        LastInputTime = Helpers.GameTime;
+        LastTimeTick = Helpers.RealTime;
         TraversalMenu = CurrentMenu;                        // select the first item
         CurrentMenu.SubMenus[0] = null;
         // Descends through the chain of active submenus to find the selected item, linking each
@@ -1110,7 +1110,7 @@ public partial class MenuSystem
             if (EditSlots[i].PendingText != null)
             {
                 EditSlots[i].Entry.Value = EditSlots[i].PendingText;
-                if (!Helpers.cxs(EditSlots[i].Entry.Value, EditSlots[i].Text, 0))
+                if (!Helpers.MatchesAt(EditSlots[i].Entry.Value, EditSlots[i].Text, 0))
                 {
                     Assert.bxt(false, string.Empty);                                    // restore old value
                     EditSlots[i].Entry.Value = EditSlots[i].Text;
@@ -1139,7 +1139,7 @@ public partial class MenuSystem
                 if (found != null)
                 {
                     if (attempt > 0 || !found.Equals(entry.Key, StringComparison.OrdinalIgnoreCase))
-                        Helpers.feb.SetString(section, found, entry.AsString(string.Empty, false));
+                        Helpers.Settings.SetString(section, found, entry.AsString(string.Empty, false));
                     break;
                 }
 
@@ -1219,7 +1219,7 @@ public partial class MenuSystem
 
     public static void SaveVideoMode(ActionEntry action = null)
     {
-        Helpers.feb.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
+        Helpers.Settings.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
     }
 
     /// <summary>
@@ -1235,7 +1235,7 @@ public partial class MenuSystem
         EditInMenu = false;
         EditAction = action;
 
-        Helpers.feb.SetDouble("Intern", "EditResult", 0d);                  // waiting result flag
+        Helpers.Settings.SetDouble("Intern", "EditResult", 0d);                  // waiting result flag
 
         EditMaxLength = action.Parameters.GetInt(0);
 
@@ -1289,7 +1289,7 @@ public partial class MenuSystem
         EditedItemData = EditItem.Display;
 
         UnityEngine.Input.ResetInputAxes();
-        EditStartTime = Helpers.hrh;
+        EditStartTime = Helpers.GameTime;
 
         return true;
     }
@@ -1314,21 +1314,21 @@ public partial class MenuSystem
         if (cancelled)
         {
             // always restore value
-            Helpers.feb.SetDouble("Intern", "EditResult", -1d);
+            Helpers.Settings.SetDouble("Intern", "EditResult", -1d);
             if (!EditInMenu)
             {
                 EditAction.Parameters.Current.SetValue(EditOriginalValue);
             }
         }
         else if (EditedText.Length == 0)
-            Helpers.feb.SetDouble("Intern", "EditResult", 2d);
+            Helpers.Settings.SetDouble("Intern", "EditResult", 2d);
         else if (EditOriginalValue == null || EditedText != EditOriginalValue)
         {
-            Helpers.feb.SetDouble("Intern", "EditResult", 1d);
+            Helpers.Settings.SetDouble("Intern", "EditResult", 1d);
             EditAction.Parameters.SetString(Identity(EditedText), -1, false);
         }
         else
-            Helpers.feb.SetDouble("Intern", "EditResult", 0d);
+            Helpers.Settings.SetDouble("Intern", "EditResult", 0d);
 
         InputLocked = false;
         IsWaitingInput = false;
@@ -1468,32 +1468,32 @@ public partial class MenuSystem
     /// </summary>
     public virtual b SwitchProfile(bool keepCurrent = false)
     {
-        string profile = Helpers.feb.GetString("Game", "Profile", "Default");
+        string profile = Helpers.Settings.GetString("Game", "Profile", "Default");
         string currentName = DataFile.GetFileName(CGameSys.m_Profile);
 
         if (profile.Equals(GetLocalized("DefaultProfile", true, false), StringComparison.OrdinalIgnoreCase))
         {
-            if (currentName.Equals("Default")) Helpers.feb.SetString("Game", "Profile", "Default");
+            if (currentName.Equals("Default")) Helpers.Settings.SetString("Game", "Profile", "Default");
             profile = "Default";
         }
 
-        if (!currentName.Equals("Default")) Helpers.feb.SetString("Game", "Profile", currentName);
+        if (!currentName.Equals("Default")) Helpers.Settings.SetString("Game", "Profile", currentName);
 
         if (profile.Equals(DataFile.GetFileName(CGameSys.m_Profile), StringComparison.OrdinalIgnoreCase))
         {
             return b.hey;                                  // profile is valid
         }
 
-        IniFile previous = Helpers.feb;
-        if (!keepCurrent) Helpers.feb.Save(null);                                   // save last profile
+        IniFile previous = Helpers.Settings;
+        if (!keepCurrent) Helpers.Settings.Save(null);                                   // save last profile
 
-        int forceT = Helpers.feb.GetInt("Menu", "ForceT", 0, true);
+        int forceT = Helpers.Settings.GetInt("Menu", "ForceT", 0, true);
 
         CGameSys.m_Profile = CGameSys.m_DataFolder + "Profiles/" + profile;
 
         if (profile.Equals("Default", StringComparison.OrdinalIgnoreCase))
         {
-            Helpers.feb = new IniFile(CGameSys.m_pIniDft, true);
+            Helpers.Settings = new IniFile(CGameSys.m_pIniDft, true);
         }
         else
         {
@@ -1506,18 +1506,18 @@ public partial class MenuSystem
             string path = CGameSys.m_Profile + ".ini";
             if (DataFile.FileExists(path, true))
             {
-                Helpers.feb = new IniFile(path, true);
+                Helpers.Settings = new IniFile(path, true);
             }
             else
             {
                 // A missing profile file starts as a copy of the current settings, saved under the
                 // new path.
-                Helpers.feb.FilePath = path;
-                Helpers.feb.Save(null);
+                Helpers.Settings.FilePath = path;
+                Helpers.Settings.Save(null);
                 previous = null;
             }
         }
-        ApplyIniSettings(Helpers.feb, previous, true);
+        ApplyIniSettings(Helpers.Settings, previous, true);
 
         if (previous != null)
         {
@@ -1525,7 +1525,7 @@ public partial class MenuSystem
             CGameSys.UpdateMusicVolume();
             CGameSys.m_pCurrent.ReloadInputBindings();
             CGameSys.ProcessFrameInput(false);
-            Helpers.feb.SetDouble("Menu", "ForceT", forceT);
+            Helpers.Settings.SetDouble("Menu", "ForceT", forceT);
 
             return b.hfa;
         }
@@ -1538,23 +1538,23 @@ public partial class MenuSystem
     /// </summary>
     public static void ApplyIniSettings(IniFile newIni, IniFile oldIni, bool global)
     {
-        Helpers.feb = newIni;
+        Helpers.Settings = newIni;
         if (oldIni != null)
         {
             if (global)
                 CGameSys.MergeDefaultIniValues();
-            Helpers.feb.Parent = oldIni.Parent;
+            Helpers.Settings.Parent = oldIni.Parent;
         }
 
         if (global)
         {
-            Helpers.feb.SetString("Game", "Profile", DataFile.GetFileName(CGameSys.m_Profile));
-            Helpers.feb.SetString("Hiscore", "Last", DataFile.GetFileName(CGameSys.m_Profile));
+            Helpers.Settings.SetString("Game", "Profile", DataFile.GetFileName(CGameSys.m_Profile));
+            Helpers.Settings.SetString("Hiscore", "Last", DataFile.GetFileName(CGameSys.m_Profile));
         }
 
         if (oldIni != null)
         {
-            Helpers.feb.SetDouble("Game", "ProfileStartUp", oldIni.GetInt("Game", "ProfileStartUp", 0, true));
+            Helpers.Settings.SetDouble("Game", "ProfileStartUp", oldIni.GetInt("Game", "ProfileStartUp", 0, true));
 
             // copy only altered sections
             IniSection section = oldIni.GetLastSection();
@@ -1567,12 +1567,12 @@ public partial class MenuSystem
                     while (entry != null)
                     {
                         if (!entry.IsParsed())
-                            Helpers.feb.SetString(Identity(section.Name), Identity(entry.Key), Identity(entry.Value));
+                            Helpers.Settings.SetString(Identity(section.Name), Identity(entry.Key), Identity(entry.Value));
                         else
-                            Helpers.feb.SetDouble(Identity(section.Name), Identity(entry.Key), entry.NumberValue);
+                            Helpers.Settings.SetDouble(Identity(section.Name), Identity(entry.Key), entry.NumberValue);
                         entry = (IniEntry)entry.Next;
                     }
-                    IniSection target = Helpers.feb.GetSection(section.Name, true, true);
+                    IniSection target = Helpers.Settings.GetSection(section.Name, true, true);
                     Assert.bxt(target != null || section.FirstEntry == null, string.Empty);
                     if (target != null)
                         target.IsDeleted = true;
@@ -1602,19 +1602,19 @@ public partial class MenuSystem
 
     public static void SaveResolution(string section)
     {
-        int mode = Helpers.feb.GetInt("VideoMode", "CurrentMode", 0, true);
+        int mode = Helpers.Settings.GetInt("VideoMode", "CurrentMode", 0, true);
 
-        Helpers.feb.SetDouble(section, "Width", Resolutions[mode].width);
-        Helpers.feb.SetDouble(section, "Height", Resolutions[mode].height);
-        Helpers.feb.SetULong(section, "Bits", 32ul);
-        Helpers.feb.SetDouble(section, "RefreshRate", Resolutions[mode].refreshRate);
+        Helpers.Settings.SetDouble(section, "Width", Resolutions[mode].width);
+        Helpers.Settings.SetDouble(section, "Height", Resolutions[mode].height);
+        Helpers.Settings.SetULong(section, "Bits", 32ul);
+        Helpers.Settings.SetDouble(section, "RefreshRate", Resolutions[mode].refreshRate);
     }
 
     public static void SaveDeviceName(ActionEntry action)
     {
         string section = action.Parameters.GetString(0);
 
-        Helpers.feb.SetString(section, "Device", SystemInfo.graphicsDeviceName);
+        Helpers.Settings.SetString(section, "Device", SystemInfo.graphicsDeviceName);
     }
 
     public static string GetLocalizedText(float value)
@@ -1816,8 +1816,8 @@ public partial class MenuSystem
 
         IniFile source, target;
         string prefix = (load && targetName != null) ? targetName : sectionName;
-        if (load) { source = file; target = Helpers.feb; }
-        else { source = Helpers.feb; target = file; }
+        if (load) { source = file; target = Helpers.Settings; }
+        else { source = Helpers.Settings; target = file; }
 
         int copied = 0;
 
@@ -1855,7 +1855,7 @@ public partial class MenuSystem
             }
             else
             {
-                if (!Helpers.cxw(section.Name, prefix)) continue;
+                if (!Helpers.StartsWithIgnoreCase(section.Name, prefix)) continue;
 
                 if (targetName != null)
                 {
@@ -1909,7 +1909,7 @@ public partial class MenuSystem
         // "Key12". Digits that already exceed 0 carry no overflow.
         for (int i = TextBuffer.Length - 1; number > 0 && i >= 0; number /= Radix, i--)
             TextBuffer.Builder[i] = (char)(TextBuffer.Builder[i] + number % Radix);
-        Helpers.feb.SetString(entry.Section.Name, Identity(TextBuffer.ToString()), Identity(value));
+        Helpers.Settings.SetString(entry.Section.Name, Identity(TextBuffer.ToString()), Identity(value));
     }
 
     public static void ResetItemStates(Menu menu)
@@ -1928,7 +1928,7 @@ public partial class MenuSystem
 
     public static void SaveEntryRange(string sectionName, string keyName, string value, bool send, int count)
     {
-        IniSection section = Helpers.feb.GetSection(sectionName, false, true);
+        IniSection section = Helpers.Settings.GetSection(sectionName, false, true);
         string key = keyName;
         int length = key.Length;
         // A key ending in "00" is used as a prefix; each index then gets two digits appended to
@@ -1939,7 +1939,7 @@ public partial class MenuSystem
         for (int i = 0; i < count; i++)
         {
             string entryKey = key + (char)('0' + i / Radix) + (char)('0' + i % Radix);
-            section.SetString(Identity(entryKey), value, Helpers.feb);
+            section.SetString(Identity(entryKey), value, Helpers.Settings);
         }
     }
 
@@ -1951,14 +1951,14 @@ public partial class MenuSystem
         Debug.Log(url);
 
         // Only URLs starting with BaseUrl are requested.
-        if (!Helpers.cxs(url, BaseUrl, 0))
+        if (!Helpers.MatchesAt(url, BaseUrl, 0))
             yield break;
 
         bool requestCode = false;
         // This counts days since the last check using the day of the year. With no stored value
         // the default of -7 always passes the minimum wait; crossing a year boundary is fixed by
         // adding 365, e.g. day 2 minus day 360 gives -358 + 365 = 7.
-        int days = DateTime.Now.DayOfYear - Helpers.feb.GetInt("Menu", "LastVersionCheck", -7, true);
+        int days = DateTime.Now.DayOfYear - Helpers.Settings.GetInt("Menu", "LastVersionCheck", -7, true);
         if (days < 0) days += 365;
 
         // Mode 0 checks at most every 3 days and mode hfr at most every 7; other modes always
@@ -2032,10 +2032,10 @@ public partial class MenuSystem
         else
             url += string.Format("?code={0}&email={1:X}", "12345678", 2271560481u);
 
-        if (playerName != null && string.Compare(playerName, "Player 1", true) != 0 && !Helpers.cxs(playerName, FakePrefix, 0))
+        if (playerName != null && string.Compare(playerName, "Player 1", true) != 0 && !Helpers.MatchesAt(playerName, FakePrefix, 0))
             url += "&n=" + WWW.EscapeURL(playerName);
 
-        url += "&Os=" + Helpers.cwl() + "&Unity=1";
+        url += "&Os=" + Helpers.PlatformTag() + "&Unity=1";
 
         UnityWebRequest request = UnityWebRequest.Get(url);
         status.SetDouble(2d, -1);
@@ -2066,7 +2066,7 @@ public partial class MenuSystem
             {
                 int lineCount = 0;
                 int.TryParse(response.Substring(marker + 6), out lineCount);
-                hasError = response.Contains("Warning") || response.Contains("Error") || lineCount != Helpers.cwy(response, '\n');
+                hasError = response.Contains("Warning") || response.Contains("Error") || lineCount != Helpers.CountChar(response, '\n');
             }
         }
 
@@ -2076,8 +2076,8 @@ public partial class MenuSystem
             // The reply is read by position: the first line gives the build and sub-build, then
             // the following lines are read in a fixed order. Reordering these reads breaks the
             // parse.
-            int lineStart = Helpers.cxb(response, pos);
-            int build = Helpers.cxd(Helpers.cxf(response, ref pos, true, false));
+            int lineStart = Helpers.NextLine(response, pos);
+            int build = Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false));
 
             if (build < 0)
             {
@@ -2092,59 +2092,59 @@ public partial class MenuSystem
             }
             else
             {
-                if (!CGameSys.m_Trial && !missingUser && Helpers.feb.GetInt("Menu", "ForceT", 0, true) != 0)
-                    Helpers.feb.SetDouble("Menu", "ForceT", 0d);
+                if (!CGameSys.m_Trial && !missingUser && Helpers.Settings.GetInt("Menu", "ForceT", 0, true) != 0)
+                    Helpers.Settings.SetDouble("Menu", "ForceT", 0d);
                 // The result is 1 only when the server build is newer; the sub-build is compared
                 // only when the builds are equal and a sub-build is set.
                 result = (VersionResult)(build > CGameSys.m_GameBuild ? 1 : 0);
-                int subBuild = Helpers.cxd(Helpers.cxf(response, ref pos, true, false));
+                int subBuild = Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false));
                 if (result == 0 && CGameSys.m_GameSubBuild != 0 && mode != VersionCheckMode.hfq)
                     result = (VersionResult)(subBuild > CGameSys.m_GameSubBuild ? 1 : 0);
             }
 
             if (mode != VersionCheckMode.hfq)
-                Helpers.feb.SetDouble("Menu", "LastVersionCheck", DateTime.Now.DayOfYear);
+                Helpers.Settings.SetDouble("Menu", "LastVersionCheck", DateTime.Now.DayOfYear);
 
             pos = lineStart;
-            int connection = Helpers.cxd(Helpers.cxf(response, ref pos, true, false));
+            int connection = Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false));
             if (connection == -3)
-                Helpers.feb.SetDouble("NW_Intern", "ConnectionTest", -1d);
+                Helpers.Settings.SetDouble("NW_Intern", "ConnectionTest", -1d);
 
-            pos = Helpers.cxb(response, pos);
-            string text = Helpers.cxf(response, ref pos, true, false);
-            Helpers.feb.SetString("NW_Intern", "ChangeLog", (text.Length == 0 || text[0] == '0') ? "-1" : text);
+            pos = Helpers.NextLine(response, pos);
+            string text = Helpers.ReadToken(response, ref pos, true, false);
+            Helpers.Settings.SetString("NW_Intern", "ChangeLog", (text.Length == 0 || text[0] == '0') ? "-1" : text);
 
-            pos = Helpers.cxb(response, pos);
-            int sessionId = Helpers.cxd(Helpers.cxf(response, ref pos, true, false));
-            Helpers.feb.SetDouble("NW_Intern", "SessionId", sessionId);
+            pos = Helpers.NextLine(response, pos);
+            int sessionId = Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false));
+            Helpers.Settings.SetDouble("NW_Intern", "SessionId", sessionId);
 
-            Helpers.cxd(Helpers.cxf(response, ref pos, true, false));
+            Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false));
 
-            Helpers.feb.SetDouble("NW_Intern", "MyReputation", Helpers.cxd(Helpers.cxf(response, ref pos, true, false)));
+            Helpers.Settings.SetDouble("NW_Intern", "MyReputation", Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false)));
 
-            pos = Helpers.cxb(response, pos);
-            string detectedIp = Helpers.cxf(response, ref pos, true, false);
-            Helpers.feb.SetString("NW_Intern", "DetectedIp", detectedIp);
+            pos = Helpers.NextLine(response, pos);
+            string detectedIp = Helpers.ReadToken(response, ref pos, true, false);
+            Helpers.Settings.SetString("NW_Intern", "DetectedIp", detectedIp);
 
-            pos = Helpers.cxb(response, pos);
-            Helpers.feb.SetDouble("NW_Intern", "NameUsed", Helpers.cxd(Helpers.cxf(response, ref pos, true, false)));
+            pos = Helpers.NextLine(response, pos);
+            Helpers.Settings.SetDouble("NW_Intern", "NameUsed", Helpers.ParseLeadingInt(Helpers.ReadToken(response, ref pos, true, false)));
 
             // Only a request that was sent with the placeholder trial code expects an extra line
             // carrying the new code, which is then kept in PlayerPrefs.
             if (requestCode)
             {
-                pos = Helpers.cxb(response, pos);
-                CGameSys.m_UserCode = Helpers.cxf(response, ref pos, true, false);
+                pos = Helpers.NextLine(response, pos);
+                CGameSys.m_UserCode = Helpers.ReadToken(response, ref pos, true, false);
                 PlayerPrefs.SetString("OnTrAc", CGameSys.m_UserCode);
             }
 
             // ban status
-            pos = Helpers.cxb(response, pos);
-            text = Helpers.cxf(response, ref pos, true, false);
+            pos = Helpers.NextLine(response, pos);
+            text = Helpers.ReadToken(response, ref pos, true, false);
             if (text.Length == 0 || text[0] == '0')
-                Helpers.feb.SetDouble("NW_Intern", "BanInfo", -1d);
+                Helpers.Settings.SetDouble("NW_Intern", "BanInfo", -1d);
             else
-                Helpers.feb.SetString("NW_Intern", "BanInfo", text);
+                Helpers.Settings.SetString("NW_Intern", "BanInfo", text);
         }
         else          // downloaded text isn't complete
             result = VersionResult.hft;
@@ -2164,7 +2164,7 @@ public partial class MenuSystem
                 Debug.LogWarningFormat("Warning: didn't find item '{0} for CheckNewBuild", itemName);
         }
 
-        if (Helpers.feb.GetBool("OnlineRanking", "Elo", false))
+        if (Helpers.Settings.GetBool("OnlineRanking", "Elo", false))
             CopyIniSection("OnlineRanking", "Profiles/Mana.dat", false, null, false, true, false, true);
     }
 
@@ -2173,7 +2173,7 @@ public partial class MenuSystem
     {
         status.SetDouble(4d, -1);
 
-        string requestUrl = string.Format("https://www.vendor.example/paypal/KeyRequest.php?g={0}&Id={1}&Os={2}", CGameSys.m_GameNameShort, keyId, Helpers.cwl());
+        string requestUrl = string.Format("https://www.vendor.example/paypal/KeyRequest.php?g={0}&Id={1}&Os={2}", CGameSys.m_GameNameShort, keyId, Helpers.PlatformTag());
         UnityWebRequest request = UnityWebRequest.Get(requestUrl);
         yield return request.Send();
 
@@ -2188,9 +2188,9 @@ public partial class MenuSystem
         // A reply without the "MG-Sign" marker gives status 3, and one beginning with "Invalid"
         // gives 1. Any other reply is saved as the key file with the marker removed and CRLF line
         // endings.
-        if (Helpers.cxr(request.downloadHandler.text, "MG-Sign"))
+        if (Helpers.EndsWithExact(request.downloadHandler.text, "MG-Sign"))
         {
-            if (Helpers.cxs(request.downloadHandler.text, "Invalid", 0))
+            if (Helpers.MatchesAt(request.downloadHandler.text, "Invalid", 0))
             {
                 status.SetDouble(1d, -1);
             }
@@ -2224,8 +2224,8 @@ public partial class MenuSystem
         if (CGameSys.CheckTrialStatus(true))
             return KeyResult.hfz;
 
-        Helpers.feb.SetString("Intern", "UserName", CGameSys.m_UserName);
-        Helpers.feb.SetString("Intern", "UserEmail", CGameSys.m_UserEmail);
+        Helpers.Settings.SetString("Intern", "UserName", CGameSys.m_UserName);
+        Helpers.Settings.SetString("Intern", "UserEmail", CGameSys.m_UserEmail);
 
         Menu current = CurrentMenu;
         Menu.LoadGeneration++;
@@ -2306,7 +2306,7 @@ public partial class MenuSystem
                 }
 
             case 1:                 // start game
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
 
                 if (CurrentMenu == null || (CurrentMenu.gep & MenuFlags.hzk) == 0)
                     CGameSys.PlaySoundEffect(SoundEffect.fup, false, 0, 0, -1, 0, 1f);
@@ -2340,7 +2340,7 @@ public partial class MenuSystem
                 }
                 CloseAllMenus();
 
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
                 CGameSys.PlaySoundEffect(SoundEffect.fup, false, 0, 0, -1, 0, 1f);
 
                 result = 0;
@@ -2615,7 +2615,7 @@ public partial class MenuSystem
 
             case 37:
             case 38:
-                Helpers.cvs(WaitForInputCoroutine(action));
+                Helpers.StartCoroutine(WaitForInputCoroutine(action));
                 break;
 
             case 39:
@@ -2623,7 +2623,7 @@ public partial class MenuSystem
                 break;
 
             case 40:
-                Helpers.cvs(WaitForAxisCoroutine(action));
+                Helpers.StartCoroutine(WaitForAxisCoroutine(action));
                 break;
 
             case 41:                // set input binding
@@ -2631,17 +2631,17 @@ public partial class MenuSystem
                     string text = action.Parameters.GetString(0);
                     string type;
                     int start;
-                    if (Helpers.cxw(text, "Axe<"))
+                    if (Helpers.StartsWithIgnoreCase(text, "Axe<"))
                     {
                         type = "AnalogAxeNeg";
                         start = "Axe<".Length;
                     }
-                    else if (Helpers.cxw(text, "Axe>"))
+                    else if (Helpers.StartsWithIgnoreCase(text, "Axe>"))
                     {
                         type = "AnalogAxePos";
                         start = "Axe>".Length;
                     }
-                    else if (Helpers.cxw(text, "Button"))
+                    else if (Helpers.StartsWithIgnoreCase(text, "Button"))
                     {
                         type = "Button";
                         start = "Button".Length;
@@ -2742,13 +2742,13 @@ public partial class MenuSystem
                 }
 
             case 47:
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
                 break;
 
             case 48:
                 {
-                    IniFile copy = new IniFile(Helpers.feb.FilePath, true);
-                    ApplyIniSettings(copy, Helpers.feb, false);
+                    IniFile copy = new IniFile(Helpers.Settings.FilePath, true);
+                    ApplyIniSettings(copy, Helpers.Settings, false);
                     break;
                 }
 
@@ -2768,9 +2768,9 @@ public partial class MenuSystem
                         while (restored.Next != null)
                             restored = (Menu)restored.Next;
                         if ((restored.gep & MenuFlags.hyz) != 0)
-                            Helpers.feb.SetDouble("Menu", "InGame", 1d);
+                            Helpers.Settings.SetDouble("Menu", "InGame", 1d);
                         else
-                            Helpers.feb.SetDouble("Menu", "InGame", 0d);
+                            Helpers.Settings.SetDouble("Menu", "InGame", 0d);
                     }
                     else
                         OpenMenu(CurrentMenu, MenuOpenFlags.hfg);
@@ -2825,7 +2825,7 @@ public partial class MenuSystem
                         // Indices above 9 use letters: 10 gives 'A'.
                         if (i < Radix) key += (char)('0' + i);
                         else key += (char)('A' + i - Radix);
-                        Helpers.feb.SetDouble(section, Identity(key), -1d);
+                        Helpers.Settings.SetDouble(section, Identity(key), -1d);
                     }
 
                     // Path has the form "/Section/Entry"; the leading slash is optional.
@@ -2852,8 +2852,8 @@ public partial class MenuSystem
 
                             string value = ini.GetString(sectionName, entryName, null);
 
-                            if (value != null) Helpers.feb.SetString(section, Identity(key), Identity(value));
-                            else Helpers.feb.SetDouble(section, Identity(key), -1d);
+                            if (value != null) Helpers.Settings.SetString(section, Identity(key), Identity(value));
+                            else Helpers.Settings.SetDouble(section, Identity(key), -1d);
                         }
                     }
                     else
@@ -2934,13 +2934,13 @@ public partial class MenuSystem
             case 61:                // remove section
                 {
                     string section = action.Parameters.GetString(0);
-                    if (action.Parameters.NodeCount <= 1 || Helpers.feb.GetSection(section, false, false) != null)
-                        Helpers.feb.SetSectionFlag(Identity(section), true, true);
+                    if (action.Parameters.NodeCount <= 1 || Helpers.Settings.GetSection(section, false, false) != null)
+                        Helpers.Settings.SetSectionFlag(Identity(section), true, true);
                     break;
                 }
 
             case 62:
-                LastTimeTick = Helpers.cb;
+                LastTimeTick = Helpers.RealTime;
                 break;
 
             case 63:
@@ -2953,7 +2953,7 @@ public partial class MenuSystem
                             target = localized;
                     }
 
-                    Helpers.cvu(DataFile.NormalizeSlashes(target), true);
+                    Helpers.OpenAddress(DataFile.NormalizeSlashes(target), true);
                     break;
                 }
 
@@ -2966,7 +2966,7 @@ public partial class MenuSystem
                         DataFile.DeleteDirectory(profilePath, true);
                         DataFile.DeleteFile(DataFile.EnsureExtension(profilePath, ".ini"));
 
-                        Helpers.feb.SetString("Game", "Profile", "Default");
+                        Helpers.Settings.SetString("Game", "Profile", "Default");
 
                         Instance.SwitchProfile(true);
                     }
@@ -2997,12 +2997,12 @@ public partial class MenuSystem
                     string playerName;
                     if (action.Parameters.NodeCount > 2) playerName = action.Parameters.GetString(3);
                     else playerName = null;
-                    Helpers.cvs(CheckVersionCoroutine(url, (VersionCheckMode)mode, playerName, action.Parameters, action.Parameters.GetString(0)));
+                    Helpers.StartCoroutine(CheckVersionCoroutine(url, (VersionCheckMode)mode, playerName, action.Parameters, action.Parameters.GetString(0)));
                     break;
                 }
 
             case 77:
-                Helpers.cvs(KeyRequestCoroutine(action.Parameters.GetString(1), action.Parameters, action.Parameters.GetString(0)));
+                Helpers.StartCoroutine(KeyRequestCoroutine(action.Parameters.GetString(1), action.Parameters, action.Parameters.GetString(0)));
                 break;
 
             case 78:
@@ -3156,7 +3156,7 @@ public partial class MenuSystem
                     if (VideoModeIndex != mode)
                     {
                         VideoModeIndex = mode;
-                        Helpers.feb.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
+                        Helpers.Settings.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
                         action.Parameters.SetDouble(Resolutions[mode].refreshRate, -1);
                     }
                     break;
@@ -3172,7 +3172,7 @@ public partial class MenuSystem
                     if (VideoModeIndex != mode)
                     {
                         VideoModeIndex = mode;
-                        Helpers.feb.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
+                        Helpers.Settings.SetDouble("VideoMode", "CurrentMode", VideoModeIndex);
                     }
                     break;
                 }
@@ -3185,7 +3185,7 @@ public partial class MenuSystem
                 if (LastPressedIndex != -1 || action.Parameters.NodeCount > 0)
                 {
                     // Backdating the last input allows an immediate repeat.
-                    LastInputTime = Helpers.hrh - 10d;
+                    LastInputTime = Helpers.GameTime - 10d;
                     result = 0;
                 }
                 break;
@@ -3235,8 +3235,8 @@ public partial class MenuSystem
                             action.Parameters.SetString(string.Empty, -1, false);
                             break;
                         }
-                        key = Helpers.cmj.NextUInt();
-                        key += (ulong)Helpers.cmj.NextUInt() << MaxEditSlots;
+                        key = Helpers.Generator.NextUInt();
+                        key += (ulong)Helpers.Generator.NextUInt() << MaxEditSlots;
                         PlayerPrefs.SetInt("CryptingKeyLow", (int)key);
                         PlayerPrefs.SetInt("CryptingKeyHigh", (int)(key >> MaxEditSlots));
                     }
@@ -3306,8 +3306,8 @@ public partial class MenuSystem
                 }
 
             case 116:
-                InputBuffer.ciz(Helpers.feb);
-                InputBuffer.cix(Helpers.feb);
+                InputBuffer.ciz(Helpers.Settings);
+                InputBuffer.cix(Helpers.Settings);
                 break;
 
             case 117:
@@ -3345,7 +3345,7 @@ public partial class MenuSystem
         WaitMode mode = WaitMode.hgb;
         if (action.Parameters.NodeCount >= 1) mode = (WaitMode)action.Parameters.GetInt(0);
 
-        Helpers.feb.SetBool("Intern", "WaitingInput", true);
+        Helpers.Settings.SetBool("Intern", "WaitingInput", true);
 
         while (true)
         {
@@ -3395,8 +3395,8 @@ public partial class MenuSystem
                         CGameSys.ProcessFrameInput(false);
                         InputLocked = IsWaitingInput = false;
                         LastPressedIndex = -1;
-                        LastInputTime = Helpers.hrh + 0.5;
-                        Helpers.feb.SetBool("Intern", "WaitingInput", false);
+                        LastInputTime = Helpers.GameTime + 0.5;
+                        Helpers.Settings.SetBool("Intern", "WaitingInput", false);
 
                         yield break;
                     }
@@ -3413,7 +3413,7 @@ public partial class MenuSystem
 
         InputLocked = IsWaitingInput = true;
 
-        Helpers.feb.SetBool("Intern", "WaitingInput", true);
+        Helpers.Settings.SetBool("Intern", "WaitingInput", true);
 
         bool captured = false;
 
@@ -3497,8 +3497,8 @@ public partial class MenuSystem
             CGameSys.ProcessFrameInput(false);
             InputLocked = IsWaitingInput = false;
             LastPressedIndex = -1;
-            LastInputTime = Helpers.hrh;
-            Helpers.feb.SetBool("Intern", "WaitingInput", false);
+            LastInputTime = Helpers.GameTime;
+            Helpers.Settings.SetBool("Intern", "WaitingInput", false);
             CGameSys.PlaySoundEffect(captured ? SoundEffect.fuq : SoundEffect.fus, false, 0, 0, -1, 0, 1f);
             InputBuffer.gox = 80;
 
@@ -3703,7 +3703,7 @@ public partial class MenuSystem
         BorderRightSetting = CGameSys.CreateTrackEntry("Intern", "ScreenBorderRight", 0f);
         BorderTopSetting = CGameSys.CreateTrackEntry("Intern", "ScreenBorderTop", 0f);
         BorderBottomSetting = CGameSys.CreateTrackEntry("Intern", "ScreenBorderBottom", 0f);
-        UseHardwareCursor = Helpers.feb.GetBool("Menu", "HardwareCursor", false);
+        UseHardwareCursor = Helpers.Settings.GetBool("Menu", "HardwareCursor", false);
         MenuItem.ItemContext = null;
         MenuItem.FallbackContext = null;
         CursorDraw = Drawable.dif("Menu/Cursor", true, false);
@@ -3721,7 +3721,7 @@ public partial class MenuSystem
         ArrowLeftGlyph = "◀";
         ArrowDownGlyph = "▼";
         ArrowUpGlyph = "▲";
-        Helpers.feb.SetULong("VideoMode", "NbDevice", 0ul);
+        Helpers.Settings.SetULong("VideoMode", "NbDevice", 0ul);
         MenuItem.DefaultActionChain.AddNode();
         MenuFolder = folder + '/';
 
@@ -3730,7 +3730,7 @@ public partial class MenuSystem
         {
             if (i == 0)
             {
-                menuFiles[i] = Helpers.cxh(DataFile.ReadAllText(MenuFolder + "MenuList", true), new char[] { '\n' });
+                menuFiles[i] = Helpers.SplitTrimmed(DataFile.ReadAllText(MenuFolder + "MenuList", true), new char[] { '\n' });
                 menuFiles[i] = DataFile.SearchFiles(MenuFolder, "*.menu", true, false, menuFiles[i]);
             }
             else if (ExtraMenuFolder != null)
@@ -3760,7 +3760,7 @@ public partial class MenuSystem
                 string name = globalItem.Display.Name;
                 if (name.Equals("DrawFps", StringComparison.OrdinalIgnoreCase))
                     FpsItem = globalItem;
-                else if (Helpers.cxs(name, "Arrow", 0))
+                else if (Helpers.MatchesAt(name, "Arrow", 0))
                 {
                     name = name.Substring(5);
                     if (name.Equals("Left", StringComparison.OrdinalIgnoreCase))
@@ -3794,7 +3794,7 @@ public partial class MenuSystem
         FocusedMenu = null;
         CurrentMenu = null;
         IsWaitingInput = false;
-        Helpers.feb.SetULong("VideoMode", "DeviceNum", 0ul);
+        Helpers.Settings.SetULong("VideoMode", "DeviceNum", 0ul);
         CrashMenu = FindMenu("Crash");
         MenuItem.CurrentMenu = null;
         MenuItem.CurrentItem = null;
@@ -3808,7 +3808,7 @@ public partial class MenuSystem
     {
         BigText font = FontList;
 
-        if (Helpers.feb != null)
+        if (Helpers.Settings != null)
         {
             CancelPendingEdit();
             CommitEditSlots();                               // record variables
@@ -4009,7 +4009,7 @@ public partial class MenuSystem
         int savedPause = PauseFrames;
         PauseFrames = PauseFrames != 0 ? 1 : 0;
 
-        Helpers.feb.SetDouble("Intern", "Time", Helpers.hrh);
+        Helpers.Settings.SetDouble("Intern", "Time", Helpers.GameTime);
 
         if (CurrentMenu == null)
         {           // open title menu
@@ -4037,9 +4037,9 @@ public partial class MenuSystem
 
         if (timeout != 0f)
         {
-            Helpers.feb.SetDouble("Intern", "TimeBack", Mathf.Max(0f, Mathf.Round(timeout - (float)(Helpers.cb - LastTimeTick))));
+            Helpers.Settings.SetDouble("Intern", "TimeBack", Mathf.Max(0f, Mathf.Round(timeout - (float)(Helpers.RealTime - LastTimeTick))));
 
-            if (LastTimeTick + timeout <= Helpers.cb)
+            if (LastTimeTick + timeout <= Helpers.RealTime)
                 ActionPressed = true;
         }
 
@@ -4187,7 +4187,7 @@ public partial class MenuSystem
         }
 
         if (inputIndex < CGameSys.m_pAttachedInput.Length || movedMouse)
-            Helpers.feb.SetDouble("Intern", "LastInputTime", Helpers.hrh);
+            Helpers.Settings.SetDouble("Intern", "LastInputTime", Helpers.GameTime);
 
         if (inputIndex == 0)
         {
@@ -4212,7 +4212,7 @@ public partial class MenuSystem
             if (!Instance.CanContinue())
             {
                 CloseAllMenus();
-                Helpers.feb.Save(null);
+                Helpers.Settings.Save(null);
                 CGameSys.m_pCurrent.IsReadyToStart(null, true);
 
                 CGameSys.m_pCurrent.SetPause(false, 1);
@@ -4302,7 +4302,7 @@ public partial class MenuSystem
             TextEditor editor = (TextEditor)GUIUtility.GetStateObject(typeof(TextEditor), GUIUtility.keyboardControl);
             if (editor != null && editor.hasSelection)
             {
-                float blink = Mathf.Lerp(0.66f, 1f, (Mathf.Sin((float)(Helpers.cb % 10000d) * 8f) + 1f) * 0.5f);
+                float blink = Mathf.Lerp(0.66f, 1f, (Mathf.Sin((float)(Helpers.RealTime % 10000d) * 8f) + 1f) * 0.5f);
                 Color color = TextColor;
                 GUI.contentColor = new Color(color.r * blink, color.g * blink, color.b * blink, color.a);
             }
@@ -4325,7 +4325,7 @@ public partial class MenuSystem
                 GUI.FocusControl("MyTextField");
                 FocusPending = false;
             }
-            else if (GUI.GetNameOfFocusedControl() != "MyTextField" || CustomGui.m_MaxPixelPerLine == 0f && Helpers.hrh > EditStartTime + 0.5 && UnityEngine.Event.current != null && UnityEngine.Event.current.isKey && (UnityEngine.Event.current.keyCode == KeyCode.Return || UnityEngine.Event.current.keyCode == KeyCode.KeypadEnter))
+            else if (GUI.GetNameOfFocusedControl() != "MyTextField" || CustomGui.m_MaxPixelPerLine == 0f && Helpers.GameTime > EditStartTime + 0.5 && UnityEngine.Event.current != null && UnityEngine.Event.current.isKey && (UnityEngine.Event.current.keyCode == KeyCode.Return || UnityEngine.Event.current.keyCode == KeyCode.KeypadEnter))
             {
                 EditDone = true;
                 UnityEngine.Input.ResetInputAxes();
@@ -4431,7 +4431,7 @@ public partial class MenuSystem
     {
         // The crash overlay shows only within 180 s of the last loop time, and only when no loop
         // phase is active.
-        if (LoopTracker.LastLoopTime < Helpers.cb - 180d || LoopTracker.currentPhase != 0)
+        if (LoopTracker.LastLoopTime < Helpers.RealTime - 180d || LoopTracker.currentPhase != 0)
             return;
 
         if (CrashMenu != null)

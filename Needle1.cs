@@ -569,7 +569,7 @@ public class WorkshopItem2: ChainNode {
       if (this.Parent == null) {
         CachedPath = DataFile.GetFileName(this.Path);
         // A trailing slash is dropped so the cached name ends without a separator.
-        if (Helpers.cxr(CachedPath, "/")) {
+        if (Helpers.EndsWithExact(CachedPath, "/")) {
           CachedPath = CachedPath.Substring(0, CachedPath.Length - 1);
         }
       } else {

@@ -223,14 +223,14 @@ internal partial class OnlineState : GameMode
 	internal static int GetSkillLevel(int elo, int gameCount)
 	{
 		int result;
-		if (gameCount < Helpers.feb.GetInt("Network", "NbNewPlayerGame", 10, true))
+		if (gameCount < Helpers.Settings.GetInt("Network", "NbNewPlayerGame", 10, true))
 		{
 			result = 5;
 		}
 		else
 		{
 			int level = 0;
-			while (level < OnlineState.LevelKeys.Length && elo < Helpers.feb.GetInt("NW_Intern", OnlineState.LevelKeys[level], OnlineState.LevelThresholds[level], true))
+			while (level < OnlineState.LevelKeys.Length && elo < Helpers.Settings.GetInt("NW_Intern", OnlineState.LevelKeys[level], OnlineState.LevelThresholds[level], true))
 			{
 				level++;
 			}
@@ -268,7 +268,7 @@ internal partial class OnlineState : GameMode
 
 	internal static void SaveOtherPeerState(GameMode.PeerStatus state)
 	{
-		Helpers.feb.SetDouble("NW_Intern", "OtherPeerState", (double)state);
+		Helpers.Settings.SetDouble("NW_Intern", "OtherPeerState", (double)state);
 	}
 
 	internal static void SetRunning(bool running = true)

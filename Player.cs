@@ -327,7 +327,7 @@ internal class Player
 	/// </summary>
 	internal void Load(string section, bool skills)
 	{
-		IniFile ini = Helpers.feb;
+		IniFile ini = Helpers.Settings;
 		ShortName = ini.GetString(section, "ShortName", ShortName) ?? string.Empty;
 		SetName(ini.GetString(section, "Name", Name.Length != 0 ? Name : section));
 		Female = ini.GetBool(section, "Female", Female);
@@ -371,7 +371,7 @@ internal class Player
 	/// </summary>
 	internal void bhc(string section, bool reset)
 	{
-		IniFile ini = Helpers.feb;
+		IniFile ini = Helpers.Settings;
 		for (int i = 0; i < OutfitCount; i++)
 		{
 			string key = "Outfit_" + i.ToString("D2");
@@ -403,7 +403,7 @@ internal class Player
 	/// <summary>Writes the outfit to a section (the reverse of bhc).</summary>
 	internal void Save(string section)
 	{
-		IniFile ini = Helpers.feb;
+		IniFile ini = Helpers.Settings;
 		for (int i = 0; i < OutfitCount; i++)
 		{
 			string key = "Outfit_" + i.ToString("D2");
@@ -431,7 +431,7 @@ internal class Player
 	/// </summary>
 	internal void bgl(string section, PlayerFlag flag)
 	{
-		IniFile ini = Helpers.feb;
+		IniFile ini = Helpers.Settings;
 		ini.SetString(section, "Name", Name);
 		ini.SetString(section, "ShortName", ShortName);
 		ini.SetBool(section, "Female", Female);
@@ -476,13 +476,13 @@ internal class Player
 		{
 			foreach (IniFile.IniEntry e in edited.Entries.Values)
 			{
-				Helpers.feb.SetString(name, e.Key, e.AsString());
+				Helpers.Settings.SetString(name, e.Key, e.AsString());
 			}
 		}
 		int tourNum = TourNum; // a player file names no tour player: he stays the one he is
 		Load(name, !keepSkills);
 		TourNum = tourNum;
-		SetName(Helpers.feb.GetString(name, "Name", name));
+		SetName(Helpers.Settings.GetString(name, "Name", name));
 		Female = sex == PlayerFlag.Female;
 	}
 

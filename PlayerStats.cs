@@ -52,8 +52,8 @@ internal class PlayerStats
 			float mine = Values[i].ToFloat();
 			float total = mine + opponent.Values[i].ToFloat();
 			string key = "Stat_" + i.ToString("D2");
-			Helpers.feb.SetDouble(section, key, mine);
-			Helpers.feb.SetDouble(section, key + "%", total != 0f ? (double)UnityEngine.Mathf.Round(mine * 100f / total) : 50.0);
+			Helpers.Settings.SetDouble(section, key, mine);
+			Helpers.Settings.SetDouble(section, key + "%", total != 0f ? (double)UnityEngine.Mathf.Round(mine * 100f / total) : 50.0);
 		}
 	}
 }

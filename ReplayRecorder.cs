@@ -335,7 +335,7 @@ internal partial class ReplayRecorder
 		CourtScene scene = CGameTe.MainGame;
 		this.WasHudVisible = scene.DangerZoneObject.Root.activeSelf;
 		scene.ix();
-		Helpers.feb.SetBool("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
+		Helpers.Settings.SetBool("Intern", "ReplaySkippedPoint", this.IsSkipLocked);
 	}
 
 	/// <summary>

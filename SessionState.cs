@@ -148,12 +148,12 @@ public class SessionState
 	public static void BlockChat(bool block)
 	{
 		ChatBlocked = block;
-		Helpers.feb.SetBool("NW_Intern", "ChatBlocked", ChatBlocked);
+		Helpers.Settings.SetBool("NW_Intern", "ChatBlocked", ChatBlocked);
 	}
 
 	public static void SetOtherChatBlocked(bool blocked)
 	{
 		OtherBlockedChat = blocked;
-		Helpers.feb.SetBool("NW_Intern", "OtherBlockedChat", OtherBlockedChat);
+		Helpers.Settings.SetBool("NW_Intern", "OtherBlockedChat", OtherBlockedChat);
 	}
 }

@@ -117,13 +117,13 @@ public static partial class SoundEngine
         public ClipSet(string _name)
         {
             // Each comma-separated part is one variant, written as "file [volume] [weight]".
-            string[] names = Helpers.cxh(_name, ',');
+            string[] names = Helpers.SplitTrimmed(_name, ',');
 
             Clips = new ClipEntry[names.Length];
 
             for (int i = 0; i < names.Length; i++)
             {
-                string[] spl = Helpers.cxh(names[i], ' ');
+                string[] spl = Helpers.SplitTrimmed(names[i], ' ');
 
                 // defaults
                 Clips[i] = new ClipEntry
@@ -188,7 +188,7 @@ public static partial class SoundEngine
 
             int i;
 
-            float lottery = Helpers.cvx(TotalWeight);
+            float lottery = Helpers.RandomInt(TotalWeight);
             // Walks the weights until the draw falls inside one. For example, with weights 1000
             // and 500 (total 1500), a draw of 1200 skips the first entry (1200 > 1000), leaving
             // 200, which picks index 1.

@@ -246,8 +246,8 @@ public static partial class SoundEngine
             ClipCache = new Dictionary<string, Dictionary<string, ClipSet>>();
             VoiceNames = new string[2][];
 
-            VoiceNames[0] = Helpers.cxh(SoundSettings.GetString("Voices", "Male", "01"), ',');
-            VoiceNames[1] = Helpers.cxh(SoundSettings.GetString("Voices", "Female", "01"), ',');
+            VoiceNames[0] = Helpers.SplitTrimmed(SoundSettings.GetString("Voices", "Male", "01"), ',');
+            VoiceNames[1] = Helpers.SplitTrimmed(SoundSettings.GetString("Voices", "Female", "01"), ',');
         }
 
         EngineRoot = new GameObject("SoundEngine");
@@ -297,10 +297,10 @@ public static partial class SoundEngine
 
         Emitter.Shared = new Emitter();
 
-        AudioListener.volume = Helpers.feb.GetFloat("Sound", "MasterVol", 1f);
-        AmbienceVolume = Helpers.feb.GetFloat("Sound", "AmbienceVol", 0.6f);
-        MusicVolume = Helpers.feb.GetFloat("Sound", "MusicVolume", 1f);
-        MusicPath = Helpers.feb.GetString("Sound", "MusicPath", "Music") + '/';
+        AudioListener.volume = Helpers.Settings.GetFloat("Sound", "MasterVol", 1f);
+        AmbienceVolume = Helpers.Settings.GetFloat("Sound", "AmbienceVol", 0.6f);
+        MusicVolume = Helpers.Settings.GetFloat("Sound", "MusicVolume", 1f);
+        MusicPath = Helpers.Settings.GetString("Sound", "MusicPath", "Music") + '/';
 
         // This needs Channels to exist, because SetSpeakerMode touches the music and fading
         // channels.
@@ -316,7 +316,7 @@ public static partial class SoundEngine
         DriverSpeakerModeIndex = FindSpeakerMode(AudioSettings.driverCapabilities);
 
         // Applies the configured speaker mode without saving it
-        SetSpeakerMode(Helpers.feb.GetInt("Audio", "SpeakerMode", DriverSpeakerModeIndex, true), false);
+        SetSpeakerMode(Helpers.Settings.GetInt("Audio", "SpeakerMode", DriverSpeakerModeIndex, true), false);
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ public static partial class SoundEngine
         {
             // Speaker modes are stored as an index into SpeakerModes, so reordering that array
             // changes saved settings.
-            Helpers.feb.SetDouble("Audio", "SpeakerMode", _smode);
+            Helpers.Settings.SetDouble("Audio", "SpeakerMode", _smode);
 
             // restart the music after the audio reset
             SoundEngine.PlayMusic(SoundEngine.MusicChannel().ClipKey, SoundEngine.hox, true, true, true);
@@ -511,7 +511,7 @@ public static partial class SoundEngine
                 fade_vol = fad.Source.volume;
             // Swaps the two AudioSource references, so the old track keeps playing on the fading
             // source.
-            Helpers.cwf(ref fad.Source, ref music.Source);
+            Helpers.Swap(ref fad.Source, ref music.Source);
 
             // The GameObject names are swapped back, so "Ambience" and "FadingOut" keep naming the
             // role, not the object.
@@ -538,9 +538,9 @@ public static partial class SoundEngine
         {
             // This fixes launching a crossfade twice in a row
             if (FadeRoutine != null)
-                Helpers.cvt(FadeRoutine);
+                Helpers.StopCoroutine(FadeRoutine);
 
-            FadeRoutine = Helpers.cvs(CrossfadeRoutine(vol, music.Source, fad.Source));
+            FadeRoutine = Helpers.StartCoroutine(CrossfadeRoutine(vol, music.Source, fad.Source));
         }
     }
 
@@ -708,7 +708,7 @@ public static partial class SoundEngine
             int resultIndex = (_clip).name.IndexOf("Loop.");
             // The clip name is the full file path set by LoadClip. "Loop." at Length - 8 matches a
             // three-letter extension, as in "xLoop.ogg".
-            sjasjaPlay.Source.loop = Helpers.cxr(_clip.name, "Loop") || (resultIndex >= 0 && resultIndex == _clip.name.Length - 8);
+            sjasjaPlay.Source.loop = Helpers.EndsWithExact(_clip.name, "Loop") || (resultIndex >= 0 && resultIndex == _clip.name.Length - 8);
 
             // The channel takes over the pending disk load so it can wait for it. The static field
             // is then cleared for the next call.
@@ -908,7 +908,7 @@ public static partial class SoundEngine
             {
                 // Keys ending in "Stop", "Dot" and "DotEnd" are expected to be missing, so they
                 // are not reported.
-                if (!Helpers.cxr(_b, "Stop")
+                if (!Helpers.EndsWithExact(_b, "Stop")
                     && _b != "Dot" && _b != "DotEnd"
                 )
                     UnityEngine.Debug.LogWarningFormat("Can't find AudioClip '{0}' (/{1}/{2})", filenames, tmp_backup, _b);
@@ -1114,7 +1114,7 @@ public static partial class SoundEngine
             {
                 if (PendingLoad != null || Source.clip.loadState == AudioDataLoadState.Loading || Source.clip.loadState == AudioDataLoadState.Unloaded)
                 {
-                    Helpers.cvs(WaitThenPlay(_loop));
+                    Helpers.StartCoroutine(WaitThenPlay(_loop));
                     return;
                 }
             }

@@ -67,7 +67,7 @@ internal partial class Stadium
 	internal void Initialize(bool instant=false)
 	{
 		if (Seed == 0)
-			Seed = (uint)Helpers.cwe ();
+			Seed = (uint)Helpers.ClockSeed ();
 
 		if (Desc != null)
 			Desc.RebuildCrowd (instant);
@@ -83,10 +83,10 @@ internal partial class Stadium
 			Shown = c;
 			
 			if (c)
-				Helpers.cvs (ZoneToggleRoutine (immediate, true));
+				Helpers.StartCoroutine (ZoneToggleRoutine (immediate, true));
 			else
 			{
-				Helpers.cvs (ZoneToggleRoutine (immediate, false));
+				Helpers.StartCoroutine (ZoneToggleRoutine (immediate, false));
 				Ready = false;
 			}
 			
@@ -115,17 +115,17 @@ internal partial class Stadium
 					{
 					default:
 					case 0:
-						xOK = Helpers.cxs (n, CTe.gjf[2], 0);
+						xOK = Helpers.MatchesAt (n, CTe.gjf[2], 0);
 						break;
 					case 1:
-						xOK = Helpers.cxs (n, CTe.gjf[1], 0);
+						xOK = Helpers.MatchesAt (n, CTe.gjf[1], 0);
 						break;
 					case 2:
-						xOK = Helpers.cxs (n, CTe.gjf[3], 0) || Helpers.cxs (n, CTe.gjf[4], 0);
+						xOK = Helpers.MatchesAt (n, CTe.gjf[3], 0) || Helpers.MatchesAt (n, CTe.gjf[4], 0);
 						break;
 					}
 
-					if (xOK && (Helpers.cwz(n,5)=='3') ^ (x==0))
+					if (xOK && (Helpers.CharAt(n,5)=='3') ^ (x==0))
 					{
 						SeatZones[y].SetRenderersEnabled(!enable);
 						
@@ -211,9 +211,9 @@ internal partial class Stadium
 			return false;
 		
 		LoadedIndex = index;
-		MeshName = Helpers.feb.GetString (SceneName, "Mesh", "Stadium01");
-		LightIntensity = Helpers.feb.GetFloat (SceneName, "Light", 1f);
-		ForceSunFlag = Helpers.feb.GetBool ("Camera", "ForceSunInBack", false);
+		MeshName = Helpers.Settings.GetString (SceneName, "Mesh", "Stadium01");
+		LightIntensity = Helpers.Settings.GetFloat (SceneName, "Light", 1f);
+		ForceSunFlag = Helpers.Settings.GetBool ("Camera", "ForceSunInBack", false);
 		Desc = null;
 		return true;
 	}
@@ -253,7 +253,7 @@ internal partial class Stadium
 		}
 		else	// 2D Environment
 		{
-			Indoor = Helpers.feb.GetBool (SceneName, "Indoor", false);
+			Indoor = Helpers.Settings.GetBool (SceneName, "Indoor", false);
 
 			// Stadium2d root
 			if (Root2d == null)
@@ -481,7 +481,7 @@ internal partial class Stadium
 		{
 			// Aspect ratio
 			string xRatio = Am.Config.GetString ("Camera", "AspectRatio", "1.7777");
-			string[] xParts = Helpers.cxh (xRatio, ':');
+			string[] xParts = Helpers.SplitTrimmed (xRatio, ':');
 			AspectRatio = (xParts.Length == 2) ? MathUtil.ParseFloat (xParts[0]) / MathUtil.ParseFloat (xParts[1]) : MathUtil.ParseFloat (xParts[0]);
 
 			if (AspectRatio == 0f || float.IsNaN (AspectRatio))

@@ -53,13 +53,13 @@ class SteamManager : MonoBehaviour {
       // If Steam is not running or the game wasn't started through Steam, SteamAPI_RestartAppIfNecessary starts the 
       // Steam client and also launches this game again if the User owns it.
       if (SteamAPI.RestartAppIfNecessary(CGameSys.m_SteamAppID)) {
-        Helpers.cyq();
+        Helpers.Quit();
         return;
       } //if
     } catch (DllNotFoundException e) { // We catch this exception here, as it will be the first occurrence of it.
       Debug.LogError("[Steamworks.NET] Could not load [lib]steam_api.dll/so/dylib. It's likely not in the correct location. Refer to the README for more details.\n" + e, this);
 
-      Helpers.cyq();
+      Helpers.Quit();
       return;
     } //catch
 

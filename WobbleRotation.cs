@@ -15,12 +15,12 @@ public class WobbleRotation : MonoBehaviour {
 
   void OnEnable() {
     // Resets the phase on every enable, so the sway restarts from m_Offset.
-    FirstTime = Helpers.hrh;
+    FirstTime = Helpers.GameTime;
   }
 
   void Update() {
     Vector3 Rotation = new Vector3();
-    float Angle = (float) (Helpers.hrh - FirstTime);
+    float Angle = (float) (Helpers.GameTime - FirstTime);
     for (int Axis=0; Axis<3; Axis++)
       Rotation[Axis] = Mathf.Sin(Angle*m_Speed[Axis] + m_Offset[Axis])*m_MaxRotation[Axis];
     transform.localRotation = Quaternion.Euler(Rotation)*FirstRotation;

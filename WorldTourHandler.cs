@@ -651,7 +651,7 @@ internal partial class WorldTourHandler : MenuSystem {
             player.LoadEdited(playerName, sex == Draw2.PlayerSex.Female ? Player.PlayerFlag.Female : Player.PlayerFlag.Male, false);
             player.LoadProfile(playerName, true);
             // The entrant's human flag is stored under the player's name in the preferences.
-            Helpers.feb.SetBool(playerName, "Human", playerEntry.Human);
+            Helpers.Settings.SetBool(playerName, "Human", playerEntry.Human);
             break;
         case WorldTourAction.GetNbPlayerFromCountry:
             int countryId = CGame.WorldTour.FindCountry(command.Args.GetString(0), Draw2.SortOrder.ByCode);
@@ -782,9 +782,9 @@ internal partial class WorldTourHandler : MenuSystem {
             int firstSlot = CGame.WorldTour.FindWeekTournament(slotTour, ref slotWeek, slotIndex, true, slotType, slotLimit, slotFilter);
             // A first slot of 0 marks the first tournament of the week. The value is also used as
             // the index into SelectedIds2.
-            Helpers.feb.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
+            Helpers.Settings.SetBool(slotSection, "FirstOfWeek", firstSlot == 0);
             // Assign the week as well.
-            Helpers.feb.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
+            Helpers.Settings.SetNumber(slotSection, "CurrentWeek", (double)slotWeek);
             CGame.WorldTour.StoreWeekInfo(CGame.WorldTour.SelectedIds2[firstSlot], slotTour, slotSection, byCountry);
             break;
         case WorldTourAction.GetDoublePartner:
@@ -836,7 +836,7 @@ internal partial class WorldTourHandler : MenuSystem {
             deletePath = DataFile.ChangeExtension(deletePath, ".ini");
             DataFile.Delete(deletePath);
             // After a delete, the space flag in the preferences is set to 1.
-            Helpers.feb.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
+            Helpers.Settings.SetNumber("WT_Intern", "SavEnoughSpace", 1.0);
             break;
         case WorldTourAction.GetSkillName:
             // The skill index is clamped to 0 through 51.
@@ -923,8 +923,8 @@ internal partial class WorldTourHandler : MenuSystem {
                 CoachRoster.CoachTournament coachSlot = CGame.WorldTour.GetCoachSlot(bonusEntry);
                 // Coefficient = round(momentum + talent[13] * 0.3). Example: a momentum of 10 with
                 // a talent of 20 gives 16.
-                Helpers.feb.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
-                Helpers.feb.SetString("WT_Intern", "NbCounterAgingYear", coachSlot.Pressure.ToString("0.#"));
+                Helpers.Settings.SetNumber("WT_Intern", "CounterAgingCoeff", (double)Mathf.Round(coachSlot.Momentum + bonusPlayer.Talent[13] * 0.3f));
+                Helpers.Settings.SetString("WT_Intern", "NbCounterAgingYear", coachSlot.Pressure.ToString("0.#"));
             }
             break;
         case WorldTourAction.GetVolleyStyleTrainingBonus:
@@ -1126,7 +1126,7 @@ internal partial class WorldTourHandler : MenuSystem {
             }
             break;
         case WorldTourAction.GetTrainingScheduleInfo:
-            IniFile.IniSection infoSection = Helpers.feb.GetSection(command.Args.GetString(0), true, true);
+            IniFile.IniSection infoSection = Helpers.Settings.GetSection(command.Args.GetString(0), true, true);
             // The index is capped at 19. Negative values select the schedule being edited instead
             // of a stored one.
             int infoIndex = Mathf.Min(19, command.Args.GetInt(1));
@@ -1134,11 +1134,11 @@ internal partial class WorldTourHandler : MenuSystem {
             int totalXp;
             Draw2 infoData = CGame.WorldTour;
             TrainingSchedule infoSchedule = infoIndex < 0 ? infoData.EditedSchedule : infoData.Coaches[0].Staff[infoIndex];
-            infoSection.SetString("Name", infoSchedule.Label, Helpers.feb);
-            infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, Helpers.feb);
-            infoSection.SetString("HelpText", infoSchedule.BuildSummary(out totalHour, out totalXp), Helpers.feb);
-            infoSection.SetNumber("TotalHour", (double)totalHour, Helpers.feb);
-            infoSection.SetNumber("TotalXP", (double)totalXp, Helpers.feb);
+            infoSection.SetString("Name", infoSchedule.Label, Helpers.Settings);
+            infoSection.SetNumber("NbStep", (double)infoSchedule.EntryCount, Helpers.Settings);
+            infoSection.SetString("HelpText", infoSchedule.BuildSummary(out totalHour, out totalXp), Helpers.Settings);
+            infoSection.SetNumber("TotalHour", (double)totalHour, Helpers.Settings);
+            infoSection.SetNumber("TotalXP", (double)totalXp, Helpers.Settings);
             break;
         case WorldTourAction.StopScheduleRecording:
             Draw2 stopData = CGame.WorldTour;

@@ -34,9 +34,9 @@ public class CareerMatchTests : System.IDisposable
     [Fact]
     public void AHumanPlaysHisCareerMatchAndItsResultLandsInTheDraw()
     {
-        Helpers.feb.SetValue("WorldTour", "GamesPerSet", 1.0);  // a short match
+        Helpers.Settings.SetValue("WorldTour", "GamesPerSet", 1.0);  // a short match
         try { PlayTheCareerMatch(); }
-        finally { Helpers.feb.SetValue("WorldTour", "GamesPerSet", 6.0); }
+        finally { Helpers.Settings.SetValue("WorldTour", "GamesPerSet", 6.0); }
     }
 
     // A won career match: the statistics opened from its MatchEnd are shown, and the next round's
@@ -44,7 +44,7 @@ public class CareerMatchTests : System.IDisposable
     [Fact]
     public void AWonCareerMatchShowsItsStatisticsBeforeTheNextRound()
     {
-        Helpers.feb.SetValue("WorldTour", "GamesPerSet", 1.0);
+        Helpers.Settings.SetValue("WorldTour", "GamesPerSet", 1.0);
         try
         {
             StartHisFirstMatch(out _, out _, out _);
@@ -69,7 +69,7 @@ public class CareerMatchTests : System.IDisposable
             }
             Assert.False(CGame.SaveCheckDone);
         }
-        finally { Helpers.feb.SetValue("WorldTour", "GamesPerSet", 6.0); }
+        finally { Helpers.Settings.SetValue("WorldTour", "GamesPerSet", 6.0); }
     }
 
     // A new career in a tour of its own, entered in the first event of next week (its bank and
@@ -81,7 +81,7 @@ public class CareerMatchTests : System.IDisposable
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         human = coach.TourNum;
         Click(640, 555); // Enter an event
-        bank = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+        bank = Helpers.Settings.GetInt("WT_Event0", "BnkNum", -1, false);
         Click(640, 230); // the first one of next week
         Assert.Equal("Career", Current());
         Assert.True(bank >= 0);

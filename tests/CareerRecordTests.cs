@@ -16,7 +16,7 @@ public class CareerRecordTests
 
     static void Press(KeyCode key, float x, float y) { EngineHost.MouseMove(0, 0); Frames(2); EngineHost.MouseMove(x, y); Frames(10); EngineHost.PressKey(key); Frames(40); }
     static void Type(string text) { EngineHost.TypeText(text); Frames(text.Length + 2); EngineHost.PressKey(KeyCode.Return); Frames(); }
-    static string Cfg(string section, string key) { return Helpers.feb.GetString(section, key, null); }
+    static string Cfg(string section, string key) { return Helpers.Settings.GetString(section, key, null); }
 
     // A career begun from the menus, and weeks played by the tour worker's step.
     static Draw2 CareerWeeksIn(int weeks)
@@ -108,7 +108,7 @@ public class CareerRecordTests
         roster.Members[0].PayFor = roster.Members[0].TravelWith = 1;
         Assert.Equal(second + trainer.Measurements[1], tour.GetStatValue(tour.Players[human], trainer.dkl, Draw2.ValueKind.bka)); // his second stat
         Assert.Equal(0f, tour.GetStatValue(tour.Players[(other + 1) % tour.EntrantCount2], trainer.dkk, Draw2.ValueKind.bka)); // a player he does not coach
-        Helpers.feb.SetDouble("WT_Training", "Stat", (double)trainer.dkk);
+        Helpers.Settings.SetDouble("WT_Training", "Stat", (double)trainer.dkk);
         Click(1100, 565); // Team and training
         Assert.Equal("CareerTraining", MenuSystem.CurrentMenu.Name);
         Assert.Contains("\"" + trainer.Name + "\"", Shot());
@@ -144,17 +144,17 @@ public class CareerRecordTests
         int played = tour.Players[top].Results[0][0].Seed >= 0 ? 0 : 1;
         int idle = System.Array.FindIndex(tour.Players[top].Results[0], r => r.Seed < 0);
         Click(1100, 515); // Player's record
-        Helpers.feb.SetDouble("WT_Record", "Player", top);
-        Helpers.feb.SetDouble("WT_Record", "Skill", 5);
-        Helpers.feb.SetDouble("WT_Record", "Title", 19);
-        Helpers.feb.SetDouble("WT_Record", "Week", played + 1);
+        Helpers.Settings.SetDouble("WT_Record", "Player", top);
+        Helpers.Settings.SetDouble("WT_Record", "Skill", 5);
+        Helpers.Settings.SetDouble("WT_Record", "Title", 19);
+        Helpers.Settings.SetDouble("WT_Record", "Week", played + 1);
         Frames();
         string name = tour.Banks[tour.Players[top].Results[0][played].Seed].Name;
         Assert.Contains("\"" + name + "\"", Shot());
         Assert.Contains("\"Skill 6\"", Shot());
         Assert.DoesNotContain("\"Skill05\"", Shot());
         Assert.DoesNotContain(EngineHost.Screen(), l => l.Contains(", 536, ") && l.Contains("Label") && float.Parse(l.Substring(l.IndexOf('(') + 1).Split(',')[0]) < 640f); // no 20th title
-        Helpers.feb.SetDouble("WT_Record", "Week", idle + 1);
+        Helpers.Settings.SetDouble("WT_Record", "Week", idle + 1);
         Frames();
         Assert.DoesNotContain("\"" + name + "\"", Shot());
         Assert.DoesNotContain(EngineHost.Screen(), l => l.Contains(", 612, ") && l.Contains("Label") && float.Parse(l.Substring(l.IndexOf('(') + 1).Split(',')[0]) < 640f);

@@ -217,7 +217,7 @@ public class CareerRulesTests
         tour.Coaches[0].EnterTournament(tour.Orderings[0][0].Ranks[0][0][0]); // the best ranked player joins him
         Assert.True(MenuSystem.OpenMenuByName("Career"));
         Frames();
-        Assert.Equal(coach.TourNum, Helpers.feb.GetInt("WT_Rank", "Num", -1, false));
+        Assert.Equal(coach.TourNum, Helpers.Settings.GetInt("WT_Rank", "Num", -1, false));
         Assert.Contains("\"" + rank + "\"", Shot());
         Open("Main");
     }

@@ -16,8 +16,8 @@ public class CareerScreensTests
     }
 
     static void Slide(float x, float y, KeyCode key) { EngineHost.MouseMove(x, y); Frames(5); EngineHost.PressKey(key); Frames(); }
-    static int Value(string section, string key) { return Helpers.feb.GetInt(section, key, -99, false); }
-    static string Text(string section, string key) { return Helpers.feb.GetString(section, key, string.Empty); }
+    static int Value(string section, string key) { return Helpers.Settings.GetInt(section, key, -99, false); }
+    static string Text(string section, string key) { return Helpers.Settings.GetString(section, key, string.Empty); }
 
     // Next week; the worker thread parked again and the week published to the menus.
     static void NextWeek()
@@ -156,7 +156,7 @@ public class CareerScreensTests
         }
         finally
         {
-            Helpers.feb.SetDouble("CpuMatch", "ListKind", 0d);
+            Helpers.Settings.SetDouble("CpuMatch", "ListKind", 0d);
             MenuSystem.OpenMenuByName("Main");
             Frames();
         }
@@ -184,7 +184,7 @@ public class CareerScreensTests
         {
             position++;
         }
-        Helpers.feb.SetDouble("WT_H2H", "PosB", position);
+        Helpers.Settings.SetDouble("WT_H2H", "PosB", position);
         Click(1100, 470); // Head to head: the human against the player shown
         Assert.Equal("CareerH2H", MenuSystem.CurrentMenu.Name);
         Assert.Equal(tour.Coaches[0].Tournaments[0].TourNum, Value("WT_A", "Num"));
@@ -230,20 +230,20 @@ public class CareerScreensTests
         Assert.InRange(Value("WT_Rankings", "Teams"), 0, teams); // at most the teams that played
         int last = (tour.EntrantCount2 - 1) / 5 * 5;
         Assert.NotEqual(4, tour.EntrantCount2 - 1 - last); // the last page is short
-        Helpers.feb.SetDouble("WT_Rankings", "Pos", last - 5); // the page before, then the last
+        Helpers.Settings.SetDouble("WT_Rankings", "Pos", last - 5); // the page before, then the last
         Frames();
-        Helpers.feb.SetDouble("WT_Rankings", "Pos", last);
+        Helpers.Settings.SetDouble("WT_Rankings", "Pos", last);
         Frames();
         string screen = Shot();
         Assert.Contains("\"" + tour.Players[RankedAt(tour, tour.EntrantCount2 - 1)].Name + "\"", screen);
         Assert.DoesNotContain("\"" + tour.Players[RankedAt(tour, last - 1)].Name + "\"", screen); // no row of the page before
         int position = Enumerable.Range(0, tour.EntrantCount2).First(i => tour.Players[RankedAt(tour, i)].Junior);
-        Helpers.feb.SetDouble("WT_Rankings", "Pos", position);
+        Helpers.Settings.SetDouble("WT_Rankings", "Pos", position);
         Frames();
         Draw2.RankEntry singles = tour.Entrants[RankedAt(tour, position)].Compet[0].Rank[0][0];
         Assert.Equal(singles.Pos + 1, Value("WT_Rank0", "Rank"));
         Assert.Equal(singles.TotalPoint, Value("WT_Rank0", "Points"));
-        Helpers.feb.SetDouble("WT_Rankings", "Pos", 0);
+        Helpers.Settings.SetDouble("WT_Rankings", "Pos", 0);
         MenuSystem.OpenMenuByName("Main");
         Frames();
     }
@@ -268,9 +268,9 @@ public class CareerScreensTests
         Assert.DoesNotContain("\"-1\"", Shot());
         Click(1050, 580); // Back
         int most = Enumerable.Range(0, tour.EntrantCount2).OrderByDescending(i => tour.Players[RankedAt(tour, i)].Results[0].Count(r => r.Seed >= 0)).First(); // who played the most events
-        Helpers.feb.SetDouble("WT_H2H", "PosB", most);
+        Helpers.Settings.SetDouble("WT_H2H", "PosB", most);
         Click(1100, 470); // Head to head
-        Helpers.feb.SetDouble("WT_H2H", "PosA", most);
+        Helpers.Settings.SetDouble("WT_H2H", "PosA", most);
         Frames();
         Assert.Equal(Value("WT_A", "Num"), Value("WT_B", "Num"));
         Assert.Equal(0, Value("WT_H2H", "NbEvent"));

@@ -116,7 +116,7 @@ public class CareerTests
             {
                 Click(640, 555); // Enter an event: next week's events
                 Assert.Equal("CareerEnter", MenuSystem.CurrentMenu.Name);
-                banks[weeks] = Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false);
+                banks[weeks] = Helpers.Settings.GetInt("WT_Event0", "BnkNum", -1, false);
                 Assert.Equal(tour.Calendar.Week + 2, tour.Banks[banks[weeks]].Week);
                 Click(640, 230); // the first one
                 Assert.Equal("Career", MenuSystem.CurrentMenu.Name);
@@ -168,7 +168,7 @@ public class CareerTests
             Settle();
         }
         Click(640, 555); // Enter an event
-        Draw2.Tournament major = tour.Banks[Helpers.feb.GetInt("WT_Event0", "BnkNum", -1, false)];
+        Draw2.Tournament major = tour.Banks[Helpers.Settings.GetInt("WT_Event0", "BnkNum", -1, false)];
         Assert.Equal(0, (int)tour.Categories[major.Category].Qualif[0].Draw);
         short direct = major.DirectCount[0];
         major.DirectCount[0] = 0; // taken before his turn (the players ranked above him enter at random)
@@ -198,7 +198,7 @@ public class CareerTests
         coach.Cash = 4321;
         tour.Calendar.Week = 7;
         short rank = tour.Entrants[coach.TourNum].Compet[0].Rank[0][0].Pos;
-        Helpers.feb.SetDouble("WT_Intern", "Slot", 3);
+        Helpers.Settings.SetDouble("WT_Intern", "Slot", 3);
         Click(640, 470); // Career files
         Assert.Equal("CareerFiles", MenuSystem.CurrentMenu.Name);
         Assert.Contains("\"Empty\"", Shot());
@@ -246,7 +246,7 @@ public class CareerTests
         roster.Tournaments[0].Cash = 100000;
         Click(640, 520); // Management
         Assert.Equal("CareerTeam", MenuSystem.CurrentMenu.Name);
-        int staff = Helpers.feb.GetInt("WT_Staff", "Num", -1, false);
+        int staff = Helpers.Settings.GetInt("WT_Staff", "Num", -1, false);
         Assert.Contains("\"Off\"", Shot()); // the staff member shown: Off until hired
         Click(1060, 120); // hire him
         Assert.Contains("\"On\"", Shot());

@@ -81,8 +81,8 @@ public class CourtTests
     public void TheCourtImageKeyWritesThe2dCourtSizedByTheSettings()
     {
         StartAMatchOnThe2dCourt();
-        Helpers.feb.SetDouble("3dEngine", "RenderTexW", 64);
-        Helpers.feb.SetDouble("3dEngine", "RenderTexH", 32);
+        Helpers.Settings.SetDouble("3dEngine", "RenderTexW", 64);
+        Helpers.Settings.SetDouble("3dEngine", "RenderTexH", 32);
         int before = Directory.GetFiles(SystemTests.Run, "*_2dCourt*.png").Length;
         EngineHost.PressKey(KeyCode.Print);                // Keys0 Court2d
         Frames(5);

@@ -57,7 +57,7 @@ public class MatchTests
         Assert.Equal(0, scene.GameScores[0][0]);
         Assert.Equal(1, scene.ReceiverSlot);    // the serve went to the other team
         Assert.Equal(2, scene.LeftSide);
-        Assert.Equal(MenuSystem.GetLocalized("Score01", true, false), Helpers.feb.GetString("StatTeam1Set0", "Score", null));
+        Assert.Equal(MenuSystem.GetLocalized("Score01", true, false), Helpers.Settings.GetString("StatTeam1Set0", "Score", null));
     }
 
     [Fact]
@@ -198,7 +198,7 @@ public class MatchPlayTests
     public void APlainMatchIsPlayedFromTheMenuToItsEnd()
     {
         Assert.NotNull(SystemTests.StartedGame());
-        Helpers.feb.SetValue("TrainingClub", "GamesPerSet", 2.0);
+        Helpers.Settings.SetValue("TrainingClub", "GamesPerSet", 2.0);
         try
         {
             MenuSystem.OpenMenu(MenuSystem.FindMenu("Main"));
@@ -208,7 +208,7 @@ public class MatchPlayTests
             EngineHost.PressKey(KeyCode.Return);
             EngineHost.RunFrames(20);
         }
-        finally { Helpers.feb.SetValue("TrainingClub", "GamesPerSet", 6.0); }
+        finally { Helpers.Settings.SetValue("TrainingClub", "GamesPerSet", 6.0); }
         CourtScene court = CGameTe.MainGame;
         Assert.True(CGameTe.IsMatchRunning);
         Assert.Equal(2, court.FlagCount);
@@ -257,13 +257,13 @@ public class MatchPlayTests
         var keys = new System.Collections.Generic.List<string>();
         for (int k = 0; k < CGameTe.DefaultKeyboardMappings.Length; k += 2)
         {
-            Assert.Equal(CGameTe.DefaultKeyboardMappings[k + 1], Helpers.feb.GetString("Keys1", CGameTe.DefaultKeyboardMappings[k], null));
+            Assert.Equal(CGameTe.DefaultKeyboardMappings[k + 1], Helpers.Settings.GetString("Keys1", CGameTe.DefaultKeyboardMappings[k], null));
             keys.Add(CGameTe.DefaultKeyboardMappings[k + 1]);
-            keys.Add(Helpers.feb.GetString("Keys2", CGameTe.DefaultKeyboardMappings[k], null));
+            keys.Add(Helpers.Settings.GetString("Keys2", CGameTe.DefaultKeyboardMappings[k], null));
         }
         for (int i = 0; i < InputBuffer.gog.Length; i++)
         {
-            string key = Helpers.feb.GetString("Keys0", InputBuffer.gog[i], InputBuffer.goh[i * 2]);
+            string key = Helpers.Settings.GetString("Keys0", InputBuffer.gog[i], InputBuffer.goh[i * 2]);
             if (key != "None" && key.IndexOf(' ') < 0) keys.Add(key);
         }
         Assert.Equal(System.Linq.Enumerable.Distinct(keys), keys);
@@ -304,8 +304,8 @@ public class MatchPlayTests
         EngineHost.Click(640, 480);                     // Quit the match: it ends (EndMatch)
         EngineHost.RunFrames(400);
         Assert.Contains("\"Match over\"", Shot());
-        Assert.NotEqual(computer, Helpers.feb.GetString("TrainingClub_p1", "Name", null));
-        Assert.Equal(human, Helpers.feb.GetString("TrainingClub_p1", "Name", null));
+        Assert.NotEqual(computer, Helpers.Settings.GetString("TrainingClub_p1", "Name", null));
+        Assert.Equal(human, Helpers.Settings.GetString("TrainingClub_p1", "Name", null));
         CGameSys.m_pCurrent.Stop(null);                 // Continue
         EngineHost.RunFrames(5);
         EngineHost.Click(640, 200);                     // the next plain match

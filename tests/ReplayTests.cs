@@ -112,36 +112,36 @@ namespace Game.Tests
 		public void ASkillIsRaisedSavedResetAndThePlayerFileDeleted()
 		{
 			SystemTests.UsePaths();
-			Helpers.feb.SetString("Intern", "SheetFile", "SheetTest");
+			Helpers.Settings.SetString("Intern", "SheetFile", "SheetTest");
 			string file = CGameSys.BuildProfilePath("SheetTest.Ini", null);
 			EngineHost.MouseMove(0, 0);
 			Assert.True(MenuSystem.OpenMenuByName("CharSheet"));
 			EngineHost.RunFrames(20);
-			Assert.Equal(5, Helpers.feb.GetInt("Intern", "EditSheet", 0, false)); // the sheet spends what is left of the maximum
+			Assert.Equal(5, Helpers.Settings.GetInt("Intern", "EditSheet", 0, false)); // the sheet spends what is left of the maximum
 			EngineHost.Click(640, 190); // Load: the preview player is rebuilt (updatecharsheet) from the first court's model sections
 			EngineHost.RunFrames(12);
 			Assert.NotNull(CGameTe.MainGame.Players[0].ModelConfig);
 			Press(KeyCode.DownArrow); // the first skill
 			Press(KeyCode.RightArrow, 3);
-			Assert.Equal(3.0, Helpers.feb.GetDouble("Sheet_p1", "Skill00", -1), 3);
-			double points = Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1);
+			Assert.Equal(3.0, Helpers.Settings.GetDouble("Sheet_p1", "Skill00", -1), 3);
+			double points = Helpers.Settings.GetDouble("Sheet_p1", "TotalPoints", -1);
 			Press(KeyCode.RightArrow);
-			Assert.Equal(points - 1, Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
+			Assert.Equal(points - 1, Helpers.Settings.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
 			Assert.Contains("\"4\"", string.Join("\n", EngineHost.Screen()));
 			Press(KeyCode.DownArrow); // skill 6, scored through ScoreToPercent: a point above 90 costs 3
-			Helpers.feb.SetDouble("Sheet_p1", "Skill06", 95);
+			Helpers.Settings.SetDouble("Sheet_p1", "Skill06", 95);
 			Press(KeyCode.RightArrow);
-			points = Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1);
+			points = Helpers.Settings.GetDouble("Sheet_p1", "TotalPoints", -1);
 			Press(KeyCode.RightArrow);
-			Assert.Equal(97.0, Helpers.feb.GetDouble("Sheet_p1", "Skill06", -1), 3);
-			Assert.Equal(points - 3, Helpers.feb.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
+			Assert.Equal(97.0, Helpers.Settings.GetDouble("Sheet_p1", "Skill06", -1), 3);
+			Assert.Equal(points - 3, Helpers.Settings.GetDouble("Sheet_p1", "TotalPoints", -1), 3);
 			Press(KeyCode.DownArrow, 6); // Save
 			Press(KeyCode.Return);
 			Assert.Equal(4.0, new IniFile(file).GetDouble("Sheet_p1", "Skill00", -1), 3);
-			Helpers.feb.SetDouble("Sheet_p1", "ST_Ace", 12);
+			Helpers.Settings.SetDouble("Sheet_p1", "ST_Ace", 12);
 			Press(KeyCode.UpArrow); // Reset the statistics
 			Press(KeyCode.Return);
-			Assert.Equal(0.0, Helpers.feb.GetDouble("Sheet_p1", "ST_Ace", -1), 3);
+			Assert.Equal(0.0, Helpers.Settings.GetDouble("Sheet_p1", "ST_Ace", -1), 3);
 			Press(KeyCode.DownArrow, 2); // Delete the player file
 			Press(KeyCode.Return);
 			Assert.False(System.IO.File.Exists(file));

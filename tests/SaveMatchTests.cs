@@ -37,10 +37,10 @@ public class SaveMatchTests
         StartAndOpenTheInGameMenu();
         CourtScene court = CGameTe.MainGame;
         Scalar clock = CGameTe.GameClock;
-        string score = court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null);
+        string score = court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.Settings.GetString("Intern", "Clock", null);
         Frames(3000);
         Assert.Equal(clock, CGameTe.GameClock);
-        Assert.Equal(score, court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.feb.GetString("Intern", "Clock", null));
+        Assert.Equal(score, court.GameScores2[0] + "-" + court.GameScores2[1] + " " + Helpers.Settings.GetString("Intern", "Clock", null));
         Click(640, 300);                                // Resume
         Frames(100);
         Assert.True(CGameTe.GameClock > clock);

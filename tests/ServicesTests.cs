@@ -161,7 +161,7 @@ namespace Game.Tests
 				DataFile.LoadModConfiguration();
 				CGameSys.m_CurrentMusic = MusicId.bas;
 				SoundEngine.MusicChannel().Source.clip = null; // no track plays: the menu chooses one
-				Helpers.feb.SetBool("Sound", "MusicOn", true);
+				Helpers.Settings.SetBool("Sound", "MusicOn", true);
 				CGameSys.InitSound();
 				BackToMain();
 				AudioClip first = SoundEngine.MusicChannel().Source.clip;
@@ -237,17 +237,17 @@ namespace Game.Tests
 		public void AQuitPenaltyRewritesTheRatingFileWithItsChecksum()
 		{
 			Start();
-			Helpers.feb.SetDouble("OnlineRanking", "Elo", 1500);
-			Helpers.feb.SetDouble("OnlineRanking", "NbGame", 20);
-			Helpers.feb.SetDouble("OnlineRanking", "NbGiveUp", 2);
-			Helpers.feb.SetDouble("NW_Intern", "QuitPenalty", -40);
+			Helpers.Settings.SetDouble("OnlineRanking", "Elo", 1500);
+			Helpers.Settings.SetDouble("OnlineRanking", "NbGame", 20);
+			Helpers.Settings.SetDouble("OnlineRanking", "NbGiveUp", 2);
+			Helpers.Settings.SetDouble("NW_Intern", "QuitPenalty", -40);
 			CGameTe.ApplyQuitPenalty();
 			IniFile mana = new IniFile(Path.Combine(Run, "Profiles", "Mana.dat"), true);
 			Assert.Equal(1460, mana.GetInt("OnlineRanking", "Elo", 0, true));
 			Assert.Equal(1, mana.GetInt("OnlineRanking", "NbGiveUp", 0, true));
 			Assert.Equal(((1460 + 1) * (20 + 1) + 1) & 0xFFFF ^ 4664, mana.GetInt("OnlineRanking", "Mana", 0, true));
 			Assert.Equal(2, mana.GetInt("OnlineRanking", "Level", 0, true)); // 1460: under Pro (1800), over Junior (1300)
-			Assert.Equal(0, Helpers.feb.GetInt("NW_Intern", "QuitPenalty", 0, true));
+			Assert.Equal(0, Helpers.Settings.GetInt("NW_Intern", "QuitPenalty", 0, true));
 		}
 	}
 }

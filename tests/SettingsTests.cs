@@ -39,11 +39,11 @@ namespace Game.Tests
 			SystemTests.StartedGame();
 			Open("Main");
 			AudioSource music = SoundEngine.MusicChannel().Source;
-			Helpers.feb.SetBool("Sound", "MusicOn", false);
+			Helpers.Settings.SetBool("Sound", "MusicOn", false);
 			CGameSys.InitSound();
 			CGameSys.m_CurrentMusic = MusicId.bas; // as at the start: no music yet
 			music.clip = null;
-			Helpers.feb.SetBool("Sound", "MusicOn", true);
+			Helpers.Settings.SetBool("Sound", "MusicOn", true);
 			CGameSys.InitSound();
 			Assert.Null(music.clip); // no track loaded at sound init
 			Open("Options"); // a menu without ForceMusic
@@ -53,7 +53,7 @@ namespace Game.Tests
 			Click(860, 270); // Music: On
 			Assert.Equal(MusicId.Menu, CGameSys.m_CurrentMusic);
 			Assert.Contains(music.clip.name, new[] { "MenuTheme1", "MenuTheme2" }); // Music.ini [Menu]
-			Assert.Equal(Helpers.feb.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
+			Assert.Equal(Helpers.Settings.GetFloat("Sound", "MusicVolume", 1f), music.volume, 3);
 			CGameSys.PlaySoundEffect(SoundEffect.fuq, false);
 			Assert.Equal("MenuMove", SoundEngine.CurrentClip.name); // Sound.ini [Menu] Sound02
 			CGameTe.PlaySound(SoundEffect.ud); // a match cue: effect 7 (+ the court's base sound, 0 by default)
@@ -65,17 +65,17 @@ namespace Game.Tests
 		public void ACopiedOutfitColourIsPastedBackAndSavedAsSet()
 		{
 			SystemTests.StartedGame();
-			Helpers.feb.SetDouble("Sheet_p1", "Outfit_00Hue", 90);
+			Helpers.Settings.SetDouble("Sheet_p1", "Outfit_00Hue", 90);
 			Open("CharSheet"); // names Outfit_00 only, no Outfit_00Num
 			PointAt(960, 390);
 			Press(KeyCode.RightArrow); // hue 120
 			Click(400, 440); // Copy the outfit
 			PointAt(960, 390);
 			Press(KeyCode.RightArrow); // hue 150
-			Assert.Equal(150.0, Helpers.feb.GetDouble("Sheet_p1", "Outfit_00Hue", -1));
+			Assert.Equal(150.0, Helpers.Settings.GetDouble("Sheet_p1", "Outfit_00Hue", -1));
 			Click(850, 440); // Paste the outfit
-			Assert.Equal(120.0, Helpers.feb.GetDouble("Sheet_p1", "Outfit_00Hue", -1)); // not 119.97 (4096ths)
-			Assert.Equal(1, Helpers.feb.GetInt("Sheet_p1", "Outfit_00Num", -1, false));
+			Assert.Equal(120.0, Helpers.Settings.GetDouble("Sheet_p1", "Outfit_00Hue", -1)); // not 119.97 (4096ths)
+			Assert.Equal(1, Helpers.Settings.GetInt("Sheet_p1", "Outfit_00Num", -1, false));
 			Open("Main");
 		}
 	}

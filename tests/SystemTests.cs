@@ -75,7 +75,7 @@ namespace Game.Tests
 			Assert.False(File.Exists(Path.Combine(Run, "Key.txt")) || File.Exists(Path.Combine(Run, "KeyStore.txt")));
 			Assert.True(CGameSys.CheckTrialStatus(true));
 			Assert.True(CGameSys.m_Trial);
-			Assert.True(Helpers.feb.GetBool("Intern", "Trial", false));
+			Assert.True(Helpers.Settings.GetBool("Intern", "Trial", false));
 		}
 
 		[Fact]
@@ -86,13 +86,13 @@ namespace Game.Tests
 			MenuItem volume = options.FindItem("FxVolume");
 			Assert.Equal(MenuItem.ItemKind.SlideButton, volume.Kind);
 			Assert.Equal(MenuItem.ActionKind.SlideCfg, volume.Actions[0].Kind);
-			Helpers.feb.SetDouble("Sound", "FxVolume", 0.3);
+			Helpers.Settings.SetDouble("Sound", "FxVolume", 0.3);
 			Assert.Equal(0.3, volume.ActionChain.GetDouble(-1), 3); // the slider mirrors /Sound/FxVolume
-			Helpers.feb.SetBool("Sound", "SoundOn", true);
+			Helpers.Settings.SetBool("Sound", "SoundOn", true);
 			Assert.True(volume.UpdateVisibility()); // ShowIf /Sound/SoundOn 1
-			Helpers.feb.SetBool("Sound", "SoundOn", false);
+			Helpers.Settings.SetBool("Sound", "SoundOn", false);
 			Assert.False(volume.UpdateVisibility());
-			Helpers.feb.SetBool("Sound", "SoundOn", true);
+			Helpers.Settings.SetBool("Sound", "SoundOn", true);
 			// The scripts' expressions, evaluated and compiled: divisions from the left, a bracketed
 			// negative value subtracted, a function's call as another's argument, a negative factor.
 			Assert.Equal(1, ExpressionEvaluator.Evaluate("8/4/2"));
@@ -136,9 +136,9 @@ namespace Game.Tests
 		{
 			Assert.NotNull(Started.Value);
 			UsePaths();
-			Helpers.feb.SetBool("Sound", "SoundOn", true);
-			Helpers.feb.SetBool("Sound", "MusicOn", true);
-			Helpers.feb.SetDouble("Sound", "FxVolume", 1);
+			Helpers.Settings.SetBool("Sound", "SoundOn", true);
+			Helpers.Settings.SetBool("Sound", "MusicOn", true);
+			Helpers.Settings.SetDouble("Sound", "FxVolume", 1);
 			Open("Options");
 			PointAt(0);
 			EngineHost.Click(860, 270); // the Music check button
@@ -148,13 +148,13 @@ namespace Game.Tests
 			string screen = Shot();
 			Assert.Contains("\"Off\"", screen);
 			Assert.Contains("\"90%\"", screen);
-			Helpers.feb.Save(null); // as OnApplicationQuit does
-			IniFile saved = new IniFile(Helpers.feb.FilePath);
+			Helpers.Settings.Save(null); // as OnApplicationQuit does
+			IniFile saved = new IniFile(Helpers.Settings.FilePath);
 			Assert.False(saved.GetBool("Sound", "MusicOn", true));
 			Assert.Equal(0.9, saved.GetDouble("Sound", "FxVolume", 0), 3);
 			PointAt(3);
 			Press(KeyCode.RightArrow); // language: French
-			Assert.Equal("French", Helpers.feb.GetString("Menu", "Language", null));
+			Assert.Equal("French", Helpers.Settings.GetString("Menu", "Language", null));
 			Assert.Contains("\"Musique\"", Shot());
 			Press(KeyCode.LeftArrow);
 			Assert.Contains("\"Music\"", Shot());
@@ -166,21 +166,21 @@ namespace Game.Tests
 		{
 			Assert.NotNull(Started.Value);
 			UsePaths();
-			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
+			Helpers.Settings.SetString("Keys1", "Up", "UpArrow");
 			Open("Keys");
 			EngineHost.MouseMove(400, 180); Frames(10); // Keys1 Up
 			Press(KeyCode.Return, 30);
 			Assert.Contains("\"Press a key\"", Shot());
 			Press(KeyCode.Escape, 30); // the code's answer: capture refused, old key back, menu stays
 			Assert.False(MenuSystem.IsWaitingInput);
-			Assert.Equal("UpArrow", Helpers.feb.GetString("Keys1", "Up", null));
+			Assert.Equal("UpArrow", Helpers.Settings.GetString("Keys1", "Up", null));
 			Assert.Contains("\"Keys\"", Shot());
 			Press(KeyCode.Return, 30);
 			Press(KeyCode.K, 30);
-			Assert.Equal("K", Helpers.feb.GetString("Keys1", "Up", null));
+			Assert.Equal("K", Helpers.Settings.GetString("Keys1", "Up", null));
 			Assert.Contains("\"K\"", Shot());
-			Helpers.feb.Save(null);
-			Assert.Equal("K", new IniFile(Helpers.feb.FilePath).GetString("Keys1", "Up", null));
+			Helpers.Settings.Save(null);
+			Assert.Equal("K", new IniFile(Helpers.Settings.FilePath).GetString("Keys1", "Up", null));
 			Click(640, 650); // Back: the bindings are read again (UpdateControllers)
 			je input = CGameSys.m_pInput[0]; // player 1's device, that the match input reads
 			Assert.Equal(KeyCode.K, input.bis[0].gku);
@@ -190,8 +190,8 @@ namespace Game.Tests
 			player.UpdatePlayerInput(input);
 			Assert.True(player.InputY > 0); // K pushes player 1 up the court
 			Frames();
-			Helpers.feb.SetString("Keys1", "Up", "UpArrow");
-			Helpers.feb.SetString("Keys2", "Button7", "K"); // K's place, that the capture gave the old key
+			Helpers.Settings.SetString("Keys1", "Up", "UpArrow");
+			Helpers.Settings.SetString("Keys2", "Button7", "K"); // K's place, that the capture gave the old key
 			CGameSys.m_pCurrent.ReloadInputBindings();
 			Assert.Equal("Main", MenuSystem.CurrentMenu.Name);
 		}
@@ -209,17 +209,17 @@ namespace Game.Tests
 			Press(KeyCode.Return);
 			string bob = Path.Combine(Run, "Profiles", "Bob.ini");
 			Assert.True(File.Exists(bob));
-			Assert.Equal("Bob", Helpers.feb.GetString("Game", "Profile", null));
+			Assert.Equal("Bob", Helpers.Settings.GetString("Game", "Profile", null));
 			Assert.Contains("\"Bob\"", Shot());
-			Helpers.feb.SetBool("Gui", "AltSkin", true); // a setting of Bob's own
+			Helpers.Settings.SetBool("Gui", "AltSkin", true); // a setting of Bob's own
 			PointAt(0);
 			Press(KeyCode.RightArrow); // cycle back to the default profile
 			Assert.Contains("\"Default\"", Shot());
-			Assert.False(Helpers.feb.GetBool("Gui", "AltSkin", false));
+			Assert.False(Helpers.Settings.GetBool("Gui", "AltSkin", false));
 			Assert.True(new IniFile(bob).GetBool("Gui", "AltSkin", false)); // Bob's ini written on the switch
 			Press(KeyCode.RightArrow);
 			Assert.Contains("\"Bob\"", Shot());
-			Assert.True(Helpers.feb.GetBool("Gui", "AltSkin", false)); // and read back
+			Assert.True(Helpers.Settings.GetBool("Gui", "AltSkin", false)); // and read back
 			Press(KeyCode.RightArrow); // back to the default profile
 			Open("Main");
 		}
