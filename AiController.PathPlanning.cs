@@ -548,9 +548,9 @@ internal partial class AiController : BoneChain
 				// Solves v0 * t + a * t² / 2 for the time inside the partly completed stage. The
 				// last stage (6) may have no real root.
 				Scalar discriminant = MathUtil.Square(current.InitialVelocity) + 2 * current.Velocity * lateralSpeed;
-				Assert.bxt(discriminant > 0 || stageIndex == 6, string.Empty);
+				Assert.Check(discriminant > 0 || stageIndex == 6, string.Empty);
 				Scalar partTime = (-current.InitialVelocity + MathUtil.Sqrt(MathUtil.Max(Tuning.Zero, discriminant))) / current.Velocity;
-				Assert.bxt((partTime >= 0 && partTime <= current.Time) || stageIndex == 6, string.Empty);
+				Assert.Check((partTime >= 0 && partTime <= current.Time) || stageIndex == 6, string.Empty);
 				skipped += partTime;
 				distance += current.DistanceAt(partTime);
 			}
@@ -635,7 +635,7 @@ internal partial class AiController : BoneChain
 								break;
 							}
 						}
-						Assert.bxt(iteration < 6, string.Empty);
+						Assert.Check(iteration < 6, string.Empty);
 					}
 					found = true;
 					// Time to brake from arrivalSpeed down to 1 at deceleration 7.
@@ -706,7 +706,7 @@ internal partial class AiController : BoneChain
 								}
 								else
 								{
-									Assert.bxt(attempt < 6 || gap < 10 || startDistance > 0, string.Empty);
+									Assert.Check(attempt < 6 || gap < 10 || startDistance > 0, string.Empty);
 								}
 							}
 						}
@@ -740,7 +740,7 @@ internal partial class AiController : BoneChain
 									break;
 								}
 							}
-							Assert.bxt(tries < 4, string.Empty);
+							Assert.Check(tries < 4, string.Empty);
 							Scalar adjustedLead = elapsed - turnPenalty + stepTime * timeScale;
 							Scalar decelTime = (arrivalSpeed - 1) / deceleration;
 							if (adjustedLead < 0)
@@ -906,7 +906,7 @@ internal partial class AiController : BoneChain
 	{
 		BallController ball = AiController.Game.Ball;
 		Scalar laneWidth = (AiController.Game.Flags2[this.Index & 1 ^ 1] ? CourtScene.AltBaseScale : CourtScene.BaseDelay) - 10;
-		Assert.bxt(this.Cursor != null, string.Empty);
+		Assert.Check(this.Cursor != null, string.Empty);
 		Scalar reach;
 		Scalar range;
 		Scalar upper = this.GetUpperBound();

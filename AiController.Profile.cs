@@ -112,7 +112,7 @@ internal partial class AiController : BoneChain
 				LoadOutfitSlot (sec0, ref TmpCol0);
 				if (AlphaOther != null && TryResolveVariant (out string sectName, ref TmpCol0.Num,
 						AlphaOther, VariantMode.Base)) {
-					Assert.bxt (sectName.IndexOf ('\\') < 0, string.Empty);
+					Assert.Check (sectName.IndexOf ('\\') < 0, string.Empty);
 					IniFile.IniSection AlphaSect = ini.GetSection (sectName);
 					if (AlphaSect != null) {
 						LoadOutfitSlot (AlphaSect, ref TmpCol1);

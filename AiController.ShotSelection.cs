@@ -452,7 +452,7 @@ internal partial class AiController : BoneChain {
             // AdvanceRunner must not change fop; the assert checks this and the saved value is put
             // back either way, so later lookups into fqw use the shot that was simulated.
             dr = AdvanceRunner(DefaultShotSettings);
-            Assert.bxt(fop == cy, string.Empty);
+            Assert.Check(fop == cy, string.Empty);
             fop = cy;
             Scalar ds = MathUtil.Abs(MathUtil.Cos(DefaultShotSettings.Pressure));
             Scalar dt = 1 - ds;

@@ -421,9 +421,9 @@ internal partial class AiController : BoneChain {
             Scalar reached = DistanceAt(Time);
             // Both assertions require the fitted curves to reach Dist and StartVelocity +
             // EndVelocity at Time, within one unit.
-            Assert.bxt(MathUtil.Abs(Dist - reached) < Tuning.Percent(1), string.Empty);
+            Assert.Check(MathUtil.Abs(Dist - reached) < Tuning.Percent(1), string.Empty);
             Scalar endPosition = PositionAt(Time);
-            Assert.bxt(MathUtil.Abs(StartVelocity + EndVelocity - endPosition) < Tuning.Percent(1), string.Empty);
+            Assert.Check(MathUtil.Abs(StartVelocity + EndVelocity - endPosition) < Tuning.Percent(1), string.Empty);
 
             // With no cubic term the depressed-cubic fields are unused. FindTimeForDistance takes
             // its non-cubic branch whenever CubicCoefficient is zero.

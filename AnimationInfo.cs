@@ -36,8 +36,8 @@ internal partial class AnimationInfo
 	{
 		int num = Mathf.RoundToInt(a.frameRate);
 		int num2 = Mathf.RoundToInt(a.length * a.frameRate);
-		Assert.bxt(Mathf.Abs(a.frameRate - (float)num) < 0.01f, string.Empty);
-		Assert.bxt(Mathf.Abs(a.length * a.frameRate - (float)num2) < 0.01f, string.Empty);
+		Assert.Check(Mathf.Abs(a.frameRate - (float)num) < 0.01f, string.Empty);
+		Assert.Check(Mathf.Abs(a.length * a.frameRate - (float)num2) < 0.01f, string.Empty);
 		this.Reach = Tuning.cmn(num2) / num;
 		this.Length = a.length;
 	}
@@ -281,11 +281,11 @@ internal partial class AnimationInfo
 		// Move xn requires both a HandThrow and a SweetSpot entry, and ye a HandBounce entry.
 		if (c == ActionId.xn)
 		{
-			Assert.bxt(flag && flag2, string.Empty);
+			Assert.Check(flag && flag2, string.Empty);
 		}
 		else if (c == ActionId.ye)
 		{
-			Assert.bxt(flag3, string.Empty);
+			Assert.Check(flag3, string.Empty);
 		}
 		return result;
 	}

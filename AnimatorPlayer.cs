@@ -13,7 +13,7 @@ partial class AnimatorPlayer
 		this.Target = a;
 		this.Animator = a.GetComponent<Animator>();
 		// The first layer must be named "Base".
-		Assert.bxt(this.Animator != null && this.Animator.GetLayerName(0) == "Base", string.Empty);
+		Assert.Check(this.Animator != null && this.Animator.GetLayerName(0) == "Base", string.Empty);
 	}
 
 	internal AnimatorPlayer(GameObject a)

@@ -2,9 +2,8 @@ using System.Diagnostics;
 
 public class Assert
 {
-  public static void Check(bool exp, string aText="") { bxt(exp, aText); }
-  public static void IsTrue(bool exp, string aText="") { bxt(exp, aText); }
-  public static void bxt(bool exp, string aText="")
+  public static void IsTrue(bool exp, string aText="") { Check(exp, aText); }
+  public static void Check(bool exp, string aText="")
   {
     if(!exp) 
     {

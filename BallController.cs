@@ -238,7 +238,7 @@ internal class BallController : TweenObject {
 				position += velocity * FrameStep;
 				if (predict) {
 					if (guard > 180) {
-						Assert.bxt(false, string.Empty);
+						Assert.Check(false, string.Empty);
 						Debug.Log("Error: need too long time before next bounce!\n");
 						position.z = CourtScene.ChairFrameA;
 					}
@@ -437,7 +437,7 @@ internal class BallController : TweenObject {
 			for (int i = 0; i < 4 && BounceSteps[0] == -1; i++) AdvanceTrajectory(0);
 			if (BounceSteps[0] != -1) step += BounceSteps[0]; else step = TrajectoryCount - 1;
 		}
-		Assert.bxt(step < TrajectoryCapacity, string.Empty);
+		Assert.Check(step < TrajectoryCapacity, string.Empty);
 		if (step >= TrajectoryCount) {
 			// Returns -1 rather than simulating when extend is false and the step is not cached
 			// yet.
@@ -763,7 +763,7 @@ internal class BallController : TweenObject {
 				BounceState += SnapshotCount - 1;
 				return true;
 			}
-			Assert.bxt(BounceSteps[0] == -1, string.Empty);
+			Assert.Check(BounceSteps[0] == -1, string.Empty);
 			if (TrajectoryCount != 0) {
 				TrajectoryHead = (TrajectoryHead + 1) % TrajectoryCapacity;
 				TrajectoryCount--;
@@ -772,7 +772,7 @@ internal class BallController : TweenObject {
 		}
 		if (ElapsedTime >= NextBounceTime && BounceSteps[0] != -1 && !resting) {
 			int consumed = BounceSteps[0];
-			Assert.bxt(MathUtil.Abs(ElapsedTime - consumed * FrameStep) < Tuning.cmr(1), string.Empty);
+			Assert.Check(MathUtil.Abs(ElapsedTime - consumed * FrameStep) < Tuning.cmr(1), string.Empty);
 			LastBouncePoint = BouncePoints[0];
 			if (Court.no > PlayState.xe && BounceState == 0) StartShadow(false);
 			LastVelocity = BounceVelocity;
@@ -786,12 +786,12 @@ internal class BallController : TweenObject {
 				PendingBounceIndex[i] = PendingBounceIndex[i + 1];
 				if (PendingBounceIndex[i] != -1) {
 					PendingBounceIndex[i] -= consumed;
-					Assert.bxt(PendingBounceIndex[i] >= 0, string.Empty);
+					Assert.Check(PendingBounceIndex[i] >= 0, string.Empty);
 				}
 				BounceSteps[i] = BounceSteps[i + 1];
 				if (BounceSteps[i] != -1) {
 					BounceSteps[i] -= consumed;
-					Assert.bxt(BounceSteps[i] >= 0, string.Empty);
+					Assert.Check(BounceSteps[i] >= 0, string.Empty);
 				}
 				BouncePoints[i] = BouncePoints[i + 1];
 			}
@@ -908,7 +908,7 @@ internal class BallController : TweenObject {
 			// Repeated calls after a fault already recorded in match mode do not record it again.
 			if (queryOnly || (HitSide == 2 && Court.MatchMode != 0)) return true;
 			HitSide = 2;
-			Assert.bxt((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.Abs(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
+			Assert.Check((TouchCount > 0) || (AiController.AnimState != 3f) || (MathUtil.Abs(point.y) < 640 + CourtScene.ChairFrameB), string.Empty);
 			Court.RecordFault();
 			if (Court.kq < MatchPhase.wd) {
 				if (point.y * Side > 0 || CGameTe.ButtonBinding23.GetBool()) {
@@ -1071,7 +1071,7 @@ internal class BallController : TweenObject {
 				if (Court.ActionArgs[1] == 6 || Court.ActionArgs[1] == 5) {
 					AiController hitter = Court.Players[Court.ActionArgs[0]];
 					hitter.SpawnEffect(Court.ActionArgs[1], ref LastBouncePoint, ShotSnapshot.ShotResult.czh, false);
-					Assert.bxt(AiController.AnimState == 0f, string.Empty);
+					Assert.Check(AiController.AnimState == 0f, string.Empty);
 				}
 			} else {
 				bool stopped = false;

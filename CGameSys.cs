@@ -134,7 +134,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
     }
     public void LoadConfiguration(string iniName = "MyGame.ini") {
         bool startTimer = !Helpers.hld.cyx();
-        Assert.bxt(true, "Int size isn't 4-byte ?!?");
+        Assert.Check(true, "Int size isn't 4-byte ?!?");
         if (startTimer) {
             Helpers.hld.Start(true);
         }
@@ -308,7 +308,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         }
         m_pMusicFile = new string[m_NbMusic][];
         if (m_pMusicMask == null) {
-            Assert.bxt(m_NbMusic == 5, string.Empty);
+            Assert.Check(m_NbMusic == 5, string.Empty);
             m_pMusicMask = g_pDefaultMusicFolder;
         }
         InitSound();
@@ -1019,7 +1019,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
                 }
             }
             entry = Helpers.Settings.GetEntry(section, key, false);
-            Assert.bxt(entry != null, string.Empty);
+            Assert.Check(entry != null, string.Empty);
             if (entry == null) {
                 UnityEngine.Debug.LogError(string.Format("Error : can't create new entry '{0}/{1}' in {2} !?!?!\n", new object[3] {
                     section, key, Helpers.Settings.FilePath

@@ -245,7 +245,7 @@ internal partial class CGameTe : CGame {
         if (CGame.CoachCenter != null) {
             CGame.CoachCenter.Set();
         } else {
-            Assert.bxt(CGame.CoachCenter != null, "Coach Center isn't loaded ?!?");
+            Assert.Check(CGame.CoachCenter != null, "Coach Center isn't loaded ?!?");
         }
         return false;
     }
@@ -254,7 +254,7 @@ internal partial class CGameTe : CGame {
         if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == sceneName && CGame.CoachCenter != null) {
             CGame.CoachCenter.Deactivate();
         } else {
-            Assert.bxt(CGame.CoachCenter != null, "Coach Center isn't loaded ?!?");
+            Assert.Check(CGame.CoachCenter != null, "Coach Center isn't loaded ?!?");
         }
     }
 
@@ -471,7 +471,7 @@ internal partial class CGameTe : CGame {
                 }
             }
         } else {
-            Assert.bxt(false, string.Empty);
+            Assert.Check(false, string.Empty);
         }
         float result, newValue;
         // For kind 2 skills in modes 3 and 4, cost is measured in percent. The target value is
@@ -2081,7 +2081,7 @@ internal partial class CGameTe : CGame {
             // InitializeGame may leave the state at eqr for a deferred start in Update. Otherwise
             // init is done.
             if (eur != TeamKind.eqr) {
-                Assert.bxt(eur == TeamKind.eqq, string.Empty);
+                Assert.Check(eur == TeamKind.eqq, string.Empty);
                 eur = TeamKind.eqn;
             }
             if (IntroImage != null) {
@@ -2452,7 +2452,7 @@ internal partial class CGameTe : CGame {
     }
 
     internal static bool StartDemoRecording() {
-        Assert.bxt(CGameSys.m_pDemoFile == null, "Demo File wasn't close ?!");
+        Assert.Check(CGameSys.m_pDemoFile == null, "Demo File wasn't close ?!");
         if (CGameSys.m_pDemoFile != null) {
             CGameSys.m_pDemoFile.Close();
         }

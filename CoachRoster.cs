@@ -338,7 +338,7 @@ internal partial class CoachRoster
 	internal void EnterTournament(int playerNum)
 	{
 		// Tournaments holds nine records; entering a tenth player breaks this.
-		Assert.bxt(this.ActiveTourCount < this.Tournaments.Length, string.Empty);
+		Assert.Check(this.ActiveTourCount < this.Tournaments.Length, string.Empty);
 		CoachRoster.CoachTournament tour = this.Tournaments[this.ActiveTourCount];
 		Player player = CGame.WorldTour.GetPlayer(playerNum);
 		tour.TourNum = playerNum;
@@ -545,7 +545,7 @@ internal partial class CoachRoster
 		{
 			// The travel mask was cleared above for the broke tournament; the member is expected
 			// to be travelling with only that one.
-			Assert.bxt(member.TravelWith == 0, string.Empty);
+			Assert.Check(member.TravelWith == 0, string.Empty);
 			member.PayFor |= (short)(1 << droppedTour);
 			member.TravelWith |= (short)(1 << droppedTour);
 			payers++;

@@ -294,8 +294,8 @@ internal partial class CourtScene
             }
 
             // These catch any change to the line tables that no longer matches quadCount.
-            Assert.bxt((vertexCount == vertices.Length), string.Empty);
-            Assert.bxt(((triangleCount * 3) == indices.Length), string.Empty);
+            Assert.Check((vertexCount == vertices.Length), string.Empty);
+            Assert.Check(((triangleCount * 3) == indices.Length), string.Empty);
 
             mesh.vertices = vertices;
             mesh.normals = normals;

@@ -20,7 +20,7 @@ internal partial class CourtScene
 			}
 			AiController first = Players[firstIndex];
 			AiController second = Players[secondIndex];
-			global::Assert.bxt(global::MathUtil.OppositeSign(first.PosX, second.PosX) || (first.Index & 1 ^ 1) != 0 || global::MathUtil.Abs(first.PosY) < 1189 || global::MathUtil.Abs(second.PosY) < 1189, string.Empty);
+			global::Assert.Check(global::MathUtil.OppositeSign(first.PosX, second.PosX) || (first.Index & 1 ^ 1) != 0 || global::MathUtil.Abs(first.PosY) < 1189 || global::MathUtil.Abs(second.PosY) < 1189, string.Empty);
 			IsReady = false;
 			if (second.Profile.Soul != PlayerRole.djv)
 			{
@@ -426,7 +426,7 @@ internal partial class CourtScene
 			// point setup here.
 			if (CGameSys.m_DemoMode == (DemoMode)2)
 			{
-				global::Assert.bxt(ExpectedServer == side + 1, string.Empty);
+				global::Assert.Check(ExpectedServer == side + 1, string.Empty);
 				if (ExpectedServer != side + 1)
 				{
 					return;

@@ -376,7 +376,7 @@ public partial class CustomGui : MonoBehaviour {
 			{
 				m_UnityFont[i] = m_Style[i].font;
 			}
-			Assert.bxt(m_UnityFont[2] != null, "Font not found");	
+			Assert.Check(m_UnityFont[2] != null, "Font not found");	
 		}
 		else
 		{
@@ -422,7 +422,7 @@ public partial class CustomGui : MonoBehaviour {
 			m_Hud = new Texture2D[92][];
 			m_SilhouetteCache = new Dictionary<string, Texture2D>();
 
-			Assert.bxt(m_HudFile.Length == 92, "Incorrect number of Filenames for HUD Icons");
+			Assert.Check(m_HudFile.Length == 92, "Incorrect number of Filenames for HUD Icons");
 			for (var icon = 0; icon < 92; icon++)
 			{				
 				m_Hud[icon] = new Texture2D[4];
@@ -449,8 +449,8 @@ public partial class CustomGui : MonoBehaviour {
 			m_MatIcoAbilityBW = Resources.Load("Materials/IcoAbility-B&W") as Material;
 			m_MatIcoSlot = Resources.Load("Materials/IcoSlot") as Material;
 
-			Assert.bxt(m_MatIcoAbility != null, "Error: couldn't load 'Materials/IcoAbility'");
-			Assert.bxt(m_MatIcoAbilityBW != null, "Error: couldn't load 'Materials/IcoAbility-B&W'");
+			Assert.Check(m_MatIcoAbility != null, "Error: couldn't load 'Materials/IcoAbility'");
+			Assert.Check(m_MatIcoAbilityBW != null, "Error: couldn't load 'Materials/IcoAbility-B&W'");
 
 			m_MatToonPortrait = Resources.Load("Materials/ToonPortrait") as Material;
 			m_MatToonPortraitClip = Resources.Load("Materials/ToonPortraitClip") as Material;
@@ -863,7 +863,7 @@ public partial class CustomGui : MonoBehaviour {
 			}
 			else
 			{
-				Assert.bxt(m_TransformStackCount < m_TransformStack.Length, string.Empty);
+				Assert.Check(m_TransformStackCount < m_TransformStack.Length, string.Empty);
 			}
 		}
 		// Resets the globals to the layer's base values, then rebases the origin at pos with scale
@@ -904,7 +904,7 @@ public partial class CustomGui : MonoBehaviour {
 		}
 		else 
 		{
-			Assert.bxt(m_TransformStackCount > 0, string.Empty);
+			Assert.Check(m_TransformStackCount > 0, string.Empty);
 		}
 	}
 

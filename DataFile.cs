@@ -698,7 +698,7 @@ public class DataFile
 				mod = mod.Next as WorkshopItem2;
 			}
 		}
-		Assert.bxt (position == result.Length, string.Empty);
+		Assert.Check (position == result.Length, string.Empty);
 		if (searchMods) {
 			WorkshopItem2 mod = ModFolderList.First as WorkshopItem2;
 			while (mod != null) {
@@ -1008,7 +1008,7 @@ public class DataFile
 			}
 			return count;
 		}
-		Assert.bxt (BaseStream.CanRead, "Trying to read from unreadable file!");
+		Assert.Check (BaseStream.CanRead, "Trying to read from unreadable file!");
 		if (count == 0) {
 			return 0;
 		}
@@ -1025,7 +1025,7 @@ public class DataFile
 
 	public void WriteBytes(byte[] data, int count)
 	{
-		Assert.bxt (BaseStream.CanWrite, "Trying to write to unwriteable file!");
+		Assert.Check (BaseStream.CanWrite, "Trying to write to unwriteable file!");
 		BaseStream.Write (data, 0, count);
 	}
 
@@ -1040,7 +1040,7 @@ public class DataFile
 		if (BaseStream == null) {
 			return Reader.ReadBytes (count);
 		}
-		Assert.bxt (BaseStream.CanRead, "Trying to read from unreadable file!");
+		Assert.Check (BaseStream.CanRead, "Trying to read from unreadable file!");
 		byte[] bytes = new byte[count];
 		if (count != 0) {
 			BaseStream.Read (bytes, 0, count);
@@ -1132,7 +1132,7 @@ public class DataFile
 		// This byte follows the seven-byte marker and, less 10, must be below 4. The byte after it
 		// is read and not used.
 		int headerValue = this.ReadByte () - 10;
-		Assert.bxt (headerValue < 4, string.Empty);
+		Assert.Check (headerValue < 4, string.Empty);
 		this.ReadByte ();
 		ulong key = CGameSys.m_KeyCrypt ^ 4864669501481883154uL;
 		int size = (int)(this.GetLength () - this.GetCurrentPosition ());

@@ -74,7 +74,7 @@ public partial class IniFile {
 
     // Set a value.
     public bool SetString(string key, string value, IniFile ini) {
-      Assert.bxt(value != null, "Setting a NULL value");
+      Assert.Check(value != null, "Setting a NULL value");
       var entry = FindEntry(key, true);
       if (entry != null) {
         entry.SetValue(value);
@@ -418,7 +418,7 @@ public partial class IniFile {
 
   // Add a section at the end of the section list.
   public void AddSection(IniSection section) {
-    Assert.bxt(section != null, "");
+    Assert.Check(section != null, "");
     // Resets the link and flags, so a section is linked only with the entries added afterwards.
     section.FirstEntry = null;
     section.EntryCount = 0;
@@ -440,8 +440,8 @@ public partial class IniFile {
   // Add an entry to the section's entry list.
   // @addFirst: insert it at the front of the list instead of in sorted order.
   public void AddEntry(IniSection section, IniEntry entry, bool addFirst = false) {
-    Assert.bxt(section != null, "");
-    Assert.bxt(entry != null, "");
+    Assert.Check(section != null, "");
+    Assert.Check(entry != null, "");
     entry.RawValue = null;
     section.EntryCount++;
     entry.Section = section;
@@ -483,16 +483,16 @@ public partial class IniFile {
 
   // Remove section from section list. It should be empty.
   public void RemoveSection(IniSection section) {
-    Assert.bxt(section != null, "");
-    Assert.bxt(section.EntryCount == 0, "");
+    Assert.Check(section != null, "");
+    Assert.Check(section.EntryCount == 0, "");
     Sections.Remove(section);
     SectionsByName.Remove(section.Name); // Remove key, then discard Entry.
   } //RemoveSection
 
   // Remove an entry from its section (slow process).
   public void RemoveEntry(IniEntry entry) {
-    Assert.bxt(entry != null, "");
-    Assert.bxt(entry.Section != null, "");
+    Assert.Check(entry != null, "");
+    Assert.Check(entry.Section != null, "");
     if (entry.Section != null) {
       if (entry == entry.Section.FirstEntry) {
         // The next entry becomes the first, and its back link is cleared before the entry is
@@ -504,7 +504,7 @@ public partial class IniFile {
       }
       entry.Section.Entries.Remove(entry.Key);
       entry.Section.EntryCount--;
-      Assert.bxt(entry.Section.EntryCount >= 0, "");
+      Assert.Check(entry.Section.EntryCount >= 0, "");
     }
 
     entry.Unlink();
@@ -519,7 +519,7 @@ public partial class IniFile {
   public IniSection GetSection(string name, bool create = false, bool ignoreParent = false) {
     // With a parent, the parent's section is relinked on each lookup so inherited reads stay
     // current.
-    Assert.bxt(name != null, "");
+    Assert.Check(name != null, "");
     IniSection section;
     if (SectionsByName.TryGetValue(name, out section)) {
       if (Parent != null && !ignoreParent) {
@@ -586,7 +586,7 @@ public partial class IniFile {
   // Open a file.
   // Find whole text and analyze it.
   public bool Load(string path, bool warnIfMissing = true, bool merge = false) {
-    Assert.bxt(path != null, "");
+    Assert.Check(path != null, "");
     if (!merge) {
       FilePath = path;
       Clear();
@@ -619,7 +619,7 @@ public partial class IniFile {
     } //if
     // A merged ini holds values from several files, so writing it back to one path is refused.
     if (IsModded) {
-      Assert.bxt(false, "Trying to save a Modded .ini => " + path);
+      Assert.Check(false, "Trying to save a Modded .ini => " + path);
       return false;
     } //if
 
@@ -670,7 +670,7 @@ public partial class IniFile {
         // If the last file section was deleted, skipping is set and its remaining text is dropped.
         if (lastNewSection == null && !skipping) {
           int remaining = ContentLength - filePos;
-          Assert.bxt(remaining >= 0, "");
+          Assert.Check(remaining >= 0, "");
           if (remaining > 0) {
             file.WriteString(fileText.Substring(filePos, remaining));
           }
@@ -813,7 +813,7 @@ public partial class IniFile {
               file.WriteString(fileText.Substring(filePos, entry.KeyStart - filePos));
               filePos = entry.KeyStart;
             } else {
-              Assert.bxt(entry.KeyStart == filePos, "");
+              Assert.Check(entry.KeyStart == filePos, "");
             }
 
             int keyLength = entry.Key.Length;
@@ -828,7 +828,7 @@ public partial class IniFile {
             }
 
             entry.WriteTo(file);
-            Assert.bxt(entry.RawValue != null, "");
+            Assert.Check(entry.RawValue != null, "");
 
             // Skips the old value by its RawValue length, so the trailing comment on that line is
             // kept. For a key with no '=', only the key is skipped.
@@ -881,7 +881,7 @@ public partial class IniFile {
     return (float)GetDouble(sectionName, key, defaultValue, true);
   }
   public bool SetString(string sectionName, string key, string value) {
-    Assert.bxt(value != null, "");
+    Assert.Check(value != null, "");
     IniEntry entry = GetEntry(sectionName, key, true);
     if (entry != null) { // Refresh / modify
       entry.SetValue(value);

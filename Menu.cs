@@ -144,7 +144,7 @@ public partial class Menu : ChainNode
         if (Menu.VariableCount >= MaxVariables)
         {
             Debug.LogWarningFormat("Warning: too much InitVariables defined in menu '{0}' (Max = {1:D})\n", Name, MaxVariables);
-            Assert.bxt(false);
+            Assert.Check(false);
             return null;
         }
         variable = LocalVariables[VariableCount++];
@@ -639,7 +639,7 @@ public partial class Menu : ChainNode
                 if (depth >= 10)
                 {
                     Debug.LogWarning("Warning: too much include file depth !! (Max = 10)\n");
-                    Assert.bxt(false);
+                    Assert.Check(false);
                     continue;
                 }
                 keyword = Helpers.ReadToken(source, ref pos);
@@ -1327,7 +1327,7 @@ public partial class Menu : ChainNode
         }
         // Whenever slot gwm holds an item, FirstItemIndex must match that item's number; the
         // branch above and OnEnter keep this in step.
-        Assert.bxt(slot != ActivationSlot.gwm || this.FirstItemIndex == this.ActiveItems[(int)slot].ItemNumber);
+        Assert.Check(slot != ActivationSlot.gwm || this.FirstItemIndex == this.ActiveItems[(int)slot].ItemNumber);
         if (apply)
         {
             this.SubMenus[(int)slot] = parent;
@@ -1499,7 +1499,7 @@ public partial class Menu : ChainNode
         {
             // An in-place reload must produce exactly as many items as before, because CreateItem
             // indexes Items[ItemTotal] directly.
-            Assert.bxt(this.ItemTotal == previousTotal);
+            Assert.Check(this.ItemTotal == previousTotal);
             for (int k = 0; k < this.ItemTotal; k++)
             {
                 MenuItem item = this.Items[k];
@@ -1928,8 +1928,8 @@ public partial class Menu : ChainNode
         {
             this.ActiveItems[1] = this.ReturnItem;
             MenuSystem.TrySelectItem(ActivationSlot.gwm, true, ActivationSlot.gwn);
-            Assert.bxt(MenuSystem.CurrentItem == this.ReturnItem);
-            Assert.bxt(this.ActiveItems[0] == this.ReturnItem);
+            Assert.Check(MenuSystem.CurrentItem == this.ReturnItem);
+            Assert.Check(this.ActiveItems[0] == this.ReturnItem);
             this.FirstItemIndex = this.ReturnItem.ItemNumber;
         }
         MenuSystem.IsRunning = true;

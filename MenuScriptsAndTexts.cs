@@ -281,7 +281,7 @@ public class EvalContext : ChainNode
         }
         if ((uint)a >= (uint)this.NodeCount)
         {
-            Assert.bxt(false, string.Empty);
+            Assert.Check(false, string.Empty);
             return this.RootNode;
         }
         ExprNode node = this.RootNode;
@@ -375,8 +375,8 @@ public class EvalContext : ChainNode
         }
         string text = (this.LeftVar != null) ? this.LeftVar.Value : this.Current.Section.Name;
         string text2 = (this.RightVar != null) ? this.RightVar.Value : this.Current.Key;
-        Assert.bxt(text != null, string.Empty);
-        Assert.bxt(text2 != null, string.Empty);
+        Assert.Check(text != null, string.Empty);
+        Assert.Check(text2 != null, string.Empty);
         // Release builds skip the asserts above, so null names map to fixed placeholder names
         // instead of failing.
         if (text == null)
@@ -400,7 +400,7 @@ public class EvalContext : ChainNode
     {
         if (a == -1)
         {
-            Assert.bxt(this.Current != MenuItem.DefaultFormat, string.Empty);
+            Assert.Check(this.Current != MenuItem.DefaultFormat, string.Empty);
             this.ResolveVariables();
             if (this.Suffix == null)
             {
@@ -429,7 +429,7 @@ public class EvalContext : ChainNode
     {
         if (a == -1)
         {
-            Assert.bxt(this.Current != MenuItem.DefaultFormat, string.Empty);
+            Assert.Check(this.Current != MenuItem.DefaultFormat, string.Empty);
             this.ResolveVariables();
             // Truncates toward zero: 2.9 gives 2 and -2.9 gives -2.
             return (int)this.Current.AsDouble(false);
@@ -459,7 +459,7 @@ public class EvalContext : ChainNode
     {
         if (b == -1)
         {
-            Assert.bxt(this.Current != MenuItem.DefaultFormat, string.Empty);
+            Assert.Check(this.Current != MenuItem.DefaultFormat, string.Empty);
             this.ResolveVariables();
             this.Current.SetNumber(a);
             float num = (float)a;
@@ -485,7 +485,7 @@ public class EvalContext : ChainNode
     {
         if (a == -1)
         {
-            Assert.bxt(this.Current != MenuItem.DefaultFormat, string.Empty);
+            Assert.Check(this.Current != MenuItem.DefaultFormat, string.Empty);
             this.ResolveVariables();
             if (this.Suffix == null)
             {
@@ -515,7 +515,7 @@ public class EvalContext : ChainNode
     {
         if (b == -1)
         {
-            Assert.bxt(this.Current != MenuItem.DefaultFormat, string.Empty);
+            Assert.Check(this.Current != MenuItem.DefaultFormat, string.Empty);
             this.Current.SetValue(a);
             MenuSystem.SetMenuValue(this.Current, a, 0f);
             return;
@@ -536,7 +536,7 @@ public class EvalContext : ChainNode
     /// </summary>
     public void SetLocalizedText(string a, int b)
     {
-        Assert.bxt(b != -1, string.Empty);
+        Assert.Check(b != -1, string.Empty);
         ExprNode node = this.GetNode(b);
         ExpressionEvaluator.TextReferenceNode l = node.Data as ExpressionEvaluator.TextReferenceNode;
         if (l == null)
@@ -607,7 +607,7 @@ public class EvalContext : ChainNode
         }
         // The assert runs before EnsureNodes, so an index at or past NodeCount fails it even
         // though EnsureNodes would add it.
-        Assert.bxt(e >= -2 && e < this.NodeCount, string.Empty);
+        Assert.Check(e >= -2 && e < this.NodeCount, string.Empty);
         if (e != -2)
         {
             this.EnsureNodes(e);

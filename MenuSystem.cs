@@ -320,7 +320,7 @@ public partial class MenuSystem
                     TraversalMenu = menu.SubMenus[0];
                     continue;
                 }
-                Assert.bxt(menu == CurrentMenu, string.Empty);
+                Assert.Check(menu == CurrentMenu, string.Empty);
                 menu.FirstItemIndex = menu.ItemTotal - 1;
 
                 // Wrapping twice means no item qualified, so the selection is cleared to avoid an
@@ -340,7 +340,7 @@ public partial class MenuSystem
                     continue;
                 }
 
-                Assert.bxt(menu == CurrentMenu, string.Empty);
+                Assert.Check(menu == CurrentMenu, string.Empty);
                 menu.FirstItemIndex = 0;
 
                 if (++wraps == 2)
@@ -432,12 +432,12 @@ public partial class MenuSystem
         MenuItem oldItem = parent.ActiveItems[0];
 
         Menu oldMenu = parent.ActiveItems[0].SubMenu;
-        Assert.bxt(oldMenu != null, string.Empty);
+        Assert.Check(oldMenu != null, string.Empty);
         // When the old item's visibility changes, or no old submenu exists, nothing is replaced.
         if (oldItem.UpdateVisibility() || oldMenu == null) return;
 
         Menu newMenu = newItem.SubMenu;
-        Assert.bxt(newMenu != null, string.Empty);
+        Assert.Check(newMenu != null, string.Empty);
         oldItem = oldMenu.ActiveItems[0];
         // The new submenu keeps the same relative position. For example, index 3 of 6 items maps
         // to 3 * 4 / 6 = 2 of 4 items; the integer division happens before rounding.
@@ -515,7 +515,7 @@ public partial class MenuSystem
         {
             MenuItem item = menu.ActiveItems[(int)slot];
             // Only slots gwp and gwm may be empty.
-            Assert.bxt(item != null || slot == ActivationSlot.gwp || slot == ActivationSlot.gwm, string.Empty);
+            Assert.Check(item != null || slot == ActivationSlot.gwp || slot == ActivationSlot.gwm, string.Empty);
 
             if (item == null || (item.gep & ItemFlags.hci) != 0 || item.SubMenu == null)
             {
@@ -582,7 +582,7 @@ public partial class MenuSystem
            | ItemFlags.hcq | ItemFlags.hcr | ItemFlags.hcs | ItemFlags.hct | ItemFlags.hcu | ItemFlags.hcv | ItemFlags.hcz | ItemFlags.hda | ItemFlags.hdb | ItemFlags.hdc | ItemFlags.hdd | ItemFlags.hde
            | ItemFlags.hdf | ItemFlags.hdg | ItemFlags.hdh | ItemFlags.hdi | ItemFlags.hdj | ItemFlags.hdk | ItemFlags.hdl;
 
-        Assert.bxt(item.Actions != null || item.ActionCount == 0, string.Empty);
+        Assert.Check(item.Actions != null || item.ActionCount == 0, string.Empty);
 
         Menu focused = FocusedMenu;
 
@@ -822,14 +822,14 @@ public partial class MenuSystem
 
         if (menu != null && menu != CurrentMenu)
         {
-            Assert.bxt(menu != CurrentMenu, string.Empty);
+            Assert.Check(menu != CurrentMenu, string.Empty);
 
             menu.Unlink();
             if (CurrentMenu != null)
             {
                 if (menu.Previous == null)
                 {
-                    Assert.bxt(menu.Next == null, string.Empty);
+                    Assert.Check(menu.Next == null, string.Empty);
                     menu.InsertBefore(CurrentMenu);
                 }
 
@@ -842,8 +842,8 @@ public partial class MenuSystem
             }
             else if ((menu.gep & MenuFlags.hyz) == 0)
             {
-                Assert.bxt(menu.Previous == null, string.Empty);
-                Assert.bxt(menu.Next == null, string.Empty);
+                Assert.Check(menu.Previous == null, string.Empty);
+                Assert.Check(menu.Next == null, string.Empty);
             }
         }
 
@@ -1063,7 +1063,7 @@ public partial class MenuSystem
                 ActionEntry action = item.Actions[n];
                 if ((action.bsc & ItemFlags.hcf) != 0 && (action.bsc & ItemFlags.hck) != 0)
                 {
-                    Assert.bxt(EditSlotCount < MaxEditSlots, string.Empty);
+                    Assert.Check(EditSlotCount < MaxEditSlots, string.Empty);
 
                     EditSlots[EditSlotCount].Entry = action.Parameters.Current;
                     EditSlots[EditSlotCount].PendingText = action.Parameters.Current.Value;
@@ -1112,7 +1112,7 @@ public partial class MenuSystem
                 EditSlots[i].Entry.Value = EditSlots[i].PendingText;
                 if (!Helpers.MatchesAt(EditSlots[i].Entry.Value, EditSlots[i].Text, 0))
                 {
-                    Assert.bxt(false, string.Empty);                                    // restore old value
+                    Assert.Check(false, string.Empty);                                    // restore old value
                     EditSlots[i].Entry.Value = EditSlots[i].Text;
                 }
             }
@@ -1242,7 +1242,7 @@ public partial class MenuSystem
         if (action.Kind == ActionKind.gyf) EditedText = action.Parameters.GetString(-1);
         else EditedText = string.Empty;
 
-        Assert.bxt(IsRunning, string.Empty);
+        Assert.Check(IsRunning, string.Empty);
         EditOriginalValue = action.Parameters.Current.Value;
 
         if (!editMenuName.Equals("#None", StringComparison.OrdinalIgnoreCase))
@@ -1267,8 +1267,8 @@ public partial class MenuSystem
                 }
                 editMenu.ActiveItems[1] = EditItem;
                 TrySelectItem(ActivationSlot.gwm, true, ActivationSlot.gwn);
-                Assert.bxt(CurrentItem == EditItem, string.Empty);
-                Assert.bxt(editMenu.ActiveItems[0] == EditItem, string.Empty);
+                Assert.Check(CurrentItem == EditItem, string.Empty);
+                Assert.Check(editMenu.ActiveItems[0] == EditItem, string.Empty);
 
                 EditItem.Display.Text = EditedText;
                 EditItem.Display.TextSource = null;
@@ -1573,7 +1573,7 @@ public partial class MenuSystem
                         entry = (IniEntry)entry.Next;
                     }
                     IniSection target = Helpers.Settings.GetSection(section.Name, true, true);
-                    Assert.bxt(target != null || section.FirstEntry == null, string.Empty);
+                    Assert.Check(target != null || section.FirstEntry == null, string.Empty);
                     if (target != null)
                         target.IsDeleted = true;
                 }
@@ -1901,7 +1901,7 @@ public partial class MenuSystem
 
     public static void SaveNumberedEntry(string value, IniEntry entry, int number)
     {
-        Assert.bxt(entry.Section != null, string.Empty);
+        Assert.Check(entry.Section != null, string.Empty);
         TextBuffer.Length = 0;
 
         TextBuffer += entry.Key;
@@ -2648,7 +2648,7 @@ public partial class MenuSystem
                     }
                     else
                     {
-                        Assert.bxt(false, string.Empty);
+                        Assert.Check(false, string.Empty);
                         type = "Button";
                         start = "Button".Length;
                     }
@@ -3688,7 +3688,7 @@ public partial class MenuSystem
     {
         int i;
         int loaded = 0;
-        Assert.bxt(Menus == null, string.Empty);
+        Assert.Check(Menus == null, string.Empty);
         Instance = this;
         LoadTimer.Start(true);
         BuildResolutionList();
@@ -3751,7 +3751,7 @@ public partial class MenuSystem
                 int position = 0;
                 Menu.PersistentVariables[i] = Menus[0].ParseDefinition(definition, ref position) as EntryVariable;
             }
-            Assert.bxt(Menu.PersistentVariableCount == 5, string.Empty);
+            Assert.Check(Menu.PersistentVariableCount == 5, string.Empty);
             Menus[0].LoadMenu("Global.Def", 0);
             FpsItem = null;
             for (i = 0; i < Menus[0].ItemTotal; i++)
@@ -3785,7 +3785,7 @@ public partial class MenuSystem
             }
         }
 
-        Assert.bxt(loaded == MenuCount, string.Empty);
+        Assert.Check(loaded == MenuCount, string.Empty);
         ScratchItem.Display.Text = "Apply";
         ScratchItem.Display.TextSource = null;
         ScratchItem.Actions = null;
@@ -4020,7 +4020,7 @@ public partial class MenuSystem
                 Debug.LogWarningFormat("Warning: no '{0}' found\n", MainMenuName + ".menu");
                 if (Menus != null)
                 {
-                    Assert.bxt(MenuCount >= 1, string.Empty);
+                    Assert.Check(MenuCount >= 1, string.Empty);
                     OpenMenu(Menus[MenuCount - 1], MenuOpenFlags.hfg);
                 }
             }
@@ -4066,7 +4066,7 @@ public partial class MenuSystem
         if (CurrentItem == null)
             return true;
 
-        Assert.bxt(CurrentMenu != null, string.Empty);
+        Assert.Check(CurrentMenu != null, string.Empty);
 
         float wheel = InputBuffer.cje("Mouse ScrollWheel");
         if (wheel < 0f)
@@ -4077,7 +4077,7 @@ public partial class MenuSystem
         if (CurrentMenu == null)
             return false;
 
-        Assert.bxt(CurrentMenu != null, string.Empty);
+        Assert.Check(CurrentMenu != null, string.Empty);
 
         bool exclusive = (CurrentMenu.gep & MenuFlags.hzi) != 0;
 

@@ -203,7 +203,7 @@ public class MeshCombiner
 					else
 					{
 						//We've added everything, so let's just check we've been through the whole array...
-						Assert.bxt(finalIndexLen == finalIndices.Length, string.Empty);
+						Assert.Check(finalIndexLen == finalIndices.Length, string.Empty);
 						//Set the island mesh's indices...
 						finalMesh.SetTriangles(finalIndices, triCount++, subMesh == unitySubmeshes.Length - 1);
 					}

@@ -17,7 +17,7 @@ internal class Polarity
 	internal Polarity Set(int a)
 	{
 		this.Sign = (sbyte)a;
-		global::Assert.bxt(global::UnityEngine.Mathf.Abs(a) == 1 || a == 0, string.Empty);
+		global::Assert.Check(global::UnityEngine.Mathf.Abs(a) == 1 || a == 0, string.Empty);
 		return this;
 	}
 

@@ -80,7 +80,7 @@ internal partial class RacketRig : BoneChain
                     this.TwistBone = bone;
                 }
             }
-            Assert.bxt(this.baseBones[i] != null, "Can't find base bone!");
+            Assert.Check(this.baseBones[i] != null, "Can't find base bone!");
         }
         if (this.PivotBone == null)
         {

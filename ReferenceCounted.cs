@@ -10,7 +10,7 @@ public class ReferenceCounted { // refCounter
 
     public void Release() {
         // Releasing below zero is rejected by the check before the count drops.
-        Assert.bxt(RefCount > 0, string.Empty);
+        Assert.Check(RefCount > 0, string.Empty);
 
         // OnLastRelease runs once, when the count goes from 1 to 0.
         if (--RefCount == 0) OnLastRelease();

@@ -331,7 +331,7 @@ internal partial class ReplayRecorder
 		this.WindowSize = (this.WrapIndex != 0) ? this.WrapIndex : this.SnapshotCount;
 		this.LastIndex = -1;
 		// Playback needs the final full snapshot plus at least one recorded frame.
-		Assert.bxt(this.SnapshotCount >= 2, string.Empty);
+		Assert.Check(this.SnapshotCount >= 2, string.Empty);
 		CourtScene scene = CGameTe.MainGame;
 		this.WasHudVisible = scene.DangerZoneObject.Root.activeSelf;
 		scene.ix();
@@ -667,7 +667,7 @@ internal partial class ReplayRecorder
 			this.WriteIndex = 0;
 			this.BaseIndex = 1;
 			this.SnapshotCount--;
-			Assert.bxt(this.SnapshotOffsets[this.WriteIndex] == 0, string.Empty);
+			Assert.Check(this.SnapshotOffsets[this.WriteIndex] == 0, string.Empty);
 		}
 		if (this.BaseIndex != 0)
 		{
@@ -751,16 +751,16 @@ internal partial class ReplayRecorder
 				written++;
 			}
 		}
-		Assert.bxt(written == this.ActivePlayerCount, string.Empty);
+		Assert.Check(written == this.ActivePlayerCount, string.Empty);
 		ReplayRecorder.SceneCodec.WriteScene(this.Stream, scene.Ball);
 		ReplayRecorder.PowerCodec.WriteMeters(this.Stream);
 		this.PendingInputCount = 0;
 		this.WriteIndex++;
 		this.SnapshotCount++;
-		Assert.bxt(this.WriteIndex <= MaxSnapshots, string.Empty);
+		Assert.Check(this.WriteIndex <= MaxSnapshots, string.Empty);
 		// The estimate is only valid as an upper bound; exceeding it could overwrite the next
 		// snapshot.
-		Assert.bxt(ByteBuffer.Adjust <= size, string.Empty);
+		Assert.Check(ByteBuffer.Adjust <= size, string.Empty);
 		this.SnapshotOffsets[this.WriteIndex] = this.SnapshotOffsets[this.WriteIndex - 1] + ByteBuffer.Adjust;
 	}
 
@@ -796,7 +796,7 @@ internal partial class ReplayRecorder
 			this.NeedsRefresh = true;
 			restoreFull = true;
 		}
-		Assert.bxt(index >= 0 && index < this.WindowSize, string.Empty);
+		Assert.Check(index >= 0 && index < this.WindowSize, string.Empty);
 		index = Mathf.Clamp(index, 0, this.WindowSize - 1);
 		CourtScene scene = CGameTe.MainGame;
 		ByteBuffer.SetBaseOffset(this.SnapshotOffsets[index]);
@@ -901,7 +901,7 @@ internal partial class ReplayRecorder
 			}
 			restored++;
 		}
-		Assert.bxt(restored == this.ActivePlayerCount, string.Empty);
+		Assert.Check(restored == this.ActivePlayerCount, string.Empty);
 		BallController ball = scene.Ball;
 		ReplayRecorder.SceneCodec.Load(this.Stream, ball);
 		// Velocity is derived from the ball's position change between the newest history sample
@@ -924,7 +924,7 @@ internal partial class ReplayRecorder
 
 		internal static void WriteSlot(ByteBuffer stream, MotionState state)
 		{
-			global::Assert.bxt(state.Action != ActionId.tz, string.Empty);
+			global::Assert.Check(state.Action != ActionId.tz, string.Empty);
 			ActionId action = state.Action;
 			float time = state.Progress.ToFloat();
 			AnimationInfo info;
@@ -948,7 +948,7 @@ internal partial class ReplayRecorder
 		internal static void Load(ByteBuffer stream, MotionState state)
 		{
 			state.Action = (ActionId)stream.ReadSByte(0, true);
-			global::Assert.bxt(state.Action != ActionId.tz, string.Empty);
+			global::Assert.Check(state.Action != ActionId.tz, string.Empty);
 			state.Progress = Scalar.FromFloat((float)stream.ReadByte(0, true) * (CGameTe.MainGame.CrowdPlacements[(int)state.Action - 41].Length - 0.001f) / 255f);
 		}
 	}

@@ -333,7 +333,7 @@ public static partial class SoundEngine
             }
         }
 
-        Assert.bxt(false, string.Format("Not a supported Speaker Mode '{0}' ?!?", _max));
+        Assert.Check(false, string.Format("Not a supported Speaker Mode '{0}' ?!?", _max));
 
         return 0;
     }
@@ -648,7 +648,7 @@ public static partial class SoundEngine
             int i = 0;
             for (; i < ChannelLimit; i++)
             {
-                Assert.bxt(Channels[i].Source != null, "AudioSource #" + i + " is null");
+                Assert.Check(Channels[i].Source != null, "AudioSource #" + i + " is null");
                 if (!Channels[i].IsActive())
                 {
                     sjasjaPlay = Channels[i];
@@ -676,7 +676,7 @@ public static partial class SoundEngine
             {
                 if (_svParent != null)
                 {
-                    Assert.bxt(_svParent.Owner != null, string.Empty);
+                    Assert.Check(_svParent.Owner != null, string.Empty);
                     AttachedCount++;
                 }
                 else

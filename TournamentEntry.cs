@@ -65,7 +65,7 @@ internal partial class TournamentEntry
 		}
 		set
 		{
-			Assert.bxt(value == 0, string.Empty);
+			Assert.Check(value == 0, string.Empty);
 		}
 	}
 
