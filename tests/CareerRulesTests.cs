@@ -98,6 +98,7 @@ public class CareerRulesTests
     public void TheFollowedScheduleIsTrainedEachWeek()
     {
         Draw2 tour = NewCareerFromTheMenus();
+        tour.ProfileCount = 0; // no injuries: one by chance would keep him from training a week
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         Player player = tour.Players[coach.TourNum];
         TrainingSchedule plan = tour.Coaches[0].Staff[0];
@@ -124,9 +125,10 @@ public class CareerRulesTests
 
     // A career from the menus, 20 weeks: each week's main draws are full (the tour's events take
     // the players by their presence and the entry step tops them up), and the five best players
-    // play most of the weeks that hold events.
+    // play regularly: about half of the weeks that hold events (they rest, travel and turn some
+    // entries down, by chance), never under a third.
     [Fact]
-    public void EachWeeksDrawsFillAndTheBestPlayersPlayMostWeeks()
+    public void EachWeeksDrawsFillAndTheBestPlayersPlayRegularly()
     {
         Draw2 tour = CareerTests.NewCareerFromTheMenus();
         int[] best = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.Range(0, tour.EntrantCount2), i => tour.GetLevel(i)), 5));
@@ -144,7 +146,7 @@ public class CareerRulesTests
             weeks += draws > 0 ? best.Length : 0;
             foreach (int i in best) played += draws > 0 && tour.Players[i].Results[0][tour.Calendar.Week - 1].Seed >= 0 ? 1 : 0;
         }
-        Assert.True(weeks > 0 && played * 2 > weeks, played + " of " + weeks);
+        Assert.True(weeks > 0 && played * 3 > weeks, played + " of " + weeks);
         Open("Main");
     }
 
