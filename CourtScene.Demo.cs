@@ -545,9 +545,9 @@ internal partial class CourtScene
         AiController player = Players[i];
         if (player.Profile.Soul != PlayerRole.None)
         {
-          ActionId action = (ActionId)stream.ReadByte();
+          ActionId action = (ActionId)stream.ReadSByte();
           Assert.IsTrue(CGameTe.OldDemoFormat || player.LastAction == (int)action, string.Empty);
-          player.LastAction = Mathf.Clamp((int)action, 0, 21);
+          player.LastAction = Mathf.Clamp((int)action, (int)ActionId.None, 21);
         }
       }
       bool resynced = false;

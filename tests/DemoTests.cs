@@ -61,12 +61,13 @@ public class DemoTests
         }
     }
 
-    // Each new score with the game clock of the step that made it.
+    // Each new score with the game clock of the step that made it, and the players' last moves then
+    // (-1 after the point: the demo gives them back as recorded, so the next point goes the same way).
     static void Note(List<string> points, CourtScene court)
     {
         string score = Score(court);
         if (score != "0/0 0-0" && (points.Count == 0 || !points[points.Count - 1].StartsWith(score + " at ")))
-            points.Add(score + " at " + CGameTe.GameClock.ToFloat());
+            points.Add(score + " at " + CGameTe.GameClock.ToFloat() + " moves " + court.Players[0].LastAction + "," + court.Players[1].LastAction);
     }
 
     static void RecordAndPlayBack()
