@@ -74,8 +74,8 @@ public class MeshCombiner
 			if (combine.Mesh)
 			{
 				UnityEngine.Matrix4x4 tanMat = combine.Transform;
-				// Tangents use the normal matrix; w, the handedness sign, is copied unchanged.
-				tanMat = tanMat.inverse.transpose;
+				// Tangents lie in the surface, so they take the model matrix itself; w, the
+				// handedness sign, is copied unchanged.
 				CombineTangents(combine.Mesh.vertexCount, combine.Mesh.tangents, finalTangents, ref offset, tanMat);
 			}
 		}
@@ -111,6 +111,7 @@ public class MeshCombiner
 		Mesh finalMesh = new Mesh()
 		{
 			name = "Combined."+name,
+			indexFormat = verticesLength > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16,
 			vertices = finalVertices,
 			normals = finalNormals,
 			colors = finalColors,
@@ -145,6 +146,7 @@ public class MeshCombiner
 							{
 								if (pass == 0)
 									Debug.LogWarningFormat("Mesh {0} doesn't have a material list ?!", combine.Mesh.name);
+								finalVertexOffset += combine.Mesh.vertexCount;
 								continue;
 							}
 							//First we need to find out how many indices we're going to have for this sub-mesh

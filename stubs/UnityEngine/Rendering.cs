@@ -196,7 +196,9 @@ namespace UnityEngine
         private readonly List<MeshTopology> m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
 
         public Mesh() { }
-        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
+        // As in Unity, a 16-bit index mesh refuses more than 65535 vertices with an error.
+        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { if (indexFormat == Rendering.IndexFormat.UInt16 && value.Length > 65535) { Debug.LogError("Mesh.vertices is too large for a 16-bit index format"); return; } m_Vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
+        public Rendering.IndexFormat indexFormat { get; set; }
         public int vertexCount => m_Vertices.Length;
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
@@ -245,7 +247,7 @@ namespace UnityEngine
         }
         internal override Object CloneAsset()
         {
-            Mesh m = new Mesh { name = name, vertices = m_Vertices, normals = normals, tangents = tangents, uv = uv, uv2 = uv2, colors = colors };
+            Mesh m = new Mesh { name = name, indexFormat = indexFormat, vertices = m_Vertices, normals = normals, tangents = tangents, uv = uv, uv2 = uv2, colors = colors };
             m.subMeshCount = subMeshCount;
             for (int i = 0; i < subMeshCount; i++) m.SetIndices(m_Indices[i], m_Topology[i], i);
             return m;
@@ -467,6 +469,7 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
     public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
     public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
     public enum GraphicsTier { Tier1 = 0, Tier2 = 1, Tier3 = 2 }
