@@ -124,14 +124,13 @@ internal partial class AiController : BoneChain {
                 BallTrajectory current = Sections[section];
                 Scalar rate = (distance - previous) / CGameTe.FallbackTimeStep;
                 // The first rate seen in a section seeds InitialVelocity. On the next step it is
-                // moved by half the difference from that step's rate, and after that it is left
-                // alone.
+                // moved halfway toward that step's rate, and after that it is left alone.
                 if (current.InitialVelocity == 0) {
                     current.InitialVelocity = rate;
                     averaging = true;
                 } else if (averaging) {
                     averaging = false;
-                    current.InitialVelocity += (current.InitialVelocity - rate) / 2;
+                    current.InitialVelocity += (rate - current.InitialVelocity) / 2;
                 }
                 // The first six sections close when distance reaches recovery * costScale. Each
                 // close moves costScale halfway toward one, so later sections close nearer to
