@@ -709,7 +709,7 @@ internal class BallController : TweenObject {
 				} else {
 					blend = (Scalar)0;
 				}
-				if (position.z > CourtStore.Height[CourtStore.HeightIndex - 1]) blend = MathUtil.Lerp(blend, (spin > 0) ? Tuning.Percent(99) : Tuning.Percent(101), (position.z - CourtStore.Height[CourtStore.HeightIndex - 1]) / (CourtStore.Height[CourtStore.HeightIndex] - CourtStore.Height[CourtStore.HeightIndex - 1]));
+				if (position.z > CourtStore.Height[CourtStore.HeightIndex - 1]) blend = MathUtil.Lerp(blend, (spin < 0) ? Tuning.Percent(99) : Tuning.Percent(101), (position.z - CourtStore.Height[CourtStore.HeightIndex - 1]) / (CourtStore.Height[CourtStore.HeightIndex] - CourtStore.Height[CourtStore.HeightIndex - 1]));
 			}
 		}
 		if ((bool)magnitude) {

@@ -144,6 +144,25 @@ public class MatchTests
         Assert.True(MathUtil.Abs(x - 200) < 20 && MathUtil.Abs(y - 900) < 20);
     }
 
+    // A spin-only launch (ComputeLaunchState) turns its spin axis towards the high shot's as the ball
+    // rises to the upper of the two stored heights: just below it, the axis is the one at it.
+    [Fact]
+    public void ASpinOnlyLaunchsAxisReachesTheHighShotsSmoothly()
+    {
+        var ball = NewMatch().Ball;
+        if (BallController.CourtStore.Height == null) ball.BuildCourtHeights();
+        Scalar top = BallController.CourtStore.Height[BallController.CourtStore.HeightIndex];
+        float SideSpin(Scalar z)
+        {
+            var position = new FixedVector(0, -1100, z);
+            var velocity = new FixedVector(0, 2000, 0);
+            var spin = new FixedVector(0, 0, 0);
+            ball.ComputeLaunchState(0, -10, true, ShotType.tm, ref position, ref velocity, ref spin);
+            return spin.z.ToFloat();
+        }
+        Assert.True(SideSpin(top - new Scalar("0.1")) * SideSpin(top) > 0);
+    }
+
     [Fact]
     public void LineCallInOnTheLineAndOut()
     {
