@@ -111,9 +111,9 @@ public partial class CCoachCenter : CStadiumDesc
 		{
 			CCoachCenter.CEquipement cequipement = this.m_Equipment[i];
 			bool isOn = coachRoster.HasFlag(cequipement.m_Type);
-			// OnObject is used without a null check here, unlike in Start and
-			// UpdateEquipmentVisibility.
-			Vector3 vector = CustomGui.WorldToScreen(cequipement.OnObject.transform.position, this.coachCamera);
+			// An entry with no on-object (allowed, as in Start and UpdateEquipmentVisibility) has no
+			// screen place.
+			Vector3 vector = (cequipement.OnObject != null) ? CustomGui.WorldToScreen(cequipement.OnObject.transform.position, this.coachCamera) : Vector3.zero;
 			string key = "Equipment" + ((int)cequipement.m_Type).ToString();
 			section.SetBool(key, isOn, Helpers.Settings);
 			section.SetDouble(key + "_x", (double)vector.x, Helpers.Settings);

@@ -244,7 +244,16 @@ public class CareerTests
         Draw2 tour = NewCareerFromTheMenus();
         CoachRoster roster = tour.Coaches[0];
         roster.Tournaments[0].Cash = 100000;
+        GameObject coachCenter = new GameObject("CoachCenter"); // the coach centre's scene component: its places have no objects
+        CCoachCenter center = coachCenter.AddComponent<CCoachCenter>();
+        center.enabled = false; // its Start needs the scene's camera
+        center.m_Equipment = new CCoachCenter.CEquipement[21];
+        for (int i = 0; i < 21; i++) center.m_Equipment[i] = new CCoachCenter.CEquipement { m_Type = (EquipmentType)i };
+        CGame.CoachCenter = center;
         Click(640, 520); // Management
+        CGame.CoachCenter = null;
+        Object.Destroy(coachCenter);
+        Assert.NotNull(Helpers.Settings.GetEntry("WT_Coach", "Equipment1_Req")); // its state written all the same
         Assert.Equal("CareerTeam", MenuSystem.CurrentMenu.Name);
         int staff = Helpers.Settings.GetInt("WT_Staff", "Num", -1, false);
         Assert.Contains("\"Off\"", Shot()); // the staff member shown: Off until hired
