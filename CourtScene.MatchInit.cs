@@ -952,7 +952,6 @@ internal partial class CourtScene
 				FxNumHandle = CGameSys.CreateTrackEntry("Intern", "FxNum", -2f);
 				EndTimer = CGameSys.CreateTrackEntry("Intern", "FxSubNum", -2f);
 			}
-			MenuSystem.CurrentMenu = previous;
 			if (CGame.WorldTour.TourScreen != Draw2.ScreenState.None)
 			{
 				Draw2.Tournament tournament = CGame.WorldTour.Banks[Helpers.Settings.GetInt("WT_Intern", "TrnNum", 0, true)];
@@ -972,6 +971,7 @@ internal partial class CourtScene
 					CustomHudScreen.OnEnter(false);
 				}
 			}
+			MenuSystem.CurrentMenu = previous;
 		}
 		CGameTe.RefreshCursorState();
 		Aim.Aiming = AimMode.Off;

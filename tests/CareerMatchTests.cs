@@ -77,7 +77,11 @@ public class CareerMatchTests : System.IDisposable
     static void StartHisFirstMatch(out int human, out int bank, out int week)
     {
         Draw2 tour = NewCareerFromTheMenus();
-        foreach (var category in tour.Categories) category.TieInLastSet[0] = TieBreak.Normal; // a tie-break at one game all
+        foreach (var category in tour.Categories)
+        {
+            category.TieInLastSet[0] = TieBreak.Normal; // a tie-break at one game all
+            category.CustomHud = "HudAbove";            // the events' own HUD, shown over the menus' screen
+        }
         CoachRoster.CoachTournament coach = tour.Coaches[0].Tournaments[0];
         human = coach.TourNum;
         Click(640, 555); // Enter an event
@@ -116,6 +120,8 @@ public class CareerMatchTests : System.IDisposable
         Assert.NotNull(match);
         CourtScene court = CGameTe.MainGame;
         Assert.Equal(1, court.NbSet); // trial: one set
+        Assert.Equal("HudAbove", court.CustomHudScreen.Name);
+        Assert.NotSame(court.CustomHudScreen, MenuSystem.CurrentMenu);
         Assert.Equal(human, court.Players[0].Style.TourNum); // the career's players on court
         Assert.Equal(PlayerRole.Human, court.Players[0].Profile.Soul);
         int opponent = match.Player[match.Player[0] == human ? 1 : 0];
