@@ -470,7 +470,7 @@ internal partial class ReplayRecorder
 					break;
 				}
 				index += step;
-				if (index == 9)
+				if (index == 10)
 				{
 					CGameTe.LodToggle.SetDouble(1d);
 					this.NeedsRefresh = true;
@@ -1153,7 +1153,7 @@ internal partial class ReplayRecorder
 					float elapsed = (CGameTe.GameClock - CGameTe.SecondsPerTick - transition.Offset).ToFloat();
 					// The delay is stored in milliseconds, with time already elapsed since the
 					// transition started added in, so it must fit in a short (about 32 seconds).
-					stream.WriteInt16((int)((short)(transition.Delay * 1000f + elapsed)), 0, true);
+					stream.WriteInt16((int)((short)((transition.Delay + elapsed) * 1000f)), 0, true);
 					stream.WriteBool(transition.Crossfade, 0, true);
 				}
 				stream.WriteInt16((int)((short)(transition.Speed * 1000f)), 0, true);

@@ -60,6 +60,10 @@ public class CourtTests
         Assert.True(replay.IsReplaying);
         Assert.Contains("\"Replay position\"", Shot());
         Assert.InRange(CGameTe.LodToggle.GetFloat(), 0.01f, 0.99f); // playing: the position moves on
+        EngineHost.PressKey(KeyCode.UpArrow);              // Keys1 Up: a step faster, from 1x to 2x
+        Frames(1);
+        Assert.Equal(2f, CGameTe.ButtonBinding04.GetFloat());
+        Assert.True(CGameTe.LodToggle.GetFloat() < 1f);     // not the replay's end
         EngineHost.PressKey(KeyCode.Home);                 // the first frame
         Frames(1);
         Assert.Equal(0f, CGameTe.LodToggle.GetFloat());

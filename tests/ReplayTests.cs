@@ -86,6 +86,20 @@ namespace Game.Tests
 				Assert.Equal(1f, Mathf.Abs(ball2.Snapshots[i].Rotation.w), 3);
 				Assert.Equal(-i, ball2.Snapshots[i].AngularVelocity.z, 2);
 			}
+
+			// A player's pending action: its delay is stored in milliseconds, less the time gone
+			// since it was set (0.25 s of 0.5 s).
+			ReplayRecorder.ActionCodec action = new ReplayRecorder.ActionCodec { bfg = ActionId.tz };
+			action.ActionSlots[0].Action = ActionId.Idle;
+			action.ActionSlots[0].Delay = -0.5f;
+			action.ActionSlots[0].Offset = CGameTe.GameClock - CGameTe.SecondsPerTick - new Scalar("0.25");
+			Rewind();
+			action.WriteAction(stream);
+			Rewind();
+			stream.ReadSByte(0, true);
+			stream.ReadInt16(0, true);
+			Assert.Equal((int)ActionId.Idle, stream.ReadSByte(0, true));
+			Assert.Equal(-250, stream.ReadInt16(0, true));
 		}
 	}
 
