@@ -159,7 +159,11 @@ public class CSteam : MonoBehaviour
 	private static void SteamItemsQueryCompleted( SteamUGCQueryCompleted_t p, bool bIOFailure )
 	{
 		if( p.m_eResult != EResult.k_EResultOK )
+		{
+			// A failed query leaves the details empty, but the list still counts as initialised.
+			m_WorkshopItemInit	= true;
 			return;
+		}
 		SteamUGCDetails_t					Details;
 		// The loop is clamped to the local array, which a newer refresh may have replaced with a
 		// shorter one.
