@@ -399,9 +399,10 @@ internal partial class Draw2
 			ArrayFactory.Fill<short>(this.Player, -1, -1);
 			this.Winner = -1;
 			this.Bracket = -1;
-			// Only the last score cell is reset, and Round and Flags are not touched, so other
-			// cells keep the values of the previous match.
-			this.Score[4][2] = -1;
+			// Every score cell and the flags are cleared, so a reused match keeps nothing of the
+			// previous one (a played match writes only the sets it reached).
+			this.Flags = 0;
+			ArrayFactory.FillJagged<sbyte>(this.Score, -1);
 		}
 	}
 

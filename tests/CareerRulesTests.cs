@@ -54,6 +54,8 @@ public class CareerRulesTests
             wins += tour.PlayCpuMatch(match, strong, weak, 3) == 0 ? 1 : 0;
         }
         Assert.True(wins >= 80, wins + " wins of 100");
+        match.Reset();                                 // reused by the next event: no score of this one is left
+        Assert.All(match.Score, set => Assert.Equal(new sbyte[] { -1, -1, -1 }, set));
         for (int s = 0; s < Player.SkillCount; s++) tour.Players[weak].Skill[s] = 100f; // trained up
         Assert.True(tour.GetWinChance(weak, strong) > 0.7f);
         Open("Main");
