@@ -98,7 +98,7 @@ internal partial class AiController : BoneChain
 			Texture2D Tex = inf.Portrait;
 			Texture2D EmpTex2 = inf.Thumbnail;
 			IniFile ini = inf.ColorSet;
-			IniFile.IniSection sec0 = ini.GetFirstSection ();
+			IniFile.IniSection sec0 = ini.GetLastSection ();
 			inf.IsUnlocked = false;
 
 			// Config sections are walked as a linked list. cntSect counts them and is matched

@@ -603,7 +603,7 @@ public partial class CGameSys : UnityEngine.MonoBehaviour {
         } else {
             IniFile defaults = new IniFile("Specifics/Ini/Default.ini", true);
             bool changed = false;
-            IniFile.IniSection section = defaults.GetFirstSection();
+            IniFile.IniSection section = defaults.GetLastSection();
             while (section != null) {
                 IniFile.IniSection target = Helpers.Settings.GetSection(section.Name, false, true);
                 IniFile.IniEntry entry = section.FirstEntry;

@@ -571,11 +571,11 @@ public partial class IniFile {
   } //Clear
 
   // Get first section.
-  public IniSection GetLastSection() {
+  public IniSection GetFirstSection() {
     return Sections.First as IniSection;
   }
   // Get last section
-  public IniSection GetFirstSection() {
+  public IniSection GetLastSection() {
     return Sections.GetLast() as IniSection;
   }
 

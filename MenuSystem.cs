@@ -1557,7 +1557,7 @@ public partial class MenuSystem
             Helpers.Settings.SetDouble("Game", "ProfileStartUp", oldIni.GetInt("Game", "ProfileStartUp", 0, true));
 
             // copy only altered sections
-            IniSection section = oldIni.GetLastSection();
+            IniSection section = oldIni.GetFirstSection();
 
             while (section != null)
             {
@@ -1823,7 +1823,7 @@ public partial class MenuSystem
 
         // Without allMatching the loop runs once, using the looked-up section instead of the
         // iterated one.
-        for (IniSection section = source.GetLastSection(); section != null; section = section.Next as IniSection)
+        for (IniSection section = source.GetFirstSection(); section != null; section = section.Next as IniSection)
         {
             if (!allMatching)
             {
