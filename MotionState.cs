@@ -63,8 +63,8 @@ internal partial class MotionState
 
 	/// <summary>
 	/// Advances progress by scaled speed times the fixed step. At Reach plus BaseOffset, a queued
-	/// move starts just short of the end, keeping the speed's sign, and ctt is returned; with none
-	/// queued cts is returned.
+	/// move starts from its beginning (the finished one held just short of its end, keeping the
+	/// speed's sign) and ctt is returned; with none queued cts is returned.
 	/// </summary>
 	internal ActionResult Step(AnimationInfo[] a)
 	{
