@@ -40,7 +40,7 @@ namespace Game.Tests
 		public void CombinedMeshesKeepEachEntrysVerticesIndicesAndTangents()
 		{
 			UnityEngine.Material material = new UnityEngine.Material((UnityEngine.Shader)null);
-			UnityEngine.Mesh Quad()
+			UnityEngine.Mesh Triangle()
 			{
 				UnityEngine.Mesh mesh = new UnityEngine.Mesh { vertices = new UnityEngine.Vector3[3], tangents = new[] { new UnityEngine.Vector4(1f, 1f, 0f, -1f), default, default } };
 				mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
@@ -48,8 +48,8 @@ namespace Game.Tests
 			}
 			MeshCombiner.MeshEntry[] entries =
 			{
-				new MeshCombiner.MeshEntry { Mesh = Quad(), Transform = UnityEngine.Matrix4x4.identity },  // no material list: skipped
-				new MeshCombiner.MeshEntry { Mesh = Quad(), Transform = UnityEngine.Matrix4x4.Scale(new UnityEngine.Vector3(2f, 1f, 1f)), Materials = new[] { material } },
+				new MeshCombiner.MeshEntry { Mesh = Triangle(), Transform = UnityEngine.Matrix4x4.identity },  // no material list: skipped
+				new MeshCombiner.MeshEntry { Mesh = Triangle(), Transform = UnityEngine.Matrix4x4.Scale(new UnityEngine.Vector3(2f, 1f, 1f)), Materials = new[] { material } },
 			};
 			UnityEngine.Mesh combined = MeshCombiner.CombineMeshes(entries, "Crowd", new[] { material });
 			Assert.Equal(new[] { 3, 4, 5 }, combined.GetTriangles(0));
